@@ -1,0 +1,7 @@
+namespace Assets.Dependencies.Advertising.MAT {
+	/// <summary>
+	/// Declares no members and holds no state.
+	/// </summary>
+	internal class MATExterns {
+	}
+}

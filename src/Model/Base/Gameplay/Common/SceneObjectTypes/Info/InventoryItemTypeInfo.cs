@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+using Json;
+
+namespace Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info {
+
+    /// <summary>
+    /// Items affect troops either by type id or by group.
+    /// </summary>
+    public class InventoryItemTypeInfo : ILeveledTypeInfo<InventoryItemLevelInfo> {
+        [JsonAttribute("r")]
+        public InventoryItemRareness Rareness;
+        [JsonAttribute("g")]
+        public InventoryItemGroup Group;
+        [JsonAttribute("a")]
+        public List<int> AffectedTroopsTypeIds;
+        [JsonAttribute("f")]
+        public List<int> AffectedTroopsGroups;
+        /// <summary>
+        /// Null when there is no tier requirement.
+        /// </summary>
+        [JsonAttribute("rs")]
+        public int? RequiredTier;
+        [JsonAttribute("m")]
+        public int? RequiredRaidLocationMinLevel;
+        /// <summary>
+        /// The minimum bonuses are required. The maximum bonuses may be null.
+        /// </summary>
+        [JsonAttribute("ma")]
+        public double MinBaseAttackBonus;
+        [JsonAttribute("mx")]
+        public double? MaxBaseAttackBonus;
+        [JsonAttribute("md")]
+        public double MinBaseDefenseBonus;
+        [JsonAttribute("xd")]
+        public double? MaxBaseDefenseBonus;
+        [JsonAttribute("li")]
+        public InventoryItemLevelInfo[] LevelInfos { get; set; }
+    }
+
+    /// <summary>
+    /// Per-level values. PowderDustAmount is read from the JSON key "sb".
+    /// </summary>
+    public class InventoryItemLevelInfo {
+        [JsonAttribute("a")]
+        public double AttackBonus;
+        [JsonAttribute("d")]
+        public double DefenseBonus;
+        [JsonAttribute("sb")]
+        public double PowderDustAmount;
+    }
+}

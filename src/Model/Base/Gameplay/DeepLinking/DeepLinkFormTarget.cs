@@ -1,0 +1,21 @@
+namespace Assets.Model.Base.Gameplay.DeepLinking
+
+{
+    /// <summary>
+    /// Starts at 1, so zero means no target.
+    /// </summary>
+    public enum DeepLinkFormTarget
+
+    {
+
+        Bank = 1,
+
+        BlackMarket,
+
+        News,
+
+        LastNews
+
+    }
+
+}

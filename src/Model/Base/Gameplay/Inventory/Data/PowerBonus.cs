@@ -1,0 +1,11 @@
+namespace Assets.Model.Base.Gameplay.Inventory.Data
+{ 
+	/// <summary>
+	/// Pair of attack and defense bonus values.
+	/// </summary>
+	public class PowerBonus
+	{
+		public double DefenseBonus { get; set; }
+		public double AttackBonus { get; set; }
+	}
+}

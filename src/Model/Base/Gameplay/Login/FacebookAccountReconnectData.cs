@@ -1,0 +1,7 @@
+namespace Assets.Model.Base.Gameplay.Login
+{
+    public class FacebookAccountReconnectData
+    {
+        [Json.Json("k")] public long KnownBoundUserId;
+    }
+}

@@ -1,0 +1,38 @@
+using System;
+using Assets.Model.Base.Common.Analytics;
+using Assets.Model.Base.Gameplay.Quests.Data;
+using Assets.Model.Base.Network.GameServer;
+using Json;
+
+namespace Assets.Model.Base.Gameplay.Quests
+{
+    public class StartQuestCmd : UserEditCmd<StartQuestCmd.Input, Assets.Model.Base.Network.GameServer.Void>
+    {
+        /// <summary>
+        /// Also schedules a local notification at the daily duration after the current normalized
+        /// time, but only if the first completion is a daily one.
+        /// </summary>
+        public StartQuestCmd(int questId)
+        {
+            EventCategory = EventCategory.Quests;
+
+            Init("StartQuest", new Input { QuestId = questId });
+
+            using (var user = AppModel.ReadUserOrUseCurrent())
+            {
+                var questStateA = user.Quests.GetStateById(questId);
+                if (questStateA != null && questStateA.Completions != null && questStateA.Completions.Count > 0 && questStateA.Completions[0].Daily != null)
+                {
+                    TimeSpan duration = TimeSpan.FromMinutes(questStateA.Completions[0].Daily.DurationMinutes);
+                    AppModel.LocalNotifications.ScheduleDailyQuest(questStateA.QuestId, user.Normalization.Time.Add(duration));
+                }
+            }
+        }
+
+        public class Input
+        {
+            [JsonAttribute("i")]
+            public int QuestId;
+        }
+    };
+}

@@ -1,0 +1,256 @@
+namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Data
+{
+    /// <summary>
+    /// Items are grouped into numeric bands by kind, such as 300s for boosts, 2000s for resources
+    /// and 9000s for chests. A new item should go in its band with an unused number.
+    /// </summary>
+    public enum BlackMarketItemId
+    {
+        ResourceBoostU25Free = 200,
+        ResourceBoostT25Free = 201,
+        ResourceBoostM25Free = 202,
+        ResourceBoostU25 = 203,
+        ResourceBoostT25 = 204,
+        ResourceBoostM25 = 205,
+        ResourceBoostUTM25D1 = 250,
+        ResourceBoostUTM25D3 = 251,
+        /// <summary>
+        /// The Boost values 300 to 310 rise with duration. The Bonus variants continue from 311 but
+        /// are not in duration order, since 1DayBonus is 318 and 12HoursBonus is 319.
+        /// </summary>
+        Boost1Minute = 300,
+        Boost3Minutes = 301,
+        Boost5Minutes = 302,
+        Boost10Minutes = 303,
+        Boost15Minutes = 304,
+        Boost30Minutes = 305,
+        Boost1Hour = 306,
+        Boost4Hours = 307,
+        Boost8Hours = 308,
+        Boost12Hours = 309,
+        Boost1Day = 310,
+        Boost5MinutesBonus = 311,
+        Boost10MinutesBonus = 312,
+        Boost15MinutesBonus = 313,
+        Boost30MinutesBonus = 314,
+        Boost1HourBonus = 315,
+        Boost4HoursBonus = 316,
+        Boost8HoursBonus = 317,
+        Boost1DayBonus = 318,
+        Boost12HoursBonus = 319,
+        Gem2ChestsLvl1 = 400,
+        Gem2ChestsLvl2 = 401,
+        Gem2ChestsLvl3 = 402,
+        Gem2ChestsLvl2To4 = 403,
+        Gem2ChestsLvl3To5 = 404,
+        Gem1ChestLvl1Bonus = 405,
+        Gem2ChestsLvl1Bonus = 406,
+        Gem2ChestsLvl1To3Bonus = 407,
+        Gem2ChestsLvl2Bonus = 408,
+        Gem2ChestsLvl3Bonus = 409,
+        Gem2ChestsLvl2To4Bonus = 410,
+        Gem2ChestsLvl3To5Bonus = 411,
+        GemExtractorLvl1To4 = 450,
+        GemExtractorLvl1To8 = 451,
+        GemExtractorLvl1To12 = 452,
+        GemExtractorLvl1To4Bonus = 453,
+        GemExtractorLvl1To8Bonus = 454,
+        GemExtractorLvl1To12Bonus = 455,
+        /// <summary>
+        /// VIP activators take 500 to 521 in one unbroken run. The later Bonus variants 519 to 521
+        /// do not follow the level grouping above them.
+        /// </summary>
+        VipActivator30MinutesBonus = 500,
+		VipActivator60MinutesBonus = 501,
+		VipActivator1DayBonus = 502,
+		VipActivator2DaysLvl0To3 = 503,
+		VipActivator7DaysLvl0To3 = 504,
+		VipActivator30DaysLvl0To3 = 505,
+		VipActivator2DaysLvl4To6 = 506,
+		VipActivator7DaysLvl4To6 = 507,
+		VipActivator30DaysLvl4To6 = 508,
+		VipActivator2DaysLvl7 = 509,
+		VipActivator7DaysLvl7 = 510,
+		VipActivator30DaysLvl7 = 511,
+		VipActivator2DaysLvl8To9 = 512,
+		VipActivator7DaysLvl8To9 = 513,
+		VipActivator30DaysLvl8To9 = 514,
+		VipActivator2DaysLvl10 = 515,
+		VipActivator7DaysLvl10 = 516,
+		VipActivator30DaysLvl10 = 517,
+		VipActivator2DaysReturned = 518,
+        VipActivator2DaysLvl0To3Bonus = 519,
+        VipActivator7DaysLvl7Bonus = 520,
+        VipActivator7DaysLvl0To3Bonus = 521,
+        /// <summary>
+        /// Numbering does not follow the points amount. VipPoints40, 100 and 20 were added as 605
+        /// to 607 after 600.
+        /// </summary>
+        VipPoints5 = 601,
+		VipPoints75 = 602,
+		VipPoints150 = 603,
+		VipPoints600 = 604,
+		VipPoints40 = 605,
+		VipPoints100 = 606,
+        VipPoints20 = 607,
+        /// <summary>
+        /// The suffix digits appear to encode a fraction without its decimal point, so 075 and 05
+        /// are distinct items. Keep these names exactly.
+        /// </summary>
+        MovementBoost075 = 700,
+        MovementBoost05 = 701,
+        MovementBoost075Bonus = 702,
+        MovementBoost05Bonus = 703,
+        SlotActivator = 800,
+		ItemRenameSector = 900,
+		ItemSetAvatar = 901,
+		ItemSelectCharacter = 902,
+		ResourceGoldMoney5 = 1000,
+		ResourceGoldMoney10 = 1001,
+		ResourceGoldMoney15 = 1002,
+		ResourceGoldMoney20 = 1003,
+		ResourceGoldMoney50 = 1004,
+		SkillPointsDiscard = 1500,
+		ConstructionPoints = 1600,
+        SectorTeleport = 1700,
+        SectorTeleportRandom = 1701,
+		/// <summary>
+		/// Each resource letter owns a band: U 2010 to 2029, T 2040 to 2059 and M 2080 to 2099.
+		/// Inside a band, 300 and 400 come before a skip of ten for the larger amounts.
+		/// </summary>
+		ResourceU300 = 2010,
+		ResourceU400 = 2011,
+		ResourceU1000 = 2020,
+		ResourceU2000 = 2021,
+		ResourceU3000 = 2022,
+		ResourceU5000 = 2023,
+		ResourceU8000 = 2024,
+		ResourceU10000 = 2025,
+		ResourceU20000 = 2026,
+		ResourceU30000 = 2027,
+		ResourceU50000 = 2028,
+		ResourceU100000 = 2029,
+		ResourceT300 = 2040,
+		ResourceT400 = 2041,
+		ResourceT1000 = 2050,
+		ResourceT2000 = 2051,
+		ResourceT3000 = 2052,
+		ResourceT5000 = 2053,
+		ResourceT8000 = 2054,
+		ResourceT10000 = 2055,
+		ResourceT20000 = 2056,
+		ResourceT30000 = 2057,
+		ResourceT50000 = 2058,
+		ResourceT100000 = 2059,
+		ResourceM300 = 2080,
+		ResourceM400 = 2081,
+		ResourceM1000 = 2090,
+		ResourceM2000 = 2091,
+		ResourceM3000 = 2092,
+		ResourceM5000 = 2093,
+		ResourceM8000 = 2094,
+		ResourceM10000 = 2095,
+		ResourceM20000 = 2096,
+		ResourceM30000 = 2097,
+		ResourceM50000 = 2098,
+		ResourceM100000 = 2099,
+		ResourceB1000 = 2150,
+        ResourceI1 = 2250,
+        ResourceI10 = 2251,
+        ResourceI100 = 2252,
+        ResourceI500 = 2253,
+        ResourceI1000 = 2254,
+		//наборы апов
+		InventoryKeyUncommonTier1 = 2500,
+		InventoryKeyRareTier1 = 2501,
+		InventoryKeyEpicTier1 = 2502,
+		InventoryKeyUncommonTier2 = 2503,
+		InventoryKeyRareTier2 = 2504,
+		InventoryKeyEpicTier2 = 2505,
+		InventoryKeyUncommonTier3 = 2506,
+		InventoryKeyRareTier3 = 2507,
+		InventoryKeyEpicTier3 = 2508,
+		InventoryKeyUncommonTier4 = 2509,
+		InventoryKeyRareTier4 = 2510,
+		InventoryKeyEpicTier4 = 2511,
+        StaticBonusPackAllianceMissionStep1 = 2600,
+        StaticBonusPackAllianceMissionStep2 = 2601,
+        StaticBonusPackAllianceMissionStep3 = 2602,
+        StaticBonusPackAllianceMissionStep4 = 2603,
+        StaticBonusPackAllianceMissionExpired = 2604,
+        /// <summary>
+        /// The pack hundreds match the pack type: 2700 is building, 2800 is technology 1 and 2900
+        /// is technology 2. Within each, the last digit picks the size 1, 10, 100 or 500.
+        /// </summary>
+        ItemUpgradeBuildingPack1 = 2700,
+        ItemUpgradeBuildingPack10 = 2701,
+        ItemUpgradeBuildingPack100 = 2702,
+        ItemUpgradeBuildingPack500 = 2703,
+        ItemUpgradeTechnology1Pack1 = 2800,
+        ItemUpgradeTechnology1Pack10 = 2801,
+        ItemUpgradeTechnology1Pack100 = 2802,
+        ItemUpgradeTechnology1Pack500 = 2803,
+        ItemUpgradeTechnology2Pack1 = 2900,
+        ItemUpgradeTechnology2Pack10 = 2901,
+        ItemUpgradeTechnology2Pack100 = 2902,
+        ItemUpgradeTechnology2Pack500 = 2903,
+        AdditionalConstructionWorker = 7000,
+        /// <summary>
+        /// Chest values follow 9000 + 10*(tier-1) + rarity. For example, Tier4 Epic is 9032. This
+        /// band is declared before the 8000 entries below, so declaration order is not value order.
+        /// </summary>
+        InventoryChestTier1Uncommon = 9000,
+        InventoryChestTier1Rare = 9001,
+        InventoryChestTier1Epic = 9002,
+        InventoryChestTier2Uncommon = 9010,
+        InventoryChestTier2Rare = 9011,
+        InventoryChestTier2Epic = 9012,
+        InventoryChestTier3Uncommon = 9020,
+        InventoryChestTier3Rare = 9021,
+        InventoryChestTier3Epic = 9022,
+        InventoryChestTier4Uncommon = 9030,
+        InventoryChestTier4Rare = 9031,
+        InventoryChestTier4Epic = 9032,
+        Boost1DayMoneyConsumption25 = 8000,
+        Boost3DayMoneyConsumption25 = 8001,
+        Boost1DayMoneyConsumption50 = 8050,
+        Boost3DayMoneyConsumption50 = 8051,
+        /// <summary>
+        /// The 10000 and up items have irregular numbers, for example ResetDailyQuestVip 10054 and
+        /// AutoMoveTroopsBunker4H 10055. Check for clashes before adding new ones here.
+        /// </summary>
+        CancelUnit = 10000,
+        HiddenRecon = 10001,
+        ResetDailyQuestSingle = 10002,
+        ResetDailyQuestAlliance = 10003,
+        ResetDailyQuestVip = 10054,
+        ResetDailyQuestVipBlack = 10004,
+        AdditionalRaidLocation5A5D = 10020,
+        EffectUserAutoMoveTroopsBunker4H = 10055,
+        EffectUserAutoMoveTroopsBunker4HBlack = 11000,
+        EffectUserAutoMoveTroopsBunker8H = 11001,
+        /// <summary>
+        /// Effect boosts come in pairs: the plain item is odd and its Black twin is the next even
+        /// number, from 11507 to 11514.
+        /// </summary>
+        EffectUserAttackPowerBonus10P = 11507,
+        EffectUserAttackPowerBonus10PBlack = 11508,
+        EffectUserAttackPowerBonus20P = 11509,
+        EffectUserAttackPowerBonus20PBlack = 11510,
+        EffectUserDefensePowerBonus10P = 11511,
+        EffectUserDefensePowerBonus10PBlack = 11512,
+        EffectUserDefensePowerBonus20P = 11513,
+        EffectUserDefensePowerBonus20PBlack = 11514,
+        /// <summary>
+        /// Bluelight packs run 12000 + (N-1), for N from 1 to 8.
+        /// </summary>
+        BluelightBonusPack1 = 12000,
+        BluelightBonusPack2 = 12001,
+        BluelightBonusPack3 = 12002,
+        BluelightBonusPack4 = 12003,
+        BluelightBonusPack5 = 12004,
+        BluelightBonusPack6 = 12005,
+        BluelightBonusPack7 = 12006,
+        BluelightBonusPack8 = 12007,
+    }
+}

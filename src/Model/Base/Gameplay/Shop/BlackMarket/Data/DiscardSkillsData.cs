@@ -1,0 +1,12 @@
+using Assets.Model.Base.Network.GameServer;
+using Json;
+
+namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Data
+{
+    /// <summary>
+    /// Carries no fields: its presence alone marks an item as DiscardSkillItems.
+    /// </summary>
+    public class DiscardSkillsData
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using Json;
+
+namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Data
+{
+    /// <summary>
+    /// Bonus payload pointing at a pack by id; receiving such an item raises a notification.
+    /// </summary>
+    public class StaticBonusPackData
+    {
+        [JsonAttribute("i")]
+        public int PackId;
+    }
+}

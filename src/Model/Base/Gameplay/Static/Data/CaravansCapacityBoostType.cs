@@ -1,0 +1,22 @@
+using Assets.Model.Base.Gameplay.Common;
+
+namespace Assets.Model.Base.Gameplay.Static.Data
+{
+	/// <summary>
+	/// Caravan capacity boost from static data: its price, period and boost value.
+	/// </summary>
+	public class CaravansCapacityBoostType
+	{
+		[Json.Json("i")]
+		public CaravansCapacityBoostTypeId TypeId;
+
+		[Json.Json("r")]
+		public Resources Price;
+
+		[Json.Json("p")]
+		public double Period;
+
+		[Json.Json("b")]
+		public int BoostValue;
+	}
+}

@@ -1,0 +1,19 @@
+using Json;
+using Assets.Model.Base.Common;
+using Assets.Model.Base.Gameplay.Battle;
+using Assets.Model.Base.Gameplay.Static.Playground;
+
+namespace Assets.Model.Base.Gameplay.Troops
+{
+	/// <summary>
+	/// Spy report: the troops and resources seen.
+	/// </summary>
+	public class IntelligenceResult
+	{
+		[JsonAttribute("i")]
+		public Troops Troops;
+		
+		[JsonAttribute("c")]
+		public Common.Resources Resources;
+	}	
+}

@@ -1,0 +1,12 @@
+namespace Assets.Model.Base.Gameplay.Users
+{
+    /// <summary>
+    /// Disabled is 0, so a default worker is not Ready.
+    /// </summary>
+    public enum WorkerState
+    {
+        Disabled = 0,
+        Ready = 1,
+        Busy = 2
+    }
+}

@@ -1,0 +1,165 @@
+using System;
+using Assets.Model.Base;
+using Assets.Model.Base.Common.Localization;
+using Assets.Model.Base.Common.Logs;
+using Assets.Model.Base.Gameplay.Locations.Notes;
+using Assets.Model.Base.Gameplay.Map;
+using Assets.Model.Base.Gameplay.Raids.Data;
+using Assets.Model.Base.Gameplay.Users.Notes;
+using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Base.Common.Navigation;
+using Assets.ViewModel.Base.Controls.MainScene.Map;
+
+namespace Assets.ViewModel.Base.Controls
+{
+	/// <summary>
+	/// Shows one note of three kinds, selected by NoteType: 0 user note, 1 location note, 2 raid
+	/// location. A null argument falls back to Reset.
+	/// </summary>
+	public class NoteContext : SimpleContext, IFakeableContext, ISettableContext<UserNote>, ISettableContext<LocationNote>, ISettableContext<RaidLocation>
+	{
+		private enum Type
+		{
+			UserNote,
+			LocationNote,
+			RaidLocationNote
+		}
+
+		public readonly StringProperty Name = new StringProperty();
+
+		public readonly StringProperty MapPosX = new StringProperty();
+
+		public readonly StringProperty MapPosY = new StringProperty();
+
+		public readonly IntProperty NoteType = new IntProperty();
+
+		public readonly AvatarExtendedContext AvatarContext = new AvatarExtendedContext();
+
+		private long _noteId;
+
+		private MapPos _noteMapPos;
+
+		public NoteContext()
+		{
+		}
+
+		public void Set(UserNote note)
+		{
+			if (note != null)
+			{
+				this.NoteType.Set(0);
+				this.Name.Set(note.SectorName);
+				this._noteMapPos = note.MapPos;
+				this._noteId = note.Id;
+				// Coordinates are shown only for Exact or Quadrant accuracy. Any other level shows
+				// "?" even if MapPos is set.
+				bool flag = note.MapStateId == MapPos.AccuracyLevel.Exact || note.MapStateId == MapPos.AccuracyLevel.Quadrant;
+				this.MapPosX.Set((note.MapPos != null && flag) ? note.MapPos.X.ToString() : "?");
+				this.MapPosY.Set((note.MapPos != null && flag) ? note.MapPos.Y.ToString() : "?");
+				this.AvatarContext.Set(note);
+			}
+			else
+			{
+				this.Reset();
+			}
+		}
+
+		public void Set(LocationNote note)
+		{
+			if (note != null)
+			{
+				this.NoteType.Set(1);
+				this.Name.Set(note.Name);
+				this._noteMapPos = note.MapPos;
+				this._noteId = note.Id;
+				this.MapPosX.Set((note.MapPos == null) ? "?" : note.MapPos.X.ToString());
+				this.MapPosY.Set((note.MapPos == null) ? "?" : note.MapPos.Y.ToString());
+				this.AvatarContext.Set(note);
+			}
+			else
+			{
+				this.Reset();
+			}
+		}
+
+		public void Set(RaidLocation note)
+		{
+			if (note != null)
+			{
+				this.NoteType.Set(2);
+				this.Name.Set(note.Type.Name);
+				this.MapPosX.Set((note.MapPos == null) ? "?" : note.MapPos.X.ToString());
+				this.MapPosY.Set((note.MapPos == null) ? "?" : note.MapPos.Y.ToString());
+				this.AvatarContext.Set(note);
+			}
+			else
+			{
+				this.Reset();
+			}
+		}
+
+		/// <summary>
+		/// Uses NoteType 0 with "??" coordinates. It does not touch _noteMapPos, so a click still
+		/// uses any earlier position.
+		/// </summary>
+		public void SetMorgana()
+		{
+			this.NoteType.Set(0);
+			this.Name.Set(Localizer.Instance.Localize("common-morgana"));
+			this.MapPosX.Set("??");
+			this.MapPosY.Set("??");
+			this.AvatarContext.SetMorgana();
+		}
+
+		/// <summary>
+		/// Fixed sample values for IFakeableContext.
+		/// </summary>
+		public void SetFake()
+		{
+			this.NoteType.Set(0);
+			this.Name.Set("Логово пожирателей мозга");
+			this.MapPosX.Set("123");
+			this.MapPosY.Set("321");
+			this.AvatarContext.SetMorgana();
+		}
+
+		public void OnLocationClick()
+		{
+			// With no stored position, the click does nothing and the form stays open.
+			if (this._noteMapPos != null)
+			{
+				// Non-user notes open by position. User notes are looked up again by id so the map
+				// opens with the note itself, falling back to the stored position if the note no
+				// longer exists.
+				if (this.NoteType != 0)
+				{
+					this.AppViewModel.MainScene.OpenMap(this._noteMapPos, GlobalMapContext.GlobalMapStates.Normal);
+				}
+				else
+				{
+					UserNote userNote = AppModel.UserNotes[this._noteId];
+					if (userNote != null)
+					{
+						this.AppViewModel.MainScene.OpenMap(userNote);
+					}
+					else
+					{
+						this.AppViewModel.MainScene.OpenMap(this._noteMapPos, GlobalMapContext.GlobalMapStates.Normal);
+					}
+				}
+				this.AppViewModel.Forms.Close();
+			}
+		}
+
+		private void Reset()
+		{
+			// -1 matches none of the three note kinds.
+			this.NoteType.Set(-1);
+			this.Name.Set("???");
+			this.MapPosX.Set("?");
+			this.MapPosY.Set("?");
+			this.AvatarContext.SetMorgana();
+		}
+	}
+}

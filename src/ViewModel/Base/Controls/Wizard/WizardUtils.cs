@@ -1,0 +1,6 @@
+namespace Assets.ViewModel.Base.Controls.Wizard {
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    public class WizardUtils {}
+}

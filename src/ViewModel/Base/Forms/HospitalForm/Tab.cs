@@ -1,0 +1,9 @@
+namespace Assets.ViewModel.Base.Forms.HospitalForm {
+    public enum Tab {
+        /// <summary>
+        /// BuildingInfo is 0, so the default tab is BuildingInfo.
+        /// </summary>
+        BuildingInfo = 0,
+        Hospital,
+    }
+}

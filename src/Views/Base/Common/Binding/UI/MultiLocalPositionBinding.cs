@@ -1,0 +1,22 @@
+namespace Assets.Views.Base.Common.Binding.UI
+{
+    using Assets.Views.Base.Common.Layouts.Sizes;
+
+    using UnityEngine;
+
+    // Binding local position by list count, modified with single multiplier and added value
+    public class MultiLocalPositionBinding : MultiVector3Binding
+    {
+        public Vector3 mul = Vector3.one;
+
+        public Vector3 add = Vector3.zero;
+
+        protected override void SetNewValue(Vector3 value)
+        {
+            // Each axis is value * mul + add. For example, 2 * 10 + 5 gives 25.
+            this.transform.localPosition = new Vector3(value.x * mul.x + add.x,
+                                                       value.y * mul.y + add.y,
+                                                       value.z * mul.z + add.z);
+        }
+    }
+}

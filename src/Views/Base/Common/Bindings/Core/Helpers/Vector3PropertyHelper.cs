@@ -1,0 +1,134 @@
+using System;
+using Assets.ViewModel.Base.Common.Contextes.Core;
+using UnityEngine;
+
+namespace Assets.Views.Base.Common.Bindings.Core.Helpers {
+public class Vector3PropertyHelper : PropertiesHelper<Vector3> {
+	private Action<Vector3> _setter;
+	private Func<Vector3> _getter;
+
+	public override Vector3 GetValue() {
+		if (_getter != null)
+			return _getter();
+		return Vector3.zero;
+	}
+
+	public override void SetValue(Vector3 val) {
+		if (_setter != null)
+			_setter(val);
+	}
+
+	/// <summary>
+	/// Position-like values read as a Vector3. A null object, which by Unity's == includes a
+	/// destroyed one, reads as Vector3.zero.
+	/// </summary>
+	public override bool UpdateGetter(Property p) {
+		if (TryCreateGetter(p, out _getter))
+			return true;
+		{
+			Func<Vector2> res;
+			if(TryCreateGetter(p, out res)) {
+				// A Vector2 widens with z = 0.
+				_getter = () => res();
+				return true;
+			}
+		}
+		{
+			Func<Transform> res;
+			if(TryCreateGetter(p, out res)) {
+				_getter = () => {
+					var tr = res();
+					return tr == null ? Vector3.zero : tr.position;
+				};
+				return true;
+			}
+		}
+		{
+			Func<Texture2D> res;
+			if(TryCreateGetter(p, out res)) {
+				_getter = () => {
+					var tr = res();
+					// A texture reads as its size, so 256x128 gives (256, 128, 0). There is no
+					// matching setter branch, so writes to a Texture2D property are dropped.
+					return tr == null ? Vector3.zero : new Vector3(tr.width, tr.height, 0);
+				};
+				return true;
+			}
+		}
+		{
+			Func<Component> res;
+			if(TryCreateGetter(p, out res)) {
+				_getter = () => {
+					var tr = res();
+					return tr == null ? Vector3.zero : tr.transform.position;
+				};
+				return true;
+			}
+		}
+		{
+			Func<GameObject> res;
+			if(TryCreateGetter(p, out res)) {
+				_getter = () => {
+					var tr = res();
+					return tr == null ? Vector3.zero : tr.transform.position;
+				};
+				return true;
+			}
+		}
+		return false;
+	}
+
+	public override bool UpdateSetter(Property p) {
+		if(TryCreateSetter(p, out _setter)) {
+			return true;
+		}
+		{
+			Action<Vector2> res;
+			if(TryCreateSetter(p, out res)) {
+				// Narrowing to Vector2 drops z.
+				_setter = v => res(v);
+				return true;
+			}
+		}
+		{
+			// For object-typed properties the value itself is never replaced. The referenced
+			// object is moved in world space, and nothing happens when it is null.
+			Func<Transform> res;
+			if(TryCreateGetter(p, out res)) {
+				_setter = v => {
+					var tr = res();
+					if(tr != null) {
+						tr.position = v;
+					}
+				};
+				return true;
+			}
+		}
+		{
+			Func<Component> res;
+			if(TryCreateGetter(p, out res)) {
+				_setter = v => {
+					var tr = res();
+					if(tr != null) {
+						tr.transform.position = v;
+					}
+				};
+				return true;
+			}
+		}
+		{
+			Func<GameObject> res;
+			if(TryCreateGetter(p, out res)) {
+				_setter = v => {
+					var tr = res();
+					if(tr != null) {
+						tr.transform.position = v;
+					}
+				};
+				return true;
+			}
+		}
+		return false;
+	}
+}
+}

@@ -1,0 +1,34 @@
+using UnityEngine;
+
+namespace Assets.Views.Base.Common.Bindings.Geometry {
+[AddComponentMenu("NGUI/NData/Local Position Binding")]
+public class LocalPositionBinding : PollingVector3Binding {
+	public Vector3 mul = Vector3.one;
+	public Vector3 add = Vector3.zero;
+
+	/// <summary>
+	/// Inverts SetValue (local = value * mul + add). With mul.x = 2 and add.x = 1, value 3 sets x =
+	/// 7, which reads back as (7 - 1) / 2 = 3. A near-zero mul skips the division.
+	/// </summary>
+	protected override Vector3 GetValue() {
+		Vector3 com = gameObject.transform.localPosition;
+		com.x -= add.x;
+		com.y -= add.y;
+		com.z -= add.z;
+		if (Mathf.Abs(mul.x) > float.Epsilon) {
+			com.x /= mul.x;
+		}
+		if (Mathf.Abs(mul.y) > float.Epsilon) {
+			com.y /= mul.y;
+		}
+		if (Mathf.Abs(mul.z) > float.Epsilon) {
+			com.z /= mul.z;
+		}
+		return com;
+	}
+
+	protected override void SetValue(Vector3 value) {
+		gameObject.transform.localPosition = new Vector3(value.x*mul.x+add.x, value.y*mul.y+add.y, value.z*mul.z+add.z);
+	}
+}
+}

@@ -1,0 +1,34 @@
+using UnityEngine;
+
+namespace Assets.Views.Base.Common.Bindings.Geometry {
+[AddComponentMenu("NGUI/NData/Local Scale Binding")]
+public class LocalScaleBinding : PollingVector3Binding {
+	public Vector3 mul = Vector3.one;
+	public Vector3 add = Vector3.zero;
+
+	/// <summary>
+	/// Inverts SetValue. With mul.y = 0, SetValue always writes add.y and this reads 0. With mul.x
+	/// = 0.5 and add.x = 1, scale 2 reads as 2.
+	/// </summary>
+	protected override Vector3 GetValue() {
+		Vector3 com = gameObject.transform.localScale;
+		com.x -= add.x;
+		com.y -= add.y;
+		com.z -= add.z;
+		if (Mathf.Abs(mul.x) > float.Epsilon) {
+			com.x /= mul.x;
+		}
+		if (Mathf.Abs(mul.y) > float.Epsilon) {
+			com.y /= mul.y;
+		}
+		if (Mathf.Abs(mul.z) > float.Epsilon) {
+			com.z /= mul.z;
+		}
+		return com;
+	}
+
+	protected override void SetValue(Vector3 value) {
+		gameObject.transform.localScale = new Vector3(value.x*mul.x+add.x, value.y*mul.y+add.y, value.z*mul.z+add.z);
+	}
+}
+}

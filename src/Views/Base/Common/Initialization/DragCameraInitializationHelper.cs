@@ -1,0 +1,36 @@
+using Assets.Views.Base.Common.Cameras;
+
+using UnityEngine;
+
+namespace Assets.Views.Base.Common.Initialization
+{
+    /// <summary>
+    /// Gives every provided item a DragCamera wired to this helper's camera, tweener and axis
+    /// flags. An existing DragCamera is reused, so re-running only overwrites fields.
+    /// </summary>
+    public class DragCameraInitializationHelper : ItemPostInitHandler
+    {
+        public UIDraggableCamera DraggableCamera;
+        public Camera Camera;
+        public TweenPosition CameraTweener;
+
+        public bool EnableX = true;
+
+        public bool EnableY = true;
+
+        protected override void InitItem(GameObject go)
+        {
+            var dragCamera = go.GetComponent<DragCamera>();
+            if (!dragCamera)
+            {
+                dragCamera = go.AddComponent<DragCamera>();
+            }
+
+            dragCamera.CameraTweener = this.CameraTweener;
+            dragCamera.EnableX = this.EnableX;
+            dragCamera.EnableY = this.EnableY;
+            dragCamera.draggableCamera = this.DraggableCamera;
+            dragCamera.Camera = this.Camera;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Assets.Views.Base.Common.Misc 
+{
+	/// <summary>
+	/// Marks a field for an inspector drawer that shows it read-only.
+	/// </summary>
+	public class ReadonlyFieldAttribute : PropertyAttribute {}
+}

@@ -1,0 +1,51 @@
+using System.Collections;
+using Assets.Views.Base.Common.UI;
+using UnityEngine;
+
+namespace Assets.Views.Base.Controls
+{
+    public class ResetPositionOnEnable : MonoBehaviour
+    {
+        [System.NonSerialized] private UIScrollView _scrollView;
+
+        public void Awake()
+        {
+            _scrollView = GetComponent<UIScrollView>();
+            // Falls back to ScrollView when no UIScrollView is found on the object. The ?? test
+            // skips Unity's overloaded null check, but GetComponent returns a real null when
+            // nothing is found.
+            _scrollView = _scrollView ?? GetComponent<ScrollView>();
+
+            if (_scrollView == null)
+            {
+                throw new System.NullReferenceException("ResetPositionOnEnable: Cant find UIScrollView on GameObject");
+            }
+        }
+
+        public void Start()
+        {
+            // otherwise NGUI does not drag ScrollView by mouse instantly
+            if (_scrollView != null)
+            {
+                _scrollView.ResetPosition();
+            }
+        }
+
+        public void OnEnable()
+        {
+            if (_scrollView == null) return;
+
+            StartCoroutine(ResetPosition());
+        }
+
+        /// <summary>
+        /// Waits until the end of the frame so the contents have been laid out before the position
+        /// is reset.
+        /// </summary>
+        private IEnumerator ResetPosition()
+        {
+            yield return new WaitForEndOfFrame();
+            _scrollView.ResetPosition();
+        }
+    }
+}

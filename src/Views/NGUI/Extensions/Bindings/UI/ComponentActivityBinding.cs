@@ -1,0 +1,115 @@
+#region
+
+using System;
+using System.Collections;
+using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.Views.Base.Common.Bindings;
+using Assets.Views.Base.Common.Bindings.Core;
+using Assets.Views.Base.Common.Bindings.Core.Converters;
+using UnityEngine;
+
+#endregion
+
+namespace Assets.Views.NGUI.Extensions.Bindings.UI
+{
+    [AddComponentMenu("Braredex/Binding/Component Activity Binding")]
+    public class ComponentActivityBinding : BooleanBinding
+    {
+        #region Variables
+
+        public Component Target;
+
+        private Collider _c;
+        private Behaviour _b;
+        private bool? _newValue;
+
+        #endregion
+
+        #region Overrides of Binding
+
+        protected override void OnAwake()
+        {
+            base.OnAwake();
+
+            if (!FetchComponent())
+            {
+                throw new InvalidOperationException("ComponentActivityBinding: Cannot find Target!");
+            }
+        }
+
+        /// <summary>
+        /// Applies a value deferred while inactive, since a coroutine cannot be started on an
+        /// inactive object.
+        /// </summary>
+        protected override void OnEnabled()
+        {
+            if (_newValue == null)
+            {
+                return;
+            }
+            StartCoroutine(ApplyNewValueCoroutine(_newValue.Value));
+            _newValue = null;
+        }
+
+        #endregion
+
+        #region Overrides of BooleanBinding
+
+        protected override void ApplyNewValue(bool newValue)
+        {
+            if (gameObject.activeInHierarchy)
+            {
+                StartCoroutine(ApplyNewValueCoroutine(newValue));
+            }
+            else
+            {
+                // Only the most recent value is kept for when the object is next enabled.
+                _newValue = newValue;
+            }
+        }
+
+        #endregion
+
+        protected IEnumerator ApplyNewValueCoroutine(bool newValue)
+        {
+            // The change is applied one frame later, not immediately.
+            yield return null;
+
+            // A collider takes priority; only one of the two cached references is ever set by
+            // FetchComponent.
+            if (_c != null)
+            {
+                _c.enabled = newValue;
+                yield break;
+            }
+
+            if (_b != null)
+            {
+                _b.enabled = newValue;
+            }
+        }
+
+        /// <summary>
+        /// Collider is checked first because Collider does not derive from Behaviour and needs its
+        /// own cast.
+        /// </summary>
+        private bool FetchComponent()
+        {
+            var col = Target as Collider;
+            if (col != null)
+            {
+                _c = col;
+                return true;
+            }
+
+            var beh = Target as Behaviour;
+            if (beh != null)
+            {
+                _b = beh;
+                return true;
+            }
+
+            return false;
+        }
+    }
+}

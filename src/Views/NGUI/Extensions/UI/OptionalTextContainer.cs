@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using Assets.ViewModel.Base.Common.Controls;
+using Assets.Views.Base.Common.Extensions;
+using Assets.Views.Base.Common.Misc.Attributes;
+using Assets.Views.NGUI.Extensions.UI.Text;
+using UnityEngine;
+
+namespace Assets.Views.NGUI.Extensions.UI
+{
+	/// <summary>
+	/// Places LimitedText and then the Optional widgets in a row or column, and shrinks the text
+	/// with an ellipsis when they do not all fit in this widget.
+	/// </summary>
+	[RequireComponent(typeof(UIWidget))]
+	[ExecuteInEditMode]
+	public class OptionalTextContainer : MonoBehaviour
+	{
+		public enum ControlLayoutType
+		{
+			Vertical,
+			Horizontal
+		}
+
+		[ObservableProperty(EditedCallbackName = "Process")]
+		public ControlLayoutType LayoutType;
+
+		[ObservableProperty(EditedCallbackName = "Process")]
+		public UIText LimitedText;
+
+		[ObservableProperty(EditedCallbackName = "Process")]
+		public List<UIWidget> Optional;
+
+		[ObservableProperty(EditedCallbackName = "Process")]
+		public int Gap;
+
+		private UIWidget _widget;
+
+		public UIWidget Widget => _widget ?? (_widget = GetComponent<UIWidget>());
+
+		public void OnEnable()
+		{
+			if ((UnityEngine.Object)LimitedText == (UnityEngine.Object)null)
+			{
+				// With ExecuteInEditMode this also throws in the editor whenever LimitedText is
+				// unassigned.
+				throw new NullReferenceException("LimitedContainer == null");
+			}
+			// Any size change of the text or of an optional widget re-runs the layout.
+			LimitedText.OnSizeChanged += Process;
+			if (Optional != null)
+			{
+				foreach (UIWidget current in Optional)
+				{
+					current.OnSizeChanged += Process;
+				}
+			}
+		}
+
+		public void OnDisable()
+		{
+			if (!((UnityEngine.Object)LimitedText == (UnityEngine.Object)null))
+			{
+				LimitedText.OnSizeChanged -= Process;
+				if (Optional != null)
+				{
+					foreach (UIWidget current in Optional)
+					{
+						current.OnSizeChanged -= Process;
+					}
+				}
+			}
+		}
+
+		private void Process()
+		{
+			if (!((UnityEngine.Object)LimitedText == (UnityEngine.Object)null))
+			{
+				int num = (LayoutType == ControlLayoutType.Horizontal) ? LimitedText.width : LimitedText.height;
+				if (Optional != null)
+				{
+					int num2 = 0;
+					foreach (UIWidget current in Optional)
+					{
+						// Each optional widget adds its size plus one Gap; widths 40 and 60 with
+						// Gap 10 give 120.
+						num2 += ((LayoutType != ControlLayoutType.Horizontal) ? current.height : current.width) + Gap;
+					}
+					UIText.Overflow overflowMethod;
+					bool isEllipsis;
+					int available = (LayoutType == ControlLayoutType.Horizontal) ? Widget.width : Widget.height;
+					// Text 300 wide plus 120 over a 360-wide container cuts the text to 240 and
+					// clamps it with an ellipsis.
+					if (num + num2 > available)
+					{
+						if (LayoutType == ControlLayoutType.Horizontal)
+						{
+							LimitedText.width = Widget.width - num2;
+						}
+						else
+						{
+							LimitedText.height = Widget.height - num2;
+						}
+						overflowMethod = UIText.Overflow.ClampContent;
+						isEllipsis = true;
+					}
+					else
+					{
+						// When everything fits, the text is left free to size itself to its
+						// content.
+						overflowMethod = UIText.Overflow.ResizeFreely;
+						isEllipsis = false;
+					}
+					Reposition();
+					LimitedText.overflowMethod = overflowMethod;
+					LimitedText.IsEllipsis = isEllipsis;
+				}
+			}
+		}
+
+		private void Reposition()
+		{
+			if (LayoutType == ControlLayoutType.Horizontal)
+			{
+				HorizontalReposition();
+			}
+			else
+			{
+				VerticalReposition();
+			}
+		}
+
+		private void HorizontalReposition()
+		{
+			Vector2 pivotOffset = NGUIMath.GetPivotOffset(Widget.pivot);
+			if (!((UnityEngine.Object)LimitedText == (UnityEngine.Object)null))
+			{
+				// Starts at the container's near edge derived from its pivot; width 200 with a
+				// centred pivot gives -100.
+				float num = (0f - Widget.width) * pivotOffset.x;
+				((Component)LimitedText).transform.localPosition = new Vector3(Mathf.Floor(num), Mathf.Floor(0f));
+				if (Optional != null)
+				{
+					num += (float)LimitedText.width + Gap;
+					foreach (UIWidget item in Optional)
+					{
+						((Component)item).transform.localPosition = new Vector3(Mathf.Floor(num), Mathf.Floor(0f));
+						num += (float)item.width + Gap;
+					}
+				}
+			}
+		}
+
+		private void VerticalReposition()
+		{
+			Vector2 pivotOffset = NGUIMath.GetPivotOffset(Widget.pivot);
+			if (!((UnityEngine.Object)LimitedText == (UnityEngine.Object)null))
+			{
+				// With a centred pivot and height 100 this starts at 50, and each item steps down
+				// by its own height plus Gap.
+				float num = Widget.height * pivotOffset.y;
+				Vector2 pivotOffset2 = NGUIMath.GetPivotOffset(LimitedText.pivot);
+				Vector2 localSize = LimitedText.localSize;
+				// Shifts x by the child's pivot against the container's; width 80, child pivot
+				// 0.5, container pivot 0 gives 40.
+				float num2 = localSize.x * pivotOffset2.x - localSize.x * pivotOffset.x;
+				float num3 = (0f - localSize.y) * pivotOffset2.y + num;
+				((Component)LimitedText).transform.localPosition = new Vector3(Mathf.Floor(num2), Mathf.Floor(num3));
+				if (Optional != null)
+				{
+					num -= (float)LimitedText.height + Gap;
+					foreach (UIWidget item in Optional)
+					{
+						Vector2 pivotOffset3 = NGUIMath.GetPivotOffset(item.pivot);
+						Vector2 localSize2 = item.localSize;
+						float num4 = localSize2.x * pivotOffset3.x - localSize2.x * pivotOffset.x;
+						float num5 = (0f - localSize2.y) * pivotOffset3.y + num;
+						((Component)item).transform.localPosition = new Vector3(Mathf.Floor(num4), Mathf.Floor(num5));
+						num -= (float)item.height + Gap;
+					}
+				}
+			}
+		}
+	}
+}
