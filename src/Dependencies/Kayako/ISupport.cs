@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using KayakoRestApi;
 using KayakoRestApi.Core.Knowledgebase;
 using KayakoRestApi.Core.Tickets;
-using KayakoRestApi.Core.Users;
 
 namespace Assets.Dependencies.Kayako
 {

@@ -13,12 +13,8 @@ namespace Assets.Dependencies.Kayako
 	using Assets.Model.Base.Network.GameServer;
 	using Assets.ViewModel.Base;
 	using Assets.ViewModel.Base.Common.Navigation;
-	using KayakoRestApi;
 	using KayakoRestApi.Core.Knowledgebase;
 	using KayakoRestApi.Core.Tickets;
-	using KayakoRestApi.Core.Users;
-	using KayakoRestApi.Net;
-	using KayakoRestApi.Utilities;
 
 	public class KayakoSupportManager : ISupport
     {

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Reflection;
-using Json;
 using Assets.ViewModel.Base;
 using KayakoRestApi.Core.Tickets;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using Json;
 namespace Assets.Dependencies.Logging
 {
     /// <summary>

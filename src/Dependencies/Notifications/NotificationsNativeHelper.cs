@@ -1,4 +1,3 @@
-using Json;
 using Assets.Model.Base.Gameplay.Tracking;
 using UnityEngine;
 

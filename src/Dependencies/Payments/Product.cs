@@ -1,4 +1,3 @@
-using Json;
 using UnityEngine;
 
 namespace Assets.Dependencies.Payments

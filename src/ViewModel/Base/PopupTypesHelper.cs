@@ -1,10 +1,7 @@
 using Assets.Model.Base.Common.Network;
-using Assets.Model.Base.Common.Network.Contexts;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Global.Spot;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Gameplay.Static.Effects;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Assets.Model.Base;
 using Assets.ViewModel.Base;
-using KayakoRestApi.Core;
 using KayakoRestApi.Core.Tickets;
 
 namespace Assets.Dependencies.Kayako.Commands

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using KayakoRestApi.Core;
 using KayakoRestApi.Core.Knowledgebase;
 
 namespace Assets.Dependencies.Kayako.Commands

@@ -2,10 +2,7 @@ using System.Collections.Generic;
 using Assets.Model.Base;
 using Assets.Model.Base.Common.Settings;
 using Assets.Model.Base.Gameplay;
-using Json;
-using KayakoRestApi.Core;
 using KayakoRestApi.Core.Tickets;
-using KayakoRestApi.Core.Users;
 
 namespace Assets.Dependencies.Kayako.Commands
 {

@@ -3,7 +3,6 @@ using System.Reflection;
 using Assets.Dependencies.Logging;
 using Assets.Model.Base.Common.Errors;
 using Assets.Model.Base.Network.GameServer.Dto;
-using Json;
 
 namespace Assets.Dependencies.Payments.iOS
 {

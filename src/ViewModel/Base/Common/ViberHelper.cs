@@ -11,10 +11,8 @@ using Assets.Model.Base.Common.SocialInteraction.Viber.Commands;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Base.Network.GameServer;
-using Assets.Model.Base.Utils;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Navigation;
-using Assets.ViewModel.Base.Extensions;
 using Assets.ViewModel.Base.Popups;
 
 namespace Assets.ViewModel.Base.Common

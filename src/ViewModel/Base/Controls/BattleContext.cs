@@ -10,7 +10,6 @@ using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Messages.Data;
-using Assets.Model.Base.Gameplay.Messages.Data.Bodies;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.ViewModel.Base.Common.Contextes;
@@ -19,7 +18,6 @@ using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Controls.MainScene;
 using Assets.ViewModel.Base.Forms.MailForm;
 using Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems;
-using Assets.ViewModel.Base.InnerNotifications;
 using Assets.ViewModel.Base.Popups;
 
 namespace Assets.ViewModel.Base.Controls

@@ -1,7 +1,6 @@
 using System;
 using Assets.Model.Base;
 using Assets.Model.Base.Common.Localization;
-using Assets.Model.Base.Common.Logs;
 using Assets.Model.Base.Gameplay.Locations.Notes;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Raids.Data;

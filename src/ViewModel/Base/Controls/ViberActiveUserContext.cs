@@ -5,7 +5,6 @@ using Assets.Model.Base.Common.SocialInteraction.Viber.Commands;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Network.GameServer;
-using Assets.Model.Base.Network.GameServer.Commands;
 using Assets.ViewModel.Base.Common.Contextes;
 
 namespace Assets.ViewModel.Base.Controls

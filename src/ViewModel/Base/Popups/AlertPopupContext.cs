@@ -1,7 +1,5 @@
 using System;
-using Assets.Model.Base.Common.Misc;
 using Assets.ViewModel.Base.Common.Misc;
-using Assets.ViewModel.Base.Popups.AlertContextes;
 
 namespace Assets.ViewModel.Base.Popups
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Login;
-using Assets.Model.Base.Gameplay.Texts;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 

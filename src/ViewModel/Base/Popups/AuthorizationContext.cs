@@ -11,7 +11,6 @@ using Assets.Model.Base.Network.GameServer;
 using Assets.Model.Base.Network.GameServer.Utils;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Base.Common.Extensions;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Forms;

@@ -7,7 +7,6 @@ using Assets.Model.Base.Gameplay.Login.Commands;
 using Assets.Model.Base.Network.GameServer.Utils;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Base.Common.Errors;
 using Assets.ViewModel.Base.Forms.Settings;
 
 namespace Assets.ViewModel.Base.Popups

@@ -10,7 +10,6 @@ using Assets.Model.Base.Network.GameServer;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;
-using Assets.ViewModel.Base.Localization.Common;
 
 namespace Assets.ViewModel.Base.Popups
 {

@@ -12,7 +12,6 @@ using Assets.ViewModel.Base.Controls.TrophyItems;
 using Assets.ViewModel.Base.Forms.BlackMarket;
 using Assets.ViewModel.Base.Forms.Questinfo;
 using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
-using Assets.ViewModel.Base.Helpers;
 
 namespace Assets.ViewModel.Base.Popups
 {

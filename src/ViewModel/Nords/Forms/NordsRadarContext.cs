@@ -1,14 +1,7 @@
-using Assets.Model.Base.Alerts;
-using Assets.Model.Base.Common.Constants;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.FightClub;
-using Assets.Model.Base.Gameplay.Lordship;
-using Assets.Model.Base.Gameplay.Raids.Types;
-using Assets.Model.Base.Units;
 using Assets.ViewModel.Base.Common;
 using Assets.ViewModel.Base.Forms;
 using Assets.ViewModel.Base.Forms.Radar;
-using Assets.ViewModel.Base.Forms.Radar.Planets.Actions;
 
 namespace Assets.ViewModel.Nords.Forms
 {

@@ -1,6 +1,5 @@
 using Assets.ViewModel.Base.Controls;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 
 // ReSharper disable once CheckNamespace
 namespace Assets.Views.Base.Common 

@@ -8,7 +8,6 @@ using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
-using Assets.Scripts.Models;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
@@ -18,7 +17,6 @@ using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.ViewModel.Base.Forms.RanksPermissions;
 using Assets.Views.Base.Common.Binding.Core;
 using Assets.Views.Base.Popups;
-using NorleRen.Formats.ExcelForPai.Data;
 using UnityEngine;
 
 namespace Assets.Views.Base.Controls

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using Assets.Model.Base.Common.Localization;
 using Assets.ViewModel.Base.Controls;
-using Assets.ViewModel.Base.Forms.Shop;
 using Assets.Views.Base.Common;
 
 namespace Assets.Views.Base.Controls

@@ -7,7 +7,6 @@ using Assets.ViewModel.Base.Controls.MainScene;
 using Assets.Views.Base.Common;
 using Assets.Views.Base.Common.Buttons;
 using Assets.Views.NGUI.Controls.MainScene;
-using Assets.Views.NGUI.Controls.MainScene.Modules.Map.Controllers.MapController;
 using Assets.Views.NGUI.Controls.MainScene.Navigation;
 using Assets.Views.NGUI.Extensions.Buttons;
 using UnityEngine;

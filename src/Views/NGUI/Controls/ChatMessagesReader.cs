@@ -1,7 +1,5 @@
 using Assets.Views.Base.Common.Bindings.Core;
-using Assets.ViewModel.Base.Controls.ChatMessages;
 using Assets.ViewModel.Base.Common.Misc;
-using UnityExtension;
 using UnityEngine;
 
 namespace Assets.Views.NGUI.Controls

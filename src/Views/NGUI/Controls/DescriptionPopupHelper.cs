@@ -2,7 +2,6 @@ using Assets.Dependencies.Logging;
 using Assets.Model.Base;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Avatars.Extensions;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Controls.TrophyItems;

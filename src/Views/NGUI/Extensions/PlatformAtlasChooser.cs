@@ -1,7 +1,6 @@
 using Assets.Views.Base;
 using UnityEngine;
 using System.Text;
-using Assets.Views.Base.Common.Settings;
 
 namespace Assets.Views.NGUI.Extensions {
     public class PlatformAtlasChooser : MonoBehaviour {

@@ -1,7 +1,6 @@
 namespace Assets.Model.Base.Common.Events
 {
     using System;
-    using Dependencies.Logging;
     using Gameplay;
 
     /// <summary>

@@ -2,7 +2,6 @@ namespace Assets.Model.Base.Common.Events
 {
     using System;
     using System.Collections.Generic;
-    using Dependencies.Logging;
 
     /// <summary>
     /// Thread-safe queue of actions, run by a single Dispatch call, for example on the main thread.

@@ -1,6 +1,4 @@
 using System;
-using Assets.Dependencies.Files;
-using Json;
 using UnityEngine;
 
 namespace Assets.Model.Base.Common.Localization

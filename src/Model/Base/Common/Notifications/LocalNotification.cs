@@ -1,5 +1,4 @@
 using Assets.Model.Base.Gameplay.Misc;
-using Json;
 
 using System;
 

@@ -2,12 +2,7 @@ namespace Assets.Model.Base.Common.Settings
 {
     using System;
     using System.Linq;
-    using Assets.Model.Base.Common.Bonuses;
-    using Assets.Model.Base.Common.Purchases;
     using Assets.Model.Base.Gameplay.Login;
-    using Assets.ViewModel.Gameplay.AllianceInfo;
-    using Assets.ViewModel.Gameplay.Equipment;
-    using Assets.ViewModel.Gameplay.Share;
     using Assets.ViewModel.Gameplay.Troops;
     using UnityEngine;
 

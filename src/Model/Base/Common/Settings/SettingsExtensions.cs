@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using Assets.Dependencies.Logging;
-using Assets.Model.Base.CommonTypes.Helpers;
 using Assets.Model.Base.Gameplay.Login;
 using UnityEngine;
 

@@ -7,7 +7,6 @@ using Assets.Model.Base.Common.Logging;
 using Assets.Model.Base.Gameplay.IntroScreen;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Base.Gameplay.Users;
-using Assets.Model.Base.Gameplay.Users.Commands.Storage;
 using Assets.Model.Base.Network.LogServer;
 
 namespace Assets.Model.Base.Common.Settings {

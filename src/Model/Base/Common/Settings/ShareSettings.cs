@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Assets.Model.Base.Common.Helpers;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Login;
 

@@ -1,7 +1,6 @@
 using Assets.Model.Base.Gameplay.Chat.Data;
 using Assets.Model.Base.Network.GameServer.Dto;
 using Assets.Model.Base.Network.HttpServer.Failover;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.AutoRefresh
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Model.Base.Common.Metrics.WatchKeeper;
 using Assets.Model.Base.Gameplay.Chat.Data;
 
 namespace Assets.Model.Base.Gameplay.Chat

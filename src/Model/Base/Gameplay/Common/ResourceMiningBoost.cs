@@ -1,4 +1,3 @@
-using Json;
 using System;
 
 namespace Assets.Model.Base.Gameplay.Common

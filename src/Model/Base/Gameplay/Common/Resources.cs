@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using Json;
 
 
 namespace Assets.Model.Base.Gameplay.Common

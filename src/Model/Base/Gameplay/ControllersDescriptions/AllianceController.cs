@@ -1,8 +1,5 @@
 using System.Runtime.Serialization;
-using Assets.Model.Base.AppLogic.ModelElements;
 using Assets.Model.Base.Common.Localization;
-using Assets.Model.Base.Gameplay.AuctionRooms;
-using Assets.Model.Base.Gameplay.AuctionRooms.Auctions;
 using Assets.Model.Base.Gameplay.ControllersDescriptions;
 using Assets.Model.Base.Gameplay.ControllersDescriptions.Alliance;
 using Assets.Model.Base.Gameplay.Static;

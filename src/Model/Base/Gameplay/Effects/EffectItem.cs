@@ -1,6 +1,5 @@
 using System;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Effects
 {

@@ -2,7 +2,6 @@ using Assets.Dependencies.Build;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Base.Network.AuthServer;
 using Assets.Model.Base.Network.GameServer;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Facebook
 {

@@ -1,16 +1,11 @@
 using System.Collections.Generic;
 
 using Assets.Dependencies.Utility;
-using Assets.Dependencies.Utility.Cloning;
-using Assets.Dependencies.Utility.Logging;
 using Assets.Model.Base.Common.Collections;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Catalog;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Gems.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Users;
-using Assets.Model.Base.Gameplay.UserStates;
-using Assets.Model.Base.Gameplay.UserStates.Updatables;
 
 namespace Assets.Model.Base.Gameplay.Gems
 {

@@ -1,5 +1,3 @@
-using Assets.Model.Base.AppLogic.ModelElements;
-using Assets.Model.Base.Common.Helpers;
 using Assets.Model.Base.Gameplay.ControllersDescriptions;
 using Assets.Model.Base.Gameplay.ControllersDescriptions.Alliance;
 using Assets.Model.Base.Gameplay.Static.Data;

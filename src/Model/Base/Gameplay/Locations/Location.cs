@@ -1,4 +1,3 @@
-using Json;
 using System;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Locations.Mines;

@@ -1,7 +1,6 @@
 using Assets.Dependencies.Build;
 using Assets.Model.Base.Network.GameServer;
 using Assets.Model.Base.Network.GameServer.Dto;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Logging
 {

@@ -2,7 +2,6 @@ using Assets.Model.Base.Network.AuthServer;
 using Assets.Model.Base.Network.GameServer;
 using Assets.Model.Base.Network.GameServer.Dto;
 using Assets.Dependencies.Helpers;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Logging
 {

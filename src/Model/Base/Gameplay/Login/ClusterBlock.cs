@@ -1,5 +1,4 @@
 using Assets.Model.Base.Common.Settings;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Login
 {

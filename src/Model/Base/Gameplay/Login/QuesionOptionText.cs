@@ -1,5 +1,4 @@
 using Assets.Model.Base.Common.Localization;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Login
 {

@@ -1,8 +1,6 @@
 using System.Reflection;
 using Assets.Model.Base.Common.Logging;
-using Assets.Model.Base.Dependencies.Social;
 using Assets.Model.Base.Network.AuthServer;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Login
 {

@@ -1,5 +1,4 @@
 using Assets.Model.Base.Gameplay.Static;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Login
 {

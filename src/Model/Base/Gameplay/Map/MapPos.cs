@@ -1,6 +1,5 @@
 using System;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Map
 {

@@ -1,6 +1,5 @@
 using System;
 using Assets.Model.Base.Common.Events;
-using Assets.Model.Base.Common.Utils;
 using Assets.Model.Base.Gameplay.Users;
 using Assets.Model.Base.Gameplay.Users.Data;
 

@@ -7,10 +7,8 @@ namespace Assets.Model.Base.Gameplay.Normalization {
     using Common.SceneObjects;
     using Common.SceneObjects.Info;
     using Common.SceneObjectTypes.Info;
-    using Dependencies.Logging;
     using Static;
 
-    using Json;
     using U = Users;
     using C = System.Collections.Generic;
     using UU = Assets.Model.Base.Gameplay.Units;

@@ -3,7 +3,6 @@ using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Common.SceneObjects.Info;
 using Assets.Model.Base.Gameplay.Effects;
-using Assets.Model.Base.Gameplay.Extension;
 using Assets.Model.Base.Gameplay.Quests.Completions;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Troops;

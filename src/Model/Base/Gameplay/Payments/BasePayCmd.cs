@@ -1,23 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Json;
 using Assets.Model.Base.BuildInfo;
 using Assets.Model.Base.Common.Analytics;
-using Assets.Model.Base.Common.Cmd;
 using Assets.Model.Base.Common.Events;
-using Assets.Model.Base.Gameplay.BlueLight;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Base.Gameplay.Stats.Data;
 using Assets.Model.Base.Gameplay.Users.Data;
 using Assets.Model.Base.Network.GameServer;
 using Assets.Model.Base.Network.GameServer.Dto;
 using Assets.Model.Base.Network.GameServer.Utils;
-using Assets.Model.Core.App;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Popups;
 using Assets.Model.Base.Common.Errors;
-using Assets.Dependencies.Analytics;
 using Assets.Dependencies.Payments;
 using Assets.Dependencies.Advertising.AdWords;
 

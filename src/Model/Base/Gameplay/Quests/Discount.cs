@@ -1,5 +1,4 @@
 using System;
-using Assets.Dependencies.Client.Data;
 
 namespace Assets.Model.Base.Gameplay.Quests
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Model.Base.Common.Prototypes;
 using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Ratings.Tournaments;

@@ -1,6 +1,5 @@
 using System;
 using Assets.Model.Base.Common.Localization;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.SectorScene
 {

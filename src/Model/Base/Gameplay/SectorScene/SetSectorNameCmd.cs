@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Json;
 using Assets.Model.Base.Common;
 using Assets.Model.Base.Common.Analytics;
 using Assets.Model.Base.Common.Errors;

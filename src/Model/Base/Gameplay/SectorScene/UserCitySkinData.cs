@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Model.Base.Gameplay.Quests.GameCommands;
-using Json;
 
 
 namespace Assets.Model.Base.Gameplay.SectorScene

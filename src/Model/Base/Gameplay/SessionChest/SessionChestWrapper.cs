@@ -4,7 +4,6 @@ using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 using Assets.Model.Base.Gameplay.Misc;
 using Assets.Model.Base.Gameplay.Users;
 
-using Json;
 
 namespace Assets.Model.Base.Gameplay.SessionChest
 {

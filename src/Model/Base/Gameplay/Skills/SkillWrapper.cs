@@ -3,7 +3,6 @@ using Assets.Model.Base.Gameplay.Common.SceneObjects.Info;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.Model.Base.Gameplay.Users;
-using UnityEngine.Assertions;
 
 namespace Assets.Model.Base.Gameplay.Skills {
 	/// <summary>

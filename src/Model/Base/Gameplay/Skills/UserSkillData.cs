@@ -1,4 +1,3 @@
-using Json;
 using System.Collections.Generic;
 
 namespace Assets.Model.Base.Gameplay.Skills {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base.Gameplay.Stats;
-using Assets.Model.Base.Gameplay.Antigens;
 using Assets.Model.Base.Gameplay.Raids.Data;
 using Assets.Model.Base.Gameplay.Skills;
 using Assets.Model.Base.Gameplay.Troops;
@@ -14,7 +13,6 @@ using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 using Assets.Model.Base.Gameplay.Misc;
 using Assets.Model.Base.Gameplay.SectorScene;
 using Assets.Model.Base.Gameplay.Static.Data;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Static
 {

@@ -1,7 +1,6 @@
 namespace Assets.Model.Base.Gameplay.Stats
 {
 	using System;
-	using Json;
 
 	public class PaymentTransaction
 	{

@@ -7,12 +7,10 @@ using Assets.Model.Base.Gameplay.Achievements;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Gameplay.Packets;
 using Assets.Model.Base.Gameplay.Quests.Completions;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.Model.Base.Gameplay.Users;
 using Assets.Model.Base.Gameplay.Users.Data;
-using Assets.Model.Base.Util.Misc;
 using Assets.Model.Base.Gameplay.Misc.FreeGifts;
 
 namespace Assets.Model.Base.Gameplay.Stats

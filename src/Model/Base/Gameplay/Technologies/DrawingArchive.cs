@@ -3,7 +3,6 @@ namespace Assets.Model.Base.Gameplay.Technologies
     using System.Collections.Generic;
     using Assets.Model.Base.Gameplay.Common.SceneObjects;
 
-    using Json;
 
     /// <summary>
     /// Player's collected drawings plus click bookkeeping, serialized under short JSON keys.

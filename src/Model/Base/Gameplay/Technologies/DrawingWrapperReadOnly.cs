@@ -3,7 +3,6 @@ namespace Assets.Model.Base.Gameplay.Technologies
     using System.Linq;
 
     using Assets.Model.Base.Common.Events;
-    using Assets.Model.Base.Common.Utils;
     using Assets.Model.Base.Gameplay.Common.SceneObjects;
     using Assets.Model.Base.Gameplay.Users;
 

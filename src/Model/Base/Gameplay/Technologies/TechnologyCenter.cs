@@ -7,7 +7,6 @@ namespace Assets.Model.Base.Gameplay.Technologies
     using Assets.Model.Base.Gameplay.Common.SceneObjects;
     using Assets.Model.Base.Gameplay.Normalization;
 
-    using Json;
 
     /// <summary>
     /// Holds all of the user's technologies, including finished ones, and supplies the next finish

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using Json;
 using Assets.Dependencies.Logging;
 using Assets.Model.Base.Network.GameServer;
 using Assets.Model.Base.Network.GameServer.Dto;
-using Assets.Model.Base.Gameplay.Common.Timer;
 using System;
 
 namespace Assets.Model.Base.Gameplay.Tracking

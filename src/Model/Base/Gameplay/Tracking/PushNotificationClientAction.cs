@@ -1,5 +1,4 @@
 using System;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Tracking
 {

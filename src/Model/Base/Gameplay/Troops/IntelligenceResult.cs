@@ -1,7 +1,5 @@
-using Json;
 using Assets.Model.Base.Common;
 using Assets.Model.Base.Gameplay.Battle;
-using Assets.Model.Base.Gameplay.Static.Playground;
 
 namespace Assets.Model.Base.Gameplay.Troops
 {

@@ -1,6 +1,4 @@
-using Json;
 using Assets.Model.Base.Common;
-using Assets.Model.Base.Gameplay.RobberyHistories;
 
 namespace Assets.Model.Base.Gameplay.Troops
 {

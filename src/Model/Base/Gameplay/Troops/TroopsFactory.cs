@@ -2,7 +2,6 @@ namespace Assets.Model.Base.Gameplay.Troops
 {
 	using System;
 	using System.Collections.Generic;
-	using Json;
 	using Normalization;
 
 	/// <summary>

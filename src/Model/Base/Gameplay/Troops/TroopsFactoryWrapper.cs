@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base.Common.Errors;
-using Assets.Model.Base.Gameplay.Maintenance;
 using Assets.Model.Base.Gameplay.Users;
-using Assets.Model.Base.Gameplay.Users.Events;
 
 namespace Assets.Model.Base.Gameplay.Troops
 {

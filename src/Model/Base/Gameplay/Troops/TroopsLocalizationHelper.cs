@@ -4,7 +4,6 @@ namespace Assets.Model.Base.Gameplay.Troops
 	using Assets.Model.Base.Common.Localization;
 	using Common.SceneObjectTypes.Info;
 	using Map;
-	using Squads;
 	using Units;
 	using ViewModel.Base.Common.Misc;
 

@@ -1,7 +1,6 @@
 namespace Assets.Model.Base.Gameplay.Troops
 {
 	using System;
-	using Json;
 
 	public class TroopsLosses
 	{

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Ext.Managers.Storage.Implementations.Updatable;
 using Assets.Model.Base.Common.Events;
 using Assets.Model.Base.Common.Settings;
 using Assets.Model.Base.Gameplay.Alliances.Data;

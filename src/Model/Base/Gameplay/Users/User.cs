@@ -1,4 +1,3 @@
-using Json;
 using Assets.Model.Base.Gameplay.Users.Data;
 
 namespace Assets.Model.Base.Gameplay.Users 

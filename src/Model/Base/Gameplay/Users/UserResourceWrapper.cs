@@ -2,7 +2,6 @@ using System.Linq;
 using Assets.Model.Base.Common.Events;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
-using Assets.Model.Base.Gameplay.Notifications;
 using Assets.Model.Base.Gameplay.Normalization;
 using Assets.Model.Base.Gameplay.SectorScene;
 using Assets.Model.Base.Gameplay.Static;

@@ -4,7 +4,6 @@ using Assets.Model.Base.Common.Errors;
 using Assets.Model.Base.Common.Logging.Records;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Normalization;
-using Assets.Model.Base.Misc;
 
 namespace Assets.Model.Base.Network.GameServer
 {

@@ -4,12 +4,10 @@ using System.Reflection;
 using Assets.Dependencies.Logging;
 using Assets.Model.Base.Common.Errors;
 using Assets.Model.Base.Common.Logging.Records;
-using Assets.Model.Base.Misc;
 using Assets.Model.Base.Network.GameServer.Dto;
 using Assets.Model.Base.Network.GameServer.Utils;
 using Assets.Model.Base.Network.HttpServer;
 using Assets.Model.Base.Network.HttpServer.Utils;
-using Json;
 using Json.Core;
 
 namespace Assets.Model.Base.Network.GameServer

@@ -4,7 +4,6 @@ using Assets.Dependencies.Logging;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Messages.Context;
 using Assets.Model.Base.Network.GameServer.Dto;
-using Json;
 
 namespace Assets.Model.Base.Network.GameServer
 {

@@ -3,7 +3,6 @@ using System;
 using Assets.Dependencies.Build;
 using Assets.Model.Base.Network.HttpServer;
 
-using Json;
 
 namespace Assets.Model.Base.Network.ViberServer
 {

@@ -8,7 +8,6 @@ namespace Assets.ViewModel.Base.Common.Login
     using Assets.Dependencies.Helpers;
     using Assets.Dependencies.Kayako;
     using Assets.Dependencies.Kayako.Commands;
-    using Assets.Dependencies.Kayako.Surveys;
     using Assets.Dependencies.Logging;
     using Assets.Model.Base;
     using Assets.Model.Base.Common;
@@ -19,7 +18,6 @@ namespace Assets.ViewModel.Base.Common.Login
     using Assets.Model.Base.Common.SocialInteraction.Viber.Commands;
     using Assets.Model.Base.Gameplay;
     using Assets.Model.Base.Gameplay.Alliances.Data;
-    using Assets.Model.Base.Gameplay.Experience.Data;
     using Assets.Model.Base.Gameplay.IntroScreen;
     using Assets.Model.Base.Gameplay.Invitation;
     using Assets.Model.Base.Gameplay.Login;
@@ -29,18 +27,14 @@ namespace Assets.ViewModel.Base.Common.Login
     using Assets.Model.Base.Gameplay.Logging;
     using Assets.Model.Base.Gameplay.Messages.Data;
     using Assets.Model.Base.Gameplay.Ratings;
-    using Assets.Model.Base.Gameplay.Social.Data;
     using Assets.Model.Base.Gameplay.Static;
     using Assets.Model.Base.Gameplay.Users.Data;
-    using Assets.Model.Base.Gameplay.Users.Info.Data;
     using Assets.Model.Base.Gameplay.Users.Notes;
     using Assets.Model.Base.Gameplay.Vip;
     using Assets.Model.Base.Network.AuthServer;
     using Assets.Model.Base.Network.GameServer;
     using Assets.Model.Base.Network.GameServer.Dto;
     using Assets.Model.Base.Network.GameServer.Utils;
-    using Assets.Model.Base.Network.GameServer.Utils.ErrorTranslator;
-    using Assets.Model.Base.Network.GameServer.Utils.Statuses;
     using Assets.Model.Base.Network.TrackerServer;
     using Assets.ViewModel.Base.AppModel;
     using Assets.ViewModel.Base.Common.Contextes.Core;
@@ -49,7 +43,6 @@ namespace Assets.ViewModel.Base.Common.Login
     using global::Common.Bundles;
     using global::Common.Nimbus;
     using global::Common.Utils;
-    using Json;
     using JetBrains.Annotations;
     using UnityEngine;
 

@@ -15,7 +15,6 @@ namespace Assets.ViewModel.Base.Common.Misc {
 	using Assets.ViewModel.Base.Common.Navigation;
 	using Assets.ViewModel.Base.Forms;
 	using Assets.ViewModel.Base.Popups;
-	using Assets.ViewModel.Final.Common;
 
 	public static class BlackMarketItemHelper {
 		private const Int32 MinDaysAmount = 1;

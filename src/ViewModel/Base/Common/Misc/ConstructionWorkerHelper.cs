@@ -1,14 +1,9 @@
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Social;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Users;
 using Assets.Model.Base.Gameplay.Static.StaticTypes.Localization;
-using Assets.ViewModel.Base.Commands.Context.Project.Boost;
-using Assets.ViewModel.Base.Forms.Hints;
-using Assets.ViewModel.Base.Commands.Context.Project.BlackMarket;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Popups;
-using Assets.Model.Base.Gameplay.Shop.BlackMarket.Persistent;
 
 namespace Assets.ViewModel.Base.Common.Misc
 {

@@ -1,7 +1,6 @@
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Gameplay.Today.GamePlayEvents.Events.LoyalityProgram;
 
 namespace Assets.ViewModel.Base.Common.Misc
 {

@@ -5,8 +5,6 @@ using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Messages;
 using Assets.Model.Base.Gameplay.Messages.Data;
-using Assets.Model.Base.Libraries.Caravans.Data;
-using Assets.Model.Base.Libraries.Units.Data;
 using Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems;
 using UnityEngine;
 

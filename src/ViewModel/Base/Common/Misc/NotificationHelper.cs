@@ -14,7 +14,6 @@ using Assets.ViewModel.Base.Controls.NotificationPopup;
 using Assets.ViewModel.Base.Forms.CommandCenter;
 using Assets.ViewModel.Base.Forms.DailyQuests;
 using Assets.ViewModel.Base.Forms.MailForm;
-using Assets.ViewModel.Base.Forms.MailForm.BattleResultContext;
 using Assets.ViewModel.Base.Forms.MyItems;
 using Assets.ViewModel.Base.Forms.Questinfo;
 using Assets.ViewModel.Base.Forms.SideMissions;

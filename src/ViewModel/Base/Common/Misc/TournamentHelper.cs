@@ -1,13 +1,8 @@
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Data;
-using Assets.Model.Base.Common.Deeds.Activities;
-using Assets.Model.Base.Common.Deeds.Activities.Enums;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Completions;
-using Assets.Model.Base.Gameplay.Quests.Conditions;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Base.Gameplay.Quests.Objectives;
 using Assets.Model.Base.Gameplay.Ratings;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Misc;

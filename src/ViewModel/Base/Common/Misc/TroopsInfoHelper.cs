@@ -3,8 +3,6 @@
 using System.Collections.Generic;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Age;
-using Assets.Model.Base.Gameplay.Age.AgePoints;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Locations.Notes;

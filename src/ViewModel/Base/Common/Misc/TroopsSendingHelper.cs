@@ -7,12 +7,10 @@ using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
-using Assets.Model.Base.Gameplay.Common.SimpleDatabases.Types;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Base.Gameplay.Units;
 using Assets.Model.Base.Gameplay.Units.Payloads;
 using Assets.Model.Base.Gameplay.Users.Notes;
-using Assets.Model.Base.Gameplay.Users.Settings;
 
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;
@@ -23,8 +21,6 @@ using Assets.ViewModel.Base.Forms.TechInfo;
 using Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem;
 using Assets.ViewModel.Base.Forms.TroopsSending;
 using Assets.ViewModel.Base.Popups;
-using Assets.ViewModel.Base.Forms.ResourceBuy;
-using Assets.ViewModel.Base.Forms.ResourcesTransaction;
 
 namespace Assets.ViewModel.Base.Common.Misc
 {

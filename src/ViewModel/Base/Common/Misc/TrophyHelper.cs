@@ -1,11 +1,9 @@
 using System;
 using System.Globalization;
 using Assets.Model.Base.Common.Localization;
-using Assets.Model.Base.Common.Misc;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.ViewModel.Base.Common.Misc.Configuration.Sections;
 using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 
 namespace Assets.ViewModel.Base.Common.Misc {

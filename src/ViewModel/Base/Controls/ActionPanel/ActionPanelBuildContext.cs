@@ -8,8 +8,6 @@ using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Controls.ActionPanel.Items;
-using Assets.ViewModel.Base.Dialogs;
-using Assets.ViewModel.Base.Extensions;
 using Assets.ViewModel.Base.Popups;
 
 namespace Assets.ViewModel.Base.Controls.ActionPanel

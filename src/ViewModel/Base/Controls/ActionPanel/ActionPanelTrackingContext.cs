@@ -11,9 +11,6 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Controls.ActionPanel.Items;
-using Assets.ViewModel.Base.Forms.ForceDetails;
-using Assets.ViewModel.Base.Forms.TransferInfo;
-using Assets.ViewModel.Base.Forms.WarInfo;
 
 
 namespace Assets.ViewModel.Base.Controls.ActionPanel

@@ -16,7 +16,6 @@ using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.Model.Base.Gameplay.Skills;
 using Assets.Model.Base.Gameplay.Effects;
 using Assets.Model.Base.Gameplay.Alliances.Data;
-using Assets.Model.Base.Gameplay.Common.Maps.Data;
 using Assets.Model.Base.Gameplay.Quests.Completions;
 using Assets.Model.Base.Gameplay.Users;
 using Assets.ViewModel.Base.Common.Contextes;

@@ -1,5 +1,3 @@
-using Assets.Data.PickerTrophy;
-using Assets.Util;
 
 namespace Assets.ViewModel.Base.Controls.TrophyItems {
 

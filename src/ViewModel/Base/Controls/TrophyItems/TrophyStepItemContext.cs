@@ -1,5 +1,3 @@
-using Assets.DataSource.Json.Controls.PickerTrophy;
-using Assets.Util;
 
 namespace Assets.ViewModel.Base.Controls.TrophyItems {
 

@@ -3,7 +3,6 @@ using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Popups;
-using Assets.ViewModel.Base.Quests;
 
 namespace Assets.ViewModel.Base.Controls.Wizard
 {

@@ -5,10 +5,8 @@ using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.ViewModel.Base.Common.Navigation;
-using Assets.ViewModel.Base.Controls.TelemetryEvent;
 using Assets.ViewModel.Base.Forms.TroopsSending;
 using Assets.ViewModel.Base.Popups;
-using Assets.ViewModel.Base.Quests;
 
 namespace Assets.ViewModel.Base.Controls.Wizard
 {

@@ -1,6 +1,5 @@
 using System;
 using Assets.Model.Base.Common.Localization;
-using Assets.Model.Base.Common.Tutorial;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.ViewModel.Base.Common.Navigation;

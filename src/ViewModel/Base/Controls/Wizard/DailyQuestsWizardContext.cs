@@ -1,5 +1,4 @@
 using Assets.Model.Base.Common.Localization;
-using Assets.Model.Base.Common.Tutorial.Triggers;
 using Assets.Model.Base.Gameplay;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Popups;

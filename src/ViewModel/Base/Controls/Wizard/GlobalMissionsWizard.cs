@@ -2,8 +2,6 @@ using System;
 
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Base.Quests.Data;
-using Assets.Model.Base.Quests.Data.Missions;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Popups;
 

@@ -1,10 +1,8 @@
-using Assets.ClientApiCommon;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Base.Gameplay.Quests.Queries;
 using Assets.Model.Base.Gameplay.Shop.Commands;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Network.GameServer;

@@ -1,5 +1,4 @@
 using System.Linq;
-using Assets.ClientApiCommon;
 using Assets.Model.Base;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay;

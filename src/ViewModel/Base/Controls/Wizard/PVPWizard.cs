@@ -4,7 +4,6 @@ using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Controls.Wizard;
 using Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems;
-using Assets.ViewModel.Base.Forms.PvPForm.PvPRules;
 using Assets.ViewModel.Base.Popups;
 using Localization = Assets.Model.Base.Common.Localization;
 

@@ -1,13 +1,8 @@
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Messages;
 using Assets.Model.Base.Gameplay.Messages.Data;
-using Assets.Model.Base.Gameplay.Outposts;
-using Assets.Model.Base.Gameplay.Players;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Base.Gameplay.Sectors;
 using Assets.Model.Base.Gameplay.Units;
-using Assets.Model.Base.Gameplay.Worlds;
-using Assets.Model.Base.Gameplay.Worlds.MapNavigation.MapGeneration;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Forms.MailForm;

@@ -7,9 +7,7 @@ using Assets.Model.Base.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Forms.TechInfo;
 using Assets.ViewModel.Base.Popups;
-using Assets.ViewModel.Base.SceneElements.Buildings;
 using Assets.Model.Base;
-using Assets.Model.Base.Gameplay.SectorObjects;
 
 namespace Assets.ViewModel.Base.Controls.Wizard
 {

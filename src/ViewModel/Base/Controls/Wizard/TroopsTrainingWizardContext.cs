@@ -3,7 +3,6 @@ using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Troops;
-using Assets.Model.Base.Subscription;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Forms;
 using Assets.ViewModel.Base.Forms.UnitInfo;

@@ -1,4 +1,3 @@
-using Assets.Model.Base.Common.Factories;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.ViewModel.Base.Common.Navigation;

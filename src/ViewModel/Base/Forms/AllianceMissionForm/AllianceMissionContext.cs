@@ -1,10 +1,8 @@
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Alliances.Commands;
-using Assets.Model.Base.Gameplay.Alliances.Commands.Result;
 using Assets.Model.Base.Gameplay.Alliances.Data;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Base.Controls.DialogForm;
 using Assets.ViewModel.Base.Common;
 using Assets.Model.Base.Common.Localization;
 using Assets.ViewModel.Base.Forms.MyItems;

@@ -10,8 +10,6 @@ using Assets.Model.Base.Gameplay.Static.StaticData;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
-using Assets.ViewModel.Base.Commands.Input;
-using Assets.ViewModel.Base.Controls.DialogForm;
 using Assets.ViewModel.Base.Forms.BlackMarket;
 using Assets.ViewModel.Base.Forms.Questinfo;
 using Assets.ViewModel.Base.Common;

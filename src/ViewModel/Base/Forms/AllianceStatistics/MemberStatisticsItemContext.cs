@@ -4,11 +4,9 @@ using System.Linq;
 using Assets.Model.Base.Gameplay.Alliances;
 using Assets.Model.Base.Gameplay.Alliances.Commands;
 using Assets.Model.Base.Gameplay.Alliances.Data;
-using Assets.Model.Base.Gameplay.Alliances.SceneInfo;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Gameplay.Static.ConfigObjectTypes;
 using Assets.Model.Base.Gameplay.Users;
 using Assets.Model.Base.Gameplay.Users.Notes;
 using Assets.Model.Base.Network.GameServer;
@@ -19,7 +17,6 @@ using Assets.ViewModel.Base.Common.Localization;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Forms.Alliances;
 using Assets.ViewModel.Base.Forms.Embassy.EmbassyItems;
-using LitJson;
 
 namespace Assets.ViewModel.Base.Forms.AllianceStatistics
 {

@@ -9,7 +9,6 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Forms.Alliance;
 using Assets.ViewModel.Base.Forms.Common;
-using LitJson;
 
 namespace Assets.ViewModel.Base.Forms.Alliances
 {

@@ -9,7 +9,6 @@ using Assets.ViewModel.Base.Common;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;
-using Assets.ViewModel.Base.Controls.ImageLoading.ImageContext;
 using Assets.ViewModel.Base.Forms.Embassy.Emblem;
 using Assets.ViewModel.Base.Forms.Embassy.EmbassyItems;
 

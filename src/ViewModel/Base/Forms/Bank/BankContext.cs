@@ -1,6 +1,5 @@
 using System.Linq;
 using Assets.Model.Base;
-using Assets.Model.Base.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.ViewModel.Base.Common.Contextes;

@@ -8,7 +8,6 @@ using Assets.ViewModel.Base.Common.Contextes;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.ResourcesConversion;
-using Assets.Model.Base.Gameplay.ResourcesConversion.Core;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.ViewModel.Base.Common.Contextes.Core;

@@ -6,7 +6,6 @@ using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Popups;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.ResourcesConversion;
-using Assets.Model.Base.Gameplay.ResourcesConversion.Core;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.Model.Base.AppModel;

@@ -13,7 +13,6 @@ using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems;
-using Assets.ViewModel.Base.Forms.DrawingShowcase;
 using Assets.ViewModel.Base.Popups;
 
 namespace Assets.ViewModel.Base.Forms.BlackMarket

@@ -6,7 +6,6 @@ using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Base.Common.Events;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Forms.TechInfo;
 using UnityEngine;

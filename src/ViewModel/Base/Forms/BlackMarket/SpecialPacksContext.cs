@@ -5,9 +5,6 @@ using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Base.Common.Contextes.Extensions;
-using Assets.ViewModel.Base.Common.Contextes.Logic;
-using Assets.ViewModel.Base.Common.Contextes.Setter;
 using Assets.ViewModel.Base.Forms.TechInfo;
 using UnityEngine;
 

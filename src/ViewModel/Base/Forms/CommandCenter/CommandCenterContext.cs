@@ -15,7 +15,6 @@ using Assets.ViewModel.Base.Forms.CommandCenter.TroopsInSector;
 using Assets.ViewModel.Base.Forms.CommandCenter.UnitsAtFront;
 using Assets.ViewModel.Base.Forms.CommandCenter.MovingUnits;
 using Assets.Model.Base.Gameplay.Common.SceneObjects.Info;
-using Assets.Model.Base.AppModelData;
 using Assets.ViewModel.Base.Forms.CommandCenter.Contacts;
 using Assets.ViewModel.Base.Forms.CommandCenter.Locations;
 

@@ -7,7 +7,6 @@ using Assets.Model.Base.Gameplay.Alliances.Data;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Base.Gameplay.Shared;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.Model.Base.Gameplay.Vip;
@@ -23,7 +22,6 @@ using Assets.ViewModel.Base.Forms.BlackMarket.VIPItems;
 using Assets.ViewModel.Base.Forms.Embassy;
 using Assets.ViewModel.Base.Forms.Questinfo;
 using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
-using Assets.ViewModel.Base.Forms.Vip;
 using Assets.ViewModel.Base.Popups;
 
 namespace Assets.ViewModel.Base.Forms.DailyQuests

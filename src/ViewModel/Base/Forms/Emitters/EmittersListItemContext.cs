@@ -10,7 +10,6 @@ using Assets.Model.Base.Gameplay.Locations.Notes;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Troops;
-using Assets.Model.Base.Gameplay.Troops.Data;
 using Assets.Model.Base.Gameplay.Units;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;

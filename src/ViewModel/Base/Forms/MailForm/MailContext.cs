@@ -5,10 +5,8 @@ using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Completions;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Base.Common.Contextes.Core.Subscribers;
 using Assets.ViewModel.Base.Controls.DropDown;
 using Assets.ViewModel.Base.Controls.Wizard;
-using Core.UtilitesHelpers;
 
 namespace Assets.ViewModel.Base.Forms.MailForm
 {

@@ -1,7 +1,6 @@
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.DropDown;
-using Assets.ViewModel.Base.Template.Common.Components.FullScreenButtons;
 
 using System.Linq;
 

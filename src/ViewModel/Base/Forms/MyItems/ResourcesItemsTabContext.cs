@@ -6,7 +6,6 @@ using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Contextes.Tabs;
-using Assets.ViewModel.Base.Common.Contextes.Windows;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Forms.BlackMarket;
 using Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems;

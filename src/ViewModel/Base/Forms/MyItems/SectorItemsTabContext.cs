@@ -7,11 +7,8 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Contextes.Tabs;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Forms.BlackMarket;
-using Assets.ViewModel.Base.Forms.BlackMarket.Building;
 using Assets.ViewModel.Base.Forms.BlackMarket.ForArmy;
-using Assets.ViewModel.Base.Forms.BlackMarket.ForMap;
 using Assets.ViewModel.Base.Forms.BlackMarket.Teleport;
-using Assets.ViewModel.Base.Forms.BlackMarket.UnitItems;
 
 namespace Assets.ViewModel.Base.Forms.MyItems
 {

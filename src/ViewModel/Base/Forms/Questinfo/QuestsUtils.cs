@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Common.Positions;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Quests.Completions;

@@ -2,8 +2,6 @@ using System;
 using Assets.Dependencies.Logging;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Achievements;
-using Assets.Model.Base.Gameplay.AI.Attack;
-using Assets.Model.Base.Gameplay.AI.Attack.Base;
 using Assets.Model.Base.Gameplay.Chat.Data;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Effects;
@@ -14,8 +12,6 @@ using Assets.Model.Base.Gameplay.Raids.Data;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static.Technologies;
 using Assets.Model.Base.Gameplay.Troops;
-using Assets.Model.Base.Gameplay.Warehouses;
-using Assets.ViewModel.Base.Common.InventoryItems;
 using Assets.ViewModel.Base.Common.Misc;
 
 namespace Assets.ViewModel.Base.Forms.Questinfo

@@ -4,7 +4,6 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 namespace Assets.ViewModel.Base.Forms.Radar
 {
     using BuildingInfo;
-    using Common.Contextes.Tabs;
     using Model.Base;
     using Features = Model.Base.AppModel.Settings.Features;
     using Model.Base.Gameplay;

@@ -11,7 +11,6 @@ using Assets.Model.Base.Gameplay.Map.Commands;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Users.Notes;
 using Assets.Model.Base.Network.GameServer;
-using Assets.Model.Base.Network.GameServer.Matching.Units;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.DropDown;

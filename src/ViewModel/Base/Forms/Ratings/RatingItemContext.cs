@@ -1,22 +1,13 @@
 using System;
-using Assets.Dependencies.QuestsAssistant;
 using Assets.Dependencies.Utility;
 using Assets.Model.Base.Common.Localization;
-using Assets.Model.Base.Configuration;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Alliances;
 using Assets.Model.Base.Gameplay.Alliances.Notes;
-using Assets.Model.Base.Gameplay.Creatures;
-using Assets.Model.Base.Gameplay.______Fixme;
-using Assets.Model.Base.Gameplay.GameStates.CreatureStates;
-using Assets.Model.Base.Gameplay.Items;
 using Assets.Model.Base.Gameplay.LoyalityProgram;
 using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
-using Assets.Model.Base.Gameplay.QuestsAssistant.Dto;
 using Assets.Model.Base.Gameplay.Ratings;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Gameplay.User.AttributesRecalculation;
-using Assets.Model.Base.Gameplay.User.Statistics;
 using Assets.ViewModel.Base.Assets;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
@@ -28,7 +19,6 @@ using Assets.Model.Base.Gameplay.Quests.Completions;
 using Assets.ViewModel.Base.Forms.Embassy.EmbassyItems;
 using Assets.ViewModel.Base.Forms.Embassy;
 using Assets.ViewModel.Base.Forms.Questinfo;
-using Assets.Model.Base.Gameplay.Items.Data;
 
 namespace Assets.ViewModel.Base.Forms.Ratings
 {

@@ -5,7 +5,6 @@ using Assets.Model.Base.Gameplay.Quests.Completions;
 using Assets.Dependencies.Kayako;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Base.PlatformSpecific.Device;
 using Assets.Views.Base;
 using Assets.Model.Base;
 using Assets.Dependencies.Utility;

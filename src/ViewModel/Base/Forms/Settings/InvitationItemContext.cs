@@ -2,7 +2,6 @@ using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Common.SocialInteraction.Facebook;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.Views.Base.Effects;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
 using System.Linq;

@@ -2,7 +2,6 @@ using Assets.Model.Base.Gameplay.Messages.Data;
 using Assets.ViewModel.Base.Forms.News;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.Views.Base.Effects;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
 

@@ -19,7 +19,6 @@ using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Forms.AllianceSettings;
 using Assets.ViewModel.Base.Popups;
 using System;
-using Assets.Model.Base.Common.Helpers;
 
 namespace Assets.ViewModel.Base.Forms.Settings
 {

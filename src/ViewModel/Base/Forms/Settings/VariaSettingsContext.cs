@@ -1,14 +1,11 @@
 using System;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Settings.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Navigation;
-using Assets.ViewModel.Base.Controls.Containers;
 using Assets.ViewModel.Base.Forms.Bonus;
-using Assets.ViewModel.Base.Forms.Farm;
 
 
 namespace Assets.ViewModel.Base.Forms.Settings

@@ -2,7 +2,6 @@ using System;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Base.Gameplay.Quests.Events;
 using Assets.Model.Base.Gameplay.Quests.Manager;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;

@@ -6,7 +6,6 @@ using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
-using Assets.ViewModel.Base.Common.Tutorial;
 
 
 namespace Assets.ViewModel.Base.Forms.Tournaments

@@ -6,7 +6,6 @@ using Assets.Model.Base.Gameplay.Alliances.Commands;
 using Assets.Model.Base.Gameplay.Alliances.Data;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Base.Common.Contextes.Utility;
 using Assets.ViewModel.Base.Forms.Embassy.Members;
 
 namespace Assets.ViewModel.Base.Forms.TowerTroopsPermissionsForm

@@ -2,12 +2,8 @@ namespace Assets.ViewModel.Base.Forms.TroopsInfo
 {
 	using System;
 	using Assets.Model.Base;
-	using Assets.Model.Base.Common.Communications;
-	using Assets.Model.Base.Common.Communications.Messages;
 	using Assets.Model.Base.Common.Localization;
-	using Assets.Model.Base.Common.Sectors;
 	using Assets.Model.Base.Gameplay;
-	using Assets.Model.Base.Gameplay.Emitters;
 	using Assets.Model.Base.Gameplay.Locations;
 	using Assets.Model.Base.Gameplay.Locations.Towers.Commands;
 	using Assets.Model.Base.Gameplay.Troops;

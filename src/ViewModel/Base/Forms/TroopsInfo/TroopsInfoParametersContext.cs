@@ -7,9 +7,6 @@ namespace Assets.ViewModel.Base.Forms.TroopsInfo
 	using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 	using Assets.Model.Base.Gameplay.Locations;
 	using Assets.Model.Base.Gameplay.Troops;
-	using Assets.Model.Base.Gameplay.Troops.AttackTroops;
-	using Assets.Model.Base.Gameplay.Troops.Bunkers;
-	using Assets.Model.Base.Gameplay.Troops.TroopsRelocate;
 	using Assets.Model.Base.Gameplay.Units;
 	using Assets.ViewModel.Base.Common.Contextes;
 	using Assets.ViewModel.Base.Common.Contextes.Core;

@@ -1,17 +1,13 @@
-using Assets.Model.Base.AB;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
-using Assets.Model.Base.Gameplay.Economy;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Base.Common.Contextes.Info;
 using Assets.ViewModel.Base.Common.Misc;
-using Assets.ViewModel.Base.Forms.Catalogs;
 using Assets.ViewModel.Base.Forms.TechInfo;
 
 namespace Assets.ViewModel.Base.Forms.UnitInfo

@@ -9,7 +9,6 @@ using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Controls;
-using Assets.ViewModel.Base.Qualities;
 
 namespace Assets.ViewModel.Base.Forms.UnitInfo
 {

@@ -9,7 +9,6 @@ using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Units;
 using Assets.ViewModel.Base.Controls;
-using Assets.ViewModel.Base.Forms.Catalogs;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Popups;

@@ -4,16 +4,12 @@ using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Toolkit;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Controls;
-using Assets.ViewModel.Base.Forms.Catalogs;
 using Assets.ViewModel.Base.Forms.TechInfo;
-using Assets.ViewModel.Base.Qualities;
-using Assets.ViewModel.Base.TooltipHandlers;
 
 namespace Assets.ViewModel.Base.Forms.UnitInfo
 {

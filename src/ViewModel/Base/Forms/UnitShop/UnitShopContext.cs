@@ -1,13 +1,11 @@
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Gameplay.Static.Locations.SceneObjects;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using System;
 using Assets.ViewModel.Base.Controls.Wizard;
-using Core.UtilitesHelpers;
 
 namespace Assets.ViewModel.Base.Forms.UnitShop
 {

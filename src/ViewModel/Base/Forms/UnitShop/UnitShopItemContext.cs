@@ -1,13 +1,10 @@
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Model.Base.Gameplay.Missions;
 using Assets.Model.Base.Gameplay.Troops;
-using Assets.Model.Managed.Localization;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
-using Assets.ViewModel.Base.Common.Sprite;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Forms.UnitInfo;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Troops;
-using Assets.ViewModel.Base.Common.CmdAttributes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Contextes.Tabs;
 

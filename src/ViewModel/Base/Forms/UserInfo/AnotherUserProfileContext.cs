@@ -1,6 +1,5 @@
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay.Ratings;
-using Assets.ViewModel.Base.Common.CmdAttributes;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;

@@ -5,11 +5,9 @@ namespace Assets.ViewModel.Base.Forms.VipStatus
     using Assets.Model.Base;
     using Assets.Model.Base.Common.Localization;
     using Assets.Model.Base.Gameplay;
-    using Assets.Model.Base.Gameplay.Events.Base;
     using Assets.Model.Base.Gameplay.Static;
     using Assets.Model.Base.Gameplay.Static.Data;
     using Assets.ViewModel.Base.Common.Contextes;
-    using Assets.ViewModel.Base.Forms.CaravanBoost;
     using Assets.ViewModel.Base.Forms.DailyLoyalty;
     using Assets.ViewModel.Base.Common.Contextes.Core;
     

@@ -4,8 +4,6 @@ using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.Model.Base.Common.Localization;
-using Assets.ViewModel.Base.Common.Mvp.Text;
-using Assets.ViewModel.Base.Controls.Views.Visuals;
 
 namespace Assets.ViewModel.Base.Forms.VipStatus
 {

@@ -5,7 +5,6 @@ using Facebook.Unity;
 using UnityEngine;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Base.Common.Mvp.Text;
 using Assets.Model.Base.Gameplay;
 
 namespace Assets.ViewModel.Base.Forms.Virality

@@ -11,7 +11,6 @@ using Assets.Model.Base.Gameplay.Users.Notes;
 using Assets.Model.Base.Gameplay;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Base.Common.Mvp.Text;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Controls;
 

@@ -13,7 +13,6 @@ namespace Assets.ViewModel.Base.Forms.Virality
     using Assets.ViewModel.Base.Common.Contextes.Tabs;
     using Assets.ViewModel.Base.Common.Navigation;
     using Assets.ViewModel.Base.Forms.BuildingInfo;
-    using Assets.ViewModel.Base.Forms.Gift;
 
     public class ViralityContext : FormContext<ViralityContext.State>
     {

@@ -10,7 +10,6 @@ namespace Assets.ViewModel.Base.Forms.Virality
 	using Model.Base.Gameplay.Misc;
 	using Model.Base.Gameplay.Stats.Commands;
 	using Model.Base.Network.GameServer;
-	using Model.Base.Network.Http;
 
 	using ViewModel.Base.Common.Contextes.Core;
 	using ViewModel.Base.Common.Localization;

@@ -1,17 +1,11 @@
 using System;
 using System.Linq;
 using Assets.Model.Base;
-using Assets.Model.Base.CommandResponses;
 using Assets.Model.Base.Common.Events;
 using Assets.Model.Base.Common.Localization;
-using Assets.Model.Base.Common.Raven;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Model.Base.Gameplay.Raids.Assaults;
-using Assets.Model.Base.Gameplay.Raids.Commands;
 using Assets.Model.Base.Gameplay.Raids.Data;
-using Assets.Model.Base.Gameplay.Raids.Story.Commands;
-using Assets.Model.Base.Gameplay.Raids.Story.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Base.Gameplay.Units;
@@ -21,19 +15,13 @@ using Assets.Model.Base.Network.GameServer;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
-using Assets.ViewModel.Base.Common.Subscribers;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.ViewModel.Base.Controls.TrophyItems;
-using Assets.ViewModel.Base.Forms.LookForEnemy;
 using Assets.ViewModel.Base.Forms.MailDialog;
 using Assets.ViewModel.Base.Forms.Questinfo;
 using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
-using Assets.ViewModel.Base.Forms.RaidLeaderLocations;
-using Assets.ViewModel.Base.Forms.ResourcesQuest;
 using Assets.ViewModel.Base.Forms.TroopsSending;
 using Assets.ViewModel.Base.Forms.UserInfo;
-using Assets.ViewModel.Base.Forms.WarAssault;
-using Assets.ViewModel.Base.Popups.RaidResultPopup;
 
 namespace Assets.ViewModel.Base.Popups.GlobalMap
 {

@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
 using Assets.Model.Base;
-using Assets.Model.Base.CommandResponses;
 using Assets.Model.Base.Common.Events;
 using Assets.Model.Base.Common.Localization;
-using Assets.Model.Base.Common.Raven;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Alliances.Data;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
@@ -16,7 +14,6 @@ using Assets.Model.Base.Gameplay.Users.Notes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
-using Assets.ViewModel.Base.Common.Subscribers;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Forms.MailDialog;
 using Assets.ViewModel.Base.Forms.Questinfo;

@@ -5,7 +5,6 @@ using Assets.Model.Base.Common.SocialInteraction.Viber.Commands;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Navigation;
-using Assets.ViewModel.Base.Common.Social.Viber;
 
 namespace Assets.ViewModel.Base.Popups.ViberFriendsListPopup
 {

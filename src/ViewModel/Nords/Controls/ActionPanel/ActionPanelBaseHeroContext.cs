@@ -13,7 +13,6 @@ using Assets.ViewModel.Base.Controls.Quests;
 using Assets.ViewModel.Base.Forms.BlackMarket;
 using Assets.ViewModel.Base.Forms.Boost;
 using Assets.ViewModel.Base.Popups;
-using Assets.ViewModel.Nords.Localization;
 
 namespace Assets.ViewModel.Nords.Controls.ActionPanel
 {

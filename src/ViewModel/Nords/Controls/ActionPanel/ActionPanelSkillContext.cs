@@ -9,7 +9,6 @@ using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Controls.ActionPanel;
 using Assets.ViewModel.Base.Forms.Boost;
-using Assets.ViewModel.Base.FormsInterfaces;
 using Assets.ViewModel.Nords.Forms.UserInfo;
 
 namespace Assets.ViewModel.Nords.Controls.ActionPanel

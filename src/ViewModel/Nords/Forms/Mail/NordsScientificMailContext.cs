@@ -9,7 +9,6 @@ using Assets.Model.Base.Network.GameServer;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Forms.MailForm;
 using Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems;
-using Assets.ViewModel.Base.Forms.Submenu.Tabs;
 using Assets.ViewModel.Base.Forms.SubMenu.MailForm;
 
 namespace Assets.ViewModel.Nords.Forms.Mail

@@ -1,16 +1,9 @@
-using Assets.ViewModel.Base.Common.Contextes.Fabric;
 using Assets.ViewModel.Base.Common.Contextes.Tabs;
 using Assets.ViewModel.Base.Forms.UnitInfo;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Military;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Military.Troops;
-using Assets.Model.Base.Gameplay.Computing;
-using Assets.Model.Base.Gameplay.Computing.Logic.Events;
-using Assets.Model.Base.Gameplay.Computing.Logic.Events.Strategies;
-using Assets.Model.Base.Gameplay.Computing.Logic.Helpers;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.ViewModel.Base.Common.Components;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;

@@ -1,11 +1,7 @@
-using Assets.ViewModel.Base.Common.Contextes.Fabric;
 using Assets.ViewModel.Base.Forms.UnitInfo;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
-using Assets.Model.Base.Gameplay.Computing;
-using Assets.Model.Base.Gameplay.Computing.Logic.Calculation;
-using Assets.Model.Base.Gameplay.Computing.Logic.Helpers;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Forms.UnitShop;

@@ -1,16 +1,13 @@
 using System;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Base.Common.Contextes.Fabric;
 using Assets.ViewModel.Base.Forms.UnitInfo;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Military;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Tabs;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Controls;
-using Assets.ViewModel.Base.Forms.MassRpPanel;
 using Assets.ViewModel.Base.Forms.UnitShop;
 
 namespace Assets.ViewModel.Nords.Forms.UnitShop

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.ViewModel.Base.Controls.BattleContext;
-using Assets.ViewModel.UserInterface.Arena;
 using Assets.Views.Base.Common.Misc.Attributes;
-using Assets.Views.Nords.Controls.Battleground;
 using UnityEngine;
 
 namespace Assets.Views.Base.Common.Animations {

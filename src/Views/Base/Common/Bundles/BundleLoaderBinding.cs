@@ -1,5 +1,4 @@
 using System.Reflection;
-using Assets.Combined.Bridge;
 using Assets.Dependencies.Logging;
 using Assets.Views.Base.Common.Bindings;
 using Assets.Views.Base.Common.Managing;

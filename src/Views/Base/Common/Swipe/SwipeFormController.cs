@@ -2,7 +2,6 @@ using System.Collections;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Navigation;
-using Assets.ViewModel.Base.Layers;
 using UnityEngine;
 
 namespace Assets.Views.Base.Common.Swipe

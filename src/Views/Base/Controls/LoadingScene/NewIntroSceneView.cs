@@ -1,13 +1,7 @@
 using Assets.ViewModel.Base.Controls.IntroScene;
-using Assets.ViewModel.Base.Forms.Onboarding;
-using Assets.ViewModel.Base.Forms.Onboarding.Dialogs;
-using Assets.ViewModel.Base.Forms.Onboarding.MiniQuests;
 using Assets.Views.Base.Common;
 using Assets.Views.Base.Controls.Wizard;
 using Assets.Views.Base.Sound;
-using Assets.Views.Base.Tweener.Core;
-using Assets.Views.MainScene.Sector.Onboarding;
-using NorleRen.Formats.ExcelForPai.Data;
 using UnityEngine;
 
 namespace Assets.Views.Base.Controls.LoadingScene

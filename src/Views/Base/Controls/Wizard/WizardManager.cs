@@ -29,7 +29,6 @@ using Assets.ViewModel.Base.Forms.TechInfo;
 using Assets.ViewModel.Base.Forms.UnitInfo;
 using Assets.ViewModel.Base.Forms.VipStatus;
 using Assets.ViewModel.Nords.Forms.UserInfo;
-using UnityEngine.UI.Extensions.InnerClasses;
 
 namespace Assets.Views.Base.Controls.Wizard
 {

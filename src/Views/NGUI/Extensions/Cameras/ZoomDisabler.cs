@@ -1,6 +1,5 @@
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes;
-using Assets.ViewModel.Main.Ingame.Common.Game;
 using UnityEngine;
 
 namespace Assets.Views.NGUI.Extensions.Cameras

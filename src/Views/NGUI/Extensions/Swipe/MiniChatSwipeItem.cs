@@ -3,7 +3,6 @@ using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Controls.MainScene;
 using UnityEngine;
 using Assets.Views.Base.Common.Bindings.Core;
-using Assets.Views.Base.Common.TagReferenceResolver;
 
 namespace Assets.Views.NGUI.Extensions.Swipe {
     [RequireComponent(typeof(UIWidget))]

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.ViewModel.Base.Common.Controls;
-using Assets.Views.Base.Common.Extensions;
 using Assets.Views.Base.Common.Misc.Attributes;
 using Assets.Views.NGUI.Extensions.UI.Text;
 using UnityEngine;

@@ -7,7 +7,6 @@ using Assets.ViewModel.Nords.Popups;
 using Assets.Views.Base.Common;
 using Assets.Views.Base.Common.Misc;
 using Assets.Views.Base.Controls.Wizard;
-using Assets.Views.Common;
 
 using Source.Client.Wizard;
 

@@ -1,8 +1,6 @@
 using System.Collections;
-using Assets.HeavyCode.Utils;
 using Assets.Views.Base.Common.Misc;
 using Assets.Views.Base.Controls.Wizard;
-using Assets.Views.Nords.Controls.Battleground;
 using UnityEngine;
 
 namespace Assets.Views.Nords.Controls.Wizard

@@ -4,7 +4,6 @@ using Assets.ViewModel.Nords.Popups;
 using Assets.Views.Base.Common;
 using Assets.Views.Base.Controls.MainScene.Map;
 using Assets.Views.Base.Sound;
-using Assets.Views.Nords.Tutorial;
 using UnityEngine;
 using System;
 using Assets.Views.Base.Common.Misc;

@@ -1,4 +1,3 @@
-using Assets.FSM;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System;
 
-using Assets.Model.NORDS.Gameplay.Static.Computations;
 using Assets.ViewModel.Base.Forms.MailDialog;
 using Assets.ViewModel.Base;
 using Assets.Views.Base;

@@ -1,7 +1,6 @@
 namespace Assets.Model.Base.Common.Errors.Handlers
 {
     using System;
-    using Json;
     using Model.Base.Network.GameServer.Dto;
     using Model.Base.Network.GameServer.Utils;
     using ViewModel.Base.Popups;

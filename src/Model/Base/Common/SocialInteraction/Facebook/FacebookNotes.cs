@@ -3,7 +3,6 @@ using System.Linq;
 using Assets.Model.Base.Common.SocialInteraction.Facebook.Commands;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Base.Gameplay.Misc;
-using Json;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook
 {

@@ -1,8 +1,6 @@
-using Assets.Dependencies.SocialPlugin;
 using Assets.Model.Base.Common.Analytics;
 using Assets.Model.Base.Gameplay.Alliances.Data;
 using Assets.Model.Base.Network.GameServer;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Commands
 {

@@ -1,6 +1,5 @@
 using Assets.Model.Base.Common.Analytics;
 using Assets.Model.Base.Network.GameServer;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Commands
 {

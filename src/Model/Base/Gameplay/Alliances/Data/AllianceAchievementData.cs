@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Data
 {

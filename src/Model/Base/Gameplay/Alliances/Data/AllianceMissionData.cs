@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Data
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Data
 {

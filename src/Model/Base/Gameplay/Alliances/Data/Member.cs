@@ -1,6 +1,5 @@
 using Assets.Model.Base.Gameplay.Map;
 using System;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Data
 {

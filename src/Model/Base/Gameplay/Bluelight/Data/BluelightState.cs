@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Bluelight.Data
 {

@@ -1,5 +1,4 @@
 using Assets.Model.Base.Common.Errors;
-using Assets.Model.Base.Gameplay.Notes;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.Model.Base.Network.GameServer;

@@ -2,10 +2,8 @@ using Assets.Model.Base.Common.Errors;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Inventory.Data;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Gameplay.UserStates;
 using Assets.Model.Base.Gameplay.Users.Data;
 using Assets.Model.Base.Network.GameServer;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Inventory.Commands
 {

@@ -1,9 +1,7 @@
 using System.Linq;
 using Assets.Model.Base.Common.Errors;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Catalog;
 using Assets.Model.Base.Gameplay.Inventory.Data;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Gameplay.UserStates;
 using Assets.Model.Base.Network.GameServer;
 
 namespace Assets.Model.Base.Gameplay.Inventory.Commands

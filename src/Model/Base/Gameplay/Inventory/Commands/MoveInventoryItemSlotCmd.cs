@@ -3,10 +3,8 @@ using Assets.Model.Base.Common.Errors;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Inventory.Data;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Gameplay.UserStates;
 using Assets.Model.Base.Network.GameServer;
 using Assets.Model.Base.Network.GameServer.Dto;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Inventory.Commands
 {

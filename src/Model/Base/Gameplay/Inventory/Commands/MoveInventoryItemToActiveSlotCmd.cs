@@ -1,17 +1,11 @@
 using System.Linq;
 using Assets.Dependencies.Utility;
-using Assets.Dependencies.Utility.CodeStructs;
 using Assets.Model.Base.Common.Errors;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Catalog;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Inventory.Data;
-using Assets.Model.Base.Gameplay.Inventory.Structs.BuildingSkins;
-using Assets.Model.Base.Gameplay.Inventory.Structs.BuildingSkins.Cost;
-using Assets.Model.Base.Gameplay.Inventory.Structs.SkinRequirements.Require;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Gameplay.UserStates;
 using Assets.Model.Base.Network.GameServer;
 
 namespace Assets.Model.Base.Gameplay.Inventory.Commands

@@ -4,7 +4,6 @@ using Assets.Model.Base.Common.Errors;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Inventory.Data;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Gameplay.UserStates;
 using Assets.Model.Base.Network.GameServer;
 
 namespace Assets.Model.Base.Gameplay.Inventory.Commands

@@ -7,7 +7,6 @@ using Assets.Model.Base.Gameplay.Inventory.Data;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Network.GameServer;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Inventory.Commands
 {

@@ -1,6 +1,5 @@
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
-using Json;
 using System;
 using System.Collections.Generic;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Static.Data;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Locations.Towers
 {

@@ -1,6 +1,5 @@
 using System;
 using Assets.Model.Base.Gameplay.Troops;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Locations.Towers
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Units;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Locations.World
 {

@@ -1,6 +1,5 @@
 using System;
 using Assets.Utils.Attributes;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Login.Bundles
 {

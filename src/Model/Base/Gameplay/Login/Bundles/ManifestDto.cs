@@ -1,4 +1,3 @@
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Login.Bundles
 {

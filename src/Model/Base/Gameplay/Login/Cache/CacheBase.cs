@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using Assets.Dependencies.Build;
 using Assets.Dependencies.Logging;
-using Json;
 using UnityEngine;
 
 namespace Assets.Model.Base.Gameplay.Login.Cache

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Assets.Model.Base.Gameplay.Login.Bundles;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Login.Cache
 {

@@ -1,5 +1,4 @@
 using Assets.Model.Base.Network.AuthServer.Dto;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Login.Commands
 {

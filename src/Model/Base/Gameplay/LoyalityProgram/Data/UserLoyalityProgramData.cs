@@ -1,5 +1,4 @@
 using Assets.Model.Base.Gameplay.Quests;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.LoyalityProgram.Data
 {

@@ -8,7 +8,6 @@ using Assets.Model.Base.Gameplay.Locations.Notes;
 using Assets.Model.Base.Gameplay.Users.Notes;
 using Assets.Model.Base.Network;
 using Assets.Model.Base.Network.GameServer;
-using Assets.Model.Unity.Network.Exceptions;
 
 namespace Assets.Model.Base.Gameplay.Map.Commands
 {

@@ -4,16 +4,13 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Assets.Dependencies.Logging;
-using Assets.Model.Api;
 using Assets.Model.Base.Gameplay.Alliances.Notes;
 using Assets.Model.Base.Gameplay.Locations;
 using Assets.Model.Base.Gameplay.Locations.Notes;
 using Assets.Model.Base.Gameplay.Sector;
 using Assets.Model.Base.Gameplay.Users.Notes;
 using Assets.Model.Base.Network.GameServer;
-using Assets.Model.Unity.Network.Exceptions;
 using Assets.StaticData;
-using Json;
 using UnityEngine;
 
 namespace Assets.Model.Base.Gameplay.Map.Commands

@@ -1,5 +1,4 @@
 using Assets.Model.Base.Gameplay.Troops;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Quests.Completions
 {

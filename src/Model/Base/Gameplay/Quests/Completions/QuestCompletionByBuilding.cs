@@ -1,5 +1,4 @@
 using System.Linq;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Quests.Completions
 {

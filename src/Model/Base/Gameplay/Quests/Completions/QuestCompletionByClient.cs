@@ -1,5 +1,3 @@
-using Assets.Model.Base.Common.SystemUtils;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Quests.Completions
 {

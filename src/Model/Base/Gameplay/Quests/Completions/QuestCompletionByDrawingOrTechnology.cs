@@ -1,6 +1,5 @@
 namespace Assets.Model.Base.Gameplay.Quests.Completions
 {
-    using Json;
 
     /// <summary>
     /// A drawing id and one of its parts.

@@ -1,6 +1,5 @@
 namespace Assets.Model.Base.Gameplay.Quests.Completions
 {
-    using Json;
 
     /// <summary>
     /// Weight and ShowOnLogin control display; CurrentDepositCount holds progress.

@@ -1,5 +1,4 @@
 using Assets.Model.Base.Gameplay.Raids.Data;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Quests.Completions
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Technologies;
 using Assets.Model.Base.Gameplay.Troops;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Quests.Data
 {

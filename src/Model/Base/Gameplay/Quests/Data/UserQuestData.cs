@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Quests.Data
 {

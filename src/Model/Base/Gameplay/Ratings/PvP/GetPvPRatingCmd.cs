@@ -1,4 +1,3 @@
-using Json;
 using Assets.Model.Base.Network.GameServer;
 
 namespace Assets.Model.Base.Gameplay.Ratings.PvP

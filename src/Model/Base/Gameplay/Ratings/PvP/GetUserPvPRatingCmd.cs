@@ -1,5 +1,4 @@
 using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
-using Json;
 using Assets.Model.Base.Network.GameServer;
 
 namespace Assets.Model.Base.Gameplay.Ratings.PvP

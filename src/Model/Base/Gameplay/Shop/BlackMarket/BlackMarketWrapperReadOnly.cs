@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using Assets.Dependencies.Logging;
 using Assets.Model.Base.Common.Events;
-using Assets.Model.Base.Common.Utils;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Appliers;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;

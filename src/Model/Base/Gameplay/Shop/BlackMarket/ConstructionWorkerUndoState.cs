@@ -1,8 +1,6 @@
 using System;
 using Assets.Model.Base.Common.Errors;
-using Assets.Model.Base.Gameplay.Gift.Data;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket
 {

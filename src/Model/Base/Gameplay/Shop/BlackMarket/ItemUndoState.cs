@@ -1,10 +1,8 @@
 using Assets.Model.Base.Common.Errors;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Gift.Data;
 using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Vip;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket
 {

@@ -2,9 +2,7 @@ using System;
 using Assets.Model.Base.Common.Errors;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
-using Assets.Model.Base.Gameplay.Newbie;
 using Assets.Model.Base.Gameplay.Static;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Shop.Commands
 {

@@ -6,7 +6,6 @@ using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Common.SceneObjects.Info;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Gameplay.ValueTypes;
 
 namespace Assets.Model.Base.Gameplay.Shop.Commands
 {

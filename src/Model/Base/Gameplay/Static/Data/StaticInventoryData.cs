@@ -3,8 +3,6 @@ using System.Linq;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Inventory.Data;
-using Assets.Model.Base.Gameplay.Towers.Data;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Static.Data
 {

@@ -1,4 +1,3 @@
-using Json;
 using System.Linq;
 
 namespace Assets.Model.Base.Gameplay.Static.Data

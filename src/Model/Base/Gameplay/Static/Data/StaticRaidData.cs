@@ -1,5 +1,4 @@
 using Assets.Model.Base.Gameplay.Raids.Data;
-using Json;
 using System.Collections.Generic;
 using System.Linq;
 

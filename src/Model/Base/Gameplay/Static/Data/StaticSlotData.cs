@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Model.Base.Gameplay.Towers.Data;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Static.Data
 {

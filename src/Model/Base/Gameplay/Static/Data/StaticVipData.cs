@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Static.Data
 {

@@ -1,6 +1,5 @@
 using System;
 using Assets.Model.Base.Gameplay.Static;
-using Json;
 using TimeSpan = System.TimeSpan;
 using DateTime = System.DateTime;
 

@@ -1,5 +1,4 @@
 using Assets.Dependencies.Logging;
-using Assets.Model.Base.Common.Utils;
 using Assets.Model.Base.Gameplay.Alliances.Data;
 using Assets.Model.Base.Gameplay.Artifacts;
 using Assets.Model.Base.Gameplay.Bluelight.Data;
@@ -30,8 +29,6 @@ using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Base.Gameplay.Users.Data;
 using Assets.Model.Base.Gameplay.Vip;
 using Assets.Model.Base.Gameplay.Vip.Data;
-using Assets.Model.Data.UserData;
-using Json;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

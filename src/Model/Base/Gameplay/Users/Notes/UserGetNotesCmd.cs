@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Assets.Model.Base.Network.GameServer;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Users.Notes
 {

@@ -1,5 +1,4 @@
 using Assets.Model.Base.Gameplay.Login;
-using Json;
 
 namespace Assets.Model.Base.Network.AuthServer.Dto
 {

@@ -1,7 +1,6 @@
 using System;
 using Assets.Model.Base.Common.Errors;
 using Assets.Model.Base.Common.Logging.Records;
-using Json;
 
 namespace Assets.Model.Base.Network.GameServer.Dto
 {

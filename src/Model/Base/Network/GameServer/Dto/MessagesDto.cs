@@ -1,5 +1,4 @@
 using Assets.Model.Base.Gameplay.Users.Data;
-using Json;
 
 namespace Assets.Model.Base.Network.GameServer.Dto
 {

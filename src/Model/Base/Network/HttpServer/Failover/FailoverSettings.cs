@@ -1,6 +1,5 @@
 using System;
 using Assets.Model.Base.Gameplay.Login;
-using Json;
 
 namespace Assets.Model.Base.Network.HttpServer.Failover
 {

@@ -1,20 +1,15 @@
 using System;
 using System.Linq;
 using Assets.Model.Base;
-using Assets.Model.Base.Common.SceneObjects.Building;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Model.Base.Gameplay.Users.Info;
-using Assets.Model.Base.Gameplay.Users.Technologies;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Forms;
 using Assets.ViewModel.Base.Forms.CommandCenter;
-using Assets.ViewModel.Base.Forms.Hospital;
-using Assets.ViewModel.Base.Forms.ResearchCenter;
 using Assets.ViewModel.Base.Forms.ScientificCenter;
 
 namespace Assets.ViewModel.Base.Controls.MainScene.Sector

@@ -3,7 +3,6 @@ using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Static.Data;
-using Assets.Model.Base.Gameplay.Static.History.Selectors;
 using Assets.Model.Base.Gameplay.Users;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;

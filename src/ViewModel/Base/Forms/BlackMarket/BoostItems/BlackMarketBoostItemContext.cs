@@ -1,4 +1,3 @@
-using Assets.Model.Base.AssetsUtils;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Quests;

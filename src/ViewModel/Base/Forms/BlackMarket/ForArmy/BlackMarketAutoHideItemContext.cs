@@ -1,6 +1,5 @@
 using System;
 using Assets.Model.Base;
-using Assets.Model.Base.AssetsUtils;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Effects.Commands;
 using Assets.Model.Base.Gameplay.Quests;

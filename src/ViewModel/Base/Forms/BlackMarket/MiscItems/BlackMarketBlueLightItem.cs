@@ -1,4 +1,3 @@
-using Assets.Model.Base.Gameplay.BlueLight.Commands;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Popups;

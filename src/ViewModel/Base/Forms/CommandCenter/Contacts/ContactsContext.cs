@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.AppModelData;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Misc;
 using Assets.ViewModel.Base.Common.Contextes;

@@ -1,11 +1,7 @@
 using System;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Boosts;
-using Assets.Model.Base.Gameplay.Boosts.Data;
-using Assets.Model.Base.Gameplay.Shop.Data;
 using Assets.Model.Base.Gameplay.Units;
-using Assets.Model.Base.Gameplay.Units.Payload;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Common.Settings;
 using Assets.ViewModel.Base.Common.Contextes;

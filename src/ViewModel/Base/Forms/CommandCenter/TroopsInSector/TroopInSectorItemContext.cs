@@ -8,7 +8,6 @@ using Assets.ViewModel.Base.Forms.TroopsInfo.TroopsClassification;
 using Assets.ViewModel.Base.Forms.TroopsSending;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Users.Common;
 using Assets.Model.Base.Gameplay.Units;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;

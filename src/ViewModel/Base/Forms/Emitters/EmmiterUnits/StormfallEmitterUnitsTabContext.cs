@@ -2,14 +2,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Locations;
-using Assets.Model.Base.Gameplay.Permissions;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Base.Gameplay.Units;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Forms.CommandCenter.TroopsInSector;
-using Core.UtilitesHelpers;
 
 namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
 {

@@ -6,7 +6,6 @@ using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Network.GameServer;
 using Assets.ViewModel.Base.AppViewModel;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Base.Common.Events;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Forms.BlackMarket;
 using Assets.ViewModel.Base.Popups;

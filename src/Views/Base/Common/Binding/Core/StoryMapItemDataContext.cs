@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using System.Globalization;
-using Assets.ViewModel.Base.Common.Contextes.Controls;
 using Assets.ViewModel.Base.Forms.Radar;
 using Assets.Views.Base.Common.Buttons;
 using Assets.Views.Base.Controls.SideMissions;

@@ -1,6 +1,5 @@
 namespace Assets.Views.Base.Common.Binding.UI
 {
-    using Assets.Views.Base.Common.Layouts.Sizes;
 
     using UnityEngine;
 

@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Text;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 namespace Assets.Views.Base.Common.Bindings.Core
 {

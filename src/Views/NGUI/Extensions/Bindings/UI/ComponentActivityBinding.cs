@@ -5,7 +5,6 @@ using System.Collections;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.Views.Base.Common.Bindings;
 using Assets.Views.Base.Common.Bindings.Core;
-using Assets.Views.Base.Common.Bindings.Core.Converters;
 using UnityEngine;
 
 #endregion

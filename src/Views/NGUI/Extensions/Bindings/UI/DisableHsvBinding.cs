@@ -1,10 +1,8 @@
 #region
 
-using Assets.ViewModel.Base.Common.Buttons;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.Views.Base.Common.Bindings;
 using Assets.Views.Base.Common.Bindings.Core;
-using Assets.Views.Base.Common.Bindings.Core.Converters;
 using UnityEngine;
 using Button = Assets.Views.Base.Common.Buttons.Button;
 using StateController = Assets.Views.Base.Common.Buttons.StateController;

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.Views.Base.Common.Bindings;
 using Assets.Views.Base.Common.Bindings.Core;
-using Assets.Views.Base.Common.Bindings.Core.Converters;
 using Assets.Views.NGUI.Extensions.Animations.Tweens;
 using Assets.Views.NGUI.Extensions.UI.Text;
 using TweenHsv = Assets.Views.NGUI.Extensions.Animations.Tweens.TweenHsv;

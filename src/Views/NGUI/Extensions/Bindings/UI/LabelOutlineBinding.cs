@@ -1,11 +1,9 @@
 #region
 
 using System;
-using Assets.ViewModel.Base.Common.Buttons;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.Views.Base.Common.Bindings;
 using Assets.Views.Base.Common.Bindings.Core;
-using Assets.Views.Base.Common.Bindings.Core.Converters;
 using Assets.Views.NGUI.Extensions.UI.Text;
 using UnityEngine;
 using Button = Assets.Views.Base.Common.Buttons.Button;

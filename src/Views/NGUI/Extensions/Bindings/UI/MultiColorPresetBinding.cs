@@ -1,7 +1,6 @@
 #region
 
 using System;
-using Assets.ViewModel.Base.Common.Colors;
 using Assets.Views.Base.Common.Misc;
 using UnityEngine;
 

@@ -8,7 +8,6 @@ using Assets.Views.NGUI.Controls.MainScene;
 using Assets.Views.NGUI.Controls.MainScene.Navigation;
 using Assets.Views.NGUI.Controls.MainScene.Sector;
 using Assets.Views.NGUI.Controls.MainScene.Sector.Building;
-using Assets.Views.NGUI.Controls.SectorDynamicConstrain;
 using Assets.Views.NGUI.Extensions.Cameras;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Nords.Controls.MainScene.Sector;

@@ -5,7 +5,6 @@ using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
 using Assets.ViewModel.Base;
 using Assets.Views.Base.Common.Misc;
-using Assets.Views.Base.Controls.MainScene.Common.Camera;
 using Assets.Views.Base.Sound;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using System.Collections;
-using Assets.Model.Nords.Constants;
 using Assets.Views.Base.Common.Binding.Core;
 using Assets.Views.Base.Common.Binding.UI;
 using Assets.Views.Base.Common.Layouts.Virtual;

@@ -1,4 +1,3 @@
-using Assets.Model.Base.Functionality;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.Bunker;

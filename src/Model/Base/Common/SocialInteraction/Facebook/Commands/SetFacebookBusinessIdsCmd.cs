@@ -1,7 +1,6 @@
 using Assets.Model.Base.Common.SocialInteraction.Facebook;
 using Assets.Model.Base.Network.GameServer;
 using Assets.Model.Base.Network.GameServer.Dto;
-using Json;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands
 {

@@ -2,7 +2,6 @@
 
 using System;
 using Assets.Model.Base.Gameplay.Login.Commands;
-using Json;
 
 #endregion
 

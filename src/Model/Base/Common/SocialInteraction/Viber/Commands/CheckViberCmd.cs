@@ -2,7 +2,6 @@
 
 using Assets.Dependencies.Helpers;
 using Assets.Model.Base.Network.TrackerServer;
-using Json;
 
 #endregion
 

@@ -2,7 +2,6 @@
 
 using System.Collections.Generic;
 using Assets.Model.Base.Network.ViberServer;
-using Json;
 
 #endregion
 

@@ -1,7 +1,6 @@
 #region using
 
 using Assets.Model.Base.Network.ViberServer;
-using Json;
 
 #endregion
 

@@ -1,4 +1,3 @@
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info {
     /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Common.SceneObjects.Info {
     public class BuildingObjInfo : IUpdatable<BuildingObjInfo> {

@@ -1,7 +1,6 @@
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Users.Data;
-using Assets.Model.Server;
 
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Appliers
 {

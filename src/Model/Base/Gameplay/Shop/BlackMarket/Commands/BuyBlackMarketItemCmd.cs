@@ -1,18 +1,15 @@
 using System;
 using System.Collections.Generic;
-using Json;
 using Assets.Model.Base.Common.Analytics;
 using Assets.Model.Base.Common.Errors;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Inventory.Data;
-using Assets.Model.Base.Gameplay.Inventory.Logic;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.Model.Base.Network.GameServer;
-using LinqTools;
 
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands
 {

@@ -1,5 +1,4 @@
 using Assets.Model.Base.Network.GameServer;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Data
 {

@@ -1,5 +1,4 @@
 using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Data
 {

@@ -1,7 +1,5 @@
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Favorites.Data;
 using Assets.Model.Base.Network.GameServer;
-using Json;
 
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Data
 {

@@ -2,8 +2,6 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Data
 {
     using System;
     using Assets.Model.Base.Gameplay.Common;
-    using Assets.Model.Base.Gameplay.Troops.Data;
-    using Json;
 
     /// <summary> Resource boost purchase. </summary>
     [Serializable]

@@ -4,7 +4,6 @@ using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using UnityEngine.EventSystems;
 
 namespace Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings
 {

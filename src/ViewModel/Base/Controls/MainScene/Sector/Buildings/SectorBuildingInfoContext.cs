@@ -11,7 +11,6 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings;
 using Assets.ViewModel.Base.Forms.BuildingShop;
-using Assets.ViewModel.Base.Forms.Conquest;
 using UnityEngine;
 
 namespace Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings

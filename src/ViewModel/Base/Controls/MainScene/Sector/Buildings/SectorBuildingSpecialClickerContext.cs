@@ -1,14 +1,8 @@
 using System.Linq;
 using Assets.Model.Base;
-using Assets.Model.Base.Common.SceneObjects.Building;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Achievements;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
-using Assets.Model.Base.Gameplay.Common.SceneObjects.Building.Military.Robots.Decoy;
-using Assets.Model.Base.Gameplay.Common.SceneObjects.Building.Military.Robots.Repair;
-using Assets.Model.Base.Gameplay.Common.SceneObjects.Building.Sources.Credit;
-using Assets.Model.Base.Gameplay.Common.SceneObjects.Building.Sources.Titanite;
-using Assets.Model.Base.Gameplay.Common.SceneObjects.Building.Sources.Uranium;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Users;
 using Assets.Model.Base.Json;
@@ -20,7 +14,6 @@ using Assets.ViewModel.Base.Forms.Bioreactor;
 using Assets.ViewModel.Base.Forms.Notification;
 using Assets.ViewModel.Base.Forms.Obelisk;
 using Assets.ViewModel.Base.Forms.Radar;
-using Assets.ViewModel.Base.Forms.Svarog.FillSvarog;
 using Assets.ViewModel.Base.Forms.Virality;
 
 namespace Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings

@@ -1,19 +1,11 @@
 using Assets.Model.Base.AppModel.Social.JsInterface;
-using Assets.Model.Base.Common.SceneObjects.Building;
-using Assets.Model.Base.Common.SceneObjects.Building.BuilderCenter;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Common.Misc;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
-using Assets.Model.Base.Gameplay.Created.Refreshing;
-using Assets.Model.Base.Gameplay.Static.History.Selectors;
-using Assets.Model.Base.Gameplay.Static.History.Sub;
-using Assets.Model.Base.Gameplay.Struct;
 using Assets.Model.Base.Gameplay.Users;
 using Assets.ViewModel.Base.Common;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Forms;
-using Assets.ViewModel.Base.Forms.BuildingQueue;
 using UnityEngine;
 
 namespace Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings

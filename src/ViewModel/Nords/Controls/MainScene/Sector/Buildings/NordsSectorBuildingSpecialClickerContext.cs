@@ -1,12 +1,10 @@
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
-using Assets.Model.Base.Gameplay.Troops.Data;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Controls.MainScene;
 using Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings;
-using Assets.ViewModel.Base.Forms.Base.Model;
 using Assets.ViewModel.Base.Forms.ScientificCenter;
 
 namespace Assets.ViewModel.Nords.Controls.MainScene.Sector.Buildings

@@ -1,4 +1,3 @@
-using Assets.Dependencies.CrowdedLists;
 using UnityEngine;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Towers

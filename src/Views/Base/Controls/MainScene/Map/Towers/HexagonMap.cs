@@ -1,9 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Model.Base.Common.Extensions;
-using Assets.Model.Base.Gameplay.Towers;
-using Assets.ViewModel.Base.Controls.Common;
-using ExtensionMethodsCollection;
 using UnityEngine;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Towers

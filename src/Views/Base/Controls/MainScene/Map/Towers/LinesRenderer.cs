@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ExtensionMethodsCollection;
 using UnityEngine;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Towers

@@ -7,7 +7,6 @@ using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Base.Gameplay.Units;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
-using Assets.Views.Base.Controls.Bindings;
 using Assets.Views.Base.Controls.MainScene.Map.Controls;
 using UnityEngine;
 using ColorList = Assets.ViewModel.Base.Controls.MainScene.Map.ColorList;

@@ -1,7 +1,5 @@
-using Assets.ViewModel.Base.Common.Collections;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Views.Base.Controls.MainScene.Map.Controls;
-using Assets.Views.Base.Controls.MainScene.Map.Controls.FormGlobalMap;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Units
 {

@@ -1,13 +1,11 @@
 using System.Collections.Generic;
 
-using Assets.Model.Common;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.Views.Base;
 using Assets.Views.Base.Common.Managing;
 using Assets.Views.NGUI.Controls.MainScene.Sector.Building;
 using Assets.Views.NGUI.Extensions.Buttons;
 using Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings;
-using Assets.Views.NGUI.Controls.SectorDynamicConstrain;
 
 using UnityEngine;
 
