@@ -40,9 +40,6 @@ namespace Assets.ViewModel.Base.Common.Login
     using Assets.ViewModel.Base.Common.Contextes.Core;
     using Assets.ViewModel.Base.Common.Navigation;
     using Assets.ViewModel.Base.Popups;
-    using global::Common.Bundles;
-    using global::Common.Nimbus;
-    using global::Common.Utils;
     using JetBrains.Annotations;
     using UnityEngine;
 
