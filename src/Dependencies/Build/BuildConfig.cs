@@ -87,5 +87,6 @@ namespace Assets.Dependencies.Build
 
         public string ViberApiUrl;
         public string ViberAppId;
+        public string NewsImagesUrl;
     }
 }

@@ -471,6 +471,22 @@ namespace Assets.Dependencies.Kayako
             Breadcrumbs.LeaveBreadcrumb(breadcrumb);
         }
 
+        /// <summary>
+        /// The subcategories of a FAQ category; empty when it has none.
+        /// </summary>
+        public List<KnowledgebaseCategory> GetFaqCategoriesForParentCategory(KnowledgebaseCategory category)
+        {
+            return category == null || category.Subcategories == null ? new List<KnowledgebaseCategory>() : category.Subcategories;
+        }
+
+        /// <summary>
+        /// The articles listed in a FAQ category; empty when it has none.
+        /// </summary>
+        public List<KnowledgebaseArticle> GetFaqArticlesForCategory(KnowledgebaseCategory category)
+        {
+            return category == null || category.Articles == null ? new List<KnowledgebaseArticle>() : category.Articles;
+        }
+
         public List<TicketPost> GetPostsByTicketId(int id)
         {
             if (Tickets == null)

@@ -48,6 +48,7 @@ namespace Assets.ViewModel.Base
 		public static readonly LoginManager Login;
 		public static readonly DeeplinkHelper DeepLink;
 		public static readonly MainSceneManager MainScene;
+		public static readonly Controls.Wizard.WizardManager Wizard;
 
 		public static readonly LayerManager Layers;
 		public static readonly FormManager Forms;
@@ -75,6 +76,7 @@ namespace Assets.ViewModel.Base
 			Login = new LoginManager();
 			DeepLink = new DeeplinkHelper();
 			MainScene = new MainSceneManager();
+			Wizard = new Controls.Wizard.WizardManager();
 
 			Layers = new LayerManager();
 			Forms = new FormManager(Layers);

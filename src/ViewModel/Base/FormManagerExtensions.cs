@@ -13,7 +13,6 @@ using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Forms;
 using Assets.ViewModel.Base.Forms.AggressivePackItems;
 using Assets.ViewModel.Base.Forms.Bank;
-using Assets.ViewModel.Base.Forms.Bank.Deposit;
 using Assets.ViewModel.Base.Forms.BuildingInfo;
 using Assets.ViewModel.Base.Forms.Bunker;
 using Assets.ViewModel.Base.Forms.CommandCenter;
@@ -189,7 +188,7 @@ namespace Assets.ViewModel.Base
                 // Troop ids 53 through 58 inclusive are shown as owned by the fortress; every
                 // other troop id is shown as owned by the user.
                 forms.Open(FormType.UnitInfoForm, new UnitInfoContext.State(type, UnitInfoContext.UnitSource.NonBuyingSource, userId: null,
-                    ownerType: type.Id >= 53 && type.Id <= 58 ? TroopsOwnerType.Fortress : TroopsOwnerType.User));
+                    ownerType: type.Id >= 53 && type.Id <= 58 ? TroopsOwnerType.Foreigh : TroopsOwnerType.Own));
             }
         }
     }

@@ -1,4 +1,3 @@
-using Assets.Model.Base.Common.Network;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Static;

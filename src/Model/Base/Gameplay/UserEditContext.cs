@@ -228,5 +228,14 @@ namespace Assets.Model.Base.Gameplay
         {
             Alliance.Update(this, dto);
         }
+
+        /// <summary>
+        /// Merges the items of other into list in place, pairing items by match.
+        /// </summary>
+        public void UpdateAll<T>(ref System.Collections.Generic.List<T> list, System.Collections.Generic.List<T> other, Func<T, T, bool> match)
+            where T : class, IUpdatable<T>
+        {
+            UpdatableUtils.UpdateAll(this, ref list, other, match);
+        }
     }
 }

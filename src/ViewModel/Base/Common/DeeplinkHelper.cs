@@ -5,6 +5,7 @@ using Assets.Model.Base;
 using Assets.Model.Base.Gameplay.DeepLinking;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Base.Gameplay.Login.Commands;
+using AuthenticateCmd = Assets.Model.Base.Gameplay.Login.Commands.AuthenticateCmd;
 using Assets.ViewModel.Base.Common.DeepLink;
 using Assets.ViewModel.Base.Controls.MainScene;
 using Assets.ViewModel.Base.Forms.News;

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using Assets.Model.Base;
 using Assets.Dependencies.Logging;
-using Assets.Model.Base.AppModel;
-using Assets.Model.Base.AppModel.Auth;
-using Assets.Model.Base.AppModel.Social;
 using Assets.Model.Base.Common.Events;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Common.SocialInteraction.Viber.Commands;
@@ -30,6 +28,8 @@ namespace Assets.ViewModel.Base.Common
 		/// OnReboundOptionSelected ignores any option carrying it.
 		/// </summary>
 		private const int Cancel = 2;
+
+		private static Assets.Model.Base.Common.SocialInteraction.Viber.ViberManager Viber { get { return AppModel.Social.Viber; } }
 
 		private BoolProperty _loggedIn;
 
@@ -61,7 +61,7 @@ namespace Assets.ViewModel.Base.Common
 		{
 			get
 			{
-				var user = AppModel.Base.AppModel.Auth.GetCurrent();
+				var user = AppModel.Auth.GetCurrent();
 				if (user == null || user.ViberCredentials == null || Viber.AccountInfo == null)
 				{
 					return false;
@@ -144,7 +144,7 @@ namespace Assets.ViewModel.Base.Common
 				if (success)
 				{
 					string userId = null;
-					DeviceUser current = AppModel.Base.AppModel.Auth.GetCurrent();
+					DeviceUser current = AppModel.Auth.GetCurrent();
 					if (current != null && current.ViberCredentials != null)
 					{
 						userId = current.ViberCredentials.UserId;
@@ -181,7 +181,7 @@ namespace Assets.ViewModel.Base.Common
 		public void TryInviteFriends(Action callback)
 		{
 			bool canInvite;
-			using (UserReadContext user = AppModel.Base.AppModel.ReadUser())
+			using (UserReadContext user = AppModel.ReadUser())
 			{
 				DateTime? nextInvitationAvaliable = Viber.NextInvitationAvaliable;
 				// Invites are allowed when no cooldown is recorded or the cooldown has passed by
@@ -226,14 +226,14 @@ namespace Assets.ViewModel.Base.Common
 			// stopped at the clash.
 			_loggedIn.Set(value: true);
 			AppViewModel.WaitingView.SetWaitingView(UserEditState.Unblocked);
-			int? currentClusterId = AppModel.Base.AppModel.Auth.GetCurrentClusterId();
+			int? currentClusterId = AppModel.Auth.GetCurrentClusterId();
 			if (!currentClusterId.HasValue)
 			{
 				AppViewModel.WaitingView.SetWaitingView(UserEditState.Unblocked);
 				Log.Error("ViberHelper.Rebound() Error: ClusterId is null");
 				return;
 			}
-			DeviceUser currentUser = AppModel.Base.AppModel.Auth.GetCurrent();
+			DeviceUser currentUser = AppModel.Auth.GetCurrent();
 			if (currentUser == null || currentUser.Credentials == null)
 			{
 				AppViewModel.WaitingView.SetWaitingView(UserEditState.Unblocked);
@@ -282,7 +282,7 @@ namespace Assets.ViewModel.Base.Common
 					}
 				}
 			};
-			AppViewModel.Popups.Open(PopupType.AccountSelection, new AccountSelectionContext.State
+			AppViewModel.Popups.Open(PopupType.AccountSelectionPopup, new AccountSelectionContext.State
 			{
 				ClusterId = currentClusterId.Value,
 				QuestionParams = askQuestionParams,
@@ -300,7 +300,7 @@ namespace Assets.ViewModel.Base.Common
 			if (option != null && option.OptionId != 2)
 			{
 				long userId = option.SelectAccountData.UserId;
-				AppViewModel.Popups.Open(PopupType.ConfirmAccount, new ConfirmAccountPopupContext.State
+				AppViewModel.Popups.Open(PopupType.ConfirmFacebookAccountPopup, new ConfirmAccountPopupContext.State
 				{
 					Type = ConfirmAccountPopupContext.AccountType.Viber,
 					SocialUserId = AuthManager.CreateSocialId(option.SelectAccountData.UserId),

@@ -97,7 +97,7 @@ namespace Assets.ViewModel.Base.Controls
 
     public void OnAutoHide()
     {
-      AppViewModel.Popups.Open(PopupType.Prolongation, new ProlongationPopupContext.State
+      AppViewModel.Popups.Open(PopupType.EffectProlongationPopup, new ProlongationPopupContext.State
       {
         EffectType = EffectTypeId.UserAutoMoveTroopsBunker
       });

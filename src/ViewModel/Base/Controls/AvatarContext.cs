@@ -4,6 +4,7 @@ using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Alliances.Notes;
 using Assets.Model.Base.Gameplay.Users.Notes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Forms.Embassy.Emblem;
 using Assets.ViewModel.Base.Popups;
@@ -104,7 +105,7 @@ namespace Assets.ViewModel.Base.Controls
     {
       // The jump is offered only when the user has a map position and a map state below
       // HasTroopMoving.
-      if (GoToSectorEnabled && AppModel.IsActive && _userNote != null && _userNote.MapPos != null && _userNote.MapStateId < UserMapStateId.HasTroopMoving)
+      if (GoToSectorEnabled && AppModel.IsActive && _userNote != null && _userNote.MapPos != null && _userNote.MapStateId < Model.Base.Gameplay.Map.MapStateId.ActiveMoving)
       {
         // Clicking one's own avatar does nothing.
         if (_userNote.Id == AppModel.UserId)

@@ -5,6 +5,7 @@ using Assets.Model.Base.Gameplay.Raids;
 using Assets.Model.Base.Gameplay.Raids.Data;
 using Assets.Model.Base.Gameplay.Users.Notes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Base.Common.Contextes;
 
 namespace Assets.ViewModel.Base.Controls
 {

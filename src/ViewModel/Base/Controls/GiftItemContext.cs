@@ -77,7 +77,7 @@ namespace Assets.ViewModel.Base.Controls
 
         public void OnGetReward()
         {
-            AppViewModel.Popups.Open(PopupType.GiftReward, new GiftRewardPopupContext.State { Quest = _state });
+            AppViewModel.Popups.Open(PopupType.GiftRewardPopup, new GiftRewardPopupContext.State { Quest = _state });
         }
     }
 }

@@ -42,7 +42,7 @@ namespace Assets.ViewModel.Base.Controls
 			Level.Set(raidLocation.Level);
 			IsAttacking.Set(raidLocation.KindId == RaidLocationKindId.Attacking);
 			// Reads IsAttacking after it is set above, so the set must stay before this line.
-			TextureName.Set(RaidLocationTypeIdExtension.GetRaidLocationSpriteName(raidLocation.TypeId, raidLocation.Closed, raidLocation.StoryInfo != null, IsAttacking.Read));
+			TextureName.Set(RaidLocationTypeIdExtension.GetRaidLocationSpriteName(raidLocation.TypeId, raidLocation.Closed, raidLocation.StoryInfo != null, IsAttacking.Value));
 			AvatarIndex.Set(RaidLocationTypeIdExtension.GetSpriteId(raidLocation.TypeId));
 		}
 

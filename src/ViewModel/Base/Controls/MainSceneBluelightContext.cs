@@ -46,7 +46,7 @@ namespace Assets.ViewModel.Base.Controls
 				return;
 			}
 			this._readyToShowNext = false;
-			this.AppViewModel.Popups.Open(PopupType.PopupBlueLight, new BlueLightPopupContext.State
+			AppViewModel.Popups.Open(PopupType.BlueLightPopup, new BlueLightPopupContext.State
 			{
 				CloseCallback = delegate(bool result)
 				{
@@ -61,7 +61,7 @@ namespace Assets.ViewModel.Base.Controls
 					{
 						// If the popup is accepted, the next one waits until the opened chain of
 						// forms closes.
-						this.AppViewModel.Forms.FormsChainOpened.OnChange += this.ResetBluelightInternalState;
+						AppViewModel.Forms.FormsChainOpened.OnChange += this.ResetBluelightInternalState;
 					}
 				}
 			});
@@ -94,12 +94,12 @@ namespace Assets.ViewModel.Base.Controls
 		{
 			// OnChange fires on every change. The handler acts only when the chain closes, then
 			// unsubscribes itself, so it runs once per acceptance.
-			if (this.AppViewModel.Forms.FormsChainOpened)
+			if (AppViewModel.Forms.FormsChainOpened)
 			{
 				return;
 			}
 			this._readyToShowNext = true;
-			this.AppViewModel.Forms.FormsChainOpened.OnChange -= this.ResetBluelightInternalState;
+			AppViewModel.Forms.FormsChainOpened.OnChange -= this.ResetBluelightInternalState;
 			this.MarkAsDirty();
 		}
 	}

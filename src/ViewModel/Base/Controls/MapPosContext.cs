@@ -253,7 +253,7 @@ namespace Assets.ViewModel.Base.Controls
 						}
 						else
 						{
-							this.AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("popup-alert-towerNotFound", new object[]
+							AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("popup-alert-towerNotFound", new object[]
 							{
 								this.Tower.Value
 							}), DialogResult.Ok, true, null, null, null);
@@ -265,7 +265,7 @@ namespace Assets.ViewModel.Base.Controls
 				{
 					// Text that does not parse as an int gets the same not-found message, and the
 					// keypad stays open.
-					this.AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("popup-alert-towerNotFound", new object[]
+					AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("popup-alert-towerNotFound", new object[]
 					{
 						this.Tower.Value
 					}), DialogResult.Ok, true, null, null, null);

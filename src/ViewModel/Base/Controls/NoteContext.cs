@@ -133,21 +133,21 @@ namespace Assets.ViewModel.Base.Controls
 				// longer exists.
 				if (this.NoteType != 0)
 				{
-					this.AppViewModel.MainScene.OpenMap(this._noteMapPos, GlobalMapContext.GlobalMapStates.Normal);
+					AppViewModel.MainScene.OpenMap(this._noteMapPos, GlobalMapContext.GlobalMapStates.Normal);
 				}
 				else
 				{
 					UserNote userNote = AppModel.UserNotes[this._noteId];
 					if (userNote != null)
 					{
-						this.AppViewModel.MainScene.OpenMap(userNote);
+						AppViewModel.MainScene.OpenMap(userNote);
 					}
 					else
 					{
-						this.AppViewModel.MainScene.OpenMap(this._noteMapPos, GlobalMapContext.GlobalMapStates.Normal);
+						AppViewModel.MainScene.OpenMap(this._noteMapPos, GlobalMapContext.GlobalMapStates.Normal);
 					}
 				}
-				this.AppViewModel.Forms.Close();
+				AppViewModel.Forms.Close();
 			}
 		}
 

@@ -262,7 +262,7 @@ namespace Assets.ViewModel.Base.Controls
 			switch (Type.Value.Id)
 			{
 			case 150:
-				AppViewModel.Forms.Open(FormType.Bunker, new BunkerContext.State
+				AppViewModel.Forms.Open(FormType.BunkerForm, new BunkerContext.State
 				{
 					TabToOpen = BunkerContext.Tab.BuildingInfo
 				});
@@ -274,13 +274,13 @@ namespace Assets.ViewModel.Base.Controls
 				});
 				break;
 			case 101:
-				AppViewModel.Forms.Open(FormType.Embassy, new EmbassyContext.State
+				AppViewModel.Forms.Open(FormType.EmbassyForm, new EmbassyContext.State
 				{
 					TabToOpen = EmbassyContext.Tab.BuildingInfo
 				});
 				break;
 			case 127:
-				AppViewModel.Forms.Open(FormType.ScientificCenter, new ScientificCenterContext.State
+				AppViewModel.Forms.Open(FormType.ScientificCenterForm, new ScientificCenterContext.State
 				{
 					ScrollTop = true,
 					TabToOpen = ScientificCenterContext.Tab.Info

@@ -150,7 +150,7 @@ namespace Assets.ViewModel.Base.Controls
         {
             switch (type)
             {
-                case BlackMarketPackType.Building:
+                case BlackMarketPackType.UpgradeBuilding:
                     this.UpgradeBuilding.SetValue(count, postValue, isEnough);
                     break;
                 case BlackMarketPackType.UpgradeTechnology1:

@@ -363,7 +363,7 @@ namespace Assets.ViewModel.Base.Controls
 			        return;
 			    }
 
-                AppViewModel.Alerts.Open(PopupType.ContactsNoteAdd, new ContactsNoteContext.State { UserId = _userId } );
+                AppViewModel.Alerts.Open(PopupType.ContactsNotePopup, new ContactsNoteContext.State { UserId = _userId } );
 			}
 		}
 
@@ -378,7 +378,7 @@ namespace Assets.ViewModel.Base.Controls
 			    if (user.Id == _userId)
 			        AppViewModel.Forms.Open(FormType.CurrentUserInfoForm);
 			    else
-			        AppViewModel.Forms.Open(FormType.UserMenuInfo, new AnotherUserInfoContext.State { UserId = _userId });
+			        AppViewModel.Forms.Open(FormType.AnotherUserInfoForm, new AnotherUserInfoContext.State { UserId = _userId });
 			}
 		}
 

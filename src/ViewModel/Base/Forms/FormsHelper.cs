@@ -36,7 +36,7 @@ namespace Assets.ViewModel.Base.Forms
                             {
                                 targetSlot = userContext.Sector.GetTargetSlot(138);
                             }
-                            AppViewModel.Forms.Open(FormType.BuildingShop, new BuildingShopContext.State
+                            AppViewModel.Forms.Open(FormType.BuildingShopForm, new BuildingShopContext.State
                             {
                                 SlotId = targetSlot,
                             });

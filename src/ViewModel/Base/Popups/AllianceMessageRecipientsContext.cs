@@ -42,7 +42,7 @@ namespace Assets.ViewModel.Base.Popups
         {
             OnClose();
 
-            AppViewModel.Forms.Open(FormType.AllianceBroadcastMessage, new AllianceBroadcastMessageContext.State()
+            AppViewModel.Forms.Open(FormType.AllianceBroadcastMessageForm, new AllianceBroadcastMessageContext.State()
             {
                RankIds = Ranks.Where(r => r.IsSelected)
                .Select(r => (int)r.RankId).ToList(),

@@ -6,6 +6,8 @@ using Assets.Model.Base.Common.Settings;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Base.Gameplay.Login.Commands;
+using AuthenticateCmd = Assets.Model.Base.Gameplay.Login.Commands.AuthenticateCmd;
+using GetActionLinkCmd = Assets.Model.Base.Gameplay.Login.Commands.GetActionLinkCmd;
 using Assets.Model.Base.Gameplay.Users.Notes;
 using Assets.Model.Base.Network.GameServer;
 using Assets.Model.Base.Network.GameServer.Utils;
@@ -195,7 +197,7 @@ namespace Assets.ViewModel.Base.Popups
 
         public void OnOpenLoginForm()
         {
-            AppViewModel.Forms.Open(FormType.Login, new LoginContext.State()
+            AppViewModel.Forms.Open(FormType.LoginForm, new LoginContext.State()
             {
                 ShowState = LoginContext.State.Operation.LinkAccount
             });

@@ -119,7 +119,7 @@ public class BlueLightPopupContext : PopupContextRefreshable<BlueLightPopupConte
 		{
 			CurrentState.CloseCallback(true);
 		}
-		AppViewModel.Forms.Open(FormType.MyItems, new MyItemsBaseContext.State { Category = Categories.MiscItems});
+		AppViewModel.Forms.Open(FormType.MyItemsForm, new MyItemsBaseContext.State { Category = Categories.MiscItems});
 	}
 
 	public class State

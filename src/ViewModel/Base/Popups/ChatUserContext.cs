@@ -99,7 +99,7 @@ public class ChatUserContext : PopupContextRefreshable<ChatUserContext.State>
 	public void OnWriteMessageClick()
 	{
         CloseAlert();
-        AppViewModel.Forms.Open(FormType.MailDialog, new MailDialogContext.State {UserId = CurrentState.UserId});
+        AppViewModel.Forms.Open(FormType.MailDialogForm, new MailDialogContext.State {UserId = CurrentState.UserId});
 	}
 
 	public void OnGotoSectorClick()

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Assets.Model.Base;
 using Assets.Model.Base.Common.Settings;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Assets.Model.Base;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Common.SocialInteraction.Facebook.Commands;
+using ConnectFacebookCmd = Assets.Model.Base.Common.SocialInteraction.Facebook.Commands.ConnectFacebookCmd;
 using Assets.Model.Base.Common.SocialInteraction.Viber.Commands;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Base.Gameplay.Users.Notes;

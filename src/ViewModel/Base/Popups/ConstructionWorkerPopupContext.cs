@@ -40,7 +40,7 @@ namespace Assets.ViewModel.Base.Popups
 		{
 			// Closed without a result before the pack form opens with a back button.
 			Close(false);
-			AppViewModel.Forms.Open(FormType.AggressivePack, new AggressivePackFormContext.State {ShowBackButton = true});
+			AppViewModel.Forms.Open(FormType.AggressivePackItemsForm, new AggressivePackFormContext.State {ShowBackButton = true});
 		}
 
 		public class State

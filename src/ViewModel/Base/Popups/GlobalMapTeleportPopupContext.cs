@@ -1,3 +1,4 @@
+using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Users.Notes;

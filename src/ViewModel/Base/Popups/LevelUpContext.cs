@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 
+using Assets.Model.Base;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Users;
 using Assets.ViewModel.Base.Common.Contextes;

@@ -162,7 +162,7 @@ namespace Assets.ViewModel.Base.Popups
                 // before both are found wins.
                 foreach (var raid in user.Raids.Locations.Where(raid => raid.Level == CurrentState.Level && !raid.Closed))
                 {
-                    if (raid.KindId == Model.Base.Gameplay.Common.Locations.RaidLocationKindId.Attacking) attackingLoc = raid;
+                    if (raid.KindId == Model.Base.Gameplay.Raids.Data.RaidLocationKindId.Attacking) attackingLoc = raid;
                     else defensiveLoc = raid;
 
                     // The loop stops once both kinds are found, so later locations are not

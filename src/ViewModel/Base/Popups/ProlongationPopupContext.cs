@@ -8,6 +8,7 @@ using Assets.Model.Base.Gameplay.Misc;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.BlackMarket;
+using Assets.ViewModel.Base.Forms.BlackMarket.BoostItems;
 using Assets.ViewModel.Base.Forms.BlackMarket.ForArmy;
 using Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems;
 

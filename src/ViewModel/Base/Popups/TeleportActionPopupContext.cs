@@ -1,3 +1,4 @@
+using Assets.Model.Base;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay.Map.Commands;
 using Assets.Model.Base.Gameplay.Static;

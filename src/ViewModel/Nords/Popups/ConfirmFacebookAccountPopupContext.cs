@@ -1,6 +1,7 @@
 using Assets.Model.Base;
 using BaseLocalizer = Assets.Model.Base.Common.Localization.Localizer;
 using Assets.Model.Base.Gameplay.Login;
+using ConnectFacebookCmd = Assets.Model.Base.Common.SocialInteraction.Facebook.Commands.ConnectFacebookCmd;
 using Assets.Model.Base.Gameplay.Users.Notes;
 using Assets.Model.Base.Network.AuthServer;
 using Assets.ViewModel.Base;
@@ -72,8 +73,7 @@ namespace Assets.ViewModel.Nords.Popups
 
 		private void ConnectCurrentAccountToFacebook()
 		{
-			var connectFacebookCmd = new ConnectFacebookCmd(Model.Base.AppModel.Social.Facebook.CreateCredentials(),
-			                                                CurrentState.KnownSocialId, 
+			var connectFacebookCmd = new ConnectFacebookCmd(CurrentState.KnownSocialId, 
 															CurrentState.AllowShowProfile);
 
 			connectFacebookCmd
@@ -81,7 +81,7 @@ namespace Assets.ViewModel.Nords.Popups
 					{
 						// A response can succeed at transport level and still carry an error, so
 						// only an empty Error counts as connected.
-						if (connectFacebookCmd.Response.Dto.Error == null)
+						if (connectFacebookCmd.Dto.Error == null)
 						{
 							_needFacebookLogout = false;
 							AppViewModel.Dialogs.OpenMessageBox(BaseLocalizer.Instance.Localize("forms-settings-profile-facebookConnected"), DialogResult.Ok, true);

@@ -79,7 +79,7 @@ namespace Assets.ViewModel.Nords.Popups
         {
             foreach (var worker in user.Workers.Workers)
             {
-                if (worker.State == WorkerState.Free || (worker.Until is long))
+                if (worker.State == WorkerState.Ready || (worker.Until is long))
                 {
                     var workerItem = new ConstructionWorkerItemContext.State();
                    
@@ -110,7 +110,7 @@ namespace Assets.ViewModel.Nords.Popups
         {
             // Picks a free worker, or a time-limited one that is not busy; null when none
             // qualifies.
-            return user.Workers.Workers.FirstOrDefault(worker => worker.State == WorkerState.Free || (worker.Until is long && worker.State != WorkerState.Busy));
+            return user.Workers.Workers.FirstOrDefault(worker => worker.State == WorkerState.Ready || (worker.Until is long && worker.State != WorkerState.Busy));
         }
 
         protected override void SetRecommendationText(Model.Base.Gameplay.Common.SceneObjects.SceneObject so, bool hasDisabledWorker)
@@ -165,7 +165,7 @@ namespace Assets.ViewModel.Nords.Popups
                     if (freeSlot != null)
                     {
                         ClosePopup();
-                        AppViewModel.Forms.Open(Base.FormType.BuildingShop, new Base.Forms.BuildingShop.BuildingShopContext.State { SlotId = freeSlot.Id, TabToOpen = Base.Forms.BuildingShop.BuildingShopContext.Tabs.Workers });
+                        AppViewModel.Forms.Open(Base.FormType.BuildingShopForm, new Base.Forms.BuildingShop.BuildingShopContext.State { SlotId = freeSlot.Id, TabToOpen = Base.Forms.BuildingShop.BuildingShopContext.Tabs.Workers });
                     }
                 }
             }

@@ -103,7 +103,7 @@ namespace Assets.ViewModel.Nords.Popups
             if (_messageId.HasValue)
             {
                 // Queues the battle result form to open automatically once the replay closes.
-                AutoFirstOpenContext.RequiredFormTypes.Add(new AutoFirstOpenContext.FormQuery(Base.FormType.BattleResult, new Base.Forms.MailForm.BattleResultContext.State { MessageId = _messageId.Value }));
+                AutoFirstOpenContext.RequiredFormTypes.Add(new AutoFirstOpenContext.FormQuery(Base.FormType.BattleResultForm, new Base.Forms.MailForm.BattleResultContext.State { MessageId = _messageId.Value }));
             }
         }
     }

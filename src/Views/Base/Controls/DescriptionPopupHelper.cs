@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using Assets.Model.Base;
 using Assets.Model.Base.Common.Localization;
-using Assets.Model.Base.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Quests.Data;
@@ -70,7 +70,7 @@ namespace Assets.Views.Base.Controls
             { (int)ResourceTypeId.Titanite, "trophyItems-description-resources-titanite" },
             { (int)ResourceTypeId.Biochips, "trophyItems-description-resources-biochips" },
             { (int)ResourceTypeId.GoldMoney, "trophyItems-description-resources-goldMoney" },
-            { (int)ResourceTypeId.BlackCrystal, "trophyItems-description-resources-blackCrystals" },
+            { (int)ResourceTypeId.BlackCrystals, "trophyItems-description-resources-blackCrystals" },
         };
 
         #endregion

@@ -1,5 +1,5 @@
 using System.Reflection;
-using Assets.Model.Base.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Views.Base.Common.Binding.Core;
 using Assets.ViewModel.Base.Forms.Chat;
 using UnityEngine;

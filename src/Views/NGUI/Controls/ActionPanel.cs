@@ -30,7 +30,7 @@ namespace Assets.Views.NGUI.Controls
         private int _selectedIndex = -1;
         private UITweener[] _contentTweens;
         private GameObject _selectedTab;
-        private TabButton _selectedButton;
+        private Extensions.Buttons.TabButton _selectedButton;
 
         public event Action<bool> OnStateChanged;
 
@@ -303,7 +303,7 @@ namespace Assets.Views.NGUI.Controls
 
                 if (Buttons.Count > index)
                 {
-                    _selectedButton = Buttons[index].GetComponent<TabButton>();
+                    _selectedButton = Buttons[index].GetComponent<Extensions.Buttons.TabButton>();
                     if (_selectedButton != null)
                     {
                         _selectedButton.IsSelected = true;

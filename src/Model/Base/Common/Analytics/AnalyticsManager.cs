@@ -136,7 +136,7 @@ namespace Assets.Model.Base.Common.Analytics {
             	// Only an open from a notification counts as launching from it; any other reason
             	// is a usual icon launch.
             	bool fromIntent = NotificationsNativeHelper.GetOpenReason() == OpenFromNotification;
-            	var actionId = fromIntent ? PushNotificationClientActionId.Launch : PushNotificationClientActionId.LaunchFromUsualIcon;
+            	var actionId = fromIntent ? PushNotificationClientActionId.LaunchAfterNotificationClick : PushNotificationClientActionId.LaunchAfterIconClick;
 				TrackNotifications(actionId, true, fromIntent);
             }
             catch (Exception e) {

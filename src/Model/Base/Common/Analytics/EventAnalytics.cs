@@ -9,7 +9,7 @@ namespace Assets.Model.Base.Common.Analytics {
         /// skipped.
         /// </summary>
         public static void LogEvent(this AnalyticsManager manager, IGameCmd cmd) {
-            if(cmd.Category == EventCategory.Noop) {
+            if(cmd.Category == EventCategory.None) {
                 return;
             }
 

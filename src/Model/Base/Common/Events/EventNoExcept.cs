@@ -1,6 +1,7 @@
 namespace Assets.Model.Base.Common.Events
 {
     using System;
+    using Assets.Dependencies.Logging;
     using Gameplay;
 
     /// <summary>

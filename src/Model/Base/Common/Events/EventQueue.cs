@@ -1,12 +1,13 @@
 namespace Assets.Model.Base.Common.Events
 {
     using System;
+    using Assets.Dependencies.Logging;
     using System.Collections.Generic;
 
     /// <summary>
     /// Thread-safe queue of actions, run by a single Dispatch call, for example on the main thread.
     /// </summary>
-    public class EventQueue
+    public class EventQueue : Data.IEventQueue
     {
         private static readonly ILog Log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 

@@ -74,8 +74,8 @@ namespace Assets.Model.Base.Common.Notifications
 		static LocalNotificationsManager()
 		{
 			NotificationPauses = new Dictionary<int, int>();
-			NotificationPauses.Add((int)NotificationTypeId.ResourcesArrivedToRecipient, 10);
-			NotificationPauses.Add((int)NotificationTypeId.ResourcesReturnedToSender, 10);
+			NotificationPauses.Add((int)NotificationTypeId.CaravansCameToRecipient, 10);
+			NotificationPauses.Add((int)NotificationTypeId.UnitReturned, 10);
 			NotificationPauses.Add((int)NotificationTypeId.Virality, 6 * 60);
 			NotificationPauses.Add((int)NotificationTypeId.RobberyAvailable, 10);
 			NotificationPauses.Add((int)NotificationTypeId.DailyQuestsRefresh, 10);

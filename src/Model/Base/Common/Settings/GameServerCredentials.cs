@@ -1,5 +1,6 @@
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Base.Gameplay.Login.Commands;
+using AuthenticateCmd = Assets.Model.Base.Gameplay.Login.Commands.AuthenticateCmd;
 
 namespace Assets.Model.Base.Common.Settings {
   /// <summary>

@@ -5,6 +5,7 @@ namespace Assets.Model.Base.Common.Settings
 {
     using Assets.Model.Base.Gameplay.Login;
     using Assets.Model.Base.Gameplay.Login.Commands;
+    using AuthenticateCmd = Assets.Model.Base.Gameplay.Login.Commands.AuthenticateCmd;
     using Assets.Model.Base.Network.HttpServer.Failover;
 
     /// <summary>

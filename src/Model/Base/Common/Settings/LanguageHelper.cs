@@ -9,10 +9,10 @@ namespace Assets.Model.Base.Common.Settings {
 /// </summary>
 public static class LanguageHelper {
   /// <summary>
-  /// The empty string maps to Invalid, so an unknown language converts to an empty locale.
+  /// The empty string maps to None, so an unknown language converts to an empty locale.
   /// </summary>
   private static readonly Dictionary<string, int> LocaleLanguages = new Dictionary<string, int> {
-    {string.Empty, (int)Language.Invalid},
+    {string.Empty, (int)Language.None},
     {"en-US", (int)Language.English},
     {"ru-RU", (int)Language.Russian},
     {"de-DE", (int)Language.German},
@@ -28,7 +28,7 @@ public static class LanguageHelper {
   };
 
   /// <summary>
-  /// Display order of selectable languages; Invalid is never listed.
+  /// Display order of selectable languages; None is never listed.
   /// </summary>
   public static readonly Language[] Languages = {
     Language.English,

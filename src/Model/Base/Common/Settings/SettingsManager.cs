@@ -48,7 +48,7 @@ namespace Assets.Model.Base.Common.Settings {
     public SettingsManager() {}
 
     /// <summary>
-    /// Raw stored states read as NotSet when never written.
+    /// Raw stored states read as Undefined when never written.
     /// </summary>
     public SettingState HdModeAllowed {
       get { return (SettingState)Local.GetInt(HdModeAllowedKey); }
@@ -78,7 +78,7 @@ namespace Assets.Model.Base.Common.Settings {
           return SettingState.Disabled;
         var state = (SettingState)Local.GetInt(AnimationKey);
         // First read stores Enabled as the default, so later reads find a set value.
-        if (state == SettingState.NotSet) {
+        if (state == SettingState.Undefined) {
           state = SettingState.Enabled;
           Local.SetInt(AnimationKey, (int)state);
           Local.Save();
@@ -290,10 +290,10 @@ namespace Assets.Model.Base.Common.Settings {
     /// Unset HD mode reports the allowed default; a stored value counts as the user's choice.
     /// </summary>
     public LocalSettingState GetHdModeLocalState() {
-      if (HdModeEnabled == SettingState.NotSet)
-        return HdModeAllowed == SettingState.Enabled ? LocalSettingState.EnableByDefault : LocalSettingState.DisableByDefault;
+      if (HdModeEnabled == SettingState.Undefined)
+        return HdModeAllowed == SettingState.Enabled ? LocalSettingState.Enabled : LocalSettingState.Disabled;
       else
-        return HdModeEnabled == SettingState.Enabled ? LocalSettingState.EnableByChoose : LocalSettingState.DisableByChoose;
+        return HdModeEnabled == SettingState.Enabled ? LocalSettingState.TurnOn : LocalSettingState.TurnOff;
     }
 
     public LocalSettingState GetAnimationLocalState() {
@@ -302,7 +302,7 @@ namespace Assets.Model.Base.Common.Settings {
       // Without a recorded change animation is reported enabled by default.
       if (AnimationStateWasChanged == 0)
         return LocalSettingState.Enabled;
-      return AnimationEnabled == SettingState.Enabled ? LocalSettingState.EnableByChoose : LocalSettingState.DisableByChoose;
+      return AnimationEnabled == SettingState.Enabled ? LocalSettingState.TurnOn : LocalSettingState.TurnOff;
     }
 
     public Dictionary<int, int> KnownPostsIds {

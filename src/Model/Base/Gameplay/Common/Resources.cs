@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 
 
@@ -274,6 +275,44 @@ namespace Assets.Model.Base.Gameplay.Common
 				return ConstructionItems;
 			}
 			return 0;
+		}
+
+		/// <summary>
+		/// The positive amounts by kind, in the order GetAny reads them.
+		/// </summary>
+		private IEnumerable<ResourceTypeId> GetPositiveTypes()
+		{
+			if (Money > 0) yield return ResourceTypeId.Money;
+			if (Uranium > 0) yield return ResourceTypeId.Uranium;
+			if (Titanite > 0) yield return ResourceTypeId.Titanite;
+			if (GoldMoney > 0) yield return ResourceTypeId.GoldMoney;
+			if (Biochips > 0) yield return ResourceTypeId.Biochips;
+			if (BlackCrystals > 0) yield return ResourceTypeId.BlackCrystals;
+			if (ConstructionItems > 0) yield return ResourceTypeId.ConstructionItems;
+		}
+
+		/// <summary>
+		/// The kind of the amount GetAny gives; Money when nothing is positive.
+		/// </summary>
+		public ResourceTypeId GetResourceTypeId()
+		{
+			foreach (var type in GetPositiveTypes())
+				return type;
+			return ResourceTypeId.Money;
+		}
+
+		/// <summary>
+		/// The kind a boost applies to: the only positive amount, or null when none or several are.
+		/// </summary>
+		public ResourceTypeId? GetResourceBoostTypeId()
+		{
+			ResourceTypeId? result = null;
+			foreach (var type in GetPositiveTypes())
+			{
+				if (result.HasValue) return null;
+				result = type;
+			}
+			return result;
 		}
 
 		public bool Equals(Resources other)

@@ -91,7 +91,7 @@ namespace Assets.Model.Base.Gameplay.Gems
       double bonus = 0.0;
       foreach (SceneObject gemObject in ActiveGems)
       {
-        if (gemObject.Type.GemInfo.AffectedTypes.Contains(troopType.Id) && troopType.TroopsInfo.KindId == TroopsKindId.Offensive)
+        if (gemObject.Type.GemInfo.AffectedTypes.Contains(troopType.Id) && troopType.TroopsInfo.KindId == TroopsKindId.Attacking)
         {
           // Gem levels start at 1, so level L reads LevelInfos[L - 1].
           bonus += gemObject.Type.GemInfo.LevelInfos[gemObject.Level - 1].Bonus.AttackBonus;

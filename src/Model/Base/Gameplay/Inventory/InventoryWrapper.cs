@@ -107,12 +107,12 @@ namespace Assets.Model.Base.Gameplay.Inventory
         /// Creates a sealed chest item and returns its new id. The indexer throws when tier has no
         /// entry in AffectedTroopsGroupIdsByTier.
         /// </summary>
-        public long GiveInventoryChestItem(int tier, InventoryItemRareness rareness, int slotId)
+        public long GiveInventoryChestItem(int tier, InventoryItemRareness rareness, int freeSlotId)
         {
             var time = GameData.NormalizationTime;
             var level = GameData.Account.Level;
 
-            var item = SceneObjectFactory.MakeInventoryChestItem(level, slotId, time, true);
+            var item = SceneObjectFactory.MakeInventoryChestItem(level, freeSlotId, time, true);
 
             TryInitialize();
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Assets.Dependencies.Build;
-using Assets.Model.Base.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Base.Common.Settings;
 using Assets.Model.Base.Gameplay.Login.Bundles;
 using Assets.Model.Base.Gameplay.Logging;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using Assets.Model.Base.Common;
 using Assets.Model.Base.Common.Events;
-using Assets.Model.Base.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Base.Common.Settings;
 using Assets.Model.Base.Gameplay.Logging;
 using Assets.Model.Base.Network.AuthServer;

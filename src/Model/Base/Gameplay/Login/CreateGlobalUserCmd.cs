@@ -1,5 +1,5 @@
 using System.Reflection;
-using Assets.Model.Base.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Base.Gameplay.Logging;
 using Assets.Model.Base.Network.AuthServer;
 using Assets.Model.Base.Network.GameServer;

@@ -1,7 +1,7 @@
 using System;
 using System.Reflection;
 using Assets.Dependencies.Build;
-using Assets.Model.Base.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Base.Common.Settings;
 using Assets.Model.Base.Network.AuthServer;
 

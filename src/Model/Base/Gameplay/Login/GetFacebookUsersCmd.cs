@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Assets.Dependencies.Build;
-using Assets.Model.Base.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Base.Common.SocialInteraction.Facebook;
 using Assets.Model.Base.Gameplay.Alliances.Notes;
 using Assets.Model.Base.Gameplay.Users.Notes;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Reflection;
-using Assets.Model.Base.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Ratings;

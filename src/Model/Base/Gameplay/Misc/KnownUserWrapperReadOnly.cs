@@ -13,7 +13,6 @@ using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Base.Gameplay.Units;
 using Assets.Model.Base.Gameplay.Users;
 using Assets.Model.Base.Gameplay.Users.Data;
-using Assets.Utils;
 
 namespace Assets.Model.Base.Gameplay.Misc
 {
@@ -262,7 +261,7 @@ namespace Assets.Model.Base.Gameplay.Misc
                 AddUserId(foundIds, unit.OwnerUserId);
                 // A unit's target counts as a user only when its sector type is User;
                 // GetKnownLocationIds still reads TargetUserId for every unit.
-                if (unit.TargetTypeId == SectorTypeId.User)
+                if (unit.TargetTypeId == MapObjectTypeId.UserOrLocation)
                 {
                     AddUserId(foundIds, unit.TargetUserId);
                 }

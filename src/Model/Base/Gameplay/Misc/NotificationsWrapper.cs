@@ -297,7 +297,7 @@ namespace Assets.Model.Base.Gameplay.Misc {
 					EnqueueNotification(unit, UiNotificationTypeId.UnitInBunker, "ui-notification-UnitInBunker");
 					break;
 				case TroopsOrderId.Reinforcement:
-					if(unit.TargetTypeId == SceneObjectTypeId.Null) {
+					if(unit.TargetTypeId == MapObjectTypeId.UserOrLocation) {
 						EnqueueNotification(unit, UiNotificationTypeId.ReinforcementUnitArrived, "ui-notification-ReinforcementUnitArrived");
 					}
 					break;

@@ -1,5 +1,6 @@
 namespace Assets.Model.Base.Gameplay.Normalization {
     using System;
+    using Assets.Dependencies.Logging;
     using System.Diagnostics.CodeAnalysis;
     using System.Linq;
     using System.Reflection;

@@ -194,7 +194,7 @@ namespace Assets.Model.Base.Gameplay.Normalization
         /// Rounds up to the next multiple of 1000 ticks (0.1 ms), e.g. 12345 ticks becomes 13000,
         /// so compared times match.
         /// </summary>
-        public static DateTime NormalizeTime(DateTime time)
+        public static DateTime NormalizeTime(this DateTime time)
         {
             var diff = time.Ticks % 1000L;
             if (diff != 0)

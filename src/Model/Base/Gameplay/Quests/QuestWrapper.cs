@@ -16,7 +16,6 @@ using Assets.Model.Base.Gameplay.Units;
 using Assets.Model.Base.Gameplay.Users;
 using Assets.Model.Base.Network.GameServer;
 using UnityEngine;
-using UserData = Assets.Model.Base.Gameplay.Users.Data.UserData;
 
 namespace Assets.Model.Base.Gameplay.Quests
 {

@@ -586,7 +586,7 @@ namespace Assets.Model.Base.Gameplay.Quests
             // Any device other than iOS is treated as Android.
             var currentPlatform = AppModel.Settings.Device.DeviceType != DeviceOSId.iOs
                                       ? QuestPlatformId.Android
-                                      : QuestPlatformId.iOS;
+                                      : QuestPlatformId.IOS;
 
             // HideOnClient is a platform flag set, and any overlap with the current platform hides
             // the quest.
@@ -602,7 +602,7 @@ namespace Assets.Model.Base.Gameplay.Quests
         {
             switch (kind)
             {
-                case DailyQuestKind.Common:
+                case DailyQuestKind.Daily:
                     return DailyQuestCount;
                 case DailyQuestKind.Alliance:
                     return DailyQuestAllianceCount;

@@ -118,7 +118,7 @@ namespace Assets.Model.Base.Gameplay.SectorScene
         }
 
         /// <summary> Возвращает постройки </summary>
-        public IEnumerable<SceneObject> GetBuildings(int typeId, int minLevel)
+        public IEnumerable<SceneObject> GetBuildings(int typeId, int minLevel = 0)
         {
             return Scene.SceneObjects.Where(o => o.Type.Id == typeId && o.ConstructionInfo.Level >= minLevel);
         }
@@ -178,7 +178,7 @@ namespace Assets.Model.Base.Gameplay.SectorScene
             return radar != null ? radar.Level : 0;
         }
 
-        public SceneObject GetBuildingWithMaxLevel(int typeId, int minLevel, int? maxLevel)
+        public SceneObject GetBuildingWithMaxLevel(int typeId, int minLevel = 0, int? maxLevel = null)
         {
             var buildings = GetBuildings(typeId, minLevel).ToList();
 
@@ -278,7 +278,7 @@ namespace Assets.Model.Base.Gameplay.SectorScene
             {
                 return 0;
             }
-            var type = GameData.CitySkinsData.CurrentSkinTypeId.GetSectorSkinType();
+            var type = StaticData.GetSectorSkinType(GameData.CitySkinsData.CurrentSkinTypeId);
             return type != null && type.DefenceBonusPoints.HasValue ? type.DefenceBonusPoints.Value : 0;
         }
 
@@ -292,7 +292,7 @@ namespace Assets.Model.Base.Gameplay.SectorScene
 
             // Unlike GetCitySkinDefencePower, a skin id with no skin type is not checked for null
             // here.
-            var defenceIntelligencePoints = GameData.CitySkinsData.CurrentSkinTypeId.GetSectorSkinType().DefenceIntelligencePoints;
+            var defenceIntelligencePoints = StaticData.GetSectorSkinType(GameData.CitySkinsData.CurrentSkinTypeId).DefenceIntelligencePoints;
             return defenceIntelligencePoints == null ? 0 : defenceIntelligencePoints.Value;
         }
         #endregion

@@ -49,7 +49,7 @@ namespace Assets.Model.Base.Gameplay.SectorScene
             {
                 // The price is stored here so PreEdit and Undo subtract and refund the same amount
                 // even if prices change meanwhile.
-                _price = user.Shop.GetBlackMarketItemPrice(BlackMarketItemId.ItemSetAvatar);
+                _price = user.Shop.GetBlackMarketItemPrice((int)BlackMarketItemId.ItemSetAvatar);
                 if (!user.Resources.IsEnough(_price))
                     throw new ClientLogicException(ErrorCode.Generic_NotEnoughResources, "Not enought resources");
             }
@@ -63,7 +63,7 @@ namespace Assets.Model.Base.Gameplay.SectorScene
         {
             _prevAvatar = user.Sector.Avatar;
             if (!input.BuyBlackMarketItem)
-                _removedItem = user.BlackMarket.RemoveItem(BlackMarketItemId.ItemSetAvatar);
+                _removedItem = user.BlackMarket.RemoveItem((int)BlackMarketItemId.ItemSetAvatar);
             else
                 user.Resources.Substract(_price);
             user.Sector.Avatar = input.AvatarId;

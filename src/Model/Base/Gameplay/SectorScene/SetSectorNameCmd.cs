@@ -7,6 +7,7 @@ using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Network.GameServer;
+using Void = Assets.Model.Base.Network.GameServer.Void;
 
 
 namespace Assets.Model.Base.Gameplay.SectorScene
@@ -39,7 +40,7 @@ namespace Assets.Model.Base.Gameplay.SectorScene
             }
             else
             {
-                _price = user.Shop.GetBlackMarketItemPrice(BlackMarketItemId.ItemRenameSector);
+                _price = user.Shop.GetBlackMarketItemPrice((int)BlackMarketItemId.ItemRenameSector);
                 if (!user.Resources.IsEnough(_price))
                     throw new ClientLogicException(ErrorCode.Generic_NotEnoughResources, "Not enought resources");
             }
@@ -58,7 +59,7 @@ namespace Assets.Model.Base.Gameplay.SectorScene
         protected override void PreEdit(UserEditContext user, Input input)
         {
             if (!input.BuyBlackMarketItem)
-                _removedItem = user.BlackMarket.RemoveItem(BlackMarketItemId.ItemRenameSector);
+                _removedItem = user.BlackMarket.RemoveItem((int)BlackMarketItemId.ItemRenameSector);
             else
                 user.Resources.Substract(_price);
 

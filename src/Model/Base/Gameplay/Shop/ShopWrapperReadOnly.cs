@@ -29,7 +29,7 @@ namespace Assets.Model.Base.Gameplay.Shop
         [NotNull]
         protected ConstructionData ConstructionData;
 
-        [CanBeNull]
+        [JetBrains.Annotations.CanBeNull]
         protected UserArtifactData ArtifactData;
 
         [NotNull]
@@ -676,6 +676,15 @@ namespace Assets.Model.Base.Gameplay.Shop
         /// Returns the seconds since a building or technology job started, but only during its
         /// first 60 seconds. After that, or when nothing is in progress, it returns null.
         /// </summary>
+        /// <summary>
+        /// GetCancelTimeLeftSeconds as a time span; null when the object cannot be cancelled.
+        /// </summary>
+        public System.TimeSpan? GetCancelTimeLeft(SceneObject obj)
+        {
+            var seconds = GetCancelTimeLeftSeconds(obj);
+            return seconds.HasValue ? System.TimeSpan.FromSeconds(seconds.Value) : (System.TimeSpan?)null;
+        }
+
         public int? GetCancelTimeLeftSeconds(SceneObject obj)
         {
             if (obj == null)

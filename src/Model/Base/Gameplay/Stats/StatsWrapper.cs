@@ -85,7 +85,7 @@ namespace Assets.Model.Base.Gameplay.Stats
                     // of the listed kinds, or their type id is in a turret or missile turret list.
                     // Everything else, including a null defensive kind, counts as decor.
                     var info = sceneObject.Type.BuildingInfo;
-                    if (info.DefensiveKind != null && (info.DefensiveKind == DefensiveKind.Gate || info.DefensiveKind == DefensiveKind.Fence || info.DefensiveKind == DefensiveKind.Tower
+                    if (info.DefensiveKind != null && (info.DefensiveKind == DefensiveKind.Gate || info.DefensiveKind == DefensiveKind.Wall || info.DefensiveKind == DefensiveKind.Tower
                             || info.DefensiveKind == DefensiveKind.DefenseObjects || info.DefensiveKind == DefensiveKind.Robot || BuildingTypeId.BuildingIdsTurrets.Contains(sceneObject.TypeId)
                             || BuildingTypeId.BuildingIdsMissileTurrets.Contains(sceneObject.TypeId)))
                         this.StatsData.DefensiveBuildingsFinished++;

@@ -58,6 +58,11 @@ namespace Assets.Model.Base.Gameplay.Technologies
             return this.Data.Drawings.FirstOrDefault(so => so.TypeId == typeId + 100);
         }
 
+        public bool HasDrawingForTechnology(int typeId)
+        {
+            return GetDrawingForTechnology(typeId) != null;
+        }
+
         #endregion
     }
 }

@@ -8,7 +8,7 @@ namespace Assets.Model.Base.Gameplay.Troops
 	/// Training queue synchronised from another copy; also reports the next order whose finish time
 	/// has passed so normalization can raise a completion event.
 	/// </summary>
-	public class TroopsFactory : INormalizable, Common.IUpdatable<TroopsFactory>
+	public class TroopsFactory : INormalizable, IUpdatable<TroopsFactory>
 	{
 		[Json("o")]
 		public List<TroopsOrder> Orders = new List<TroopsOrder>();

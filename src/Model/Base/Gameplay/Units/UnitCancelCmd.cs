@@ -79,7 +79,7 @@ namespace Assets.Model.Base.Gameplay.Units
             if (unit.TargetTypeId != MapObjectTypeId.RaidLocation
                 && unit.TroopsPayload != null
                 && unit.TroopsPayload.Order == TroopsOrderId.Reinforcement
-                && unit.TargetTypeId == MapObjectTypeId.User
+                && unit.TargetTypeId == MapObjectTypeId.UserOrLocation
                 && !unit.TargetIsLocation)
             {
                 user.Stats.ReinforcementCanceled(unit.TroopsPayload.Troops);

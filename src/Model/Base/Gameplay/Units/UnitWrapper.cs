@@ -522,7 +522,7 @@ namespace Assets.Model.Base.Gameplay.Units
             // is not showing the sector, or when auto-bunkering is on and the order is not a
             // bunker order.
             if (unit.StateMovingBack.HideInBunker ||
-                User.Map.StateId != MapStateId.Sector ||
+                User.Map.StateId != MapStateId.Active ||
                 (isAutoMoveTroopsToBunkerEnabled && isTroopsBunkerOrder == false))
             {
                 UnloadToBunker(unit);

@@ -281,8 +281,8 @@ namespace Assets.Model.Base.Gameplay.Units
                     if (!fastMoving && User.Alliance.HasAlliance)
                     {
                         AllianceMemberRankId? rank = User.Alliance.UserRankId;
-                        if (rank.HasValue && rank < AllianceMemberRankId.R1)
-                            fastMoving = User.Alliance.Membership.Members.Any(m => m.RankId < AllianceMemberRankId.R1 && m.UserId == targetId);
+                        if (rank.HasValue && rank < AllianceMemberRankId.Recruit)
+                            fastMoving = User.Alliance.Membership.Members.Any(m => m.RankId < AllianceMemberRankId.Recruit && m.UserId == targetId);
                     }
                 }
             }

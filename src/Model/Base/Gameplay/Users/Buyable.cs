@@ -26,7 +26,7 @@ namespace Assets.Model.Base.Gameplay.Users
         {
             get
             {
-                return Status != BuyableStatus.Available && Status != BuyableStatus.NotEnoughResources &&
+                return Status != BuyableStatus.CanBeBought && Status != BuyableStatus.NotEnoughResources &&
                        Status != BuyableStatus.ObjectsOfSameGroupInProgress;
             }
         }

@@ -143,18 +143,10 @@ namespace Assets.Model.Base.Gameplay.Users
 			_tabsData = new List<ShopTabData>()
 			                            {
 											new ShopTabData{Tab = ShopTab.RegularBuildings, 
-												Groups = new List<int> { BuldingGroup.Resource, BuldingGroup.Adcanced, BuldingGroup.Plan }, 
-												ExcludeIds = new int[]{ Building.PortalId, Building.JumpGateId, Building.GuildWarPortalId } },
+												Groups = new List<int> { (int)BuildingGroupId.Administrative, (int)BuildingGroupId.Military, (int)BuildingGroupId.Resource, (int)BuildingGroupId.BlackMarket } },
 											new ShopTabData{Tab = ShopTab.DefensiveBuildings, 
-												Groups = new List<int> { BuldingGroup.Defensive, BuldingGroup.ArmyCamp, BuldingGroup.HeroMenhir } }
+												Groups = new List<int> { (int)BuildingGroupId.Defensive } }
 			                            };
-
-			if (AppModel.Settings.Features.FilterTopAchievements)
-			{
-				var data = _tabsData.Find(d => d.Tab == ShopTab.DefensiveBuildings);
-				// Replaces the tab's exclusion list rather than extending it.
-				data.ExcludeIds = new int[] { Building.LabyrinthId, Building.ChamberOfOrderId };
-			}
 
 			foreach (var data in _tabsData)
 			{

@@ -43,7 +43,7 @@ namespace Assets.Model.Base.Gameplay.Users
 		/// prize undo state only when a level was gained, and null otherwise or when the amount is
 		/// negative.
 		/// </summary>
-		public RewardUndoState AddPoints(long amount, bool addToTournament)
+		public RewardUndoState AddPoints(long amount, bool addToTournament = true)
 		{
 			if (amount < 0)
 			{

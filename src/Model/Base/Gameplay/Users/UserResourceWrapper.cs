@@ -5,7 +5,6 @@ using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Normalization;
 using Assets.Model.Base.Gameplay.SectorScene;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Gameplay.Common.Math;
 using Assets.Model.Base.Gameplay.Users.Data;
 
 

@@ -7,6 +7,7 @@ namespace Assets.Model.Base.Gameplay.Users
     {
         Disabled = 0,
         Ready = 1,
-        Busy = 2
+        Busy = 2,
+        Locked = 3
     }
 }

@@ -195,7 +195,7 @@ namespace Assets.Model.Base.Network.GameServer
 						case ErrorDialogResult.Relogin:
 							// A silent relogin unless another session took over; then only
 							// registered users may log in.
-							AppModel.Auth.Option = isSilent ? AuthOption.Silent : AuthOption.RegisteredOnly;
+							AppModel.Auth.Option = isSilent ? AuthOption.Default : AuthOption.InteractionRequired;
 							AppViewModel.Login.RequestRestart();
 							break;
 						case ErrorDialogResult.LogOut:

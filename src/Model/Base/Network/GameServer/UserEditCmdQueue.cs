@@ -24,7 +24,7 @@ namespace Assets.Model.Base.Network.GameServer
 				return;
 			}
 
-			OnStateChanged(cmd.IsUiBlocker ? UserEditState.Blocked : UserEditState.RequestInProgress);
+			OnStateChanged(cmd.IsUiBlocker ? UserEditState.Blocked : UserEditState.ClickersBlocked);
 
 			AppModel.BackgroundGameCmdAllowed = false;
 
@@ -44,7 +44,7 @@ namespace Assets.Model.Base.Network.GameServer
 
 			_pendingCmd = null;
 
-			OnStateChanged(_executingCmd.IsUiBlocker ? UserEditState.Blocked : UserEditState.RequestInProgress);
+			OnStateChanged(_executingCmd.IsUiBlocker ? UserEditState.Blocked : UserEditState.ClickersBlocked);
 
 			_executingCmd.ExecuteImpl();
 		}

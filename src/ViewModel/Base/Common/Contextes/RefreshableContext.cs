@@ -1,4 +1,5 @@
 using System;
+using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.Model.Base.Common.Events;

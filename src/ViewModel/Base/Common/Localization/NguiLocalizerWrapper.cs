@@ -5,7 +5,7 @@ using System.Reflection;
 using Assets.Model.Base;
 using Assets.Model.Base.Common;
 using Assets.Model.Base.Common.Localization;
-using Assets.Model.Base.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Base.Common.Settings;
 using UnityEngine;
 

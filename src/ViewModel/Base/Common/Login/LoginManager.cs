@@ -24,6 +24,12 @@ namespace Assets.ViewModel.Base.Common.Login
     using Assets.Model.Base.Gameplay.Login.Bundles;
     using Assets.Model.Base.Gameplay.Login.Cache;
     using Assets.Model.Base.Gameplay.Login.Commands;
+    using AuthenticateCmd = Assets.Model.Base.Gameplay.Login.Commands.AuthenticateCmd;
+    using ComplexCmd = Assets.Model.Base.Gameplay.Login.Commands.ComplexCmd;
+    using GetManifestCmd = Assets.Model.Base.Gameplay.Login.Commands.GetManifestCmd;
+    using PostSignInCmd = Assets.Model.Base.Gameplay.Login.Commands.PostSignInCmd;
+    using SetDeviceTokenAuthCmd = Assets.Model.Base.Gameplay.Login.Commands.SetDeviceTokenAuthCmd;
+    using SignInCmd = Assets.Model.Base.Gameplay.Login.Commands.SignInCmd;
     using Assets.Model.Base.Gameplay.Logging;
     using Assets.Model.Base.Gameplay.Messages.Data;
     using Assets.Model.Base.Gameplay.Ratings;
@@ -36,7 +42,6 @@ namespace Assets.ViewModel.Base.Common.Login
     using Assets.Model.Base.Network.GameServer.Dto;
     using Assets.Model.Base.Network.GameServer.Utils;
     using Assets.Model.Base.Network.TrackerServer;
-    using Assets.ViewModel.Base.AppModel;
     using Assets.ViewModel.Base.Common.Contextes.Core;
     using Assets.ViewModel.Base.Common.Navigation;
     using Assets.ViewModel.Base.Popups;

@@ -19,12 +19,12 @@ namespace Assets.ViewModel.Base.Common.Misc
         private static readonly Dictionary<int, string> BundlesByMissionType = new Dictionary
             <int, string>
                 {
-                    {(int) AllianceMissionStatsType.DailyQuests, "AllianceMissionDailyQuests"},
+                    {(int) AllianceMissionStatsType.DailyQuestsCompleted, "AllianceMissionDailyQuests"},
                     {(int) AllianceMissionStatsType.EmittersCaptured, "AllianceMissionEmittersCaptured"},
-                    {(int) AllianceMissionStatsType.Raids, "AllianceMissionRaids"},
-                    {(int) AllianceMissionStatsType.ResourceRobber, "AllianceMissionResourceRobber"},
+                    {(int) AllianceMissionStatsType.RaidLocationsCompleted, "AllianceMissionRaids"},
+                    {(int) AllianceMissionStatsType.ResourcesRobbed, "AllianceMissionResourceRobber"},
                     {(int) AllianceMissionStatsType.TroopsKilled, "AllianceMissionTroopsKilled"},
-                    {(int) AllianceMissionStatsType.TroopsTraining, "AllianceMissionTroopsTraining"}
+                    {(int) AllianceMissionStatsType.TroopsTrained, "AllianceMissionTroopsTraining"}
                 };
 
         /// <summary>

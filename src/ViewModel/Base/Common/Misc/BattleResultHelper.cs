@@ -1,5 +1,6 @@
 using System.Linq;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Troops;
 
 namespace Assets.ViewModel.Base.Common.Misc

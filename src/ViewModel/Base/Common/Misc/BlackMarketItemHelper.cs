@@ -750,7 +750,7 @@ namespace Assets.ViewModel.Base.Common.Misc {
 
 		private static void ShowAlert()
 		{
-			AppViewModel.Popups.Open( PopupType.Alert, new AlertPopupContext.State {
+			AppViewModel.Popups.Open( PopupType.AlertPopup, new AlertPopupContext.State {
 				Buttons = DialogResult.Ok,
 				IsCancellable = true,
 				Message = Localizer.Instance.Localize("popup-blackMarket-autoHideIsActive"),

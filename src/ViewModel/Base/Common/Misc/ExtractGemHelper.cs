@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.AppModel.Settings.Features;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Base.Gameplay.Units;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Popups.RemoveGemsPopup;
 
@@ -132,7 +132,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             return StaticData
                 .Current
                 .BlackMarketData
-                .BlackMarketItemsByTypeId[(int)BlackMarketItemTypeId.GemRemoval]
+                .BlackMarketItemsByTypeId[(int)BlackMarketItemTypeId.GemRemovalItems]
                 .Where(item => gem.Level >= item.GemRemovalData.GemLevelFrom
                     && gem.Level <= item.GemRemovalData.GemLevelTo)
                 .OrderBy(item => item.Id)
@@ -192,7 +192,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             // This check only tests the upper bound of the level range, unlike
             // GetGemExtractorsList, which tests both bounds.
             return StaticData.Current.BlackMarketData != null
-                   && StaticData.Current.BlackMarketData.BlackMarketItemsByTypeId[(int)BlackMarketItemTypeId.GemRemoval]
+                   && StaticData.Current.BlackMarketData.BlackMarketItemsByTypeId[(int)BlackMarketItemTypeId.GemRemovalItems]
                           .Any(item => gemLevel <= item.GemRemovalData.GemLevelTo && user.BlackMarket.HasItems(item.Id));
         }
 

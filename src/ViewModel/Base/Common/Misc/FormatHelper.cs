@@ -23,7 +23,7 @@ namespace Assets.ViewModel.Base.Common.Misc
         /// </param>
         /// <param name="ignoreWeeks">Do not count weeks</param>
         /// <param name="showEmptyValues">Show values even if it's zero</param>
-        public static string GetDateTimeString(TimeSpan time, DateFormatModes mode,
+        public static string GetDateTimeString(this TimeSpan time, DateFormatModes mode = DateFormatModes.ThreeValues,
             bool colonFormat = false, bool isLongLocalizationStr = false, bool ignoreWeeks = false,
             bool showEmptyValues = false)
         {

@@ -475,7 +475,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                 if (!SideMissionContext.GetCurrentStory(user, out storyId, out stepId))
                     return;
             }
-            AppViewModel.Forms.Open(FormType.SideMissionsForm,
+            AppViewModel.Forms.Open(FormType.SideMissionForm,
                                     new SideMissionContext.State
                                     {
                                         StoryId = storyId,
@@ -496,7 +496,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             {
                 case UiNotificationTypeId.ReinforcementWasSentToMe:
                 case UiNotificationTypeId.AttackWasSentToMe:
-                    AppViewModel.Forms.Open(FormType.CommandCenterForm, new CommandCenterContext.State {TabToOpen = CommandCenterContext.Tab.MovingUnits});
+                    AppViewModel.Forms.Open(FormType.CommandCenter, new CommandCenterContext.State {TabToOpen = CommandCenterContext.Tab.MovingUnits});
                     break;
                 case UiNotificationTypeId.TradingUnitArrivedToMe:
                 case UiNotificationTypeId.TradingUnitArrived:

@@ -13,7 +13,6 @@ namespace Assets.ViewModel.Base.Common.Misc
     using Assets.ViewModel.Base.Popups;
     using Assets.Model.Base.Gameplay;
 
-    using Assets.Model.Base.AppModel.Settings.Features;
 
     /// <summary>
     /// Хэлпер для телепортации
@@ -64,7 +63,7 @@ namespace Assets.ViewModel.Base.Common.Misc
         /// <returns> Есть предмет или его нет</returns>
         public static bool CheckTeleportItemExistance(UserReadContext user, bool isRandom)
         {
-            var idToSearch = isRandom ? BlackMarketItemId.RandomMapTeleport : BlackMarketItemId.DirectedMapTeleport;
+            var idToSearch = isRandom ? BlackMarketItemId.SectorTeleportRandom : BlackMarketItemId.SectorTeleport;
             // Only one bought item of the matching type needs to exist; how many are held is not
             // counted.
             return !(user.BlackMarket.BoughtItems.FirstOrDefault(bmi => bmi.TypeId == idToSearch) == null);
@@ -171,7 +170,7 @@ namespace Assets.ViewModel.Base.Common.Misc
         {
             // Teleporting is allowed only while the map is in the Normal state; in any other state
             // the user sees a message that the sector is moving, and the check fails.
-            if (user.Map.StateId == MapStateId.Normal)
+            if (user.Map.StateId == MapStateId.Active)
             {
                 return true;
             }
@@ -210,7 +209,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             // When the cooldown is still running, the unavailable popup opens with the matching
             // time-limit type so it can show the remaining time.
             var infoType = isDirectedTeleportType ? TeleportInfoType.DirectedTeleportTimeLimit : TeleportInfoType.RandomTeleportTimeLimit;
-            AppViewModel.Popups.Open(PopupType.TeleportationUnavailable, new TeleportationUnavailablePopupContext.State { InfoType = infoType });
+            AppViewModel.Popups.Open(PopupType.TeleportationUnavailablePopup, new TeleportationUnavailablePopupContext.State { InfoType = infoType });
 
             return false;
         }
@@ -255,7 +254,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                                 // sector appears at its new place behind it; this refresh happens
                                 // only after a successful command.
                                 AppViewModel.MainScene.Context.GlobalMap.RefreshMap();
-                                AppViewModel.Popups.Open(PopupType.TeleportationUnavailable, new TeleportationUnavailablePopupContext.State { InfoType = TeleportInfoType.DirectTeleportResultInfo });
+                                AppViewModel.Popups.Open(PopupType.TeleportationUnavailablePopup, new TeleportationUnavailablePopupContext.State { InfoType = TeleportInfoType.DirectTeleportResultInfo });
                             })
                         .Execute();
                 }
@@ -267,7 +266,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                 new TeleportCmd(true)
                     .IfOk(cmd =>
                         {
-                            AppViewModel.Popups.Open(PopupType.TeleportationUnavailable, new TeleportationUnavailablePopupContext.State { InfoType = TeleportInfoType.RandomTeleportResultInfo });
+                            AppViewModel.Popups.Open(PopupType.TeleportationUnavailablePopup, new TeleportationUnavailablePopupContext.State { InfoType = TeleportInfoType.RandomTeleportResultInfo });
                         })
                     .Execute();
             }
@@ -283,7 +282,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             string text = Localizer.Instance.Localize("forms-blackMarket-items-teleports-allowedUsageFrequency");
             // The delay comes from day counts, e.g. a setting of 7 gives a TimeSpan of seven days,
             // formatted in full form.
-            TimeSpan ts = TimeSpan.FromDays(isDirectedTeleportType ? SectorTeleportation.RegularTeleportationDelayDays : SectorTeleportation.RandomTeleportationDelayDays);
+            TimeSpan ts = TimeSpan.FromDays(isDirectedTeleportType ? Assets.Model.Base.AppModel.Settings.Features.SectorTeleportation.RegularTeleportationDelayDays : Assets.Model.Base.AppModel.Settings.Features.SectorTeleportation.RandomTeleportationDelayDays);
             // A missing localization returns empty, so string.Format is skipped and never runs on
             // an empty format.
             string localizedText = string.IsNullOrEmpty(text) ? string.Empty : string.Format(text, FormatHelper.GetDateTimeString(ts, DateFormatModes.Full, false, false, true, false));

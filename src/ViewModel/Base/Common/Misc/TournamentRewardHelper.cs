@@ -5,7 +5,7 @@ using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.ViewModel.Base.Forms.Questinfo;
 using Assets.ViewModel.Base.Forms.Tournaments;
-using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 using System.Collections.Generic;
 using System.Linq;
 

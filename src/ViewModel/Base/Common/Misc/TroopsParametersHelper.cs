@@ -186,7 +186,7 @@ namespace Assets.ViewModel.Base.Common.Misc
 
                 // Attackers are rated with the user's bonused powers, while any other owner gets
                 // the pure powers.
-                if (ownerType == TroopsOwnerType.Attack)
+                if (ownerType == TroopsOwnerType.Own)
                 {
                     attack += user.Troops.GetAttackPower(troop.Key) * count;
                     deffense += user.Troops.GetDefenderPower(troop.Key) * count;

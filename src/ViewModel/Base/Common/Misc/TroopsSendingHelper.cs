@@ -148,7 +148,7 @@ namespace Assets.ViewModel.Base.Common.Misc
         {
             // Capacity is shown only for a robbery aimed at a sector with a positive target id.
             // Every other case shows the troop amount.
-            return (orderId == TroopsOrderId.Robbery) && (mapObjectTypeId == MapObjectTypeId.Sector) && (targetId > 0);
+            return (orderId == TroopsOrderId.Robbery) && (mapObjectTypeId == MapObjectTypeId.UserOrLocation) && (targetId > 0);
         }
 
         public static bool CheckTroopsSelection(TroopsPayload troopspayload)
@@ -306,7 +306,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                 // In Details mode, troops with a zero input are skipped. In other modes they are
                 // kept with their zero value. Troops not in the existing support group are always
                 // skipped.
-                if (!existantSupportGroupTroops.ContainsKey(troop.Id) || ((troopsUsageType == TroopsUsageType.Details) && (troop.SendTroop.InputSelectorValue == 0)))
+                if (!existantSupportGroupTroops.ContainsKey(troop.Id) || ((troopsUsageType == TroopsUsageType.Info) && (troop.SendTroop.InputSelectorValue == 0)))
                     continue;
 
                 if (selectedTroops.ContainsKey(troop.Id))
@@ -426,7 +426,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             // the tab is.
             if (commandCenterRef.IsNull)
                 return;
-            AppViewModel.Forms.Open(FormType.CommandCenterForm, new CommandCenterContext.State { TabToOpen = tab });
+            AppViewModel.Forms.Open(FormType.CommandCenter, new CommandCenterContext.State { TabToOpen = tab });
         }
 
         /// <summary>

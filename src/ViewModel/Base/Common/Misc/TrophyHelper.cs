@@ -4,7 +4,7 @@ using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 
 namespace Assets.ViewModel.Base.Common.Misc {
     public static class TrophyHelper {
@@ -94,7 +94,7 @@ namespace Assets.ViewModel.Base.Common.Misc {
 
         public static string GetUpgradePackDescription(BlackMarketPackType type) {
             switch (type) {
-                case BlackMarketPackType.Upgrade:
+                case BlackMarketPackType.UpgradeBuilding:
                     return Localizer.Instance.Localize("controls-trophyItem-ugradeBuildingInfo");
                 case BlackMarketPackType.UpgradeTechnology1:
                     return Localizer.Instance.Localize("controls-trophyItem-upgradeTechnology1Info");

@@ -55,7 +55,7 @@ namespace Assets.ViewModel.Base.Common.Misc
 			// alone.
 			return ownerId.HasValue && ownerId.Value == AppModel.UserId && ownerId.HasValue ||
 			       OwnTroopsFilers.Contains(filter)
-				       ? TroopsOwnerType.Yours
+				       ? TroopsOwnerType.Own
 				       : TroopsOwnerType.Foreigh;
 		}
 

@@ -23,7 +23,7 @@ namespace Assets.ViewModel.Base.Common.Navigation
             bool isCancelable = true, Action<DialogResult> callback = null,
             string secondButtonText = null, string firstButtonText = null)
         {
-            AppViewModel.Alerts.Open(PopupType.Alert,
+            AppViewModel.Alerts.Open(PopupType.AlertPopup,
                 new AlertPopupContext.State
                 {
                     Message = message,

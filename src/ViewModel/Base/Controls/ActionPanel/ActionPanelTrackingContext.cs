@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Common.Troops;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Base.Gameplay.Units;

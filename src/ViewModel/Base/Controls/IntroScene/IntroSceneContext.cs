@@ -120,7 +120,7 @@ namespace Assets.ViewModel.Base.Controls.IntroScene
         {
             // Switches to the loading scene first and opens the authorization popup only after the
             // switch.
-            AppViewModel.SwitchToScene(SceneId.Loading, () => AppViewModel.Popups.Open(PopupType.Authorization, new AuthorizationContext.State { BraredexIdMode = true }));
+            AppViewModel.SwitchToScene(SceneId.Loading, () => AppViewModel.Popups.Open(PopupType.AuthorizationPopup, new AuthorizationContext.State { BraredexIdMode = true }));
         }
 
         public void OnFacebookLogin()

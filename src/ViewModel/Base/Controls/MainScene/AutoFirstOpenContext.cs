@@ -313,7 +313,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene
 		private void CheckConditionsSatisfaction()
 		{
 			ConditionsSatisfied.Set(PopupConditionsSatisfied && FormsConditionsSatisfied);
-			if (!ConditionsSatisfied.Read)
+			if (!ConditionsSatisfied.Value)
 				return;
 
 			UnSubscribe();

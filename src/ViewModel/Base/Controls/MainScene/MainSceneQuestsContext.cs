@@ -436,7 +436,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene
 
             var stateId = user.GlobalEvents.GlobalMission.StateId;
             // Accepted or completed missions show no countdown.
-            if ((stateId == QuestStateId.Accepted) || (stateId == QuestStateId.Completed))
+            if ((stateId == QuestStateId.InProgress) || (stateId == QuestStateId.Completed))
             {
                 GlobalMissionDuration.Set(string.Empty);
             }
@@ -534,7 +534,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene
             }
             else
             {
-                AppViewModel.Forms.Open(FormType.AggressivePackForm, new AggressivePackFormContext.State
+                AppViewModel.Forms.Open(FormType.AggressivePackItemsForm, new AggressivePackFormContext.State
                 {
                     ShowBackButton = true
                 });

@@ -110,7 +110,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene
 			// Initialize ran.
 			if (flag)
 			{
-				base.AppViewModel.Forms.Open(FormType.VipStatusForm, new VipStatusContext.State());
+				AppViewModel.Forms.Open(FormType.VipStatusForm, new VipStatusContext.State());
 			}
 		}
 	}

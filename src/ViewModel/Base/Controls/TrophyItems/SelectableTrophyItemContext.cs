@@ -1,8 +1,7 @@
 using System;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Common.Location;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 
 namespace Assets.ViewModel.Base.Controls.TrophyItems
 {

@@ -3,7 +3,7 @@ using System.Linq;
 using Assets.Model.Base.Gameplay;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 
 namespace Assets.ViewModel.Base.Controls.TrophyItems
 {

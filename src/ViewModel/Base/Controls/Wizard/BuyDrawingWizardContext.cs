@@ -1,4 +1,5 @@
 using System.Linq;
+using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Quests.Data;

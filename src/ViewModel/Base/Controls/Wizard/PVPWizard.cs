@@ -5,10 +5,10 @@ using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Controls.Wizard;
 using Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems;
 using Assets.ViewModel.Base.Popups;
-using Localization = Assets.Model.Base.Common.Localization;
 
 namespace Assets.ViewModel.Base.Controls.Wizard
 {
+    using Localization = Assets.Model.Base.Common.Localization;
     /// <summary>
     /// Tutorial for the player-versus-player quest screen; it starts at the intro popup and ends as
     /// soon as the player opens any form other than the expected one, enters a sector or the global

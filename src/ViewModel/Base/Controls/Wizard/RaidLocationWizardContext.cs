@@ -11,10 +11,10 @@ using Assets.ViewModel.Base.Popups;
 using System;
 using System.Linq;
 using UnityEngine;
-using Localization = Assets.Model.Base.Common.Localization;
 
 namespace Assets.ViewModel.Base.Controls.Wizard
 {
+    using Localization = Assets.Model.Base.Common.Localization;
     /// <summary>
     /// Tutorial for attacking a raid location from a quest: quest attack button, global map, troop
     /// sending, the raid in progress, the military report and the way back to the sector.

@@ -1,7 +1,7 @@
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.ViewModel.Base.Common.Navigation;
-using Assets.ViewModel.Base.Popups.WizardPopupContext;
+using static Assets.ViewModel.Base.Popups.WizardPopupContext;
 
 namespace Assets.ViewModel.Base.Controls.Wizard
 {

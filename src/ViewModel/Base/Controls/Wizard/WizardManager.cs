@@ -49,14 +49,13 @@ namespace Assets.ViewModel.Base.Controls.Wizard
 																						{(int) FormType.CurrentUserInfoForm, "controls-wizardPopup-openedUnitInfo"},
 																						{(int) FormType.DailyQuestsForm, "controls-wizardPopup-dailyQuests"},
 																						{(int) FormType.GlobalMissionForm, "controls-wizardPopup-globalMissionIntro"},
-																						{(int) FormType.UserInfoForm, "controls-wizardPopup-userInfoAssistantOnly"},
 																						{(int) FormType.ScientificCenterForm, "controls-wizardPopup-techTreeAssistantOnly"},
 																						{(int) FormType.PvpQuestForm, "controls-wizardPopup-pvpIntro"},
 																						{(int) FormType.HospitalForm, "controls-wizardPopup-hospital"},
 																						{(int) FormType.BlackMarketForm, "controls-wizardPopup-blackMarketInfo"},
 																						{(int) FormType.VipStatusForm, "controls-wizardPopup-vipIntro"},
 																						{(int) FormType.GemsForm, "forms-gems-activationGemsControlHelp"},
-																						{(int) FormType.GlobalEventsSelectorForm, "helperWizard-descriptions-globalEventsSelectorForm"}
+																						{(int) FormType.TournamentSelectorForm, "helperWizard-descriptions-globalEventsSelectorForm"}
 
 		                                                                           	};
 		/// <summary>
@@ -875,7 +874,7 @@ namespace Assets.ViewModel.Base.Controls.Wizard
 
 			using (UserReadContext user = AppModel.ReadUser())
 			{
-				if (AppViewModel.MainScene.Context.GlobalMap.GlobalMapMode.Value == GlobalMapMode.MapLocation)
+				if (AppViewModel.MainScene.Context.GlobalMap.GlobalMapMode.Value == Assets.ViewModel.Base.Controls.MainScene.Map.GlobalMapContext.GlobalMapStates.Normal)
 				{
 					if (Wizards.RaidLocationActive || Wizards.MapNavigationActive)
 						return;

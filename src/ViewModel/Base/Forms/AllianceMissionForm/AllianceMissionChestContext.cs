@@ -7,7 +7,7 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.Questinfo;
 using System;
 using Assets.ViewModel.Base.Controls.TrophyItems;
-using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 
 namespace Assets.ViewModel.Base.Forms.AllianceMissionForm
 {

@@ -100,7 +100,7 @@ namespace Assets.ViewModel.Base.Forms.AllianceSettings
 
     public void OnLanguageOpen()
     {
-      AppViewModel.Popups.Open( PopupType.ChooseLanguage, ( AppState ) new ChooseLanguageContext.State()
+      AppViewModel.Popups.Open( PopupType.ChooseLanguagePopup, ( AppState ) new ChooseLanguageContext.State()
       {
         AllianceLanguage = this._language,
         OnLanguageChoosen = new System.Action<Language>( this.SetLanguage )
@@ -145,7 +145,7 @@ namespace Assets.ViewModel.Base.Forms.AllianceSettings
       if (allianceExtension == null)
         return;
       PopupManager popups = AppViewModel.Popups;
-      int purchaseConfirmation = (int) PopupType.PurchaseConfirmation;
+      int purchaseConfirmation = (int) PopupType.PurchaseConfirmationPopup;
       // The extend command runs only when the purchase is confirmed, and a message box follows
       // success.
       PurchaseConfirmationContext.State state = PurchaseConfirmationContext.State.MakePurchaseConfirmation( allianceExtension.Price, new System.Action( new AllianceExtendCmd( this.CurrentState.AllianceId, allianceExtension ).IfOk(  ( System.Action<Model.Base.Network.GameServer.IGameCmd>) ( cmd => AppViewModel.Dialogs.OpenMessageBox( Assets.Model.Base.Common.Localization.Localizer.Instance.Localize( "popup-messageBox-allianceMemenbersCapacityIncreased" ), DialogResult.Ok, true, null, null, null ) ) ).Execute ), new System.DateTime?() ).ApplyText( Assets.Model.Base.Common.Localization.Localizer.Instance.Localize( "popup-purchaseConformation-increaseMembersCapacityInfoText" ,  allianceExtension.MembersLimit), null);

@@ -7,8 +7,6 @@ using Assets.Model.Base.Network.GameServer;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Navigation;
-using Assets.ViewModel.Base.Forms.Alliance;
-using Assets.ViewModel.Base.Forms.Common;
 
 namespace Assets.ViewModel.Base.Forms.Alliances
 {

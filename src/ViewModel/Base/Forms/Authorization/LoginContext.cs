@@ -2,6 +2,8 @@ using Assets.Model.Base;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Base.Gameplay.Login.Commands;
+using AuthenticateCmd = Assets.Model.Base.Gameplay.Login.Commands.AuthenticateCmd;
+using GetActionLinkCmd = Assets.Model.Base.Gameplay.Login.Commands.GetActionLinkCmd;
 using Assets.Model.Base.Network.GameServer;
 using Assets.Model.Base.Network.GameServer.Utils;
 using Assets.ViewModel.Base.Common.Contextes;

@@ -2,6 +2,7 @@ using Assets.Model.Base;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Base.Gameplay.Login.Commands;
+using AuthenticateCmd = Assets.Model.Base.Gameplay.Login.Commands.AuthenticateCmd;
 using Assets.Model.Base.Network.GameServer.Utils;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;

@@ -8,7 +8,6 @@ using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Bluelight.Data;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Base.Gameplay.Scene;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.ViewModel.Base.Common.Contextes;
@@ -20,7 +19,7 @@ using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Controls.TrophyItems;
 using Assets.ViewModel.Base.Forms.AggressivePackItems;
 using Assets.ViewModel.Base.Forms.Questinfo;
-using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.ViewModel.Base.Popups;
 using Assets.Dependencies.Logging;
 
@@ -281,7 +280,7 @@ namespace Assets.ViewModel.Base.Forms.Bank
             foreach (var id in troops.Keys)
             {
                 var type = StaticData.GetObjectType(id);
-                if (type.TroopsInfo.KindId == Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsKindId.Attackers)
+                if (type.TroopsInfo.KindId == Model.Base.Gameplay.Common.SceneObjectTypes.Info.TroopsKindId.Attacking)
                 {
                     attack += user.Troops.GetAttackPower(type) * troops[id];
                 }
@@ -323,7 +322,7 @@ namespace Assets.ViewModel.Base.Forms.Bank
             }
             if (!AppModel.Payments.CanMakePurchases())
             {
-                AppViewModel.ErrorAlerts.OpenSync(PopupType.ErrorMessage, new ErrorPopupContext.State
+                AppViewModel.ErrorAlerts.OpenSync(PopupType.ErrorPopup, new ErrorPopupContext.State
                 {
                     Message = Localizer.Instance.Localize("forms-bank-purchasesNotAllowed"),
                     Caption = null,
@@ -346,7 +345,7 @@ namespace Assets.ViewModel.Base.Forms.Bank
 
         public void OnShowMore()
         {
-            AppViewModel.Forms.Open(FormType.AggressivePack, new AggressivePackFormContext.State
+            AppViewModel.Forms.Open(FormType.AggressivePackItemsForm, new AggressivePackFormContext.State
             {
                 ShowBackButton = true,
                 QuestStateRef = _state,

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 
 namespace Assets.ViewModel.Base.Forms.Bank
 {

@@ -1,7 +1,7 @@
 using Assets.Model.Base.Gameplay.Payments;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.Model.Base.AppModel;
+using Assets.Model.Base;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.ViewModel.Base.Common.Misc;
@@ -142,7 +142,7 @@ namespace Assets.ViewModel.Base.Forms.Bank
             {
                 // When purchases are not allowed, an error dialog offers Continue or Support, and
                 // only Support opens the Kayako support form.
-                AppViewModel.ErrorAlerts.OpenSync(PopupType.ErrorDialog, new ErrorPopupContext.State
+                AppViewModel.ErrorAlerts.OpenSync(PopupType.ErrorPopup, new ErrorPopupContext.State
                 {
                     Message = Localizer.Instance.Localize("forms-bank-purchasesNotAllowed"),
                     ErrorData = null,

@@ -6,12 +6,12 @@ using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Popups;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.Model.Base.Common.Localization;
+using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.ResourcesConversion;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.Model.Base.AppModel;
 using Math = System.Math;
 
 namespace Assets.ViewModel.Base.Forms.Bioreactor
@@ -228,7 +228,7 @@ namespace Assets.ViewModel.Base.Forms.Bioreactor
 
         public void OnImmediateGetClick()
         { 
-            AppViewModel.Alerts.Open(PopupType.MessageBox,PurchaseConfirmationContext.State.MakeMissingResources(BiochipCost, onConfirm: OnConversionConfirmed));
+            AppViewModel.Alerts.Open(PopupType.PurchaseConfirmationPopup,PurchaseConfirmationContext.State.MakeMissingResources(BiochipCost, onConfirm: OnConversionConfirmed));
         }
 
         private void OnConversionConfirmed()

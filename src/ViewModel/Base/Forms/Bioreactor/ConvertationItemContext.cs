@@ -4,11 +4,12 @@ using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Popups;
+using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.ResourcesConversion;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.Model.Base.AppModel;
+using Assets.Model.Base;
 
 namespace Assets.ViewModel.Base.Forms.Bioreactor
 {
@@ -102,7 +103,7 @@ namespace Assets.ViewModel.Base.Forms.Bioreactor
             // Clicks are ignored while any job is running; each confirmation starts one batch of
             // this job type.
             if (DisableItem.Value)return;
-            AppViewModel.Alerts.Open(PopupType.MessageBox, PurchaseConfirmationContext.State.MakeMissingResources(RequiredResources.Resources, onConfirm: new StartResourceConversionJobCmd(_type.Id, 1).Execute));
+            AppViewModel.Alerts.Open(PopupType.PurchaseConfirmationPopup, PurchaseConfirmationContext.State.MakeMissingResources(RequiredResources.Resources, onConfirm: new StartResourceConversionJobCmd(_type.Id, 1).Execute));
         }
     }
 }

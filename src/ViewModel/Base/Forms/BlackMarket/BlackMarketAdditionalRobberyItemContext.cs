@@ -1,3 +1,4 @@
+using Assets.Model.Base;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
@@ -72,7 +73,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
             }
             // The popup cannot be dismissed without a choice; only Ok activates, and activation
             // refreshes only on success.
-            AppViewModel.Alerts.Open(PopupType.AlertContext, new AlertPopupContext.State
+            AppViewModel.Alerts.Open(PopupType.AlertPopup, new AlertPopupContext.State
             {
                 Buttons = DialogResult.Ok | DialogResult.Cancel,
                 FirstButtonText = Localizer.Instance.Localize("forms-blackMarket-items-buttonUse"),

@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.AppModel;
-using Assets.Model.Base.AppModel.Settings;
+using static Assets.Model.Base.AppModel;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
@@ -197,7 +196,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
             // Teleports need a map position. Without one the list is set to null.
             TeleportItemsCollection.Set(user.MapPos == null ? null : BlackMarketItemsProvider.GetTeleportItems(user, false));
 
-            ShowSendingTroopsBoosts.Set(Features.MovementBoostsEnabled);
+            ShowSendingTroopsBoosts.Set(Settings.Features.MovementBoostsEnabled);
 
             // Sending-troops boosts are loaded only when the movement boosts feature is on.
             if (ShowSendingTroopsBoosts.Value)
@@ -279,7 +278,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
                 ShowResKitBuyingLimit(user);
             }
 
-            GemsEnabled.Set(Features.Unit.GemsEnabled);
+            GemsEnabled.Set(Settings.Features.Unit.GemsEnabled);
 
             // When gems are off, the gem chamber lookup and the gem removal flag are skipped.
             if (!GemsEnabled.Value)

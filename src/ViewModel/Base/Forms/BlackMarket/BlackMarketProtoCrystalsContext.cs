@@ -4,7 +4,7 @@ using System.Linq;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.DatabaseEntities;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Common.Resources;
+using static Assets.Model.Base.Gameplay.Common.Resources;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;

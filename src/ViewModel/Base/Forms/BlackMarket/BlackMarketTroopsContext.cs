@@ -22,6 +22,41 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
         public readonly StringProperty AvailableAmount = new StringProperty();
         private bool _isLimitReached;
 
+        /// <summary>
+        /// The troop tabs, in the order of the tab contexts.
+        /// </summary>
+        public enum Tab
+        {
+            StrategyTroops,
+            AttackingTroops,
+            DefensiveTroops
+        }
+
+        public class State
+        {
+            public bool ForceRefresh;
+            public Tab TabToOpen = Tab.AttackingTroops;
+        }
+
+        /// <summary>
+        /// Opens the state's tab; ForceRefresh is cleared on the state once it has been used.
+        /// </summary>
+        public void Set(State state)
+        {
+            if (state == null)
+                return;
+
+            if (state.ForceRefresh)
+            {
+                state.ForceRefresh = false;
+                MarkAsDirty();
+            }
+
+            TrySetData(state.TabToOpen == Tab.StrategyTroops ? Categories.StrategyTroops
+                : state.TabToOpen == Tab.DefensiveTroops ? Categories.DefensiveTroops
+                : Categories.AttackingTroops);
+        }
+
 
         public BlackMarketTroopsContext() : this(null, null, null)
         {

@@ -1,3 +1,4 @@
+using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
@@ -53,7 +54,7 @@ namespace Assets.ViewModel.Base.Forms.BuildingInfo
             {
                 var sceneObject = _soRef.Get(user);
                 var slotId = sceneObject.GraphicsInfo.SlotId;
-                AppViewModel.Forms.Open(FormType.BuildingShop, new BuildingShopContext.State
+                AppViewModel.Forms.Open(FormType.BuildingShopForm, new BuildingShopContext.State
                 {
                     SlotId = slotId,
                     CurrentRobotRef = _soRef

@@ -8,7 +8,6 @@ using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Base.Common.Navigation.Core;
 using Assets.ViewModel.Base.Common.Contextes.Tabs;
 using Assets.ViewModel.Base.Forms.BuildingInfo;
 using Assets.ViewModel.Base.Forms.CommandCenter.TroopsInSector;
@@ -72,7 +71,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter
 
 		protected override void Initialize(UserReadContext user)
 		{
-			SceneObject commandCenter = user.Sector.GetBuildingByType(BuildingTypes.CommandCenter, 0);
+			SceneObject commandCenter = user.Sector.GetBuildingByType(Model.Base.Gameplay.Common.SceneObjectTypes.BuildingTypeId.BuildingIdCommandCenter, 0);
 
 			if (commandCenter == null)
 			{
@@ -95,7 +94,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter
 
 			// A quest that targets the command center forces the Info tab, overriding the tab
 			// saved when the form was last disabled.
-			var defaultTabToOpen = Questinfo.QuestsUtils.CheckTargetBuilding(user, BuildingTypes.CommandCenter) ? Tab.Info : CurrentState.TabToOpen;
+			var defaultTabToOpen = Questinfo.QuestsUtils.CheckTargetBuilding(user, Model.Base.Gameplay.Common.SceneObjectTypes.BuildingTypeId.BuildingIdCommandCenter) ? Tab.Info : CurrentState.TabToOpen;
 			Tabs.Index = (int)defaultTabToOpen;
 
 			SetGarrisonsCount(user);

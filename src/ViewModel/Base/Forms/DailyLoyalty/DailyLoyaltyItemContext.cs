@@ -10,7 +10,7 @@ namespace Assets.ViewModel.Base.Forms.DailyLoyalty
     using Assets.ViewModel.Base.Common.Misc;
     using Assets.ViewModel.Base.Controls.TrophyItems;
     using Assets.ViewModel.Base.Forms.Questinfo;
-    using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+    using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -15,7 +15,7 @@ namespace Assets.ViewModel.Base.Forms.DailyQuests
     using Assets.ViewModel.Base.Controls.TrophyItems;
     using Assets.ViewModel.Base.Forms.Boost;
     using Assets.ViewModel.Base.Forms.Questinfo;
-    using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+    using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
     using Assets.ViewModel.Base.Popups;
     using System;
 
@@ -270,7 +270,7 @@ namespace Assets.ViewModel.Base.Forms.DailyQuests
             // purchase confirmation.
             if (HasBoostItems.Value)
             {
-                AppViewModel.Forms.Open(FormType.Boost, new BoostContext.State
+                AppViewModel.Forms.Open(FormType.BoostForm, new BoostContext.State
                 {
                     QuestStateRef = _currentQuestStateRef
                 });

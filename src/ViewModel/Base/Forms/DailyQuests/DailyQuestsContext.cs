@@ -21,7 +21,7 @@ using Assets.ViewModel.Base.Forms.BlackMarket.MiscItems;
 using Assets.ViewModel.Base.Forms.BlackMarket.VIPItems;
 using Assets.ViewModel.Base.Forms.Embassy;
 using Assets.ViewModel.Base.Forms.Questinfo;
-using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.ViewModel.Base.Popups;
 
 namespace Assets.ViewModel.Base.Forms.DailyQuests
@@ -226,7 +226,7 @@ namespace Assets.ViewModel.Base.Forms.DailyQuests
 								TabIndex.Set(_prevTabIndex);
 
 								if (result == DialogResult.Ok)
-									AppViewModel.Forms.Open(FormType.Embassy, new EmbassyContext.State { TabToOpen = EmbassyContext.Tab.Alliances });
+									AppViewModel.Forms.Open(FormType.EmbassyForm, new EmbassyContext.State { TabToOpen = EmbassyContext.Tab.Alliances });
 							});
 			}
 		}
@@ -454,7 +454,7 @@ namespace Assets.ViewModel.Base.Forms.DailyQuests
 				// kind and level. Items.Count includes in-progress and completed quests.
 				if (dailyQuestsCount2 > Items.Count)
 				{
-					AppViewModel.Popups.Open(PopupType.UnlockDailyQuests, new UnlockDailyQuestsContext.State { BlackMarketItemId = _blackMarketItem.Id });
+					AppViewModel.Popups.Open(PopupType.UnlockDailyQuestsPopup, new UnlockDailyQuestsContext.State { BlackMarketItemId = _blackMarketItem.Id });
 				}
 				else
 					AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-dailyQuestsForm-fullDailyQuestAlert"), DialogResult.Ok);

@@ -176,7 +176,7 @@ namespace Assets.ViewModel.Base.Forms.Embassy
 
         public void OnInfoOpen()
         {
-            AppViewModel.Forms.Open(FormType.AllianceInfo,
+            AppViewModel.Forms.Open(FormType.AllianceInfoForm,
                                     new AllianceInfoContext.State {
                                                                       AllianceId = _currentAllainceId
                                                                   });
@@ -185,7 +185,7 @@ namespace Assets.ViewModel.Base.Forms.Embassy
 
         public void OnMembersOpen()
         {
-            AppViewModel.Forms.Open(FormType.AllianceMembers,
+            AppViewModel.Forms.Open(FormType.AllianceMembersForm,
                                     new Members.AllianceMembersContext.State {
                                                                                   AllianceId =
                                                                                       _currentAllainceId
@@ -201,7 +201,7 @@ namespace Assets.ViewModel.Base.Forms.Embassy
 
         public void OnEmittersOpen()
         {
-            AppViewModel.Forms.Open(FormType.AllianceEmitters,
+            AppViewModel.Forms.Open(FormType.AllianceEmittersForm,
                                     new AllianceEmittersContext.State {
                                                                           AllianceId = _currentAllainceId
                                                                       });

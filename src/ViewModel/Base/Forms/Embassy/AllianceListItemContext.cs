@@ -108,7 +108,7 @@ namespace Assets.ViewModel.Base.Forms.Embassy
                 cmd.IfStarting(acceptCmd => _canAccept = false).IfError(acceptCmd => _canAccept = true).Execute();
             }
             else {
-                AppViewModel.Popups.Open(PopupType.Alert,
+                AppViewModel.Popups.Open(PopupType.AlertPopup,
                                          new AlertPopupContext.State {
                                                                          Buttons =
                                                                              DialogResult.Ok,
@@ -148,13 +148,13 @@ namespace Assets.ViewModel.Base.Forms.Embassy
             }
 
             if (isAllianceMember) {
-                AppViewModel.Forms.Open(FormType.Embassy,
+                AppViewModel.Forms.Open(FormType.EmbassyForm,
                                         new EmbassyContext.State {
                                                                      TabToOpen = EmbassyContext.Tab.AllianceInfo
                                                                  });
             }
             else {
-                AppViewModel.Forms.Open(FormType.AllianceDescription,
+                AppViewModel.Forms.Open(FormType.AllianceDescriptionForm,
                                         new AllianceDescriptionContex.State {
                                                                                 AllianceId = AllianceId
                                                                             });

@@ -174,7 +174,7 @@ namespace Assets.ViewModel.Base.Forms.Embassy
 		
 		public void OpenSettings()
 		{
-			AppViewModel.Forms.Open(FormType.AllianceSettings, new AllianceSettingsContext.State { AllianceId = _allianceId });
+			AppViewModel.Forms.Open(FormType.AllianceSettingsForm, new AllianceSettingsContext.State { AllianceId = _allianceId });
 		}
 
 		

@@ -120,7 +120,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters
 		{
 			// The user's edit state is blocked while the command runs and unblocked when it
 			// finishes. A success refreshes the tab so the new progress shows.
-			AppViewModel.Popups.Open(PopupType.PurchaseConfirmation, PurchaseConfirmationContext.State.MakePurchaseConfirmation(_upgradeCost, new ContributeResourcesCmd(_id, _upgradeCost).IfStarting(cmd => AppViewModel.WaitingView.SetWaitingView(UserEditState.Blocked)).IfOk(cmd => MarkAsDirty()).IfFinished(cmd => AppViewModel.WaitingView.SetWaitingView(UserEditState.Unblocked)).Execute).ApplyText(Localizer.Instance.Localize("popup-purchaseConformation-emitterUpgradeDescription"), Localizer.Instance.Localize("popups-purchaseConformationPopup-button-confirm")));
+			AppViewModel.Popups.Open(PopupType.PurchaseConfirmationPopup, PurchaseConfirmationContext.State.MakePurchaseConfirmation(_upgradeCost, new ContributeResourcesCmd(_id, _upgradeCost).IfStarting(cmd => AppViewModel.WaitingView.SetWaitingView(UserEditState.Blocked)).IfOk(cmd => MarkAsDirty()).IfFinished(cmd => AppViewModel.WaitingView.SetWaitingView(UserEditState.Unblocked)).Execute).ApplyText(Localizer.Instance.Localize("popup-purchaseConformation-emitterUpgradeDescription"), Localizer.Instance.Localize("popups-purchaseConformationPopup-button-confirm")));
 		}
 
 		public void OnSendGoldMoney()
@@ -135,7 +135,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters
 			if (towerData == null) return;
 
 			var goldPrice = Resources.FromGoldMoney(ContributeResourcesCmd.GetGoldUpgradePrice(towerData));
-			AppViewModel.Popups.Open(PopupType.PurchaseConfirmation, PurchaseConfirmationContext.State.MakePurchaseConfirmation(goldPrice, new ContributeResourcesCmd(_id, goldPrice).IfStarting(cmd => AppViewModel.WaitingView.SetWaitingView(UserEditState.Blocked)).IfOk(cmd => MarkAsDirty()).IfFinished(cmd => AppViewModel.WaitingView.SetWaitingView(UserEditState.Unblocked)).Execute));
+			AppViewModel.Popups.Open(PopupType.PurchaseConfirmationPopup, PurchaseConfirmationContext.State.MakePurchaseConfirmation(goldPrice, new ContributeResourcesCmd(_id, goldPrice).IfStarting(cmd => AppViewModel.WaitingView.SetWaitingView(UserEditState.Blocked)).IfOk(cmd => MarkAsDirty()).IfFinished(cmd => AppViewModel.WaitingView.SetWaitingView(UserEditState.Unblocked)).Execute));
 		}
 
 		public void OnSendAntigen()
@@ -161,7 +161,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters
 				}
 			}
 
-			AppViewModel.Forms.Open(FormType.SendAntigen, new SendAntigenContext.State { LocationRef = _locationRef});
+			AppViewModel.Forms.Open(FormType.SendAntigenForm, new SendAntigenContext.State { LocationRef = _locationRef});
 		}
 	}
 }

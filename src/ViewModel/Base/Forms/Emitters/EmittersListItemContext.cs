@@ -166,7 +166,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters
 
 		private void Send(TroopsOrderId orderId)
 		{
-			AppViewModel.Forms.Open(FormType.TroopsSending, new TroopsSendingContext.State
+			AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
 			{
 				FilterSettings = new TroopsFilterHelper.FilterSettings
 				{
@@ -190,7 +190,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters
 			// Only rows built from a full location open the detailed tower form.
 			if (ShowHiddenInfo)
 			{
-				AppViewModel.Forms.Open(FormType.EmitterInfo, new EmitterInfoContext.State{LocationRef = _locationRef});
+				AppViewModel.Forms.Open(FormType.EmitterInfoForm, new EmitterInfoContext.State{LocationRef = _locationRef});
 			}
 		}
 

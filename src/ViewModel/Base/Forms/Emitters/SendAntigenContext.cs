@@ -25,7 +25,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters
             public UserRef<Location> LocationRef;
         }
 
-        public readonly Collection<SmallEmittersListItemContext> Emitters = new Collection<SmallEmittersListItemContext>();
+        public readonly Common.Contextes.Core.Collection<SmallEmittersListItemContext> Emitters = new Common.Contextes.Core.Collection<SmallEmittersListItemContext>();
 
         public readonly StringProperty TargetName = new StringProperty();
         public readonly IntProperty MaxQuantity = new IntProperty();

@@ -4,9 +4,9 @@ using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Effects;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Contextes.Tabs;
-using Assets.ViewModel.Base.Common.Language;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Forms.BlackMarket;
+using Assets.ViewModel.Base.Forms.BlackMarket.BoostItems;
 using Assets.ViewModel.Base.Forms.BlackMarket.ForArmy;
 using Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems;
 

@@ -347,7 +347,7 @@ namespace Assets.ViewModel.Base.Forms.News
                 var qState = user.Quests.OpenedStates.FirstOrDefault(qs => qs.PrototypeId == action.ArgInt.Value);
                 var quest = user.Quests.GetByPrototype(action.ArgInt.Value);
                 ShowGoto.Set(quest != null && qState != null &&
-                             (qState.StateId == QuestStateId.Idle || qState.StateId == QuestStateId.InProgress));
+                             (qState.StateId == QuestStateId.New || qState.StateId == QuestStateId.InProgress));
                 ButtonText.SetLocalizedValue("forms-news-buttonAction-gotoQuest");
             }
         }
@@ -529,7 +529,7 @@ namespace Assets.ViewModel.Base.Forms.News
                 // Treasure quests that are still Idle or InProgress go to the treasure box instead
                 // of the quest info form.
                 if (quest.CategoryId == QuestCategoryId.Treasure && questState != null
-                                                                 && (questState.StateId == QuestStateId.Idle || questState.StateId == QuestStateId.InProgress))
+                                                                 && (questState.StateId == QuestStateId.New || questState.StateId == QuestStateId.InProgress))
                 {
                     AppViewModel.Forms.Open(FormType.TreasureBoxForm);
                     return;
@@ -589,7 +589,7 @@ namespace Assets.ViewModel.Base.Forms.News
                     new OwnRatingContext.State { UserId = AppModel.UserId, Period = (RatingPeriod)argInt2.Value });
             }
             else 
-                AppViewModel.Forms.Open(FormType.RatingForm,
+                AppViewModel.Forms.Open(FormType.RatingsForm,
                     new Ratings.RatingsContext.State { ViewMode = Ratings.RatingsContext.ViewMode.AllincesRatings });
         }
 

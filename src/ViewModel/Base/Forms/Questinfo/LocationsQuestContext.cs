@@ -138,7 +138,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 
 		private static void OpenEagleNest()
 		{
-			AppViewModel.Forms.Open(FormType.Radar, new RadarContext.State { TabToOpen = RadarContext.Tab.RaidLocations});
+			AppViewModel.Forms.Open(FormType.RadarForm, new RadarContext.State { TabToOpen = RadarContext.Tab.RaidLocations});
 		}
 	}
 }

@@ -21,7 +21,7 @@ using Assets.ViewModel.Base.Forms.Settings;
 using Assets.ViewModel.Base.Forms.TechInfo;
 using Assets.ViewModel.Base.Forms.UnitShop;
 using Assets.ViewModel.Base.Forms.Virality;
-using Trophies;
+using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 using System.Linq;
 
 namespace Assets.ViewModel.Base.Forms.Questinfo
@@ -433,7 +433,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
                     break;
 
                 case QuestsUtils.QuestTargetType.ScientificCenter:
-                    _transferAction = (() => AppViewModel.Forms.Open(FormType.TechnologyTreeForm, new ScientificCenterContext.State { TabToOpen = ScientificCenterContext.Tab.TechTree }));
+                    _transferAction = (() => AppViewModel.Forms.Open(FormType.ScientificCenterForm, new ScientificCenterContext.State { TabToOpen = ScientificCenterContext.Tab.TechTree }));
                     break;
                 case QuestsUtils.QuestTargetType.Map:
                     _transferAction = (() =>

@@ -9,9 +9,9 @@ using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Troops;
-using Localization = Assets.Model.Base.Common.Localization;
 
 namespace Assets.ViewModel.Base.Forms.Questinfo {
+	using Localization = Assets.Model.Base.Common.Localization;
 
 	/// <summary>
 	/// Quest-screen helpers: classify a quest, choose its description prefab, build the go-to

@@ -136,7 +136,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 					state.ShowOk = showOkButton;
 					state.ResourcesWillLost = willBeLost;
 					state.SetChoice = setChoice;
-					AppViewModel.Popups.Open(PopupType.BringResourcesPopup, state);
+					AppViewModel.Popups.Open(PopupType.CapacityAlertPopup, state);
 				}
 				else if (checkBuilding.Level == 0)
 				{
@@ -152,7 +152,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 								new Assets.ViewModel.Base.Forms.BuildingInfo.BuildingInfoContext.State(sot, targetSlot));
 					};
 					state.SetChoice = setChoice;
-					AppViewModel.Popups.Open(PopupType.BringResourcesPopup, state);
+					AppViewModel.Popups.Open(PopupType.CapacityAlertPopup, state);
 				}
 				else
 				{
@@ -168,7 +168,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 								new Assets.ViewModel.Base.Forms.BuildingInfo.BuildingInfoContext.State(building));
 					};
 					state.SetChoice = setChoice;
-					AppViewModel.Popups.Open(PopupType.BringResourcesPopup, state);
+					AppViewModel.Popups.Open(PopupType.CapacityAlertPopup, state);
 				}
 			}
 		}

@@ -3,7 +3,6 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 
 namespace Assets.ViewModel.Base.Forms.Quests
 {
-    using Features = Model.Base.AppModel.Settings.Features;
     using Model.Base.Gameplay;
     using Model.Base.Gameplay.Quests;
     using Model.Base.Gameplay.Quests.Completions;
@@ -253,7 +252,7 @@ namespace Assets.ViewModel.Base.Forms.Quests
             IEnumerable<QuestState> quest;
             // With story raids on, opened story quests come first, and Union drops any quest also
             // found among the military ones.
-            if (Features.StoryRaidsEnabled)
+            if (Model.Base.AppModel.Settings.Features.StoryRaidsEnabled)
             {
                 var enumerable = user.Quests.GetOpenedStoryQuests().Union(user.Quests.GetSortedMilitaryQuests());
                 quest = enumerable;

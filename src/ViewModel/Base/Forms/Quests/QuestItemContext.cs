@@ -14,7 +14,7 @@ using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Controls.TrophyItems;
 using Assets.ViewModel.Base.Forms.Questinfo;
-using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 using JetBrains.Annotations;
 using Assets.ViewModel.Base.Forms.SideMissions;
 using QuestInfoContext = Assets.ViewModel.Base.Forms.Questinfo.QuestInfoContext;
@@ -364,7 +364,7 @@ namespace Assets.ViewModel.Base.Forms.Quests
                 }
 
                 if (storyId != null && stepId != null)
-                    AppViewModel.Forms.Open(FormType.SideMissions,
+                    AppViewModel.Forms.Open(FormType.SideMissionForm,
                         new SideMissionContext.State {StoryId = storyId.Value, StepId = stepId.Value});
             }
             else

@@ -1,11 +1,11 @@
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Base.Common.Contextes.Tabs;
 
 namespace Assets.ViewModel.Base.Forms.Radar
 {
     using BuildingInfo;
     using Model.Base;
-    using Features = Model.Base.AppModel.Settings.Features;
     using Model.Base.Gameplay;
     using Model.Base.Gameplay.Common.SceneObjects;
     using Model.Base.Gameplay.Static;
@@ -82,7 +82,7 @@ namespace Assets.ViewModel.Base.Forms.Radar
             BuildingInfo.Set(buildingRef);
 
             // The side missions tab is shown only when story raids are enabled.
-            SideMissionTabShow.Set(Features.StoryRaidsEnabled);
+            SideMissionTabShow.Set(AppModel.Settings.Features.StoryRaidsEnabled);
         }
 
         protected override void Refresh(UserReadContext user)

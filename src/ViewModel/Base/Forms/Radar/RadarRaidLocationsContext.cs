@@ -184,7 +184,7 @@ namespace Assets.ViewModel.Base.Forms.Radar
 				availableAmount = BlackMarketItemHelper.GetAvailableAdditionalLocationsAmount(user);
 			}
 
-			AppViewModel.Popups.Open(PopupType.UseItemConfirmation, new UseItemConfirmationContext.State
+			AppViewModel.Popups.Open(PopupType.UseItemConfirmationPopup, new UseItemConfirmationContext.State
 			{
 				BlackMarketItemId = 10020,
 				Header = Localizer.Instance.Localize("popups-useItemConfirmationPopup-additionalRobberyItem-title"),

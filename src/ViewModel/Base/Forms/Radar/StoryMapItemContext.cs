@@ -127,7 +127,7 @@ namespace Assets.ViewModel.Base.Forms.Radar
 			StoryMapItemContext.MapItemState mapItemState = (StoryMapItemContext.MapItemState)this.State.Value;
 			if (this.IsStory)
 			{
-				AppViewModel.Forms.Open(FormType.SideMission, new SideMissionContext.State
+				AppViewModel.Forms.Open(FormType.SideMissionForm, new SideMissionContext.State
 				{
 					StoryId = this.StoryId,
 					StepId = this.StepId,
@@ -135,7 +135,7 @@ namespace Assets.ViewModel.Base.Forms.Radar
 				});
 				return;
 			}
-			AppViewModel.Popups.Open(PopupType.LevelUpMission, new LevelUpMissionContext.State
+			AppViewModel.Popups.Open(PopupType.LevelUpMissionPopup, new LevelUpMissionContext.State
 			{
 				Level = this.Level,
 				ItemState = mapItemState

@@ -13,7 +13,7 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Forms.Embassy;
 using Assets.ViewModel.Base.Popups;
-using AppViewModel = Assets.ViewModel.Base.Common.AppViewModel;
+using AppViewModel = Assets.ViewModel.Base.AppViewModel;
 
 namespace Assets.ViewModel.Base.Forms.Ratings
 {

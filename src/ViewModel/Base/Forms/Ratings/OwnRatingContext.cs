@@ -1,4 +1,4 @@
-using AppViewModel = Assets.ViewModel.Base.Common.AppViewModel;
+using AppViewModel = Assets.ViewModel.Base.AppViewModel;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Ratings;
 using Assets.Model.Base.Common.Localization;

@@ -142,7 +142,7 @@ namespace Assets.ViewModel.Base.Forms.Ratings
 
         public void ShowMyRating()
         {
-            AppViewModel.Forms.Open(FormType.OwnRating, new OwnRatingContext.State { UserId = AppModel.UserId, Period = _period });
+            AppViewModel.Forms.Open(FormType.OwnRatingForm, new OwnRatingContext.State { UserId = AppModel.UserId, Period = _period });
         }
 
         public void ShowTop()

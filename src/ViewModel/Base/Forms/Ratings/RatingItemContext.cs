@@ -1,4 +1,5 @@
 using System;
+using Assets.Model.Base;
 using Assets.Dependencies.Utility;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay;
@@ -8,7 +9,6 @@ using Assets.Model.Base.Gameplay.LoyalityProgram;
 using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 using Assets.Model.Base.Gameplay.Ratings;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.ViewModel.Base.Assets;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Navigation;

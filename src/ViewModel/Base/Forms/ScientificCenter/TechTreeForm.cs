@@ -421,7 +421,7 @@ namespace Assets.ViewModel.Base.Forms.ScientificCenter
 		public void OnOpenCallback()
 		{
 			if (TechId != -1)
-				AppViewModel.Forms.Open(FormType.TechInfo, new TechInfoContext.State(Type) {FromTechTree = true});
+				AppViewModel.Forms.Open(FormType.TechInfoForm, new TechInfoContext.State(Type) {FromTechTree = true});
 		}
 	}
 }

@@ -11,7 +11,6 @@ using Assets.Model.Base.Network.GameServer;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
-using Assets.ViewModel.Base.Common.Resources;
 using Assets.ViewModel.Base.Popups;
 
 namespace Assets.ViewModel.Base.Forms.SelectAvatar

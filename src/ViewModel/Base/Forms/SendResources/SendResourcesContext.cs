@@ -171,7 +171,7 @@ namespace Assets.ViewModel.Base.Forms.SendResources
 			}
 			else
 			{
-				AppViewModel.Alerts.Open(PopupType.AlertPopupContext,
+				AppViewModel.Alerts.Open(PopupType.AlertPopup,
 									 new AlertPopupContext.State
 									 {
 										Buttons = DialogResult.Ok,
@@ -288,7 +288,7 @@ namespace Assets.ViewModel.Base.Forms.SendResources
 						{
 							TargetUserId = id
 						};
-					AppViewModel.Forms.Open(FormType.SendResources, s);
+					AppViewModel.Forms.Open(FormType.SendResourcesForm, s);
 				}
 				else
 				{

@@ -67,7 +67,7 @@ namespace Assets.ViewModel.Base.Forms.Settings
 						Index = user.Messages.GlobalMessages.IndexOf(_message)
 					};
 
-				AppViewModel.Forms.Open(FormType.News, s);
+				AppViewModel.Forms.Open(FormType.NewsForm, s);
 			}
 		}
 

@@ -1,6 +1,7 @@
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay.Misc;
 using Assets.ViewModel.Base.Common.Contextes;
+using Core = Assets.ViewModel.Base.Common.Contextes.Core;
 
 namespace Assets.ViewModel.Base.Forms.Settings
 {

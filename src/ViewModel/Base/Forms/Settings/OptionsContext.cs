@@ -13,6 +13,7 @@ using Assets.Model.Base.Gameplay.Users;
 using Assets.Model.Base.Network.GameServer;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Core = Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Controls;

@@ -4,6 +4,8 @@ using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Base.Gameplay.Login.Commands;
+using GetActionLinkCmd = Assets.Model.Base.Gameplay.Login.Commands.GetActionLinkCmd;
+using SendConfirmationEmailCmd = Assets.Model.Base.Gameplay.Login.Commands.SendConfirmationEmailCmd;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
@@ -50,9 +52,9 @@ namespace Assets.ViewModel.Base.Forms.Settings
             // Titles are turned off before Enable so the virality block starts up already in the
             // mode used inside this tab.
             ViralityBlock.SetBlockTitlesMode(false);
-            ViralityBlock.Enable();
-            GooglePlayGames.Enable();
-            Viber.Enable();
+            ((IContext)ViralityBlock).Enable();
+            ((IContext)GooglePlayGames).Enable();
+            ((IContext)Viber).Enable();
         }
 
         protected override void Subscribe(UserReadContext user)
@@ -119,7 +121,7 @@ namespace Assets.ViewModel.Base.Forms.Settings
             if (found)
                 AppViewModel.Forms.Open(FormType.ViralityForm, new ViralityContext.State(ViralityContext.Tab.ViralityInfo));
             else
-                AppViewModel.Forms.Open(FormType.BuildingInfo, new BuildingInfoContext.State(build) { SlotId = slotId });
+                AppViewModel.Forms.Open(FormType.BuildingInfoForm, new BuildingInfoContext.State(build) { SlotId = slotId });
         }
         /// <summary>
         /// The change-email link is fetched from the server first and opened in the browser only
@@ -192,12 +194,12 @@ namespace Assets.ViewModel.Base.Forms.Settings
 
         public void OnSignIn()
         {
-            AppViewModel.Forms.Open(FormType.Login, new LoginContext.State { ShowState = LoginContext.State.Operation.LoginWithAccount});
+            AppViewModel.Forms.Open(FormType.LoginForm, new LoginContext.State { ShowState = LoginContext.State.Operation.LoginWithAccount});
         }
 
         public void OnUserExistingAccount()
         {
-            AppViewModel.Forms.Open(FormType.Login, new LoginContext.State { ShowState = LoginContext.State.Operation.LinkAccount });
+            AppViewModel.Forms.Open(FormType.LoginForm, new LoginContext.State { ShowState = LoginContext.State.Operation.LinkAccount });
         }
 
         public void FacebookLogout()

@@ -5,7 +5,6 @@ using Assets.Model.Base.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Navigation;
-using Assets.ViewModel.Base.Forms.Bonus;
 
 
 namespace Assets.ViewModel.Base.Forms.Settings

@@ -1,7 +1,6 @@
 using System.Linq;
 using Assets.Model.Base.Gameplay;
 using Assets.ViewModel.Base.Forms.Radar;
-using Assets.ViewModel.Base.Forms.Radar.Filters.Enums;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 
 namespace Assets.ViewModel.Base.Forms.SideMissions
@@ -37,7 +36,7 @@ namespace Assets.ViewModel.Base.Forms.SideMissions
             }
             else
             {
-                IsClosedQuest.Set(State.Value == RadarMissionState.Closed);
+                IsClosedQuest.Set(State.Value == (int) MapItemState.Closed);
             }
         }
 

@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Model.Base;
 using Assets.Model.Base.Common.SubscriptionManagement.Helpers;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Common.Resources;
+using static Assets.Model.Base.Gameplay.Common.Resources;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Shop;

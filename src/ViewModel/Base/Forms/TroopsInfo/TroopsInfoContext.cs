@@ -198,7 +198,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsInfo
 				SelectedBunkerTroops = null
 			};
 
-			AppViewModel.Forms.Open(FormType.TroopsSending, state);
+			AppViewModel.Forms.Open(FormType.TroopsSendingForm, state);
 		}
 
 		private void ClickSendCallback()

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Assets.Dependencies.Logging;
-using Assets.Model.Base.AppModel;
+using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
@@ -36,7 +36,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsSending
             public TroopsFilterHelper.Filter Filter;
             public TroopsOrderId OrderId;
             public TroopsPayload SelectedSectorTroopsPayload;
-            public Troops.Troops SelectedBunkerTroops;
+            public Troops SelectedBunkerTroops;
             public bool FromGlobalMap;
         }
 
@@ -229,8 +229,8 @@ namespace Assets.ViewModel.Base.Forms.TroopsSending
             // Orders other than occupation, robbery and reinforcement leave the state at None but
             // still look up the defence-power effect.
             EffectTypeId effectTypeId = effectState == EffectItemStates.AttackEffect
-                ? EffectTypeId.AttackPower
-                : EffectTypeId.DefencePower;
+                ? EffectTypeId.UserAttackPowerBonus
+                : EffectTypeId.UserDefensePowerBonus;
 
             _effectItem = user.Effect.GetActiveEffect(effectTypeId, AppModel.UserId);
 
@@ -270,8 +270,8 @@ namespace Assets.ViewModel.Base.Forms.TroopsSending
                 _allTroops,
                 CurrentState.Filter,
                 CurrentState.FilterSettings.OwnerId.HasValue && CurrentState.FilterSettings.OwnerId != AppModel.UserId
-                    ? TroopsOwnerType.Other
-                    : TroopsOwnerType.ThisUser,
+                    ? TroopsOwnerType.Foreigh
+                    : TroopsOwnerType.Own,
                 _bunkerTroops,
                 TroopsUsageType.Selectable);
 
@@ -587,7 +587,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsSending
                 .Execute();
         }
 
-        private void SendTroops(TroopsPayload troopsPayload, Troops.Troops bunkerTroops)
+        private void SendTroops(TroopsPayload troopsPayload, Troops bunkerTroops)
         {
             if (_unitSuccessfullySent)
             {
@@ -695,7 +695,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsSending
 
             var troops = _allSelectedTroopsPayload.Troops;
             // An empty bunker selection is passed to the command as null.
-            Troops.Troops bunkerTroops = CurrentState.SelectedBunkerTroops == null || CurrentState.SelectedBunkerTroops.IsEmpty
+            Troops bunkerTroops = CurrentState.SelectedBunkerTroops == null || CurrentState.SelectedBunkerTroops.IsEmpty
                 ? null
                 : CurrentState.SelectedBunkerTroops;
 
@@ -749,10 +749,10 @@ namespace Assets.ViewModel.Base.Forms.TroopsSending
         {
             // Any state other than AttackEffect, None included, opens the popup for defence power.
             EffectTypeId effectType = EffectState.Value == (int)EffectItemStates.AttackEffect
-                ? EffectTypeId.AttackPower
-                : EffectTypeId.DefencePower;
+                ? EffectTypeId.UserAttackPowerBonus
+                : EffectTypeId.UserDefensePowerBonus;
 
-            AppViewModel.Popups.Open(PopupType.ProlongationPopup, new ProlongationPopupContext.State
+            AppViewModel.Popups.Open(PopupType.EffectProlongationPopup, new ProlongationPopupContext.State
                 {
                     EffectType = effectType
                 });

@@ -85,7 +85,7 @@ namespace Assets.ViewModel.Base.Forms.UnitInfo
             var unit = CurrentState.UnitType;
             int? techLevel = null;
             SceneObjectType techType = null;
-            if(CurrentState.OwnerType == TroopsOwnerType.Player)
+            if(CurrentState.OwnerType == TroopsOwnerType.Own)
             {
                 TitleText.Set(TroopsHelper.GetTroopNameString(user, unit));
 
@@ -101,7 +101,7 @@ namespace Assets.ViewModel.Base.Forms.UnitInfo
             _unitTrainingTime = unit.SaleableInfo != null ? unit.SaleableInfo.GetLevelInfo<SaleableLevelInfo>(1).ConstructionSeconds : 0;
 
 
-            if(CurrentState.OwnerType == TroopsOwnerType.Player)
+            if(CurrentState.OwnerType == TroopsOwnerType.Own)
             {
                 RequiredObjectsContext.Set(user, unit, CurrentState.Source);
                 _viewMode = RequiredObjectsContext.Mode;

@@ -72,7 +72,7 @@ namespace Assets.ViewModel.Base.Forms.UnitInfo
 
             // Robots and non-player owners skip cost, time and building setup. The target building
             // type then stays null, and BuyUnits returns early for them.
-            if (_troopsOwnerType == TroopsOwnerType.Player &&
+            if (_troopsOwnerType == TroopsOwnerType.Own &&
                         CurrentUnitType.TroopsInfo.GroupId != TroopsGroupId.Robots)
             {
                 var so = user.Buying.GetBuyingObject(CurrentUnitType);

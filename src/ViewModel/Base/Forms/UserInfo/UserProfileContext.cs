@@ -122,7 +122,7 @@ namespace Assets.ViewModel.Base.Forms.UserInfo
 
 		protected override void EnableChildren()
 		{
-			GooglePlayGames.Enable();
+			((IContext)GooglePlayGames).Enable();
 		}
 
 		public UserProfileContext Set()

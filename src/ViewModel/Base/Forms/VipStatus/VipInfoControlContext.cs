@@ -162,14 +162,14 @@ namespace Assets.ViewModel.Base.Forms.VipStatus
         public void ExplanationVipStatusCurrentLevelClickHandler()
         {
             AppViewModel.Forms.Open(
-                FormType.VipStatusExplanation,
+                FormType.VipStatusExplanationForm,
                 new VipStatusExplanationContext.State { BonusesOpen = true});
         }
 
         public void ExplanationVipStatusClickHandler()
         {
             AppViewModel.Forms.Open(
-                FormType.VipStatusExplanation,
+                FormType.VipStatusExplanationForm,
                 new VipStatusExplanationContext.State { BonusesOpen = false });
         }
     }

@@ -206,7 +206,7 @@ namespace Assets.ViewModel.Base.Forms.VipStatus
         {
             this.ClosePopup();
             AppViewModel.Forms.Open(
-                FormType.VipStatusExplanation,
+                FormType.VipStatusExplanationForm,
                 new VipStatusExplanationContext.State { BonusesOpen = true });
         }
     }

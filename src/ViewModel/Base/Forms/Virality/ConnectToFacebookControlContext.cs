@@ -32,18 +32,18 @@ namespace Assets.ViewModel.Base.Forms.Virality
         {
             // Refresh reruns on Facebook login, Facebook info update and Viber login so the
             // buttons follow connection state.
-            this.Subscriber.Enable(this.AppViewModel.Facebook.LoggedInEvent);
-            this.Subscriber.Enable(this.AppViewModel.Facebook.OnInfoUpdate);
-            this.Subscriber.Enable(this.AppViewModel.Viber.LoggedInEvent);
+            this.Subscriber.Enable(AppViewModel.Facebook.LoggedInEvent);
+            this.Subscriber.Enable(AppViewModel.Facebook.OnInfoUpdate);
+            this.Subscriber.Enable(AppViewModel.Viber.LoggedInEvent);
         }
 
         protected override void Refresh(UserReadContext user)
         {
-            this.ViberIsAvailable.Set(this.AppViewModel.Viber.IsAvailable);
-            this.ViberIsAuthenticated.Set(this.AppViewModel.Viber.IsConnected);
-            this.FacebookIsAuthenticated.Set(this.AppViewModel.Facebook.IsConnected);
+            this.ViberIsAvailable.Set(AppViewModel.Viber.IsAvailable);
+            this.ViberIsAuthenticated.Set(AppViewModel.Viber.IsConnected);
+            this.FacebookIsAuthenticated.Set(AppViewModel.Facebook.IsConnected);
 
-            this.FacebookInfo.SetLocalizedValue(!this.AppViewModel.Facebook.IsConnected
+            this.FacebookInfo.SetLocalizedValue(!AppViewModel.Facebook.IsConnected
                 ? "forms-viralityForm-faceBookInfoNotAuthenticated"
                 : "forms-viralityForm-faceBookInfo");
         }
@@ -57,7 +57,7 @@ namespace Assets.ViewModel.Base.Forms.Virality
             }
             else
             {
-                this.AppViewModel.Facebook.LoginAndConnect();
+                AppViewModel.Facebook.LoginAndConnect();
             }
         }
 
@@ -67,21 +67,21 @@ namespace Assets.ViewModel.Base.Forms.Virality
             {
                 // The Viber friends popup opens only through the callback, after TryInviteFriends
                 // decides to call it.
-                this.AppViewModel.Viber.TryInviteFriends(() =>
+                AppViewModel.Viber.TryInviteFriends(() =>
                 {
-                    this.AppViewModel.Popups.Open(PopupType.ViberFriendsPopup);
+                    AppViewModel.Popups.Open(PopupType.ViberFriendsPopup);
                 });
 
             }
             else
             {
-                this.AppViewModel.Viber.LoginAndConnect();
+                AppViewModel.Viber.LoginAndConnect();
             }
         }
 
         public void FacebookLogout()
         {
-            this.AppViewModel.Facebook.Logout();
+            AppViewModel.Facebook.Logout();
         }
     }
 }

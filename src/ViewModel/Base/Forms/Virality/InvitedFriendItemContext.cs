@@ -121,7 +121,7 @@ namespace Assets.ViewModel.Base.Forms.Virality
 
         public void OnSendMessage()
         {
-            AppViewModel.Forms.Open(FormType.MailDialog, new MailDialogContext.State { UserId = this.UserNote.UserId });
+            AppViewModel.Forms.Open(FormType.MailDialogForm, new MailDialogContext.State { UserId = this.UserNote.UserId });
         }
 
         public void OnToggleMenu()
@@ -151,7 +151,7 @@ namespace Assets.ViewModel.Base.Forms.Virality
                 return;
             }
 
-            AppViewModel.Forms.Open(FormType.TroopsSending, new TroopsSendingContext.State
+            AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
                 {
                     FilterSettings = new TroopsFilterHelper.FilterSettings
                         {

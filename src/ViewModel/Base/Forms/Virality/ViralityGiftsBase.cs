@@ -4,6 +4,7 @@ namespace Assets.ViewModel.Base.Forms.Virality
     using Assets.Model.Base;
     using Assets.Model.Base.Gameplay;
     using Assets.ViewModel.Base.Common.Contextes.Core;
+    using Assets.ViewModel.Base.Common.Contextes;
 
     public class ViralityGiftsBase : RefreshableContext
     {

@@ -7,6 +7,7 @@ namespace Assets.ViewModel.Base.Forms.Virality
 	using Model.Base.Common.SocialInteraction.Facebook;
 	using Model.Base.Gameplay;
 	using Model.Base.Gameplay.Misc;
+	using Model.Base.Gameplay.Users.Notes;
 	using Model.Base.Gameplay.Stats;
 	using Model.Base.Gameplay.Stats.Commands;
 	using Model.Base.Network.GameServer;

@@ -6,7 +6,7 @@ using Assets.ViewModel.Base.Common.Localization;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Controls.TrophyItems;
-using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.Model.Base;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay;

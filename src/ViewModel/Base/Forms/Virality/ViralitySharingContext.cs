@@ -1,6 +1,5 @@
 using Assets.Dependencies.Utility;
 using Assets.Model.Base;
-using Assets.Model.Base.AppModel.Settings.Features;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;

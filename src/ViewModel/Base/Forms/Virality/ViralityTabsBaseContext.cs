@@ -21,7 +21,7 @@ namespace Assets.ViewModel.Base.Forms.Virality
         
         public void FacebookLogin()
         {
-            AppViewModel.Facebook.LoginAnConnect();
+            AppViewModel.Facebook.LoginAndConnect();
         }
 
         public void OnSendInvites()

@@ -19,7 +19,7 @@ using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.ViewModel.Base.Controls.TrophyItems;
 using Assets.ViewModel.Base.Forms.MailDialog;
 using Assets.ViewModel.Base.Forms.Questinfo;
-using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.ViewModel.Base.Forms.TroopsSending;
 using Assets.ViewModel.Base.Forms.UserInfo;
 
@@ -98,7 +98,7 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
                         {
                             // A defending location gets the step's defensive bonus. Every other
                             // kind gets the attacking bonus.
-                            var reward = raidLocation.KindId == RaidLocationKindId.Deffensing
+                            var reward = raidLocation.KindId == RaidLocationKindId.Defensive
                                              ? step.DefensiveLocationBonus
                                              : step.AttackingLocationBonus;
 

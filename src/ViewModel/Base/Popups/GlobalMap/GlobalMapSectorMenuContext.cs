@@ -229,7 +229,7 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
         public void OnOpenDialogClick()
         {
             ClosePopup();
-            AppViewModel.Forms.Open(FormType.MailDialog,
+            AppViewModel.Forms.Open(FormType.MailDialogForm,
                        new MailDialogContext.State {UserId = User.UserId});
         }
 
@@ -282,7 +282,7 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
                 }
 
                 var message = Localizer.Instance.Localize(temp);
-                AppViewModel.Alerts.Open(PopupType.Alert, new AlertPopupContext.State()
+                AppViewModel.Alerts.Open(PopupType.AlertPopup, new AlertPopupContext.State()
                 {
                     Buttons = DialogResult.Ok,
                     IsCancellable = true,
@@ -316,7 +316,7 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
                 if (context.Id == User.UserId)
                     AppViewModel.Forms.Open(FormType.CurrentUserInfoForm);
                 else
-                    AppViewModel.Forms.Open(FormType.FriendInfoForm, new AnotherUserInfoContext.State { UserId = User.UserId });
+                    AppViewModel.Forms.Open(FormType.AnotherUserInfoForm, new AnotherUserInfoContext.State { UserId = User.UserId });
             }
 
         }
@@ -367,7 +367,7 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
             }
 
             ClosePopup();
-            AppViewModel.Forms.Open(FormType.SendResources,
+            AppViewModel.Forms.Open(FormType.SendResourcesForm,
                        new Assets.ViewModel.Base.Forms.SendResources.SendResourcesContext.State
                        {
                            TargetUserId = User.UserId,

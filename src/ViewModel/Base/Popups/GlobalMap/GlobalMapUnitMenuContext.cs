@@ -40,7 +40,7 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
 			// Caravans get no troop list; the popup just closes.
 			if (emitter.CurrentStaticState.Value.UnitType != GlobalMapUnitContext.UnitType.Caravan)
 			{
-				AppViewModel.Forms.Open(FormType.TroopsInfoForm, new TroopsInfoContext.State
+				AppViewModel.Forms.Open(FormType.TroopsInfo, new TroopsInfoContext.State
 				                                                 {
 					                                                 FilterSettings       = new TroopsFilterHelper.FilterSettings
 					                                                                        {

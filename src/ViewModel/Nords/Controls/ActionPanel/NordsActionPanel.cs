@@ -2,7 +2,7 @@ using Assets.ViewModel.Nords.Controls.ActionPanel;
 
 namespace Assets.ViewModel.Nords.Controls.ActionPanel
 {
-    public class NordsActionPanel : Assets.Views.Base.Controls.ActionPanel<NordsActionPanelContext>
+    public class NordsActionPanel : Assets.Views.NGUI.Controls.ActionPanel<NordsActionPanelContext>
     {
     }
 }

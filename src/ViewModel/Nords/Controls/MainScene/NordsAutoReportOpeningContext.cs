@@ -3,6 +3,7 @@ using Assets.Model.Base.Common.AbTests;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Messages.Data;
 using Assets.Model.Base.Gameplay.Troops;
+using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Controls.MainScene;
 

@@ -1,7 +1,6 @@
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Units;
-using Assets.ViewModel.Base.AppViewModel;
+using static Assets.ViewModel.Base.AppViewModel;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Forms.BlackMarket.TroopItems;

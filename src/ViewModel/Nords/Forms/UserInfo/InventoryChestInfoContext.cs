@@ -17,7 +17,6 @@ using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Nords.Popups;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Popups;
-using Features = Assets.Model.Base.AppModel.Settings.Features;
 
 namespace Assets.ViewModel.Nords.Forms.UserInfo
 {
@@ -163,7 +162,7 @@ namespace Assets.ViewModel.Nords.Forms.UserInfo
 
             if (ShowMoveButton)
             {
-                TimeSpan storageTime = Features.Inventory.StorageTime;
+                TimeSpan storageTime = AppModel.Settings.Features.Inventory.StorageTime;
                 // Time left equals the issue time plus the storage duration, minus the normalized
                 // user time. For example, with 24h storage, issued 20h ago, it shows 4h.
                 TimeSpan time = item.InventoryItemInfo.IssueTime.Add(storageTime) - user.Normalization.Time;
@@ -303,7 +302,7 @@ namespace Assets.ViewModel.Nords.Forms.UserInfo
 
         public void OnBuyKey()
         {
-            AppViewModel.Popups.Open(PopupType.KeyInventoryBuyingPopup, new InventoryKeyBuyingPopupContext.State {TypeId = _keyId});
+            AppViewModel.Popups.Open(PopupType.InventoryKeyBuyingPopup, new InventoryKeyBuyingPopupContext.State {TypeId = _keyId});
             OnActionFinished();
         }
 

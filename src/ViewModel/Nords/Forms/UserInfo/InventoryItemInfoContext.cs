@@ -143,7 +143,7 @@ namespace Assets.ViewModel.Nords.Forms.UserInfo
             ShowMoveButton.Set(currentSlot.Kind == InventorySlotKind.TempStorage);
             // The temporary storage countdown is driven by the normalized tick, so the tick is
             // enabled here and RefreshOnNormalized stops it once time runs out.
-            if (ShowMoveButton.Read())
+            if (ShowMoveButton.Value)
                 Subscriber.EnableOnNormalized(user);
 
             CurrentLevel.Set(item.Level != 0 ? item.Level.ToString(CultureInfo.InvariantCulture) : string.Empty);
@@ -182,7 +182,7 @@ namespace Assets.ViewModel.Nords.Forms.UserInfo
             Name.Set(item.Type.Name);
             RarenessIndex.Set((int)item.Type.InventoryItemInfo.Rareness);
             EffectType.Set(item.InventoryItemInfo.BaseAttackBonus > 0);
-            EffectTitle.Set(Localizer.Instance.Localize(!EffectType.Read()
+            EffectTitle.Set(Localizer.Instance.Localize(!EffectType.Value
                 ? "forms-unitInfo-troopsKindDefensice"
                 : "forms-troopsInfo-filterAttack"));
             var type = Localizer.Instance.Localize("forms-formHero_inventoryControlDescription_type");
@@ -255,7 +255,7 @@ namespace Assets.ViewModel.Nords.Forms.UserInfo
 
             // An item in temporary storage shows the expiry countdown instead of work progress;
             // the two share one tick subscription.
-            if (ShowMoveButton.Read())
+            if (ShowMoveButton.Value)
             {
                 var tempStorageInterval = AppModel.Settings.Features.Inventory.StorageTime;
                 // Expiry is the issue time plus the configured storage interval minus the
@@ -307,14 +307,14 @@ namespace Assets.ViewModel.Nords.Forms.UserInfo
             FreeBoostindicator.Set((int)_boostCost.GoldMoney == 0 ? 1 : 0);
             // ForceBoost means a paid boost with no time boost items bought, so the boost form is
             // skipped and the player goes straight to paying gold.
-            ForceBoost.Set(!BoostsHelper.HasTimeBoostItems(user.BlackMarket.BoughtItems) && FreeBoostindicator.Read() != 1);
+            ForceBoost.Set(!BoostsHelper.HasTimeBoostItems(user.BlackMarket.BoughtItems) && FreeBoostindicator.Value != 1);
             BoostCost.Set(_boostCost.GoldMoney.ToString("F0"));
             // Free boost gets its own label; when ForceBoost is set the label stays empty and only
             // the cost is shown.
             if ((int)_boostCost.GoldMoney == 0)
                 BoostText.Set(Localizer.Instance.Localize("forms-techInfo-freeBoost"));
             else
-                BoostText.Set(!ForceBoost.Read() ? Localizer.Instance.Localize("forms-techInfo-boost") : string.Empty);
+                BoostText.Set(!ForceBoost.Value ? Localizer.Instance.Localize("forms-techInfo-boost") : string.Empty);
         }
 
         private void OnActionFinished()
@@ -419,13 +419,13 @@ namespace Assets.ViewModel.Nords.Forms.UserInfo
 
             // The indicator is 1 only when the last boost price cost no gold, so the purchase runs
             // without confirmation.
-            if (FreeBoostindicator.Read() == 1)
+            if (FreeBoostindicator.Value == 1)
                 buyBoost();
             else
             {
                 // Without ForceBoost the boost form lets the player use boost items; otherwise the
                 // mini bank check must pass before the purchase confirmation opens.
-                if (!ForceBoost.Read())
+                if (!ForceBoost.Value)
                     AppViewModel.Forms.Open(FormType.BoostForm, new BoostContext.State(_item));
                 else if (MiniBankHelper.CheckAndOpen(_boostCost))
                 {

@@ -1,3 +1,4 @@
+using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes;

@@ -4,7 +4,7 @@ using System.Linq;
 
 using Assets.Model.Base;
 using Assets.Model.Base.Common.Localization;
-using Assets.Model.Base.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Base.Gameplay.Login.Bundles;
 using Assets.Model.Base.Gameplay.Quests.Completions;
 using Assets.Model.Base.Gameplay.Raids.Data;
@@ -111,7 +111,7 @@ namespace Assets.Views.Base.Common.Animations
             get { return Context.YouIsAttacker ? _defenderArmy : _attackerArmy; }
         }
 
-        private BattleContext Context
+        private Assets.ViewModel.Base.Controls.BattleContext Context
         {
             get { return BattleView.Context; }
         }
@@ -610,7 +610,7 @@ namespace Assets.Views.Base.Common.Animations
 
             using (var user = AppModel.ReadUserOrUseCurrent())
             {
-                var msg = BattlegroundResultPopupContext.GetMessage(user, BattleContext.MessageId);
+                var msg = BattlegroundResultPopupContext.GetMessage(user, Assets.ViewModel.Base.Controls.BattleContext.MessageId);
                 if (msg != null)
                 {
                     var prize = BattleResultContext.GetTrophiesContexts(user, msg.Body).ToList();
@@ -630,7 +630,7 @@ namespace Assets.Views.Base.Common.Animations
                 AppViewModel.Popups.Open(PopupType.BattlegroundResultPopup,
                     new BattlegroundResultPopupContext.State
                     {
-                        MessageId = BattleContext.MessageId,
+                        MessageId = Assets.ViewModel.Base.Controls.BattleContext.MessageId,
                         CloseCallback = ShowResultHeader
                     });
             }
@@ -750,7 +750,7 @@ namespace Assets.Views.Base.Common.Animations
             unit.Unit.MoveTarget = transform.TransformPoint(targetPoint);
         }
 
-        private bool InstantiateUnits(SubBattleController subBattle, BattleContext.SubBattleConfig subBattleConfig, bool isRight)
+        private bool InstantiateUnits(SubBattleController subBattle, Assets.ViewModel.Base.Controls.BattleContext.SubBattleConfig subBattleConfig, bool isRight)
         {
             // The side is picked by comparing isRight with YouIsAttacker: the player's army is
             // always shown on the left. When isRight equals YouIsAttacker, this side is the

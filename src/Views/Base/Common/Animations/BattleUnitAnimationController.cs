@@ -27,7 +27,7 @@ namespace Assets.Views.Base.Common.Animations
         public BattleUnitUiController Ui;
         public bool EnableSimpleSlowMotion;
         [HideInInspector]
-        public BattleContext.BattleUnitConfig Config;
+        public Assets.ViewModel.Base.Controls.BattleContext.BattleUnitConfig Config;
 
         public const string StatePropertyName = "State";
         private const string IdleStateName = "Idle";

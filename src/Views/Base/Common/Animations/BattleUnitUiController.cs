@@ -1,4 +1,4 @@
-using Assets.Model.Base.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Plugins.Loggers;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.Views.Base.Common.UI;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.ViewModel.Base.Controls.BattleContext;
+using static Assets.ViewModel.Base.Controls.BattleContext;
 using Assets.Views.Base.Common.Misc.Attributes;
 using UnityEngine;
 

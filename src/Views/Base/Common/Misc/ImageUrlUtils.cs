@@ -8,7 +8,7 @@ namespace Assets.Views.Base.Common.Misc
         /// <summary>
         /// Picture addresses take the form Path/Platform/path/file name.
         /// </summary>
-        public const string Path = "http://203.0.113.10/gameapp/content/news";
+        public static string Path { get { return Assets.Dependencies.Build.BuildSettings.CurrentConfig.NewsImagesUrl; } }
         public const string Platform = "android";
 
         /// <summary>

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Reflection;
-using Assets.Model.Base.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Views.Base.Common.Binding.Core;
 using Assets.Views.Base.Common.Cameras;
 using UnityEngine;

@@ -1,5 +1,5 @@
 using System.Collections;
-using Assets.Model.Base.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Views.Base.Common.Initialization;
 using Assets.Views.Base.Common.Misc;
 using System;

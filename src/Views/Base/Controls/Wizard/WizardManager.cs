@@ -1014,7 +1014,7 @@ namespace Assets.Views.Base.Controls.Wizard
                 else
                 {
                     // None and InProgress both count as Opened; any other state counts as Closed.
-                    _statesCache.Add(qs.StateId == QuestStateId.None || qs.StateId == QuestStateId.InProgress ? (int) StateIdForWizards.Opened : (int) StateIdForWizards.Closed);
+                    _statesCache.Add(qs.StateId == QuestStateId.New || qs.StateId == QuestStateId.InProgress ? (int) StateIdForWizards.Opened : (int) StateIdForWizards.Closed);
                 }
                 _statesCache.Add(qs.PrototypeId);
                 return _statesCache;

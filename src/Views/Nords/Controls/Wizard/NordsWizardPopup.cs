@@ -15,7 +15,7 @@ namespace Assets.Views.Nords.Controls.Wizard
 	/// <summary>
 	/// Tutorial popup that frames a target with a pointer and a large shade around it.
 	/// </summary>
-	public class NordsWizardPopup : Popup<WizardPopupContextStub<WizardStepUIState>>
+	public class NordsWizardPopup : Popup<Assets.ViewModel.Base.Popups.WizardPopupContextStub<WizardStepUIState>>
 	{
 		public UIWidget Pointer;
 		public UIWidget PointingShade;

@@ -13,7 +13,7 @@ namespace Assets.Views.Nords.Controls.Wizard2
     /// <summary>
     /// Wizard popup with a pointer over the target and a shade around the pointer.
     /// </summary>
-    public class NordsWizardPopup : Popup<WizardPopupContextStub<WizardStepUIState>>
+    public class NordsWizardPopup : Popup<Assets.ViewModel.Base.Popups.WizardPopupContextStub<WizardStepUIState>>
     {
         public UIWidget Pointer;
         public UIWidget PointingShade;

@@ -11,6 +11,7 @@ using Assets.Model.Base.Common;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Common.Settings;
 using Assets.Model.Base.Common.SocialInteraction.Facebook.Commands;
+using GetFacebookUsersCmd = Assets.Model.Base.Common.SocialInteraction.Facebook.Commands.GetFacebookUsersCmd;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Base.Gameplay.Misc;

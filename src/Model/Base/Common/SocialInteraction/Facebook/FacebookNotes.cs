@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base.Common.SocialInteraction.Facebook.Commands;
+using GetFacebookUsersCmd = Assets.Model.Base.Common.SocialInteraction.Facebook.Commands.GetFacebookUsersCmd;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Base.Gameplay.Misc;
 

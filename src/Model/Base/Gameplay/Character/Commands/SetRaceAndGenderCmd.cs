@@ -46,7 +46,7 @@ namespace Assets.Model.Base.Gameplay.Character.Commands
                     throw new ClientLogicException(ErrorCode.Generic_NotEnoughResources, "Not enough resources");
             }
 
-            if (!user.BlackMarket.HasItems(BlackMarketItemId.CharacterChangeItem))
+            if (!user.BlackMarket.HasItems((int)BlackMarketItemId.ItemSelectCharacter))
             {
                 throw new ClientLogicException(ErrorCode.Sector_NoItemToSelectCharacter,
                     "User doesn't have item to change character");
@@ -63,7 +63,7 @@ namespace Assets.Model.Base.Gameplay.Character.Commands
             }
 
             // The removed item is kept so Undo can give the same item back.
-            _removedItem = user.BlackMarket.RemoveItem(BlackMarketItemId.CharacterChangeItem);
+            _removedItem = user.BlackMarket.RemoveItem((int)BlackMarketItemId.ItemSelectCharacter);
             user.Character.SetCharacterId(input);
             // The note for this user follows the new type.
             UpdateNote(user, input);

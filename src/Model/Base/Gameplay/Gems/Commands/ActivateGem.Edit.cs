@@ -53,7 +53,7 @@ namespace Assets.Model.Base.Gameplay.Gems.Commands
         }
       }
 
-      var gemLab = user.Sector.GetBuildingByType(BuildingIdentifier.GemLab);
+      var gemLab = user.Sector.GetBuildingByType(Common.SceneObjectTypes.BuildingTypeId.BuildingIdGemsLab);
       if (gemLab == null)
       {
         throw new ClientLogicException(ErrorCode.Gem_GemLabIsNotAppropriateLevel, "Gem lab not found. Built it.");

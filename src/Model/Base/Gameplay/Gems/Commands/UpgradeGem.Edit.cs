@@ -76,7 +76,7 @@ namespace Assets.Model.Base.Gameplay.Gems.Commands
         _oldGems[i] = gem;
       }
 
-      var gemLab = user.Sector.GetBuildingByType(BuildingIdentifier.GemLab);
+      var gemLab = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdGemsLab);
       if (gemLab == null)
       {
         throw new ClientLogicException(ErrorCode.Gem_GemLabIsNotAppropriateLevel, "Gem lab is not appropriate level for crafting such gem");

@@ -4,6 +4,7 @@ using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Inventory.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Network.GameServer;
+using Void = Assets.Model.Base.Network.GameServer.Void;
 using Assets.Model.Base.Network.GameServer.Dto;
 
 namespace Assets.Model.Base.Gameplay.Inventory.Commands

@@ -63,7 +63,7 @@ namespace Assets.Model.Base.Gameplay.Login.Commands
 
             chain.SetOnOk(ChainFinished)
                  .SetOnBreak(ChainFinished)
-                 .Next();
+                 .Next(null);
 
             return false;
         }

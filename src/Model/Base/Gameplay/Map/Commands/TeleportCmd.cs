@@ -52,7 +52,7 @@ namespace Assets.Model.Base.Gameplay.Map.Commands
 
             // Random and direct teleports each need their own item type, so owning one does not
             // allow the other.
-            BlackMarketItemId idToSerach = input.IsRandom ? BlackMarketItemId.RandomTeleportationItem : BlackMarketItemId.TeleportationItem;
+            BlackMarketItemId idToSerach = input.IsRandom ? BlackMarketItemId.SectorTeleportRandom : BlackMarketItemId.SectorTeleport;
             UserBlackMarketItem bmItem = items.FirstOrDefault(bmi => bmi.TypeId == idToSerach);
             if (bmItem == null)
             {

@@ -61,6 +61,11 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket {
         /// it yields null rather than an empty collection when no items are loaded.
         /// </summary>
         public ICollection<UserBlackMarketItem> BoughtItems { get { return GameData.BlackMarketData.BlackMarketItemsById == null ? null : GameData.BlackMarketData.BlackMarketItemsById.Values; } }
+
+        /// <summary>
+        /// The items the user holds; empty, never null.
+        /// </summary>
+        public IEnumerable<UserBlackMarketItem> Items { get { return (IEnumerable<UserBlackMarketItem>)BoughtItems ?? new UserBlackMarketItem[0]; } }
         
         protected readonly ItemApplier[] Appliers;
         protected readonly UserGameData GameData;

@@ -4,7 +4,6 @@ using System.Linq;
 using Assets.Model.Base.Common.Analytics;
 using Assets.Model.Base.Common.Errors;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Common.Logging;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Common.SceneObjects.Info;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
@@ -84,8 +83,8 @@ namespace Assets.Model.Base.Gameplay.Shop.Commands
 
 			// Normal and instant purchases are gated by separate availability statuses, so an
 			// object can be buyable one way and not the other.
-			if ((!input.BuyInstantly && so.Buyable.Status != ObjectAvailabilityStatus.Available) || 
-				(input.BuyInstantly && so.Buyable.StatusForInstantBuying != ObjectAvailabilityStatus.Available))
+			if ((!input.BuyInstantly && so.Buyable.Status != Users.BuyableStatus.CanBeBought) || 
+				(input.BuyInstantly && so.Buyable.StatusForInstantBuying != Users.BuyableStatus.CanBeBought))
 				throw new ClientLogicException(ErrorCode.Shop_ObjectCannotBeBought, "Buy validation failed (error {0})", so.Buyable.Status);
 
 			// Packs are priced for the level being bought, one above the current level.

@@ -74,15 +74,15 @@ namespace Assets.Model.Base.Gameplay.Shop.Commands
                 order.ConstructionInfo.ConstructionFinishTime = output.FinishTime;
             }
             // A purchase of each troop kind clears its matching "build faster" flag.
-            if (sceneObject.TypeId == (int)TroopTypeId.Trooper || sceneObject.TypeId == (int)TroopTypeId.TrooperCrew)
+            if (sceneObject.TypeId == (int)Troops.TroopsTypeId.InfantryUnit1 || sceneObject.TypeId == (int)Troops.TroopsTypeId.InfantryUnit1Gold)
             {
                 user.ConstructionData.BuildTrooperFaster = false;
             }
-            if (sceneObject.TypeId == (int)TroopTypeId.Eagle || sceneObject.TypeId == (int)TroopTypeId.EagleCrew)
+            if (sceneObject.TypeId == (int)Troops.TroopsTypeId.InfantryUnit2 || sceneObject.TypeId == (int)Troops.TroopsTypeId.InfantryUnit2Gold)
             {
                 user.ConstructionData.BuildDogFaster = false;
             }
-            if (sceneObject.TypeId == (int)TroopTypeId.Recon || sceneObject.TypeId == (int)TroopTypeId.ReconCrew)
+            if (sceneObject.TypeId == (int)Troops.TroopsTypeId.AirUnit1 || sceneObject.TypeId == (int)Troops.TroopsTypeId.AirUnit1Gold)
             {
                 user.ConstructionData.BuildReconFaster = false;
             }

@@ -94,7 +94,7 @@ namespace Assets.Model.Base.Gameplay.Shop.Commands
 			// one.
 			int count = robotsOfNewType.Count();
 
-			user.ConstructionData.SetConstructionPeriod(_robot, user.Normalization.Time, withOffset: false, splitCount: count);
+			user.ConstructionData.SetConstructionPeriod(_robot, user.Normalization.Time, instantly: false, buildingsCount: count);
 			user.Resources.Substract(_price);
 		}
 

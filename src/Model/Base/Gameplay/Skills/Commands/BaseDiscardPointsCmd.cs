@@ -132,7 +132,7 @@ namespace Assets.Model.Base.Gameplay.Skills.Commands
         {
             // Kept in a field because PreEdit and Undo must agree on whether an item was taken.
             _isFreeDiscard = user.Skills.PointDiscardsCount == 0;
-            if (!_isFreeDiscard && !user.BlackMarket.HasItems((int)UserBlackMarketItemTypeId.SkillPointDiscard))
+            if (!_isFreeDiscard && !user.BlackMarket.HasItems((int)BlackMarketItemId.SkillPointsDiscard))
                 throw new ClientLogicException(ErrorCode.Skill_NoDiscardItemFound, "You have no item for skill point discard");
             base.Validate(user, input);
         }
@@ -141,7 +141,7 @@ namespace Assets.Model.Base.Gameplay.Skills.Commands
         protected override void PreEdit(UserEditContext user, BaseDiscardPointsCmd<Output>.Input input)
         {
             if (!_isFreeDiscard)
-                _item = user.BlackMarket.RemoveItem((int)UserBlackMarketItemTypeId.SkillPointDiscard);
+                _item = user.BlackMarket.RemoveItem((int)BlackMarketItemId.SkillPointsDiscard);
 
             base.PreEdit(user, input);
         }

@@ -14,6 +14,11 @@ namespace Assets.Model.Base.Gameplay.Static.Data
         [JsonAttribute("tqc")] public int? TutotialQuestsCount;
         [JsonAttribute("tqi")] public int? TutotialQuestMinPrototypeId;
         [JsonAttribute("tqa")] public int? TutotialQuestMaxPrototypeId;
+        /// <summary>
+        /// Prototype of the scripted quest that hands out the starter resources; null when the
+        /// data has none.
+        /// </summary>
+        [JsonAttribute("sr")] public int? StarterResourcePrototypeId;
     }
 
     public class StatsQuestType

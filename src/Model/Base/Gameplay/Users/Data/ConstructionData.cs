@@ -612,13 +612,21 @@ namespace Assets.Model.Base.Gameplay.Users.Data
         /// The start time must be set before the finish time is computed, because
         /// GetConstructionFinishedTime reads it back from ConstructionInfo.
         /// </summary>
-        public void SetConstructionPeriod(INConstructible c, DateTime startTime, bool instantly, int buildingsCount = 0)
+        public void SetConstructionPeriod(INConstructible c, DateTime startTime, bool instantly = false, int buildingsCount = 0)
         {
             if (c.ConstructionInfo == null)
                 c.ConstructionInfo = new ConstructionObjInfo();
 
             c.ConstructionInfo.ConstructionStartTime = startTime;
             c.ConstructionInfo.ConstructionFinishTime = instantly ? startTime : GetConstructionFinishedTime(c, buildingsCount);
+        }
+
+        /// <summary>
+        /// GetConstructionTicks as a time span.
+        /// </summary>
+        public TimeSpan GetConstructionTime(INConstructible c, int buildingsCount = 0, bool ignoreFastBuilding = false)
+        {
+            return new TimeSpan(GetConstructionTicks(c, buildingsCount, ignoreFastBuilding));
         }
 
         /// <summary>

@@ -236,8 +236,8 @@ namespace Assets.Model.Base.Network.GameServer.Managers
                 .Where(towerId => !AppModel.LocationNotes.Contains(towerId)).ToList();
             if (usersToLoad.Count > 0 || alliancesToLoad.Count > 0 || towersToLoad.Count > 0)
             {
-                new GetNotesCmd(usersToLoad, alliancesToLoad, towersToLoad, stateAfterSuccessfulResult: true,
-                    stateAfterOptionalResult: true, stateAfterUnnecessaryDependency: true)
+                new GetNotesCmd(usersToLoad, alliancesToLoad, towersToLoad, withOccupatns: true,
+                    withAllianceOwners: true, withAllMatchingAlliances: true)
                     .Execute();
             }
         }

@@ -9,6 +9,10 @@ namespace Assets.ViewModel.Base.Common.Contextes.Core
         private bool _enabled;
         private T _value;
 
+        public VariableContext()
+        {
+        }
+
         public VariableContext(T value)
         {
             _value = value;

@@ -26,6 +26,18 @@ namespace Assets.ViewModel.Base.Common.Contextes.Tabs
         #endregion
 
         public TData Data { get; private set; }
+
+        /// <summary>
+        /// With showFirstTab the first tab is shown from the start; otherwise no tab is shown until
+        /// data picks one.
+        /// </summary>
+        public RootTabsContext(bool showFirstTab, params ITabContext<TData>[] tabs)
+        {
+            Tabs = new TabsContext(tabs);
+            Tabs.OnTabIndexChangeByUser += OnTabIndexChangeByUser;
+            if (showFirstTab && tabs.Length > 0)
+                Tabs.Index = 0;
+        }
         
         public RootTabsContext<TData> SetCallback(IContext targetCx, Action onEnabled)
         {

@@ -201,7 +201,7 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel.Items
                         if (WorkerIndex.Value > 0)
                         {
                             var checkedWorkerInfo = user.Workers.Workers[WorkerIndex.Value - 1];
-                            if (checkedWorkerInfo.State != WorkerState.Empty)
+                            if (checkedWorkerInfo.State != WorkerState.Disabled)
                             {
                                 _currentState = States.ReadyForBuy;
                                 // This branch returns early, so State is set here; the shared code
@@ -274,7 +274,7 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel.Items
 
                 if (freeBuildSlot != null)
                 {
-                    AppViewModel.Forms.Open(FormType.BuildingShop, new BuildingShopContext.State { SlotId = freeBuildSlot.Id, TabToOpen = openWorkersTab ? BuildingShopContext.Tabs.WorkersTab : BuildingShopContext.Tabs.BuildingShop });
+                    AppViewModel.Forms.Open(FormType.BuildingShopForm, new BuildingShopContext.State { SlotId = freeBuildSlot.Id, TabToOpen = openWorkersTab ? BuildingShopContext.Tabs.WorkersTab : BuildingShopContext.Tabs.BuildingShop });
                 }
             }
         }
@@ -346,7 +346,7 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel.Items
         {
             HasAction.Set(true);
 
-            var boostItems = StaticData.Current.BlackMarketData.BlackMarketItemsByTypeId[BlackMarketItemTypeId.BoostTimeForBuild];
+            var boostItems = StaticData.Current.BlackMarketData.BlackMarketItemsByTypeId[(int)BlackMarketItemTypeId.BoostItems];
             // Any owned black market item whose type is a build boost with a positive TimeSeconds
             // makes the button open the item boost form; otherwise the boost costs gems.
             var boostItemInInventory = boostItems.Where((BlackMarketItem item) => item.BoostData.TimeSeconds > 0).Any((BlackMarketItem itemType) => user.BlackMarket.BoughtItems.FirstOrDefault((UserBlackMarketItem item) => itemType.Id == (int)item.TypeId) != null);

@@ -145,7 +145,7 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel.Items
             Subscriber.Enable<Unit>(user.Units.OnUnitStateChanged);
             // Only the first command center found is kept. Without one, OnCommandCenterOpenClick
             // does nothing.
-            var commandCenter = user.Sector.GetBuildingsByType(SceneObjectTypeIds.CommandCenter).FirstOrDefault();
+            var commandCenter = user.Sector.GetBuildingsByType(Model.Base.Gameplay.Common.SceneObjectTypes.BuildingTypeId.BuildingIdCommandCenter).FirstOrDefault();
             if (commandCenter != null)
             {
                 _commandCenterRef = new UserRef<SceneObject>(user, commandCenter);
@@ -473,7 +473,7 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel.Items
             if (_currentUnit.IsNull || _commandCenterRef.IsNull)
                 return;
 
-            AppViewModel.Forms.Open(FormType.CommandCenterForm, new CommandCenterContext.State { TabToOpen = CommandCenterContext.Tab.MovingUnits });
+            AppViewModel.Forms.Open(FormType.CommandCenter, new CommandCenterContext.State { TabToOpen = CommandCenterContext.Tab.MovingUnits });
         }
 
         public void OnBoostButtonClick()
@@ -541,7 +541,7 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel.Items
                 header = unit.TradingPayload != null ? "controls-actionPanel-tracking-cancelTradingUnit" : "controls-actionPanel-tracking-cancelAlert";
             }
 
-            AppViewModel.Popups.Open(PopupType.UseItemConfirmation, new UseItemConfirmationContext.State
+            AppViewModel.Popups.Open(PopupType.UseItemConfirmationPopup, new UseItemConfirmationContext.State
                 {
                     Deadline = endTime != null ? endTime - _safeEndTime : null,
                     BlackMarketItemId = BlackMarketConst.BlackMarketItemTypeId.TroopsReturn,

@@ -333,7 +333,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Map
         {
             if (!AppModel.IsActive) return;
             AppViewModel.Forms.Open(
-                FormType.NotesForm,
+                FormType.MailFriendsForm,
                 new MailFriendsContext.State {FilterType = MailFriendsContext.FriendsFilterType.All});
         }
 

@@ -57,7 +57,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Map
 			}
 
 			// Index 0 is used for NPC sites and 1 for every other kind, including attacking ones.
-			LocationTypeIndex.Set((locationType.KindId == RaidLocationKindId.NPC) ? 0 : 1);
+			LocationTypeIndex.Set((locationType.KindId == RaidLocationKindId.Attacking) ? 0 : 1);
 			LocationImageIndex.Set(Note.TypeId.GetSpriteId());
 
 			View.Set(new RaidLocationView

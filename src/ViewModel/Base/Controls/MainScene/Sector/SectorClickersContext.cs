@@ -90,7 +90,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Sector
 
         public void OnResearchCenterClick()
         {
-            AppViewModel.Forms.Open(FormType.ResearchCenterForm,
+            AppViewModel.Forms.Open(FormType.ScientificCenterForm,
                 new ScientificCenterContext.State() { TabToOpen = ScientificCenterContext.Tab.TechTree });
         }
 

@@ -4,6 +4,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals
 {
     using Assets.ViewModel.Base.Common.Contextes.Core;
     using Assets.ViewModel.Base.Common.Contextes.Tabs;
+    using Assets.ViewModel.Base.Forms.BlackMarket.BoostItems;
     using Assets.ViewModel.Base.Forms.BlackMarket.MiscItems;
     using Assets.ViewModel.Base.Forms.BlackMarket.ForArmy;
 
@@ -141,7 +142,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals
         /// </summary>
         public void OnShowHelp()
         {
-            ShowHelp.Set(!ShowHelp.Read());
+            ShowHelp.Set(!ShowHelp.Value);
         }
     }
 }

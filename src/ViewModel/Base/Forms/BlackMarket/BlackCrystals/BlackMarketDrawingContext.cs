@@ -1,3 +1,4 @@
+using Assets.Model.Base;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
@@ -37,8 +38,8 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals
             var partsCount = 0;
             var partsCollected = 0;
 
-            var drawingType = StaticData.GetDrawingForTechnology(TechId.Read());
-            var technologyType = StaticData.GetObjectType(TechId.Read());
+            var drawingType = StaticData.GetDrawingForTechnology(TechId.Value);
+            var technologyType = StaticData.GetObjectType(TechId.Value);
             Name.Set(technologyType != null ? technologyType.Name : string.Empty);
             if (drawingType != null)
             {
@@ -50,7 +51,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals
                 }
             }
 
-            var playerDrawing = user.Drawings.GetDrawingForTechnology(TechId.Read());
+            var playerDrawing = user.Drawings.GetDrawingForTechnology(TechId.Value);
 
             // Without a player drawing the first part is offered and zero parts count as
             // collected.
@@ -102,7 +103,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals
             var playerTech = new SceneObject();
             using (var readUser = AppModel.ReadUserOrUseCurrent())
             {
-                var drawingTechnology = readUser.Technologies[TechId.Read()];
+                var drawingTechnology = readUser.Technologies[TechId.Value];
                 var requiredObjects = drawingTechnology.RequiredObjects;
                 foreach (var requiredObject in requiredObjects)
                 {
@@ -129,7 +130,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals
 
         public void OnClick()
         {
-            AppViewModel.Forms.Open(FormType.TechInfoForm, new TechInfoContext.State(TechId.Read()));
+            AppViewModel.Forms.Open(FormType.TechInfoForm, new TechInfoContext.State(TechId.Value));
         }
     }
 }

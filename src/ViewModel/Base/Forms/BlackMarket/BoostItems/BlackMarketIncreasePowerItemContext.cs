@@ -72,7 +72,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.BoostItems
                 || effectItem.ActiveState.Power == BaseItem.EffectData.Power)
                 callback.Invoke();
             else
-                AppViewModel.Alerts.Open(PopupType.ConfirmationPopup,
+                AppViewModel.Alerts.Open(PopupType.AlertPopup,
                                          new AlertPopupContext.State
                                              {
                                                  Buttons = DialogResult.Yes | DialogResult.No,

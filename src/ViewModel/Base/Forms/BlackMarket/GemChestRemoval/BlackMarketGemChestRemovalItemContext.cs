@@ -90,10 +90,10 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.GemChestRemoval
             bool gemlabExist;
             using (var user = AppModel.ReadUser())
             {
-                var gemLab = user.Sector.GetBuildingByType(StaticBuildingId.GemLab);
+                var gemLab = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdGemsLab);
                 gemlabExist = gemLab != null;
-                gemLabType = StaticData.GetObjectType(StaticBuildingId.GemLab);
-                targetSlot = user.Sector.GetTargetSlot(StaticBuildingId.GemLab);
+                gemLabType = StaticData.GetObjectType(BuildingTypeId.BuildingIdGemsLab);
+                targetSlot = user.Sector.GetTargetSlot(BuildingTypeId.BuildingIdGemsLab);
             }
 
             // Without a gem lab the player is offered the lab's building info form to build it,

@@ -84,7 +84,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.Contacts
 					return;
 				}
 			}
-			AppViewModel.Popups.Open(PopupType.ContactsNote, new ContactsNoteContext.State
+			AppViewModel.Popups.Open(PopupType.ContactsNotePopup, new ContactsNoteContext.State
 				{
 					UserId = _userId
 				});
@@ -151,7 +151,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.Contacts
 				return;
 			}
 
-			AppViewModel.Forms.Open(FormType.MailDialog, new MailDialogContext.State
+			AppViewModel.Forms.Open(FormType.MailDialogForm, new MailDialogContext.State
 				{
 					UserId = _userId
 				});

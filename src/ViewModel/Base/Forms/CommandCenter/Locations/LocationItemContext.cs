@@ -296,7 +296,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.Locations
 				TurnOnDropDownFilter = false
 
 			};
-			AppViewModel.Forms.Open(FormType.TroopsInfoWindow, state);
+			AppViewModel.Forms.Open(FormType.TroopsInfo, state);
         }
 
         public void OnAttackCallback()
@@ -347,7 +347,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.Locations
                 SelectedSectorTroopsPayload = null,
                 SelectedBunkerTroops = null
             };
-            AppViewModel.Forms.Open(FormType.TroopsSending, state);
+            AppViewModel.Forms.Open(FormType.TroopsSendingForm, state);
         }
 
         /// <summary>

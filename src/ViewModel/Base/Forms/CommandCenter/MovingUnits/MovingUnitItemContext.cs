@@ -14,7 +14,7 @@ using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Forms.TroopsInfo;
 using Assets.ViewModel.Base.Popups;
 using Assets.Model.Base.Common.Localization;
-using Assets.Model.Base.Gameplay.Troops.TroopsFilterHelper;
+using static Assets.Model.Base.Gameplay.Troops.TroopsFilterHelper;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 
 namespace Assets.ViewModel.Base.Forms.CommandCenter.MovingUnits
@@ -203,7 +203,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.MovingUnits
             {
                 // Opens the troops form filtered to this exact unit, its owner, target and target
                 // type, with the drop-down filter turned off.
-                AppViewModel.Forms.Open(FormType.TroopsInfoForm, new TroopsInfoContext.State
+                AppViewModel.Forms.Open(FormType.TroopsInfo, new TroopsInfoContext.State
                 {
 
                     FilterSettings = new FilterSettings

@@ -88,7 +88,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.TroopsInSector
 		private void Send(TroopsFilterCategories filterCategory, TroopsOrderId orderId)
 		{
 			FormManager form = AppViewModel.Forms;
-			form.Open(FormType.TroopsSending, new TroopsSendingContext.State
+			form.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
 			{
 				FilterSettings = new TroopsFilterHelper.FilterSettings
 				{
@@ -121,7 +121,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.TroopsInSector
 		public void OpenBunker()
 		{
 			FormManager form = AppViewModel.Forms;
-			form.Open(FormType.Bunker, new BunkerContext.State
+			form.Open(FormType.BunkerForm, new BunkerContext.State
 			{
 				TabToOpen = BunkerContext.Tab.TroopsInfo
 			});

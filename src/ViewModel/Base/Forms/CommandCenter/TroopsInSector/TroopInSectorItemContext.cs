@@ -278,7 +278,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.TroopsInSector
 		protected virtual void OpenTroopsSendingFormCallback(long userId, long targetUserId, long unitId, TroopsOrderId orderId)
 	    {
 			FormManager form = AppViewModel.Forms;
-			form.Open(FormType.TroopsSending, new TroopsSendingContext.State
+			form.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
 			{
 				FilterSettings = new TroopsFilterHelper.FilterSettings
                 {

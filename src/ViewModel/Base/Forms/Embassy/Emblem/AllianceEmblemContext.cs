@@ -61,9 +61,9 @@ namespace Assets.ViewModel.Base.Forms.Embassy.Emblem
 
             if (AllianceInfoOpening != null) AllianceInfoOpening();
             if (isSameAlliance)
-                AppViewModel.Forms.Open(FormType.Embassy, new EmbassyContext.State() { TabToOpen = EmbassyContext.Tab.AllianceInfo });
+                AppViewModel.Forms.Open(FormType.EmbassyForm, new EmbassyContext.State() { TabToOpen = EmbassyContext.Tab.AllianceInfo });
             else
-                AppViewModel.Forms.Open(FormType.AllianceDescription, new AllianceDescriptionContex.State() { AllianceId = _emblemData.AllianceId });
+                AppViewModel.Forms.Open(FormType.AllianceDescriptionForm, new AllianceDescriptionContex.State() { AllianceId = _emblemData.AllianceId });
 
 		    AppViewModel.CloseAllPopups();
 		}

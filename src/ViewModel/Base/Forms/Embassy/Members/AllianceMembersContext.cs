@@ -12,6 +12,7 @@ using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Alliances.Commands;
 using Assets.Model.Base.Gameplay.Alliances.Data;
+using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Units;
 using Assets.Model.Base.Gameplay.Users.Notes;
@@ -250,9 +251,9 @@ namespace Assets.ViewModel.Base.Forms.Embassy.Members
 
                         // A member with no map position or a map state above Empty counts as
                         // unplaced; two unplaced members compare equal.
-                        if (lNote.MapPos == null || lNote.MapStateId > MapStateId.Empty)
+                        if (lNote.MapPos == null || lNote.MapStateId > MapStateId.Active)
                         {
-                            if (rNote.MapPos == null || rNote.MapStateId > MapStateId.Empty)
+                            if (rNote.MapPos == null || rNote.MapStateId > MapStateId.Active)
                             {
                                 return 0;
                             }
@@ -260,12 +261,12 @@ namespace Assets.ViewModel.Base.Forms.Embassy.Members
 
                         // Unplaced members sort after placed ones, and placed ones are ordered by
                         // distance to the current user, nearest first.
-                        if (lNote.MapPos == null || lNote.MapStateId > MapStateId.Empty)
+                        if (lNote.MapPos == null || lNote.MapStateId > MapStateId.Active)
                         {
                             return 1;
                         }
 
-                        if (rNote.MapPos == null || rNote.MapStateId > MapStateId.Empty)
+                        if (rNote.MapPos == null || rNote.MapStateId > MapStateId.Active)
                         {
                             return -1;
                         }
@@ -431,7 +432,7 @@ namespace Assets.ViewModel.Base.Forms.Embassy.Members
             // A zero allowance shows an explanatory message instead of the recipients dialog.
             if (_globalMessagesAmount != 0)
             {
-                AppViewModel.Popups.Open(PopupType.AllianceMessageRecipientsDialog, new AllianceMessageRecipientsContext.State { MessagesAmount = _globalMessagesAmount });
+                AppViewModel.Popups.Open(PopupType.AllianceMessageRecipientsPopup, new AllianceMessageRecipientsContext.State { MessagesAmount = _globalMessagesAmount });
             }
             else
             {

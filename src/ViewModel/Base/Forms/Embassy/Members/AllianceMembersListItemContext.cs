@@ -2,6 +2,7 @@ using Assets.Model.Base.Common.Events;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Alliances.Commands;
 using Assets.Model.Base.Gameplay.Alliances.Data;
+using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Users.Notes;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
@@ -265,7 +266,7 @@ namespace Assets.ViewModel.Base.Forms.Embassy.Members
         public void OnSendMessage()
         {
             IsMenuOpened.Set(false);
-            AppViewModel.Forms.Open(FormType.Mail, new MailDialogContext.State {UserId = _userNote.Id});
+            AppViewModel.Forms.Open(FormType.MailForm, new MailDialogContext.State {UserId = _userNote.Id});
         }
 
         #endregion
@@ -358,7 +359,7 @@ namespace Assets.ViewModel.Base.Forms.Embassy.Members
                     return;
             }
 
-            AppViewModel.Popups.Open(PopupType.ChangeRank, new ChangeRankContext.State
+            AppViewModel.Popups.Open(PopupType.ChangeRankPopup, new ChangeRankContext.State
                                                          {
                                                              OnClose = () =>
                                                                        {
@@ -427,7 +428,7 @@ namespace Assets.ViewModel.Base.Forms.Embassy.Members
         public void OnSendUnits()
         {
             IsMenuOpened.Set(false);
-            AppViewModel.Forms.Open(FormType.TroopsSending,
+            AppViewModel.Forms.Open(FormType.TroopsSendingForm,
                                     new TroopsSendingContext.State
                                     {
                                         FilterSettings = new TroopsFilterHelper.FilterSettings

@@ -160,7 +160,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
 
                     #endregion
 
-                    entry.TroopsParameters.Set(user, units, TroopsFilterCategories.AllyUnitInEmitter, TroopsOwnerType.Other);
+                    entry.TroopsParameters.Set(user, units, TroopsFilterCategories.AllyUnitInEmitter, TroopsOwnerType.Foreigh);
                     yield return entry;
                 }
         } 
@@ -175,7 +175,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
 
         public void OnOpenReturnBackFromSlotRights()
         {
-            AppViewModel.Forms.Open(FormType.TowerTroopsPermissions, new TowerTroopsPermissionsContext.State { AllianceId = AllianceId, IsReturnAttackPermissions = false });
+            AppViewModel.Forms.Open(FormType.TowerTroopsPermissionsForm, new TowerTroopsPermissionsContext.State { AllianceId = AllianceId, IsReturnAttackPermissions = false });
         }
 
         #endregion

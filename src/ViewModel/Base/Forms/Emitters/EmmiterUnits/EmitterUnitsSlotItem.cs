@@ -123,7 +123,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
     /// </summary>
     private void Send(long? targetId, int? unitId, long? ownerId, TroopsFilterCategories filterCategory, TroopsOrderId orderId)
     {
-      AppViewModel.Forms.Open(FormType.TroopsSendingFormTyped, new TroopsSendingContext.State()
+      AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State()
       {
         FilterSettings = new TroopsFilterHelper.FilterSettings()
         {
@@ -152,7 +152,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
         return;
       // The confirmation only runs the command; the waiting view blocks input while the command
       // runs and unblocks when it finishes.
-      AppViewModel.Popups.Open(PopupType.UnityPurchaseConformationPopup, PurchaseConfirmationContext.State.MakePurchaseConfirmation(this._price, new Action(new BuyTowerUnitSlotCmd(this._locationRef, this.SlotId.Value).IfStarting((Action<IGameCmd>) (cmd => AppViewModel.WaitingView.SetWaitingView(UserEditState.Blocked))).IfFinished((Action<IGameCmd>) (cmd => AppViewModel.WaitingView.SetWaitingView(UserEditState.Unblocked))).Execute), new DateTime?()).ApplyText(Localizer.Instance.Localize("popup-purchaseConformation-emitterUnitSlot"), Localizer.Instance.Localize("popups-purchaseConformationPopup-button-confirm")));
+      AppViewModel.Popups.Open(PopupType.PurchaseConfirmationPopup, PurchaseConfirmationContext.State.MakePurchaseConfirmation(this._price, new Action(new BuyTowerUnitSlotCmd(this._locationRef, this.SlotId.Value).IfStarting((Action<IGameCmd>) (cmd => AppViewModel.WaitingView.SetWaitingView(UserEditState.Blocked))).IfFinished((Action<IGameCmd>) (cmd => AppViewModel.WaitingView.SetWaitingView(UserEditState.Unblocked))).Execute), new DateTime?()).ApplyText(Localizer.Instance.Localize("popup-purchaseConformation-emitterUnitSlot"), Localizer.Instance.Localize("popups-purchaseConformationPopup-button-confirm")));
     }
 
     /// <summary>

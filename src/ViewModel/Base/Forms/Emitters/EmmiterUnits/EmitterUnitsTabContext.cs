@@ -87,7 +87,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
 
     public void OpenCommandCenter()
     {
-      AppViewModel.Forms.Open(FormType.CommandCenterForm, new CommandCenterContext.State()
+      AppViewModel.Forms.Open(FormType.CommandCenter, new CommandCenterContext.State()
       {
         TabToOpen = new CommandCenterContext.Tab?(CommandCenterContext.Tab.MovingUnits)
       });
@@ -143,7 +143,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
       TroopsFilterCategories filterCategory,
       TroopsOrderId orderId)
     {
-      AppViewModel.Forms.Open(FormType.TroopsSendingFormTyped, new TroopsSendingContext.State()
+      AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State()
       {
         FilterSettings = new TroopsFilterHelper.FilterSettings()
         {

@@ -163,7 +163,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
 
 					if (isSlotBelongsToCurrentUser)
 					{
-						item.TroopsParameters.Set(user, units, TroopsFilterCategories.PlayerUnitsInEmitterSlot, TroopsOwnerType.Player);
+						item.TroopsParameters.Set(user, units, TroopsFilterCategories.PlayerUnitsInEmitterSlot, TroopsOwnerType.Own);
 					}
 					else
 					{

@@ -227,7 +227,7 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 		{
 			// A robbery only counts against a player's own sector, which has a positive sector
 			// user id.
-			return br != null && br.SectorTypeId == MapObjectTypeId.UserSector && br.SectorUserId > 0 && br.AttackerTroopsOrder == TroopsOrderId.Robbery;
+			return br != null && br.SectorTypeId == MapObjectTypeId.UserOrLocation && br.SectorUserId > 0 && br.AttackerTroopsOrder == TroopsOrderId.Robbery;
 		}
 
 		public static bool IsIntelligence(BattleResult br)
@@ -241,14 +241,14 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 		public static bool IsUserSector(BattleResult br)
 		{
 			// Unlike IsRobbery this accepts id 0; negative ids are locations.
-			return br != null && br.SectorTypeId == MapObjectTypeId.UserSector && br.SectorUserId >= 0;
+			return br != null && br.SectorTypeId == MapObjectTypeId.UserOrLocation && br.SectorUserId >= 0;
 		}
 
 		public static bool IsMineLocation(BattleResult br)
 		{
 			// Only negative sector ids inside a user sector refer to locations; towers and mines
 			// are told apart by the location note.
-			if (br == null || br.SectorTypeId != MapObjectTypeId.UserSector || br.SectorUserId >= 0)
+			if (br == null || br.SectorTypeId != MapObjectTypeId.UserOrLocation || br.SectorUserId >= 0)
 				return false;
 			var location = AppModel.LocationNotes[-br.SectorUserId];
 			return location != null && !location.IsTower;
@@ -261,7 +261,7 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 
 		public static bool IsTowerLocation(BattleResult br)
 		{
-			if (br == null || br.SectorTypeId != MapObjectTypeId.UserSector || br.SectorUserId >= 0)
+			if (br == null || br.SectorTypeId != MapObjectTypeId.UserOrLocation || br.SectorUserId >= 0)
 				return false;
 			var location = AppModel.LocationNotes[-br.SectorUserId];
 			return location != null && location.IsTower;
@@ -756,7 +756,7 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 		private static string GetSectorPrefix(Message message)
 		{
 			var br = message.Body.BattleResult;
-			if (br != null && br.SectorTypeId == MapObjectTypeId.UserSector && br.SectorUserId > 0)
+			if (br != null && br.SectorTypeId == MapObjectTypeId.UserOrLocation && br.SectorUserId > 0)
 			{
 				// The user-sector template is localized with an empty name and trimmed so only the
 				// prefix words remain.

@@ -76,7 +76,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem
             KindId.Set((int)SceneObjType.TroopsInfo.KindId);
 
             // Items with usage None are display-only and never configure SendTroop.
-            if (data.UsageType == TroopsUsageType.None) return;
+            if (data.UsageType == TroopsUsageType.Info) return;
 
             // An unknown total becomes 0, so the send control then allows no troops.
             var maxCount    = data.Count.TotalCount ?? 0;

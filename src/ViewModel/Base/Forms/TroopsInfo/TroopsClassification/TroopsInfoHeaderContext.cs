@@ -11,7 +11,6 @@ using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Controls;
-using UI;
 
 namespace Assets.ViewModel.Base.Forms.TroopsInfo.TroopsClassification
 {

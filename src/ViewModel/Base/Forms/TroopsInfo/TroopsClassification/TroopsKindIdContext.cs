@@ -11,7 +11,6 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem;
-using UI;
 
 namespace Assets.ViewModel.Base.Forms.TroopsInfo.TroopsClassification
 {
@@ -202,7 +201,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsInfo.TroopsClassification
 			var list = new List<TroopItemContext>();
 			// With no usage type every present support troop counts as selected; otherwise only
 			// the amounts picked in the regular items count.
-			var selectedTroops = _troopsUsageType == TroopsUsageType.None
+			var selectedTroops = _troopsUsageType == TroopsUsageType.Info
 				? existantSupportTroops
 				: TroopsSendingHelper.GetSelectedSupportGroup(_allRegularTroopsList, existantSupportTroops, _troopsUsageType);
 
@@ -217,7 +216,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsInfo.TroopsClassification
 					var bunkerCount = _bunkerTroops[sotId];
 					var bunkerTroopsCount = new TroopsCount { TotalCount = bunkerCount };
 					var bunkerTroop = CreateTroopItem(user, sot, bunkerTroopsCount, TroopsItemHelper.TroopType.Strategy);
-					var currentStrategyTroopsCount = _troopsUsageType == TroopsUsageType.None
+					var currentStrategyTroopsCount = _troopsUsageType == TroopsUsageType.Info
 						? troopsCount
 						: new TroopsCount { LooseCount = null, TotalCount = (int)bunkerTroop.SendTroop.InputSelectorValue };
 
@@ -238,7 +237,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsInfo.TroopsClassification
 				if (troopsCount.LooseCount == null && (troopsCount.TotalCount == null || troopsCount.TotalCount <= 0)) continue;
 
 				var troop = CreateTroopItem(user, sot, troopsCount, TroopsItemHelper.TroopType.Strategy);
-				var looseTroopsCount = _troopsUsageType == TroopsUsageType.None
+				var looseTroopsCount = _troopsUsageType == TroopsUsageType.Info
 					? troopsCount
 					: new TroopsCount { LooseCount = null, TotalCount = (int)troop.SendTroop.InputSelectorValue };
 

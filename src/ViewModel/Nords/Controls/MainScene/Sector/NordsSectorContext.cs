@@ -7,9 +7,7 @@ using Assets.Model.Base.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.MainScene.Sector;
 using Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings;
-using Assets.ViewModel.Base.Controls.MainScene.Sector.Resources;
 using Assets.ViewModel.Nords.Controls.MainScene.Sector.Buildings;
-using Assets.ViewModel.Nords.Controls.MainScene.Sector.Resources;
 
 namespace Assets.ViewModel.Nords.Controls.MainScene.Sector
 {

@@ -1,10 +1,9 @@
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Units;
 using Assets.Model.Base.Gameplay.Messages;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Network.GameServer;
-using Assets.ViewModel.Base.AppViewModel;
+using static Assets.ViewModel.Base.AppViewModel;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Forms.BlackMarket;

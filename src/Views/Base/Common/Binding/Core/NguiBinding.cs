@@ -21,7 +21,7 @@ namespace Assets.Views.Base.Common.Binding.Core
         /// </summary>
         public static bool NeedsViewTracking(this NguiBindingDirection val)
         {
-            return val == NguiBindingDirection.ModelToViewAndViewToModel || val == NguiBindingDirection.ViewToModelOnly;
+            return val == NguiBindingDirection.TwoWay || val == NguiBindingDirection.ViewToModelOnly;
         }
 
         /// <summary>
@@ -29,7 +29,7 @@ namespace Assets.Views.Base.Common.Binding.Core
         /// </summary>
         public static bool NeedsViewUpdate(this NguiBindingDirection val)
         {
-            return val == NguiBindingDirection.ModelToViewAndViewToModel ||
+            return val == NguiBindingDirection.TwoWay ||
                    val == NguiBindingDirection.ModelToViewOnly;
         }
     }

@@ -1,5 +1,5 @@
 using System.Reflection;
-using Assets.Model.Base.Common.Logging;
+using Assets.Dependencies.Logging;
 using UnityEngine;
 
 namespace Assets.Views.Base.Common.Binding.UI

@@ -1,4 +1,4 @@
-using Assets.Model.Base.Common.Logging;
+using Assets.Dependencies.Logging;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.ViewModel.Base.Controls.Wizard;
 using Assets.Views.Base.Common.Binding.Commands;

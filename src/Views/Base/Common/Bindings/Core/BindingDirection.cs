@@ -2,11 +2,14 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace Assets.Views.Base.Common.Bindings.Core
 {
+    /// <summary>
+    /// The direction in which a binding carries changes.
+    /// </summary>
     public enum BindingDirection
     {
-        TwoWays,
-        ModelToViewOnly,
-        ViewToModelOnly
+        TwoWays = 0,
+        ModelToViewOnly = 1,
+        ViewToModelOnly = 2
     }
 
     [ExcludeFromCodeCoverage]

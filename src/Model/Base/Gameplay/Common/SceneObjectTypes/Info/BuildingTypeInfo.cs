@@ -51,7 +51,7 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info
         {
             get
             {
-                return GroupId == BuildingGroupId.Common || GroupId == BuildingGroupId.Military || GroupId == BuildingGroupId.Resource || GroupId == BuildingGroupId.BlackMarket;
+                return GroupId == BuildingGroupId.Administrative || GroupId == BuildingGroupId.Military || GroupId == BuildingGroupId.Resource || GroupId == BuildingGroupId.BlackMarket;
             }
         }
 

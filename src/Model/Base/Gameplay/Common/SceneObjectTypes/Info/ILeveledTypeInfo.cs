@@ -1,8 +1,13 @@
 namespace Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info {
     /// <summary>
-    /// A type whose per-level data is a 1-based array.
+    /// A type whose per-level data is a 1-based array. Covariant in TLevelInfo, so an
+    /// ILeveledTypeInfo of a derived class can be used where a base class is expected.
     /// </summary>
-    public interface ILeveledTypeInfo<TLevelInfo> where TLevelInfo : class {
+    public interface ILeveledTypeInfo<out TLevelInfo> where TLevelInfo : class {
+        /// <summary>
+        /// Serialized under the key "lc".
+        /// </summary>
+        [JsonAttribute("lc")]
         TLevelInfo[] LevelInfos { get; }
     }
 

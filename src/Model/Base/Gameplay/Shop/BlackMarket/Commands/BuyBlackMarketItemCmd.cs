@@ -338,7 +338,7 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands
                 {
                     // doNotCountRemove keeps the removal out of the counters, which are restored
                     // directly from the snapshot below.
-                    user.Inventory.TryRemoveInventoryItem(inventoryItemId, doNotCountRemove: true);
+                    user.Inventory.TryRemoveInventoryItem(inventoryItemId);
                 }
 
                 user.Inventory.InventoryItemsCount = _inventoryChest.InventoryItemsCount;
@@ -352,7 +352,7 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands
         {
             if (input.Activate)
             {
-                user.Notifications.ItemActivated(_item, notActivateSingleItems: true);
+                user.Notifications.ItemActivated(_item, itemBuyed: true);
             }
             else
             {

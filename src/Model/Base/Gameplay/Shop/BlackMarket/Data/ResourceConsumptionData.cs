@@ -18,5 +18,10 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Data
         /// </summary>
         [Json("d")]
         public double DurationSeconds;  // Длительность эффекта в секундах
+
+        public TimeSpan Duration
+        {
+            get { return TimeSpan.FromSeconds(DurationSeconds); }
+        }
     }
 }

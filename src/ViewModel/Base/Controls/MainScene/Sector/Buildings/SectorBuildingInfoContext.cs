@@ -260,7 +260,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings
 
         protected virtual void OpenSlotInfo()
         {
-            AppViewModel.Forms.Open(FormType.BuildingShop, new BuildingShopContext.State
+            AppViewModel.Forms.Open(FormType.BuildingShopForm, new BuildingShopContext.State
             {
                 SlotId = _slot.Id
             });

@@ -29,8 +29,8 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings
         {
             // All workers free means no building is in progress anywhere.
             var globalBuildingAvailable = user.Workers.AvailableCount == user.Workers.MaxCount;
-            var upgradeAvailable = so.Buyable.Status == BuyableStatus.Available 
-                                   || so.Buyable.StatusForInstantBuying == BuyableStatus.Available 
+            var upgradeAvailable = so.Buyable.Status == BuyableStatus.CanBeBought 
+                                   || so.Buyable.StatusForInstantBuying == BuyableStatus.CanBeBought 
                                     || !globalBuildingAvailable && so.Buyable.Status == BuyableStatus.ObjectsOfSameGroupInProgress;
             // A building already in progress never shows the upgrade marker.
             UpgradeAvailable.Set(upgradeAvailable && !so.InProgress);

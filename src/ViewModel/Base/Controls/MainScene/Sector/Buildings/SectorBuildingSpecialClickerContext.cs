@@ -5,13 +5,11 @@ using Assets.Model.Base.Gameplay.Achievements;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Users;
-using Assets.Model.Base.Json;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Forms;
 using Assets.ViewModel.Base.Forms.Bioreactor;
-using Assets.ViewModel.Base.Forms.Notification;
 using Assets.ViewModel.Base.Forms.Obelisk;
 using Assets.ViewModel.Base.Forms.Radar;
 using Assets.ViewModel.Base.Forms.Virality;
@@ -161,8 +159,8 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings
 
         private void SetRadarClickerVisibility(UserReadContext user, SceneObject so)
         {
-            var raidLocCount = user.GetRaidLocationsCount();
-            var locCount = user.GetMineCount();
+            var raidLocCount = LocationsHelper.GetRaidLocationsCount(user);
+            var locCount = LocationsHelper.GetMineCount(user);
 
             // Hidden while the radar is still unbuilt or there is nothing to show; the counters
             // below are then left untouched.
@@ -259,7 +257,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings
 
         public void OnClickRadarClicker()
         {
-            AppViewModel.Forms.Open(FormType.Radar, new RadarContext.State
+            AppViewModel.Forms.Open(FormType.RadarForm, new RadarContext.State
             {
                 TabToOpen = RadarContext.Tab.RaidLocations
             });

@@ -1,4 +1,3 @@
-using Assets.Model.Base.AppModel.Social.JsInterface;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Users;

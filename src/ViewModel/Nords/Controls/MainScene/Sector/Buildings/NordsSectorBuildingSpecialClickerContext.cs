@@ -133,7 +133,7 @@ namespace Assets.ViewModel.Nords.Controls.MainScene.Sector.Buildings
 
 		public void OnResearchCenterClick()
 		{
-			AppViewModel.Forms.Open(FormType.TechTree, new ScientificCenterContext.State
+			AppViewModel.Forms.Open(FormType.ScientificCenterForm, new ScientificCenterContext.State
 			{
 				TabToOpen = ScientificCenterContext.Tab.TechTree,
 			});

@@ -1,0 +1,7 @@
+// Stands in for the Facebook SDK's IGraphResult: the answer to FB.API.
+namespace Facebook.Unity
+{
+    public interface IGraphResult : IResult
+    {
+    }
+}

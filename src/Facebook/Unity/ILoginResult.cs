@@ -1,0 +1,7 @@
+// Stands in for the Facebook SDK's ILoginResult: the answer to FB.LogInWithReadPermissions.
+namespace Facebook.Unity
+{
+    public interface ILoginResult : IResult
+    {
+    }
+}

@@ -1,0 +1,61 @@
+namespace Assets.Model.Base.Gameplay
+{
+    /// <summary>
+    /// A reference to an object inside a user's state. User refreshes update such objects in
+    /// place, so the reference stays valid across them; read through another user it gives null.
+    /// </summary>
+    public class UserRef<T> where T : class, IUpdatable<T>
+    {
+        private UserWrapper _owner;
+        private T _value;
+
+        public UserRef()
+        {
+        }
+
+        public UserRef(UserReadContext user, T value)
+        {
+            Set(user, value);
+        }
+
+        public bool IsNull
+        {
+            get { return _value == null; }
+        }
+
+        /// <summary>
+        /// The referenced object, without checking whose user it belongs to.
+        /// </summary>
+        public T Current
+        {
+            get { return _value; }
+        }
+
+        public T Get(UserReadContext user)
+        {
+            if (_value == null || user == null || user.Wrapper != _owner)
+                return null;
+            return _value;
+        }
+
+        public void Set(UserReadContext user, T value)
+        {
+            _owner = value == null || user == null ? null : user.Wrapper;
+            _value = _owner == null ? null : value;
+        }
+
+        public void Reset()
+        {
+            _owner = null;
+            _value = null;
+        }
+    }
+
+    public static class UserRef
+    {
+        public static UserRef<T> Make<T>(UserReadContext user, T value) where T : class, IUpdatable<T>
+        {
+            return new UserRef<T>(user, value);
+        }
+    }
+}

@@ -1,0 +1,163 @@
+// Stands in for the game server's segment (http://{address}/segment.ashx): SignIn2 built from the
+// data file's sign-in template, user and static data; GetUserNotes and VisitUser3 from the player
+// when the request names the player; every other method from the data file's
+// reply tables: "gameFault" (a fault reply, e.g. payments: unpaid), "gamePlain" (the reply is the value), "gameUser" (wrapped in the ResponseDto the
+// client's UserResponse reads, echoing the request's known revision so no refresh follows) and
+// "gameAlliance" (wrapped in an AllianceResponseDto). Program signs whatever this returns.
+using System;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+    public static class GameMethods
+    {
+        private const long RefreshTimeoutMs = 30000;
+        private const long RefreshUserNoteTimeoutMs = 60000;
+
+        public static string Handle(World world, string method, string body)
+        {
+            var request = AuthMethods.Parse(body);
+            if (method == "SignIn2")
+            {
+                return SignIn(world, request).ToJsonString();
+            }
+
+            if (method == "GetUserNotes")
+            {
+                return GetUserNotes(world, request).ToJsonString();
+            }
+            if (method == "VisitUser3")
+            {
+                return VisitUser(world, request).ToJsonString();
+            }
+
+            JsonNode value;
+            if (world.TryGetReply("gameFault", method, out value))
+            {
+                // A fault the data file names, e.g. every payment: the stand-in takes no money.
+                return "e" + value.ToJsonString();
+            }
+            if (world.TryGetReply("gamePlain", method, out value))
+            {
+                return value == null ? "null" : value.ToJsonString();
+            }
+            if (world.TryGetReply("gameUser", method, out value))
+            {
+                return new JsonObject
+                {
+                    ["e"] = RefreshTimeoutMs,
+                    ["f"] = RefreshUserNoteTimeoutMs,
+                    ["v"] = request != null && request["r"] != null ? (long)request["r"] : 0,
+                    ["t"] = World.Now(),
+                    ["o"] = value
+                }.ToJsonString();
+            }
+            if (world.TryGetReply("gameAlliance", method, out value))
+            {
+                return new JsonObject
+                {
+                    ["e"] = RefreshTimeoutMs,
+                    ["f"] = RefreshUserNoteTimeoutMs,
+                    ["o"] = value
+                }.ToJsonString();
+            }
+            return World.Fault(-1, "Method " + method + " is not served by the stand-in");
+        }
+
+        /// <summary>
+        /// UserGetNotesCmd.Output {z notes}: the player's note when the request names the player by
+        /// id (u) or social id (s); there are no other players.
+        /// </summary>
+        private static JsonObject GetUserNotes(World world, JsonObject request)
+        {
+            var notes = new JsonArray();
+            if (Names(request, "u", world.PlayerId.ToString()) || Names(request, "s", "um" + world.PlayerId))
+            {
+                notes.Add(PlayerNote(world));
+            }
+            return new JsonObject { ["z"] = notes };
+        }
+
+        /// <summary>GetUserGameDataCmd.Output {i user id, g game data}: the player's data when asked for the player.</summary>
+        private static JsonObject VisitUser(World world, JsonObject request)
+        {
+            var userId = request != null && request["i"] != null ? (long)request["i"] : 0;
+            var gameData = userId == world.PlayerId ? world.Get("user")["g"] : null;
+            return new JsonObject { ["i"] = userId, ["g"] = gameData == null ? null : gameData.DeepClone() };
+        }
+
+        /// <summary>UserNote {i, g segment, v revision, s social id, r registered, l level, a sector name, u avatar, m map position}.</summary>
+        private static JsonObject PlayerNote(World world)
+        {
+            var gameData = world.Get("user")["g"].AsObject();
+            var sector = gameData["sd"] as JsonObject;
+            var account = gameData["a"] as JsonObject;
+            var common = gameData["cd"] as JsonObject;
+            return new JsonObject
+            {
+                ["i"] = world.PlayerId,
+                ["g"] = 0,
+                ["v"] = gameData["r"] == null ? 0 : gameData["r"].DeepClone(),
+                ["s"] = "um" + world.PlayerId,
+                ["r"] = common == null || common["r"] == null ? null : common["r"].DeepClone(),
+                ["l"] = account == null || account["l"] == null ? 0 : account["l"].DeepClone(),
+                ["a"] = sector == null || sector["i"] == null ? null : sector["i"].DeepClone(),
+                ["u"] = sector == null || sector["a"] == null ? null : sector["a"].DeepClone(),
+                ["m"] = gameData["map"] == null ? null : gameData["map"].DeepClone()
+            };
+        }
+
+        private static bool Names(JsonObject request, string key, string id)
+        {
+            var ids = request == null ? null : request[key] as JsonArray;
+            if (ids == null) return false;
+            foreach (var item in ids)
+            {
+                if (item != null && item.ToJsonString().Trim('"') == id) return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// SignInResultDto2 {l sign-in result, s static data}: the template with this segment's
+        /// address, a new session, the server time and the user; the static data is left out when
+        /// the client already holds its hash.
+        /// </summary>
+        private static JsonObject SignIn(World world, JsonObject request)
+        {
+            var staticData = world.Get("staticData");
+            var staticHash = Signing.Md5(staticData.ToJsonString());
+            var knownHashes = request == null ? null : request["h"] as JsonArray;
+            if (knownHashes != null)
+            {
+                foreach (var hash in knownHashes)
+                {
+                    if (hash != null && (string)hash == staticHash) staticData = null;
+                }
+            }
+
+            var user = world.Get("user").AsObject();
+            // The stored state stands as of now: normalization time and the sign-in time.
+            var gameData = user["g"] as JsonObject;
+            if (gameData != null)
+            {
+                gameData["t"] = World.Now();
+                var commonData = gameData["cd"] as JsonObject;
+                if (commonData != null) commonData["v"] = World.Now();
+            }
+
+            var signIn = world.Get("signIn").AsObject();
+            signIn["r"] = null;
+            signIn["a"] = new JsonArray(world.Address);
+            signIn["w"] = world.Address + "/content";
+            signIn["k"] = Guid.NewGuid().ToString("N");
+            signIn["s"] = staticHash;
+            signIn["i"] = 0;
+            signIn["t"] = World.Now();
+            signIn["e"] = RefreshTimeoutMs;
+            signIn["u"] = user;
+
+            return new JsonObject { ["l"] = signIn, ["s"] = staticData };
+        }
+    }
+}

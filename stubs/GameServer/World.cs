@@ -1,0 +1,64 @@
+// Stands in for the game servers' storage: the data file (Data/world.json) with the one player,
+// the cluster, the bundle manifest, the sign-in template, the user, the static data and the
+// default replies, keyed as the client's DTO classes read them. "{address}" in the file becomes
+// this server's host:port, so the cluster and its segment point back here.
+using System;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+    public class World
+    {
+        private readonly JsonObject _root;
+        private readonly object _sync = new object();
+
+        public World(string dataText, string address)
+        {
+            Address = address;
+            _root = JsonNode.Parse(dataText.Replace("{address}", address), null,
+                new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip }).AsObject();
+        }
+
+        /// <summary>host:port of this server, the one segment of the one cluster.</summary>
+        public string Address { get; private set; }
+
+        public JsonObject Player { get { return Get("player").AsObject(); } }
+
+        public long PlayerId { get { return (long)Player["id"]; } }
+
+        /// <summary>A fresh copy of the node at the top-level key, or null.</summary>
+        public JsonNode Get(string key)
+        {
+            lock (_sync)
+            {
+                var node = _root[key];
+                return node == null ? null : node.DeepClone();
+            }
+        }
+
+        /// <summary>A fresh copy of table[method], or null when the table does not name it.</summary>
+        public bool TryGetReply(string table, string method, out JsonNode reply)
+        {
+            lock (_sync)
+            {
+                reply = null;
+                var node = _root[table] as JsonObject;
+                if (node == null || !node.ContainsKey(method)) return false;
+                var value = node[method];
+                reply = value == null ? null : value.DeepClone();
+                return true;
+            }
+        }
+
+        public static string Now()
+        {
+            return DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
+        }
+
+        public static string Fault(int code, string message)
+        {
+            return "e" + new JsonObject { ["c"] = code, ["m"] = message }.ToJsonString();
+        }
+    }
+}

@@ -1,0 +1,49 @@
+// Stands in for the Unity engine: the Android Java bridge. There is no Java here: calls do nothing and return defaults (a blank AndroidJavaObject where one is asked for).
+using System;
+
+namespace UnityEngine
+{
+    public struct jvalue { }
+
+    public class AndroidJavaObject : IDisposable
+    {
+        public AndroidJavaObject(string className, params object[] args) { ClassName = className; }
+        internal string ClassName { get; private set; }
+
+        internal static T Default<T>()
+        {
+            if (typeof(T) == typeof(AndroidJavaObject)) return (T)(object)new AndroidJavaObject("java.lang.Object");
+            if (typeof(T).IsArray) return (T)(object)Array.CreateInstance(typeof(T).GetElementType(), 0);
+            return default(T);
+        }
+
+        public void Call(string methodName, params object[] args) { }
+        public T Call<T>(string methodName, params object[] args) { return Default<T>(); }
+        public void CallStatic(string methodName, params object[] args) { }
+        public T CallStatic<T>(string methodName, params object[] args) { return Default<T>(); }
+        public T GetStatic<T>(string fieldName) { return Default<T>(); }
+        public IntPtr GetRawObject() { return IntPtr.Zero; }
+        public IntPtr GetRawClass() { return IntPtr.Zero; }
+        public void Dispose() { }
+    }
+
+    public class AndroidJavaClass : AndroidJavaObject
+    {
+        public AndroidJavaClass(string className) : base(className) { }
+    }
+
+    public static class AndroidJNI
+    {
+        public static int AttachCurrentThread() { return 0; }
+        public static IntPtr GetStaticObjectField(IntPtr clazz, IntPtr fieldID) { return IntPtr.Zero; }
+        public static IntPtr CallObjectMethod(IntPtr obj, IntPtr methodID, jvalue[] args) { return IntPtr.Zero; }
+    }
+
+    public static class AndroidJNIHelper
+    {
+        public static IntPtr GetFieldID(IntPtr javaClass, string fieldName, string signature, bool isStatic) { return IntPtr.Zero; }
+        public static IntPtr GetMethodID(IntPtr javaClass, string methodName, string signature) { return IntPtr.Zero; }
+        public static jvalue[] CreateJNIArgArray(object[] args) { return new jvalue[args == null ? 0 : args.Length]; }
+        public static T ConvertFromJNIArray<T>(IntPtr array) { return AndroidJavaObject.Default<T>(); }
+    }
+}
