@@ -1,6 +1,7 @@
 // Stands in for the game server's segment (http://{address}/segment.ashx): SignIn2 built from the
 // data file's sign-in template, user and static data; GetUserNotes and VisitUser3 from the player
-// when the request names the player; every other method from the data file's
+// when the request names the player; the mail methods and the read/removed ids a request carries
+// through MailMethods; every other method from the data file's
 // reply tables: "gameFault" (a fault reply, e.g. payments: unpaid), "gamePlain" (the reply is the value), "gameUser" (wrapped in the ResponseDto the
 // client's UserResponse reads, echoing the request's known revision so no refresh follows) and
 // "gameAlliance" (wrapped in an AllianceResponseDto). Program signs whatever this returns.
@@ -17,6 +18,13 @@ namespace GameServer
         public static string Handle(World world, string method, string body)
         {
             var request = AuthMethods.Parse(body);
+            MailMethods.ApplyReadAndRemoved(world, request);
+            string mailReply;
+            if (MailMethods.TryHandle(world, method, request, out mailReply))
+            {
+                return mailReply;
+            }
+
             if (method == "SignIn2")
             {
                 return SignIn(world, request).ToJsonString();

@@ -51,6 +51,15 @@ namespace GameServer
             }
         }
 
+        /// <summary>Runs edit on the stored data itself (not a copy), under the lock.</summary>
+        public T Edit<T>(Func<JsonObject, T> edit)
+        {
+            lock (_sync)
+            {
+                return edit(_root);
+            }
+        }
+
         public static string Now()
         {
             return DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");

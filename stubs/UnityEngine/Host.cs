@@ -21,7 +21,11 @@ namespace UnityEngine
         /// <summary>Called when a scene loads, after the old scene's objects are gone and before OnLevelWasLoaded: the host creates the scene's objects here.</summary>
         public static event Action<int, string, LoadSceneMode> SceneLoading;
 
-        /// <summary>Asked by Resources.Load for what has no data file (a prefab, a sprite): path and type in, the object or null out.</summary>
+        /// <summary>
+        /// Asked by Resources.Load for what no data file gives (a prefab, a sprite): path and type in, the object or null out.
+        /// A prefab is best kept under an inactive DontDestroyOnLoad root, so that it runs no messages itself while
+        /// Instantiate makes live copies of it, as with Unity's prefab assets.
+        /// </summary>
         public static Func<string, Type, Object> ResourceProvider;
 
         /// <summary>True once Application.Quit was called; the host then calls <see cref="Quit"/>.</summary>
@@ -39,10 +43,10 @@ namespace UnityEngine
             Time.Advance(dt);
             LoadScenes();
             RunStarts();
-            foreach (var mb in Behaviours(true)) if (mb._started && mb.isActiveAndEnabled) Call(mb, "Update");
+            foreach (var mb in Behaviours()) if (mb._started && mb.isActiveAndEnabled) Call(mb, "Update");
             RunCoroutines(false);
             RunStarts();
-            foreach (var mb in Behaviours(true)) if (mb._started && mb.isActiveAndEnabled) Call(mb, "LateUpdate");
+            foreach (var mb in Behaviours()) if (mb._started && mb.isActiveAndEnabled) Call(mb, "LateUpdate");
             RunCoroutines(true);
             RunDestroys();
             if (QuitRequested) Quit();
@@ -50,7 +54,7 @@ namespace UnityEngine
 
         public static void SendApplicationPause(bool paused)
         {
-            foreach (var mb in Behaviours(true)) Call(mb, "OnApplicationPause", paused);
+            foreach (var mb in Behaviours()) Call(mb, "OnApplicationPause", paused);
         }
 
         /// <summary>Sends OnApplicationQuit, saves PlayerPrefs and destroys every object, as the player does on exit.</summary>
@@ -58,18 +62,18 @@ namespace UnityEngine
         {
             if (HasQuit) return;
             HasQuit = true;
-            foreach (var mb in Behaviours(true)) Call(mb, "OnApplicationQuit");
+            foreach (var mb in Behaviours()) Call(mb, "OnApplicationQuit");
             PlayerPrefs.Save();
             foreach (var go in GameObject._all.Where(g => g.transform.parent == null).ToArray()) go.DestroyNow();
         }
 
         // ---- messages ----
 
-        static IEnumerable<MonoBehaviour> Behaviours(bool activeOnly)
+        static IEnumerable<MonoBehaviour> Behaviours()
         {
             foreach (var go in GameObject._all.ToArray())
             {
-                if (!go || (activeOnly && !go.activeInHierarchy)) continue;
+                if (!go || !go.activeInHierarchy) continue;
                 foreach (var c in go._components.ToArray())
                 {
                     var mb = c as MonoBehaviour;
@@ -85,7 +89,7 @@ namespace UnityEngine
             lock (_methods)
             {
                 if (_methods.TryGetValue(key, out m)) return m;
-                for (var t = type; m == null && t != null && t.Assembly != typeof(Host).Assembly; t = t.BaseType)
+                for (var t = type; m == null && t != null && !IsEngine(t); t = t.BaseType)
                 {
                     var ms = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                         .Where(x => x.Name == name && !x.IsGenericMethodDefinition).ToList();
@@ -114,6 +118,9 @@ namespace UnityEngine
         }
 
         internal static bool IsAwake(Object o) { return o._awoken; }
+
+        /// <summary>The stand-in's own types (by namespace, so it holds when compiled together with the game too).</summary>
+        internal static bool IsEngine(Type t) { return t.Namespace != null && t.Namespace.StartsWith("UnityEngine", StringComparison.Ordinal); }
 
         internal static Dictionary<GameObject, bool> ActiveStates(Transform root)
         {
@@ -170,7 +177,7 @@ namespace UnityEngine
 
         static void RunStarts()
         {
-            foreach (var mb in Behaviours(true))
+            foreach (var mb in Behaviours())
             {
                 if (mb._started || !mb.isActiveAndEnabled) continue;
                 mb._started = true;
@@ -261,7 +268,6 @@ namespace UnityEngine
             if (w is WaitForSeconds) return Time.time >= co._until;
             if (w is Coroutine) return ((Coroutine)w)._done;
             if (w is AsyncOperation) return ((AsyncOperation)w).isDone;
-            if (w is CustomYieldInstruction) return !((CustomYieldInstruction)w).keepWaiting;
             return true;
         }
 
@@ -312,7 +318,7 @@ namespace UnityEngine
                 var handler = SceneLoading;
                 if (handler != null) handler(op._sceneIndex, op._sceneName, op._mode);
                 if (op._mode == LoadSceneMode.Single)
-                    foreach (var mb in Behaviours(true)) Call(mb, "OnLevelWasLoaded", op._sceneIndex);
+                    foreach (var mb in Behaviours()) Call(mb, "OnLevelWasLoaded", op._sceneIndex);
                 op._progress = 1;
                 op._isDone = true;
             }
@@ -344,6 +350,7 @@ namespace UnityEngine
 
     public sealed class WaitForFixedUpdate : YieldInstruction { }
 
+    /// <summary>Yielded, it runs as a nested routine that waits while keepWaiting.</summary>
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -378,6 +385,5 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) { Host.Stop(this, c => c == routine); }
         public void StopCoroutine(string methodName) { Host.Stop(this, c => c._methodName == methodName); }
         public void StopAllCoroutines() { Host.StopAll(this); }
-
     }
 }

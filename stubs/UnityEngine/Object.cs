@@ -49,13 +49,6 @@ namespace UnityEngine
             if (!Alive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             return (T)Cloner.Clone(original);
         }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            var copy = Instantiate(original);
-            var t = copy is GameObject ? ((GameObject)(Object)copy).transform : copy is Component ? ((Component)(Object)copy).transform : null;
-            if (t) { t.position = position; t.rotation = rotation; }
-            return copy;
-        }
 
         public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
         public static Object FindObjectOfType(Type type) { return FindObjectsOfType(type).FirstOrDefault(); }
@@ -326,7 +319,7 @@ namespace UnityEngine
         {
             for (var t = src.GetType(); t != null && t != typeof(object); t = t.BaseType)
             {
-                var isEngine = t.Assembly == typeof(Object).Assembly;
+                var isEngine = Host.IsEngine(t);
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     // The engine's own components (Behaviour.enabled, Camera, Renderer, ...) keep all their state.

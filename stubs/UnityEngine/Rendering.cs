@@ -5,7 +5,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-
     public class Camera : Behaviour
     {
         public Camera() { orthographicSize = 5; fieldOfView = 60; nearClipPlane = 0.3f; rect = new Rect(0, 0, 1, 1); cullingMask = -1; }
@@ -36,7 +35,6 @@ namespace UnityEngine
         public Vector3 ScreenToViewportPoint(Vector3 s) { var r = pixelRect; return new Vector3(r.width > 0 ? (s.x - r.x) / r.width : 0, r.height > 0 ? (s.y - r.y) / r.height : 0, s.z); }
         public Vector3 ScreenToWorldPoint(Vector3 s) { return ViewportToWorldPoint(ScreenToViewportPoint(s)); }
     }
-
 
     public class Shader : Object
     {
@@ -82,7 +80,14 @@ namespace UnityEngine
         public FilterMode filterMode { get; set; }
     }
 
-    public class Texture2D : Texture { }
+    public class Texture2D : Texture
+    {
+        Color[] _pixels;
+        public Color[] GetPixels() { return _pixels != null && _pixels.Length == width * height ? (Color[])_pixels.Clone() : new Color[width * height]; }
+        public void SetPixels(Color[] colors) { _pixels = (Color[])colors.Clone(); }
+        public bool Resize(int width, int height) { _width = width; _height = height; _pixels = null; return true; }
+        public void Apply() { }
+    }
 
     public class RenderTexture : Texture
     {
@@ -103,7 +108,7 @@ namespace UnityEngine
 
     public class Mesh : Object
     {
-        Vector3[] _vertices = new Vector3[0], _normals = new Vector3[0];
+        Vector3[] _vertices = new Vector3[0];
         Vector2[] _uv = new Vector2[0];
         Color[] _colors = new Color[0];
         int[] _triangles = new int[0];
@@ -115,11 +120,10 @@ namespace UnityEngine
         public int[] triangles { get { return Copy(_triangles); } set { _triangles = Copy(value); } }
         public int vertexCount { get { return _vertices.Length; } }
         public Bounds bounds { get; set; }
-        public void Clear() { Clear(true); }
-        public void Clear(bool keepVertexLayout) { _vertices = new Vector3[0]; _normals = new Vector3[0]; _uv = new Vector2[0]; _colors = new Color[0]; _triangles = new int[0]; }
+        public void Clear() { _vertices = new Vector3[0]; _uv = new Vector2[0]; _colors = new Color[0]; _triangles = new int[0]; }
         public void MarkDynamic() { }
         public void UploadMeshData(bool markNoLongerReadable) { }
-        public void RecalculateNormals() { _normals = _vertices.Select(v => Vector3.back).ToArray(); }
+        public void RecalculateNormals() { }
         public void RecalculateBounds()
         {
             if (_vertices.Length == 0) { bounds = new Bounds(); return; }
@@ -168,7 +172,6 @@ namespace UnityEngine
         public Color color { get; set; }
     }
 
-
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
 
     public class TextMesh : Component
@@ -181,10 +184,7 @@ namespace UnityEngine
 
     public struct CharacterInfo
     {
-        public int index, size;
-        public FontStyle style;
-        public Rect uv, vert;
-        public float width;
+        public Rect uv;
         public bool flipped;
         public int advance { get; set; }
         public int minX { get; set; }
@@ -198,11 +198,8 @@ namespace UnityEngine
     {
         public static event Action<Font> textureRebuilt;
         public Material material { get; set; }
-        public int fontSize { get; set; }
-        public void RequestCharactersInTexture(string characters) { }
         public void RequestCharactersInTexture(string characters, int size) { }
         public void RequestCharactersInTexture(string characters, int size, FontStyle style) { }
-        public bool GetCharacterInfo(char ch, out CharacterInfo info) { return GetCharacterInfo(ch, out info, fontSize, FontStyle.Normal); }
         public bool GetCharacterInfo(char ch, out CharacterInfo info, int size) { return GetCharacterInfo(ch, out info, size, FontStyle.Normal); }
         public bool GetCharacterInfo(char ch, out CharacterInfo info, int size, FontStyle style)
         {
@@ -210,8 +207,7 @@ namespace UnityEngine
             var adv = ch == '\n' ? 0 : Mathf.RoundToInt(size * 0.6f);
             info = new CharacterInfo
             {
-                index = ch, size = size, style = style, advance = adv, minX = 0, maxX = ch == ' ' ? 0 : adv,
-                minY = 0, maxY = ch == ' ' ? 0 : size, uv = new Rect(0, 0, 0, 0), vert = new Rect(0, 0, adv, -size), width = adv
+                advance = adv, minX = 0, maxX = ch == ' ' ? 0 : adv, minY = 0, maxY = ch == ' ' ? 0 : size
             };
             return true;
         }
@@ -229,23 +225,17 @@ namespace UnityEngine
         public Vector3 size { get; set; }
     }
 
-
-    public class Collider2D : Behaviour
-    {
-    }
+    public class Collider2D : Behaviour { }
 
     public class BoxCollider2D : Collider2D { public Vector2 size { get; set; } }
-
 
     public static class GL
     {
         public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }
-        public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor, float depth) { }
     }
 
     public static class Graphics
     {
-        public static void Blit(Texture source, RenderTexture dest) { }
         public static void Blit(Texture source, RenderTexture dest, Material mat) { }
         public static void SetRenderTarget(RenderTexture rt) { RenderTexture.active = rt; }
     }
@@ -325,40 +315,32 @@ namespace UnityEngine
         public bool IsName(string name) { return Animator.StringToHash(name) == _hash || _hash == Animator.StringToHash(name.Substring(name.LastIndexOf('.') + 1)); }
     }
 
-
     /// <summary>Keeps its parameters and the state last played; there is no state machine.</summary>
     public class Animator : Behaviour
     {
         readonly Dictionary<string, object> _params = new Dictionary<string, object>();
         int _state;
         float _stateTime;
-        public Animator() { speed = 1; }
-        public float speed { get; set; }
         public static int StringToHash(string name) { unchecked { var h = 17; foreach (var c in name ?? "") h = h * 31 + c; return h; } }
         T Get<T>(string n) { object v; return _params.TryGetValue(n, out v) && v is T ? (T)v : default(T); }
         public bool GetBool(string n) { return Get<bool>(n); }
         public void SetBool(string n, bool v) { _params[n] = v; }
         public void SetInteger(string n, int v) { _params[n] = v; }
-        public void Play(string stateName) { Play(stateName, -1, 0); }
-        public void Play(string stateName, int layer) { Play(stateName, layer, 0); }
-        public void Play(string stateName, int layer, float normalizedTime) { Play(StringToHash(stateName), layer, normalizedTime); }
+        public void Play(string stateName) { Play(StringToHash(stateName), -1, 0); }
         public void Play(int stateNameHash, int layer, float normalizedTime) { _state = stateNameHash; _stateTime = normalizedTime < 0 ? 0 : normalizedTime; }
         public void CrossFade(string stateName, float transitionDuration) { Play(stateName); }
-        public void CrossFade(string stateName, float transitionDuration, int layer) { Play(stateName, layer); }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { _hash = _state, _time = _stateTime }; }
-        public void Update(float deltaTime) { }
     }
 
-    /// <summary>Keeps its settings and emits nothing.</summary>
+    /// <summary>Keeps its emission settings and emits nothing.</summary>
     public class ParticleSystem : Component
     {
-        bool _playing, _emission = true;
+        bool _emission = true;
         float _rate = 10;
         public struct MinMaxCurve
         {
             public float constant;
             public MinMaxCurve(float constant) { this.constant = constant; }
-            public static implicit operator MinMaxCurve(float constant) { return new MinMaxCurve(constant); }
         }
         public struct EmissionModule
         {
@@ -369,15 +351,5 @@ namespace UnityEngine
         }
         public EmissionModule emission { get { return new EmissionModule(this); } }
         public bool enableEmission { get { return _emission; } set { _emission = value; } }
-        public float duration { get; set; }
-        public bool loop { get; set; }
-        public float time { get; set; }
-        public bool isPlaying { get { return _playing; } }
-        public void Play() { Play(true); }
-        public void Play(bool withChildren) { _playing = true; }
-        public void Stop() { Stop(true); }
-        public void Stop(bool withChildren) { _playing = false; }
-        public void Clear() { }
-        public void Clear(bool withChildren) { }
     }
 }

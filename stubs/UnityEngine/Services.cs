@@ -31,10 +31,9 @@ namespace UnityEngine
         }
     }
 
-    public enum RuntimePlatform { OSXPlayer = 1, WindowsPlayer = 2, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+    public enum RuntimePlatform { OSXPlayer = 1, WindowsPlayer = 2, LinuxPlayer = 13 }
 
     public enum ThreadPriority { Low = 0 }
-
 
     public static class Application
     {
@@ -181,8 +180,8 @@ namespace UnityEngine
             Object o;
             if (_loaded.TryGetValue(key, out o) && o) return o;
             var file = FindFile(path);
-            if (file == null) return Host.ResourceProvider != null ? Host.ResourceProvider(path, systemTypeInstance) : null;
-            o = FromData(Path.GetFileNameWithoutExtension(file), File.ReadAllBytes(file), systemTypeInstance);
+            o = file != null ? FromData(Path.GetFileNameWithoutExtension(file), File.ReadAllBytes(file), systemTypeInstance) : null;
+            if (!o && Host.ResourceProvider != null) o = Host.ResourceProvider(path, systemTypeInstance);
             if (o) _loaded[key] = o;
             return o;
         }
@@ -211,7 +210,7 @@ namespace UnityEngine
     }
 
     /// <summary>Newtonsoft settings that read and write the fields Unity serializes (public or [SerializeField], not [NonSerialized]).</summary>
-    public static class SerializedFields
+    static class SerializedFields
     {
         public static readonly JsonSerializerSettings Settings = new JsonSerializerSettings
         {
@@ -224,7 +223,7 @@ namespace UnityEngine
             protected override List<MemberInfo> GetSerializableMembers(Type objectType)
             {
                 var fields = new List<MemberInfo>();
-                for (var t = objectType; t != null && t != typeof(object) && !(t.Assembly == typeof(Object).Assembly && typeof(Object).IsAssignableFrom(t)); t = t.BaseType)
+                for (var t = objectType; t != null && t != typeof(object) && !(Host.IsEngine(t) && typeof(Object).IsAssignableFrom(t)); t = t.BaseType)
                     fields.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                         .Where(f => !f.IsDefined(typeof(NonSerializedAttribute), false) && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), true))));
                 return fields;
@@ -308,9 +307,7 @@ namespace UnityEngine
         }
     }
 
-    public class MissingReferenceException : Exception
-    {
-    }
+    public class MissingReferenceException : Exception { }
 
     public interface ISerializationCallbackReceiver
     {
@@ -340,13 +337,8 @@ namespace UnityEngine.SceneManagement
     {
         internal static Scene _active = new Scene(0, null);
         public static Scene GetActiveScene() { return _active; }
-        public static void LoadScene(int sceneBuildIndex) { LoadScene(sceneBuildIndex, LoadSceneMode.Single); }
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { Host.QueueLoad(sceneBuildIndex, null, mode); }
-        public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
-        public static void LoadScene(string sceneName, LoadSceneMode mode) { Host.QueueLoad(-1, sceneName, mode); }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single); }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) { return Host.QueueLoad(sceneBuildIndex, null, mode); }
-        public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
+        public static void LoadScene(int sceneBuildIndex) { Host.QueueLoad(sceneBuildIndex, null, LoadSceneMode.Single); }
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return Host.QueueLoad(sceneBuildIndex, null, LoadSceneMode.Single); }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return Host.QueueLoad(-1, sceneName, mode); }
     }
 }

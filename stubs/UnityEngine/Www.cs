@@ -11,13 +11,12 @@ using System.Threading;
 namespace UnityEngine
 {
     /// <summary>The code posts empty forms only.</summary>
-    public sealed class WWWForm
-    {
-        public byte[] data { get { return new byte[0]; } }
-        public Dictionary<string, string> headers { get { return new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; } }
-    }
+    public sealed class WWWForm { }
 
-    /// <summary>Starts the request at once on the thread pool; a coroutine that yields it goes on when it is done.</summary>
+    /// <summary>
+    /// Starts the request at once on the thread pool; a coroutine that yields it goes on when it is done.
+    /// Only the loopback host is reached: any other host ends with an error, as with no network.
+    /// </summary>
     public class WWW : CustomYieldInstruction, IDisposable
     {
         static readonly HttpClient _http = new HttpClient();
@@ -27,19 +26,19 @@ namespace UnityEngine
         string _error;
         AssetBundle _bundle;
 
-        public WWW(string url) : this(url, (byte[])null, null) { }
-        public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
-        WWW(string url, byte[] postData, Dictionary<string, string> headers)
+        public WWW(string url) : this(url, false) { }
+        public WWW(string url, WWWForm form) : this(url, true) { }
+        WWW(string url, bool post)
         {
-            var request = new HttpRequestMessage(postData != null ? HttpMethod.Post : HttpMethod.Get, url);
-            if (postData != null) request.Content = new ByteArrayContent(postData);
-            if (headers != null)
-                foreach (var h in headers)
-                    if (!request.Headers.TryAddWithoutValidation(h.Key, h.Value) && request.Content != null)
-                    {
-                        request.Content.Headers.Remove(h.Key);
-                        request.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
-                    }
+            Uri uri;
+            if (!Uri.TryCreate(url, UriKind.Absolute, out uri) || !uri.IsLoopback)
+            {
+                _error = "Cannot connect to destination host (only 127.0.0.1 is reachable): " + url;
+                _done = true;
+                return;
+            }
+            var request = new HttpRequestMessage(post ? HttpMethod.Post : HttpMethod.Get, uri);
+            if (post) request.Content = new StringContent("", Encoding.UTF8, "application/x-www-form-urlencoded");
             System.Threading.Tasks.Task.Run(async () =>
             {
                 try

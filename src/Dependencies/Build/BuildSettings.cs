@@ -113,5 +113,14 @@ namespace Assets.Dependencies.Build
 		public static string ViberAppId { get { return CurrentConfig.ViberAppId; } }
 
 		#endregion
+
+		/// <summary>
+		/// The entry of _configs that _currentConfigIndex selects; an index outside the list
+		/// throws like the other accessors.
+		/// </summary>
+		private static BuildConfig GetCurrentConfig( BuildSettings settings )
+		{
+			return settings._configs[settings._currentConfigIndex];
+		}
 	}
 }

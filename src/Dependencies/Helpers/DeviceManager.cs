@@ -5,6 +5,7 @@ namespace Assets.Dependencies.Helpers
 	using System.Reflection;
 
 	using Assets.Dependencies.Advertising.MAT;
+	using Json;
 	using Logging;
 	using UnityEngine;
 	using Assets.Model.Base;

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using Json;
 using Assets.ViewModel.Base;
 using KayakoRestApi.Core.Tickets;
 using UnityEngine;

@@ -184,6 +184,14 @@ namespace Assets.ViewModel.Base
 			return false;
 		}
 
+		/// <summary>
+		/// The culture the game shows its texts in, as the model picks it.
+		/// </summary>
+		public static System.Globalization.CultureInfo GetCurrentCulture()
+		{
+			return AppModel.GetCurrentCulture();
+		}
+
 		public static void CloseAllPopups()
 		{
 			for (var i = 0; i < PopupManagers.Length; ++i)

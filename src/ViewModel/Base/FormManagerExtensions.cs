@@ -137,7 +137,7 @@ namespace Assets.ViewModel.Base
                 case BuildingSpotTypeKeys.CommandCenter: forms.OpenSync(FormType.CommandCenter, new CommandCenterContext.State()); break;
                 // The Embassy opens on the members tab for users who already have an alliance, and
                 // on the alliance search tab otherwise.
-                case BuildingSpotTypeKeys.Embassy: AppViewModel.Forms.Open(FormType.EmbassyForm, new EmbassyContext.State { TabToOpen = hasAlliance ? EmbassyContext.Tab.AllianceMembers : EmbassyContext.Tab.FindAlliance }); break;
+                case BuildingSpotTypeKeys.Embassy: AppViewModel.Forms.Open(FormType.EmbassyForm, new EmbassyContext.State { TabToOpen = hasAlliance ? EmbassyContext.Tab.AllianceInfo : EmbassyContext.Tab.Alliances }); break;
                 case BuildingSpotTypeKeys.Bunker: forms.OpenSync(FormType.BunkerForm, new BunkerContext.State { TabToOpen = BunkerContext.Tab.TroopsInfo }); break;
                 case BuildingSpotTypeKeys.Hospital: forms.OpenSync(FormType.HospitalForm); break;
 
@@ -177,7 +177,7 @@ namespace Assets.ViewModel.Base
             if (type.IsBuilding)
             {
                 // A null scene object id tells the info form that there is no concrete instance.
-                forms.Open(FormType.BuildingInfoForm, new BuildingInfoContext.State(type, sceneObjectId: null));
+                forms.Open(FormType.BuildingInfoForm, new BuildingInfoContext.State(type, slotId: null));
             }
             else if (type.IsTechnology)
             {
@@ -187,8 +187,8 @@ namespace Assets.ViewModel.Base
             {
                 // Troop ids 53 through 58 inclusive are shown as owned by the fortress; every
                 // other troop id is shown as owned by the user.
-                forms.Open(FormType.UnitInfoForm, new UnitInfoContext.State(type, UnitInfoContext.UnitSource.NonBuyingSource, userId: null,
-                    ownerType: type.Id >= 53 && type.Id <= 58 ? TroopsOwnerType.Foreigh : TroopsOwnerType.Own));
+                forms.Open(FormType.UnitInfoForm, new UnitInfoContext.State(type, UnitInfoContext.UnitSource.NonBuyingSource, lossCount: null,
+                    troopOwnerType: type.Id >= 53 && type.Id <= 58 ? TroopsOwnerType.Foreigh : TroopsOwnerType.Own));
             }
         }
     }

@@ -7,6 +7,7 @@ using Assets.Model.Base.Network.HttpServer.Caching;
 using Assets.Views.Base.Common;
 using Assets.Views.Base.Common.Misc;
 using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Common.Localization;
 using UnityEngine;
 
 namespace Assets.Views.Base {

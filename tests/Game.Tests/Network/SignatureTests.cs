@@ -1,6 +1,8 @@
+using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using Assets.Model.Base.Network.GameServer.Utils;
+using Assets.Model.Base.Network.HttpServer.Utils;
 using Xunit;
 
 namespace Game.Tests.Network
@@ -15,6 +17,20 @@ namespace Game.Tests.Network
                 expected.Append(b.ToString("x2"));
 
             Assert.Equal(expected.ToString(), SignatureUtils.GenerateRequestSignature("{\"a\":1}", "s33d"));
+        }
+
+        /// <summary>A signed reply is a line of MD5(secret + JSON + seed) in hex, then the JSON.</summary>
+        [Fact]
+        public void ReplySignatureIsCheckedAgainstTheRequestSeed()
+        {
+            const string json = "{\"o\":5}";
+            var signature = SignatureUtils.GetMd5Hash("RESPONSE_SIGNATURE_SECRET" + json + "SignIn2" + "1001key");
+            var reply = new ResponseReader(new MemoryStream(Encoding.UTF8.GetBytes(signature + "\n" + json)), null);
+
+            Assert.Equal(json, reply.Json);
+            Assert.True(reply.IsValid("RESPONSE_SIGNATURE_SECRET", "SignIn2" + "1001key"));
+            Assert.False(reply.IsValid("RESPONSE_SIGNATURE_SECRET", "SignIn2" + "1002key"));
+            Assert.False(new ResponseReader(new MemoryStream(Encoding.UTF8.GetBytes(json)), null).IsValid("RESPONSE_SIGNATURE_SECRET", "SignIn2" + "1001key"));
         }
     }
 }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Assets.Model.Base;
 using Assets.Model.Base.Common.Settings;
 using Assets.Model.Base.Gameplay;
+using Json;
 using KayakoRestApi.Core.Tickets;
 
 namespace Assets.Dependencies.Kayako.Commands

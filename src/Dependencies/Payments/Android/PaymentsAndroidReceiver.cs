@@ -6,6 +6,7 @@ using Assets.Dependencies.Advertising.Crittercism;
 using Assets.Dependencies.Logging;
 using Assets.Model.Base.Common.Errors;
 using Assets.Model.Base.Network.GameServer.Dto;
+using Json;
 using UnityEngine;
 
 namespace Assets.Dependencies.Payments.Android

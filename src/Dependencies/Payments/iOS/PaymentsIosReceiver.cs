@@ -3,6 +3,7 @@ using System.Reflection;
 using Assets.Dependencies.Logging;
 using Assets.Model.Base.Common.Errors;
 using Assets.Model.Base.Network.GameServer.Dto;
+using Json;
 
 namespace Assets.Dependencies.Payments.iOS
 {
@@ -120,7 +121,7 @@ namespace Assets.Dependencies.Payments.iOS
             if (string.IsNullOrEmpty(errorResponseJson))
             {
                 Log.Error("PaymentsIosReceiver: empty responce");
-                return new FaultDto() { Code = (int)ErrorCode.AppError };
+                return new FaultDto() { Code = (int)ErrorCode.InAppPurchaseError };
             }
 
             ErrorResponce error;

@@ -29,7 +29,7 @@ namespace Assets.Model.Base.Gameplay
 
         private readonly bool _entered;
         private readonly int? _hash;
-        private bool _edited;
+        private readonly int _edits;
         private bool _disposed;
 
         /// <summary>
@@ -67,12 +67,14 @@ namespace Assets.Model.Base.Gameplay
             {
                 _current = this;
             }
-            else if (this is UserEditContext)
+
+            // An edit opened inside a read changes the user on purpose; counting edits on the
+            // wrapper lets the outer read tell that apart from a change made through a read.
+            if (this is UserEditContext)
             {
-                // An edit inside a read changes the user on purpose; the outer read must not
-                // report it as a violation.
-                _current._edited = true;
+                wrapper.EditCount++;
             }
+            _edits = wrapper.EditCount;
 
             // Only an outermost read is validated: its user must hash the same on Dispose.
             if (_entered && !(this is UserEditContext) && !_disableUserValidation)
@@ -129,7 +131,7 @@ namespace Assets.Model.Base.Gameplay
 
             try
             {
-                if (_hash.HasValue && !_edited && !_disableUserValidation && _hash != CalcUserHash())
+                if (_hash.HasValue && _edits == Wrapper.EditCount && !_disableUserValidation && _hash != CalcUserHash())
                 {
                     Log.Error("User was changed inside a read context");
                 }

@@ -31,9 +31,13 @@ namespace Assets.Model.Base.Gameplay
             get { return _value; }
         }
 
+        /// <summary>
+        /// Null when the reference was taken from another user's context; a reference taken
+        /// without a context answers any user.
+        /// </summary>
         public T Get(UserReadContext user)
         {
-            if (_value == null || user == null || user.Wrapper != _owner)
+            if (_owner != null && user != null && user.Wrapper != _owner)
                 return null;
             return _value;
         }
@@ -41,7 +45,7 @@ namespace Assets.Model.Base.Gameplay
         public void Set(UserReadContext user, T value)
         {
             _owner = value == null || user == null ? null : user.Wrapper;
-            _value = _owner == null ? null : value;
+            _value = value;
         }
 
         public void Reset()

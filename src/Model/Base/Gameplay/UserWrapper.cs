@@ -49,6 +49,12 @@ namespace Assets.Model.Base.Gameplay
         public User User { get; private set; }
 
         /// <summary>
+        /// Edit contexts opened on this user so far; read contexts use it to tell their own changes
+        /// from those of edits nested in them.
+        /// </summary>
+        internal int EditCount;
+
+        /// <summary>
         /// A user seen from outside (a visit) may come with its alliance, which is bound at once.
         /// </summary>
         public UserWrapper(User user, Alliances.Data.Alliance alliance = null)

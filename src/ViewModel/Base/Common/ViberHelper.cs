@@ -214,7 +214,7 @@ namespace Assets.ViewModel.Base.Common
 				{
 					LoginCallback(success: true, Localizer.Instance.Localize("forms-settings-profile-viberConnected"));
 				}
-			}).IfError(delegate
+			}).IfError(() =>
 			{
 				LoginCallback(success: false, null);
 			}).Execute();
@@ -247,8 +247,8 @@ namespace Assets.ViewModel.Base.Common
 				SelectAccountData = new AskQuestionSelectAccount
 				{
 					ClusterId = currentClusterId.Value,
-					Title = Localizer.Instance.Localize("popups-viberConnection-title"),
-					Description = Localizer.Instance.Localize("popups-viberConnection-attentionText")
+					Title = (LocalizedText)Localizer.Instance.Localize("popups-viberConnection-title"),
+					Description = (LocalizedText)Localizer.Instance.Localize("popups-viberConnection-attentionText")
 				},
 				Options = new List<QuestionOption>
 				{
@@ -277,7 +277,7 @@ namespace Assets.ViewModel.Base.Common
 						OptionId = 2,
 						TextData = new QuesionOptionText
 						{
-							Text = Localizer.Instance.Localize("global-app_cancel")
+							Text = (LocalizedText)Localizer.Instance.Localize("global-app_cancel")
 						}
 					}
 				}

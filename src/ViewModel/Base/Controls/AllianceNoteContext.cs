@@ -168,8 +168,7 @@ namespace Assets.ViewModel.Base.Controls
                                            {
                                                AppViewModel.Dialogs.OpenMessageBox(
                                                    Localizer.Instance.Localize(
-                                                       "popups-embassyAlliances-allianceRequestSent"), DialogResult.Ok,
-                                                   immediately: true);
+                                                       "popups-embassyAlliances-allianceRequestSent"), DialogResult.Ok);
                                                
                                                ShowSuccessfulRequest.Set(true);
                                            }).IfError(cmd1 =>
@@ -190,8 +189,7 @@ namespace Assets.ViewModel.Base.Controls
             if (!_userLevelIsEnough)
             {
                 AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("Alliance_IncorrectLevelToJoinAcademy"),
-                                                    DialogResult.Ok,
-                                                    immediately: true);
+                                                    DialogResult.Ok);
                 return;
             }
 

@@ -125,7 +125,7 @@ namespace Assets.ViewModel.Base.Controls
 		public readonly NoteContext LeftUser = new NoteContext();
 		public readonly NoteContext RightUser = new NoteContext();
 
-		public AdvisersReportHelper.Notes RightNote = null;
+		public AdvisersReportHelper.Notes RightNote;
 
 		public static long MessageId;
 
@@ -284,6 +284,36 @@ namespace Assets.ViewModel.Base.Controls
         /// Keeps only entries whose static type is a troop and not a robot. A null input returns
         /// null rather than an empty sequence.
         /// </summary>
+        /// <summary>
+        /// Adds a config per troop type not yet listed; the counts become its Health, or with
+        /// losses its Loses. A type seen only in the losses gets Health equal to its losses.
+        /// </summary>
+        private static void SetTroopsCountList(IEnumerable<KeyValuePair<int, long>> troops, List<BattleUnitConfig> configs, bool losses = false)
+        {
+            if (troops == null)
+                return;
+
+            foreach (var pair in troops)
+            {
+                var config = configs.FirstOrDefault(c => c.Id == pair.Key);
+                if (config == null)
+                {
+                    config = new BattleUnitConfig { Id = pair.Key };
+                    configs.Add(config);
+                }
+
+                if (losses)
+                {
+                    config.Loses = pair.Value;
+                    config.Health = Math.Max(config.Health, pair.Value);
+                }
+                else
+                {
+                    config.Health = pair.Value;
+                }
+            }
+        }
+
         private IEnumerable<KeyValuePair<int, long>> FilterTroops(Troops troops)
         {
             if (troops == null)

@@ -51,9 +51,9 @@ namespace Assets.ViewModel.Base.Controls
 				this.Name.Set(note.SectorName);
 				this._noteMapPos = note.MapPos;
 				this._noteId = note.Id;
-				// Coordinates are shown only for Exact or Quadrant accuracy. Any other level shows
-				// "?" even if MapPos is set.
-				bool flag = note.MapStateId == MapPos.AccuracyLevel.Exact || note.MapStateId == MapPos.AccuracyLevel.Quadrant;
+				// Coordinates are shown only for map state Active or ActiveMoving. Any other state
+				// shows "?" even if MapPos is set.
+				bool flag = note.MapStateId == MapStateId.Active || note.MapStateId == MapStateId.ActiveMoving;
 				this.MapPosX.Set((note.MapPos != null && flag) ? note.MapPos.X.ToString() : "?");
 				this.MapPosY.Set((note.MapPos != null && flag) ? note.MapPos.Y.ToString() : "?");
 				this.AvatarContext.Set(note);

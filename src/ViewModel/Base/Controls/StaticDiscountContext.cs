@@ -78,10 +78,10 @@ namespace Assets.ViewModel.Base.Controls
                 return;
             }
 
-            this.PromoText.Set(Localizer.GetFormatText(
+            this.PromoText.Set(Localizer.Instance.Localize(
                     "discount-ingame-text", this._discount.Event.GlobalEventStaticDiscountData.ActiveEventText, this._discount.Value));
 
-            this.Value.Set(Localizer.GetFormatText("discountValueFormat", this._discount.Value));
+            this.Value.Set(Localizer.Instance.Localize("discountValueFormat", this._discount.Value));
         }
 
         private bool CheckDiscountAvailability(UserReadContext user)
@@ -118,8 +118,7 @@ namespace Assets.ViewModel.Base.Controls
             if (time.TotalSeconds >= 0)
             {
                 this.Timer.Set(FormatHelper.GetDateTimeString(
-                        time, DateFormatModes.Full, isRoundUp: false, isDecorate: false, 
-                        isUseDays: true));
+                        time, DateFormatModes.Full));
             }
             else
             {

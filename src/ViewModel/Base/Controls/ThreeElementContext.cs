@@ -94,8 +94,7 @@ namespace Assets.ViewModel.Base.Controls
         protected void SetTime(TimeSpan time)
         {
             this.Time.Set(FormatHelper.GetDateTimeString(
-                    time, DateFormatModes.ThreeValues, isRoundUp: true, isDecorate: false,
-                    isThreeNumberMode: true));
+                    time, DateFormatModes.ThreeValues));
         }
 
         /// <summary>

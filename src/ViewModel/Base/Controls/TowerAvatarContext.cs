@@ -66,8 +66,7 @@ namespace Assets.ViewModel.Base.Controls
                 AppViewModel.Dialogs.OpenMessageBox(
                     Localizer.Instance.Localize("controls-towerAvatarPrefab-goToMapAlert"),
                     DialogResult.Yes | DialogResult.No,
-                    isWithBlur: true,
-                    onResult: result =>
+                    callback: result =>
                     {
                         if (result != DialogResult.Yes)
                         {

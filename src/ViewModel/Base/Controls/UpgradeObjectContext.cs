@@ -747,8 +747,8 @@ namespace Assets.ViewModel.Base.Controls
 					{
 						var robot = upgradingRobot.Get(user);
 
-						var robotPrice = user.Shop.GetPrice(currentSo.Type, 1, prioritizeCanBuilLab: true);
-						var robotToUpgradePrice = user.Shop.GetPrice(robot.Type, 1, prioritizeCanBuilLab: true);
+						var robotPrice = user.Shop.GetPrice(currentSo.Type, 1);
+						var robotToUpgradePrice = user.Shop.GetPrice(robot.Type, 1);
 
 						// Extra cost to replace a robot: new robot price minus the replaced
 						// robot's price minus the player's resources. For example 500 − 200 − 100
@@ -852,7 +852,7 @@ namespace Assets.ViewModel.Base.Controls
 				case BuyableStatus.NotEnoughResources:
 					var resources = missingResources ?? new Resources();
 					var missingBlockCount = missingBlocks;
-					MiniBankHelper.Open(resources, BlackMarketPackType.UpgradeBuilding, numOfMissingRobots: missingBlockCount);
+					MiniBankHelper.Open(resources, BlackMarketPackType.UpgradeBuilding, missingBlackMarketItemCount: missingBlockCount);
 					break;
 				default:
 					// Upgrading an existing object needs no slot checks.

@@ -303,9 +303,9 @@ namespace Assets.ViewModel.Base.Controls
 			if (!AppModel.IsActive)
 				return;
 
-			// Only users in state None or ActiveMoving get a relation status. Every other state
+			// Only users in state Active or ActiveMoving get a relation status. Every other state
 			// clears it.
-			if (note.MapStateId != MapStateId.None && note.MapStateId != MapStateId.ActiveMoving)
+			if (note.MapStateId != MapStateId.Active && note.MapStateId != MapStateId.ActiveMoving)
 			{
 				UserStatusIndex.Set(0);
 				Status.Set(string.Empty);

@@ -142,7 +142,7 @@ namespace Assets.ViewModel.Base.Popups
             });
             
             Accounts.GetSetter(items)
-                .Set(() =>
+                .Set<AccountSelectionItemContext>(() =>
                 {
                     var item = new AccountSelectionItemContext();
                     item.OnSelection += OnItemChangeSelection;

@@ -65,7 +65,7 @@ namespace Assets.ViewModel.Base.Popups
                     // listed.
                     if (rank == AllianceMemberRankId.Leader || rank == AllianceMemberRankId.Invited) continue;
                     memberRanks.Add(new RankListItemContext().Set(rank,
-                        roomData != null ? roomData.AllowedRanks.Contains((int) rank) : _defaultRanks[(int) CurrentState.Room].Contains((int) rank)));
+                        roomData != null ? roomData.AllowedRanks.Contains((int) rank) : _defaultRanks[(int) CurrentState.Room].Contains((int) rank), null));
                 }
                 Ranks.Set(memberRanks);
             }

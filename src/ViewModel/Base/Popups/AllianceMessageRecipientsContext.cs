@@ -52,7 +52,7 @@ namespace Assets.ViewModel.Base.Popups
 
         public void OnClose()
         {
-            Close();
+            ClosePopup();
         }
 
         #endregion

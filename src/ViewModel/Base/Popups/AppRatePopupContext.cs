@@ -50,7 +50,7 @@ namespace Assets.ViewModel.Base.Popups
 
         public void OnRate()
         {
-            Close();
+            ClosePopup();
             AppModel.Analytics.LogEvent(EventCategory.Rate.ToString(), RateText, ApplicationRate, StarsContext.Rating);
             _rateAppOnStore = true;
 
@@ -73,7 +73,7 @@ namespace Assets.ViewModel.Base.Popups
         public void OnClose()
         {
             AppViewModel.Support.IncreaseNegativeResultsCounter();
-            Close();
+            ClosePopup();
         }
 
         #endregion

@@ -214,7 +214,7 @@ namespace Assets.ViewModel.Base.Popups
             if (CurrentState != null && CurrentState.BraredexIdMode)
             {
                 AppModel.Auth.ExplicitLogin = null;
-                AppModel.Auth.Option = AppModel.Auth.HasState() ? AuthOption.ShowBlocksOnly : AuthOption.Default;
+                AppModel.Auth.Option = AppModel.Auth.HasState() ? AuthOption.InteractionRequired : AuthOption.Default;
                 AppViewModel.Login.RequestRestart();
                 return;
             }

@@ -103,7 +103,7 @@ public class BlueLightPopupContext : PopupContextRefreshable<BlueLightPopupConte
 			return;
 		}
 		_openingInProgress = true;
-		(new ActivateBlackMarketItemCmd(_itemId, (int)_bonusId)).IfOk(cmd =>
+		(new ActivateBlackMarketItemCmd(_itemId, (int)_bonusId, false)).IfOk(cmd =>
 		{
 			Opened.Set(true);
 			ShowBlackMarketButton.Set(true);

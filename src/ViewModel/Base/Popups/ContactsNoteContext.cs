@@ -41,8 +41,8 @@ namespace Assets.ViewModel.Base.Popups
 
         private readonly Dictionary<int, string> _favoriteUserTypeIdTitles = new Dictionary<int, string>
         {
-             {(int) FavoriteUserTypeId.Attack,        "popups-contactsNote-noteTypeAttack"},
-             {(int) FavoriteUserTypeId.Friend,        "popups-contactsNote-noteTypeFriend"},
+             {(int) FavoriteUserTypeId.Robbery,       "popups-contactsNote-noteTypeAttack"},
+             {(int) FavoriteUserTypeId.Cooperation,   "popups-contactsNote-noteTypeFriend"},
              {(int) FavoriteUserTypeId.Intelligence,  "popups-contactsNote-noteTypeIntelligence"},
              {(int) FavoriteUserTypeId.Revenge,       "popups-contactsNote-noteTypeRevenge"},
              {(int) FavoriteUserTypeId.Info,          "popups-contactsNote-noteTypeInfo"},

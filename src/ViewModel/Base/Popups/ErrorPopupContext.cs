@@ -78,7 +78,7 @@ namespace Assets.ViewModel.Base.Popups
         var context = new ErrorPopupButtonContext();
 
         // The first button returned by FetchButtons is the highlighted one; the rest are normal.
-        var buttonState = i == 0 ? ButtonState.Highlight : ButtonState.Normal;
+        var buttonState = i == 0 ? ButtonState.Recommended : ButtonState.Regular;
 
         // Every button gets the same TimeoutMs from the state.
         context.Set(buttonState, dialodResult, CurrentState.TimeoutMs);

@@ -46,6 +46,30 @@ namespace Assets.ViewModel.Base.Popups
       this.DescriptionText.Set(ExtractGemHelper.GetExtractGemPopupDesctiption(this.CurrentState.Gem));
     }
 
+    /// <summary>
+    /// Runs the action a list item reports: extract with the owned item, go to the gem removal
+    /// offers, or break the gem (which extracts a low-level gem for free).
+    /// </summary>
+    private void Click(ExtractorActionType actionType, int? itemId)
+    {
+      var gem = this.CurrentState.Gem;
+      switch (actionType)
+      {
+        case ExtractorActionType.Extract:
+          if (itemId.HasValue)
+            new Assets.Model.Base.Gameplay.Gems.Commands.RemoveGemCmd(gem.Id, itemId.Value).IfOk(cmd => ClosePopup()).Execute();
+          break;
+        case ExtractorActionType.GoToMarket:
+          ClosePopup();
+          AppViewModel.Forms.Open(FormType.BlackMarketForm, new Forms.BlackMarket.BlackMarketBaseContext.State(Forms.BlackMarket.Categories.GemRemovals));
+          break;
+        case ExtractorActionType.Destroy:
+        case ExtractorActionType.FreeExtract:
+          new Assets.Model.Base.Gameplay.Gems.Commands.BreakGemCmd(gem.Id).IfOk(cmd => ClosePopup()).Execute();
+          break;
+      }
+    }
+
     public override void ClosePopup()
     {
       Close(true);

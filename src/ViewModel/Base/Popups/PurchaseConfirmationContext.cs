@@ -237,13 +237,13 @@ namespace Assets.ViewModel.Base.Popups
             // Fields that were never set are 0 and pass these checks, so zero-amount entries are
             // still passed on to Resources.
             if (CurrentState.ConstructionBlocks >= 0)
-                Resources.SetConstructionBlocks(CurrentState.ConstructionBlocks);
+                Resources.SetConstructionBlocks(CurrentState.ConstructionBlocks, true);
             if (CurrentState.BuildingUpgrade >= 0)
-                Resources.SetBlackMarketPack(BlackMarketPackType.UpgradeBuilding, CurrentState.BuildingUpgrade);
+                Resources.SetBlackMarketPack(BlackMarketPackType.UpgradeBuilding, CurrentState.BuildingUpgrade, true);
             if (CurrentState.TechUpgrade1 >= 0)
-                Resources.SetBlackMarketPack(BlackMarketPackType.UpgradeTechnology1, CurrentState.TechUpgrade1);
+                Resources.SetBlackMarketPack(BlackMarketPackType.UpgradeTechnology1, CurrentState.TechUpgrade1, true);
             if (CurrentState.TechUpgrade2 >= 0)
-                Resources.SetBlackMarketPack(BlackMarketPackType.UpgradeTechnology2, CurrentState.TechUpgrade2);
+                Resources.SetBlackMarketPack(BlackMarketPackType.UpgradeTechnology2, CurrentState.TechUpgrade2, true);
         }
 
         protected virtual void SetResourcePackBuyingState()

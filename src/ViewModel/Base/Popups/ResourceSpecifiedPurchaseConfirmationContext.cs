@@ -21,7 +21,7 @@ namespace Assets.ViewModel.Base.Popups
         /// Maps a resource type to the icon index the view expects.
         /// </summary>
         private readonly Dictionary<int, int> _resourceIndex =
-            new Dictionary<int, int>() { { (int)ResourceType.BlackCrystals, 0 }, { (int)ResourceType.GoldMoney, 1 } };
+            new Dictionary<int, int>() { { (int)Model.Base.Gameplay.Common.ResourceTypeId.BlackCrystals, 0 }, { (int)Model.Base.Gameplay.Common.ResourceTypeId.GoldMoney, 1 } };
 
 
         protected override void Set()
@@ -32,12 +32,12 @@ namespace Assets.ViewModel.Base.Popups
             if (CurrentState.Resources.GoldMoney > 0)
             {
                 ResourceCount.Set((int)CurrentState.Resources.GoldMoney);
-                ResourceTypeId.Set(_resourceIndex[(int)ResourceType.GoldMoney]);
+                ResourceTypeId.Set(_resourceIndex[(int)Model.Base.Gameplay.Common.ResourceTypeId.GoldMoney]);
             }
             else if (CurrentState.Resources.BlackCrystals > 0)
             {
                 ResourceCount.Set((int)CurrentState.Resources.BlackCrystals);
-                ResourceTypeId.Set(_resourceIndex[(int)ResourceType.BlackCrystals]);
+                ResourceTypeId.Set(_resourceIndex[(int)Model.Base.Gameplay.Common.ResourceTypeId.BlackCrystals]);
             }
         }
 

@@ -141,7 +141,7 @@ namespace Assets.ViewModel.Base.Popups
         {
             IsClustersInfoLoading.Set(false);
             // New row contexts are subscribed to selection changes as they are created.
-            Servers.GetSetter(servers).Set(() =>
+            Servers.GetSetter(servers).Set<ServerSelectionItemContext>(() =>
             {
                 var google = new ServerSelectionItemContext();
                 google.OnSelection += OnItemChangeSelection;

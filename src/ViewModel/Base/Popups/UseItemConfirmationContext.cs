@@ -43,7 +43,7 @@ namespace Assets.ViewModel.Base.Popups
 			{
 				var count = user.BlackMarket.GetItemsCount(CurrentState.BlackMarketItemId);
 				var blackMarketItem = StaticData.Current.BlackMarketData.GetType(_blackMarketItemId);
-				var parameters = TrophiesHelper.GetTrophiesContexts(blackMarketItem, user, count, null).FirstOrDefault();
+				var parameters = TrophiesHelper.GetTrophiesContexts(blackMarketItem, user, count, null, default(TrophiesHelper.MakerParams)).FirstOrDefault();
 				var resources = user.Shop.GetBlackMarketItemPrice(blackMarketItem);
 				var isAvailable = user.BlackMarket.HasItems(_blackMarketItemId);
 				ItemContext.Set(user, parameters);

@@ -38,7 +38,7 @@ namespace Assets.ViewModel.Base.Popups
 				Subscriber.DisableOnNormalized();
 				Close(true);
 			}
-			Time.Set(FormatHelper.GetDateTimeString(time, DateFormatModes.Full, isPrecisionToMinutes: false));
+			Time.Set(FormatHelper.GetDateTimeString(time, DateFormatModes.Full));
 		}
 	
 		public void OnClose()

@@ -15,7 +15,7 @@ namespace Assets.ViewModel.Base.Popups
         private bool _callbackInited;
 
         #region Store field data
-        public readonly WrapperProperty<bool> HideAll = new WrapperProperty<bool>(() => AppViewModel.Forms.Controller.Animating);
+        public readonly WrapperProperty<bool> HideAll = new WrapperProperty<bool>(AppViewModel.Forms.Controller.Animating);
         public readonly BoolProperty LockUi = new BoolProperty(true);
         public readonly BoolProperty ShowClickableBlocker = new BoolProperty();
         public readonly BoolProperty ShowClickableBlocker2 = new BoolProperty();

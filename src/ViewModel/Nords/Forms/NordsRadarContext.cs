@@ -24,7 +24,7 @@ namespace Assets.ViewModel.Nords.Forms
             base.Initialize(user);
             // Any starting tab other than the main one shows the battle menu title in place of the
             // base title.
-            if (CurrentState != null && CurrentState.TabToOpen != Tab.Main)
+            if (CurrentState != null && CurrentState.TabToOpen != Tab.BuildingInfo)
                 TitleText.SetLocalizedValue("forms-raradForm-battleMenu");
         }
 

@@ -55,8 +55,7 @@ namespace Assets.ViewModel.Nords.Popups
 				// Cleared so the restart keeps the Facebook session that the forced login depends
 				// on.
 				_needFacebookLogout = false;
-				AuthenticateUtils.Option = AuthenticateUtils.AuthOption.ForceLogin;
-				AppModel.Settings.AuthServer.Credentials = null;
+				AppModel.Auth.Option = AuthOption.ForceLogin;
 				AppViewModel.Restart();
 			}
 		}

@@ -35,7 +35,7 @@ namespace Assets.ViewModel.Nords.Popups
 				return;
 
 			_price = user.Shop.GetBlackMarketItemPrice(item);
-			Price.Set(_price.GoldMoney);
+			Price.Set((long)_price.GoldMoney);
 
 			var amount = user.BlackMarket.GetItemsCount(item);
 			AmountInStock.Set(amount);

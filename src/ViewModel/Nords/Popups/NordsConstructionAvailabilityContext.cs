@@ -7,7 +7,6 @@ using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Users;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Base.Controls.BuildingInfo.BuildingButtonsContexts;
 using Assets.ViewModel.Base.Popups;
 
 namespace Assets.ViewModel.Nords.Popups
@@ -72,8 +71,7 @@ namespace Assets.ViewModel.Nords.Popups
         }
 
         /// <summary>
-        /// Lists free workers and every time-limited worker, busy or not, each with art and level
-        /// taken from its first black market item.
+        /// Lists free workers and every time-limited worker, busy or not, each with its price.
         /// </summary>
         private IEnumerable<ConstructionWorkerItemContext.State> GetItems(UserReadContext user)
         {
@@ -81,26 +79,9 @@ namespace Assets.ViewModel.Nords.Popups
             {
                 if (worker.State == WorkerState.Ready || (worker.Until is long))
                 {
+                    // The model keeps no per-worker name or art here, only the worker's price.
                     var workerItem = new ConstructionWorkerItemContext.State();
-                   
-                    workerItem.Worker = worker;
-
-                    var blackMarketItems = new List<int>(worker.RepositoryWorker.WorkerInfo.BlackMarketItemIdsRef);
-                    // When the item list is empty or the item is not a worker offer, the entry
-                    // keeps default art and level but still gets its name.
-                    if (blackMarketItems != null && blackMarketItems.Count > 0)
-                    {
-                        var blackMarketItem = StaticData.Current.BlackMarketData[blackMarketItems[0]] as BlackMarketWorkerItem;
-                        if (blackMarketItem != null)
-                        {
-                            workerItem.BackGroundId = blackMarketItem.WorkerData.Id;
-                            workerItem.IconGroundId = blackMarketItem.WorkerData.Id;
-                            workerItem.IconPath = blackMarketItem.WorkerData.Icon;
-                            workerItem.MaxLevelForCurrentAccountLevel = blackMarketItem.MaxLevelForCurrentAccountLevel;
-                            workerItem.Level = blackMarketItem.Level;
-                        }
-                    }
-                    workerItem.WorkerName = worker.RepositoryWorker.WorkerInfo.NameLocalized;
+                    workerItem.Price = worker.Price == null ? 0 : (int)worker.Price.GoldMoney;
                     yield return workerItem;
                 }
             }

@@ -9,7 +9,7 @@ namespace Assets.Views.Base.Controls
     /// </summary>
     public class CameraDownSlider : MonoBehaviour, Common.Animations.IAnimationFormHandler {
         public CameraSlider Slider;
-        public Common.Binding.Collections.ContextListBinding ContextListBinding;
+        public Common.Bindings.ContextListBinding ContextListBinding;
 
         [Range(0f, 10f)]
         public float ScreensFromBottomToReset;
@@ -18,7 +18,7 @@ namespace Assets.Views.Base.Controls
         /// Unsubscribes from the old binding before subscribing to the new one so a binding is
         /// never handled twice; source must not be null.
         /// </summary>
-        public void SetNewSettings (Common.Binding.Collections.ContextListBinding source, UIWidget widget) {
+        public void SetNewSettings (Common.Bindings.ContextListBinding source, UIWidget widget) {
             Slider.ConstraintWidget = widget;
             Slider.DraggableCamera.rootForBounds = widget.transform;
             if (ContextListBinding) {

@@ -427,7 +427,7 @@ namespace Assets.Views.Base.Controls
             public UIWidget Widget;
             public UIWidget Background;
             public UIWidget Constraint;
-            public ContextListBinding ContextListBinding;
+            public Common.Bindings.ContextListBinding ContextListBinding;
 
             [HideInInspector]
             public float? Position;

@@ -1,5 +1,5 @@
 using Assets.Views.Base.Common.Animations;
-using Assets.ViewModel.Base.Controls.MainScene.Sector.SessionChestLoyaltyIconContext;
+using static Assets.ViewModel.Base.Controls.MainScene.Sector.SessionChestLoyaltyIconContext;
 
 namespace Assets.Views.Base.Controls {
     /// <summary>

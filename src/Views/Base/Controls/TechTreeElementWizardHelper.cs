@@ -1,6 +1,8 @@
 using System.Collections;
 using System.Globalization;
 using Assets.Views.Base.Controls.Wizard;
+using WizardManager = Assets.ViewModel.Base.Controls.Wizard.WizardManager;
+using WizardStep = Assets.ViewModel.Base.Controls.Wizard.WizardStep;
 using Assets.ViewModel.Base.Controls.Wizard;
 using UnityEngine;
 

@@ -4,7 +4,7 @@ using Assets.Views.Base.Common;
 
 namespace Assets.Views.Base.Controls
 {
-	internal class ViralitySharingControl : BaseView<ViralitySharingContext>
+	internal class ViralitySharingControl : BaseView
 	{
 		public FormType Type = FormType.QuestsForm;
 

@@ -45,6 +45,21 @@ namespace Assets.Views.Base.Popups
             _instance.HandleTarget();
         }
 
+        /// <summary>
+        /// Opens the popup for the running wizard's step and points it at the helper's widget, or at
+        /// its position when it has none; does nothing while no wizard runs.
+        /// </summary>
+        public static void TryOpen(Controls.Wizard.WizardActiveElementHelper helper)
+        {
+            if (!ViewModel.Base.Controls.Wizard.WizardManager.Wizards.IsActive)
+            {
+                return;
+            }
+
+            AppViewModel.Wizard.OpenPopup(true);
+            SetTarget(helper.SelectionAreaParent != null ? helper.SelectionAreaParent.gameObject : null, helper.SelectionPosition, helper.Scale);
+        }
+
         protected override void OnOpened()
         {
             // Set before HandleTarget, which reads position and scale through the static instance.

@@ -117,7 +117,7 @@ namespace Assets.Views.Controls.Bindings
             LayoutWidget.pivot = _isAuthor.Value ? UIWidget.Pivot.TopRight : UIWidget.Pivot.TopLeft;
             if (UseOutlineFonNPCMsg)
             {
-                MessageLabel.IText.EffectStyle = _isNpc ? UITextEffect.FontEffect.Outline8 : UITextEffect.FontEffect.None;
+                MessageLabel.IText.EffectStyle = _isNpc ? UITextEffect.FontEffect.Outline : UITextEffect.FontEffect.None;
             }
              
             // The threshold counts characters, not rendered width.

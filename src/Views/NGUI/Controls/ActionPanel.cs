@@ -168,7 +168,7 @@ namespace Assets.Views.NGUI.Controls
 
             // The main scene context may already be gone at teardown, so only the context
             // unsubscribes are skipped.
-            var mainSceneViewContext = AppViewModel.MainScene.TryGetContext();
+            var mainSceneViewContext = AppViewModel.MainScene.TryGetContext(null);
             if (mainSceneViewContext == null)
             {
                 return;

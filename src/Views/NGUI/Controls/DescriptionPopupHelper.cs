@@ -5,7 +5,7 @@ using Assets.Model.Base.Gameplay;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Controls.TrophyItems;
-using Assets.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.ViewModel.Base.Forms.RanksPermissions;
 using Assets.Views.Base.Common.Bindings.Core;
 using Assets.Views.Base;

@@ -24,9 +24,9 @@ namespace Assets.Views.NGUI.Extensions {
         }
 
         public static PlatformScale GetAssetsResolution() {
-                // Screens at least 1280 pixels tall get Uhd; all others get Hd.
+                // Screens at least 1280 pixels tall get Hd; all others get Sd.
                 var hasHighResolution = Screen.height >= 1280;
-                return hasHighResolution ? PlatformScale.Uhd : PlatformScale.Hd;
+                return hasHighResolution ? PlatformScale.Hd : PlatformScale.Sd;
         }
     }
 }

@@ -4,7 +4,6 @@ using Assets.Views.Base;
 using Assets.Views.Base.Common;
 using Assets.Views.Base.Controls.Wizard;
 
-using Source.Client.Wizard;
 
 namespace Assets.Views.Nords.Forms
 {

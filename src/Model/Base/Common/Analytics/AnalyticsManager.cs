@@ -11,6 +11,7 @@ using Assets.Model.Base.Network.GameServer;
 using Assets.Dependencies.Advertising.GoogleAnalyticsV3;
 using Assets.Dependencies.Logging;
 using Assets.Dependencies.Notifications;
+using Json;
 
 namespace Assets.Model.Base.Common.Analytics {
     using Data;

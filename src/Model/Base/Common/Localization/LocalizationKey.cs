@@ -1,4 +1,5 @@
 using System;
+using Json;
 using UnityEngine;
 
 namespace Assets.Model.Base.Common.Localization

@@ -1,6 +1,7 @@
 using System;
 using Assets.Model.Base.Common.Settings;
 using Assets.Model.Base.Common.Localization;
+using Json;
 
 namespace Assets.Model.Base.Common.Localization
 {

@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Text;
 using System.Threading;
 using Assets.Dependencies.Advertising.Crittercism;
+using Json;
 using UnityEngine;
 
 namespace Assets.Model.Base.Common.Logging

@@ -8,6 +8,7 @@ using Assets.Dependencies.Build;
 using Assets.Dependencies.Logging;
 using Assets.Model.Base.Common.Logging.Records;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 using UnityEngine;
 
 namespace Assets.Model.Base.Common.Logging

@@ -3,6 +3,7 @@ using Assets.Model.Base.Common.Settings;
 using Assets.Model.Base.Network.GameServer;
 using Assets.Model.Base.Network.GameServer.Dto;
 using Assets.Model.Base.Network.LogServer;
+using Json;
 
 using System.Collections.Generic;
 

@@ -1,4 +1,5 @@
 using Assets.Model.Base.Gameplay.Misc;
+using Json;
 
 using System;
 

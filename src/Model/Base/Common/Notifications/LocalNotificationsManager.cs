@@ -5,6 +5,7 @@ using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Misc;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Units;
+using Json;
 
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,6 @@
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Troops;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Achievements
 {

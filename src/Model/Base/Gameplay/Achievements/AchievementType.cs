@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Troops;
+using Json;
 using JetBrains.Annotations;
 
 namespace Assets.Model.Base.Gameplay.Achievements

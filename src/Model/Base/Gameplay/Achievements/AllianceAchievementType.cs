@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Troops;
+using Json;
 using JetBrains.Annotations;
 
 namespace Assets.Model.Base.Gameplay.Achievements

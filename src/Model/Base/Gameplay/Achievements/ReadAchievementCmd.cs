@@ -1,5 +1,6 @@
 using Assets.Model.Base.Common.Errors;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 using JetBrains.Annotations;
 
 namespace Assets.Model.Base.Gameplay.Achievements

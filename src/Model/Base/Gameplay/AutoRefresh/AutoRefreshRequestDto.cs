@@ -1,6 +1,7 @@
 using Assets.Model.Base.Gameplay.Chat.Data;
 using Assets.Model.Base.Network.GameServer.Dto;
 using Assets.Model.Base.Network.HttpServer.Failover;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.AutoRefresh
 {

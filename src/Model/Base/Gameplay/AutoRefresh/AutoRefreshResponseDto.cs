@@ -1,5 +1,6 @@
 using Assets.Model.Base.Gameplay.Chat.Data;
 using Assets.Model.Base.Network.GameServer.Dto;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.AutoRefresh
 {

@@ -45,17 +45,16 @@ namespace Assets.Model.Base.Gameplay.Common
             var miningAcceleration = levelInfo.MiningAcceleration;
 
             string add;
-            // Nuclear power always shows this entry, even when its percent is zero. The epsilon
-            // test treats tiny float noise as no bonus.
-            if (Math.Abs(levelInfo.ConsumptionBonusPercent) > Double.Epsilon || type.Id == BuildingTypeId.NuclearPower)
+            // The financial corporation (the consumption-bonus building, see UserProfileContext)
+            // always shows this entry, even when its percent is zero. The epsilon test treats tiny
+            // float noise as no bonus.
+            if (Math.Abs(levelInfo.ConsumptionBonusPercent) > Double.Epsilon || type.Id == BuildingTypeId.BuildingIdFinancialCorporation)
                 return new BuildingBonus
                 {
                     Name = Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-reducebuildingConsumptionSpeed"),
                     Value = string.Format("{0}{1}%", "- ", UnityEngine.Mathf.RoundToInt((float)levelInfo.ConsumptionBonusPercent))
                 };
-            // For the building centre this shows even with no acceleration value, and the number
-            // part of the text is then blank.
-            if (levelInfo.BuildingAcceleration.HasValue || type.Id == BuildingTypeId.BuildingCenter)
+            if (levelInfo.BuildingAcceleration.HasValue)
                 return new BuildingBonus
                 {
                     Name = Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-buildingSpeed"),
@@ -128,29 +127,13 @@ Localizer.Instance.Localize("forms-formUnitDescription_kmh"));
                 };
             // The resource radar always gets this entry; with no radius set the number part is
             // blank.
-            if (levelInfo.MineRadarRadius.HasValue || type.Id == BuildingTypeId.ResourceRadar)
+            if (levelInfo.MineRadarRadius.HasValue || type.Id == BuildingTypeId.BuildingIdIndustrialRadar)
                 return new BuildingBonus
                 {
                     Name = Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-searchRedius"),
                     Value = string.Format("{0} {1}", levelInfo.MineRadarRadius, Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-km"))
                 };
-            // Mines below the top level show 20% per level above the first, so level 4 gives +60%;
-            // the top level instead shows one extra mine.
-            if (type.Id == BuildingTypeId.ResourceMines)
-            {
-                if (type.BuildingInfo.LevelInfos.Length != level)
-                    return new BuildingBonus
-                    {
-                        Name = Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-mineMax1"),
-                        Value = string.Format("+{0}%", (level - 1) * 20)
-                    };
-                return new BuildingBonus
-                {
-                    Name = Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-mineMax2"),
-                    Value = string.Format("+1 {0}", Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-mine"))
-                };
-            }
-            if (type.Id == BuildingTypeId.ResourceProtection)
+            if (type.Id == BuildingTypeId.BuildingIdBunker)
                 return new BuildingBonus
                 {
                     Name = Localizer.Instance.Localize("forms_Bunker_resources_capacity"),
@@ -185,12 +168,6 @@ Localizer.Instance.Localize("forms-formUnitDescription_kmh"));
                     };
                 }
             }
-            if (type.Id == BuildingTypeId.AllianceDepository)
-                return new BuildingBonus
-                {
-                    Name = Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-bonus"),
-                    Resources = resources
-                };
 
             // When a queue-hours limit exists, it takes priority over troops acceleration in this
             // single-bonus method.
@@ -238,7 +215,7 @@ Localizer.Instance.Localize("forms-formUnitDescription_kmh"));
             Resources miningAcceleration = levelInfo.MiningAcceleration;
 
             string add;
-            if (Math.Abs(levelInfo.ConsumptionBonusPercent) > Double.Epsilon || type.Id == BuildingTypeId.NuclearPower)
+            if (Math.Abs(levelInfo.ConsumptionBonusPercent) > Double.Epsilon || type.Id == BuildingTypeId.BuildingIdFinancialCorporation)
                 result.Add(new BuildingBonus
                 {
                     Name =
@@ -248,7 +225,7 @@ Localizer.Instance.Localize("forms-formUnitDescription_kmh"));
                         string.Format("{0}{1}%", "- ",
                             UnityEngine.Mathf.RoundToInt((float) levelInfo.ConsumptionBonusPercent))
                 });
-            if (levelInfo.BuildingAcceleration.HasValue || type.Id == BuildingTypeId.BuildingCenter)
+            if (levelInfo.BuildingAcceleration.HasValue)
                 result.Add(new BuildingBonus
                 {
                     Name = Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-buildingSpeed"),
@@ -322,7 +299,7 @@ Localizer.Instance.Localize("forms-formUnitDescription_kmh"));
                     Name = Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-alliesMax"),
                     Value = string.Format("+{0}", levelInfo.NumberOfAllies)
                 });
-            if (levelInfo.MineRadarRadius.HasValue || type.Id == BuildingTypeId.ResourceRadar)
+            if (levelInfo.MineRadarRadius.HasValue || type.Id == BuildingTypeId.BuildingIdIndustrialRadar)
                 result.Add(new BuildingBonus
                 {
                     Name =
@@ -330,28 +307,7 @@ Localizer.Instance.Localize("forms-formUnitDescription_kmh"));
                     Value = string.Format("{0} {1}", levelInfo.MineRadarRadius,
                         Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-km"))
                 });
-            if (type.Id == BuildingTypeId.ResourceMines)
-            {
-                if (type.BuildingInfo.LevelInfos.Length != level)
-                {
-                    result.Add(new BuildingBonus
-                    {
-                        Name = Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-mineMax1"),
-                        Value = string.Format("+{0}%", (level - 1)*20)
-                    });
-                }
-                else
-                {
-                    result.Add(new BuildingBonus
-                    {
-                        Name = Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-mineMax2"),
-                        Value =
-                            string.Format("+1 {0}",
-                                Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-mine"))
-                    });
-                }
-            }
-            if (type.Id == BuildingTypeId.ResourceProtection)
+            if (type.Id == BuildingTypeId.BuildingIdBunker)
             {
                 result.Add(new BuildingBonus
                 {
@@ -391,12 +347,6 @@ Localizer.Instance.Localize("forms-formUnitDescription_kmh"));
                     });
                 }
             }
-            if (type.Id == BuildingTypeId.AllianceDepository)
-                result.Add(new BuildingBonus
-                {
-                    Name = Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-bonus"),
-                    Resources = resources
-                });
             // Unlike GetBonus, a zero troops acceleration is left out, and it is listed alongside
             // any queue limit instead of being replaced by it.
             if (levelInfo.TroopsAcceleration != null && levelInfo.TroopsAcceleration.Count > 0)

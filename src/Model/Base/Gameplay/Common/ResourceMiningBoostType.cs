@@ -1,3 +1,4 @@
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Common
 {

@@ -1,6 +1,7 @@
 using Assets.Dependencies.Build;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Base.Network.AuthServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Facebook
 {

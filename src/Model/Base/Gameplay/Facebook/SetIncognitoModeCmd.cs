@@ -2,6 +2,7 @@ using Assets.Dependencies.Build;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Base.Network.AuthServer;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Facebook
 {

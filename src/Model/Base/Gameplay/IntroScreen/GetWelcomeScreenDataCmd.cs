@@ -1,6 +1,7 @@
 using Assets.Model.Base.Network.AuthServer;
 using Assets.Model.Base.Network.GameServer.Dto;
 using Assets.Model.Base.Network.HttpWebServers.Auth.Dto;
+using Json;
 using UnityEngine;
 
 namespace Assets.Model.Base.Gameplay.IntroScreen

@@ -1,3 +1,4 @@
+using Json;
 using Assets.Model.Base.Network.GameServer;
 
 namespace Assets.Model.Base.Gameplay.Locations

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using Json;
 using Assets.Model.Base.Gameplay.Users.Notes;
 using Assets.Model.Base.Network.GameServer;
 using Assets.Model.Base.Network.HttpServer;

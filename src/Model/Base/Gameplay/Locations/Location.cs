@@ -1,3 +1,4 @@
+using Json;
 using System;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Locations.Mines;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Troops;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Locations {
     public class LocationStatsData {

@@ -7,6 +7,7 @@ using Assets.Model.Base.Gameplay.SectorScene;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Users;
 using Assets.Model.Base.Gameplay.Users.Data;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Locations
 {

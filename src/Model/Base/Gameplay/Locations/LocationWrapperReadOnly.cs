@@ -16,6 +16,7 @@ using Assets.Model.Base.Gameplay.Users;
 using Assets.Model.Base.Gameplay.Users.Data;
 using Assets.Model.Base.Network;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 // ReSharper disable ForCanBeConvertedToForeach
 
 namespace Assets.Model.Base.Gameplay.Locations

@@ -1,6 +1,7 @@
 using Assets.Dependencies.Build;
 using Assets.Model.Base.Network.GameServer;
 using Assets.Model.Base.Network.GameServer.Dto;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Logging
 {

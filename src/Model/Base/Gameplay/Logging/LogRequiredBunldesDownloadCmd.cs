@@ -2,6 +2,7 @@ using Assets.Model.Base.Network.AuthServer;
 using Assets.Model.Base.Network.GameServer;
 using Assets.Model.Base.Network.GameServer.Dto;
 using Assets.Dependencies.Helpers;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Logging
 {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Assets.Model.Base.Common.Localization;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Login
 {

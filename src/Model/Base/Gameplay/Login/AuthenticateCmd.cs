@@ -10,6 +10,7 @@ using Assets.Model.Base.Gameplay.Logging;
 using Assets.Model.Base.Gameplay.Users.Data;
 using Assets.Model.Base.Network.AuthServer;
 using Assets.Model.Base.Network.GameServer.Dto;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Login
 {

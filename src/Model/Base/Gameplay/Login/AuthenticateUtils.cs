@@ -7,6 +7,7 @@ using Assets.Dependencies.Logging;
 using Assets.Model.Base.Common.Settings;
 using Assets.Model.Base.Gameplay.Logging;
 using Assets.Model.Base.Network.AuthServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Login
 {

@@ -10,6 +10,7 @@ using Assets.Model.Base.Gameplay.Users.Notes;
 using Assets.Model.Base.Network.AuthServer;
 using Assets.Model.Base.Network.GameServer;
 using Assets.Model.Base.Network.GameServer.Dto;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Login
 {

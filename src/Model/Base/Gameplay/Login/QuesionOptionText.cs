@@ -1,4 +1,5 @@
 using Assets.Model.Base.Common.Localization;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Login
 {

@@ -1,6 +1,7 @@
 using System.Reflection;
 using Assets.Dependencies.Logging;
 using Assets.Model.Base.Network.AuthServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Login
 {

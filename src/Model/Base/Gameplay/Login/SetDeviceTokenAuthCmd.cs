@@ -4,6 +4,7 @@ using Assets.Model.Base.Common.Settings;
 using Assets.Model.Base.Network.AuthServer;
 using Assets.Model.Base.Network.GameServer;
 using Assets.Model.Base.Network.GameServer.Dto;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Login
 {

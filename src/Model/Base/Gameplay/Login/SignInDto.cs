@@ -3,6 +3,7 @@ using Assets.Model.Base.Gameplay.Invitation;
 using Assets.Model.Base.Gameplay.Logging;
 using Assets.Model.Base.Gameplay.Users.Data;
 using System.Collections.Generic;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Login
 {

@@ -10,6 +10,7 @@ using Assets.Model.Base.Gameplay.Payments;
 using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Users.Notes;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Login
 {

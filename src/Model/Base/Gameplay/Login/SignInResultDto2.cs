@@ -1,4 +1,5 @@
 using Assets.Model.Base.Gameplay.Static;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Login
 {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Alliances.Notes;
 using Assets.Model.Base.Gameplay.Locations.Notes;
 using Assets.Model.Base.Gameplay.Users.Notes;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Map
 {

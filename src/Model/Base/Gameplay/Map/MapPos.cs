@@ -1,5 +1,6 @@
 using System;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Map
 {

@@ -4,6 +4,7 @@ using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Normalization;
 using Assets.Model.Base.Gameplay.Units;
 using Assets.Model.Base.Gameplay.Users.Data;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Map
 {

@@ -19,7 +19,9 @@ namespace Assets.Model.Base.Gameplay.Messages
 
         Scientific,
 
-        Administrative
+        Administrative,
+
+        Conversations
 
     }
 

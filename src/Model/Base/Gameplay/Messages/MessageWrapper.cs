@@ -46,7 +46,7 @@ namespace Assets.Model.Base.Gameplay.Messages
 
 		public void VipStatusContinued(int itemId, bool success)
 		{
-			var type = success ? MessageTypeId.VipStatusContinued : MessageTypeId.VipStatusContinueFailed;
+			var type = success ? MessageTypeId.VipContinuationSucceded : MessageTypeId.VipContinuationFailed;
 			
 			// Sender 0 with the current user as recipient, so GetDialog finds no dialog partner
 			// and the notice stays out of conversations.

@@ -3,6 +3,7 @@ namespace Assets.Model.Base.Gameplay.Misc {
     using System.Diagnostics.CodeAnalysis;
     using Base.Common.Analytics;
     using Base.Network.GameServer;
+    using Json;
 
     [SuppressMessage("Microsoft.Maintainability", "CA1501:AvoidExcessiveInheritance")]
     public class SetNotificationSettingsCmd : GameCmdNoResult<SetNotificationSettingsCmd.Input> {

@@ -1,6 +1,7 @@
 namespace Assets.Model.Base.Gameplay.Misc {
     using System;
     using System.Collections.Generic;
+    using Json;
 
     /// <summary>
     /// Stored notification state; the JSON keys "m" and "g" hold the same maps that the settings

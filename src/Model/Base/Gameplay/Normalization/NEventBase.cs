@@ -10,6 +10,7 @@ namespace Assets.Model.Base.Gameplay.Normalization {
     using Common.SceneObjectTypes.Info;
     using Static;
 
+    using Json;
     using U = Users;
     using C = System.Collections.Generic;
     using UU = Assets.Model.Base.Gameplay.Units;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.BuildInfo;
+using Json;
 using Assets.Model.Base.Common.Analytics;
 using Assets.Model.Base.Common.Events;
 using Assets.Model.Base.Gameplay.Quests.Data;

@@ -1,7 +1,7 @@
 namespace Assets.Model.Base.Gameplay.Payments {
   using System.Collections.Generic;
   using System.Linq;
-  using BuildInfo;
+  using Json;
   using Assets.Dependencies.Payments;
 
   public class PayAppleCmd : BasePayCmd<PayAppleCmd.Input> {

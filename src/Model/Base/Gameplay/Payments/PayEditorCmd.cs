@@ -1,5 +1,6 @@
 namespace Assets.Model.Base.Gameplay.Payments {
   using System.Collections.Generic;
+  using Json;
   using Assets.Dependencies.Payments;
 
   public class PayEditorCmd : BasePayCmd<PayEditorCmd.Input> {

@@ -1,6 +1,7 @@
 namespace Assets.Model.Base.Gameplay.Payments {
   using System.Collections.Generic;
   using System.Linq;
+  using Json;
   using Assets.Dependencies.Payments;
 
   public class PayGoogleCmd : BasePayCmd<PayGoogleCmd.Input> {

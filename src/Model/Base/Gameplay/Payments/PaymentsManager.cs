@@ -151,8 +151,9 @@ namespace Assets.Model.Base.Gameplay.Payments
 		{
 			if (discounts == null||discounts.Count == 0) { return null; }
 
-			// In the editor either store's discount is accepted; any other device type gets none.
-			if (AppModel.Settings.Device.DeviceType == DeviceOSId.EditorStandalone)
+			// In the editor, which reports no mobile OS (DeviceOSId.None, see
+			// AppModel.CreateDeviceData), either store's discount is accepted.
+			if (AppModel.Settings.Device.DeviceType == DeviceOSId.None)
 			{
 				return discounts.FirstOrDefault(d => d != null && (d.Type == DepositType.AppStoreDollars || d.Type == DepositType.GooglePlayDollars));
 			}

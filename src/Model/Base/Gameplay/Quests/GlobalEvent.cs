@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Quests
 {

@@ -8,6 +8,7 @@ using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Completions;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Quests
 {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Quests
 {

@@ -2,6 +2,7 @@ using System;
 using Assets.Model.Base.Common.Analytics;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Quests
 {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Alliances.Notes;
 using Assets.Model.Base.Gameplay.Users.Notes;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Ratings
 {
@@ -34,11 +35,11 @@ namespace Assets.Model.Base.Gameplay.Ratings
             // The result merges into any stored top by entity id, so repeated pages grow one list
             // instead of replacing it.
             AppModel.Ratings.Update(_period, _type, new RatingTop { Items = result.TopItems });
-            // Extra items are filed under the users-in-league rating for the same period, and only
-            // when the server sent them.
+            // Extra items are filed under the pure-territory rating for the same period (the top
+            // AlliancesDataContext reads them as), and only when the server sent them.
             if (result.AdditionalItems != null)
             {
-                AppModel.Ratings.Update(_period, RatingType.UsersInLeague, new RatingTop { Items = result.AdditionalItems });
+                AppModel.Ratings.Update(_period, RatingType.AlliancePureTerritory, new RatingTop { Items = result.AdditionalItems });
             }
             AppModel.UserNotes.Update(result.UserNotes);
             AppModel.UserNotes.Update(result.AllianceOwners);

@@ -3,6 +3,7 @@ using System.Reflection;
 using Assets.Dependencies.Logging;
 using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Ratings
 {

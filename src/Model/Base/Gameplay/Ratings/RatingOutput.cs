@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Alliances.Notes;
 using Assets.Model.Base.Gameplay.Users.Notes;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Ratings
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Normalization;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.SectorScene
 {

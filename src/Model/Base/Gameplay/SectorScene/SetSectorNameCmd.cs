@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Json;
 using Assets.Model.Base.Common;
 using Assets.Model.Base.Common.Analytics;
 using Assets.Model.Base.Common.Errors;

@@ -1,6 +1,7 @@
 using Assets.Model.Base.Common.Errors;
 using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 
 
 namespace Assets.Model.Base.Gameplay.SessionChest

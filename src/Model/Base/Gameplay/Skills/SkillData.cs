@@ -12,6 +12,7 @@ using Assets.Model.Base.Gameplay.Normalization;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Users;
 using Assets.Model.Base.Gameplay.Users.Data;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Skills
 {

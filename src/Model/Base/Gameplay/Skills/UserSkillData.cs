@@ -1,3 +1,4 @@
+using Json;
 using System.Collections.Generic;
 
 namespace Assets.Model.Base.Gameplay.Skills {

@@ -13,6 +13,7 @@ using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 using Assets.Model.Base.Gameplay.Misc;
 using Assets.Model.Base.Gameplay.SectorScene;
 using Assets.Model.Base.Gameplay.Static.Data;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Static
 {

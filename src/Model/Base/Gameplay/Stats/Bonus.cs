@@ -1,6 +1,7 @@
 namespace Assets.Model.Base.Gameplay.Stats
 {
 	using System;
+	using Json;
 	using Model.Base.Gameplay.Common;
 
 	/// <summary>

@@ -1,5 +1,6 @@
 namespace Assets.Model.Base.Gameplay.Stats
 {
+    using Json;
 
     /// <summary>
     /// One incoming gift request as sent to the server; every field stays a raw string.

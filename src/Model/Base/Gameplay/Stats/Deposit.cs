@@ -1,6 +1,7 @@
 namespace Assets.Model.Base.Gameplay.Stats
 {
 	using System;
+	using Json;
 
 	/// <summary>
 	/// Stats record of one real-money deposit, with its gold and bonus gold amounts and the user's

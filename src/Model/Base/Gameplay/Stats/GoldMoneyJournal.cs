@@ -2,6 +2,7 @@ namespace Assets.Model.Base.Gameplay.Stats
 {
 	using System;
 	using System.Collections.Generic;
+	using Json;
 	using Model.Base.Gameplay.Shop.BlackMarket.Data;
 
 	/// <summary>

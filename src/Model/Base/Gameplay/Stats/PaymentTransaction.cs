@@ -1,6 +1,7 @@
 namespace Assets.Model.Base.Gameplay.Stats
 {
 	using System;
+	using Json;
 
 	public class PaymentTransaction
 	{

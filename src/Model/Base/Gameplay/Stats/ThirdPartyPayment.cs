@@ -1,6 +1,7 @@
 namespace Assets.Model.Base.Gameplay.Stats
 {
 	using System;
+	using Json;
 
 	/// <summary>
 	/// Stats record of a deposit made through a third party; unlike Deposit it has no id, payment

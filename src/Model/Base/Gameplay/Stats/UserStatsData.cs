@@ -2,6 +2,7 @@ using System;
 using Assets.Model.Base.Gameplay.Achievements;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Users.Data;
+using Json;
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Misc.FreeGifts;
 

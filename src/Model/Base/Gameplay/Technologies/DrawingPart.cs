@@ -1,5 +1,6 @@
 namespace Assets.Model.Base.Gameplay.Technologies
 {
+    using Json;
 
     /// <summary>
     /// Points at one part slot, Part, of the drawing with TypeId.

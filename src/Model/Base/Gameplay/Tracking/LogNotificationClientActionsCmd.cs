@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Json;
 using Assets.Dependencies.Logging;
 using Assets.Model.Base.Network.GameServer;
 using Assets.Model.Base.Network.GameServer.Dto;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Alliances.Data;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Units;
+using Json;
 
 
 namespace Assets.Model.Base.Gameplay.Troops

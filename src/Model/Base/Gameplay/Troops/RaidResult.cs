@@ -1,3 +1,4 @@
+using Json;
 using Assets.Model.Base.Common;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Raids.Data;

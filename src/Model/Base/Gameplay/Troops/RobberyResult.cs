@@ -1,3 +1,4 @@
+using Json;
 using Assets.Model.Base.Common;
 
 namespace Assets.Model.Base.Gameplay.Troops

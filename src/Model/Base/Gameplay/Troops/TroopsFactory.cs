@@ -2,6 +2,7 @@ namespace Assets.Model.Base.Gameplay.Troops
 {
 	using System;
 	using System.Collections.Generic;
+	using Json;
 	using Normalization;
 
 	/// <summary>

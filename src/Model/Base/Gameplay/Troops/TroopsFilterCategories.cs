@@ -1,7 +1,7 @@
 namespace Assets.Model.Base.Gameplay.Troops
 {
     /// <summary>
-    /// The values run 0 to 9 without gaps, with AllFriendly as the default.
+    /// The values run 0 to 10 without gaps, with AllFriendly as the default.
     /// </summary>
     public enum TroopsFilterCategories
     {
@@ -14,6 +14,10 @@ namespace Assets.Model.Base.Gameplay.Troops
         Moving = 6,
         AllUnitsInEmitter = 7,
         AllyUnitInEmitter = 8,
-        AlienTroops = 9
+        AlienTroops = 9,
+        /// <summary>
+        /// Client-side only; AreBunkerTroopsNecessaryToShow treats it like ThisUserAll.
+        /// </summary>
+        Regular = 10
     }
 }

@@ -1,6 +1,7 @@
 namespace Assets.Model.Base.Gameplay.Troops
 {
 	using Common;
+	using Json;
 
 	/// <summary>
 	/// Troop kit record with a level, price and troops, stored under short JSON keys.

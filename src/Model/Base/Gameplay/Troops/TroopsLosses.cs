@@ -1,6 +1,7 @@
 namespace Assets.Model.Base.Gameplay.Troops
 {
 	using System;
+	using Json;
 
 	public class TroopsLosses
 	{

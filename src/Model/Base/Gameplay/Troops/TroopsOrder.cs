@@ -2,6 +2,7 @@ using Assets.Model.Base.Gameplay.Common.SceneObjects.Info;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Normalization;
 using Assets.Model.Base.Gameplay.Static;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Troops
 {

@@ -4,6 +4,7 @@ using Assets.Model.Base.Common.Errors;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 using DateTime = System.DateTime;
 using TimeSpan = System.TimeSpan;
 

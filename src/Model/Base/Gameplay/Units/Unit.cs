@@ -14,6 +14,7 @@ using Assets.Model.Base.Gameplay.Units.Payloads;
 using Assets.Model.Base.Gameplay.Units.States;
 using Assets.Model.Base.Gameplay.Users;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Units
 {

@@ -5,6 +5,7 @@ using Assets.Model.Base.Common.Errors;
 using Assets.Model.Base.Gameplay.Effects;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Units
 {

@@ -5,6 +5,7 @@ using Assets.Model.Base.Common.Analytics;
 using Assets.Model.Base.Common.Errors;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Units
 {

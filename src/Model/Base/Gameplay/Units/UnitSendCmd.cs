@@ -9,6 +9,7 @@ using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Base.Gameplay.Units;
 using Assets.Model.Base.Gameplay.Units.Payloads;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,4 @@
+using Json;
 using Assets.Model.Base.Gameplay.Users.Data;
 
 namespace Assets.Model.Base.Gameplay.Users 

@@ -1,5 +1,6 @@
 using Assets.Model.Base.Common.Settings;
 using Assets.Model.Base.Network.HttpServer;
+using Json;
 
 namespace Assets.Model.Base.Network.AuthServer
 {

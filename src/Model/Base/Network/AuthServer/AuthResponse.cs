@@ -2,6 +2,7 @@ using Assets.Dependencies.Logging;
 using Assets.Model.Base.Network.GameServer.Dto;
 using Assets.Model.Base.Network.HttpServer;
 using Assets.Model.Base.Network.HttpServer.Utils;
+using Json;
 
 namespace Assets.Model.Base.Network.AuthServer
 {

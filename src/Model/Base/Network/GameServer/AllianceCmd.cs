@@ -2,6 +2,7 @@ using Assets.Model.Base.Common.Analytics;
 using Assets.Model.Base.Network.GameServer.Dto;
 using Assets.Model.Base.Network.HttpServer.Failover;
 using Assets.Dependencies.Logging;
+using Json;
 
 namespace Assets.Model.Base.Network.GameServer
 {

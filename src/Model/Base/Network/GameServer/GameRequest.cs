@@ -6,6 +6,7 @@ using Assets.Model.Base.Common.Settings;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Network.GameServer.Utils;
 using Assets.Model.Base.Network.HttpServer;
+using Json;
 
 namespace Assets.Model.Base.Network.GameServer
 {

@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using System.Reflection;
 using Assets.Dependencies.Logging;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.Messages.Context;
 using Assets.Model.Base.Network.GameServer.Dto;
+using Json;
 
 namespace Assets.Model.Base.Network.GameServer
 {

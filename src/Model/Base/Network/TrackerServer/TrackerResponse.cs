@@ -4,6 +4,7 @@ using Assets.Model.Base.Network.GameServer.Dto;
 using Assets.Model.Base.Network.HttpServer;
 using Assets.Model.Base.Network.HttpServer.Utils;
 
+using Json;
 using Json.Core;
 
 namespace Assets.Model.Base.Network.TrackerServer

@@ -1,3 +1,4 @@
+using Json;
 using System;
 
 using Assets.Dependencies.Build;

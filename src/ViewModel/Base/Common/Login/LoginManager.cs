@@ -45,6 +45,7 @@ namespace Assets.ViewModel.Base.Common.Login
     using Assets.ViewModel.Base.Common.Contextes.Core;
     using Assets.ViewModel.Base.Common.Navigation;
     using Assets.ViewModel.Base.Popups;
+    using Json;
     using JetBrains.Annotations;
     using UnityEngine;
 
@@ -370,7 +371,7 @@ namespace Assets.ViewModel.Base.Common.Login
                             {
                                 // The hint's email is kept as the explicit login so that the popup
                                 // can be prefilled after the restart.
-                                AppModel.Auth.ExplicitLogin = ExplicitLogin.Global(output.Hint.Email);
+                                AppModel.Auth.ExplicitLogin = ExplicitLogin.Global(output.Hint.Email, null);
                                 AppModel.Auth.Option = AuthOption.InteractionRequired;
                                 _onFinishAuth(new CreatedWithStacktraceException("Interaction required"));
                                 RequestRestart();
@@ -1119,7 +1120,7 @@ namespace Assets.ViewModel.Base.Common.Login
                         {
                             // A stored global user without a password gets its email kept for the
                             // popup. The option set here is overwritten by the reset below.
-                            AppModel.Auth.ExplicitLogin = ExplicitLogin.Global(user.GlobalCredentials.Email);
+                            AppModel.Auth.ExplicitLogin = ExplicitLogin.Global(user.GlobalCredentials.Email, null);
                             AppModel.Auth.Option = AuthOption.InteractionRequired;
                             AppViewModel.Popups.Open(PopupType.AuthorizationPopup);
                         }

@@ -8,7 +8,6 @@ using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Users;
-using Assets.Model.Base.Gameplay.Static.StaticTypes.Localization;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.Dependencies.Utility;
@@ -265,24 +264,10 @@ namespace Assets.ViewModel.Base.Common.Misc
             var localizer    = Localizer.Instance;
             string troopName;
 
+            // The auto-bunker buildings of the infantry, armoured, artillery and air kinds have no
+            // type in this game's building list, so no building gets this description.
             switch (sot.Id)
             {
-                case BuildingsTypeId.DEFENSE_INFANTRY_BUNKER:
-                    troopName = "forms-buildingInfo-autoBunker-infantry";
-                    break;
-
-                case BuildingsTypeId.DEFENSE_ARMORED_BUNKER:
-                    troopName = "forms-buildingInfo-autoBunker-armoured";
-                    break;
-
-                case BuildingsTypeId.DEFENSE_ARTILLERY__BUNKER:
-                    troopName = "forms-buildingInfo-autoBunker-artillery";
-                    break;
-
-                case BuildingsTypeId.DEFENSE_AIR__BUNKER:
-                    troopName = "forms-buildingInfo-autoBunker-air";
-                    break;
-
                 default:
                     return string.Empty;
             }
@@ -307,14 +292,14 @@ namespace Assets.ViewModel.Base.Common.Misc
 
         public static string GetResourceBuildingDescription(SceneObject sceneObject)
         {
-            if (sceneObject.TypeId != BuildingsTypeId.RESOURCES_storage && !IsResourceClicker(sceneObject) && sceneObject.TypeId != BuildingsTypeId.ECONOMY_Logistic_Center)
+            if (sceneObject.TypeId != BuildingTypeId.BuildingIdWarehouse && !IsResourceClicker(sceneObject) && sceneObject.TypeId != BuildingTypeId.BuildingIdLogisticsCenter)
                 return String.Empty;
             
             switch (sceneObject.TypeId)
             {
-                case BuildingsTypeId.RESOURCES_storage:
+                case BuildingTypeId.BuildingIdWarehouse:
                 return Localizer.Instance.Localize("forms-buildingInfo-bunkerRecommendation");
-                case BuildingsTypeId.ECONOMY_Logistic_Center:
+                case BuildingTypeId.BuildingIdLogisticsCenter:
                     // The text variant depends on whether Facebook can be used.
                     return AppViewModel.Facebook.CanUse ? 
                         Localizer.Instance.Localize("forms-buildingInfo-logisticCenterExtraText") : 

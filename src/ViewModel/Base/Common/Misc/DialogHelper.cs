@@ -142,7 +142,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             return (DialogResult)(
                 DialogButtonsText.ContainsValue(buttonText) 
                     ? DialogButtonsText.First(x => String.Compare(x.Value, buttonText, StringComparison.InvariantCultureIgnoreCase) == 0).Key 
-                    : (int)DialogResult.Unknown);
+                    : (int)DialogResult.None);
         }
 
         public static ErrorDialogResult FetchErrorDialogResultByButtonText(string buttonText)
@@ -152,7 +152,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             return (ErrorDialogResult)(ErrorDialogButtonsText.ContainsValue(buttonText)
                     ? ErrorDialogButtonsText.First(x => String.Compare(x.Value, buttonText, StringComparison.InvariantCultureIgnoreCase) == 0)
                         .Key
-                    : (int)ErrorDialogResult.Unknown);
+                    : (int)ErrorDialogResult.None);
         }
 
         /// <summary>

@@ -181,7 +181,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                 case ExtractGemPopupType.FreeExtract:
                     return string.Format(
                         Localizer.Instance.Localize("popups-gems-extractingGemPopup-lowLevelGemInfo"),
-                        Unit.LowGemsExtractLevel);
+                        Assets.Model.Base.AppModel.Settings.Features.Unit.LowGemsExtractLevel);
                 default:
                     return string.Empty;
             }
@@ -228,7 +228,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                 case ExtractorType.Destroyer:
                     return ExtractorActionType.Destroy;
                 default:
-                    return count > 0 ? ExtractorActionType.Extract : ExtractorActionType.Pay;
+                    return count > 0 ? ExtractorActionType.Extract : ExtractorActionType.GoToMarket;
             }
         }
     }

@@ -543,7 +543,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                     OpenSideMissionsForm();
                     break;
                 case UiNotificationTypeId.StaticBonusItemReceived:
-                    AppViewModel.Forms.Open(FormType.MyItemsForm, new MyItemsBaseContext.State(BlackMarket.Categories.MiscItems));
+                    AppViewModel.Forms.Open(FormType.MyItemsForm, new MyItemsBaseContext.State(Forms.BlackMarket.Categories.MiscItems));
                     break;
             }
         }

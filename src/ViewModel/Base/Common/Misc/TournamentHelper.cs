@@ -151,7 +151,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                 return PvpQuestState.InProgress;
             }
 
-            return rewardExistance ? PvpQuestState.Victory : PvpQuestState.Looser;
+            return rewardExistance ? PvpQuestState.Won : PvpQuestState.Lost;
         }
 
         public static string GetAdditionalUserWarningText(TournamentMultiplierDisplayState state)
@@ -564,7 +564,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             // Materialized once so the count, the completed count and the projection all use the
             // same snapshot. The Select runs lazily, so new item contexts are built on each
             // enumeration.
-            var tournamentsToShow = GetTournamentsToShow(user).ToList();
+            var tournamentsToShow = GetOrderedTournaments(user).ToList();
             var completedTournamentsAmount = tournamentsToShow.Count(t => t.StateId == QuestStateId.Completed);
 
             return tournamentsToShow.Select(t =>
@@ -849,6 +849,24 @@ namespace Assets.ViewModel.Base.Common.Misc
             }
         }
 
+        /// <summary>
+        /// One row per member of the user's alliance with the member's points in the rating top
+        /// (0 when absent); with findMe only the user's own row.
+        /// </summary>
+        public static IEnumerable<AllianceMissionRatingItemContext> GetAllianceMembersRatingList(Model.Base.Gameplay.UserReadContext user, RatingTop ratingTop, bool findMe)
+        {
+            foreach (var member in user.Alliance.Membership.Members)
+            {
+                if (findMe && member.UserId != user.Id)
+                    continue;
+
+                var rating = ratingTop == null || ratingTop.Items == null ? null : ratingTop.Items.FirstOrDefault(i => i.EntityId == member.UserId);
+                var item = new AllianceMissionRatingItemContext();
+                item.Set(member.UserId, rating == null ? 0 : rating.Points, member.RankId, member.UserId == user.Id);
+                yield return item;
+            }
+        }
+
         public static List<AllianceMissionRatingItemContext> SortAllianceRatingMembers(List<AllianceMissionRatingItemContext> items, TournamentAllianceMembersRatingContext.SortType sortType)
         {
             if (items == null)
@@ -950,7 +968,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             {
                 // A checkpoint counts as achieved when the points reach its key exactly. The added
                 // 0 key is achieved for any non-negative point value.
-                var state = currentPointsValue < sortedList.Keys[i] ? ProgressItemState.NotAchieved : ProgressItemState.Achieved;
+                var state = currentPointsValue < sortedList.Keys[i] ? ProgressItemState.Unreached : ProgressItemState.Reached;
                 var position = ProgressItemPositionType.Middle;
 
                 // The first index is checked before the last, so a list with one item is marked

@@ -40,7 +40,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             var mutationType = TroopMutationType.None;
             if (emitterLevel != null)
             {
-                mutationType = (emitterLevel.Value < user.Troops.GetRequiredLevelForMutation(groupId)) ? TroopMutationType.Forbidden : TroopMutationType.Available;
+                mutationType = (emitterLevel.Value < user.Troops.GetRequiredLevelForMutation(groupId)) ? TroopMutationType.Forbidden : TroopMutationType.Allowed;
             }
             if (troopMutationType == TroopMutationType.Forbidden)
             {

@@ -44,10 +44,10 @@ namespace Assets.ViewModel.Base.Common.Misc
             // Loss first, total second, e.g. 5 lost of 200 reads "5/200"; an unknown total shows
             // "??".
             var countString = string.Format("{0}/{1}",
-                                            FormatHelper.FormatNumber(((TroopsCount)count).LooseCount.Value),
+                                            FormatHelper.FormatNumber(((TroopsCount)count).LooseCount.Value, 1000),
                                             count.TotalCount == null
                                                 ? "??"
-                                                : FormatHelper.FormatNumber(count.TotalCount.Value));
+                                                : FormatHelper.FormatNumber(count.TotalCount.Value, 1000));
             return countString;
         }
 
@@ -92,8 +92,8 @@ namespace Assets.ViewModel.Base.Common.Misc
 
             // Alive equals total minus lost, e.g. total 200 and lost 50 gives "150/200".
             var countString = string.Format("{0}/{1}",
-                                            FormatHelper.FormatNumber(((TroopsCount)count).TotalCount.Value - ((TroopsCount)count).LooseCount.Value),
-                                            FormatHelper.FormatNumber(count.TotalCount.Value));
+                                            FormatHelper.FormatNumber(((TroopsCount)count).TotalCount.Value - ((TroopsCount)count).LooseCount.Value, 1000),
+                                            FormatHelper.FormatNumber(count.TotalCount.Value, 1000));
             return countString;
         }
 

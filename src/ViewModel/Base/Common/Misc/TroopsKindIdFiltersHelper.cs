@@ -407,7 +407,7 @@ Localizer.Instance.Localize("forms-troopsSending-warningMessage-reconTroopsToAtt
                 return 0;
 
             var kindIdFilteredTroops = new Troops {CountByType = GetKindIdFilteredTroops(troops, kindId)};
-            var res = kindIdFilteredTroops.GetTroopsConsumption();
+            var res = kindIdFilteredTroops.GetConsumptionDouble();
             return res;
         }
 

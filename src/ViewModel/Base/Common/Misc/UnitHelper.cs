@@ -336,7 +336,7 @@ namespace Assets.ViewModel.Base.Common.Misc
 					Filter = filter,
 					IsLastInList = true,
 					IsUnclickable = true,
-					ItemUsageType = isFirst ? TroopInSectorItemContext.UsageType.AllyUnitAll : TroopInSectorItemContext.UsageType.AllyUnit
+					ItemUsageType = isFirst ? TroopInSectorItemContext.UsageType.EmptyUnitInfo : TroopInSectorItemContext.UsageType.WarningMessage
 				});
 		}
 		#endregion

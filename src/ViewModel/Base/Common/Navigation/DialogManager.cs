@@ -55,7 +55,7 @@ namespace Assets.ViewModel.Base.Common.Navigation
         /// <summary>
         /// Same as above for the error-dialog button set, mapped to ErrorDialogResult.
         /// </summary>
-        public void OpenNativeMessageBox(string caption, string message, ErrorDialogResult buttons = ErrorDialogResult.Yes, Action<ErrorDialogResult> onCloseCallback = null)
+        public void OpenNativeMessageBox(string caption, string message, ErrorDialogResult buttons, Action<ErrorDialogResult> onCloseCallback = null)
         {
             Action<string> callback = t =>
             {

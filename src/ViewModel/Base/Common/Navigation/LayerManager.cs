@@ -329,7 +329,7 @@ namespace Assets.ViewModel.Base.Common.Navigation
                 GameObject layer = GameObject.Find(name);
                 if (layer == null)
                 {
-                    layer = View.Add(View.MainRoot, new GameObject(), false);
+                    layer = View.Add(View.MainRoot, new GameObject(), false, ToDepth(id));
                     layer.name = name;
 
                     // The GameObject passes through to the bool parameter of RaiseChanged.

@@ -48,7 +48,7 @@ namespace Assets.ViewModel.Base.Common.Navigation
         /// Returns the context when it is set. Otherwise it queues onLoaded to run once
         /// SetMainSceneContext is called and returns null.
         /// </summary>
-        public MainSceneContext TryGetContext(Action onLoaded)
+        public MainSceneContext TryGetContext(Action onLoaded = null)
         {
             if (_context != null)
             {

@@ -76,7 +76,7 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel
 					TimeSpan? leftTime = buildingInProgress.ConstructionInfo.LeftTime;
 					// At one second or less, the timer shows empty text instead of a near-zero
 					// countdown.
-					Time.Set((leftTime.HasValue && leftTime.Value.TotalSeconds > 1.0) ? FormatHelper.GetDateTimeString(leftTime.Value, DateFormatModes.ThreeValues, withSeconds: true, withMilliseconds: false, onlyUnitsForSeconds: false, withMinutes: false) : string.Empty);
+					Time.Set((leftTime.HasValue && leftTime.Value.TotalSeconds > 1.0) ? FormatHelper.GetDateTimeString(leftTime.Value, DateFormatModes.ThreeValues) : string.Empty);
 					Resources instantObjectBoostPrice = user.Shop.GetInstantObjectBoostPrice(buildingInProgress);
 					// The speed-up counts as free when no price is returned or its gold cost is
 					// zero.

@@ -140,7 +140,7 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel
                     HasFreeBoost.Set(isFree);
                     // The price is only dereferenced when not free, which also covers the null
                     // price case.
-                    BoostCost.Set(!isFree ? price.GoldMoney : 0);
+                    BoostCost.Set(!isFree ? (int)price.GoldMoney : 0);
                     BoostType.Set((int) _currentBoostType);
                 }
             }
@@ -199,7 +199,7 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel
             {
                 var depTypes = StaticData.GetDependentTroops(currentTech.Type, currentTech.Level);
                 // At most DependedItemsCount entries are shown in either branch.
-                DependedItems.Set(depTypes.Take(DependedItemsCount).Select(type => type.Make<RelatedObjItemContext>()));
+                DependedItems.Set(depTypes.Take(DependedItemsCount).Select(type => ContextUtils.Make<RelatedObjItemContext, SceneObjectType>(type)));
             }
             else
                 DependedItems.Set(

@@ -487,7 +487,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene
             }
 
             // Opens on the MyItems tab if any effect is active, otherwise on the black market tab.
-            AppViewModel.Forms.Open(FormType.MyItemsForm, new MyItemsBaseContext.State((hasAnyActiveItem) ? Categories.MyItems : Categories.BlackMarket));
+            AppViewModel.Forms.Open(FormType.MyItemsForm, new MyItemsBaseContext.State((hasAnyActiveItem) ? Categories.ActiveItems : Categories.MiscItems));
         }
 
         public void OnJoinAlliAnceClick()

@@ -181,7 +181,7 @@ namespace Assets.ViewModel.Base.Controls.NotificationPopup
 			ContentTypeId.Set((int)contentType);
 			switch (contentType)
 			{
-			case NotificationHelper.NotificationContentType.Reward:
+			case NotificationHelper.NotificationContentType.QuestReward:
 				QuestReward.Set(user, notification);
 				break;
 			default:

@@ -1,3 +1,4 @@
+using System.Linq;
 using Assets.Model.Base.Gameplay.Alliances.Data;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Common.Localization;
@@ -41,12 +42,12 @@ namespace Assets.ViewModel.Base.Controls.Wizard
                 return;
             }
             // A member list of one means there is no ally to send resources to.
-            bool memberCheck = user.Alliance.Membership.Members != null && user.Alliance.Membership.Members.Count > 1;
+            bool memberCheck = user.Alliance.Membership.Members != null && user.Alliance.Membership.Members.Count() > 1;
             if (user.Alliance.UserRankId.HasValue)
             {
                 // A leader with other members uses item 1; any other rank uses item 0; no rank
                 // keeps the previous index.
-                if (user.Alliance.UserRankId.Value == AllianceMemberRankId.Leader && user.Alliance.Membership.Members != null && user.Alliance.Membership.Members.Count > 1)
+                if (user.Alliance.UserRankId.Value == AllianceMemberRankId.Leader && user.Alliance.Membership.Members != null && user.Alliance.Membership.Members.Count() > 1)
                 {
                     ItemIndex = 1;
                 }

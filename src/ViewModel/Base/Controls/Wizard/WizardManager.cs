@@ -376,18 +376,12 @@ namespace Assets.ViewModel.Base.Controls.Wizard
 			return Wizards.BlackMarketActive;
 		}
 
-		public static void CheckSelectedMemberItemmenu(bool opened)
-		{
-			if (Wizards.SendResourcesUnitActive)
-				Wizards.Current.SetWizardStep(opened ? WizardStep.WhiteListItemSelected : WizardStep.AllianceWhiteList);
-		}
-
 		public static void SettingsCheckTab(SettingsContext.Tab tab)
 		{
 			if (!Wizards.HelpActive)
 				return;
 
-			if (tab != SettingsContext.Tab.Main)
+			if (tab != SettingsContext.Tab.Help)
 				Wizards.Current.SetWizardStep(WizardStep.HelpTab);
 		}
 
@@ -430,7 +424,7 @@ namespace Assets.ViewModel.Base.Controls.Wizard
 			if (!Wizards.ScientificActive && !Wizards.BuyDrawingActive)
 				return;
 
-			if (tab == ScientificCenterContext.Tab.Science)
+			if (tab == ScientificCenterContext.Tab.TechTree)
 			{
 				if (Wizards.Current.Step == WizardStep.TechTree)
 				{
@@ -546,14 +540,6 @@ namespace Assets.ViewModel.Base.Controls.Wizard
 			get { return Wizards.MapNavigationActive && Wizards.Current.Step == WizardStep.GoToPosition; }
 		}
 
-		/// <summary>
-		/// True moves to the coordinate picker step. False moves to the map pin view step.
-		/// </summary>
-		public void ProcessPickerStep(bool flag)
-		{
-			Wizards.Current.SetWizardStep(flag ? WizardStep.CoordPicker : WizardStep.MapPinView);
-		}
-
 		public void DisableByCoordsPickerHiding()
 		{
 			if (Wizards.MapNavigationActive && Wizards.Current.Step == WizardStep.GoToPosition)
@@ -636,7 +622,7 @@ namespace Assets.ViewModel.Base.Controls.Wizard
 					{
 						// The wizard is recorded as completed as soon as it is shown, so it starts
 						// at most once per account, not per session.
-						isHosp = !user.Quests.IsWizardCompleted(WizardKindId.Hospital);
+						isHosp = !user.Quests.IsWizardCompleted(WizardKindId.HospitalFirst);
 						if (isHosp)
 							SetWizard(user, WizardType.Hospital);
 					}
@@ -644,7 +630,7 @@ namespace Assets.ViewModel.Base.Controls.Wizard
 					{
 						OpenedUI[3] = true;
 						_wProvider.Current.SetWizardStep(WizardStep.Hospital);
-						new AddCompletedWizardCmd(WizardKindId.Hospital).Execute();
+						new AddCompletedWizardCmd(WizardKindId.HospitalFirst).Execute();
 					}
 					break;
 				case FormType.ScientificCenterForm:
@@ -801,40 +787,6 @@ namespace Assets.ViewModel.Base.Controls.Wizard
 					break;
 
 
-				case FormType.GlobalMissionForm:
-
-					if (!state.IsOpened)
-						return;
-
-					using (UserReadContext user = AppModel.ReadUser())
-					{
-						// This break leaves the switch from inside the using block, so the wizard
-						// is not started.
-						if (user.Quests.IsWizardCompleted(WizardKindId.GlobalMission))
-							break;
-
-						SetWizard(user, WizardType.GlobalMission);
-					}
-					_wProvider.Current.SetWizardStep(WizardStep.GlobalMissionInfo);
-					new AddCompletedWizardCmd(WizardKindId.GlobalMission).Execute();
-					break;
-
-				case FormType.PvpQuestForm:
-
-					if (!state.IsOpened)
-						return;
-
-					using (UserReadContext user = AppModel.ReadUser())
-					{
-						if (user.Quests.IsWizardCompleted(WizardKindId.PvP))
-							break;
-
-						SetWizard(user, WizardType.PVP);
-					}
-					_wProvider.Current.SetWizardStep(WizardStep.PVPIntro);
-					new AddCompletedWizardCmd(WizardKindId.PvP).Execute();
-					break;
-
 				case FormType.VipStatusForm:
 					if (!state.IsOpened)
 						return;
@@ -854,12 +806,12 @@ namespace Assets.ViewModel.Base.Controls.Wizard
 
 			using (UserReadContext user = AppModel.ReadUser())
 			{
-				if (user.Quests.IsWizardCompleted(WizardKindId.Vip))
+				if (user.Quests.IsWizardCompleted(WizardKindId.VipForm))
 					return;
 
 				SetWizard(user, WizardType.VIP);
 				_wProvider.Current.SetWizardStep(WizardStep.VipIntro);
-				new AddCompletedWizardCmd(WizardKindId.Vip).Execute();
+				new AddCompletedWizardCmd(WizardKindId.VipForm).Execute();
 			}
 		}
 

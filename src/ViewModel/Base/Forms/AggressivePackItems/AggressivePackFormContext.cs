@@ -47,7 +47,7 @@ namespace Assets.ViewModel.Base.Forms.AggressivePackItems
                 AppViewModel.Forms.CloseSync();
             else
                 AggressivePack.Set(user, UserRef.Make(user, state), true, AppViewModel.Forms.Close,
-                    CurrentState.Discount, createdOnClick: false, createdAsSpecialOffer: CurrentState.CreatedAsSpecialOffer);
+                    CurrentState.Discount, createdAsSpecialOffer: CurrentState.CreatedAsSpecialOffer);
         }
 
         public class State

@@ -66,7 +66,7 @@ namespace Assets.ViewModel.Base.Forms.AllianceMissionForm
       // Thousands are rounded to one decimal, e.g. 12345 gives 12.3 plus the localized thousand
       // suffix, while 1049 rounds to 1.0 and is still shown in full.
       double points1 = System.Math.Round(num / 1000.0, 1);
-      object obj = points1 <= 1.0 ? (object) string.Format("{0}", (object) points) : (object) string.Format("{0}{1}", (object) points1, (object) Assets.Model.Base.Common.Localization.Localizer.Instance.Localize("command-shortening-thousand"));
+      string obj = points1 <= 1.0 ? string.Format("{0}", (object) points) : string.Format("{0}{1}", (object) points1, (object) Assets.Model.Base.Common.Localization.Localizer.Instance.Localize("command-shortening-thousand"));
       this.Points.Set(obj);
       Assets.Model.Base.Gameplay.Users.Notes.UserNote userNote = Assets.Model.Base.AppModel.UserNotes[userId];
       // Without a note the row keeps level 0 and an empty name, which affects level and name
@@ -76,7 +76,7 @@ namespace Assets.ViewModel.Base.Forms.AllianceMissionForm
       this._level = userNote.Level;
       this.Name.Set(userNote.SectorName);
       // A missing map position shows placeholders instead of coordinates.
-      this.Coords.Set(userNote.MapPos == null ? (object) "x:?; y:?" : (object) string.Format("x:{0}; y:{1}", (object) userNote.MapPos.X, (object) userNote.MapPos.Y));
+      this.Coords.Set(userNote.MapPos == null ? "x:?; y:?" : string.Format("x:{0}; y:{1}", (object) userNote.MapPos.X, (object) userNote.MapPos.Y));
       this.AvatarContext.Set(userNote);
     }
 

@@ -67,7 +67,7 @@ namespace Assets.ViewModel.Base.Forms.AllianceMissionForm
       }
       else
       {
-        this.ButtonText.Set( (object) Localizer.Instance.Localize( "forms-allianceMembersForm-showMe" ) );
+        this.ButtonText.Set( Localizer.Instance.Localize( "forms-allianceMembersForm-showMe" ) );
         List<AllianceMissionRatingItemContext> list = this.GetRatingsList( user, allianceMission ).ToList<AllianceMissionRatingItemContext>();
         SortType index = (SortType) this.MembersDropDown.Index;
         // Rebuilding is skipped only when the sorting is unchanged and the user filter is off, so
@@ -100,7 +100,7 @@ namespace Assets.ViewModel.Base.Forms.AllianceMissionForm
         this.Members.Set( (IEnumerable<AllianceMissionRatingItemContext>) list );
         this.NoRatingsYet.Set( list.Count == 0 );
         // The show-me button only makes sense with ratings and more than one member.
-        this.ShowMyButtonVisibility.Set( !this.NoRatingsYet.Value && user.Alliance.Membership.Members.Count > 1 );
+        this.ShowMyButtonVisibility.Set( !this.NoRatingsYet.Value && user.Alliance.Membership.Members.Count() > 1 );
       }
     }
 
@@ -135,7 +135,7 @@ namespace Assets.ViewModel.Base.Forms.AllianceMissionForm
       }
       else
       {
-        this.ButtonText.Set( (object) Localizer.Instance.Localize( "forms-allianceMissionForm-showAll" ) );
+        this.ButtonText.Set( Localizer.Instance.Localize( "forms-allianceMissionForm-showAll" ) );
         this._userShown = true;
         // Filters the already displayed rows, so the indexes keep the position from the full list.
         IEnumerable<AllianceMissionRatingItemContext> members = this.Members.Where<AllianceMissionRatingItemContext>( m => m.IsYou.Value );

@@ -95,12 +95,12 @@ namespace Assets.ViewModel.Base.Forms.AllianceSettings
       this._currentMembersLimit = user.Alliance.Membership.MembersLimit;
       // The increase button hides once the limit equals the last extension's limit.
       this.ShowIncreaseButton.Set( this._currentMembersLimit != StaticData.Current.AllianceData.AllianceExtensions.Last<AllianceExtension>().MembersLimit );
-      this.MembersMaxCurrent.Set( (object) this._currentMembersLimit );
+      this.MembersMaxCurrent.Set( this._currentMembersLimit );
     }
 
     public void OnLanguageOpen()
     {
-      AppViewModel.Popups.Open( PopupType.ChooseLanguagePopup, ( AppState ) new ChooseLanguageContext.State()
+      AppViewModel.Popups.Open( PopupType.ChooseLanguagePopup, new ChooseLanguageContext.State()
       {
         AllianceLanguage = this._language,
         OnLanguageChoosen = new System.Action<Language>( this.SetLanguage )
@@ -149,7 +149,7 @@ namespace Assets.ViewModel.Base.Forms.AllianceSettings
       // The extend command runs only when the purchase is confirmed, and a message box follows
       // success.
       PurchaseConfirmationContext.State state = PurchaseConfirmationContext.State.MakePurchaseConfirmation( allianceExtension.Price, new System.Action( new AllianceExtendCmd( this.CurrentState.AllianceId, allianceExtension ).IfOk(  ( System.Action<Model.Base.Network.GameServer.IGameCmd>) ( cmd => AppViewModel.Dialogs.OpenMessageBox( Assets.Model.Base.Common.Localization.Localizer.Instance.Localize( "popup-messageBox-allianceMemenbersCapacityIncreased" ), DialogResult.Ok, true, null, null, null ) ) ).Execute ), new System.DateTime?() ).ApplyText( Assets.Model.Base.Common.Localization.Localizer.Instance.Localize( "popup-purchaseConformation-increaseMembersCapacityInfoText" ,  allianceExtension.MembersLimit), null);
-      popups.Open((PopupType) purchaseConfirmation, (AppState) state);
+      popups.Open((PopupType) purchaseConfirmation, state);
     }
 
     public class State

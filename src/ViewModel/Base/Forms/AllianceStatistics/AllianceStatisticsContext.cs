@@ -137,7 +137,7 @@ namespace Assets.ViewModel.Base.Forms.AllianceStatistics
 			// This dictionary is never filled here, so TowerDefence always sums to 0 for every
 			// member.
 			Dictionary<long, Dictionary<long, AllianceUserTroopsStats>> towerDefence = new Dictionary<long, Dictionary<long, AllianceUserTroopsStats>>();
-			IEnumerator<AllianceMember> userEnumerator = user.Alliance.Members().GetEnumerator();
+			IEnumerator<AllianceMember> userEnumerator = user.Alliance.Membership.Members.GetEnumerator();
 
 			while (userEnumerator.MoveNext())
 			{
@@ -156,7 +156,7 @@ namespace Assets.ViewModel.Base.Forms.AllianceStatistics
 						}
 						return t.Value.DefensivePowerByGroup.Sum(f => f.Value.Power);
 					})),
-					Note = AppModel.UserNotes[u.UserId] ?? new Model.Base.Gameplay.Users.Notes.UserNote(u.GameDataSummary, u.GeoLocation.ClusterCount)
+					Note = AppModel.UserNotes[u.UserId]
 				};
 			}
 		}

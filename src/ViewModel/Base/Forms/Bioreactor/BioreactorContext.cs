@@ -228,7 +228,7 @@ namespace Assets.ViewModel.Base.Forms.Bioreactor
 
         public void OnImmediateGetClick()
         { 
-            AppViewModel.Alerts.Open(PopupType.PurchaseConfirmationPopup,PurchaseConfirmationContext.State.MakeMissingResources(BiochipCost, onConfirm: OnConversionConfirmed));
+            AppViewModel.Alerts.Open(PopupType.PurchaseConfirmationPopup,PurchaseConfirmationContext.State.MakeMissingResources(BiochipCost, callback: OnConversionConfirmed));
         }
 
         private void OnConversionConfirmed()

@@ -103,7 +103,7 @@ namespace Assets.ViewModel.Base.Forms.Bioreactor
             // Clicks are ignored while any job is running; each confirmation starts one batch of
             // this job type.
             if (DisableItem.Value)return;
-            AppViewModel.Alerts.Open(PopupType.PurchaseConfirmationPopup, PurchaseConfirmationContext.State.MakeMissingResources(RequiredResources.Resources, onConfirm: new StartResourceConversionJobCmd(_type.Id, 1).Execute));
+            AppViewModel.Alerts.Open(PopupType.PurchaseConfirmationPopup, PurchaseConfirmationContext.State.MakeMissingResources(RequiredResources.Resources, callback: new StartResourceConversionJobCmd(_type.Id, 1).Execute));
         }
     }
 }

@@ -126,11 +126,11 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket {
             if (CurrentState.MissingResources != null)
             {
                 if (CurrentState.MissingResources.Money > 0)
-                    missedTypes.Add((int)ResourcesType.Money);
+                    missedTypes.Add((int)Model.Base.Gameplay.Common.ResourceTypeId.Money);
                 if (CurrentState.MissingResources.Titanite > 0)
-                    missedTypes.Add((int)ResourcesType.Titan);
+                    missedTypes.Add((int)Model.Base.Gameplay.Common.ResourceTypeId.Titanite);
                 if (CurrentState.MissingResources.Uranium > 0)
-                    missedTypes.Add((int)ResourcesType.Uranium);
+                    missedTypes.Add((int)Model.Base.Gameplay.Common.ResourceTypeId.Uranium);
                 MissingRes(missedTypes);
             }
             //setting state            
@@ -175,9 +175,9 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket {
                 // their previous values.
                 if (resTypes.Count != 3)
                 {
-                    Items.ShowMoney.Set(resTypes.Contains((int)ResourcesType.Money));
-                    Items.ShowTitanite.Set(resTypes.Contains((int)ResourcesType.Titan));
-                    Items.ShowUranium.Set(resTypes.Contains((int)ResourcesType.Uranium));
+                    Items.ShowMoney.Set(resTypes.Contains((int)Model.Base.Gameplay.Common.ResourceTypeId.Money));
+                    Items.ShowTitanite.Set(resTypes.Contains((int)Model.Base.Gameplay.Common.ResourceTypeId.Titanite));
+                    Items.ShowUranium.Set(resTypes.Contains((int)Model.Base.Gameplay.Common.ResourceTypeId.Uranium));
                 }
             }
             // Cleared so that reopening the form does not redirect again.

@@ -39,7 +39,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
             if (resourceBoostTypeId == null)
             {
-                return Settings.Features.NewResourceBoostsEnabled ? 3 : -1;
+                return Model.Base.AppModel.Settings.Features.NewResourceBoostsEnabled ? 3 : -1;
             }
 
             switch (resourceBoostTypeId.Value)
@@ -199,7 +199,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetGemChestItems(UserReadContext user, State state)
         {
-            if (!Settings.Features.Unit.GemsEnabled)
+            if (!Model.Base.AppModel.Settings.Features.Unit.GemsEnabled)
             {
                 return Enumerable.Empty<BlackMarketItemBaseContext.Parameters>();
             }
@@ -266,7 +266,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetSendTroopsBoostItems(UserReadContext user, State state)
         {
-            if (!Settings.Features.MovementBoostsEnabled)
+            if (!Model.Base.AppModel.Settings.Features.MovementBoostsEnabled)
             {
                 return Enumerable.Empty<BlackMarketItemBaseContext.Parameters>();
             }
@@ -362,7 +362,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetCancelUnitItems(UserReadContext user, State state)
         {
-            return Settings.Features.CancelUnitEnabled ?
+            return Model.Base.AppModel.Settings.Features.CancelUnitEnabled ?
                 DefaultGetter(user, BlackMarketItemTypeId.CancelUnitItems, state) :
                 Enumerable.Empty<BlackMarketItemBaseContext.Parameters>();
         }
@@ -373,7 +373,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetAutoHideItems(UserReadContext user, State state, ResourceTypeId? resType = null)
         {
-            return Settings.Features.UnitAutoHideEnabled ?
+            return Model.Base.AppModel.Settings.Features.UnitAutoHideEnabled ?
                 GetMergedItems(user,
                     state,
                     i => i.EffectData.TypeId == EffectTypeId.UserAutoMoveTroopsBunker,
@@ -388,7 +388,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetResetDailyItems(UserReadContext user, State state, ResourceTypeId resType)
         {
-            if (!Settings.Features.ResetDailyEnabled || user.Quests.DailyQuestData == null)
+            if (!Model.Base.AppModel.Settings.Features.ResetDailyEnabled || user.Quests.DailyQuestData == null)
             {
                 return Enumerable.Empty<BlackMarketItemBaseContext.Parameters>();
             }
@@ -430,7 +430,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetConsumptionBoostItems(UserReadContext user, State state)
         {
-            return Settings.Features.NewResourceBoostsEnabled
+            return Model.Base.AppModel.Settings.Features.NewResourceBoostsEnabled
                 ? DefaultGetter(user, BlackMarketItemTypeId.ResourceConsumptionItems, state)
                 : Enumerable.Empty<BlackMarketItemBaseContext.Parameters>();
         }
@@ -493,12 +493,12 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
         {
             var res = new List<EffectTypeId>();
 
-            if (Settings.Features.BlackMarket.EffectAttackPowerBonusEnabled)
+            if (Model.Base.AppModel.Settings.Features.BlackMarket.EffectAttackPowerBonusEnabled)
             {
                 res.Add(EffectTypeId.UserAttackPowerBonus);
             }
 
-            if (Settings.Features.BlackMarket.EffectDefensePowerBonusEnabled)
+            if (Model.Base.AppModel.Settings.Features.BlackMarket.EffectDefensePowerBonusEnabled)
             {
                 res.Add(EffectTypeId.UserDefensePowerBonus);
             }

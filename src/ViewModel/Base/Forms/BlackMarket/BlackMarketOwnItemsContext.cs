@@ -5,7 +5,6 @@ using System.Linq;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
-using Assets.Model.Base.Gameplay.Construction;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
@@ -130,7 +129,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
         /// </summary>
         protected IEnumerable<BlackMarketItemBaseContext.Parameters> GetIventoryKeys(UserReadContext user)
         {
-            return BlackMarketItemsProvider.GetInventoryKeyItems(true).Where(context =>
+            return BlackMarketItemsProvider.GetInventoryKeyItems(user, BlackMarketItemsProvider.State.OwnItemsOnly).Where(context =>
             {
                 return user.BlackMarket.GetItemsCount(context.Item) > 0;
             });
@@ -138,7 +137,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         protected IEnumerable<BlackMarketItemBaseContext.Parameters> GetGemRemovals(UserReadContext user)
         {
-            return BlackMarketItemsProvider.GetGemRemovalItems(user, true, true).Where(context =>
+            return BlackMarketItemsProvider.GetGemRemovalItems(user, BlackMarketItemsProvider.State.OwnItemsOnly, true).Where(context =>
             {
                 return user.BlackMarket.GetItemsCount(context.Item) > 0;
             });
@@ -146,7 +145,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         protected IEnumerable<BlackMarketItemBaseContext.Parameters> GetGemChests(UserReadContext user)
         {
-            return BlackMarketItemsProvider.GetGemChestItems(user, true).Where(context =>
+            return BlackMarketItemsProvider.GetGemChestItems(user, BlackMarketItemsProvider.State.OwnItemsOnly).Where(context =>
             {
                 return user.BlackMarket.GetItemsCount(context.Item) > 0;
             });
@@ -154,7 +153,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         protected IEnumerable<BlackMarketItemBaseContext.Parameters> GetVipActivators(UserReadContext user)
         {
-            return BlackMarketItemsProvider.GetVipActivators(user, user.Vip.VipLevel, true).Where(context =>
+            return BlackMarketItemsProvider.GetVipActivators(user, user.Vip.VipLevel, BlackMarketItemsProvider.State.OwnItemsOnly).Where(context =>
             {
                 return user.BlackMarket.GetItemsCount(context.Item) > 0;
             });
@@ -162,7 +161,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         protected IEnumerable<BlackMarketItemBaseContext.Parameters> GetVipPoints(UserReadContext user)
         {
-            return BlackMarketItemsProvider.GetVipPoints(user, true).Where(context =>
+            return BlackMarketItemsProvider.GetVipPoints(user, BlackMarketItemsProvider.State.OwnItemsOnly).Where(context =>
             {
                 return user.BlackMarket.GetItemsCount(context.Item) > 0;
             });
@@ -170,7 +169,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         protected IEnumerable<BlackMarketItemBaseContext.Parameters> GetConstructionBlocks(UserReadContext user)
         {
-            return BlackMarketItemsProvider.GetConstructionBlocksItems(user, true).Where(context =>
+            return BlackMarketItemsProvider.GetConstructionBlocksItems(user, BlackMarketItemsProvider.State.OwnItemsOnly).Where(context =>
             {
                 return user.BlackMarket.GetItemsCount(context.Item) > 0;
             });
@@ -184,8 +183,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
         {
             List<BlackMarketItemBaseContext.Parameters> allItems = new List<BlackMarketItemBaseContext.Parameters>();
              
-            // Only market items with bonus pack data are chests; the description below reads
-            // StaticBonusPackData.Value, which relies on this filter.
+            // Only market items with bonus pack data are chests.
             IEnumerator<BlackMarketItem> marketItemSelector = StaticData.Current.BlackMarketData.Items.Where(i => i.StaticBonusPackData != null).GetEnumerator();
 
             while (marketItemSelector.MoveNext())
@@ -196,13 +194,10 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
                 var chestsCount = user.BlackMarket.Items.Count(i => (int) i.TypeId == item.Id);
                 if (chestsCount > 0)
                 {
-                    var itemParamerters = new BlackMarketItemBaseContext.Parameters
+                    var itemParamerters = new BlackMarketItemBaseContext.Parameters(chestsCount)
                     {
                         Item = item,
-                        Enabled = true,
-                        IsOwnItem = true,
-                        Description = SafeLocalization.Instance.GetText(LocalizationKeys.ITEM_LOOT_CHEST_DESCRIPTION_FORMAT, item.StaticBonusPackData.Value),
-                        OnCancelDeal = Refresh
+                        IsOwnItem = true
                     };
 
                     allItems.Add(itemParamerters);
@@ -218,7 +213,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         protected IEnumerable<BlackMarketItemBaseContext.Parameters> GetVipItemsList(UserReadContext user)
         {
-            return BlackMarketItemsProvider.GetVipItems(user, true).Where(context =>
+            return BlackMarketItemsProvider.GetVipItems(user, BlackMarketItemsProvider.State.OwnItemsOnly).Where(context =>
             {
                 return  user.BlackMarket.GetItemsCount(context.Item) > 0;
             });
@@ -231,18 +226,18 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         protected IEnumerable<BlackMarketItemBaseContext.Parameters> GetBoostsList(UserReadContext user)
         {
-            return BlackMarketItemsProvider.GetConstructionItems(user, true).Where(context =>
+            return BlackMarketItemsProvider.GetConstructionItems(user, BlackMarketItemsProvider.State.OwnItemsOnly).Where(context =>
             {
                 return user.BlackMarket.GetItemsCount(context.Item) > 0;
             });
         }
         protected IEnumerable<BlackMarketItemBaseContext.Parameters> GetBoostsSendingTroopsList(UserReadContext user)
         {
-            return BlackMarketItemsProvider.GetSendTroopsBoostItems(user, true).Where(ctx => user.BlackMarket.GetItemsCount(ctx.Item) > 0);
+            return BlackMarketItemsProvider.GetSendTroopsBoostItems(user, BlackMarketItemsProvider.State.OwnItemsOnly).Where(ctx => user.BlackMarket.GetItemsCount(ctx.Item) > 0);
         }
         protected IEnumerable<BlackMarketItemBaseContext.Parameters> GetResourcesBoostsList(UserReadContext user)
         {
-            return BlackMarketItemsProvider.GetResourceAccelerationItems(user, true).Where(context =>
+            return BlackMarketItemsProvider.GetResourceAccelerationItems(user, BlackMarketItemsProvider.State.OwnItemsOnly).Where(context =>
             {
                 return user.BlackMarket.GetItemsCount(context.Item) > 0;
             });
@@ -250,7 +245,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         protected IEnumerable<BlackMarketItemBaseContext.Parameters> GetTeleportsList(UserReadContext user)
         {
-            return BlackMarketItemsProvider.GetTeleportItems(user, true).Where(context =>
+            return BlackMarketItemsProvider.GetTeleportItems(user, BlackMarketItemsProvider.State.OwnItemsOnly).Where(context =>
             {
                 return user.BlackMarket.GetItemsCount(context.Item) > 0;
             });
@@ -265,7 +260,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
             return StaticData.Current.BlackMarketData.Items
                 .Where(itemType => itemType != null && itemType.ResourcesData != null && Math.Abs(itemType.ResourcesData.Resources.GoldMoney) > double.Epsilon && user.BlackMarket.GetItemsCount(itemType) > 0)
                 .OrderBy(itemType => itemType.ResourcesData.Resources.GoldMoney)
-                .Select((itemType, index) => new BlackMarketItemBaseContext.Parameters { IsOwnItem = true, Index = index, Item = itemType });
+                .Select(itemType => new BlackMarketItemBaseContext.Parameters(user.BlackMarket.GetItemsCount(itemType)) { IsOwnItem = true, Item = itemType });
         }
 
         /// <summary>
@@ -316,13 +311,12 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
                     return res.Money.CompareTo(otherRes.Money);
             });
 
-            // Index follows the sorted order, e.g. three owned money kits get indexes 0, 1 and 2.
+            // Items follow the sorted order.
             for (int i = 0; i < resKitItems.Count; i++)
             {
-                var resItem = new BlackMarketItemBaseContext.Parameters()
+                var resItem = new BlackMarketItemBaseContext.Parameters(user.BlackMarket.GetItemsCount(resKitItems[i]))
                     {
                         IsOwnItem = true,
-                        Index = i,
                         Item = resKitItems[i]
                     };
 

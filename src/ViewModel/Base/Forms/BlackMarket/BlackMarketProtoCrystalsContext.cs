@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.DatabaseEntities;
 using Assets.Model.Base.Gameplay.Common;
 using static Assets.Model.Base.Gameplay.Common.Resources;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
@@ -78,62 +77,23 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 		}
 
 		/// <summary>
-		/// Lazy sequence: yields two caravan boosts (Small, then Big), then one forgotten-friend
-		/// entry per enum value, in declaration order.
+		/// Lazy sequence: yields the caravan boosts, then the extra favourite users boosts, in
+		/// static data order.
 		/// </summary>
 		private IEnumerable<ProtoCrystallsParameters> GetItems(UserReadContext user)
 		{
-			yield return new ProtoCrystallsParameters
-			{
-				Type = BlackMarketProtoCrystalsItemContext.ItemType.IncreaseCaravan,
-				Count = user.Caravans.Capacity.GetCurrentBonusCount(CaravansCapacityBoostType.Small),
-				CaravanBoost = CaravansCapacityBoostType.Small,
-				TechId = user.Technologies.GetCurrent(TableStringConstants.ProtoCrystalsCaravanSize.ToId()).Id,
-				Price = (int) user.Caravans.Capacity.GetIncreasePrice(CaravansCapacityBoostType.Small),
-				CmdOkCallback = null
-			};
-			yield return new ProtoCrystallsParameters
-			{
-				Type = BlackMarketProtoCrystalsItemContext.ItemType.IncreaseCaravan,
-				Count = user.Caravans.Capacity.GetCurrentBonusCount(CaravansCapacityBoostType.Big),
-				CaravanBoost = CaravansCapacityBoostType.Big,
-				TechId = user.Technologies.GetCurrent(TableStringConstants.ProtoCrystalsCaravanSize.ToId()).Id,
-				Price = (int) user.Caravans.Capacity.GetIncreasePrice(CaravansCapacityBoostType.Big),
-				CmdOkCallback = null
-			};
-			foreach (ExtraFavoriteUsersBoostType type in Enum.GetValues(typeof(ExtraFavoriteUsersBoostType)))
-			{
-				int empty = 0;
-				int extraFavoriteUsers = user.RawGameData.Invitation.GetExtraFavoriteUsers(type);
-				// At 50 or more extra favourite users the count stays 0 for that boost type.
-				if (extraFavoriteUsers < 50)
-					empty = user.Caravans.Capacity.GetCurrentBonusCount(type);
-				yield return new ProtoCrystallsParameters
-				{
-					Type = BlackMarketProtoCrystalsItemContext.ItemType.ForgottenFriend,
-					Count = empty,
-					FavoriteUsersBoost = type,
-					TechId = StaticData.GetInfo<Technology>(StaticDataType.Technologies, TableStringConstants.ProtoCrystalsFavoriteUsers.ToId(), new object[0]).Id,
-					Price = (int) user.Caravans.Capacity.GetFavoriteUsersIncreasePrice(type),
-					CmdOkCallback = null
-				};
-			}
+			foreach (CaravansCapacityBoostType boost in StaticData.Current.BlackMarketData.CaravansCapacityBoosts)
+				yield return new ProtoCrystallsParameters { Type = BlackMarketProtoCrystalsItemContext.ItemType.CaravansBoost, CaravanBoost = boost };
+			foreach (ExtraFavoriteUsersBoostType boost in StaticData.Current.BlackMarketData.ExtraFavoriteUsersBoosts)
+				yield return new ProtoCrystallsParameters { Type = BlackMarketProtoCrystalsItemContext.ItemType.ExtraFavouriteUsers, FavoriteUsersBoost = boost };
 		}
 
 		private IEnumerable<ProtoCrystallsParameters> GetDrawings(UserReadContext user)
 		{
-			foreach (SceneObject obj in user.Drawings.Collection)
-			{
-				// Only drawings with no parts collected yet can be boosted.
-				if (obj.DrawingInfo.PartsCollected == 0)
-					yield return new ProtoCrystallsParameters
-					{
-						Type = BlackMarketProtoCrystalsItemContext.ItemType.Drawing,
-						Price = (int) (double) Specifications.Calc(IntProperty.ProtoCrystalsDrawingsPrice, obj.Type, Enumerable.Empty<Modifier>(), 0.0),
-						TechId = StaticData.GetInfo<Technology>(StaticDataType.Technologies, TableStringConstants.ProtoCrystalsDrawings.ToId(), new object[0]).Id,
-						CmdOkCallback = (Action) (() => user.Drawings.BoostedDrawing = obj)
-					};
-			}
+			// Only technologies with no drawing parts collected yet can be boosted.
+			foreach (int techId in StaticData.Current.ProtoCrystalsTechnologiesIds)
+				if (!user.Drawings.HasDrawingForTechnology(techId))
+					yield return new ProtoCrystallsParameters { Type = BlackMarketProtoCrystalsItemContext.ItemType.Drawing, TechId = techId };
 		}
 
 		protected void OnShowHelp()

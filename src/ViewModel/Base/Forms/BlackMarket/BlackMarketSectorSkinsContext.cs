@@ -24,8 +24,12 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 		/// </summary>
 		protected override void Initialize(UserReadContext user)
 		{
-			var collection = StaticData.Current.SectorSkinTypes.Select(
-						type => new BlackMarketSectorSkinsItemContext().Set(user, type));
+			var collection = StaticData.Current.SectorSkinTypes.Select(type =>
+			{
+				var item = new BlackMarketSectorSkinsItemContext();
+				item.Set(user, type);
+				return item;
+			});
 			Collection.Set(collection);
 		}
 

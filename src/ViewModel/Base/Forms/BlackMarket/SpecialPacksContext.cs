@@ -30,15 +30,15 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket {
             IsAvailable.Set(technology.Level > 0);
             SetTitle(typeId);
             Items.GetSetter<SpecialPackItemContext, SpecialPackItemContext.State>(
-                GetItems(user, typeId, IsAvailable)).Set(user);
+                GetItems(user, typeId, IsAvailable)).Set<SpecialPackItemContext>(user);
             TechId.Set(typeId);
         }
 
         private static IEnumerable<SpecialPackItemContext.State> GetItems(UserReadContext user, int typeId, bool isAvailable) {
-            foreach(BlackMarketItem item in user.BlackMarket.Items) {
+            foreach(BlackMarketItem item in Assets.Model.Base.Gameplay.Static.StaticData.Current.BlackMarketData.Items) {
                 // Keeps only chest items whose key delivers an item that requires this exact
                 // technology; chests without key data are dropped.
-                if(!item.IsInventoryChestItem || item.InventoryKeyData == null || item.InventoryKeyData.DeliverInventoryItemRequiredTechnologyId != typeId) continue;
+                if(!item.IsInventoryChestItem || item.InventoryKeyData == null || item.InventoryKeyData.RequiredTechnology != typeId) continue;
                 
                 yield return new SpecialPackItemContext.State {
                     Item = item,

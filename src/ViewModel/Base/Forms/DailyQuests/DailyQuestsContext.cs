@@ -197,7 +197,7 @@ namespace Assets.ViewModel.Base.Forms.DailyQuests
 				var vipActivatorBonusExist = user.BlackMarket.BoughtVipActivatorExist();
 
 				AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-dailyQuestsForm-alert-vipStatusIsNotActive"),
-					DialogResult.Ok | DialogResult.Cancel, closeAction: res =>
+					DialogResult.Ok | DialogResult.Cancel, callback: res =>
 					{
 						// The dialog rolls the tab back to the last tab that loaded quests,
 						// whether the player accepts or cancels. _prevTabIndex is only updated in
@@ -221,7 +221,7 @@ namespace Assets.ViewModel.Base.Forms.DailyQuests
 			else
 			{
 				AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("popups-dailyQuestUserWithoutAlliancePopup-userNotInAlliance"),
-							DialogResult.Ok | DialogResult.Cancel, closeAction: result =>
+							DialogResult.Ok | DialogResult.Cancel, callback: result =>
 							{
 								TabIndex.Set(_prevTabIndex);
 
@@ -523,7 +523,7 @@ namespace Assets.ViewModel.Base.Forms.DailyQuests
 		{
 			base.SetParameters(user);
 			// Only the first trophy context is shown. With none, the trophy view is set with null.
-			var parameter = TrophiesHelper.GetTrophiesContexts(BaseItem, user, Count).FirstOrDefault();
+			var parameter = TrophiesHelper.GetTrophiesContexts(BaseItem, user, Count, null, default(TrophiesHelper.MakerParams)).FirstOrDefault();
 			ItemContext.Set(user, parameter);
 		}
 	}

@@ -111,7 +111,7 @@ namespace Assets.ViewModel.Base.Forms.Embassy
                                    alliance.RatingValue,
                                    _currentAllainceId);
 
-            MembersQuantity.Set(alliance.Membership.Members.Count);
+            MembersQuantity.Set(alliance.Membership.Members.Count());
 
             var occupiedTowers = alliance.Towers.OccupiedTowerIds;
             // A null tower list counts as 0 towers.

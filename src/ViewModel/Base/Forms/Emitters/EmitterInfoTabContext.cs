@@ -110,7 +110,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters
 			AntigenCount.Set(string.Format("{0}[-]/{1}", towerData.Antigen,
 				staticTowerData.AntigenLimitByLevel[towerData.Level - 1]));
 
-			AntigenOccupancy.Set(towerData.Antigen/(float)staticTowerData.AntigenLimitByLevel[towerData.Level - 1]);
+			AntigenOccupancy.Set((float)(towerData.Antigen/staticTowerData.AntigenLimitByLevel[towerData.Level - 1]));
 
 			// Only the alliance leader or a deputy sees the send-antigen button.
 			ShowSendAntigenButton.Set(user.Alliance.UserRankId == AllianceMemberRankId.Leader || user.Alliance.UserRankId == AllianceMemberRankId.Deputy);

@@ -110,7 +110,7 @@ namespace Assets.ViewModel.Base.Forms.Gems
             // LevelInfos is zero-based while levels start at 1, so level 3 reads LevelInfos[2].
             GemBonus lastGemBonus = gemInfo.LevelInfos[gem.Level - 1].Bonus;
             int resultLevel = gemLevel + 1;
-            BonusesGems.Set(gemTypeId, gemLevel, bonusesCraft: false);
+            BonusesGems.Set(gemTypeId, gemLevel);
             GemsTypeName.Set(string.Format("{0} {1}", gem.Type.Name, gemLevel));
             GemToCraft.Set(GetNewGem(gemLevel, gemTypeId));
             BonusesGemResult.Set(gemTypeId, resultLevel, true);

@@ -244,7 +244,7 @@ namespace Assets.ViewModel.Base.Forms.Gems
                     _filterGemByTroopsGroup = (int) TroopsGroupId.Infantry;
                     break;
                 case 2:
-                    _filterGemByTroopsGroup = (int) TroopsGroupId.Cavalry;
+                    _filterGemByTroopsGroup = (int) TroopsGroupId.Armoured;
                     break;
                 case 3:
                     _filterGemByTroopsGroup = (int) TroopsGroupId.Artillery;

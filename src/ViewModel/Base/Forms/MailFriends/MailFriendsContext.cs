@@ -73,7 +73,7 @@ namespace Assets.ViewModel.Base.Forms.MailFriends
 			FillContactsList(user);
 
             // Update fav contacts count label
-            int favUsersCount = user.KnownUsers.GetFavouriteUsers().Count();
+            int favUsersCount = user.KnownUsers.GetFavouriteUsers(KnownUserWrapperReadOnly.ContactsFilter.All).Count();
             // Shows "used / limit", e.g. "3 / 10". The count covers all favourites, ignoring the
             // relation filter and search.
             FavoriteUsersCount.Set(favUsersCount + " / " + user.KnownUsers.FavoriteUsersCurrentLimit);

@@ -2,7 +2,6 @@ using System.Linq;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Effects;
-using Assets.Model.Base.Gameplay.Shop.Actions;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Contextes.Tabs;
 using Assets.ViewModel.Base.Forms.BlackMarket;
@@ -44,7 +43,7 @@ namespace Assets.ViewModel.Base.Forms.MyItems
             // it can exceed what the lists show.
             ActiveItemsCount.Set(user.Effect.GetAllActiveEffects().Count());
             // update counter for expired effects
-            ExpiredItemsCount.Set(UnitsItems.Union(SectorItems).Union(ResourcesItems).Union(MiscItems).Where(context => context.IsExpired).Count());
+            ExpiredItemsCount.Set(((IEnumerable<ActiveEffectItemContext>)UnitsItems).Union(SectorItems).Union(ResourcesItems).Union(MiscItems).Where(context => context.IsExpired).Count());
         }
 
 		protected void FillData(UserReadContext user)
@@ -96,7 +95,7 @@ namespace Assets.ViewModel.Base.Forms.MyItems
                         // Shown only when the new resource boosts feature is on and the black
                         // market has at least one production boost item. Otherwise the effect
                         // falls into no category.
-                        if (AppModel.Settings.Features.NewResourceBoostsEnabled && StaticData.Current.BlackMarketData.BlackMarketItemsByTypeId[(int)ItemTypes.ProductionBoost].Count > 0)
+                        if (AppModel.Settings.Features.NewResourceBoostsEnabled && StaticData.Current.BlackMarketData.BlackMarketItemsByTypeId[(int)BlackMarketItemTypeId.ResourceBoostItems].Count > 0)
                         {
                             yield return effect;
                         }
@@ -123,7 +122,7 @@ namespace Assets.ViewModel.Base.Forms.MyItems
                         // Shown only when auto-hide is enabled and the black market offers an
                         // extra item with this effect type. Otherwise it is left out of every
                         // list.
-                        if (AppModel.Settings.Features.UnitAutoHideEnabled && StaticData.Current.BlackMarketData.BlackMarketItemsByTypeId[(int) ItemTypes.Extra].Any(item => item.EffectData.TypeId == EffectTypeId.UserAutoMoveTroopsBunker))
+                        if (AppModel.Settings.Features.UnitAutoHideEnabled && StaticData.Current.BlackMarketData.BlackMarketItemsByTypeId[(int) BlackMarketItemTypeId.EffectItems].Any(item => item.EffectData.TypeId == EffectTypeId.UserAutoMoveTroopsBunker))
                         {
                             yield return effect;
                         }

@@ -1,3 +1,4 @@
+using Assets.Model.Base.Gameplay.Quests;
 using System;
 using System.Linq;
 using System.Reflection;
@@ -11,7 +12,6 @@ using Assets.Model.Base.Gameplay.Messages.Data;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Ratings;
 using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Gameplay.Static.Data.Building;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
@@ -228,11 +228,11 @@ namespace Assets.ViewModel.Base.Forms.News
                             break;
                         }
                         // My items is offered only when the player owns at least one black market
-                        // item and has completed the BUY_ITEM fluent quest.
+                        // item and has completed the black market fluent quest.
                         bool isPurchased;
                         using (var user = AppModel.ReadUserOrUseCurrent())
                             isPurchased = user.BlackMarket.GetAllItemsCount() > 0 &&
-                                          user.Quests.CompletedFluentQuests.Contains((int)QuestPrototypeID.BUY_ITEM);
+                                          user.Quests.CompletedFluentQuests.Contains(FluentQuestId.BlackMarket);
                         if (!isPurchased)
                         {
                             Log.Warn("YOU CAN'T OPEN 'MY ITEMS' FROM THIS NEWS. YOU HAVE NO BOUGHT ITEMS!");
@@ -496,7 +496,7 @@ namespace Assets.ViewModel.Base.Forms.News
             }
 
             //because Gem form's code is very strange
-            if (action.ArgInt == (int) ObjectTypes.MINE_BUILDING)
+            if (action.ArgInt == Assets.Model.Base.Gameplay.Common.SceneObjectTypes.BuildingTypeId.BuildingIdGemsLab)
             {
                 if (action.ArgInt2 != null)
                     AppViewModel.Forms.Open(FormType.GemsForm,
@@ -505,7 +505,7 @@ namespace Assets.ViewModel.Base.Forms.News
             }
 
             //because Radar form's code is very strange
-            if (action.ArgInt == (int) ObjectTypes.RADAR)
+            if (action.ArgInt == Assets.Model.Base.Gameplay.Common.SceneObjectTypes.BuildingTypeId.BuildingIdIndustrialRadar)
             {
                 if (action.ArgInt2 != null)
                     AppViewModel.Forms.Open(FormType.RadarForm,
@@ -540,8 +540,8 @@ namespace Assets.ViewModel.Base.Forms.News
         }
         private static void OnGoto_OpenUnitShop(ClientAction action)
         {
-            // Without ArgInt2 the unit shop opens on the City tab.
-            var tab = action.ArgInt2 == null ? UnitShopBaseContext.Tab.City : (UnitShopBaseContext.Tab) action.ArgInt2;
+            // Without ArgInt2 the unit shop opens on its default Infantry tab.
+            var tab = action.ArgInt2 == null ? UnitShopBaseContext.Tab.Infantry : (UnitShopBaseContext.Tab) action.ArgInt2;
             AppViewModel.Forms.Open(FormType.UnitShopForm, new UnitShopBaseContext.State(tab));
         }
 
@@ -560,7 +560,7 @@ namespace Assets.ViewModel.Base.Forms.News
             // A missing coordinate falls back to 0, so an action without arguments centers the map
             // on 0,0.
             AppViewModel.MainScene.OpenMap(new MapPos(action.ArgInt ?? 0, action.ArgInt2 ?? 0),
-                isTower ? GlobalMapContext.GlobalMapStates.Tower : GlobalMapContext.GlobalMapStates.Map);
+                isTower ? GlobalMapContext.GlobalMapStates.Towers : GlobalMapContext.GlobalMapStates.Normal);
             // The news form is closed after the map opens so the map is visible.
             AppViewModel.Forms.Close();
         }

@@ -10,7 +10,6 @@ using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Raids.Data;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
-using Assets.Model.Base.Gameplay.Static.Technologies;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.ViewModel.Base.Common.Misc;
 
@@ -212,7 +211,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 
         public static int GetTrophyWeight(Trophies.Parameters data)
         {
-            if (data.Trophy == Trophies.Types.Resource)
+            if (data.Trophy == Trophies.Types.Resources)
             {
                 // Count is only set above zero for resources that come from a shop item, so a
                 // positive Count selects the pack table and zero or less selects the plain
@@ -366,53 +365,26 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
         }
 
         /// <summary>
-        /// Only troops whose controller has a time boost type produce entries. The boost types
-        /// other than the two handled here yield nothing.
+        /// One troops entry per troop type with a positive count.
         /// </summary>
         public static IEnumerable<Trophies.Parameters> GetTrophiesContexts(this Troops troops, QuestBonusesWeights weights = null, MakerParams parameters = default(MakerParams))
         {
-            foreach (var pair in troops.PremiumData)
+            // One entry per troop type with a positive count.
+            foreach (var pair in troops.CountByType)
             {
-                var trooper = Trooper.GetController(pair.Key);
-
-                if (trooper == null)
+                if (pair.Value <= 0)
                 {
                     continue;
                 }
 
-                var boostType = trooper.TimeBoostType;
-
-                if (boostType.IsSome() == false)
-                {
-                    continue;
-                }
-
-                switch (boostType.Unwrap())
-                {
-                    case TroopsBoostType.PremiumImpossible:
-                        yield return new Trophies.Parameters
-                                         {
-                                             Trophy = Trophies.Types.TroopsBoost
-                                             , StringValue = Localizer.Instance.Localize("forms-global-variableWithPercentage", TroopsBoostTypes.Boost25 * 100)
-                                             , Count = (long)pair.Value
-                                             , TimeBoostIndex = GetTroopsBoosIconIndex(TroopsBoostTypes.Boost25)
-                                             , Weight = weights != null ? SafeGetWeight(weights.Other, (int)TrophiesWeights.Unit1) : 0
-                                             , NumberFormatRequired = parameters.ValueFormatRequired
-                                         };
-                        break;
-
-                    case TroopsBoostType.PremiumOnly:
-                        yield return new Trophies.Parameters
-                                         {
-                                             Trophy = Trophies.Types.TroopsBoost
-                                             , StringValue = Localizer.Instance.Localize("forms-global-variableWithPercentage", TroopsBoostTypes.Boost50 * 100)
-                                             , Count = (long)pair.Value
-                                             , TimeBoostIndex = GetTroopsBoosIconIndex(TroopsBoostTypes.Boost50)
-                                             , Weight = weights != null ? SafeGetWeight(weights.Other, (int)TrophiesWeights.Unit2) : 0
-                                             , NumberFormatRequired = parameters.ValueFormatRequired
-                                         };
-                        break;
-                }
+                yield return new Trophies.Parameters
+                                 {
+                                     Trophy = Trophies.Types.Troops
+                                     , Troop = (TroopsTypeId)pair.Key
+                                     , Count = pair.Value
+                                     , Weight = weights != null ? SafeGetWeight(weights.Troops, pair.Key) : 0
+                                     , NumberFormatRequired = parameters.ValueFormatRequired
+                                 };
             }
         }
 
@@ -547,7 +519,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
                     Trophy = Trophies.Types.Experience
                     , DoubleValue = bonuses.Experience
                     , Count = bonuses.Experience
-                    , Weight = bonuses.Weights != null ? SafeGetWeight(bonuses.Weights.Other, (int)TrophiesWeights.Experience) : 0
+                    , Weight = bonuses.Weights != null ? SafeGetWeight(bonuses.Weights.Other, (int)QuestBonusTypeId.Experience) : 0
                     , NumberFormatRequired = parameters.ValueFormatRequired
                 };
             }
@@ -565,7 +537,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
                     Trophy = Trophies.Types.SkillPoints
                     , DoubleValue = bonuses.SkillPoints
                     , Count = bonuses.SkillPoints
-                    , Weight = bonuses.Weights != null ? SafeGetWeight(bonuses.Weights.Other, (int)TrophiesWeights.SkillPoints) : 0
+                    , Weight = bonuses.Weights != null ? SafeGetWeight(bonuses.Weights.Other, (int)QuestBonusTypeId.SkillPoints) : 0
                     , NumberFormatRequired = parameters.ValueFormatRequired
                 };
             }
@@ -576,7 +548,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
                     Trophy = Trophies.Types.VipPoints
                     , DoubleValue = bonuses.VipPoints
                     , Count = bonuses.VipPoints
-                    , Weight = bonuses.Weights != null ? SafeGetWeight(bonuses.Weights.Other, (int)TrophiesWeights.VipPoints) : 0
+                    , Weight = bonuses.Weights != null ? SafeGetWeight(bonuses.Weights.Other, (int)QuestBonusTypeId.VipPoints) : 0
                     , NumberFormatRequired = parameters.ValueFormatRequired
                 };
             }
@@ -621,7 +593,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
                     {
                         Trophy = Trophies.Types.Worker
                         , Count = bonuses.ConstructionWorkers
-                        , Weight = bonuses.Weights != null ? SafeGetWeight(bonuses.Weights.Other, (int)TrophiesWeights.TemporalWorker) : 0
+                        , Weight = bonuses.Weights != null ? SafeGetWeight(bonuses.Weights.Other, (int)QuestBonusTypeId.Worker) : 0
                         , NumberFormatRequired = parameters.ValueFormatRequired
                     };
                 }
@@ -921,7 +893,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
                                          {
                                              Trophy = Trophies.Types.TemporalWorker
                                              , Count = quantity
-                                             , Weight = weights != null ? SafeGetWeight(weights.Other, (int)TrophiesWeights.TemporalWorker) : 0
+                                             , Weight = weights != null ? SafeGetWeight(weights.Other, (int)QuestBonusTypeId.Worker) : 0
                                              , NumberFormatRequired = parameters.ValueFormatRequired
                                          };
                     }

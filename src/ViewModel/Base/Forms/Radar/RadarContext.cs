@@ -65,7 +65,7 @@ namespace Assets.ViewModel.Base.Forms.Radar
         protected override void Initialize(UserReadContext user)
         {
             CheckEmptyState();
-            var building = user.Sector.GetBuildingByType(BuildingType.RADAR, 0);
+            var building = user.Sector.GetBuildingByType(Assets.Model.Base.Gameplay.Common.SceneObjectTypes.BuildingTypeId.BuildingIdIndustrialRadar, 0);
             if (building == null)
             {
                 // The screen cannot work without the radar building, so this fails at once instead
@@ -99,7 +99,7 @@ namespace Assets.ViewModel.Base.Forms.Radar
         {
             // When a quest points at the radar building, the building info tab (index 0) always
             // opens, whatever tab was saved.
-            return QuestsUtils.CheckTargetBuilding(user, BuildingType.RADAR) ? 0 : (int)CurrentState.TabToOpen;
+            return QuestsUtils.CheckTargetBuilding(user, Assets.Model.Base.Gameplay.Common.SceneObjectTypes.BuildingTypeId.BuildingIdIndustrialRadar) ? 0 : (int)CurrentState.TabToOpen;
         }
 
         protected override void OnDisabled()

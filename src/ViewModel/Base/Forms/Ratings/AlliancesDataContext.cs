@@ -209,7 +209,7 @@ namespace Assets.ViewModel.Base.Forms.Ratings
             // Set before the request so scroll paging is blocked while this view is up.
             _ownAllianceShown = true;
 
-            new FindAllianceRatingCmd(allianceId.Value)
+            new FindAllianceRatingCmd(allianceId.Value, RatingsCount)
                 .IfOk(cmd =>
                 {
                     var newCmd = (FindAllianceRatingCmd)cmd;

@@ -69,9 +69,9 @@ namespace Assets.ViewModel.Base.Forms.Ratings
                 // Attacker
                 var attackerRatingItem = new RatingItemContext();
                 attackerRatingItem.Set(Localizer.Instance.Localize("controls-ratings-attackRatingDropDownItem"));
-                attackerRatingItem.SetCorrectPointsValue(null, ratings.AttackerRating.Points);
+                attackerRatingItem.SetCorrectPointsValue(null, ratings.AttackerRating.Points, true);
                 // Places are zero-based in the model; the view shows one higher.
-                attackerRatingItem.SetPlaceMode(ratings.AttackerRating.Place + 1);
+                attackerRatingItem.SetPlaceMode(ratings.AttackerRating.Place + 1, true);
                 attackerRatingItem.SetRatingIcon(1);
 
                 // Prizes are shown only for limited periods and only with some points scored.
@@ -86,8 +86,8 @@ namespace Assets.ViewModel.Base.Forms.Ratings
                 // Defender
                 var defenderRatingItem = new RatingItemContext();
                 defenderRatingItem.Set(Localizer.Instance.Localize("controls-ratings-defenseRatingDropDownItem"));
-                defenderRatingItem.SetCorrectPointsValue(null, ratings.DefenderRating.Points);
-                defenderRatingItem.SetPlaceMode(ratings.DefenderRating.Place + 1);
+                defenderRatingItem.SetCorrectPointsValue(null, ratings.DefenderRating.Points, true);
+                defenderRatingItem.SetPlaceMode(ratings.DefenderRating.Place + 1, true);
                 defenderRatingItem.SetRatingIcon(2);
 
                 if (_period != RatingPeriod.AllTime && ratings.DefenderRating.Points > 0)
@@ -100,8 +100,8 @@ namespace Assets.ViewModel.Base.Forms.Ratings
                 // Robber
                 var robberRatingItem = new RatingItemContext();
                 robberRatingItem.Set(Localizer.Instance.Localize("controls-ratings-robberyRatingDropDownItem"));
-                robberRatingItem.SetCorrectPointsValue(null, ratings.RobberRating.Points);
-                robberRatingItem.SetPlaceMode(ratings.RobberRating.Place + 1);
+                robberRatingItem.SetCorrectPointsValue(null, ratings.RobberRating.Points, true);
+                robberRatingItem.SetPlaceMode(ratings.RobberRating.Place + 1, true);
                 robberRatingItem.SetRatingIcon(3);
 
                 if (_period != RatingPeriod.AllTime && ratings.RobberRating.Points > 0)
@@ -114,8 +114,8 @@ namespace Assets.ViewModel.Base.Forms.Ratings
                 // Raider
                 var raiderRatingItem = new RatingItemContext();
                 raiderRatingItem.Set(Localizer.Instance.Localize("controls-ratings-raidsRatingDropDownItem"));
-                raiderRatingItem.SetCorrectPointsValue(null, ratings.RaidsRating.Points);
-                raiderRatingItem.SetPlaceMode(ratings.RaidsRating.Place + 1);
+                raiderRatingItem.SetCorrectPointsValue(null, ratings.RaidsRating.Points, true);
+                raiderRatingItem.SetPlaceMode(ratings.RaidsRating.Place + 1, true);
                 raiderRatingItem.SetRatingIcon(5);
 
                 if (_period != RatingPeriod.AllTime && ratings.RaidsRating.Points > 0)

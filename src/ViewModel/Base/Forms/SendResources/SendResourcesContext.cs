@@ -76,7 +76,7 @@ namespace Assets.ViewModel.Base.Forms.SendResources
 			}
 			// Capacity must be read before SetCurrentResourceData, which uses it to cap
 			// MaxQuantity.
-			Capacity = user.Units.CaravanCapacity;
+			Capacity = (long)user.Units.CaravanCapacity;
 			CaravansCapacity.Set(String.Format("{0} {1}", Capacity, Localizer.Instance.Localize("forms-sendResources-count")));
 
 			SetCurrentResourceData(user);
@@ -146,7 +146,7 @@ namespace Assets.ViewModel.Base.Forms.SendResources
 
 				// _payload comes from the last SliderValueChanged call, so it matches the quantity
 				// currently shown.
-				var cmd = new UnitSendCmd(currentUserId, CurrentState.TargetUserId, _payload)
+				var cmd = new UnitSendCmd(currentUserId, CurrentState.TargetUserId, _payload, null)
 					{
 					};
 
@@ -261,7 +261,7 @@ namespace Assets.ViewModel.Base.Forms.SendResources
 
 				MapPos targetPos = member.MapPos;
 
-				DeliveryTime.Set(FormatHelper.GetDateTimeString(user.Units.GetTimeSpan(_payload, currentPos, targetPos, true),
+				DeliveryTime.Set(FormatHelper.GetDateTimeString(user.Units.GetTimeSpan(_payload, currentPos, targetPos, true, false),
 				                 DateFormatModes.Full));
 			}
 		}
@@ -282,7 +282,7 @@ namespace Assets.ViewModel.Base.Forms.SendResources
 		{
 			using (var user = AppModel.ReadUserOrUseCurrent())
 			{
-				if (user.Technologies.HasActiveTechnology(TechId.InternationalTradeLogistics))
+				if (user.Technologies.HasActiveTechnology((int)Assets.Model.Base.Gameplay.Common.SceneObjectTypes.TechnologyTypeId.TradeGate))
 				{
 					var s = new State
 						{
@@ -297,7 +297,7 @@ namespace Assets.ViewModel.Base.Forms.SendResources
 						{
 							if (result == DialogResult.Yes)
 							{
-								var state = new TechInfoContext.State(TechId.InternationalTradeLogistics);
+								var state = new TechInfoContext.State((int)Assets.Model.Base.Gameplay.Common.SceneObjectTypes.TechnologyTypeId.TradeGate);
 								AppViewModel.Forms.Open(FormType.TechInfoForm, state);
 							}
 						});

@@ -125,33 +125,25 @@ namespace Assets.ViewModel.Base.Forms.Settings
 
         private static IEnumerable<NotificationSettingsItemContext.State> GetNotifications(UserReadContext user)
         {
-            var data = new Dictionary<int, NotificationSettingsGroupData>();
+            var settings = StaticData.Current.GetNotificationsSettings();
+            if (settings == null)
+                yield break;
 
-            foreach (var settingsGroupData in StaticData.Current.GetNotificationGroupsData())
+            // One row per notification group, with the group's combined state.
+            foreach (var pair in settings)
             {
                 // Group -1 is the global internal switch, not a user-configurable group, so it is
                 // left out of the row list.
-                if (settingsGroupData.GroupId != -1)
-                    data.Add(settingsGroupData.GroupId, settingsGroupData);
-            }
+                if (pair.Key == -1)
+                    continue;
 
-            foreach (var notification in user.Notifications)
-            {
-                if (notification.Value.State != NotificationState.NotUsed)
+                var group = (NotificationSettingsGroup)pair.Key;
+                yield return new NotificationSettingsItemContext.State
                 {
-                    // A notification type listed in several groups is shown under the first match
-                    // only; types in no group yield no row.
-                    var notificationInGroup = data.Values.Where((ngd) => ngd.NotificationTypes.Contains(notification.Value.NotificationType)).FirstOrDefault();
-                    if (notificationInGroup != null)
-                    {
-                        yield return new NotificationSettingsItemContext.State
-                        {
-                            Group = notificationInGroup.Group,
-                            NotifState = notification.Value.State,
-                            Notifications = notification.Value.Type.ToString()
-                        };
-                    }
-                }
+                    Group = group,
+                    NotifState = user.Notifications.GetStateForGroup(user, group),
+                    Notifications = group.ToString()
+                };
             }
         }
 
@@ -166,8 +158,8 @@ namespace Assets.ViewModel.Base.Forms.Settings
                 AppViewModel.Dialogs.OpenMessageBox(
                     Localizer.Instance.Localize("popup-options-hdModeRebootConfirmation"),
                     DialogResult.Ok | DialogResult.Cancel,
-                    cancelOnOutside: true,
-                    resultHandler: result =>
+                    isCancelable: true,
+                    callback: result =>
                     {
                         if (result == DialogResult.Ok)
                         {
@@ -217,8 +209,8 @@ namespace Assets.ViewModel.Base.Forms.Settings
                 AppViewModel.Dialogs.OpenMessageBox(
                     Localizer.Instance.Localize("popup-options-languageRebootConfirmation"),
                     DialogResult.Ok | DialogResult.Cancel,
-                    cancelOnOutside: true,
-                    resultHandler: result =>
+                    isCancelable: true,
+                    callback: result =>
                     {
                         if (result == DialogResult.Ok)
                         {
@@ -261,8 +253,8 @@ namespace Assets.ViewModel.Base.Forms.Settings
                 AppViewModel.Dialogs.OpenMessageBox(
                     Localizer.Instance.Localize("popup-options-animationRebootConfirmation"),
                     DialogResult.Ok | DialogResult.Cancel,
-                    cancelOnOutside: true,
-                    resultHandler: result =>
+                    isCancelable: true,
+                    callback: result =>
                     {
                         if (result == DialogResult.Ok)
                         {
@@ -330,8 +322,8 @@ namespace Assets.ViewModel.Base.Forms.Settings
                 AppViewModel.Dialogs.OpenMessageBox(
                     Localizer.Instance.Localize("popup-options-incognitoRebootConfirmation"),
                     DialogResult.Ok | DialogResult.Cancel,
-                    cancelOnOutside: true,
-                    resultHandler: result =>
+                    isCancelable: true,
+                    callback: result =>
                     {
                         if (result == DialogResult.Ok)
                         {
@@ -381,8 +373,8 @@ namespace Assets.ViewModel.Base.Forms.Settings
                 AppViewModel.Dialogs.OpenMessageBox(
                     message,
                     DialogResult.Yes | DialogResult.No,
-                    cancelOnOutside: true,
-                    resultHandler: result =>
+                    isCancelable: true,
+                    callback: result =>
                     {
                         if(result == DialogResult.Yes)
                         {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base;
-using Assets.Model.Base.Common.SubscriptionManagement.Helpers;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
 using static Assets.Model.Base.Gameplay.Common.Resources;
@@ -253,8 +252,8 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
 
             // Only the unit-count and army-size technologies use the table view. SetUpgradeData
             // reads IsSpecific, so this must run before it.
-            IsSpecific.Set(so.TypeId == StaticDataHelper.UnitCountLimitBonusTechnologyId
-                           || so.TypeId == StaticDataHelper.ArmySizeLimitBonusTechnologyId);
+            IsSpecific.Set(so.TypeId == (int)TechnologyTypeId.NumberOfArmies
+                           || so.TypeId == (int)TechnologyTypeId.ArmySize);
             if (IsSpecific)
             {
                 // The next-level info may be null at max level. In that case every "Next" column
@@ -264,7 +263,7 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
 
                 switch (so.TypeId)
                 {
-                    case StaticDataHelper.UnitCountLimitBonusTechnologyId:
+                    case (int)TechnologyTypeId.NumberOfArmies:
                         {
                             SpecificDescription.SetLocalizedValue("forms-techInfo-specific-count-description");
                             SpecificPropertyName.SetLocalizedValue("forms-techInfo-specific-count");
@@ -292,7 +291,7 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
                             );
                         }
                         break;
-                    case StaticDataHelper.ArmySizeLimitBonusTechnologyId:
+                    case (int)TechnologyTypeId.ArmySize:
                         {
                             SpecificDescription.SetLocalizedValue("forms-techInfo-specific-orderSize-description");
                             SpecificPropertyName.SetLocalizedValue("forms-techInfo-specific-orderSize");
@@ -351,7 +350,7 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
                 return;
             switch (so.TypeId)
             {
-                case StaticDataHelper.CaravanCapacityLimitBonusTechnologyId:
+                case (int)TechnologyTypeId.ChamberOfCommerce:
                     if (currentInfo != null && currentInfo.CaravanCapacityPercent.HasValue)
                         CurrentBonus.Set(StaticData.Current.CaravanCapacity + currentInfo.CaravanCapacityPercent.Value);
                     if (ShowNextBonus)
@@ -360,7 +359,7 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
                             NextBonus.Set(StaticData.Current.CaravanCapacity + nextInfo.CaravanCapacityPercent.Value);
                     }
                     break;
-                case StaticDataHelper.CaravanSpeedUpTechnologyId:
+                case (int)TechnologyTypeId.TransportService:
                     if (currentInfo != null && currentInfo.CaravanSpeed.HasValue)
                         CurrentBonus.SetWithFormat("{0}%", currentInfo.CaravanSpeed.Value + 100);
                     if (ShowNextBonus)

@@ -2,7 +2,6 @@ using System;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Data;
-using Assets.Model.Base.Gameplay.Quests.Manager;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 
@@ -78,7 +77,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
 		{
 			// Refreshes whenever a quest in the global events tab starts, so the item can reflect
 			// newly started events.
-			base.Subscriber.EnableOnNormalized<Quest>(user.Quests.QuestStarted, QuestManager.EventMask.Normalized_Started(MissionTab.GlobalEvents), null);
+			base.Subscriber.Enable(user.Quests.StatesChanged);
 		}
 
 		protected virtual void ClickListItem()

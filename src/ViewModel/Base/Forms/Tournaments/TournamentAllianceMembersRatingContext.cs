@@ -87,7 +87,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
 			{
 				return;
 			}
-			base.Subscriber.Enable<QuestState>(user.Quests.QuestStateChanged, this._questStateRef.Get(user), null);
+			base.Subscriber.Enable<QuestState>(user.Quests.QuestStateChanged, this._questStateRef.Get(user));
 		}
 
 		protected override void Refresh(UserReadContext user)
@@ -126,7 +126,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
 			this.Members.Set(ratingsList);
 			// The find-me button only appears when there is a list and the alliance has more than
 			// one member.
-			this.ShowMyButtonVisibility.Set(ratingsList != null && ratingsList.Count > 0 && user.Alliance.Membership.Members.Count > 1);
+			this.ShowMyButtonVisibility.Set(ratingsList != null && ratingsList.Count > 0 && user.Alliance.Membership.Members.Count() > 1);
 		}
 
 		private List<AllianceMissionRatingItemContext> GetRatingsList(UserReadContext user, QuestCompletionTournament completion)
@@ -162,7 +162,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
 			}
 			// Requests as many entries as the alliance has members. IsLoading brackets the request
 			// whether it succeeds or fails.
-			new GetAlliancesUsersTournamentRatingCmd(user.Alliance.Membership.Members.Count, this._questPrototypeId, user.Alliance.Id).IfStarting(delegate(global::Assets.Model.Base.Network.GameServer.IGameCmd cmd)
+			new GetAlliancesUsersTournamentRatingCmd(user.Alliance.Membership.Members.Count(), this._questPrototypeId, user.Alliance.Id).IfStarting(delegate(global::Assets.Model.Base.Network.GameServer.IGameCmd cmd)
 			{
 				this.IsLoading.Set(true);
 			}).IfFinished(delegate(global::Assets.Model.Base.Network.GameServer.IGameCmd cmd)

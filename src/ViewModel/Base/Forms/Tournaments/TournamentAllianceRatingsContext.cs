@@ -125,7 +125,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
 				return;
 			}
 			QuestState questState = this._questStateRef.Get(user);
-			base.Subscriber.Enable<QuestState>(user.Quests.QuestStateChanged, questState, null);
+			base.Subscriber.Enable<QuestState>(user.Quests.QuestStateChanged, questState);
 		}
 
 		protected override void OnEnabled()

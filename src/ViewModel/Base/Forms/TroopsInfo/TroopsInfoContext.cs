@@ -203,10 +203,10 @@ namespace Assets.ViewModel.Base.Forms.TroopsInfo
 
 		private void ClickSendCallback()
 		{
-			// From the bunker the order is a return; from anywhere else it is a movement.
+			// From the bunker the order is a return; from anywhere else it moves the troops into the bunker.
 			var orderId = CurrentState.Filter.CategoryFilter == TroopsFilterCategories.ThisUserInBunker
 				          ? TroopsOrderId.Return
-				          : TroopsOrderId.Movement;
+				          : TroopsOrderId.Bunker;
 			// A missing owner falls back to the current user.
 			var ownerId = CurrentState.FilterSettings.OwnerId != null
 				          ? CurrentState.FilterSettings.OwnerId

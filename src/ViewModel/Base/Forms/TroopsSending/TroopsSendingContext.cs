@@ -322,7 +322,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsSending
             // and either every available troop or only the troops still unselected in the list.
             var dictionary = !ConsiderBunkerTroopsOn.Value
                 ? (!baseOnCurrSelection ? _sectorTroops : TroopsSendingHelper.GetUnselectedTroops(TroopsList, false))
-                : (!baseOnCurrSelection ? _allTroops : TroopsSendingHelper.GetUnselectedTroops(TroopsList));
+                : (!baseOnCurrSelection ? _allTroops : TroopsSendingHelper.GetUnselectedTroops(TroopsList, null));
 
             double consumption;
             TroopsKindIdFiltersHelper.GetComsumptionSuitableTroops(user, kindId, dictionary, spareConsumption, CurrentState.OrderId, out consumption);
@@ -565,7 +565,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsSending
 
         private void SetCommandCenterRef(UserReadContext user)
         {
-            SceneObject sceneObject = user.Sector.GetBuildingsByType(BuildingTypes.UnitControlTower).FirstOrDefault();
+            SceneObject sceneObject = user.Sector.GetBuildingsByType(Assets.Model.Base.Gameplay.Common.SceneObjectTypes.BuildingTypeId.BuildingIdCommandCenter).FirstOrDefault();
             _commandCenterRef = new UserRef<SceneObject>(user, sceneObject);
         }
 

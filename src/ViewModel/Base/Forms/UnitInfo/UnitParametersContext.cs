@@ -209,7 +209,7 @@ namespace Assets.ViewModel.Base.Forms.UnitInfo
                 
                 // Training time is shown only from the main source, for the player's own regular
                 // troops.
-                ShowTrainingTime.Set(source == UnitInfoContext.UnitSource.Main && _troopsOwnerType == TroopsOwnerType.Own && TroopsItemHelper.GetTroopType(_type.Id) == TroopCategory.Regular);
+                ShowTrainingTime.Set(source == UnitInfoContext.UnitSource.Default && _troopsOwnerType == TroopsOwnerType.Own && TroopsItemHelper.GetTroopType(_type.Id) == TroopCategory.Regular);
                 SetUnitNonBattleParameters(user, levelInfo);
             }
             else

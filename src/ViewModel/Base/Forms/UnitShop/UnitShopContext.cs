@@ -29,10 +29,10 @@ namespace Assets.ViewModel.Base.Forms.UnitShop
 
         public UnitShopContext(UnitShopTabContext infantry, UnitShopTabContext armoured, UnitShopTabContext artillery, UnitShopTabContext aerospace)
         {
-            Infantry = infantry ?? new UnitShopTabContext(Tab.Infantry);
-            Armoured = armoured ?? new UnitShopTabContext(Tab.Armoured);
-            Artillery = artillery ?? new UnitShopTabContext(Tab.Artillery);
-            Aerospace = aerospace ?? new UnitShopTabContext(Tab.Aerospace);
+            Infantry = infantry ?? new UnitShopTabContext(UnitShopBaseContext.Tab.Infantry);
+            Armoured = armoured ?? new UnitShopTabContext(UnitShopBaseContext.Tab.Armoured);
+            Artillery = artillery ?? new UnitShopTabContext(UnitShopBaseContext.Tab.Artillery);
+            Aerospace = aerospace ?? new UnitShopTabContext(UnitShopBaseContext.Tab.Aerospace);
         }
 
         protected override void Initialize(UserReadContext user)

@@ -102,7 +102,7 @@ namespace Assets.ViewModel.Base.Forms.UnitShop
 			// Units in the bunker are added to the regular ones, so HasCount includes them; a type
 			// missing from either dictionary counts as 0.
 			var troops = user.Troops.Get().CountByType;
-			var bunkerTroops = TroopsFilterHelper.GetFilteredTroops(user, TroopsFilterCategories.ThisUserInBunker);
+			var bunkerTroops = TroopsFilterHelper.GetFilteredTroops(user, TroopsFilterCategories.ThisUserInBunker, new TroopsFilterHelper.FilterSettings());
 			long count = !troops.ContainsKey(Type.Value.Id) ? 0 : troops[Type.Value.Id];
 			count += !bunkerTroops.ContainsKey(Type.Value.Id) ? 0 : bunkerTroops[Type.Value.Id];
 			HasCount.Set(count);

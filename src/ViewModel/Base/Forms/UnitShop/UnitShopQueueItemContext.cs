@@ -118,7 +118,7 @@ namespace Assets.ViewModel.Base.Forms.UnitShop
                 FirstItem.Set(user, type, orderRef);
             }
             // Shows done/total, e.g. 10 ordered with 7 pending gives "(3/10)".
-            FirstUnitsCount.Set("({0}/{1})".StaticFormat(_firstOrder.TotalCount - _firstOrder.PendingCount, _firstOrder.TotalCount));
+            FirstUnitsCount.Set(string.Format("({0}/{1})", _firstOrder.TotalCount - _firstOrder.PendingCount, _firstOrder.TotalCount));
             var totalProgress = user.Troops.Factory.GetOrderTotalProgress(_firstOrder);
             var totalTimeLeft = user.Troops.Factory.GetOrderTotalTimeLeft(_firstOrder);
             // Progress arrives as a percentage; 45 becomes 0.45 for the bar.

@@ -661,6 +661,13 @@ namespace Assets.ViewModel.Base.Forms.UserInfo
 			}
 		}
 
+		private static void BuyAccelerationBoost(int id)
+		{
+			// -1 means no market item has been found for this resource yet.
+			if (id == -1) return;
+			new BuyBlackMarketItemCmd(id).BlockUi().Execute();
+		}
+
 		private static void UseAccelerationBoost(int id)
 		{
 			// -1 means no market item has been found for this resource yet.

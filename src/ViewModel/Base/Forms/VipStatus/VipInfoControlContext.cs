@@ -120,11 +120,7 @@ namespace Assets.ViewModel.Base.Forms.VipStatus
 
             string str = FormatHelper.GetDateTimeString(
                 timeLeft,
-                DateFormatModes.ThreeValues,
-                isNeedDays: false,
-                isNeedHours: false,
-                inNeedSeconds: true,
-                isNeedMonth: false);
+                DateFormatModes.ThreeValues);
             this.StatusActivationTime.Set(str);
         }
 

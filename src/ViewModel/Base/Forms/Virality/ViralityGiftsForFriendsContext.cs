@@ -41,29 +41,16 @@ namespace Assets.ViewModel.Base.Forms.Virality
 		private IEnumerable<FreeFBGiftItem> GetItems(UserReadContext user)
 		{
 
-            NoteAndUser[] uniqueFriends = GetUniqueFriendsNotes(user);
-            foreach (NoteAndUser friend in uniqueFriends)
+			// One row per Facebook friend, with the friend's sector note when there is one.
+			foreach (FacebookNote note in AppModel.Social.Facebook.Friends ?? new List<FacebookNote>())
 			{
-				FacebookNote note = friend.Note;
-			    UserNote userNote = friend.User;
 				// Friends without a game social id cannot be credited by the server, so they are
 				// left out of the list.
 				if (note == null || string.IsNullOrEmpty(note.SocialId))
 				{
 					continue;
 				}
-				yield return new FreeFBGiftItem
-				{
-					SocialId = note.SocialId,
-					SocialIdType = "FB",
-					FacebookId = note.FacebookId,
-					Name = note.Name,
-					PortraitUrl = note.PortraitUrl,
-					FacebookSigned = note.FacebookSigned,
-					ShortPortraitUrl = note.SmallPortraitUrl,
-					ShortPortraitId = note.SmallPortraitId,
-					Options = userNote == null ? null : new UserCardPreRenderedOptions(userNote, note.SerializeForPreRender(), note.SerializeForPreRenderPortrait())
-				};
+				yield return new FreeFBGiftItem().Set(note, AppModel.UserNotes.GetBySocialId(note.SocialId));
 			}
 		}
 

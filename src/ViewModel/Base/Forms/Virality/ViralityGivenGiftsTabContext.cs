@@ -59,22 +59,7 @@ namespace Assets.ViewModel.Base.Forms.Virality
                 .CompareTo(a.Resources.Money + a.Resources.Titanite + a.Resources.Uranium));
             foreach (var item in gifts)
             {
-                var portrait = user.Portraits.GetFriend(item.FromSocialId);
-                // A sender without a portrait gets an empty portrait URL and no name.
-                var portraitUrl = portrait == null ? @"" : portrait.PortraitUrl;
-                var note = portrait != null ? portrait.Note : null;
-                yield return
-                    new FreeFBGiftItem
-                        {
-                            SocialId = item.FromSocialId,
-                            SocialIdType = item.FromSocialIdType,
-                            PortraitUrl = portraitUrl,
-                            Name = note == null ? (string)null : note.Name,
-                            ShortPortraitUrl = note == null ? (string)null : note.SmallPortraitUrl,
-                            ShortPortraitId = note == null ? (string)null : note.SmallPortraitId,
-                            FacebookSigned = note == null ? false : note.FacebookSigned,
-                            GiftResources = item.Resources
-                        };
+                yield return new FreeFBGiftItem().Set(user, item);
             }
         }
 

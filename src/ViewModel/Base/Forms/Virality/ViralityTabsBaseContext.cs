@@ -12,7 +12,7 @@ namespace Assets.ViewModel.Base.Forms.Virality
     /// </summary>
     public class ViralityTabsBaseContext : RefreshableContext
     {
-        public readonly WrapperProperty<bool> FacebookIsAuthenticated = new WrapperProperty<bool>(() => AppViewModel.Facebook.LoggedIn);
+        public readonly WrapperProperty<bool> FacebookIsAuthenticated = new WrapperProperty<bool>(AppViewModel.Facebook.LoggedIn);
         
         protected override void Subscribe(UserReadContext user)
         {

@@ -190,8 +190,8 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
                                    TroopsKindId.All
                            },
                            OrderId = View.Value.IsAttacking
-                                         ? TroopsOrderId.RaidLocationRaid
-                                         : TroopsOrderId.RaidLocationReinforcement,
+                                         ? TroopsOrderId.Attack
+                                         : TroopsOrderId.Reinforcement,
                            SelectedSectorTroopsPayload = null,
                            SelectedBunkerTroops = null,
                            FromGlobalMap = true

@@ -149,7 +149,7 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
                 else if (Note.Level < minLavel)
                     _reason = Reasons.UsersLavelIsntSuitable;
                 else if (user.Alliance.Membership.MembersLimit ==
-                         user.Alliance.Membership.Members.Count)
+                         user.Alliance.Membership.Members.Count())
                     _reason = Reasons.AllianceIsFull;
                 else _reason = Reasons.None;
 
@@ -358,7 +358,7 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
             {
                 AppViewModel.Dialogs.OpenMessageBox(        
                     Localizer.Instance.Localize("popup-sendResources-notDevelopedTechnology"),
-                    DialogResult.Yes | DialogResult.No, result =>
+                    DialogResult.Yes | DialogResult.No, callback: result =>
     {
                         if (result == DialogResult.Yes)
                         AppViewModel.Forms.Open(FormType.TechInfoForm, new Assets.ViewModel.Base.Forms.TechInfo.TechInfoContext.State(1052));

@@ -100,7 +100,7 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
 				AllianceEmblem.Set(allianceEmblemData, ownerAllianceNote.Name);
 			}
 
-			ButtonOnGlobalMapLabelText.SetLocalizedValue(AppViewModel.MainScene.Context.GlobalMap.GlobalMapMode == GlobalMapContext.GlobalMapStates.Off ? "controls-globalMapTower-onMap" : "controls-globalMapTower-onGlobalMap");
+			ButtonOnGlobalMapLabelText.SetLocalizedValue(AppViewModel.MainScene.Context.GlobalMap.GlobalMapMode == GlobalMapContext.GlobalMapStates.Normal ? "controls-globalMapTower-onMap" : "controls-globalMapTower-onGlobalMap");
 
 			// The view is only rebuilt when the tower changes, so a refresh for the same tower
 			// keeps the existing view object.
@@ -162,7 +162,7 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
 
 			AppViewModel.Forms.Open(FormType.EmbassyForm, new EmbassyContext.State
 			                                              {
-				                                              TabToOpen = isOwn ? EmbassyContext.Tab.AllianceNews : EmbassyContext.Tab.Diplomacy
+				                                              TabToOpen = isOwn ? EmbassyContext.Tab.AllianceInfo : EmbassyContext.Tab.AllianceInfo
 			                                              });
 		}
 

@@ -17,7 +17,7 @@ namespace Assets.ViewModel.Nords.Forms.BlackMarket
             : base(
                 new GroupLink(Categories.UraniumKits, Categories.TitaniteKits, Categories.MoneyKits),
                 new GroupLink(Categories.ResourceAcceleration),
-                new GroupLink(Categories.Special))
+                new GroupLink(Categories.SpecialItems))
         {
         }
 

@@ -70,7 +70,7 @@ namespace Assets.ViewModel.Nords.Forms.ChooseHeroForm
         /// </summary>
         protected override void Refresh(UserReadContext user)
         {
-            var item = StaticData.Current.BlackMarketData.GetType(BlackMarketItemId.ItemSelectCharacter);
+            var item = StaticData.Current.BlackMarketData.GetType((int)BlackMarketItemId.ItemSelectCharacter);
             _price = user.Shop.GetBlackMarketItemPrice(item);
             _currentCharacter = user.Character.CharacterTypeId;
 
@@ -91,7 +91,7 @@ namespace Assets.ViewModel.Nords.Forms.ChooseHeroForm
         /// </summary>
         private IEnumerable<NordsSelectAvatarItemContext> GetCharacters(UserReadContext user)
         {
-            foreach (var data in user.Character.CharacterData.Characters)
+            foreach (var data in StaticData.Current.CharacterData.Characters)
             {
                 var character = new NordsSelectAvatarItemContext();
                 character.Set(data, SetCharacterInfo, _currentCharacter);

@@ -6,10 +6,10 @@ using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay.Messages;
 using Assets.Model.Base.Gameplay.Messages.Commands;
 using Assets.Model.Base.Network.GameServer;
+using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Forms.MailForm;
 using Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems;
-using Assets.ViewModel.Base.Forms.SubMenu.MailForm;
 
 namespace Assets.ViewModel.Nords.Forms.Mail
 {

@@ -1,4 +1,5 @@
 using Assets.Model.Base.Common.Localization;
+using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Forms.MailForm;
 

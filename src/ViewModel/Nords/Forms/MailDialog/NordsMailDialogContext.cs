@@ -1,4 +1,5 @@
 using Assets.Model.Base.Gameplay;
+using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.MailDialog;
 
 namespace Assets.ViewModel.Nords.Forms.MailDialog

@@ -1,5 +1,6 @@
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
+using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.MyItems;
 using Assets.ViewModel.Nords.Forms.BlackMarket.Boosts;
 

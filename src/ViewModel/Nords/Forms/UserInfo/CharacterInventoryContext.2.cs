@@ -197,22 +197,13 @@ namespace Assets.ViewModel.Nords.Forms.UserInfo
 
         private System.Collections.Generic.IEnumerable<InventoryKeyItemContext> SetKeys(UserReadContext user, long techId, int type)
         {
-            // Keeps only key items (not chests) with a known rareness that are tied to this tier's
-            // technology.
-            System.Collections.Generic.IEnumerable<BlackMarketItem> items = user.Shop.Shop.GetGeneralBlackMarket().Where(i => !i.IsInventoryChestItem && i.InventoryKeyData.Rareness != ItemRareness.Unknown && i.InventoryKeyData.RequiredTechnology == techId);
-            System.Collections.Generic.IEnumerable<UserBlackMarketItem> userBlackMarket = user.Shop.GetBlackMarket();
+            // Keeps only key items (not chests) that are tied to this tier's technology.
+            System.Collections.Generic.IEnumerable<BlackMarketItem> items = StaticData.Current.BlackMarketData.Items.Where(i => !i.IsInventoryChestItem && i.InventoryKeyData != null && i.InventoryKeyData.RequiredTechnology == techId);
             foreach (BlackMarketItem item in items)
             {
-                if (item.InventoryKeyData == null)
-                    continue;
-
                 int ratity = (int)item.InventoryKeyData.Rareness;
-                UserGameData gameData = user.RawGameData;
-                // The owned count is what sits in chest data (0 when there is none) plus every
-                // black-market stack with the same type id.
-                int itemCount = gameData.ChestsData == null ? 0 : InventoryWrapper.GetInventoryItemCount(item.ItemTypeId, gameData.ChestsData);
-                foreach (UserBlackMarketItem uItem in userBlackMarket.Where(i => (int)i.TypeId == item.TypeId))
-                    itemCount += (int)uItem.Count;
+                // The owned count is the number of bought items of this type.
+                int itemCount = user.BlackMarket.GetItemsCount(item);
 
                 InventoryKeyItemContext keyItem = new InventoryKeyItemContext();
                 keyItem.Set(ratity, itemCount, type);

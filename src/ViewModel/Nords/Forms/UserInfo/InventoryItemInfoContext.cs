@@ -281,20 +281,19 @@ namespace Assets.ViewModel.Nords.Forms.UserInfo
 
         private IEnumerable<InventoryItemBonusListItem.Params> GetBonuses(UserReadContext user, SceneObject item)
         {
-            var i = 0;
-            foreach (var target in item.InventoryItemInfo.BonusTargets)
+            // One row per troop group the item affects: the bonus now and at the next level.
+            var isAttacking = item.InventoryItemInfo.BaseAttackBonus > 0;
+            var current = Assets.Model.Base.Gameplay.Inventory.InventoryWrapperReadOnly.GetInventoryItemPowerBonus(item);
+            var next = item.Level + 1 < item.Type.InventoryItemInfo.LevelInfos.Length ? Assets.Model.Base.Gameplay.Inventory.InventoryWrapperReadOnly.GetInventoryItemPowerBonus(item, item.Level + 1) : current;
+            foreach (var group in item.Type.InventoryItemInfo.AffectedTroopsGroups ?? new List<int>())
             {
-                // The bonus is recalculated from the whole item on each pass, and target is not
-                // used; only a null result skips a row, and i counts only the rows actually
-                // returned.
-                var bonus = item.InventoryItemInfo.CalculateBonuses(item);
-                if (bonus == null)
-                    continue;
-
-                // Each row gets the item type and its position among the rows returned, not the
-                // position of the target in BonusTargets.
-                yield return new InventoryItemBonusListItem.Params(item.TypeId, i);
-                i++;
+                yield return new InventoryItemBonusListItem.Params
+                {
+                    Group = (TroopsGroupId)group,
+                    IsAttacking = isAttacking,
+                    BonusValue = isAttacking ? current.AttackBonus : current.DefenseBonus,
+                    NewValue = isAttacking ? next.AttackBonus : next.DefenseBonus
+                };
             }
         }
 

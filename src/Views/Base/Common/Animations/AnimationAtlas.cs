@@ -3,6 +3,7 @@ using System.Linq;
 using JetBrains.Annotations;
 using System.Collections.Generic;
 using UnityEngine;
+using Json;
 using IEnumerable = System.Collections.IEnumerable;
 
 namespace Assets.Views.Base.Common.Animations

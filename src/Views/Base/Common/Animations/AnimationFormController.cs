@@ -72,9 +72,9 @@ namespace Assets.Views.Base.Common.Animations {
 				}
 				formView.EndAnimation();
 			};
-			// Only the Single method starts a move on close; for other methods the callback waits
+			// Only the Clean method starts a move on close; for other methods the callback waits
 			// for the next move to finish.
-			if ( method != FormOpenMethod.Single ) {
+			if ( method != FormOpenMethod.Clean ) {
 				return;
 			}
 			var direction = GetDirection( method, false );

@@ -7,6 +7,7 @@ namespace Assets.Views.Base.Common.Animations
 	using UnityEngine;
 
 	using Assets.Views.Base.Common.Misc;
+	using Assets.Views.Base.Common.Misc.Attributes;
 
 	public class AnimationSprite: UIBasicSprite
 	{

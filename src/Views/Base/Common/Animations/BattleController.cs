@@ -462,7 +462,7 @@ namespace Assets.Views.Base.Common.Animations
                 raidLocationType = note.RaidLocation.TypeId;
             }
 
-            HeroesController.InitRequiredPrefabsList(!Context.IsVictory.Read(), playerHero, targetHero, raidLocationType);
+            HeroesController.InitRequiredPrefabsList(!Context.IsVictory.Value, playerHero, targetHero, raidLocationType);
         }
 
         public bool InitSubBattles()
@@ -539,7 +539,7 @@ namespace Assets.Views.Base.Common.Animations
                 var fatalityUnit = battle.AttackerUnits.Union(battle.DefenderUnits).FirstOrDefault(unit => unit.Config.Fatality);
                 if (fatalityUnit != null)
                 {
-                    fatalityUnit.Schedule.Add((int)HalFState.Fatality);
+                    fatalityUnit.Schedule.Add((int)SubBattleController.AnimationState.Fatality);
                 }
 
                 // Если включена общая фатальность, раздать расписания юнитам без фатальности. В противном случае - основные расписания
@@ -547,22 +547,22 @@ namespace Assets.Views.Base.Common.Animations
                 {
                     foreach (var unit in battle.AttackerUnits.Union(battle.DefenderUnits).Where(unit => !unit.Config.Fatality))
                     {
-                        unit.Schedule.Add((int)HalFState.Move);
+                        unit.Schedule.Add((int)SubBattleController.AnimationState.Run);
                         // Under total fatality each other unit just moves and strikes once, with a
                         // death attack if it loses its whole health.
                         unit.Schedule.Add(unit.Config.Loses == unit.Config.Health ?
-                            (int)HalFState.DeathAttack : (int)HalFState.Attack);
+                            (int)SubBattleController.AnimationState.Death : (int)SubBattleController.AnimationState.Attack);
                     }
                 }
                 else
                 {
                     foreach (var unit in battle.AttackerUnits)
                     {
-                        unit.Schedule.Add((int)HalFState.Move);
+                        unit.Schedule.Add((int)SubBattleController.AnimationState.Run);
                     }
                     foreach (var unit in battle.DefenderUnits)
                     {
-                        unit.Schedule.Add((int)HalFState.Move);
+                        unit.Schedule.Add((int)SubBattleController.AnimationState.Run);
                     }
 
                     SetMainSchedule(battle, false);
@@ -655,7 +655,7 @@ namespace Assets.Views.Base.Common.Animations
             {
                 // Fatality damage always hits the losing side: the right side on victory, the left
                 // side on defeat.
-                var currentArmy = Context.IsVictory.Read() ? battle.RightUnits : battle.LeftUnits;
+                var currentArmy = Context.IsVictory.Value ? battle.RightUnits : battle.LeftUnits;
                 foreach (var unit in currentArmy)
                 {
                     unit.ExecuteFatalityDamage();
@@ -824,22 +824,22 @@ namespace Assets.Views.Base.Common.Animations
                     // unit adds one Attack for every enemy still alive in that half-round.
                     if (halfRoundIndex % 2 == (isDefender ? 1 : 0))
                     {
-                        schedule.Add((int)HalFState.Defend);
+                        schedule.Add((int)SubBattleController.AnimationState.TakeHit);
                     }
                     else
                     {
                         schedule.AddRange(
                             from unit in defenders
                             where unit.Config.HalfRounds > halfRoundIndex
-                            select (int)HalFState.Attack);
+                            select (int)SubBattleController.AnimationState.Attack);
 
                         // When a unit loses its whole health, its last attack on its final
                         // half-round is replaced with a death attack.
-                        if (schedule.Count > 0 && schedule[schedule.Count - 1] == (int)HalFState.Attack &&
+                        if (schedule.Count > 0 && schedule[schedule.Count - 1] == (int)SubBattleController.AnimationState.Attack &&
                             halfRoundIndex == config.HalfRounds - 1 &&
                             config.Loses == config.Health)
                         {
-                            schedule[schedule.Count - 1] = (int)HalFState.DeathAttack;
+                            schedule[schedule.Count - 1] = (int)SubBattleController.AnimationState.Death;
                         }
                     }
                 }

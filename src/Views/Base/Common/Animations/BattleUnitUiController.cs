@@ -61,12 +61,12 @@ namespace Assets.Views.Base.Common.Animations
             if (Count)
             {
                 Count.SetText(hasInitValue
-                                ? string.Format("{0}/{1}", FormatHelper.FormatNumber(current), FormatHelper.FormatNumber(init))
+                                ? string.Format("{0}/{1}", FormatHelper.FormatNumber(current, 1000), FormatHelper.FormatNumber(init, 1000))
                                 : "??/??");
             }
             if (Loses)
             {
-                Loses.SetText(FormatHelper.FormatNumber(_loses));
+                Loses.SetText(FormatHelper.FormatNumber(_loses, 1000));
             }
             if (ProgressBar && hasInitValue)
             {

@@ -6,7 +6,7 @@ using Assets.Views.Base.Common.Bindings.Core.Helpers;
 
 namespace Assets.Views.Base.Common.Bindings
 {
-    public class AnimationStateBinding : Binding
+    public class AnimationStateBinding : Core.Binding
     {
         private Property _property;
         private NumericPropertiesHelper _numericHelper;

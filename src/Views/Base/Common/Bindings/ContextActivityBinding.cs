@@ -7,7 +7,7 @@ namespace Assets.Views.Base.Common.Bindings
     /// Disables the target context while this binding is disabled. On enable it switches the target
     /// back on only if it was the one that turned it off.
     /// </summary>
-    public class ContextActivityBinding : Binding
+    public class ContextActivityBinding : Core.Binding
     {
         public BindingPath SignalPath;
 

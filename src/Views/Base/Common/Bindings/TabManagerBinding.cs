@@ -11,7 +11,7 @@ namespace Assets.Views.Base.Common.Bindings
     /// </summary>
     [RequireComponent(typeof (TabManager))]
     [AddComponentMenu("Braredex/Binding/Tab Manager Binding")]
-    public class TabManagerBinding : Binding
+    public class TabManagerBinding : Core.Binding
     {
         private Property<int> _tabIndex;
 

@@ -10,7 +10,7 @@ namespace Assets.Views.Base.Common.Bindings
     /// Writes a bound property's value, optionally escaped and passed through a localized format,
     /// to a target chosen by subclasses.
     /// </summary>
-    public abstract class TextBinding : Binding
+    public abstract class TextBinding : Core.Binding
     {
         public string Format = "{0}";
         public bool Escape;

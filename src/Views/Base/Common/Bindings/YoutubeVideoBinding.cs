@@ -10,7 +10,7 @@ namespace Assets.Views.Base.Common.Bindings
     /// Plays a video whose id comes from the bound text property, and shows loading objects while
     /// it plays.
     /// </summary>
-    public class YoutubeVideoBinding : Binding
+    public class YoutubeVideoBinding : Core.Binding
     {
         [Serializable]
         public class Loader

@@ -1,4 +1,4 @@
-using Assets.Model.Base.Gameplay.Login.Bundles.Asset;
+using static Assets.Model.Base.Gameplay.Login.Bundles.Asset;
 using UnityEngine;
 
 namespace Assets.Views.Base.Common.Bundles

@@ -95,7 +95,7 @@ namespace Assets.Views.Base.Common.Bundles
                 // A GameObject is preferred when both kinds can be loaded.
                 if (!DisableObjectLoading && canLoadGameObject)
                 {
-                    GameObject obj = AppView.Bundles.GetOrWaitGameObject(_objectInBundleName, subscribe: true, onLoaded: OnLoadObject);
+                    GameObject obj = AppView.Bundles.GetOrWaitGameObject(_objectInBundleName, rise: true, onLoaded: OnLoadObject);
                     // An asset that is already loaded is applied now. Otherwise the subscribed
                     // callback applies it when it arrives.
                     if (obj)
@@ -103,18 +103,18 @@ namespace Assets.Views.Base.Common.Bundles
                 }
                 else if (!DisableTextureLoading && canLoadTexture)
                 {
-                    Texture texture = AppView.Bundles.GetOrWaitTexture(_objectInBundleName, subscribe: true, onLoaded: OnLoadTexture);
+                    Texture texture = AppView.Bundles.GetOrWaitTexture(_objectInBundleName, rise: true, onLoaded: OnLoadTexture);
                     if (texture)
                         OnLoadTexture(texture);
                 }
                 else if (!ContextUpdating)
                 {
-                    Log.Error("Cannot load bundle for object = " + _objectInBundleName, gameObject: gameObject);
+                    Log.Error("Cannot load bundle for object = " + _objectInBundleName, null, gameObject);
                 }
             }
             else if (!ContextUpdating)
             {
-                Log.Error("Cannot load bundle for unknown object name!", gameObject: gameObject);
+                Log.Error("Cannot load bundle for unknown object name!", null, gameObject);
             }
         }
 

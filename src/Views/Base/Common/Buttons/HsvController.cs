@@ -187,7 +187,7 @@ namespace Assets.Views.Base.Common.Buttons
 				if (tweened)
 				{
 					// Tweens from the live hsv, so an interrupted tween continues smoothly.
-					_hsvChangeable.SetHsv(_hsvChangeable.CurrentHsv, hsv, TweenDuration);
+					_hsvChangeable.SetHsv(_hsvChangeable.CurrentHsv, hsv, TweenDuration, null);
 				}
 				else
 				{

@@ -6,6 +6,7 @@ namespace Assets.Views.Base.Common.Layouts
 
     using Assets.Views.Base.Common.Initialization;
     using Assets.Views.Base.Common.Misc;
+    using Assets.Views.Base.Common.Misc.Attributes;
 
     using UnityEngine;
 

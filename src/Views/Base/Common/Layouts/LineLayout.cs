@@ -1,4 +1,5 @@
 using Assets.Views.Base.Common.Misc;
+using Assets.Views.Base.Common.Misc.Attributes;
 
 using System;
 using System.Linq;

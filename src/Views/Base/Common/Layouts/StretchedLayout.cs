@@ -1,5 +1,6 @@
 using System.Linq;
 using Assets.Views.Base.Common.Misc;
+using Assets.Views.Base.Common.Misc.Attributes;
 using UnityEngine;
 
 namespace Assets.Views.Base.Common.Layouts

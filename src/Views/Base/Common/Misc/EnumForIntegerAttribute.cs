@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-namespace Assets.Views.Base.Common.Misc
+namespace Assets.Views.Base.Common.Misc.Attributes
 {
     /// <summary>
     /// Marks an integer field to be shown as an enum, given either by a type name or by the type

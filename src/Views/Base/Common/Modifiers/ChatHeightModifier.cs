@@ -2,6 +2,7 @@ using Assets.Views.Base.Common.Cameras;
 using Assets.Views.Base.Common.VirtualInput;
 using System.Collections.Generic;
 using UnityEngine;
+using AndroidKeyboardInput = Assets.Views.NGUI.Extensions.UI.AndroidKeyboardInput;
 
 namespace Assets.Views.Base.Common.Modifiers
 {

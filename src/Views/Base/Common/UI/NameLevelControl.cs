@@ -1,5 +1,6 @@
 using Assets.Dependencies.NGUI.Scripts.UI;
 using UnityEngine;
+using UIText = Assets.Views.NGUI.Extensions.UI.Text.UIText;
 
 namespace Assets.Views.Base.Common.UI
 {
@@ -91,7 +92,7 @@ namespace Assets.Views.Base.Common.UI
 
             if (_nameUiText != null)
             {
-                _nameUiText.overflowMethod = overflowMethod;
+                _nameUiText.overflowMethod = (UIText.Overflow)overflowMethod;
                 _nameUiText.IsEllipsis = isEllipsis;
             }
             else if (_nameUiLabel != null)

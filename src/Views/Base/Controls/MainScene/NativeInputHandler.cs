@@ -2,6 +2,7 @@ using System;
 using Assets.Model.Base.Common.Localization;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common;
+using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.ViewModel.Base.Popups;
 using UnityEngine;
 

@@ -16,7 +16,7 @@ namespace Assets.Views.Base.Controls.Wizard
 	{
 		public UIWidget Helper;
 		public UIWidget Widget;
-		public WizardStep Step;
+		public ViewModel.Base.Controls.Wizard.WizardStep Step;
 		public NguiOnClickBinding CommadBinding;
 		public IUIClick UiClick;
 		

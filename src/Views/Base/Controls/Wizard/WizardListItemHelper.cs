@@ -23,21 +23,21 @@ namespace Assets.Views.Base.Controls.Wizard
 		/// </summary>
 		protected override void Bind()
 		{
-			if (WizardManager.Wizards.SendResourcesUnitActive) {
+			if (ViewModel.Base.Controls.Wizard.WizardManager.Wizards.SendResourcesUnitActive) {
 				_index = this.FindProperty<int>(Path);
-				if (_index == null || (int)_index != WizardManager.Wizards.Current.ItemIndex)
+				if (_index == null || (int)_index != ViewModel.Base.Controls.Wizard.WizardManager.Wizards.Current.ItemIndex)
 					return;
 
 				// Only the menu button gets a click callback and opens the popup immediately; the
 				// send button waits for its own step.
 				_menuWizardActiveelement = MenuButton.gameObject.AddComponent<WizardActiveElement>();
 				_menuWizardActiveelement.Widget               = MenuButton;
-				_menuWizardActiveelement.Step                 = WizardStep.AllianceMember;
+				_menuWizardActiveelement.Step                 = ViewModel.Base.Controls.Wizard.WizardStep.AllianceMember;
 				_menuWizardActiveelement.SetCallback(CommadMenuBinding);
 
 				_sendWizardActiveelement = SendResourcesButton.gameObject.AddComponent<WizardActiveElement>();
 				_sendWizardActiveelement.Widget               = SendResourcesButton;
-				_sendWizardActiveelement.Step                 = WizardStep.AllianceMemberSend;
+				_sendWizardActiveelement.Step                 = ViewModel.Base.Controls.Wizard.WizardStep.AllianceMemberSend;
 
 				_menuWizardActiveelement.SetWizardPopupState();
 			}

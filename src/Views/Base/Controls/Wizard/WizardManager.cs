@@ -14,7 +14,6 @@ using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.Model.Base.Gameplay.Tracking;
-using Assets.Model.Base.Location.Data;
 using Assets.Views.Base.Common.Misc;
 using Assets.Views.Nords.Controls.Wizard;
 using Assets.ViewModel.Base;

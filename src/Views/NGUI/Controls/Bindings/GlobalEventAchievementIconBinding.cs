@@ -33,8 +33,8 @@ namespace Assets.Views.NGUI.Controls.Bindings
 				return string.Format("q_{0}", id.ToString(CultureInfo.InvariantCulture));
 			} else {
 				int achievementIconKey = (int)achievementIcon.Value;
-				return achievementIconKey >= 0 && achievementIconKey < AchievementIconBinding.SpriteNames.Count
-					? AchievementIconBinding.SpriteNames[achievementIconKey]
+				return achievementIconKey >= 0 && achievementIconKey < SpriteNames.Count
+					? SpriteNames[achievementIconKey]
 					: string.Format("q_{0}", id.ToString(CultureInfo.InvariantCulture));
 			}
 		}

@@ -61,6 +61,63 @@ namespace Assets.Views.NGUI.Extensions.Layouts
 
 
         /// <summary>
+        /// Lays children in columns from the left, each filled from the top, breaking a column after
+        /// MaxPerLine items, or on the layout height when MaxPerLine is 0.
+        /// </summary>
+        private void DoVerticalRepositon()
+        {
+            int columnItemCount = 0;
+            float columnHeight = 0;
+            float columnWidth = 0;
+            float columnOffset = 0;
+            float maxColumnHeight = 0;
+
+            foreach (UIWidget widget in GetChildren())
+            {
+                if (widget == null || !widget.gameObject.activeSelf)
+                    continue;
+
+                Vector2 size = widget.localSize;
+                bool isColumnFull = MaxPerLine > 0
+                    ? columnItemCount >= MaxPerLine
+                    : LayoutWidget.localSize.y > 0 && columnHeight + size.y >= LayoutWidget.localSize.y;
+                if (isColumnFull && columnItemCount > 0)
+                {
+                    maxColumnHeight = Mathf.Max(maxColumnHeight, columnHeight - Gap.y);
+                    columnOffset += columnWidth + Gap.x;
+                    columnHeight = 0;
+                    columnWidth = 0;
+                    columnItemCount = 0;
+                }
+
+                Vector2 pivotOffset = NGUIMath.GetPivotOffset(widget.pivot);
+                SetPosition(widget, size.x * pivotOffset.x + columnOffset, size.y * pivotOffset.y - columnHeight - size.y);
+
+                columnHeight += size.y + Gap.y;
+                columnWidth = Mathf.Max(columnWidth, size.x);
+                columnItemCount++;
+            }
+            maxColumnHeight = Mathf.Max(maxColumnHeight, columnHeight - Gap.y);
+            float totalWidth = columnOffset + columnWidth;
+
+            // Width and height are set only on axes that are not anchored on both sides.
+            if (LayoutWidget.leftAnchor.target == null || LayoutWidget.rightAnchor.target == null)
+                LayoutWidget.SetDimensions((int)totalWidth, LayoutWidget.height);
+
+            if (LayoutWidget.topAnchor.target == null || LayoutWidget.bottomAnchor.target == null)
+                LayoutWidget.SetDimensions(LayoutWidget.width, (int)maxColumnHeight);
+
+            // The children were laid out downward from zero; this moves them by the layout pivot.
+            Vector2 delta = NGUIMath.GetPivotOffset(LayoutWidget.pivot);
+            foreach (UIWidget widget in GetChildren())
+            {
+                Vector3 position = widget.transform.localPosition;
+                SetPosition(widget, position.x - totalWidth * delta.x, position.y - maxColumnHeight * delta.y + maxColumnHeight);
+            }
+            CallOnRepostion();
+        }
+
+        /// <summary>
         /// Lays children in rows from the top, breaking a row on MaxPerLine, on layout width when
         /// MaxPerLine is 0, or on the RectPositioning split. Items past MaxRowsAmount get alpha 0
         /// rather than being deactivated.

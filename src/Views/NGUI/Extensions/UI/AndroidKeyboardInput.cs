@@ -122,14 +122,14 @@ namespace Assets.Views.NGUI.Extensions.UI
 		{
 			Locked = false;
 			// Taken before Text is assigned below, since afterwards it would always be false for
-			// Ok and Exit.
+			// Ok and Cancel.
 			bool flag = Text != str;
 			switch (button)
 			{
-			case AndroidInputButton.No:
+			case AndroidInputButton.Copy:
 				break;
 			case AndroidInputButton.Ok:
-			case AndroidInputButton.Exit:
+			case AndroidInputButton.Cancel:
 				Text = str;
 				IsShow = false;
 				// IsShow is already false, so OffsetY keeps its last shown value and listeners

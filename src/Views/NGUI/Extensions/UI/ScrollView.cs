@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using Assets.Views.Base.Common;
 using Assets.Views.Base.Common.Managing;
 using Assets.Views.Base.Common.Misc.Attributes;
 using Assets.Views.NGUI.Extensions.Layouts;

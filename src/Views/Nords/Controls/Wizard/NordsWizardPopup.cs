@@ -6,7 +6,6 @@ using Assets.Views.Base.Common.Misc;
 using Assets.Views.Base.Controls.Wizard;
 using Assets.Views.Base.Sound;
 
-using Source.Client.Wizard;
 
 using UnityEngine;
 

@@ -8,7 +8,6 @@ using Assets.Views.Base.Common;
 using Assets.Views.Base.Common.Misc;
 using Assets.Views.Base.Controls.Wizard;
 
-using Source.Client.Wizard;
 
 namespace Assets.Views.Nords.Controls.Wizard
 {

@@ -2,6 +2,7 @@ using System.Collections;
 using Assets.Views.Base.Common.Misc;
 using Assets.Views.Base.Controls.Wizard;
 using UnityEngine;
+using BattleController = Assets.Views.Base.Common.Animations.BattleController;
 
 namespace Assets.Views.Nords.Controls.Wizard
 {

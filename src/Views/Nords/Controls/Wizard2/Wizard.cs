@@ -238,6 +238,30 @@ namespace Assets.Views.Nords.Controls.Wizard2
     [System.Serializable]
     public class WizardCondition
     {
+        /// <summary>
+        /// First value of a state list that conditions compare against; the codes are the raw ones
+        /// the Base WizardManager adds (popups add 4 and 5 raw). The login and fluent-quest codes
+        /// share one value, as Base's StateIdForWizards.Completed does; the second value tells them apart.
+        /// </summary>
+        public enum ValueType
+        {
+            StateOff = 0,
+            StateOn = 1,
+            CompletedBuilding = 0,
+            PendingBuilding = 1,
+            OpenedForm = 2,
+            ClosedForm = 3,
+            StartedQuest = 6,
+            ExplicitReward = 7,
+            ExplicitCall = 9,
+            Map = 10,
+            FormsChain = 11,
+            CompletedFluentQuest = 12,
+            UserLoginComplete = 12,
+            ChangedScene = 13,
+            FinishedWizard = 14
+        }
+
         [SerializeField]
         int _type; // 0 - condition; 1 - or; 2 - and
         [SerializeField]

@@ -1,6 +1,7 @@
 using Assets.Model.Base.Common.Localization;
 using Assets.ViewModel.Base.Controls.Wizard;
 using Assets.Views.Base.Common.Misc;
+using Assets.Views.Base.Common.Misc.Attributes;
 using JetBrains.Annotations;
 using UnityEngine;
 

@@ -1,5 +1,6 @@
 using Assets.Model.Base.Common.Analytics.Data;
 using Assets.Model.Base.Gameplay;
+using Json;
 using Assets.Model.Base.Network;
 using Assets.Model.Base.Network.GameServer;
 

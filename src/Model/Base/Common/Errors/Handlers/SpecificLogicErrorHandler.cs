@@ -1,6 +1,7 @@
 namespace Assets.Model.Base.Common.Errors.Handlers
 {
     using System;
+    using Json;
     using Model.Base.Network.GameServer.Dto;
     using Model.Base.Network.GameServer.Utils;
     using ViewModel.Base.Popups;

@@ -51,10 +51,10 @@ namespace Assets.Model.Base.Common.Errors.Handlers
 
         public override ErrorDialogResult GetButtons(FaultDto faultDto, ErrorSource source)
         {
-            // VersionCheck is offered only for faults outside authentication and sign-in.
-            return source == ErrorSource.Auth || source == ErrorSource.SignIn
-                ? ErrorDialogResult.Relogin | ErrorDialogResult.Support
-                : ErrorDialogResult.Relogin | ErrorDialogResult.VersionCheck | ErrorDialogResult.Support;
+            // Game command faults once also offered a VersionCheck button; ErrorDialogResult has no
+            // such button and no result handler (BaseGameCmd, LoginManager) acts on one, so every
+            // source gets the same two.
+            return ErrorDialogResult.Relogin | ErrorDialogResult.Support;
         }
     }
 }

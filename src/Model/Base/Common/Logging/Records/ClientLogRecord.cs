@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Assets.Dependencies.Helpers;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 
 namespace Assets.Model.Base.Common.Logging.Records
 {

@@ -21,6 +21,7 @@ using Assets.Model.Base.Gameplay.Stats.Commands;
 using Assets.Model.Base.Network.GameServer;
 using Assets.ViewModel.Base;
 using Facebook.Unity;
+using Json;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook
 {

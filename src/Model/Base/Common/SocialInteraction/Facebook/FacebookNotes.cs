@@ -4,6 +4,7 @@ using Assets.Model.Base.Common.SocialInteraction.Facebook.Commands;
 using GetFacebookUsersCmd = Assets.Model.Base.Common.SocialInteraction.Facebook.Commands.GetFacebookUsersCmd;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Base.Gameplay.Misc;
+using Json;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook
 {

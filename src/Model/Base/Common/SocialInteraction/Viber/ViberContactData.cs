@@ -1,3 +1,4 @@
+using Json;
 #region using
 
 

@@ -2,6 +2,7 @@ using Assets.Model.Base.Common.Analytics;
 using Assets.Model.Base.Gameplay.Alliances.Data;
 using Assets.Model.Base.Gameplay.Alliances.Notes;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Commands
 {

@@ -1,5 +1,6 @@
 using Assets.Model.Base.Gameplay.Alliances.Data;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Commands
 {

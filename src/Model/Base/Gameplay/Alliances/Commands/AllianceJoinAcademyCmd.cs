@@ -1,6 +1,7 @@
 using Assets.Model.Base.Gameplay.Alliances.Data;
 using Assets.Model.Base.Gameplay.Alliances.Notes;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 using Assets.Model.Base.Common.Analytics;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Commands

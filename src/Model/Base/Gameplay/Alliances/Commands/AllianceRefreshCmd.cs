@@ -4,6 +4,7 @@ using Assets.Model.Base.Common.Analytics;
 using Assets.Model.Base.Network.GameServer;
 using Assets.Model.Base.Network.GameServer.Dto;
 using Assets.Model.Base.Network.HttpServer.Failover;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Commands
 {

@@ -5,6 +5,7 @@ using Assets.Model.Base.Gameplay.Alliances.Notes;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Commands
 {

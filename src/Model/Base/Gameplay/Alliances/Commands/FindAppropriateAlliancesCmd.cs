@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Assets.Model.Base.Common.Settings;
 using Assets.Model.Base.Gameplay.Alliances.Notes;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Commands
 {

@@ -1,6 +1,7 @@
 using Assets.Model.Base.Common.Settings;
 using Assets.Model.Base.Gameplay.Alliances.Data;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Commands
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Data
 {

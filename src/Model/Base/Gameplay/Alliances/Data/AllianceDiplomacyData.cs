@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Data
 {

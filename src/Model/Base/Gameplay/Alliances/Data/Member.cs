@@ -1,5 +1,6 @@
 using Assets.Model.Base.Gameplay.Map;
 using System;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Data
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Alliances.Data
 {

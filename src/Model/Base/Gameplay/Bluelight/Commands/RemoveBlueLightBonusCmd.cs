@@ -2,6 +2,7 @@ using Assets.Model.Base.Common.Errors;
 using Assets.Model.Base.Gameplay.Bluelight.Data;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Bluelight.Commands
 {

@@ -1,5 +1,6 @@
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+using Json;
 
 // ReSharper disable once CheckNamespace
 namespace Assets.Model.Base.Gameplay.Common.SceneObjectTypes {

@@ -45,6 +45,7 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjects {
         /// Looked up again whenever TypeId changed; setting it changes TypeId and queues the
         /// type-changed event.
         /// </summary>
+        [JsonSkip]
         public SceneObjectType Type {
             get {
                 if (_type == null || _type.Id != TypeId)
@@ -68,10 +69,12 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjects {
             set { ConstructionInfo = value; }
         }
 
+        [JsonSkip]
         public int Level {
             get { return ConstructionInfo == null ? 0 : ConstructionInfo.Level; }
         }
 
+        [JsonSkip]
         public bool InProgress {
             get { return ConstructionInfo != null && ConstructionInfo.IsInProgress; }
         }
@@ -87,22 +90,27 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjects {
             return InProgress && ConstructionInfo.IsDestruction;
         }
 
+        [JsonSkip]
         public bool IsBuilt {
             get { return Level > 0; }
         }
 
+        [JsonSkip]
         public bool IsBuilding {
             get { return Type != null && Type.IsBuilding; }
         }
 
+        [JsonSkip]
         public bool IsTechnology {
             get { return Type != null && Type.IsTechnology; }
         }
 
+        [JsonSkip]
         public bool IsTroops {
             get { return Type != null && Type.IsTroop; }
         }
 
+        [JsonSkip]
         public bool IsInventoryItem {
             get { return Type != null && Type.IsInventoryItem; }
         }
@@ -110,6 +118,7 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjects {
         /// <summary>
         /// Number of levels the type can be bought or built to.
         /// </summary>
+        [JsonSkip]
         public int MaxLevel {
             get {
                 var type = Type;
@@ -123,10 +132,12 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjects {
         /// <summary>
         /// The level the next purchase or upgrade leads to; may exceed MaxLevel.
         /// </summary>
+        [JsonSkip]
         public int NextLevel {
             get { return Level + 1; }
         }
 
+        [JsonSkip]
         public bool IsUpgradeable {
             get { return !InProgress && NextLevel <= MaxLevel; }
         }
@@ -134,6 +145,7 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjects {
         /// <summary>
         /// Purchase terms of the next level, or null past the last one.
         /// </summary>
+        [JsonSkip]
         public SaleableLevelInfo SaleableInfo {
             get {
                 var type = Type;
@@ -146,6 +158,7 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjects {
         /// <summary>
         /// What the type and its next level require to be bought.
         /// </summary>
+        [JsonSkip]
         public IEnumerable<RequiredObject> RequiredObjects {
             get {
                 var type = Type;
@@ -159,6 +172,7 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjects {
             }
         }
 
+        [JsonSkip]
         public Buyable Buyable {
             get { return ConstructionWrapperReadOnly.GetBuyable(this); }
         }

@@ -6,6 +6,7 @@ using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Network.GameServer;
 using Void = Assets.Model.Base.Network.GameServer.Void;
 using Assets.Model.Base.Network.GameServer.Dto;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Inventory.Commands
 {

@@ -1,6 +1,7 @@
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+using Json;
 using System.Collections.Generic;
 
 namespace Assets.Model.Base.Gameplay.Inventory.Data

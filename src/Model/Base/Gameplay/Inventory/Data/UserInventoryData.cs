@@ -1,5 +1,6 @@
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
+using Json;
 using System;
 using System.Collections.Generic;
 

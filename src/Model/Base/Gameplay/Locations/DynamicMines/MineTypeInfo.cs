@@ -1,4 +1,5 @@
 using Assets.Model.Base.Gameplay.Common;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Locations.DynamicMines
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Users.Data;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Locations.Mines
 {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Assets.Model.Base.Common.Analytics;
 using Assets.Model.Base.Network;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Locations.Notes
 {

@@ -4,6 +4,7 @@ using Assets.Model.Base.Gameplay.Locations.Mines;
 using Assets.Model.Base.Gameplay.Locations.Towers;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Misc;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Locations.Notes
 {

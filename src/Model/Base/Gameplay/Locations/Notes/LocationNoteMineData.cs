@@ -1,5 +1,6 @@
 using System;
 using Assets.Model.Base.Gameplay.Common;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Locations.Notes {
     public class LocationNoteMineData {

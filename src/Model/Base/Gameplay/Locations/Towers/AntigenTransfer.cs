@@ -1,4 +1,5 @@
 using System;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Locations.Towers {
     public class AntigenTransfer {

@@ -4,6 +4,7 @@ using System.Linq;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Static.Data;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Locations.Towers
 {

@@ -1,3 +1,4 @@
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Locations.Towers
 {
@@ -14,6 +15,9 @@ namespace Assets.Model.Base.Gameplay.Locations.Towers
 
         [JsonAttribute("uid")]
         public long? UserId;
+
+        [JsonAttribute("aid")]
+        public long? AllianceId;
 
         public TowerUnitSlot(int slotId, bool bought)
         {

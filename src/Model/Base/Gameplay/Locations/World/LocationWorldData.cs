@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Units;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Locations.World
 {

@@ -1,5 +1,6 @@
 using System;
 using Assets.Utils.Attributes;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Login.Bundles
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Assets.Common.Extensions;
 using Assets.Utils.Attributes;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Login.Bundles
 {

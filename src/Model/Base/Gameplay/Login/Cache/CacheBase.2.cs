@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Assets.Model.Base.Gameplay.Login.Bundles;
 using Assets.Model.Base.Gameplay.Static;
+using Json;
 using Zlib;
 
 namespace Assets.Model.Base.Gameplay.Login.Cache

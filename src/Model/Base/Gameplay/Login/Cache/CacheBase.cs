@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using Assets.Dependencies.Build;
 using Assets.Dependencies.Logging;
+using Json;
 using UnityEngine;
 
 namespace Assets.Model.Base.Gameplay.Login.Cache

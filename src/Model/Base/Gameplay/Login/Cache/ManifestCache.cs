@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Assets.Model.Base.Gameplay.Login.Bundles;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Login.Cache
 {

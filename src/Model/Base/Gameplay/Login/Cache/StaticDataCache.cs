@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Assets.Model.Base.Gameplay.Logging;
 using Assets.Model.Base.Gameplay.Static;
+using Json;
 using UnityEngine;
 
 namespace Assets.Model.Base.Gameplay.Login.Cache

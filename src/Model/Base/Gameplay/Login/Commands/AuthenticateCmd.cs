@@ -5,6 +5,7 @@ using Assets.Model.Base.Gameplay.Invitation;
 using Assets.Model.Base.Gameplay.Logging;
 using Assets.Model.Base.Gameplay.Users.Data;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Login.Commands
 {

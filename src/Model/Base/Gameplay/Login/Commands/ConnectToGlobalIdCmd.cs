@@ -1,5 +1,6 @@
 using Assets.Model.Base.Gameplay.Logging;
 using Assets.Model.Base.Network.GameServer.Utils;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Login.Commands
 {

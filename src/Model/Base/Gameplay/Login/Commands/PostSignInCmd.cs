@@ -6,6 +6,7 @@ using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Ratings;
 using Assets.Model.Base.Network.GameServer;
 using Assets.Model.Base.Network.GameServer.Dto;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Login.Commands
 {

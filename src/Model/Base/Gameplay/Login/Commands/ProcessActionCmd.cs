@@ -1,4 +1,5 @@
 using Assets.Model.Base.Network.AuthServer.Dto;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Login.Commands
 {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Users.Notes;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Map.Commands
 {

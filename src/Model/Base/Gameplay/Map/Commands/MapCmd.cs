@@ -7,10 +7,9 @@ using Assets.Dependencies.Logging;
 using Assets.Model.Base.Gameplay.Alliances.Notes;
 using Assets.Model.Base.Gameplay.Locations;
 using Assets.Model.Base.Gameplay.Locations.Notes;
-using Assets.Model.Base.Gameplay.Sector;
 using Assets.Model.Base.Gameplay.Users.Notes;
 using Assets.Model.Base.Network.GameServer;
-using Assets.StaticData;
+using Json;
 using UnityEngine;
 
 namespace Assets.Model.Base.Gameplay.Map.Commands

@@ -4,6 +4,7 @@ using System.Linq;
 using Assets.Model.Base.Common.Errors;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Map.Commands
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Common;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Misc.FreeGifts {
 

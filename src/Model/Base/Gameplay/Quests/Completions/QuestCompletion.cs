@@ -1,4 +1,5 @@
 using Assets.Model.Base.Gameplay.Troops;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Quests.Completions
 {

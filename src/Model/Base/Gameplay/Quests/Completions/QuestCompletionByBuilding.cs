@@ -1,4 +1,5 @@
 using System.Linq;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Quests.Completions
 {

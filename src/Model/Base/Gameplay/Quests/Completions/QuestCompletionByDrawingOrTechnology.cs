@@ -1,5 +1,6 @@
 namespace Assets.Model.Base.Gameplay.Quests.Completions
 {
+    using Json;
 
     /// <summary>
     /// A drawing id and one of its parts.

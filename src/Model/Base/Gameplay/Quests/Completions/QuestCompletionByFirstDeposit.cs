@@ -1,5 +1,6 @@
 namespace Assets.Model.Base.Gameplay.Quests.Completions
 {
+    using Json;
 
     /// <summary>
     /// Weight and ShowOnLogin control display; CurrentDepositCount holds progress.

@@ -1,5 +1,6 @@
 using System;
 using Assets.Model.Base.Gameplay.Troops;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Quests.Completions
 {

@@ -1,4 +1,5 @@
 using Assets.Model.Base.Gameplay.Raids.Data;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Quests.Completions
 {

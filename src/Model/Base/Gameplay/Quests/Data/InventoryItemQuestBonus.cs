@@ -1,4 +1,5 @@
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Quests.Data
 {

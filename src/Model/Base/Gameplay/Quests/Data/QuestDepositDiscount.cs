@@ -1,4 +1,5 @@
 using Assets.Model.Base.Gameplay.Stats;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Quests.Data
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Quests.Completions;
 using Assets.ViewModel.Base.Common.Misc;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Quests.Data
 {

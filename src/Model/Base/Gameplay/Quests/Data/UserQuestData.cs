@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base.Gameplay.Quests.Data;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Quests.Data
 {

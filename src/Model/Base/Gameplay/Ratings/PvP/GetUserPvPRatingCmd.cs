@@ -1,4 +1,5 @@
 using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
+using Json;
 using Assets.Model.Base.Network.GameServer;
 
 namespace Assets.Model.Base.Gameplay.Ratings.PvP

@@ -1,6 +1,7 @@
 using System;
 using Assets.Model.Base.Common.Errors;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket
 {

@@ -3,6 +3,7 @@ using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Vip;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket
 {

@@ -3,6 +3,7 @@ using System.Linq;
 using Assets.Model.Base.Common.Errors;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket
 {

@@ -9,6 +9,7 @@ using Assets.Model.Base.Gameplay.Common.SceneObjects.Info;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Shop.Commands
 {

@@ -8,6 +8,7 @@ using Assets.Model.Base.Gameplay.Shop.BlackMarket;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Network.GameServer;
 using Assets.Model.Base.Gameplay.Normalization;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Skills.Commands
 {

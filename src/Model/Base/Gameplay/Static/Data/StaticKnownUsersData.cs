@@ -1,6 +1,7 @@
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Completions;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Static.Data
 {

@@ -1,3 +1,4 @@
+using Json;
 using System.Linq;
 
 namespace Assets.Model.Base.Gameplay.Static.Data

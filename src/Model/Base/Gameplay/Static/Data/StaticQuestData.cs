@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Quests.Completions;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Static.Data
 {

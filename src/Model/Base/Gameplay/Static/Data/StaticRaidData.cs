@@ -1,4 +1,5 @@
 using Assets.Model.Base.Gameplay.Raids.Data;
+using Json;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,3 +1,4 @@
+using Json;
 using System.Collections.Generic;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;

@@ -1,5 +1,6 @@
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Static.Data
 {

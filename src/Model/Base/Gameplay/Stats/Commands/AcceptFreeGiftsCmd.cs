@@ -2,6 +2,7 @@ namespace Assets.Model.Base.Gameplay.Stats.Commands
 {
     using System.Collections.Generic;
     using System.Linq;
+    using Json;
     using Misc.FreeGifts;
     using Model.Base.Common.Errors;
     using Model.Base.Gameplay.Common;

@@ -1,6 +1,7 @@
 namespace Assets.Model.Base.Gameplay.Stats.Commands
 {
 	using System.Collections.Generic;
+	using Json;
 	using Misc.FreeGifts;
 	using Model.Base.Gameplay.Users.Data;
 	using Model.Base.Network.GameServer;

@@ -2,6 +2,7 @@ namespace Assets.Model.Base.Gameplay.Stats.Commands
 {
     using System;
     using System.Collections.Generic;
+    using Json;
     using Model.Base.Network.GameServer;
 
     /// <summary>

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Troops;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Units.Payloads
 {

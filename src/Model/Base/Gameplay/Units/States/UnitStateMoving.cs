@@ -1,5 +1,6 @@
 using System;
 using Assets.Model.Base.Gameplay.Static;
+using Json;
 using TimeSpan = System.TimeSpan;
 using DateTime = System.DateTime;
 

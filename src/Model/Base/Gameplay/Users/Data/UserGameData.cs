@@ -29,6 +29,7 @@ using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Base.Gameplay.Users.Data;
 using Assets.Model.Base.Gameplay.Vip;
 using Assets.Model.Base.Gameplay.Vip.Data;
+using Json;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

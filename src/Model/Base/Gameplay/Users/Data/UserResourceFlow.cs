@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base.Gameplay.Static;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Users.Data
 {

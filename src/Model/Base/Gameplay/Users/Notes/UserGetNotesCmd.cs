@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Users.Notes
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Json;
 using Assets.Model.Base.Gameplay.Alliances.Data;
 using Assets.Model.Base.Gameplay.Effects;
 using Assets.Model.Base.Gameplay.Misc;

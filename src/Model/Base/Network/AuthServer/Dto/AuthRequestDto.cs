@@ -1,4 +1,5 @@
 using Assets.Model.Base.Gameplay.Login;
+using Json;
 
 namespace Assets.Model.Base.Network.AuthServer.Dto
 {

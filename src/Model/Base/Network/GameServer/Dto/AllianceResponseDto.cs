@@ -7,6 +7,7 @@ using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.SectorScene;
 using Assets.Model.Base.Gameplay.Users.Data;
 using Assets.Model.Base.Gameplay.Users.Notes;
+using Json;
 
 namespace Assets.Model.Base.Network.GameServer.Dto
 {

@@ -1,6 +1,7 @@
 using System;
 using Assets.Model.Base.Common.Errors;
 using Assets.Model.Base.Common.Logging.Records;
+using Json;
 
 namespace Assets.Model.Base.Network.GameServer.Dto
 {

@@ -1,4 +1,5 @@
 using Assets.Model.Base.Gameplay.Users.Data;
+using Json;
 
 namespace Assets.Model.Base.Network.GameServer.Dto
 {

@@ -5,6 +5,7 @@ using Assets.Model.Base.Gameplay.Misc;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.SectorScene;
 using Assets.Model.Base.Gameplay.Users.Data;
+using Json;
 
 namespace Assets.Model.Base.Network.GameServer.Dto
 {

@@ -2,6 +2,7 @@ using Assets.Model.Base.Gameplay.Messages.Data;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Users.Data;
 using Assets.Model.Base.Gameplay.Users.Notes;
+using Json;
 
 namespace Assets.Model.Base.Network.GameServer.Dto
 {

@@ -1,5 +1,6 @@
 using System;
 using Assets.Model.Base.Gameplay.Login;
+using Json;
 
 namespace Assets.Model.Base.Network.HttpServer.Failover
 {

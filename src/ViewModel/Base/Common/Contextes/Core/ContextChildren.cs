@@ -5,9 +5,10 @@ using System.Reflection;
 namespace Assets.ViewModel.Base.Common.Contextes.Core
 {
     /// <summary>
-    /// The child contexts of a context: the values of its instance fields that are contexts, read
-    /// at each Enable, so fields set after construction are found too. Disable switches off the
-    /// children that the last Enable switched on.
+    /// The child contexts of a context: the values of its public instance fields that are
+    /// contexts, read at each Enable, so fields set after construction are found too. Contexts
+    /// held by a tabs context among them are left to it, which switches on only the shown tab.
+    /// Disable switches off the children that the last Enable switched on.
     /// </summary>
     public class ContextChildren
     {
@@ -42,20 +43,15 @@ namespace Assets.ViewModel.Base.Common.Contextes.Core
 
         private IEnumerable<IContext> GetChildren()
         {
-            const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly;
+            var children = _owner.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance)
+                .Where(f => typeof(IContext).IsAssignableFrom(f.FieldType) && !_ignored.Contains(f.Name))
+                .Select(f => f.GetValue(_owner) as IContext)
+                .Where(c => c != null && !ReferenceEquals(c, _owner))
+                .Distinct()
+                .ToList();
 
-            for (var type = _owner.GetType(); type != null && type != typeof(object); type = type.BaseType)
-            {
-                foreach (var field in type.GetFields(flags))
-                {
-                    if (!typeof(IContext).IsAssignableFrom(field.FieldType) || _ignored.Contains(field.Name))
-                        continue;
-
-                    var child = field.GetValue(_owner) as IContext;
-                    if (child != null && !ReferenceEquals(child, _owner))
-                        yield return child;
-                }
-            }
+            var tabbed = children.OfType<Tabs.TabsContext>().SelectMany(t => t).ToList();
+            return children.Where(c => !tabbed.Contains(c));
         }
     }
 }

@@ -270,11 +270,11 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel.Items
             using (var user = AppModel.ReadUser())
             {
                 // The first match in static slot order is used.
-                var freeBuildSlot = StaticData.Current.SlotData.Slots.FirstOrDefault(s => (user.Sector.GetBuildingOnSlot(s.Id) == null) && (s.KindId == Info.SlotKindId.Standard));
+                var freeBuildSlot = StaticData.Current.SlotData.Slots.FirstOrDefault(s => (user.Sector.GetBuildingOnSlot(s.Id) == null) && (s.KindId == Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info.SlotKindId.Standard));
 
                 if (freeBuildSlot != null)
                 {
-                    AppViewModel.Forms.Open(FormType.BuildingShopForm, new BuildingShopContext.State { SlotId = freeBuildSlot.Id, TabToOpen = openWorkersTab ? BuildingShopContext.Tabs.WorkersTab : BuildingShopContext.Tabs.BuildingShop });
+                    AppViewModel.Forms.Open(FormType.BuildingShopForm, new BuildingShopContext.State { SlotId = freeBuildSlot.Id, TabToOpen = openWorkersTab ? BuildingShopContext.Tabs.Workers : BuildingShopContext.Tabs.RegularBuildings });
                 }
             }
         }

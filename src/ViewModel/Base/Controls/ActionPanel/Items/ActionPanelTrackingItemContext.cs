@@ -206,9 +206,9 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel.Items
                     break;
             }
 
-            // Enemy movements are queried with type filter Own. All other states use no type
+            // Enemy movements are queried with type filter Troops. All other states use no type
             // filter.
-            var units = user.Units.GetUnits(_state == States.Enemies ? UnitFilterTypeId.Own : UnitFilterTypeId.None, unitFilterState, unitFilterOwner, TroopsOrderId.All);
+            var units = user.Units.GetUnits(_state == States.Enemies ? UnitFilterTypeId.Troops : UnitFilterTypeId.None, unitFilterState, unitFilterOwner, TroopsOrderId.All);
 
             var leftTimeTracker = new TimeSpan();
             _nearestUnit = null;
@@ -351,7 +351,7 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel.Items
                 // Returning units pay with items if the user bought any boost item type that has a
                 // positive duration. Otherwise they pay premium currency. TargetUserId 0 excludes
                 // returns that had no target user.
-                var boostsItems = StaticData.Current.BlackMarketData.BlackMarketItemsByTypeId[BlackMarketConst.BlackMarketItemTypeId.Boost].Where(item => item.BoostData.TimeSeconds > 0);
+                var boostsItems = StaticData.Current.BlackMarketData.BlackMarketItemsByTypeId[(int)BlackMarketItemTypeId.BoostItems].Where(item => item.BoostData.TimeSeconds > 0);
                 return boostsItems.Any(
                     itemType =>
                         user.BlackMarket.BoughtItems.FirstOrDefault(item => itemType.Id == (int) item.TypeId) != null)
@@ -544,13 +544,13 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel.Items
             AppViewModel.Popups.Open(PopupType.UseItemConfirmationPopup, new UseItemConfirmationContext.State
                 {
                     Deadline = endTime != null ? endTime - _safeEndTime : null,
-                    BlackMarketItemId = BlackMarketConst.BlackMarketItemTypeId.TroopsReturn,
+                    BlackMarketItemId = (int)BlackMarketItemId.CancelUnit,
                     Header = Localizer.Instance.Localize(header),
                     Description = Localizer.Instance.Localize("popups-useItemConfirmationPopup-cancelUnitItemDescription"),
                     UseItemAction = () =>
                     {
                         Action = ActionTypes.None;
-                        CancelUnit((int) BlackMarketConst.BlackMarketItemTypeId.TroopsReturn);
+                        CancelUnit((int) BlackMarketItemId.CancelUnit);
                     }
                 });
         }

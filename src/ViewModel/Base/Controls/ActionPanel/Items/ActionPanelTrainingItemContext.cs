@@ -77,7 +77,7 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel.Items
             ActionType.Set((int) ActionTypes.GroupInProgress);
             Name.Set("Worker 1");
             BadgeText.Set(string.Empty);
-            TroopsType.Set((int) TroopsTypeId.UnitWorker1);
+            TroopsType.Set((int) TroopsTypeId.InfantryUnit1);
             Progress.Set(0.5f);
             TimeLeft.Set("12м. 33с.");
             BoostCost.Set(1500);

@@ -52,6 +52,12 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Map
         public readonly ObservableSet<GlobalMapUnitContext, Unit> Units;
         public readonly MapPosProperty MapCoordinates = new MapPosProperty();
         public readonly StringProperty RadarLabel = new StringProperty();
+
+        /// <summary>
+        /// When set, the view zooms the tower map out to its maximum after a position update in
+        /// tower mode. False by default.
+        /// </summary>
+        public bool NeedMaxCameraZoom;
         /// <summary>
         /// Set when a refresh is requested while a map command is running. FinishHandler then runs
         /// one more refresh, so requests coalesce instead of overlapping.
@@ -127,7 +133,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Map
 
         protected override void Initialize(UserReadContext user)
         {
-            Sectors.Set(AppModel.UserNotes[AppModel.UserId].ToEnumerbale());
+            Sectors.Set(new[] { AppModel.UserNotes[AppModel.UserId] });
 
             // This label reads the name of static object type 138. If that type is missing, the
             // label keeps its previous value.
@@ -223,14 +229,14 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Map
         private void FillUnits(UserReadContext user)
         {
             var units = user.Units.GetUnits(UnitFilterTypeId.Any, UnitFilterStateId.Moving,
-                UnitFilterOwnerId.Any, Troops.TroopsOrderId.All);
+                UnitFilterOwnerId.Any, Model.Base.Gameplay.Troops.TroopsOrderId.All);
 
             // A unit counts as a caravan only when it targets another user. It must also carry
             // either a troops payload whose order is not Bunker, or a trading payload.
             var tradeCaravans = from unit in units
                                 where unit.TargetUserId != 0
                                       && (unit.TroopsPayload != null
-                                         && unit.TroopsPayload.Order != Troops.TroopsOrderId.Bunker ||
+                                         && unit.TroopsPayload.Order != Model.Base.Gameplay.Troops.TroopsOrderId.Bunker ||
                                          unit.TradingPayload != null)
                                 select unit;
             Units.Set(tradeCaravans);

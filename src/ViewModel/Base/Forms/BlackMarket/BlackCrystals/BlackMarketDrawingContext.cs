@@ -47,7 +47,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals
                 partsCount = drawingType.DrawingInfo.PartsCount;
                 if (drawingType.DrawingInfo != null)
                 {
-                    ItemPrice.Set(drawingType.DrawingInfo.PricePerPart);
+                    ItemPrice.Set(drawingType.DrawingInfo.PricePerPart, false);
                 }
             }
 

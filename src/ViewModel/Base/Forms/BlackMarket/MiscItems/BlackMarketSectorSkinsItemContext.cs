@@ -45,6 +45,14 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.MiscItems
             Subscriber.Enable(user.Sector.OnSkinChanged);
         }
 
+        /// <summary>
+        /// Refreshes the item on the next update.
+        /// </summary>
+        public void RefreshData()
+        {
+            MarkAsDirty();
+        }
+
         protected override void Refresh(UserReadContext user)
         {
             TypeId.Set(Type.Value.Id);

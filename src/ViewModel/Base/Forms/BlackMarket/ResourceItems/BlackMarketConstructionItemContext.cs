@@ -78,7 +78,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems
 		{
 			// An owned item shows its own count; otherwise the count comes from the invitation's
 			// construction blocks.
-			SetAmountWithFormat(IsOwnItem ? Count : user.Invitation.ConstructionBlocks);
+			SetAmount(IsOwnItem ? Count : user.Invitation.ConstructionBlocks);
 			SetParameters(user);
 		}
 
@@ -87,7 +87,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems
 			// Zero or negative slider values are clamped to 1 so the shown price never scales to
 			// zero.
 			_selectedAmount = itemsAmount > 0 ? itemsAmount : 1;
-			Price.Set(Resources.Scale(BaseItemPrice, _selectedAmount).GoldMoney);
+			ItemPrice.Set(Resources.Scale(BaseItemPrice, _selectedAmount), IsOwnItem.Value);
 		}
 
 		private bool IsEnoughGoldMone(double itemPrice, double userGoldMoney)

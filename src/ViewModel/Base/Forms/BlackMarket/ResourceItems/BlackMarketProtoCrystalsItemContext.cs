@@ -27,7 +27,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems
 	/// Shop entry for one premium-crystal offer. Set picks which of the four item kinds it shows,
 	/// and Refresh and OnClickCallback branch on that kind.
 	/// </summary>
-	public class BlackMarketProtoCrystalsItemContext : BlackMarketItemBaseContext
+	public class BlackMarketProtoCrystalsItemContext : BlackMarketItemBaseContext, Common.Contextes.ISettableContext<BlackMarketProtoCrystalsContext.ProtoCrystallsParameters>
 	{
 		private int _drawingTypeId;
 		private int _partNumber;
@@ -67,7 +67,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems
 		/// Copies only the fields the chosen kind uses. Fields for the other kinds keep their
 		/// earlier values, and the OK callback is always replaced.
 		/// </summary>
-		public override void Set(BlackMarketProtoCrystalsContext.ProtoCrystallsParameters value)
+		public void Set(BlackMarketProtoCrystalsContext.ProtoCrystallsParameters value)
 		{
 			switch (value.Type)
 			{
@@ -172,7 +172,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems
 					// collected it is off.
 					isEnable = collectedParts != drawingParts;
 					name = technology.Name;
-					crystalsCount = drawingObjectType.DrawingInfo.PricePerPart.BlackCrystals;
+					crystalsCount = (long)drawingObjectType.DrawingInfo.PricePerPart.BlackCrystals;
 					description = localizer.Localize("forms-blackMarket-protoCrystals-part", this._partNumber);
 					itemSpriteIndex = 0;
 					buttonText = localizer.Localize("forms-blackMarket-items-buttonBuy");

@@ -83,7 +83,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.TroopItems {
             AppViewModel.Forms.Open(FormType.UnitInfoForm,
                 new UnitInfoContext.State(Type,
                     UnitInfoContext.UnitSource.BlackMarket,
-                    ownerType: TroopsOwnerType.Own));
+                    lossCount: null, troopOwnerType: TroopsOwnerType.Own));
         }
 
     }

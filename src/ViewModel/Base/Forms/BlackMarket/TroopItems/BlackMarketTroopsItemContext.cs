@@ -211,7 +211,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.TroopItems
         public void OnOpenCallback()
         {
             AppViewModel.Forms.Open(FormType.UnitInfoForm,
-                new UnitInfoContext.State(Type, UnitInfoContext.UnitSource.BlackMarket));
+                new UnitInfoContext.State(Type, UnitInfoContext.UnitSource.BlackMarket, null, TroopsOwnerType.Own));
         }
     }
 }

@@ -138,7 +138,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.VIPItems
             if (IsActivator && vipStatusActive)
             {
                 var caption = Localizer.Instance.Localize("forms-blackMarket-buyVipActivator-message-activationInProgress");
-                AppViewModel.Dialogs.OpenMessageBox(caption, DialogResult.Ok, noEscape:true);
+                AppViewModel.Dialogs.OpenMessageBox(caption, DialogResult.Ok, isCancelable: false);
                 return;
             }
             

@@ -1,13 +1,13 @@
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Misc;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Base.Gameplay.Users.Notes;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
-using Assets.ViewModel.Base.Common.Navigation.Core;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Controls.DropDown;
 using Assets.ViewModel.Base.Forms.MailDialog;
@@ -138,15 +138,14 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.Contacts
 
 		public void OpenDialogWithIndex()
 		{
-			// Mail is opened only for a known note whose map state is below
-			// UserKnownInOtherSector.
+			// Mail is opened only for a known note whose sector is active (Active or ActiveMoving).
 			var note = AppModel.UserNotes[_userId];
 			if (note == null)
 			{
 				return;
 			}
 
-			if (note.MapStateId >= UserNoteMapStateId.UserKnownInOtherSector)
+			if (note.MapStateId >= MapStateId.InactiveLocked)
 			{
 				return;
 			}

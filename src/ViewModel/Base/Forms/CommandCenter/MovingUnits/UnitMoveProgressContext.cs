@@ -107,7 +107,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.MovingUnits
             }
             else
             {
-                DurationText.Set(Localizer.Instance.Localize(unit.GetMovingUnitPendingStateTitle()));
+                DurationText.Set(Localizer.Instance.Localize(UnitHelper.GetMovingUnitPendingStateTitle(unit)));
             }
 
             // Within one second of the end, either sign, the progress counts as empty.
@@ -115,7 +115,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.MovingUnits
 
             ForegroundVisibility.Set(inMoving);
 
-            IsForwardDirection.Set(unit.GetUnitDirectionType());
+            IsForwardDirection.Set(UnitHelper.GetUnitDirectionType(unit));
         }
 
         /// <summary>
@@ -161,7 +161,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.MovingUnits
             }
             // Forced boost means paying directly for an instant return. It applies only when the
             // player owns no time-boost items and the unit is not moving forward.
-            ForceBoost.Set(!user.BlackMarket.BoughtItems.HasTimeBoostItems() &&
+            ForceBoost.Set(!BoostsHelper.HasTimeBoostItems(user.BlackMarket.BoughtItems) &&
                             unit.StateMovingForward == null);
             
             // The instant-return price is computed only here, so in OnBoostClick _boostCost can
@@ -210,7 +210,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.MovingUnits
             }
 
             var leftTime = unit.LeftTime;
-            var unitState = unit.GetUnitState();
+            var unitState = UnitHelper.GetUnitState(unit);
             var inMovingState = unitState != UnitHelper.UnitState.UnitStatePendingArrival && unitState != UnitHelper.UnitState.UnitStatePendingDepartureBack;
 
             if (leftTime != null)

@@ -54,7 +54,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.TroopsInSector
         protected override void Refresh(UserReadContext user)
         {
         	// Current user's troops		
-			Troops.Troops currentTroops = user.Troops.Get();
+			Troops currentTroops = user.Troops.Get();
 			// The string is a localization key for the text shown when the user has no troops
 			// here.
 			this.UserTroopsInSector.Set(user, currentTroops, "forms-troopsInfo-thisUserAllTroops-empty", TroopsOwnerType.Own);

@@ -41,6 +41,12 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.TroopsInSector
 			NotFreeUnitSlot,
 			PaidNotBoughtUnitSlot,
 			PaidNotBoughtUnitSlotLocked,
+			Tower,
+			AllyTower,
+			FreeTower,
+			PayFreeTower,
+			PayCiperTower,
+			PayGoldTower,
 		}
 
 		public struct Params
@@ -53,6 +59,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.TroopsInSector
 			public UsageType ItemUsageType;
 			public bool IsUnclickable;
 			public TowerUnitSlot UnitsSlot;
+			public long? AllianceId;
 			public Location Location;
 			public Action LoadLocations;
 			public bool HasUnitInOtherSlot;

@@ -349,7 +349,7 @@ namespace Assets.ViewModel.Base.Forms.Embassy.Members
             ShowCountdown.Set(user.Alliance.DeletionInProgress);
 
             // A sole member gets neither button.
-            if (!IsYourAlliance || user.Alliance.Membership.Members.Count == 1)
+            if (!IsYourAlliance || user.Alliance.Membership.Members.Count() == 1)
             {
                 ButtonWriteToAll.Set(false);
                 ButtonShowMe.Set(false);

@@ -182,9 +182,9 @@ namespace Assets.ViewModel.Base.Forms.Embassy.Members
             IsYou.Set(!IsDeleting && isYou);
             IsAdmin.Set(!IsDeleting && isMemberLeader && !isYou);
             // Menu appears for other members of your own alliance when their map state is at most
-            // NearIntermediateState, or when you can administer them.
+            // ActiveMoving, or when you can administer them.
             IsShowMenu.Set(!IsDeleting && user.Alliance.HasAlliance && allianceId == user.Alliance.Id && !isYou &&
-                           (_userNote.MapStateId <= MapStateId.NearIntermediateState || isObserverAdmin));
+                           (_userNote.MapStateId <= MapStateId.ActiveMoving || isObserverAdmin));
             IsObserverAdmin.Set(isObserverAdmin);
             // The rank enum name doubles as the image key, so renaming an enum value breaks the
             // icon lookup.

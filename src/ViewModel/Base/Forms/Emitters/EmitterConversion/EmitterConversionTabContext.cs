@@ -1,6 +1,7 @@
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Alliances.Data;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Locations;
 using Assets.Model.Base.Gameplay.Locations.Towers.Commands;
 using Assets.Model.Base.Gameplay.Troops;
@@ -90,7 +91,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmitterConversion
 
             // Mutation needs three things at once: antigen not zero, tower level other than 1, and
             // the antigen permission for the member's rank.
-            var troopMutationType = !(Math.Abs(antigen) < double.Epsilon) && horLvl != 1 && permitionExistance ? TroopMutationType.Allowed : TroopMutationType.Forbiden;
+            var troopMutationType = !(Math.Abs(antigen) < double.Epsilon) && horLvl != 1 && permitionExistance ? TroopMutationType.Allowed : TroopMutationType.Forbidden;
 
             var noTroops = Localizer.Instance.Localize("forms-emitter-convertionTab-noTroopsDescription");
             Troops.Set(user, TroopsInEmitterHelper.GetTroopsInEmitter(user, emitter), horLvl, troopMutationType, noTroops);
@@ -117,8 +118,9 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmitterConversion
         }
 
         /// <summary>
-        /// Level 1 allows no groups; each level from 2 to 5 adds one more, so level 4 lists
-        /// Catapult, MagicCatapult and Troll.
+        /// Level 1 allows no groups; each level from 2 to 5 adds one more, in the order of
+        /// TroopsWrapperReadOnly.GetRequiredLevelForMutation, so level 4 lists Infantry, Armoured
+        /// and Artillery.
         /// </summary>
         private void SetAvailableTroopsGroupText(int emitterlevel)
         {
@@ -133,13 +135,13 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmitterConversion
             ShowAvailableTroops.Set(true);
             var groups = new List<int>();
             if (emitterlevel >= 2)        
-                groups.Add((int)TroopIcon.Catapult);
+                groups.Add((int)TroopsGroupId.Infantry);
 		    if (emitterlevel >= 3)
-                groups.Add((int)TroopIcon.MagicCatapult);
+                groups.Add((int)TroopsGroupId.Armoured);
 		    if (emitterlevel >= 4)
-                groups.Add((int)TroopIcon.Troll);
+                groups.Add((int)TroopsGroupId.Artillery);
 		    if (emitterlevel >= 5)
-                groups.Add((int)TroopIcon.Ghost);
+                groups.Add((int)TroopsGroupId.Aerospace);
 
             var availableGroupsListText = new StringBuilder(Localizer.Instance.Localize(TroopsLocalizationHelper.GetTroopsGroupIdTitle(groups[0])));
 

@@ -150,13 +150,12 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
                 {
                     TowerUnitSlot tusObject = s;
 
-                    var entry = ContextUtils.Make<EmitterUnitsSlotItem, KeyValuePair<Location, TowerUnitSlot>>(user, new KeyValuePair<Location, TowerUnitSlot>(location, tusObject));
+                    var entry = ContextUtils.Make<EmitterUnitsSlotItem, TroopInSectorItemContext.Params>(user, new TroopInSectorItemContext.Params { Location = location, UnitsSlot = tusObject });
 
                     #region Find slot's units
 
-                    var units = UnitHelper.ReplaceGenArmyToGarrisonInEmitter(
-                        location.GameData.WorldData.Units.FindAll(u => u.OwnerUserId == tusObject.UserId.Value),
-                        location.LocationType);
+                    // Passed as found, as EmitterGarrisonNoLimitsContext does for the same filter.
+                    var units = location.GameData.WorldData.Units.FindAll(u => u.OwnerUserId == tusObject.UserId.Value);
 
                     #endregion
 

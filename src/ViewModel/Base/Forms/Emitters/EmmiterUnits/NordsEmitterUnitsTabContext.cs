@@ -146,8 +146,8 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
 					Location = location,
 					AllianceId = unitSlot.AllianceId,
 					TargetId = unitSlot.UserId ?? -this.LocationRef.Current.Id,
-					SlotId = unitSlot.SlotId,
-					Filter = TroopsFilterCategories.PlayerUnitsInEmitterSlot
+					UnitsSlot = unitSlot,
+					Filter = TroopsFilterCategories.AllyUnitInEmitter
 				};
 
 				item.Set(user, parameters);
@@ -163,11 +163,11 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
 
 					if (isSlotBelongsToCurrentUser)
 					{
-						item.TroopsParameters.Set(user, units, TroopsFilterCategories.PlayerUnitsInEmitterSlot, TroopsOwnerType.Own);
+						item.TroopsParameters.Set(user, units, TroopsFilterCategories.AllyUnitInEmitter, TroopsOwnerType.Own);
 					}
 					else
 					{
-						item.TroopsParameters.Set(user, units, TroopsFilterCategories.PlayerUnitsInEmitterSlot, TroopsOwnerType.Foreigh);
+						item.TroopsParameters.Set(user, units, TroopsFilterCategories.AllyUnitInEmitter, TroopsOwnerType.Foreigh);
 					}
 				}
 

@@ -63,7 +63,7 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 
 			// Any message that is not a battle result is treated as a reinforcement, so this
 			// method assumes it is only called for battle or reinforcement messages.
-			var state = message.Body.TypeId == MessageTypeId.BattleResult ? GetWonState(message) ? MilitaryReportItemContext.States.Victory : MilitaryReportItemContext.States.Defeat : MilitaryReportItemContext.States.Reinforcement;
+			var state = message.Body.TypeId == MessageTypeId.BattleResult ? GetWonState(message) ? MilitaryReportItemContext.States.Win : MilitaryReportItemContext.States.Lose : MilitaryReportItemContext.States.Reinforcement;
 			string leftValue;
 			var rightValue = string.Empty;
 
@@ -223,14 +223,14 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 			return messageBody;
 		}
 
-		public static bool IsRobbery(BattleResult br)
+		public static bool IsRobbery(this BattleResult br)
 		{
 			// A robbery only counts against a player's own sector, which has a positive sector
 			// user id.
 			return br != null && br.SectorTypeId == MapObjectTypeId.UserOrLocation && br.SectorUserId > 0 && br.AttackerTroopsOrder == TroopsOrderId.Robbery;
 		}
 
-		public static bool IsIntelligence(BattleResult br)
+		public static bool IsIntelligence(this BattleResult br)
 		{
 			// Either an intelligence result is present or the attacker was sent on an intelligence
 			// order without one; both count as a spy report.
@@ -238,13 +238,13 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 				|| br.IntelligenceResult == null && br.AttackerTroopsOrder == TroopsOrderId.Intelligence);
 		}
 
-		public static bool IsUserSector(BattleResult br)
+		public static bool IsUserSector(this BattleResult br)
 		{
 			// Unlike IsRobbery this accepts id 0; negative ids are locations.
 			return br != null && br.SectorTypeId == MapObjectTypeId.UserOrLocation && br.SectorUserId >= 0;
 		}
 
-		public static bool IsMineLocation(BattleResult br)
+		public static bool IsMineLocation(this BattleResult br)
 		{
 			// Only negative sector ids inside a user sector refer to locations; towers and mines
 			// are told apart by the location note.
@@ -254,12 +254,12 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 			return location != null && !location.IsTower;
 		}
 
-		public static bool IsRaidLocation(BattleResult br)
+		public static bool IsRaidLocation(this BattleResult br)
 		{
 			return br != null && br.SectorTypeId == MapObjectTypeId.RaidLocation;
 		}
 
-		public static bool IsTowerLocation(BattleResult br)
+		public static bool IsTowerLocation(this BattleResult br)
 		{
 			if (br == null || br.SectorTypeId != MapObjectTypeId.UserOrLocation || br.SectorUserId >= 0)
 				return false;
@@ -851,7 +851,7 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 
 		public static string GetBattleResultTypeTitle(MilitaryReportItemContext.Result resultType)
 		{
-			var key = resultType == MilitaryReportItemContext.Result.Victory
+			var key = resultType == MilitaryReportItemContext.Result.Positive
 				? "forms-battleResultForm-victoryTitle"
 				: "forms-battleResultForm-defeatTitle";
 			return Localizer.Instance.Localize(key);

@@ -41,7 +41,7 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
             UpdateEditMode();
 
             DateTime.Set(Localizer.GetLocalDateTimeString(value.Message.Body.Time, false, " ",
-                                                          dateFormat: value.DayFormat));
+                                                          dFormat: value.DayFormat));
             MessageId.Set(value.Message.Header.Id);
             IsRead.Set(value.Message.Header.IsRead);
             Message.Set(AdvisersReportHelper.GetReportText(value.Message));

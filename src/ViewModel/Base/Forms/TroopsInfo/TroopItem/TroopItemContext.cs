@@ -209,7 +209,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem
             }
             else
             {
-                AppViewModel.Forms.Open(FormType.UnitInfoForm, new UnitInfoContext.State(SceneObjType, UnitInfoContext.UnitSource.NonBuyingSource, overridenOwnerType:_troopsOwnerType));
+                AppViewModel.Forms.Open(FormType.UnitInfoForm, new UnitInfoContext.State(SceneObjType, UnitInfoContext.UnitSource.NonBuyingSource, lossCount: null, troopOwnerType: _troopsOwnerType));
             }
         }
 

@@ -1,5 +1,7 @@
 using Assets.Views.Base.Common.VirtualInput;
+using Assets.Views.NGUI.Extensions.UI;
 using UnityEngine;
+using AndroidKeyboardInput = Assets.Views.NGUI.Extensions.UI.AndroidKeyboardInput;
 
 namespace Assets.Views.Base.Common.Binding.Commands
 {

@@ -1,6 +1,7 @@
-using Assets.Views.Base.Common.Misc.Managing;
+using Assets.Views.Base.Common.Managing;
 
 using UnityEngine;
+using ModuleLoader = Assets.Views.Base.Common.Managing.ModuleLoader;
 
 namespace Assets.Views.Base.Common.Binding.UI
 {

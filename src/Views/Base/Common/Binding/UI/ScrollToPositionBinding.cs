@@ -8,6 +8,7 @@ using Assets.Views.Base.Common.Binding.Core.Helpers;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.Views.Base.Common.UI;
 using UnityEngine;
+using CollectionSourceBinding = Assets.Views.NGUI.Extensions.Bindings.Collections.CollectionSourceBinding;
 
 namespace Assets.Views.Base.Common.Binding.UI
 {
@@ -22,7 +23,7 @@ namespace Assets.Views.Base.Common.Binding.UI
         private const int FrameDelay = 3;
         private const int MoveFrame = 5;
         public ScrollView Panel;
-        public CollectionSourceBinding Items;
+        public Assets.Views.NGUI.Extensions.Bindings.Collections.CollectionSourceBinding Items;
         public BaseLayout Layout;
         public IntProperty ItemIndex;
         public bool OnlyOneItemOpen;

@@ -7,6 +7,7 @@ using Assets.Views.Base.Common.Binding.Core.Helpers;
 using Assets.Views.Base.Controls.Wizard;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using System.Reflection;
+using WizardStep = Assets.ViewModel.Base.Controls.Wizard.WizardStep;
 
 namespace Assets.Views.Base.Common.Binding.UI
 {
@@ -70,17 +71,17 @@ namespace Assets.Views.Base.Common.Binding.UI
 			
 		private void SetWizardStep(int filterKindId)
 		{
-			// Only All and None register a wizard element; other kinds do nothing here.
+			// Only All and Attacking register a wizard element; other kinds do nothing here.
 			var kind = (TroopsKindId)filterKindId;
 			switch (kind)
 			{
 			case TroopsKindId.All:
-			case TroopsKindId.None:
+			case TroopsKindId.Attacking:
 				// Each qualifying change adds another WizardActiveElement to the widget's object.
 				var wizardObject = Widget.gameObject.AddComponent<WizardActiveElement>();
 				wizardObject.Widget = Widget;
 				wizardObject.CommadBinding = OnClickBinding;
-				// All sets the select-all-troops step; None sets no step here.
+				// All sets the select-all-troops step; Attacking the select-troops step.
 				switch (kind)
 				{
 				case TroopsKindId.All:

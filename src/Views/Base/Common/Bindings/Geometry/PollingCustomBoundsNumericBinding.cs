@@ -13,6 +13,10 @@ namespace Assets.Views.Base.Common.Bindings.Geometry
     /// </summary>
     public abstract class PollingCustomBoundsNumericBinding : Core.Binding
     {
+        /// <summary>
+        /// ModelToViewOnly turns the polling off, e.g. for a slider that only shows a value.
+        /// </summary>
+        public BindingDirection Direction = BindingDirection.TwoWays;
         public BindingPath MaxPath;
         public BindingPath StopValuePath;
 
@@ -25,9 +29,9 @@ namespace Assets.Views.Base.Common.Bindings.Geometry
         private bool _canSet;
         private double _lastValue;
 
-        protected double Max
+        protected float Max
         {
-            get { return _maxProperty == null ? 0 : _maxHelper.GetValue(); }
+            get { return _maxProperty == null ? 0 : (float)_maxHelper.GetValue(); }
         }
 
         protected int StopValue
@@ -92,7 +96,7 @@ namespace Assets.Views.Base.Common.Bindings.Geometry
 
         protected void Update()
         {
-            if (_targetProperty == null || !_canSet)
+            if (_targetProperty == null || !_canSet || !Direction.NeedsViewTracking())
                 return;
 
             var value = GetValue();

@@ -1,4 +1,5 @@
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.Views.Base.Common.Bindings.Core;
 using Assets.Views.Base.Common.Bindings.Core.Helpers;
 using UnityEngine;
 
@@ -11,6 +12,10 @@ namespace Assets.Views.Base.Common.Bindings.Geometry
     /// </summary>
     public abstract class PollingVector3Binding : Core.Binding
     {
+        /// <summary>
+        /// ModelToViewOnly turns the polling off, e.g. for a slider that only shows a value.
+        /// </summary>
+        public BindingDirection Direction = BindingDirection.TwoWays;
         private readonly Vector3PropertyHelper _helper = new Vector3PropertyHelper();
         private Property _targetProperty;
         private bool _canSet;
@@ -50,7 +55,7 @@ namespace Assets.Views.Base.Common.Bindings.Geometry
         /// </summary>
         protected void Update()
         {
-            if (_targetProperty == null || !_canSet)
+            if (_targetProperty == null || !_canSet || !Direction.NeedsViewTracking())
                 return;
 
             var value = GetValue();

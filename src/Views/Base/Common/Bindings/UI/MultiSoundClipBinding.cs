@@ -9,7 +9,7 @@ namespace Assets.Views.Base.Common.Bindings.UI
     /// <summary>
     /// Chooses the PlaySound clip by an int property.
     /// </summary>
-    public class MultiSoundClipBinding : Binding
+    public class MultiSoundClipBinding : Core.Binding
     {
         public PlaySound SoundScript;
 

@@ -9,7 +9,7 @@ namespace Assets.Views.Base.Common.Bindings.UI
     /// <summary>
     /// Picks one of Values by an int index or a bool toggle and passes it to SetNewValue.
     /// </summary>
-    public abstract class MultiValueBinding<TValue> : Binding
+    public abstract class MultiValueBinding<TValue> : Core.Binding
     {
         public int OutOfRangeCaseIndex;
         public List<TValue> Values;

@@ -13,6 +13,7 @@ using UnityEngine;
 using Object = UnityEngine.Object;
 using Vector2 = UnityEngine.Vector2;
 using Vector3 = UnityEngine.Vector3;
+using ItemDataContext = Assets.Views.NGUI.Extensions.Bindings.Collections.ItemDataContext;
 
 namespace Assets.Views.Base.Common.Layouts.Virtual
 {

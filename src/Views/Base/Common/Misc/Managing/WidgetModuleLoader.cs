@@ -1,4 +1,5 @@
 using UnityEngine;
+using ModuleLoader = Assets.Views.Base.Common.Managing.ModuleLoader;
 
 namespace Assets.Views.Base.Common.Misc.Managing 
 {

@@ -90,7 +90,7 @@ namespace Assets.Views.Base.Controls.MainScene.Map
             GentlyDisabled = false;
             MapPanel.alpha = 1f;
             MapCameraObject.SetActive(true);
-            Context.Enable();
+            ((IContext) Context).Enable();
         }
 
         public void DisableGently()
@@ -103,7 +103,7 @@ namespace Assets.Views.Base.Controls.MainScene.Map
             GentlyDisabled = true;
             MapPanel.alpha = 0f;
             MapCameraObject.SetActive(false);
-            Context.Disable();
+            ((IContext) Context).Disable();
         }
 
         protected override void OnDestroyed()

@@ -17,12 +17,12 @@ namespace Assets.Views.Base.Controls.MainScene.Navigation
         /// </summary>
         protected override void OnAwake()
         {
-            this.MainSceneView.Modules.MapNavigation = this;
+            MainSceneView.Modules.MapNavigation = this;
         }
 
         protected override void OnDestroyed()
         {
-            this.MainSceneView.Modules.MapNavigation = null;
+            MainSceneView.Modules.MapNavigation = null;
         }
     }
 }

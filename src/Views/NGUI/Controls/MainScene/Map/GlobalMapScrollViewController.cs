@@ -638,7 +638,7 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map
         {
             // Tiles are reused only with the same index, because the sprite is assigned once in
             // Init.
-            var index = _cache.FindIndex(tile => tile.TileIndex == tileIndex);
+            var index = _cache.FindIndex(t => t.TileIndex == tileIndex);
             if (index == -1)
                 return null;
             var tile = _cache[index];

@@ -8,10 +8,11 @@ using Assets.Views.NGUI.Controls.MainScene.Map.Raids;
 using Assets.Views.NGUI.Controls.MainScene.Map.Sectors;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Views.NGUI.Controls.MainScene.Map.Towers;
-using Assets.Views.NGUI.Controls.MainScene.Map.Units;
+using Assets.Views.Base.Controls.MainScene.Map.Units;
 using Assets.Views.NGUI.Controls.MainScene.Navigation;
 using Assets.Views.NGUI.Extensions.Cameras;
 using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Base.Common.Contextes.Core;
 using UnityEngine;
 
 namespace Assets.Views.NGUI.Controls.MainScene.Map
@@ -125,7 +126,7 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map
             GentlyDisabled = false;
             MapPanel.alpha = 1;
             MapCameraObject.SetActive(true);
-            Context.Enable();
+            ((IContext) Context).Enable();
         }
 
         public void DisableGently()
@@ -136,7 +137,7 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map
             GentlyDisabled = true;
             MapPanel.alpha = 0;
             MapCameraObject.SetActive(false);
-            Context.Disable();
+            ((IContext) Context).Disable();
         }
 
         protected override void OnDestroyed()

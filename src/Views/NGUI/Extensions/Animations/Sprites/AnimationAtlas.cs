@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Json;
 using UnityEngine;
 
 namespace Assets.Views.NGUI.Extensions.Animations.Sprites

@@ -16,6 +16,11 @@ namespace Assets.Views.NGUI.Extensions.Bindings.Collections
 		/// </summary>
 		public int Index { get; set; }
 
+		public void SetIndex(int index)
+		{
+			Index = index;
+		}
+
 		public bool ForceBindingsUpdate;
 		/// <summary>
 		/// When ForceBindingsUpdate is true, SetContext updates even if the same context is passed

@@ -5,7 +5,6 @@ using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.Views.Base.Common.Bindings;
 using Assets.Views.Base.Common.Bindings.Core;
 using UnityEngine;
-using Button = Assets.Views.Base.Common.Buttons.Button;
 using StateController = Assets.Views.Base.Common.Buttons.StateController;
 
 #endregion

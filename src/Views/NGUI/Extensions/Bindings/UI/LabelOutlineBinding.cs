@@ -6,7 +6,6 @@ using Assets.Views.Base.Common.Bindings;
 using Assets.Views.Base.Common.Bindings.Core;
 using Assets.Views.NGUI.Extensions.UI.Text;
 using UnityEngine;
-using Button = Assets.Views.Base.Common.Buttons.Button;
 using StateController = Assets.Views.Base.Common.Buttons.StateController;
 using UIText = Assets.Views.NGUI.Extensions.UI.Text.UIText;
 

@@ -200,7 +200,7 @@ namespace Assets.Views.NGUI.Extensions.Layouts.Virtual
             var shiftBottom = (int)_viewPositionEnd <= (int)_borderBottomPositionStart && (int)_viewPositionEnd >= (int)_borderBottomPositionEnd;
             // Leaving either band invalidates the layout so that RepositionChildren runs again.
             if (!shiftTop || !shiftBottom)
-                ResetValidated();
+                ResetValidated(true, UpdateType.Force);
         }
 
         protected override bool RecursiveValidate
@@ -211,7 +211,7 @@ namespace Assets.Views.NGUI.Extensions.Layouts.Virtual
         public void InitList()
         {
             UpdateViewPositions();
-            ResetValidated();
+            ResetValidated(true, UpdateType.Force);
         }
 
         protected override void RepositionChildren()

@@ -861,6 +861,23 @@ namespace Assets.Views.NGUI.Extensions.UI.Text {
     }
 
     /// <summary>
+    /// Reads a hex colour, RRGGBB or RRGGBBAA; anything else (null included) is not a colour.
+    /// </summary>
+    private static bool DecodeColor(string text, out Color32 color) {
+      uint value;
+      color = new Color32(255, 255, 255, 255);
+      if (text == null || (text.Length != 6 && text.Length != 8) ||
+          !uint.TryParse(text, System.Globalization.NumberStyles.AllowHexSpecifier, null, out value)) {
+        return false;
+      }
+      if (text.Length == 6) {
+        value = (value << 8) | 0xFF;
+      }
+      color = new Color32((byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value);
+      return true;
+    }
+
+    /// <summary>
     /// Returns null when no closing character follows start, so an unclosed '[' prints as text.
     /// </summary>
     private string SliceToChar(string text, char ch, int start) {

@@ -52,6 +52,17 @@ namespace Assets.Views.Nords.Controls.MainScene.Sector
 			get { return Context != null && Context.AnimationEnabled.Value; }
 		}
 
+		Vector2 ISectorManager.SectorSize
+		{
+			get { return CameraConstrainControl != null ? CameraConstrainControl.SectorSize : Vector2.zero; }
+		}
+
+		Vector2 ISectorManager.SlotsOffset
+		{
+			// Slots are placed from the sector's own origin.
+			get { return Vector2.zero; }
+		}
+
 		private UIPanel _sectorPanel;
 
 		protected UIPanel SectorPanel
@@ -127,14 +138,14 @@ namespace Assets.Views.Nords.Controls.MainScene.Sector
 		{
 			SectorPanel.alpha = 1.0f;
 			DragCamera.draggableCamera.gameObject.SetActive(true);
-			((NordsSectorContext)Context).Enable();
+			base.Context.Enable();
 		}
 
 		public void DisableGently()
 		{
 			SectorPanel.alpha = 0f;
 			DragCamera.draggableCamera.gameObject.SetActive(false);
-			((NordsSectorContext)Context).Disable();
+			base.Context.Disable();
 		}
 
 		/// <summary>

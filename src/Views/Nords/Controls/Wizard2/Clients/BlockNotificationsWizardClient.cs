@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Assets.Views.Base.Common.Misc;
-using Assets.Views.Base.Controls.MainScene.Notification;
+using Assets.Views.NGUI.Controls.MainScene.Notification;
 using UnityEngine;
 
 namespace Assets.Views.Nords.Controls.Wizard2.Clients

@@ -1,5 +1,6 @@
 using System;
 using Assets.Views.Base.Common.Misc;
+using Assets.Views.Base.Common.Misc.Attributes;
 using Assets.Views.Base.Popups;
 using UnityEngine;
 

@@ -107,7 +107,7 @@ namespace Assets.Views.Nords.Controls.Wizard2.Clients
                 return;
 
             var wc = clicker.AddComponent<WizardPopupClickHandler>();
-            wc.Action = WizardPopupClickHandler.ActionType.ExplicitCall;
+            wc.Action = (int) WizardPopupClickHandler.WizardPopupActionTypes.GoNext;
 
             var wcHelper = clicker.AddComponent<ClickerHelper>();
 

@@ -1,5 +1,6 @@
-using Assets.Views.Base.Common.Misc.Managing;
+using Assets.Views.Base.Common.Managing;
 using UnityEngine;
+using ModuleLoader = Assets.Views.Base.Common.Managing.ModuleLoader;
 
 namespace Assets.Views.Nords.Controls.Wizard2.Helpers
 {

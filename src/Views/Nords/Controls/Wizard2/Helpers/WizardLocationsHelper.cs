@@ -2,8 +2,8 @@ using System;
 using System.Collections;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Views.Base.Common.Misc;
-using Assets.Views.Base.Controls.MainScene.Map;
-using Assets.Views.Base.Controls.MainScene.Map.Raids;
+using Assets.Views.NGUI.Controls.MainScene.Map;
+using Assets.Views.NGUI.Controls.MainScene.Map.Raids;
 using Assets.Views.Nords.Controls.Wizard2.Clients;
 using UnityEngine;
 

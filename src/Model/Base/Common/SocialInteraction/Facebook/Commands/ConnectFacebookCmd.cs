@@ -1,6 +1,7 @@
 using Assets.Dependencies.Build;
 using Assets.Model.Base.Common.Settings;
 using Assets.Model.Base.Network.GameServer.Dto;
+using Json;
 using Assets.Model.Base.Gameplay.Login.Commands;
 using Assets.Model.Base.Gameplay.Logging;
 

@@ -5,6 +5,7 @@ using Assets.Dependencies.Build;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Base.Network.AuthServer;
 using Assets.Model.Base.Network.GameServer.Dto;
+using Json;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands
 {

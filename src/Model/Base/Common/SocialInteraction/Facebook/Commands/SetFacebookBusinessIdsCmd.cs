@@ -1,6 +1,7 @@
 using Assets.Model.Base.Common.SocialInteraction.Facebook;
 using Assets.Model.Base.Network.GameServer;
 using Assets.Model.Base.Network.GameServer.Dto;
+using Json;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands
 {

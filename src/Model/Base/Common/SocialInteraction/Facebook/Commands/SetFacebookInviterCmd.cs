@@ -4,6 +4,7 @@ using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Base.Gameplay.Login.Commands;
 using Assets.Model.Base.Network.GameServer;
 using Assets.Model.Base.Network.GameServer.Dto;
+using Json;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Facebook.Commands
 {

@@ -2,6 +2,7 @@
 
 using System;
 using Assets.Model.Base.Gameplay.Login.Commands;
+using Json;
 
 #endregion
 

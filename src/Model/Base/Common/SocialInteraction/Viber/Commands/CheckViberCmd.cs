@@ -2,6 +2,7 @@
 
 using Assets.Dependencies.Helpers;
 using Assets.Model.Base.Network.TrackerServer;
+using Json;
 
 #endregion
 

@@ -6,6 +6,7 @@ using Assets.Model.Base.Gameplay.Invitation;
 using Assets.Model.Base.Gameplay.Invitation.Commands;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Base.Gameplay.Login.Commands;
+using Json;
 
 namespace Assets.Model.Base.Common.SocialInteraction.Viber.Commands
 {

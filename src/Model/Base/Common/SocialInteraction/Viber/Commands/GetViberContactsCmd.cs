@@ -2,6 +2,7 @@
 
 using System.Collections.Generic;
 using Assets.Model.Base.Network.ViberServer;
+using Json;
 
 #endregion
 

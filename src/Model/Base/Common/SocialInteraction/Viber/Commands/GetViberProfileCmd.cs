@@ -1,6 +1,7 @@
 #region using
 
 using Assets.Model.Base.Network.ViberServer;
+using Json;
 
 #endregion
 

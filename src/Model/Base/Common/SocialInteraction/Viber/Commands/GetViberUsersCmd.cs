@@ -7,6 +7,7 @@ using Assets.Model.Base.Network.AuthServer;
 using Assets.Model.Base.Network.GameServer.Dto;
 using Assets.Model.Base.Network.ViberServer;
 using Assets.Dependencies.Build;
+using Json;
 
 #endregion
 

@@ -4,6 +4,7 @@ using System.Reflection;
 using Assets.Dependencies.Build;
 using Assets.Dependencies.Logging;
 using Assets.Model.Base.Network.ViberServer;
+using Json;
 
 #endregion
 

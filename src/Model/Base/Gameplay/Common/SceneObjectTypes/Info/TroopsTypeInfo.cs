@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay.Troops;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info {
 

@@ -1,5 +1,6 @@
 using System;
 using Assets.Model.Base.Gameplay.Gems;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Common.SceneObjects.Info {
     /// <summary>

@@ -19,15 +19,18 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjects.Info {
         /// <summary>
         /// Set locally by a boost so that the finish event completes the work at once.
         /// </summary>
+        [JsonSkip]
         public bool InstantFinish { get; set; }
 
         /// <summary>
         /// The events of this object; made on first use and kept per instance.
         /// </summary>
+        [JsonSkip]
         public Constructable Constructable {
             get { return ConstructionWrapperReadOnly.GetConstructable(this); }
         }
 
+        [JsonSkip]
         public bool IsInProgress {
             get { return ConstructionFinishTime.HasValue; }
         }
@@ -35,6 +38,7 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjects.Info {
         /// <summary>
         /// In progress, but the period has not begun yet.
         /// </summary>
+        [JsonSkip]
         public bool IsStartingProgress {
             get { return IsInProgress && ConstructionStartTime.HasValue && ConstructionStartTime.Value > Now; }
         }
@@ -42,6 +46,7 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjects.Info {
         /// <summary>
         /// Time until the finish, never negative; null when nothing is in progress.
         /// </summary>
+        [JsonSkip]
         public TimeSpan? LeftTime {
             get {
                 if (!ConstructionFinishTime.HasValue) return null;
@@ -53,6 +58,7 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjects.Info {
         /// <summary>
         /// Part of the period that has passed, in percent from 0 to 100; null without a period.
         /// </summary>
+        [JsonSkip]
         public float? Progress {
             get {
                 if (!ConstructionStartTime.HasValue || !ConstructionFinishTime.HasValue) return null;

@@ -11,6 +11,7 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjects.Info {
         /// <summary>
         /// Number of different parts held at least once.
         /// </summary>
+        [JsonSkip]
         public int PartsCollected {
             get { return DrawingParts == null ? 0 : DrawingParts.Count(p => p > 0); }
         }
@@ -18,6 +19,7 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjects.Info {
         /// <summary>
         /// Every part is held.
         /// </summary>
+        [JsonSkip]
         public bool IsCollected {
             get { return DrawingParts != null && DrawingParts.Length > 0 && DrawingParts.All(p => p > 0); }
         }

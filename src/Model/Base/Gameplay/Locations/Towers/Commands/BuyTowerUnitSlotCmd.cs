@@ -4,6 +4,7 @@ using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Locations.Towers.Commands {
     public class BuyTowerUnitSlotCmd : UserEditCmd<BuyTowerUnitSlotCmd.BuyTowerSlotDto, BuyTowerUnitSlotCmd.BuyTowerSlotResultDto> {

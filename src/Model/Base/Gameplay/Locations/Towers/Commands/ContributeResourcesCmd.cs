@@ -8,6 +8,7 @@ using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.Model.Base.Gameplay.Units;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Locations.Towers.Commands {
     public class ContributeResourcesCmd : UserEditCmd<ContributeResourcesCmd.Input, Resources> {

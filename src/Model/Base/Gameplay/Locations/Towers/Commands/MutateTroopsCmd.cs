@@ -4,6 +4,7 @@ using Assets.Model.Base.Gameplay.Locations.Notes;
 using Assets.Model.Base.Network.GameServer;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Base.Gameplay.Units;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Locations.Towers.Commands {
     public class MutateTroopsCmd : GameCmd<MutateTroopsCmd.Input, MutateTroopsCmd.Output> {

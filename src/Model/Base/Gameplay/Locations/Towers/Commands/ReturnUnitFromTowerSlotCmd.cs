@@ -2,6 +2,7 @@ using Assets.Model.Base.Common.Analytics;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Units.Payloads;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Locations.Towers.Commands
 {

@@ -1,6 +1,7 @@
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Locations.Notes;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Locations.Towers.Commands
 {

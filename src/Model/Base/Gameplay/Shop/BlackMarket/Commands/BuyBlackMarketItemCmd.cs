@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Json;
 using Assets.Model.Base.Common.Analytics;
 using Assets.Model.Base.Common.Errors;
 using Assets.Model.Base.Gameplay.Common;

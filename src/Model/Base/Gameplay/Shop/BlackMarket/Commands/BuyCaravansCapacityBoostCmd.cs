@@ -6,6 +6,7 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands
     using Assets.Model.Base.Gameplay.Static.Data;
     using Assets.Model.Base.Gameplay.Users;
     using Assets.Model.Base.Network.GameServer;
+    using Json;
     using System;
     using System.Linq;
     using Void = Assets.Model.Base.Network.GameServer.Void;

@@ -7,6 +7,7 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands
     using Assets.Model.Base.Gameplay.Quests;
     using Assets.Model.Base.Gameplay.Users;
     using Assets.Model.Base.Network.GameServer;
+    using Json;
 
     /// <summary>
     /// Buys the experience still needed to reach the next level. The amount is capped by a settings

@@ -4,6 +4,7 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands
     using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
     using Assets.Model.Base.Gameplay.Users;
     using Assets.Model.Base.Network.GameServer;
+    using Json;
 
     /// <summary>
     /// Removes expired items locally first, then reconciles the result with the server's list of

@@ -8,6 +8,7 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands
     using Assets.Model.Base.Gameplay.Units;
     using Assets.Model.Base.Gameplay.Users;
     using Assets.Model.Base.Network.GameServer;
+    using Json;
     using System;
     using System.Collections.Generic;
 

@@ -1,5 +1,6 @@
 using Assets.Model.Base.Gameplay.Effects;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Data
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay.Common;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Data
 {

@@ -2,6 +2,7 @@ using System;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Data
 {

@@ -1,4 +1,5 @@
 using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Data
 {

@@ -1,6 +1,7 @@
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Data
 {
     using System;
+    using Json;
 
     [Serializable]
     public class GemRemovalData

@@ -2,6 +2,7 @@ using Assets.Model.Base.Common.Errors;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Inventory.Data;
 using Assets.Model.Base.Network.GameServer;
+using Json;
 
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Data
 {

@@ -2,6 +2,7 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Data
 {
     using System;
     using Assets.Model.Base.Gameplay.Common;
+    using Json;
 
     /// <summary> Resource consumption activator data. </summary>
     [Serializable]

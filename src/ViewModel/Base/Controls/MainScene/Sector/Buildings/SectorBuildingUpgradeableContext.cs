@@ -76,7 +76,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings
             var leftTime = so.ConstructionInfo.LeftTime;
             if (leftTime != null)
             {
-                LeftConstructionTime.Set(leftTime.Value.GetDateTimeString(DateFormatModes.Short, exact:true, withSeconds: false));
+                LeftConstructionTime.Set(leftTime.Value.GetDateTimeString(DateFormatModes.Short));
             }
 
             // Only updates on changes of at least 0.1, about 10 percent, e.g. 0.35 to 0.44 is

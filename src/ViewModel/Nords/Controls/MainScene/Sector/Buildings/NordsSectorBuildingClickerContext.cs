@@ -23,7 +23,7 @@ namespace Assets.ViewModel.Nords.Controls.MainScene.Sector.Buildings
 			var result = GetClickerIconIndex(so);
 			if (result == ClickerType.None)
 				return false;
-			return result == ClickerType.ResourceCrystals || result == ClickerType.ResourceUranium;
+			return result == ClickerType.ResourceTitanimum || result == ClickerType.ResourceUranium;
 		}
 
 		protected override void OnDisabled()

@@ -33,7 +33,7 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Controls
         public void CameraDragFinished()
         {
             int cellSize;
-            if (AppViewModel.MainScene.Context.GlobalMap.GlobalMapMode == GlobalMapContext.GlobalMapStates.Galaxy)
+            if (AppViewModel.MainScene.Context.GlobalMap.GlobalMapMode == GlobalMapContext.GlobalMapStates.Normal)
             {
                 cellSize = GlobalMapUtils.CellSize;
             }
@@ -69,7 +69,7 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Controls
             var newPos = new Vector3(Mathf.Min(Mathf.Abs(curPosition.x),maxPosition) * signX,
                 Mathf.Min(Mathf.Abs(curPosition.y), maxPosition) * signY,
                 curPosition.z);
-            DragCamera.MoveCameraWithTweener(newPos);
+            DragCamera.MoveCameraWithTweener(newPos, null);
         }
     }
 }

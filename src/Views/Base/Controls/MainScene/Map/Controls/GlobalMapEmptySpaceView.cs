@@ -1,8 +1,9 @@
 using System.Collections.Generic;
 using Assets.Views.Base.Common.Misc;
-using Assets.Views.Base.Common.Misc.Managing;
+using Assets.Views.Base.Common.Managing;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using UnityEngine;
+using ModuleLoader = Assets.Views.Base.Common.Managing.ModuleLoader;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Controls
 {

@@ -42,7 +42,7 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Controls
       get { return CurrentCamera; }
     }
 
-    public void MoveScrollViewToPos(MapPosStruct pos, Vector3 offset, Action callback)
+    public void MoveScrollViewToPos(MapPosStruct pos, Vector3 offset, Action callback = null)
     {
       Vector3 posViewCam = CurrentScrollView.MapPosToScrollViewPosition(pos);
       CurrentScrollView.View.MoveCameraWithTweener(posViewCam + offset, callback, false, 1f);
@@ -66,6 +66,14 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Controls
       }
 
       ItemsDirty = false;
+    }
+
+    /// <summary>
+    /// Rebuilds the views from the bound collection, e.g. after the map's virtual position changed.
+    /// </summary>
+    public void ForceUpdate()
+    {
+      ForceUpdateItems();
     }
 
     protected abstract void ReactivateShowing();

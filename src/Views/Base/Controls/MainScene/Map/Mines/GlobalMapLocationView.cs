@@ -1,8 +1,9 @@
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
-using Assets.Views.Base.Common.Misc.Managing;
+using Assets.Views.Base.Common.Managing;
 using Assets.Views.Base.Controls.MainScene.Map.Controls;
 using UnityEngine;
+using NativeSpriteHolder = Assets.Views.Base.Common.Managing.NativeSpriteHolder;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Mines
 {

@@ -138,7 +138,7 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Rulers
 
             // In tower mode each ruler cell covers CellSize / MapTowerCellSize tower cells, so the
             // labels are scaled by that factor.
-            var multiplier = globalMapState == GlobalMapContext.GlobalMapStates.Sector ? 1 : GlobalMapUtils.CellSize / GlobalMapUtils.MapTowerCellSize;
+            var multiplier = globalMapState == GlobalMapContext.GlobalMapStates.Normal ? 1 : GlobalMapUtils.CellSize / GlobalMapUtils.MapTowerCellSize;
 
             for (var i = 0; i < _items.Count; ++i)
             {

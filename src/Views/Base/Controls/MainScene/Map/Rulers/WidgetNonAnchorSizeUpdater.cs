@@ -1,4 +1,5 @@
 using Assets.Views.Base.Common.Misc;
+using Assets.Views.Base.Common.Misc.Attributes;
 using UnityEngine;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Rulers

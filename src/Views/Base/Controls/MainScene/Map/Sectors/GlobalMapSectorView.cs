@@ -1,7 +1,8 @@
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Views.Base.Common.Misc;
-using Assets.Views.Base.Common.Misc.Managing;
+using Assets.Views.Base.Common.Managing;
 using UnityEngine;
+using SectorSkinLoadingBinding = Assets.Views.Base.Common.Managing.SectorSkinLoadingBinding;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Sectors
 {

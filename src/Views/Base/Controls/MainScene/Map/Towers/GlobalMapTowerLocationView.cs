@@ -2,7 +2,7 @@ using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Views.Base.Common.Buttons;
 using Assets.Views.Base.Common.Misc;
 using UnityEngine;
-using MainSceneViewModel = Assets.ViewModel.Base.AppViewModel.MainScene;
+using Assets.ViewModel.Base;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 {
@@ -29,7 +29,7 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 
         private bool IsTowersMode
         {
-            get { return MainSceneViewModel.Context.GlobalMap.GlobalMapMode.Value == GlobalMapContext.GlobalMapStates.Towers; }
+            get { return AppViewModel.MainScene.Context.GlobalMap.GlobalMapMode.Value == GlobalMapContext.GlobalMapStates.Towers; }
         }
 
         protected override void Start()
@@ -42,7 +42,7 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 
         protected override void Bind()
         {
-            MainSceneViewModel.Context.GlobalMap.GlobalMapMode.OnChange += GlobalMapStateOnChange;
+            AppViewModel.MainScene.Context.GlobalMap.GlobalMapMode.OnChange += GlobalMapStateOnChange;
             Context.Position.OnChange += GlobalMapStateOnChange;
 
             GlobalMapStateOnChange();
@@ -52,9 +52,9 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
         {
             // The main scene context may already be torn down during unload, so the handler is
             // detached only while it exists.
-            if (MainSceneViewModel.IsInitialized)
+            if (AppViewModel.MainScene.IsInitialized)
             {
-                MainSceneViewModel.Context.GlobalMap.GlobalMapMode.OnChange -= GlobalMapStateOnChange;
+                AppViewModel.MainScene.Context.GlobalMap.GlobalMapMode.OnChange -= GlobalMapStateOnChange;
             }
             Context.Position.OnChange -= GlobalMapStateOnChange;
         }

@@ -10,6 +10,8 @@ using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Views.Base.Controls.MainScene.Map.Controls;
 using UnityEngine;
 using ColorList = Assets.ViewModel.Base.Controls.MainScene.Map.ColorList;
+using ProgressAnimator = Assets.Views.NGUI.Controls.Bindings.ProgressAnimator;
+using Static = Assets.Model.Base.Gameplay.Static;
 
 namespace Assets.Views.Base.Controls.MainScene.Map.Units
 {
@@ -26,7 +28,7 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Units
 
         public GameObject UnitSprite;
 
-        public ProgressAnimator AnimationProgress;
+        public Assets.Views.NGUI.Controls.Bindings.ProgressAnimator AnimationProgress;
         public UISlider Slider;
 
         public ColorList ColorList;

@@ -1,9 +1,10 @@
 using Assets.Views.Base.Common.Buttons;
 using Assets.Views.Base.Common.Cameras;
-using Assets.Views.Base.Common.Misc.Managing;
+using Assets.Views.Base.Common.Managing;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
+using ModuleLoader = Assets.Views.Base.Common.Managing.ModuleLoader;
 
 namespace Assets.Views.Base.Controls.MainScene.Sector.Building
 {

@@ -73,7 +73,7 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Controls
 
             DragCamera.MoveCameraWithTweener(
                 SingletonBehavior<GlobalMapUtils>.Instance.CurrentController.MapPosToScrollViewPosVirtual(
-                    point));
+                    point), null);
         }
 
         #endregion

@@ -358,7 +358,7 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Controls
             // Ends after ItemShowDuration or once Alpha reaches 1; each step moves Alpha towards 1
             // by the elapsed fraction of the remaining gap, so the curve eases in faster than
             // linear.
-            for (var goingTime = 0f, duration = Controller.ItemShowDuration; Alpha < 1f && goingTime < duration; goingTime += Time.deltaTime)
+            for (float goingTime = 0f, duration = Controller.ItemShowDuration; Alpha < 1f && goingTime < duration; goingTime += Time.deltaTime)
             {
                 var alpha = Mathf.Min(1f, Alpha + (1f - Alpha) * goingTime / duration);
                 Alpha = alpha;

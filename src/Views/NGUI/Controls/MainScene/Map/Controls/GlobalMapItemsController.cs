@@ -56,7 +56,7 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Controls
             get{ return CurrentCamera; }
         }
 
-        public void MoveScrollViewToPos(MapPosStruct pos, Vector3 offset, Action callback)
+        public void MoveScrollViewToPos(MapPosStruct pos, Vector3 offset, Action callback = null)
         {
             var point = CurrentScrollView.MapPosToScrollViewPosVirtual(pos);
             CurrentScrollView.View.MoveCameraWithTweener(point + offset, callback, false, 1f);

@@ -82,7 +82,7 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Raids
             var type = (RaidLocationTypeId)(value != null ? (int)value.Type : -1);
             var storyMission = value != null && value.IsStoryMission;
             var attacking = value != null && value.IsAttacking;
-            var spriteName = type.GetRaidLocationSpriteName(Context.IsDestroyed, storyMission, attacking);
+            var spriteName = RaidLocationTypeIdExtension.GetRaidLocationSpriteName(type, Context.IsDestroyed, storyMission, attacking);
             Image.sprite = SpriteHolder.GetSprite(spriteName);
         }
 

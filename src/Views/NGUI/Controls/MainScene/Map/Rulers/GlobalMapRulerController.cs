@@ -142,7 +142,7 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Rulers
 
       // Outside Sectors mode, each sector cell contains CellSize/MapTowerCellSize tower cells, so
       // the labels count in the finer units.
-      int mul = (globalMapState != GlobalMapContext.GlobalMapStates.Sectors)
+      int mul = (globalMapState != GlobalMapContext.GlobalMapStates.Normal)
                   ? GlobalMapUtils.CellSize/GlobalMapUtils.MapTowerCellSize
                   : 1;
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using LinesRenderer = Assets.Views.Base.Controls.MainScene.Map.Towers.LinesRenderer;
 
 namespace Assets.Views.NGUI.Controls.MainScene.Map.Towers
 {

@@ -10,6 +10,7 @@ using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Map.Commands;
 using UnityEngine;
 using Assets.Model.Base.Gameplay.Alliances.Data;
+using HexagonMap = Assets.Views.Base.Controls.MainScene.Map.Towers.HexagonMap;
 
 
 namespace Assets.Views.NGUI.Controls.MainScene.Map.Towers
@@ -210,7 +211,7 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Towers
         /// Takes whichever buffer is present and nulls its field so the other thread cannot take
         /// the same one; the caller must put it back using first.
         /// </summary>
-        private static Geometry SetGeometryRef(ref Geometry geometry0, ref Geometry geometry1, ref bool first)
+        private static T SetGeometryRef<T>(ref T geometry0, ref T geometry1, ref bool first) where T : class
         {
             if (geometry0 != null)
             {
@@ -603,8 +604,8 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Towers
             get { return CellWidthKm / 2f; }
         }
 
-        private Geometry _hexMapGeometry0 = new Geometry();
-        private Geometry _hexMapGeometry1 = new Geometry();
+        private Base.Controls.MainScene.Map.Towers.Geometry _hexMapGeometry0 = new Base.Controls.MainScene.Map.Towers.Geometry();
+        private Base.Controls.MainScene.Map.Towers.Geometry _hexMapGeometry1 = new Base.Controls.MainScene.Map.Towers.Geometry();
         private Geometry _bordersGeometry0 = new Geometry();
         private Geometry _bordersGeometry1 = new Geometry();
 

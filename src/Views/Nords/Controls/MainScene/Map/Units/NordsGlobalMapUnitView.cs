@@ -3,7 +3,7 @@ using Assets.Views.Base.Common.Managing;
 using Assets.Views.Base.Common.Misc;
 using Assets.Views.NGUI.Controls;
 using Assets.Views.NGUI.Controls.MainScene.Map.Controls;
-using Assets.Views.NGUI.Controls.MainScene.Map.Units;
+using Assets.Views.Base.Controls.MainScene.Map.Units;
 using Assets.Views.NGUI.Extensions.Cameras;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.ViewModel.Base.Common.Contextes.Core;
@@ -166,7 +166,7 @@ namespace Assets.Views.Nords.Controls.MainScene.Map.Units
             }
         }
 
-        public override void OnCameraZoomed(CameraZoom zoom)
+        public override void OnCameraZoomed(Assets.Views.Base.Common.Cameras.CameraZoom zoom)
         {
             base.OnCameraZoomed(zoom);
             UpdateAngle(AttackPinsHolder);
@@ -210,8 +210,8 @@ namespace Assets.Views.Nords.Controls.MainScene.Map.Units
         {
             var unitStatic = Context.CurrentStaticState.Value;
             long id = unitStatic.TargetType != GlobalMapUnitContext.MapTargetType.Location && unitStatic.TargetType != GlobalMapUnitContext.MapTargetType.Tower
-                ? Context.TargetId
-                : -Context.TargetId;
+                ? Context.TargetId.GetValueOrDefault()
+                : -Context.TargetId.GetValueOrDefault();
             return id;
         }
 
@@ -290,7 +290,7 @@ namespace Assets.Views.Nords.Controls.MainScene.Map.Units
             else
             {
                 StubAlpha = 1f;
-                ModuleLoader.LoadSource = isBundle ? ModuleLoader.LoadSources.Bundle : ModuleLoader.LoadSources.Resource;
+                ModuleLoader.LoadSource = isBundle ? ModuleLoader.LoadSources.RemoteBundle : ModuleLoader.LoadSources.LocalResource;
                 _currentItem = new InstantiatedPrefabsPool.CachedItem {Key = resourcesPath + animName};
                 ModuleLoader.BundleObjectName = fullAnimName;
                 ModuleLoader.LoadOnDemand(false);

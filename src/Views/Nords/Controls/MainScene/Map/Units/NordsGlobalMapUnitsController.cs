@@ -5,7 +5,7 @@ using Assets.Views.NGUI.Controls.MainScene.Map.Controls;
 using Assets.Views.NGUI.Controls.MainScene.Map.Raids;
 using Assets.Views.NGUI.Controls.MainScene.Map.Mines;
 using Assets.Views.NGUI.Controls.MainScene.Map.Towers;
-using Assets.Views.NGUI.Controls.MainScene.Map.Units;
+using Assets.Views.Base.Controls.MainScene.Map.Units;
 using UnityEngine;
 using System;
 

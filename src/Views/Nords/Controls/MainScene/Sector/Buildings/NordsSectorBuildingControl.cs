@@ -196,7 +196,7 @@ namespace Assets.Views.Nords.Controls.MainScene.Sector.Buildings
         {
             if (_animStateSetter == null) return;
             // Destroyed buildings get no animation state.
-            if (_currentState == SectorBuildingInfoContext.BuildingState.DESTROYED) return;
+            if (_currentState == SectorBuildingInfoContext.BuildingState.Broken) return;
 
             if (force)
                 _animStateSetter.SetState(_currentState);

@@ -1,0 +1,50 @@
+using Assets.Views.Base.Common.Bindings;
+using Assets.Views.Base.Common.Bindings.Core;
+using Assets.Views.Base.Common.Bindings.Core.Helpers;
+using Assets.Views.NGUI.Extensions.UI.Text;
+
+namespace Assets.Views.NGUI.Extensions.Bindings.UI.Text
+{
+    /// <summary>
+    /// Puts several bound values into one localized Format, e.g. "{0}/{1}" with 3 and 5 gives
+    /// "3/5", and shows the result on this object's UIText or, without one, its UILabel.
+    /// </summary>
+    public class NguiTextMultiBinding : MultiPropertiesBinding<string>
+    {
+        public string Format = "{0}";
+
+        protected virtual string LocalizedFormat
+        {
+            get { return TextBinding.LocalizeFormat(Format); }
+        }
+
+        protected override PropertiesHelper<string> CreateHelper()
+        {
+            return new TextPropertiesHelper();
+        }
+
+        protected virtual string GetCurrentValue()
+        {
+            return Values == null ? string.Empty : string.Format(LocalizedFormat, Values);
+        }
+
+        protected override void OnChange()
+        {
+            base.OnChange();
+            if (Values == null)
+                return;
+
+            var value = GetCurrentValue();
+            var text = GetComponent<UIText>();
+            if (text != null)
+            {
+                text.text = value;
+                return;
+            }
+
+            var label = GetComponent<UILabel>();
+            if (label != null)
+                label.text = value;
+        }
+    }
+}

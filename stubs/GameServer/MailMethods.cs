@@ -1,0 +1,134 @@
+// Stands in for the game server's mailbox: the player's messages and black list kept in the data
+// file's user data ("md": m messages, b black list, each message {h header: i id, r read; b body:
+// t type, d time, f from, o to, x text, ...}). Every user or message request may carry the ids the
+// client read (m) and removed (z); MessageSend stores a private message and answers it back,
+// GetConversation lists the private messages with one user, GetNewestMessages the reports, and the
+// black list methods change the list. Replies are the message lists MessageResponse reads.
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+    public static class MailMethods
+    {
+        private const int UserMessage = 10;
+
+        /// <summary>
+        /// Marks read and removes the messages a user request (RequestDto) or message request
+        /// (MessagesDto) names in m and z; both carry the known revision r.
+        /// </summary>
+        public static void ApplyReadAndRemoved(World world, JsonObject request)
+        {
+            if (request == null || !request.ContainsKey("r")) return;
+            var read = Ids(request["m"]);
+            var removed = Ids(request["z"]);
+            if (read.Length == 0 && removed.Length == 0) return;
+
+            world.Edit(root =>
+            {
+                var messages = Messages(root);
+                foreach (var message in messages.ToList())
+                {
+                    var id = (long)message["h"]["i"];
+                    if (removed.Contains(id)) messages.Remove(message);
+                    else if (read.Contains(id)) message["h"]["r"] = true;
+                }
+                return 0;
+            });
+        }
+
+        public static bool TryHandle(World world, string method, JsonObject request, out string reply)
+        {
+            var value = request == null ? null : request["o"];
+            switch (method)
+            {
+                case "MessageSend":
+                    reply = world.Edit(root => Send(root, world.PlayerId, value as JsonObject)).ToJsonString();
+                    return true;
+                case "GetConversation":
+                    var userId = value == null || value["u"] == null ? 0 : (long)value["u"];
+                    reply = world.Edit(root => Select(root, m => IsPrivate(m) && (From(m) == userId || To(m) == userId))).ToJsonString();
+                    return true;
+                case "GetNewestMessages":
+                    reply = world.Edit(root => Select(root, m => !IsPrivate(m))).ToJsonString();
+                    return true;
+                case "MessageBlackListAdd":
+                case "MessageBlackListRemove":
+                    var blocked = value == null ? 0 : (long)value;
+                    world.Edit(root =>
+                    {
+                        var list = MessageData(root)["b"] as JsonArray;
+                        if (list == null) MessageData(root)["b"] = list = new JsonArray();
+                        foreach (var item in list.Where(i => (long)i == blocked).ToList()) list.Remove(item);
+                        if (method == "MessageBlackListAdd") list.Add(blocked);
+                        return 0;
+                    });
+                    reply = "[]";
+                    return true;
+            }
+            reply = null;
+            return false;
+        }
+
+        /// <summary>Stores the message from the player with a new id and the server time; answers [message].</summary>
+        private static JsonArray Send(JsonObject root, long playerId, JsonObject message)
+        {
+            var messages = Messages(root);
+            var id = messages.Select(m => (long)m["h"]["i"]).DefaultIfEmpty(0).Max() + 1;
+            var body = message == null || message["b"] == null ? new JsonObject() : message["b"].DeepClone().AsObject();
+            body["t"] = UserMessage;
+            body["d"] = World.Now();
+            body["f"] = playerId;
+            var stored = new JsonObject
+            {
+                ["h"] = new JsonObject { ["i"] = id, ["r"] = true, ["u"] = null, ["v"] = 0 },
+                ["b"] = body
+            };
+            messages.Add(stored);
+            return new JsonArray(stored.DeepClone());
+        }
+
+        private static JsonArray Select(JsonObject root, System.Func<JsonNode, bool> filter)
+        {
+            return new JsonArray(Messages(root).Where(filter).Select(m => m.DeepClone()).ToArray());
+        }
+
+        private static bool IsPrivate(JsonNode message)
+        {
+            return message["b"] != null && message["b"]["t"] != null && (int)message["b"]["t"] == UserMessage;
+        }
+
+        private static long? From(JsonNode message)
+        {
+            return message["b"]["f"] == null ? (long?)null : (long)message["b"]["f"];
+        }
+
+        private static long? To(JsonNode message)
+        {
+            return message["b"]["o"] == null ? (long?)null : (long)message["b"]["o"];
+        }
+
+        private static JsonObject MessageData(JsonObject root)
+        {
+            var gameData = root["user"]["g"].AsObject();
+            var data = gameData["md"] as JsonObject;
+            if (data == null) gameData["md"] = data = new JsonObject();
+            return data;
+        }
+
+        private static JsonArray Messages(JsonObject root)
+        {
+            var data = MessageData(root);
+            var messages = data["m"] as JsonArray;
+            if (messages == null) data["m"] = messages = new JsonArray();
+            return messages;
+        }
+
+        private static long[] Ids(JsonNode node)
+        {
+            var array = node as JsonArray;
+            if (array == null) return new long[0];
+            return array.Where(i => i != null && i.GetValueKind() == System.Text.Json.JsonValueKind.Number).Select(i => (long)i).ToArray();
+        }
+    }
+}

@@ -1,0 +1,52 @@
+using System.Linq;
+using Assets.Model.Base;
+using Assets.Model.Base.Network.GameServer.Dto;
+using Json;
+using Xunit;
+
+namespace Game.Tests.Mail
+{
+    /// <summary>
+    /// J45: the reports of the user's message data, marked read or deleted, reach the server in the
+    /// next request (issue 14).
+    /// </summary>
+    public class ReportTests
+    {
+        [Fact]
+        public void ReadAndDeletedReportsGoOutOnceInTheNextRequest()
+        {
+            Main.Run(() =>
+            {
+                // The stand-in's player has four unread reports, ids 1 to 4.
+                Main.SignIn();
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Equal(new long[] { 1, 2, 3, 4 }, user.Messages.Repository.Messages.Select(m => m.Header.Id).OrderBy(id => id));
+                    Assert.DoesNotContain(user.Messages.Repository.Messages, m => m.Header.IsRead);
+                }
+
+                using (var user = AppModel.EditUser())
+                {
+                    user.Messages.MarkMessageAsRead(1);
+                    user.Messages.RemoveMessage(2);
+                }
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.True(user.Messages.Repository.GetMessage(1).Header.IsRead);
+                    Assert.Null(user.Messages.Repository.GetMessage(2));
+                }
+
+                var request = new RequestDto();
+                AppModel.ServerRequestResponse.InitRequestDto(request);
+                var json = JsonMain.ToJsonStr(request);
+                Assert.Contains("\"m\":[1]", json);
+                Assert.Contains("\"z\":[2]", json);
+
+                var next = new RequestDto();
+                AppModel.ServerRequestResponse.InitRequestDto(next);
+                Assert.Empty(next.MessagesMarkAsReadIds ?? Enumerable.Empty<long>());
+                Assert.Empty(next.MessagesRemoveIds ?? Enumerable.Empty<long>());
+            });
+        }
+    }
+}

@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using Assets.Dependencies.Build;
+using Assets.Model.Base;
+using Assets.Model.Base.Gameplay.Login;
+using Assets.Model.Base.Gameplay.Static;
+using Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The game's main thread: the model and the engine stand-in are used from one thread, as in Unity,
+    /// so each test runs its body here, after the start steps AppView takes. The engine keeps its files in a temp folder of this run.
+    /// </summary>
+    internal static class Main
+    {
+        private static readonly BlockingCollection<Action> Work = new BlockingCollection<Action>();
+
+        /// <summary>The support desk's store folder (BuildSettings.KayakoUrl), empty at start.</summary>
+        public static readonly string SupportStore;
+
+        static Main()
+        {
+            var data = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId);
+            SupportStore = Directory.CreateDirectory(Path.Combine(data, "support")).FullName;
+            Environment.SetEnvironmentVariable("UNITY_DATA_ROOT", data);
+            new Thread(() =>
+            {
+                // As AppView does on start.
+                AppModel.MainThread.InitOnMainThread();
+                AppModel.Init();
+                BuildSettings.CurrentConfig.KayakoUrl = SupportStore;
+                foreach (var action in Work.GetConsumingEnumerable())
+                    action();
+            }) { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// Applies a SignIn2 reply as LoginManager does: the server stand-in's sign-in template, user
+        /// and static data (its data file), which the test may first change.
+        /// </summary>
+        public static void SignIn(Action<JObject> editWorld = null)
+        {
+            var world = JObject.Parse(File.ReadAllText(Path.Combine(Root(), "stubs/GameServer/Data/world.json")));
+            editWorld?.Invoke(world);
+            // As the stand-in fills it in: its own address as the one segment, and the user.
+            world["signIn"]["a"] = new JArray("127.0.0.1:9");
+            world["signIn"]["u"] = world["user"];
+            var reply = new JObject { ["l"] = world["signIn"], ["s"] = world["staticData"] }.ToString();
+
+            var signIn = JsonMain.FromJsonStr<SignInResultDto2>(reply);
+            AppModel.Settings.Update(signIn.SignInResult);
+            AppModel.ServerTime.UtcNow = signIn.SignInResult.ServerTime;
+            StaticData.Current = signIn.StaticData;
+            AppModel.InitUser(signIn.SignInResult.User, signIn.SignInResult.UserFriendIds);
+        }
+
+        /// <summary>The repository's folder, found from this file's.</summary>
+        public static string Root([CallerFilePath] string file = null)
+        {
+            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "../.."));
+        }
+
+        public static void Run(Action body)
+        {
+            ExceptionDispatchInfo error = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                Work.Add(() =>
+                {
+                    try { body(); }
+                    catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
+                    finally { done.Set(); }
+                });
+                done.Wait();
+            }
+            error?.Throw();
+        }
+    }
+}
