@@ -49,7 +49,7 @@ namespace Game.Tests
         /// </summary>
         public static void SignIn(Action<JObject> editWorld = null)
         {
-            var world = JObject.Parse(File.ReadAllText(Path.Combine(Root(), "stubs/GameServer/Data/world.json")));
+            var world = JObject.Parse(File.ReadAllText(Path.Combine(Root, "stubs/GameServer/Data/world.json")));
             editWorld?.Invoke(world);
             // As the stand-in fills it in: its own address as the one segment, and the user.
             world["signIn"]["a"] = new JArray("127.0.0.1:9");
@@ -63,10 +63,23 @@ namespace Game.Tests
             AppModel.InitUser(signIn.SignInResult.User, signIn.SignInResult.UserFriendIds);
         }
 
-        /// <summary>The repository's folder, found from this file's.</summary>
-        public static string Root([CallerFilePath] string file = null)
+        /// <summary>The repository's folder.</summary>
+        public static readonly string Root = RepositoryOf();
+
+        private static string RepositoryOf([CallerFilePath] string thisFile = null)
         {
-            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "../.."));
+            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "../.."));
+        }
+
+        /// <summary>Runs the main thread's queues, as AppView's frames do, until the condition holds (10 s at most).</summary>
+        public static void Until(Func<bool> condition)
+        {
+            for (var i = 0; i < 500 && !condition(); i++)
+            {
+                Thread.Sleep(20);
+                AppModel.MainThread.TryDispatchEventQueuesOnMainThread();
+            }
+            Assert.True(condition());
         }
 
         public static void Run(Action body)

@@ -24,13 +24,13 @@ namespace Game.Tests.Network
         public void ReplySignatureIsCheckedAgainstTheRequestSeed()
         {
             const string json = "{\"o\":5}";
-            var signature = SignatureUtils.GetMd5Hash("RESPONSE_SIGNATURE_SECRET" + json + "SignIn2" + "1001key");
+            var signature = System.Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes("RESPONSE_SIGNATURE_SECRET" + json + "SignIn21001key"))).ToLowerInvariant();
             var reply = new ResponseReader(new MemoryStream(Encoding.UTF8.GetBytes(signature + "\n" + json)), null);
 
             Assert.Equal(json, reply.Json);
-            Assert.True(reply.IsValid("RESPONSE_SIGNATURE_SECRET", "SignIn2" + "1001key"));
-            Assert.False(reply.IsValid("RESPONSE_SIGNATURE_SECRET", "SignIn2" + "1002key"));
-            Assert.False(new ResponseReader(new MemoryStream(Encoding.UTF8.GetBytes(json)), null).IsValid("RESPONSE_SIGNATURE_SECRET", "SignIn2" + "1001key"));
+            Assert.True(reply.IsValid("RESPONSE_SIGNATURE_SECRET", "SignIn21001key"));
+            Assert.False(reply.IsValid("RESPONSE_SIGNATURE_SECRET", "SignIn21002key"));
+            Assert.False(new ResponseReader(new MemoryStream(Encoding.UTF8.GetBytes(json)), null).IsValid("RESPONSE_SIGNATURE_SECRET", "SignIn21001key"));
         }
     }
 }

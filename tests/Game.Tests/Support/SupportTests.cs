@@ -1,7 +1,5 @@
-using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Assets.Model.Base;
 using Assets.ViewModel.Base;
 using Xunit;
@@ -13,17 +11,6 @@ namespace Game.Tests.Support
     /// </summary>
     public class SupportTests
     {
-        /// <summary>Runs frames of the main thread's queue, as AppView does, until the condition holds.</summary>
-        private static void Await(Func<bool> condition)
-        {
-            for (var i = 0; i < 200 && !condition(); i++)
-            {
-                Thread.Sleep(20);
-                AppModel.MainThread.TryDispatchEventQueuesOnMainThread();
-            }
-            Assert.True(condition());
-        }
-
         [Fact]
         public void FaqListsTheStoreAndANewTicketIsStoredAndListed()
         {
@@ -39,7 +26,7 @@ namespace Game.Tests.Support
                 support.Init();
 
                 support.LoadFaq("en");
-                Await(() => support.Faq != null);
+                Main.Until(() => support.Faq != null);
                 Assert.Equal("Game", support.Faq.Title);
                 var categories = support.GetFaqCategoriesForParentCategory(support.Faq);
                 Assert.Equal(new[] { "Army", "Map" }, categories.Select(c => c.Title));
@@ -47,14 +34,14 @@ namespace Game.Tests.Support
                 Assert.Empty(support.GetFaqArticlesForCategory(categories[1]));
 
                 support.InitConversion(null);
-                Await(() => support.IsInited);
+                Main.Until(() => support.IsInited);
                 support.CreateTicket("Lost troops", "My troops are gone.", 1);
-                Await(() => support.Tickets != null && support.Tickets.Count == 1);
+                Main.Until(() => support.Tickets != null && support.Tickets.Count == 1);
 
                 // A new session lists the ticket from the store.
                 support.Reset();
                 support.InitConversion(null);
-                Await(() => support.IsInited);
+                Main.Until(() => support.IsInited);
                 Assert.Equal("Lost troops", support.Tickets.Single().Subject);
             });
         }
