@@ -1,5 +1,5 @@
 // Stands in for the Crittercism crash-report SDK (CrittercismAndroid, CrittercismException):
-// nothing is reported anywhere.
+// nothing is reported anywhere; breadcrumbs (the game's log lines) go to the console.
 using System;
 
 namespace Assets.Dependencies.Advertising.Crittercism
@@ -20,6 +20,7 @@ namespace Assets.Dependencies.Advertising.Crittercism
 
         public static void LeaveBreadcrumb(string breadcrumb)
         {
+            Console.WriteLine(breadcrumb);
         }
     }
 

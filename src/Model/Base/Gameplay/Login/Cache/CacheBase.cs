@@ -25,7 +25,7 @@ namespace Assets.Model.Base.Gameplay.Login.Cache
             Log = LogManager.GetLogger(GetType());
             DataFileNameFormat = fileFormat;
             _path = Application.persistentDataPath + "/";
-            _clientVersion = int.Parse(BuildSettings.ClientVersion);
+            _clientVersion = Login.ClientVersion.Parse(BuildSettings.ClientVersion).Major;
 
             Log.Info("Path: " + _path);
         }

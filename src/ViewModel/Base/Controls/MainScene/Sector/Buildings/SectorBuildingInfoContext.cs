@@ -44,7 +44,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings
 
         protected SlotInfo _slot;
         protected long? _buildingId;
-        protected UserRef<SceneObject> _building;
+        protected UserRef<SceneObject> _building = new UserRef<SceneObject>();
 
         public readonly Property<SectorBuildingInfo> Building = new Property<SectorBuildingInfo>();
         public readonly Property<BuildingState> State = new Property<BuildingState>();
