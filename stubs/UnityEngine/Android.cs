@@ -1,4 +1,5 @@
-// Stands in for the Unity engine: the Android Java bridge. There is no Java here: calls do nothing and return defaults (a blank AndroidJavaObject where one is asked for).
+// Stands in for the Unity engine: the Android Java bridge. There is no Java here: calls do nothing and return defaults (a blank AndroidJavaObject where one is asked for),
+// except that a static call reaches a loaded .NET class named like the Java class, where a stand-in for the native side exists (the billing helper).
 using System;
 
 namespace UnityEngine
@@ -19,8 +20,25 @@ namespace UnityEngine
 
         public void Call(string methodName, params object[] args) { }
         public T Call<T>(string methodName, params object[] args) { return Default<T>(); }
-        public void CallStatic(string methodName, params object[] args) { }
-        public T CallStatic<T>(string methodName, params object[] args) { return Default<T>(); }
+        public void CallStatic(string methodName, params object[] args) { InvokeStandIn(methodName, args); }
+        public T CallStatic<T>(string methodName, params object[] args)
+        {
+            var result = InvokeStandIn(methodName, args);
+            return result is T ? (T)result : Default<T>();
+        }
+
+        private object InvokeStandIn(string methodName, object[] args)
+        {
+            args = args ?? new object[0];
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                var type = assembly.GetType(ClassName);
+                var method = type == null ? null : Array.Find(type.GetMethods(), m => m.IsStatic && m.Name == methodName && m.GetParameters().Length == args.Length);
+                if (method != null)
+                    return method.Invoke(null, args);
+            }
+            return null;
+        }
         public T GetStatic<T>(string fieldName) { return Default<T>(); }
         public IntPtr GetRawObject() { return IntPtr.Zero; }
         public IntPtr GetRawClass() { return IntPtr.Zero; }
