@@ -27,18 +27,40 @@ namespace UnityEngine
             return result is T ? (T)result : Default<T>();
         }
 
+        private static readonly System.Collections.Generic.Dictionary<string, Type> StandIns = new System.Collections.Generic.Dictionary<string, Type>();
+
         private object InvokeStandIn(string methodName, object[] args)
         {
+            Type type;
+            lock (StandIns)
+            {
+                if (!StandIns.TryGetValue(ClassName, out type))
+                    StandIns[ClassName] = type = FindStandIn(ClassName);
+            }
             args = args ?? new object[0];
+            var method = type == null ? null : Array.Find(type.GetMethods(), m => m.IsStatic && m.Name == methodName && m.GetParameters().Length == args.Length);
+            return method == null ? null : method.Invoke(null, args);
+        }
+
+        // The stand-in may sit in an assembly the game references but has not loaded yet.
+        private static Type FindStandIn(string className)
+        {
             foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
-                var type = assembly.GetType(ClassName);
-                var method = type == null ? null : Array.Find(type.GetMethods(), m => m.IsStatic && m.Name == methodName && m.GetParameters().Length == args.Length);
-                if (method != null)
-                    return method.Invoke(null, args);
+                foreach (var name in assembly.GetReferencedAssemblies())
+                {
+                    try { System.Reflection.Assembly.Load(name); } catch (Exception) { }
+                }
+            }
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                var type = assembly.GetType(className);
+                if (type != null)
+                    return type;
             }
             return null;
         }
+
         public T GetStatic<T>(string fieldName) { return Default<T>(); }
         public IntPtr GetRawObject() { return IntPtr.Zero; }
         public IntPtr GetRawClass() { return IntPtr.Zero; }

@@ -6,6 +6,8 @@ using System.Runtime.ExceptionServices;
 using System.Threading;
 using Assets.Dependencies.Build;
 using Assets.Model.Base;
+using Assets.Model.Base.Common.Localization;
+using Assets.ViewModel.Base.Common.Localization;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Base.Gameplay.Static;
 using Json;
@@ -37,6 +39,9 @@ namespace Game.Tests
                 // As AppView does on start.
                 AppModel.MainThread.InitOnMainThread();
                 AppModel.Init();
+                var localizer = new NguiLocalizerWrapper { CurrentCulture = AppModel.Settings.GetDeviceCulture() };
+                localizer.Init(localizer.CurrentCulture.TwoLetterISOLanguageName);
+                Localizer.Init(localizer);
                 BuildSettings.CurrentConfig.KayakoUrl = SupportStore;
                 foreach (var action in Work.GetConsumingEnumerable())
                     action();
