@@ -1,0 +1,79 @@
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using Assets.Model.Base;
+using Assets.Model.Base.Common.Settings;
+using Assets.Model.Base.Gameplay.Login.Commands;
+using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Base.Gameplay.Users.Data;
+using Assets.Model.Base.Gameplay.Users.Notes;
+using Assets.ViewModel.Base.Forms.MailDialog;
+using Assets.Model.Base.Gameplay.Users;
+using Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Game.Tests.Mail
+{
+    /// <summary>J46: a private message sent from the dialog form comes back in the conversation (issue 14).</summary>
+    public class DialogTests
+    {
+        /// <summary>The dialog form, its list loaded as Refresh does.</summary>
+        private class Dialog : MailDialogContext { public void Load() { using (var u = AppModel.ReadUser()) LoadMessages(u); } }
+
+        [Fact]
+        public void MessageSentFromTheDialogStandsInTheConversation()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            var port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var server = Process.Start(new ProcessStartInfo("dotnet",
+                Path.Combine(Main.Root, "stubs/GameServer/bin/Debug/net10.0/GameServer.dll") + " " + port)
+                { RedirectStandardOutput = true });
+            try
+            {
+                Assert.Contains("listening", server.StandardOutput.ReadLine());
+                Main.Run(() =>
+                {
+                    // Sign in as StartTests does, then apply the reply as LoginManager does.
+                    AppModel.Settings.AuthServer = new AuthServerSettings("http://127.0.0.1:" + port + "/auth.ashx");
+                    var authenticate = new AuthenticateCmd();
+                    var done = false;
+                    authenticate.IfFinished(c => done = true).Execute();
+                    Main.Until(() => done);
+                    AppModel.Settings.GameServer.Update(authenticate.Dto);
+                    var credentials = AppModel.Settings.GameServer.Credentials;
+                    AppModel.Settings.SocialUser = new CommonSocialData { Data = new UserSocialData { SocialId = credentials.UserSocialId, Locale = credentials.Locale } };
+                    var signIn = new SignInCmd(null, default(Assets.Model.Base.Gameplay.Invitation.SocialInvitationNetworkId), new string[0]);
+                    done = false;
+                    signIn.IfFinished(c => done = true).Execute();
+                    Main.Until(() => done);
+                    var result = signIn.Response.Dto.SignInResult;
+                    AppModel.Settings.Update(result);
+                    AppModel.ServerTime.UtcNow = result.ServerTime;
+                    StaticData.Current = signIn.Response.Dto.StaticData;
+                    AppModel.InitUser(result.User, result.UserFriendIds);
+
+                    // The other player, known by a note as the form's player card needs.
+                    var other = JObject.Parse(JsonMain.ToJsonStr(result.User));
+                    other["i"] = 2002;
+                    AppModel.UserNotes.Update(new UserNote(JsonMain.FromJsonStr<User>(other.ToString()), 1));
+                    var dialog = new Dialog { CurrentState = new MailDialogContext.State { UserId = 2002 } };
+                    dialog.TargetUser.Set(2002L);
+                    dialog.TextMessageToSend.Set("  Hello neighbour  ");
+                    dialog.SendMessegeToTargetUser();
+                    Main.Until(() => (string)dialog.TextMessageToSend == string.Empty);
+
+                    dialog.Load();
+                    Assert.Equal(new[] { "Hello neighbour" }, dialog.DialogMessages.List.Select(m => (string)m.MessageText));
+                    using (var user = AppModel.ReadUser())
+                        Assert.Equal(1001, user.Messages.Repository.GetDialog(2002).Messages.Single().Body.UserIdFrom);
+                });
+            }
+            finally { server.Kill(); server.WaitForExit(); }
+        }
+    }
+}
