@@ -4,16 +4,12 @@ namespace Assets.Model.Base.Gameplay
     /// A reference to an object inside a user's state. User refreshes update such objects in
     /// place, so the reference stays valid across them; read through another user it gives null.
     /// </summary>
-    public class UserRef<T> where T : class, IUpdatable<T>
+    public struct UserRef<T> where T : class, IUpdatable<T>
     {
         private UserWrapper _owner;
         private T _value;
 
-        public UserRef()
-        {
-        }
-
-        public UserRef(UserReadContext user, T value)
+        public UserRef(UserReadContext user, T value) : this()
         {
             Set(user, value);
         }
@@ -52,6 +48,26 @@ namespace Assets.Model.Base.Gameplay
         {
             _owner = null;
             _value = null;
+        }
+
+        public static bool operator ==(UserRef<T> a, UserRef<T> b)
+        {
+            return a._owner == b._owner && a._value == b._value;
+        }
+
+        public static bool operator !=(UserRef<T> a, UserRef<T> b)
+        {
+            return !(a == b);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is UserRef<T> && this == (UserRef<T>)obj;
+        }
+
+        public override int GetHashCode()
+        {
+            return _value == null ? 0 : _value.GetHashCode();
         }
     }
 
