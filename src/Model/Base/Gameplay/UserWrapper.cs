@@ -45,6 +45,7 @@ namespace Assets.Model.Base.Gameplay
         private Users.ExperienceWrapper _experience;
         private Users.NormalizationWrapper _normalization;
         private Users.BuyingWrapper _buying;
+        private bool _buyingInConstruction;
 
         public User User { get; private set; }
 
@@ -245,9 +246,22 @@ namespace Assets.Model.Base.Gameplay
             get { return _normalization ?? (_normalization = new Users.NormalizationWrapper(User)); }
         }
 
+        /// <summary>
+        /// Null while the wrapper is being made: its first update asks the technologies, whose
+        /// indexer falls back to Buying only when Buying is not null.
+        /// </summary>
         public Users.BuyingWrapper Buying
         {
-            get { return _buying ?? (_buying = new Users.BuyingWrapper(User, this)); }
+            get
+            {
+                if (_buying == null && !_buyingInConstruction)
+                {
+                    _buyingInConstruction = true;
+                    try { _buying = new Users.BuyingWrapper(User, this); }
+                    finally { _buyingInConstruction = false; }
+                }
+                return _buying;
+            }
         }
     }
 }

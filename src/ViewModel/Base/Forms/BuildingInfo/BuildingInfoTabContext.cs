@@ -115,7 +115,9 @@ namespace Assets.ViewModel.Base.Forms.BuildingInfo
 
             Description.SetDescriptionInfo(user, so);
             Characteristics.Set(user, _objectRef, state);
-            RequiredObjects.Set(so);
+            // Null when nothing is missing (BuyingWrapper.GetMissingObjects): no required list then.
+            if (so.Buyable.MissingObjects != null)
+                RequiredObjects.Set(so);
             DefenceControls.Set(user, so);
         }
 
