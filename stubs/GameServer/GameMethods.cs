@@ -24,6 +24,8 @@ namespace GameServer
             {
                 return mailReply;
             }
+            if (AllianceMethods.TryHandle(world, method, body, request, out mailReply)) return mailReply;
+            if (UnitsMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
 
             if (method == "SignIn2")
             {

@@ -17,11 +17,11 @@ namespace Game.Tests.Mail
         {
             Main.Run(() =>
             {
-                // The stand-in's player has four unread reports, ids 1 to 4.
+                // The stand-in's player has five unread reports, ids 1 to 5.
                 Main.SignIn();
                 using (var user = AppModel.ReadUser())
                 {
-                    Assert.Equal(new long[] { 1, 2, 3, 4 }, user.Messages.Repository.Messages.Select(m => m.Header.Id).OrderBy(id => id));
+                    Assert.Equal(new long[] { 1, 2, 3, 4, 5 }, user.Messages.Repository.Messages.Select(m => m.Header.Id).OrderBy(id => id));
                     Assert.DoesNotContain(user.Messages.Repository.Messages, m => m.Header.IsRead);
                 }
 
