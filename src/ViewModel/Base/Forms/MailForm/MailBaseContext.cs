@@ -73,7 +73,7 @@ namespace Assets.ViewModel.Base.Forms.MailForm
             UnreadScientificReportsCount.Set(repository.GetUnreadReportsCount(AdviserTypeId.Scientific));
 
             // A requested tab is shown once; later refreshes keep the tab the user chose.
-            if (CurrentState.TabToOpen != null)
+            if (CurrentState != null && CurrentState.TabToOpen != null)
             {
                 Tabs.Index = (int)CurrentState.TabToOpen.Value;
                 CurrentState.TabToOpen = null;
@@ -92,7 +92,7 @@ namespace Assets.ViewModel.Base.Forms.MailForm
 
         protected override void OnDisabled()
         {
-            if (Tabs.Index >= 0)
+            if (Tabs.Index >= 0 && CurrentState != null)
                 CurrentState.TabToOpen = (Tab)Tabs.Index;
         }
 
