@@ -3,7 +3,8 @@
 // memory for the server's run. CreateAlliance records a new alliance with the player as its leader
 // and sets the player's alliance id and rank in the user data ("aa": i, r, j), so a later sign-in
 // or user visit carries it; GetAlliance, VisitAlliance and GetAllianceNotes answer from the records,
-// Alliance.FindAppropriateAlliances lists the alliances the player is not in, and every method of
+// Alliance.FindAppropriateAlliances lists the alliances the player is not in, Alliance.AddRequest
+// admits the player to an alliance that takes new members (or records a request), and every method of
 // the "gameAlliance" table answers with the player's alliance (n name, d game data) beside its value.
 using System.Linq;
 using System.Text.Json;
@@ -16,6 +17,7 @@ namespace GameServer
         private const long RefreshTimeoutMs = 30000;
         private const long RefreshUserNoteTimeoutMs = 60000;
         private const int LeaderRank = 10;
+        private const int RecruitRank = 80;
         private const int DefaultMembersLimit = 20;
         private const int NotEnoughResourcesError = 5;
         private const int AlreadyInAllianceError = 3001;
@@ -47,6 +49,9 @@ namespace GameServer
                     return true;
                 case "Alliance.FindAppropriateAlliances":
                     reply = world.Edit(root => Appropriate(root)).ToJsonString();
+                    return true;
+                case "Alliance.AddRequest":
+                    reply = world.Edit(root => AddRequest(root, world.PlayerId, request));
                     return true;
             }
             if (world.TryGetReply("gameAlliance", method, out value))
@@ -104,7 +109,8 @@ namespace GameServer
             {
                 ["u"] = playerId, ["r"] = LeaderRank, ["c"] = true, ["d"] = true,
                 ["s"] = new JsonObject { ["d"] = now, ["s"] = 0 },
-                ["l"] = now, ["j"] = now, ["m"] = map == null ? null : map.DeepClone()
+                ["l"] = now, ["j"] = now, ["m"] = map == null ? null : map.DeepClone(),
+                ["w"] = now, ["z"] = PlainTroopsStats()
             };
             var gameData = new JsonObject
             {
@@ -146,6 +152,67 @@ namespace GameServer
                 ["t"] = now,
                 ["o"] = new JsonObject { ["i"] = id, ["n"] = note.DeepClone() }
             }.ToJsonString();
+        }
+
+        /// <summary>
+        /// AddAllianceRequestCmd: input {a alliance id}; output {r request, m membership}. An alliance
+        /// that takes new members (membership n) and has a free place admits the player at once as a
+        /// recruit (the rank the client gives itself on m): the player joins its members and the
+        /// user data's "aa" names it; any other alliance gets a pending request (r {i, d}), kept in the
+        /// user's requests (aa.a).
+        /// </summary>
+        private static string AddRequest(JsonObject root, long playerId, JsonObject request)
+        {
+            var id = request == null || request["a"] == null ? (long?)null : (long)request["a"];
+            var alliance = Find(root, id);
+            if (alliance == null) return World.Fault(-1, "No alliance " + id);
+            if (PlayerAllianceId(root) != null) return World.Fault(AlreadyInAllianceError, "User is already in alliance");
+            var now = World.Now();
+            var membership = alliance["d"]["m"];
+            var open = membership["n"] != null && (bool)membership["n"];
+            var allianceData = root["user"]["g"]["aa"] as JsonObject;
+            if (allianceData == null) root["user"]["g"]["aa"] = allianceData = new JsonObject();
+            if (!open || Vacancies(alliance) == 0)
+            {
+                // The user's requests (aa.a) keep the pending one.
+                var pending = new JsonObject { ["i"] = id.Value, ["d"] = now };
+                var requests = allianceData["a"] as JsonArray;
+                if (requests == null) allianceData["a"] = requests = new JsonArray();
+                requests.Add(pending.DeepClone());
+                return new JsonObject { ["r"] = pending, ["m"] = null }.ToJsonString();
+            }
+            var map = root["user"]["g"]["map"];
+            var member = new JsonObject
+            {
+                ["u"] = playerId, ["r"] = RecruitRank, ["c"] = false, ["d"] = false,
+                ["s"] = new JsonObject { ["d"] = now, ["s"] = 0 },
+                ["l"] = now, ["j"] = now, ["m"] = map == null ? null : map.DeepClone(),
+                ["w"] = now, ["z"] = PlainTroopsStats()
+            };
+            membership["m"].AsArray().Add(member);
+            alliance["n"]["m"] = membership["m"].AsArray().Count;
+            allianceData["i"] = id.Value;
+            allianceData["r"] = RecruitRank;
+            allianceData["j"] = now;
+            return new JsonObject { ["r"] = null, ["m"] = member.DeepClone() }.ToJsonString();
+        }
+
+        /// <summary>
+        /// A member's troop statistics (AllianceUserTroopsStats {a attack, d defence, i intelligence,
+        /// s attacking intelligence}, each by troop group: TroopsStats {c count, p power}) as of its
+        /// stats time: nothing counted yet, for each group the statistics form filters by (Infantry,
+        /// Artillery, Armoured, Aerospace), which it reads by key (MemberStatisticsItemContext.GetTroopPower).
+        /// </summary>
+        private static JsonObject PlainTroopsStats()
+        {
+            var stats = new JsonObject();
+            foreach (var kind in new[] { "a", "d", "i", "s" })
+            {
+                var byGroup = new JsonObject();
+                foreach (var group in new[] { "0", "2", "4", "6" }) byGroup[group] = new JsonObject { ["c"] = 0, ["p"] = 0 };
+                stats[kind] = byGroup;
+            }
+            return stats;
         }
 
         /// <summary>GetAllianceCmd.Output {i, n, d game data, u user notes, p, v, w known alliances, z, m, b troop stats}.</summary>

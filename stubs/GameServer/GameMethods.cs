@@ -27,6 +27,8 @@ namespace GameServer
             if (AllianceMethods.TryHandle(world, method, body, request, out mailReply)) return mailReply;
             if (UnitsMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
             if (MapMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
+            if (MiscMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
+            if (NotesMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
 
             if (method == "SignIn2")
             {

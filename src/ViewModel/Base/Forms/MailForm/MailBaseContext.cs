@@ -55,6 +55,7 @@ namespace Assets.ViewModel.Base.Forms.MailForm
 
         protected override void Initialize(UserReadContext user)
         {
+            CheckEmptyState();
             MessagesEditModeEnabled = false;
             TitleText.SetLocalizedValue("forms-MailClient-mailDefaultTitle");
         }
@@ -73,7 +74,7 @@ namespace Assets.ViewModel.Base.Forms.MailForm
             UnreadScientificReportsCount.Set(repository.GetUnreadReportsCount(AdviserTypeId.Scientific));
 
             // A requested tab is shown once; later refreshes keep the tab the user chose.
-            if (CurrentState != null && CurrentState.TabToOpen != null)
+            if (CurrentState.TabToOpen != null)
             {
                 Tabs.Index = (int)CurrentState.TabToOpen.Value;
                 CurrentState.TabToOpen = null;
@@ -86,13 +87,11 @@ namespace Assets.ViewModel.Base.Forms.MailForm
                     : UnreadScientificReportsCount.Value > 0 ? (int)Tab.ScientificReports
                     : (int)Tab.Mail;
             }
-
-            CheckEmptyState();
         }
 
         protected override void OnDisabled()
         {
-            if (Tabs.Index >= 0 && CurrentState != null)
+            if (Tabs.Index >= 0)
                 CurrentState.TabToOpen = (Tab)Tabs.Index;
         }
 
