@@ -35,6 +35,11 @@ namespace GameServer
                 {
                     actions.Add(Action(ReplaceClusterConnectionData, "n", ConnectionData(world)));
                 }
+                else if (method == "AddViberInvitation")
+                {
+                    // AddViberInvitation.Output {n}: the next invitation is allowed a day later.
+                    value = new JsonObject { ["n"] = System.DateTime.UtcNow.AddDays(1).ToString("yyyy-MM-ddTHH:mm:ss.fffZ") };
+                }
                 return new JsonObject { ["a"] = actions, ["f"] = null, ["o"] = value }.ToJsonString();
             }
 
