@@ -56,14 +56,7 @@ namespace GameServer
             }
             if (world.TryGetReply("gameUser", method, out value))
             {
-                return new JsonObject
-                {
-                    ["e"] = RefreshTimeoutMs,
-                    ["f"] = RefreshUserNoteTimeoutMs,
-                    ["v"] = request != null && request["r"] != null ? (long)request["r"] : 0,
-                    ["t"] = World.Now(),
-                    ["o"] = value
-                }.ToJsonString();
+                return UserReply(request, value);
             }
             if (world.TryGetReply("gameAlliance", method, out value))
             {
@@ -77,7 +70,23 @@ namespace GameServer
             return World.Fault(-1, "Method " + method + " is not served by the stand-in");
         }
 
-        /// <summary>
+/// <summary>
+        /// The value wrapped in the ResponseDto the client's UserResponse reads, echoing the request's
+        /// known revision so no refresh follows.
+        /// </summary>
+        public static string UserReply(JsonObject request, JsonNode value)
+        {
+            return new JsonObject
+            {
+                ["e"] = RefreshTimeoutMs,
+                ["f"] = RefreshUserNoteTimeoutMs,
+                ["v"] = request != null && request["r"] != null ? (long)request["r"] : 0,
+                ["t"] = World.Now(),
+                ["o"] = value
+            }.ToJsonString();
+        }
+
+                /// <summary>
         /// UserGetNotesCmd.Output {z notes}: the player's note when the request names the player by
         /// id (u) or social id (s); there are no other players.
         /// </summary>

@@ -14,8 +14,6 @@ namespace GameServer
 {
     public static class MiscMethods
     {
-        private const long RefreshTimeoutMs = 30000;
-        private const long RefreshUserNoteTimeoutMs = 60000;
         private static long _nextBuildingId = 1000;
 
         public static bool TryHandle(World world, string method, JsonObject request, out string reply)
@@ -49,13 +47,7 @@ namespace GameServer
             var level = (construction == null || construction["l"] == null ? 0 : (int)construction["l"]) + 1;
             var instantly = input["n"] != null && (bool)input["n"];
 
-            // SaleableInfo {lc level infos: p price, c seconds} of the type, level 1 first.
-            JsonObject levelInfo = null;
-            foreach (var type in world.Get("staticData")["sot"] as JsonArray)
-            {
-                var levels = type["i"] != null && (int)type["i"] == typeId && type["si"] != null ? type["si"]["lc"] as JsonArray : null;
-                if (levels != null && level <= levels.Count) levelInfo = levels[level - 1] as JsonObject;
-            }
+            var levelInfo = world.LevelInfo(typeId, level);
             if (levelInfo == null)
             {
                 reply = World.Fault(-1, "No building type " + typeId + " of level " + level + " in the static data");
@@ -65,21 +57,14 @@ namespace GameServer
             var id = sceneObject["i"] == null ? 0 : (long)sceneObject["i"];
             var seconds = instantly || levelInfo["c"] == null ? 0 : (double)levelInfo["c"];
             var now = DateTime.UtcNow;
-            reply = new JsonObject
+            reply = GameMethods.UserReply(request, new JsonObject
             {
-                ["e"] = RefreshTimeoutMs,
-                ["f"] = RefreshUserNoteTimeoutMs,
-                ["v"] = request["r"] != null ? (long)request["r"] : 0,
-                ["t"] = World.Now(),
-                ["o"] = new JsonObject
-                {
-                    ["i"] = id > 0 ? id : _nextBuildingId++,
-                    ["p"] = levelInfo["p"] == null ? new JsonObject() : levelInfo["p"].DeepClone(),
-                    ["c"] = 0,
-                    ["t"] = now.ToString("yyyy-MM-ddTHH:mm:ss.fffZ"),
-                    ["f"] = now.AddSeconds(seconds).ToString("yyyy-MM-ddTHH:mm:ss.fffZ")
-                }
-            }.ToJsonString();
+                ["i"] = id > 0 ? id : _nextBuildingId++,
+                ["p"] = levelInfo["p"] == null ? new JsonObject() : levelInfo["p"].DeepClone(),
+                ["c"] = 0,
+                ["t"] = now.ToString("yyyy-MM-ddTHH:mm:ss.fffZ"),
+                ["f"] = now.AddSeconds(seconds).ToString("yyyy-MM-ddTHH:mm:ss.fffZ")
+            });
             return true;
         }
     }

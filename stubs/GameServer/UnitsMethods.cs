@@ -12,8 +12,6 @@ namespace GameServer
 {
     public static class UnitsMethods
     {
-        private const long RefreshTimeoutMs = 30000;
-        private const long RefreshUserNoteTimeoutMs = 60000;
         private static long _nextOrderId = 1;
 
         public static bool TryHandle(World world, string method, JsonObject request, out string reply)
@@ -30,14 +28,7 @@ namespace GameServer
             var level = (construction == null || construction["l"] == null ? 0 : (int)construction["l"]) + 1;
             var count = troops["c"] == null ? 0L : (long)troops["c"];
 
-            // SaleableInfo {lc level infos: p price, c seconds} of the type, level 1 first.
-            JsonObject levelInfo = null;
-            var types = world.Get("staticData")["sot"] as JsonArray;
-            foreach (var type in types)
-            {
-                var levels = type["i"] != null && (int)type["i"] == typeId && type["si"] != null ? type["si"]["lc"] as JsonArray : null;
-                if (levels != null && level <= levels.Count) levelInfo = levels[level - 1] as JsonObject;
-            }
+            var levelInfo = world.LevelInfo(typeId, level);
             if (levelInfo == null)
             {
                 reply = World.Fault(-1, "No troop type " + typeId + " of level " + level + " in the static data");
@@ -55,20 +46,13 @@ namespace GameServer
             }
             var seconds = levelInfo["c"] == null ? 0 : (double)levelInfo["c"];
             var now = DateTime.UtcNow;
-            reply = new JsonObject
+            reply = GameMethods.UserReply(request, new JsonObject
             {
-                ["e"] = RefreshTimeoutMs,
-                ["f"] = RefreshUserNoteTimeoutMs,
-                ["v"] = request["r"] != null ? (long)request["r"] : 0,
-                ["t"] = World.Now(),
-                ["o"] = new JsonObject
-                {
-                    ["i"] = _nextOrderId++,
-                    ["p"] = price,
-                    ["t"] = now.ToString("yyyy-MM-ddTHH:mm:ss.fffZ"),
-                    ["f"] = now.AddSeconds(seconds * count).ToString("yyyy-MM-ddTHH:mm:ss.fffZ")
-                }
-            }.ToJsonString();
+                ["i"] = _nextOrderId++,
+                ["p"] = price,
+                ["t"] = now.ToString("yyyy-MM-ddTHH:mm:ss.fffZ"),
+                ["f"] = now.AddSeconds(seconds * count).ToString("yyyy-MM-ddTHH:mm:ss.fffZ")
+            });
             return true;
         }
 

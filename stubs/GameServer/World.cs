@@ -60,6 +60,18 @@ namespace GameServer
             }
         }
 
+        /// <summary>The static data's SaleableInfo level info {p price, c seconds} of a type at a level (1 first), or null.</summary>
+        public JsonObject LevelInfo(int typeId, int level)
+        {
+            JsonObject levelInfo = null;
+            foreach (var type in Get("staticData")["sot"] as JsonArray)
+            {
+                var levels = type["i"] != null && (int)type["i"] == typeId && type["si"] != null ? type["si"]["lc"] as JsonArray : null;
+                if (levels != null && level <= levels.Count) levelInfo = levels[level - 1] as JsonObject;
+            }
+            return levelInfo;
+        }
+
         public static string Now()
         {
             return DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
