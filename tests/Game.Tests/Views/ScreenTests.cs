@@ -14,7 +14,7 @@ namespace Game.Tests.Views
         [Fact]
         public void FormsAndPopupsOpenWithTheirContextFromTheMainScene()
         {
-            var screens = new[] { "FormType.MailForm", "FormType.UnitShopForm", "FormType.BlackMarketForm", "FormType.EmbassyForm", "PopupType.ServerSelectionPopup" };
+            var screens = new[] { "FormType.MailForm", "FormType.UnitShopForm", "FormType.BlackMarketForm", "FormType.EmbassyForm", "FormType.CommandCenter", "PopupType.ServerSelectionPopup" };
             var start = Process.Start(new ProcessStartInfo("dotnet",
                 Path.Combine(Main.Root, "example/Start/bin/Debug/net10.0/Start.dll") + " --first-launch --new-game --seconds 120 --open " + string.Join(",", screens))
                 { RedirectStandardOutput = true });
