@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Threading;
@@ -74,6 +77,23 @@ namespace Game.Tests
         private static string RepositoryOf([CallerFilePath] string thisFile = null)
         {
             return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "../.."));
+        }
+
+        /// <summary>
+        /// Starts the server stand-in (stubs/GameServer, built beside the tests) on a free loopback port, once
+        /// it listens; the caller kills it.
+        /// </summary>
+        public static Process StartServer(out int port)
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var server = Process.Start(new ProcessStartInfo("dotnet",
+                Path.Combine(Root, "stubs/GameServer/bin/Debug/net10.0/GameServer.dll") + " " + port)
+                { RedirectStandardOutput = true });
+            Assert.Contains("listening", server.StandardOutput.ReadLine());
+            return server;
         }
 
         /// <summary>Runs the main thread's queues, as AppView's frames do, until the condition holds (10 s at most).</summary>

@@ -1,7 +1,3 @@
-using System.Diagnostics;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using Assets.Model.Base;
 using Assets.Model.Base.Common.Settings;
 using Assets.Model.Base.Gameplay.Login.Commands;
@@ -19,16 +15,9 @@ namespace Game.Tests.Login
         [Fact]
         public void DeviceAuthenticatesAndSignsInAsThePlayer()
         {
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            var port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            var server = Process.Start(new ProcessStartInfo("dotnet",
-                Path.Combine(Main.Root, "stubs/GameServer/bin/Debug/net10.0/GameServer.dll") + " " + port)
-                { RedirectStandardOutput = true });
+            var server = Main.StartServer(out var port);
             try
             {
-                Assert.Contains("listening", server.StandardOutput.ReadLine());
                 Main.Run(() =>
                 {
                     AppModel.Settings.AuthServer = new AuthServerSettings("http://127.0.0.1:" + port + "/auth.ashx");

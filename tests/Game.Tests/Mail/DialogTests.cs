@@ -1,8 +1,4 @@
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using Assets.Model.Base;
 using Assets.Model.Base.Common.Settings;
 using Assets.Model.Base.Gameplay.Login.Commands;
@@ -26,16 +22,9 @@ namespace Game.Tests.Mail
         [Fact]
         public void MessageSentFromTheDialogStandsInTheConversation()
         {
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            var port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            var server = Process.Start(new ProcessStartInfo("dotnet",
-                Path.Combine(Main.Root, "stubs/GameServer/bin/Debug/net10.0/GameServer.dll") + " " + port)
-                { RedirectStandardOutput = true });
+            var server = Main.StartServer(out var port);
             try
             {
-                Assert.Contains("listening", server.StandardOutput.ReadLine());
                 Main.Run(() =>
                 {
                     // Sign in as StartTests does, then apply the reply as LoginManager does.
