@@ -38,7 +38,7 @@ namespace GameServer
                 else if (method == "AddViberInvitation")
                 {
                     // AddViberInvitation.Output {n}: the next invitation is allowed a day later.
-                    value = new JsonObject { ["n"] = System.DateTime.UtcNow.AddDays(1).ToString("yyyy-MM-ddTHH:mm:ss.fffZ") };
+                    value = new JsonObject { ["n"] = World.Time(System.DateTime.UtcNow.AddDays(1)) };
                 }
                 return new JsonObject { ["a"] = actions, ["f"] = null, ["o"] = value }.ToJsonString();
             }

@@ -62,8 +62,8 @@ namespace GameServer
                 ["i"] = id > 0 ? id : _nextBuildingId++,
                 ["p"] = levelInfo["p"] == null ? new JsonObject() : levelInfo["p"].DeepClone(),
                 ["c"] = 0,
-                ["t"] = now.ToString("yyyy-MM-ddTHH:mm:ss.fffZ"),
-                ["f"] = now.AddSeconds(seconds).ToString("yyyy-MM-ddTHH:mm:ss.fffZ")
+                ["t"] = World.Time(now),
+                ["f"] = World.Time(now.AddSeconds(seconds))
             });
             return true;
         }

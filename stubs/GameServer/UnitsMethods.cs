@@ -50,8 +50,8 @@ namespace GameServer
             {
                 ["i"] = _nextOrderId++,
                 ["p"] = price,
-                ["t"] = now.ToString("yyyy-MM-ddTHH:mm:ss.fffZ"),
-                ["f"] = now.AddSeconds(seconds * count).ToString("yyyy-MM-ddTHH:mm:ss.fffZ")
+                ["t"] = World.Time(now),
+                ["f"] = World.Time(now.AddSeconds(seconds * count))
             });
             return true;
         }

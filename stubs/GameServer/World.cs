@@ -74,7 +74,13 @@ namespace GameServer
 
         public static string Now()
         {
-            return DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
+            return Time(DateTime.UtcNow);
+        }
+
+        /// <summary>A UTC time as the client's JSON reads it.</summary>
+        public static string Time(DateTime utc)
+        {
+            return utc.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
         }
 
         public static string Fault(int code, string message)
