@@ -10,6 +10,9 @@ using System.Threading;
 using Assets.Dependencies.Build;
 using Assets.Model.Base;
 using Assets.Model.Base.Common.Localization;
+using Assets.Model.Base.Common.Settings;
+using Assets.Model.Base.Gameplay.Login.Commands;
+using Assets.Model.Base.Gameplay.Users.Data;
 using Assets.ViewModel.Base.Common.Localization;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Base.Gameplay.Static;
@@ -69,6 +72,33 @@ namespace Game.Tests
             AppModel.ServerTime.UtcNow = signIn.SignInResult.ServerTime;
             StaticData.Current = signIn.StaticData;
             AppModel.InitUser(signIn.SignInResult.User, signIn.SignInResult.UserFriendIds);
+        }
+
+        /// <summary>
+        /// Authenticates at the server stand-in on the port and signs in at the game server it names, then applies
+        /// the reply as LoginManager does; on the main thread (inside Run). Returns the SignIn2 command.
+        /// </summary>
+        public static SignInCmd SignInAt(int port)
+        {
+            AppModel.Settings.AuthServer = new AuthServerSettings("http://127.0.0.1:" + port + "/auth.ashx");
+            var authenticate = new AuthenticateCmd();
+            var done = false;
+            authenticate.IfFinished(c => done = true).Execute();
+            Until(() => done);
+            Assert.True(authenticate.Dto != null, "" + authenticate.FaultDto + authenticate.Response?.FaultDto);
+            AppModel.Settings.GameServer.Update(authenticate.Dto);
+            var credentials = AppModel.Settings.GameServer.Credentials;
+            AppModel.Settings.SocialUser = new CommonSocialData { Data = new UserSocialData { SocialId = credentials.UserSocialId, Locale = credentials.Locale } };
+            var signIn = new SignInCmd(null, default(Assets.Model.Base.Gameplay.Invitation.SocialInvitationNetworkId), new string[0]);
+            done = false;
+            signIn.IfFinished(c => done = true).Execute();
+            Until(() => done);
+            var result = signIn.Response.Dto.SignInResult;
+            AppModel.Settings.Update(result);
+            AppModel.ServerTime.UtcNow = result.ServerTime;
+            StaticData.Current = signIn.Response.Dto.StaticData;
+            AppModel.InitUser(result.User, result.UserFriendIds);
+            return signIn;
         }
 
         /// <summary>The repository's folder.</summary>

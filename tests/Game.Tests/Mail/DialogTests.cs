@@ -27,24 +27,7 @@ namespace Game.Tests.Mail
             {
                 Main.Run(() =>
                 {
-                    // Sign in as StartTests does, then apply the reply as LoginManager does.
-                    AppModel.Settings.AuthServer = new AuthServerSettings("http://127.0.0.1:" + port + "/auth.ashx");
-                    var authenticate = new AuthenticateCmd();
-                    var done = false;
-                    authenticate.IfFinished(c => done = true).Execute();
-                    Main.Until(() => done);
-                    AppModel.Settings.GameServer.Update(authenticate.Dto);
-                    var credentials = AppModel.Settings.GameServer.Credentials;
-                    AppModel.Settings.SocialUser = new CommonSocialData { Data = new UserSocialData { SocialId = credentials.UserSocialId, Locale = credentials.Locale } };
-                    var signIn = new SignInCmd(null, default(Assets.Model.Base.Gameplay.Invitation.SocialInvitationNetworkId), new string[0]);
-                    done = false;
-                    signIn.IfFinished(c => done = true).Execute();
-                    Main.Until(() => done);
-                    var result = signIn.Response.Dto.SignInResult;
-                    AppModel.Settings.Update(result);
-                    AppModel.ServerTime.UtcNow = result.ServerTime;
-                    StaticData.Current = signIn.Response.Dto.StaticData;
-                    AppModel.InitUser(result.User, result.UserFriendIds);
+                    var result = Main.SignInAt(port).Response.Dto.SignInResult;
 
                     // The other player, known by a note as the form's player card needs.
                     var other = JObject.Parse(JsonMain.ToJsonStr(result.User));
