@@ -1,6 +1,6 @@
 namespace Assets.ViewModel.Base {
     /// <summary>
-    /// Explicit values run from 1 to 69 with no gaps, and None (0) is the default. WizardPopup (9)
+    /// Explicit values run from 1 to 70 with no gaps, and None (0) is the default. WizardPopup (9)
     /// and WizardPopup2 (53) are separate popups, as are BlueLightPopup (59) and
     /// BluelightChestRewardPopup (62). Give a new popup the next free value, because reusing a
     /// number would make two names compare equal and share one switch case.
@@ -75,6 +75,7 @@ namespace Assets.ViewModel.Base {
         AuthQuestionPopup = 66,
         GiftRewardToolTipPopup = 67,
         ViberFriendsPopup = 68,
-        ViberInvitationAlertPopup = 69
+        ViberInvitationAlertPopup = 69,
+        ChooseFacebookAccountPopup = 70
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using Assets.Model.Base.Common.Localization;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Messages.Data;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Forms.News;
@@ -49,9 +50,9 @@ namespace Assets.ViewModel.Nords.Forms.News
         {
             base.SetGotoButtonData_OpenBuilding(action);
 
-            // Only for the cloning chamber building with both arguments present; otherwise the
+            // Only for the incubator (the cloning chamber) with both arguments present; otherwise the
             // base button text is kept.
-            if (action.ArgInt == (Int32)BuildingId.CloningChamber && action.ArgInt != null && action.ArgInt2 != null)
+            if (action.ArgInt == BuildingTypeId.BuildingIdIncubator && action.ArgInt != null && action.ArgInt2 != null)
             {
                 // A second argument of 0 relabels the button to open the battle menu.
                 if (action.ArgInt2 == 0 || action.ArgInt2 == null)

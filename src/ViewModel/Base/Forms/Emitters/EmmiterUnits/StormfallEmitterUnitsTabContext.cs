@@ -69,7 +69,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
             {
                 // The retreat group is shown here only when there is no list of all ally units,
                 // since that list shows it otherwise.
-                result.AddRange(UnitHelper.CreateAllyUnitsList(user, yourAllyUnits, TroopsFilterCategories.AllyUnitInEmitter, LoadLocations, visibleName: true, showRetreatGroup: !hasRetreatingUnits));
+                result.AddRange(UnitHelper.CreateAllyUnitsList(user, yourAllyUnits, TroopsFilterCategories.AllyUnitInEmitter, LoadLocations, needHeader: true, isGeneralList: !hasRetreatingUnits));
             }
 
             if (createEmptyAllyItem)
@@ -94,7 +94,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
             }
 
             result.AddRange(UnitHelper.CreateAllyUnitsList(user, allAllyUnits, TroopsFilterCategories.AllyUnitInEmitter, LoadLocations,
-                visibleName: !hasYourAllyUnits, showRetreatGroup: true));
+                needHeader: !hasYourAllyUnits, isGeneralList: true));
             // The first entry carries the troop parameters for the combined set of your and all
             // ally units; an empty section gets none.
             if (result.Count > 0)
