@@ -34,13 +34,13 @@ namespace Assets.ViewModel.Nords.Forms.News
                 (argInt.HasValue
                  && 0 == (Int32)argInt
                  && null != argInt)
-                            AppViewModel.Forms.Open(FormType.AnotherUserInfoForm, new NordsUserInfoContext.State
+                            AppViewModel.Forms.Open(FormType.CurrentUserInfoForm, new NordsUserInfoContext.State
                            {
                                TabToOpen = NordsUserInfoContext.Tab.Profile
                            });
             else
             {
-                AppViewModel.Forms.Open(FormType.AnotherUserInfoForm, new NordsUserInfoContext.State
+                AppViewModel.Forms.Open(FormType.CurrentUserInfoForm, new NordsUserInfoContext.State
                 {
                     TabToOpen = NordsUserInfoContext.Tab.Inventory
                 });
