@@ -29,6 +29,7 @@ namespace GameServer
             if (MapMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
             if (MiscMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
             if (NotesMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
+            if (LocaleMethods.TryHandle(world, method, body, out mailReply)) return mailReply;
 
             if (method == "SignIn2")
             {
@@ -148,6 +149,8 @@ namespace GameServer
         private static JsonObject SignIn(World world, JsonObject request)
         {
             var staticData = world.Get("staticData");
+            var signIn = world.Get("signIn").AsObject();
+            LocaleMethods.Apply(world, request, signIn, staticData.AsObject());
             var staticHash = Signing.Md5(staticData.ToJsonString());
             var knownHashes = request == null ? null : request["h"] as JsonArray;
             if (knownHashes != null)
@@ -168,7 +171,6 @@ namespace GameServer
                 if (commonData != null) commonData["v"] = World.Now();
             }
 
-            var signIn = world.Get("signIn").AsObject();
             signIn["r"] = null;
             signIn["a"] = new JsonArray(world.Address);
             signIn["w"] = world.Address + "/content";
