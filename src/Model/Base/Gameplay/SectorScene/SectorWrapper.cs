@@ -183,9 +183,8 @@ namespace Assets.Model.Base.Gameplay.SectorScene
             if (output.Capacity() <= 0)
                 return null;
 
-            // The full free room is subtracted rather than the output, matching how the output was
-            // capped against it.
-            so.BuildingInfo.LocalStorage.Substract(th);
+            // The building gives up what was moved: the output, already capped by the free room.
+            so.BuildingInfo.LocalStorage.Substract(output);
             User.Resources.Add(output);
 
             return output;
