@@ -19,12 +19,14 @@ using Assets.Model.Base.Common.StringResources;
 using Assets.Model.Base.Common.Threads;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Alliances.Data;
+using Assets.Model.Base.Gameplay.AutoRefresh;
 using Assets.Model.Base.Gameplay.Chat;
 using Assets.Model.Base.Gameplay.DeepLinking;
 using Assets.Model.Base.Gameplay.Locations.DynamicMines;
 using Assets.Model.Base.Gameplay.Locations.Notes;
 using Assets.Model.Base.Gameplay.Login;
 using Assets.Model.Base.Gameplay.Map;
+using Assets.Model.Base.Gameplay.Normalization;
 using Assets.Model.Base.Gameplay.Payments;
 using Assets.Model.Base.Gameplay.Ratings;
 using Assets.Model.Base.Gameplay.Users;
@@ -37,14 +39,24 @@ namespace Assets.Model.Base
 	/// Static hub of the model: the static constructor creates the managers, Init prepares the
 	/// device and server settings once, InitUser and Start begin a signed-in session and Stop ends
 	/// it. The user state is reached only through the read and edit contexts handed out here.
+	/// While the session runs, a timer thread normalizes the user and sends the periodic refresh.
 	/// </summary>
 	public static class AppModel
 	{
 		private static readonly ILog Log;
 
+		/// <summary>
+		/// How often the running model brings the user up to the present.
+		/// </summary>
+		private const int NormalizationPeriodMs = 1000;
+
 		private static volatile bool _isActive;
 		private static volatile UserWrapper _user;
 		private static long _userId;
+
+		private static System.Threading.Timer _timer;
+		private static volatile bool _refreshing;
+		private static DateTime _nextRefreshTime;
 
 		// Created first: logging leaves breadcrumbs through Advertising and checks MainThread.
 		public static readonly MainThreadManager MainThread;
@@ -207,7 +219,45 @@ namespace Assets.Model.Base
 				throw new InvalidOperationException("AppModel cannot start before InitUser");
 
 			_isActive = true;
+			_refreshing = false;
+			_nextRefreshTime = DateTime.MinValue;
+			_timer = new System.Threading.Timer(Update, null, 0, NormalizationPeriodMs);
 			Log.Info("Started");
+		}
+
+		/// <summary>
+		/// The model's running loop, on a timer thread from Start to Stop: normalizes the user to
+		/// the present (limits, finished timers, workers), then, when the sign-in enabled it, sends
+		/// the refresh once its period (UserRefreshTimeoutSec) has passed since the last one ended,
+		/// unless one is still running or a user edit command is (BackgroundGameCmdAllowed).
+		/// </summary>
+		private static void Update(object state)
+		{
+			if (!_isActive)
+				return;
+			try
+			{
+				using (var user = EditUser())
+				{
+					Normalizer.Normalize(user);
+				}
+
+				if (Settings.GameServer.AutoRefreshEnabled && BackgroundGameCmdAllowed && !_refreshing && DateTime.UtcNow >= _nextRefreshTime)
+				{
+					_refreshing = true;
+					new AutoRefreshCmd()
+						.IfFinished(() =>
+						{
+							_nextRefreshTime = DateTime.UtcNow.AddSeconds(Settings.GameServer.UserRefreshTimeoutSec);
+							_refreshing = false;
+						})
+						.Execute();
+				}
+			}
+			catch (Exception e)
+			{
+				Log.Error("Update", e);
+			}
 		}
 
 		/// <summary>
@@ -219,6 +269,11 @@ namespace Assets.Model.Base
 			Log.Info("Stopping");
 
 			_isActive = false;
+			if (_timer != null)
+			{
+				_timer.Dispose();
+				_timer = null;
+			}
 			MainThread.UserEventQueue.Reset();
 
 			UserNotes.Clear();
@@ -245,13 +300,15 @@ namespace Assets.Model.Base
 
 		/// <summary>
 		/// Back from the background: the user state may be stale, so the next game request asks
-		/// for a full refresh; logs written to the temp file meanwhile are moved to the log.
+		/// for a full refresh and the refresh goes at once; logs written to the temp file meanwhile
+		/// are moved to the log.
 		/// </summary>
 		public static void Resume()
 		{
 			if (IsActive)
 			{
 				ServerRequestResponse.SetFullRefresh();
+				_nextRefreshTime = DateTime.MinValue;
 				LogService.FlushLogs();
 			}
 			Log.Info("Resumed");
@@ -272,11 +329,12 @@ namespace Assets.Model.Base
 		#region User contexts
 
 		/// <summary>
-		/// Opens a read context; throws if this thread already has one open.
+		/// Opens a read context, nested in the one this thread already has open if any (the
+		/// callers read or edit the user inside a refresh or a read of their own).
 		/// </summary>
 		public static UserReadContext ReadUser()
 		{
-			return new UserReadContext(GetUser());
+			return new UserReadContext(GetUser(), true);
 		}
 
 		/// <summary>
@@ -304,11 +362,11 @@ namespace Assets.Model.Base
 		}
 
 		/// <summary>
-		/// Opens an edit context; throws if this thread already has a context open.
+		/// Opens an edit context, nested in the one this thread already has open if any.
 		/// </summary>
 		public static UserEditContext EditUser()
 		{
-			return new UserEditContext(GetUser());
+			return new UserEditContext(GetUser(), true);
 		}
 
 		/// <summary>

@@ -97,8 +97,6 @@ namespace Game.Tests.Model
             {
                 using (AppModel.ReadUser())
                 {
-                    Assert.Throws<InvalidOperationException>(() => AppModel.ReadUser());
-                    Assert.Throws<InvalidOperationException>(() => AppModel.EditUser());
                     using (var nested = AppModel.ReadUserOrUseCurrent())
                         Assert.Equal(1001, nested.Id);
 
