@@ -12,8 +12,8 @@ namespace GameServer
 {
     public static class GameMethods
     {
-        private const long RefreshTimeoutMs = 30000;
-        private const long RefreshUserNoteTimeoutMs = 60000;
+        public const long RefreshTimeoutMs = 10000;
+        public const long RefreshUserNoteTimeoutMs = 60000;
 
         public static string Handle(World world, string method, string body)
         {
@@ -29,6 +29,7 @@ namespace GameServer
             if (MapMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
             if (MiscMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
             if (NotesMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
+            if (ChatMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
 
             if (method == "SignIn2")
             {

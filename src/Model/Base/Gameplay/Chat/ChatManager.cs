@@ -3,14 +3,16 @@ using System.Collections.Generic;
 using Assets.Model.Base.Common.Events;
 using Assets.Model.Base.Common.Settings;
 using Assets.Model.Base.Gameplay.Alliances.Data;
+using Assets.Model.Base.Gameplay.Chat.Data;
 
 namespace Assets.Model.Base.Gameplay.Chat
 {
     /// <summary>
-    /// The chat rooms of the signed-in user (the radio room and the rooms of the user's alliance)
-    /// and the ban details received per room. Room ids are built here: "radio", "regional_" plus
-    /// the language number, and "alliance_" plus the alliance id, with the alliance room number
-    /// appended for custom rooms.
+    /// The chat rooms of the signed-in user (the radio room, the regional room of the chosen
+    /// language and the rooms of the user's alliance) and the ban details received per room. Room
+    /// ids are built here: "radio", "regional_" plus the language number, and "alliance_" plus the
+    /// alliance id, with the alliance room number appended for custom rooms. The refresh asks for
+    /// the rooms' messages after the last one known and hands the new ones to the rooms.
     /// </summary>
     public class ChatManager
     {
@@ -26,6 +28,8 @@ namespace Assets.Model.Base.Gameplay.Chat
         private readonly object _lock = new object();
         private readonly Dictionary<string, ChatRoom> _rooms = new Dictionary<string, ChatRoom>();
         private readonly Dictionary<string, BanRoomInfo> _banInfos = new Dictionary<string, BanRoomInfo>();
+        private long _sessionId;
+        private long _knownMessageId;
 
         public readonly EventNoExcept OnChatUpdated = new EventNoExcept("ChatManager.OnChatUpdated");
         public readonly EventNoExcept OnUnreadUpdated = new EventNoExcept("ChatManager.OnUnreadUpdated");
@@ -48,6 +52,8 @@ namespace Assets.Model.Base.Gameplay.Chat
 
                 _rooms.Clear();
                 _rooms.Add(RadioRoomId, new ChatRoom(RadioRoomId, maxMessagesPerRoom));
+                _sessionId = 0;
+                _knownMessageId = 0;
             }
             UpdateAllianceRoomIds();
             OnChatUpdated.Enqueue();
@@ -58,9 +64,24 @@ namespace Assets.Model.Base.Gameplay.Chat
             return roomId == RadioRoomId;
         }
 
+        public string GetRadioRoomId()
+        {
+            return RadioRoomId;
+        }
+
         public string GetRegionalRoomId(Language language)
         {
             return RegionalRoomPrefix + (int)language;
+        }
+
+        /// <summary>
+        /// The regional room of the language (a locale) chosen in the chat settings, or of the
+        /// device's language when none is chosen.
+        /// </summary>
+        public string GetRegionalRoomId(UserChatSettings settings)
+        {
+            var language = settings == null ? Language.None : LanguageHelper.GetLanguage(settings.SelectedRegionalChat);
+            return GetRegionalRoomId(language != Language.None ? language : AppModel.GetCurrentLanguage());
         }
 
         public string GetCustomAllianceRoomId(long allianceId, AllianceChatRoomId roomId)
@@ -68,9 +89,106 @@ namespace Assets.Model.Base.Gameplay.Chat
             return string.Format("{0}{1}_{2}", AllianceRoomPrefix, allianceId, (int)roomId);
         }
 
-        private static string GetAllianceRoomId(long allianceId)
+        public string GetAllianceRoomId(long allianceId)
         {
             return AllianceRoomPrefix + allianceId;
+        }
+
+        /// <summary>
+        /// The room of the id, or null when the user has no such room.
+        /// </summary>
+        public ChatRoom GetRoom(string roomId)
+        {
+            lock (_lock)
+            {
+                ChatRoom room;
+                return roomId != null && _rooms.TryGetValue(roomId, out room) ? room : null;
+            }
+        }
+
+        /// <summary>
+        /// The chat part of the refresh: the rooms the user has, the regional one of the language
+        /// chosen now (a room of another language is dropped), and the last message known.
+        /// </summary>
+        public ChatRefreshRequest GetRefreshRequest()
+        {
+            string regionalRoomId;
+            using (var user = AppModel.ReadUserOrUseCurrent())
+            {
+                regionalRoomId = GetRegionalRoomId(user.ChatSettings.Get());
+            }
+
+            var request = new ChatRefreshRequest();
+            var changed = false;
+            lock (_lock)
+            {
+                var stale = new List<string>();
+                foreach (var roomId in _rooms.Keys)
+                {
+                    if (roomId.StartsWith(RegionalRoomPrefix, StringComparison.Ordinal) && roomId != regionalRoomId)
+                        stale.Add(roomId);
+                }
+                foreach (var roomId in stale)
+                {
+                    _rooms.Remove(roomId);
+                    changed = true;
+                }
+                if (!_rooms.ContainsKey(regionalRoomId))
+                {
+                    _rooms.Add(regionalRoomId, new ChatRoom(regionalRoomId, MaxMessagesPerRoom));
+                    changed = true;
+                }
+                request.SessionId = _sessionId;
+                request.KnownMessageId = _knownMessageId;
+                request.RoomIds.AddRange(_rooms.Keys);
+            }
+            if (changed)
+            {
+                OnChatUpdated.Enqueue();
+            }
+            return request;
+        }
+
+        /// <summary>
+        /// Hands each room its new messages: administrative notices as the user's chat settings
+        /// show them, marked unread; the others, room clears among them, as they come. Rooms the
+        /// user no longer has are skipped. A null reply changes nothing.
+        /// </summary>
+        public void Update(ChatRefreshResponse response)
+        {
+            if (response == null)
+                return;
+
+            UserChatSettings settings;
+            using (var user = AppModel.ReadUserOrUseCurrent())
+            {
+                settings = user.ChatSettings.Get();
+            }
+
+            var changed = false;
+            lock (_lock)
+            {
+                _sessionId = response.SessionId;
+                _knownMessageId = Math.Max(_knownMessageId, response.KnownMessageId);
+                if (response.RoomUpdates != null)
+                {
+                    foreach (var update in response.RoomUpdates)
+                    {
+                        ChatRoom room;
+                        if (update.Messages == null || !_rooms.TryGetValue(update.RoomId, out room))
+                            continue;
+                        var adminMessages = update.Messages.FindAll(m => m.AdministrativeMessage != null && !m.ClearRoom);
+                        room.AddMessages(update.Messages.FindAll(m => !adminMessages.Contains(m)));
+                        if (adminMessages.Count > 0)
+                            room.AddAdminMessages(adminMessages, settings, true);
+                        changed = true;
+                    }
+                }
+            }
+            if (changed)
+            {
+                OnChatUpdated.Enqueue();
+            }
         }
 
         public void RemoveRoom(string roomId)
@@ -186,6 +304,8 @@ namespace Assets.Model.Base.Gameplay.Chat
             {
                 _rooms.Clear();
                 _banInfos.Clear();
+                _sessionId = 0;
+                _knownMessageId = 0;
             }
         }
     }

@@ -1,10 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Model.Base;
 using Assets.Model.Base.Common.Events;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Base.Gameplay.Alliances.Data;
 using Assets.Model.Base.Gameplay.Chat;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Base.Forms.Chat;
 
 namespace Assets.ViewModel.Base.Controls.MainScene
 {
@@ -44,11 +47,27 @@ namespace Assets.ViewModel.Base.Controls.MainScene
         }
 
         /// <summary>
-        /// The chat model does not hand its rooms out, so no tab has a room to show.
+        /// The room of the tab, as the chat model names it: the radio room for the global tab, the
+        /// regional room of the chosen language, and the alliance's common, main or trusted room for
+        /// the alliance tabs. Null when the user has no such room (yet).
         /// </summary>
         public ChatRoom GetRoom(ChatTab tab)
         {
-            return null;
+            using (var user = AppModel.ReadUserOrUseCurrent())
+            {
+                if (tab == ChatTab.Global)
+                    return AppModel.Chat.GetRoom(AppModel.Chat.GetRadioRoomId());
+                if (tab == ChatTab.Regional)
+                    return AppModel.Chat.GetRoom(AppModel.Chat.GetRegionalRoomId(user.ChatSettings.Get()));
+
+                var allianceId = user.Alliance.UserAllianceId;
+                if (!allianceId.HasValue)
+                    return null;
+                var roomId = (AllianceChatRoomId)ChatContext.AllianceChatTabRoomsIds[(int)tab];
+                return AppModel.Chat.GetRoom(roomId == AllianceChatRoomId.Common
+                    ? AppModel.Chat.GetAllianceRoomId(allianceId.Value)
+                    : AppModel.Chat.GetCustomAllianceRoomId(allianceId.Value, roomId));
+            }
         }
 
         protected override void Subscribe(UserReadContext user)
