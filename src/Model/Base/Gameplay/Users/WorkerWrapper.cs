@@ -16,6 +16,9 @@ namespace Assets.Model.Base.Gameplay.Users
     {
         public WorkerWrapper(User user, SectorWrapper sector) : base(user, sector)
         {
+            // Laid out when made, as the buying wrapper does its first update, so the signed-in
+            // user's workers are Ready, Busy or Locked before any building finishes.
+            Update();
         }
 
         /// <summary>
