@@ -26,7 +26,7 @@ namespace GameServer
 
         private static JsonObject AutoRefresh(World world, JsonObject request)
         {
-            var gameData = world.Get("user")["g"].AsObject();
+            var gameData = world.Get("user")["g"].DeepClone().AsObject();
             var revision = gameData["r"] == null ? 0 : (long)gameData["r"];
             var knownRevision = request != null && request["r"] != null ? (long)request["r"] : 0;
             var fullRefresh = request != null && request["j"] != null && (bool)request["j"];
