@@ -228,7 +228,7 @@ namespace Assets.Model.Base
 		/// <summary>
 		/// The model's running loop, on a timer thread from Start to Stop: normalizes the user to
 		/// the present (limits, finished timers, workers), then, when the sign-in enabled it, sends
-		/// the refresh once its period (UserRefreshTimeoutSec) has passed since the last one ended,
+		/// the refresh once its period (UserRefreshTimeoutSec) has passed since the last one went,
 		/// unless one is still running or a user edit command is (BackgroundGameCmdAllowed).
 		/// </summary>
 		private static void Update(object state)
@@ -245,12 +245,9 @@ namespace Assets.Model.Base
 				if (Settings.GameServer.AutoRefreshEnabled && BackgroundGameCmdAllowed && !_refreshing && DateTime.UtcNow >= _nextRefreshTime)
 				{
 					_refreshing = true;
+					_nextRefreshTime = DateTime.UtcNow.AddSeconds(Settings.GameServer.UserRefreshTimeoutSec);
 					new AutoRefreshCmd()
-						.IfFinished(() =>
-						{
-							_nextRefreshTime = DateTime.UtcNow.AddSeconds(Settings.GameServer.UserRefreshTimeoutSec);
-							_refreshing = false;
-						})
+						.IfFinished(() => _refreshing = false)
 						.Execute();
 				}
 			}
