@@ -176,7 +176,9 @@ namespace Game.Tests.Model
                 Main.Run(() =>
                 {
                     Main.SignInAt(port);
-                    typeof(AppViewModel).GetProperty("CurrentScene").SetValue(null, SceneId.Main);
+                    // The manager acts in the main scene only, as the scene load sets it.
+                    var scene = typeof(AppViewModel).GetProperty("CurrentScene");
+                    scene.SetValue(null, SceneId.Main);
                     var manager = new LevelUps();
 
                     var done = false;
@@ -195,6 +197,7 @@ namespace Game.Tests.Model
                     var popup = new LevelUpContext();
                     popup.SetState(new LevelUpContext.State { OldLevel = 6, NewLevel = 7 });
                     Assert.NotEmpty(popup.Gifts);
+                    scene.SetValue(null, SceneId.Loading);
                 });
             }
             finally { server.Kill(); server.WaitForExit(); }
