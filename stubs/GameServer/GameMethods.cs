@@ -12,8 +12,8 @@ namespace GameServer
 {
     public static class GameMethods
     {
-        private const long RefreshTimeoutMs = 30000;
-        private const long RefreshUserNoteTimeoutMs = 60000;
+        public const long RefreshTimeoutMs = 10000;
+        public const long RefreshUserNoteTimeoutMs = 60000;
 
         public static string Handle(World world, string method, string body)
         {
@@ -30,6 +30,7 @@ namespace GameServer
             if (MiscMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
             if (NotesMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
             if (LocaleMethods.TryHandle(world, method, body, out mailReply)) return mailReply;
+            if (ChatMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
 
             if (method == "SignIn2")
             {
