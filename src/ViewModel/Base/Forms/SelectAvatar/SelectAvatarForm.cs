@@ -85,8 +85,8 @@ namespace Assets.ViewModel.Base.Forms.SelectAvatar
 			foreach (SelectAvatarItemContext context in Avatars)
 			{
 				context.ItemSelected.Set(index == context.Index);
-				_selectedIndex = index;
 			}
+			_selectedIndex = index;
 		}
 
 		private void SetChangeAvatarItemData(UserReadContext user)
