@@ -26,6 +26,7 @@ namespace GameServer
             }
             if (AllianceMethods.TryHandle(world, method, body, request, out mailReply)) return mailReply;
             if (UnitsMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
+            if (SectorMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
             if (MapMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
             if (MiscMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
             if (NotesMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
@@ -72,18 +73,19 @@ namespace GameServer
 
 /// <summary>
         /// The value wrapped in the ResponseDto the client's UserResponse reads, echoing the request's
-        /// known revision so no refresh follows.
+        /// known revision so no refresh follows; "o" is left out when there is no value.
         /// </summary>
         public static string UserReply(JsonObject request, JsonNode value)
         {
-            return new JsonObject
+            var reply = new JsonObject
             {
                 ["e"] = RefreshTimeoutMs,
                 ["f"] = RefreshUserNoteTimeoutMs,
                 ["v"] = request != null && request["r"] != null ? (long)request["r"] : 0,
-                ["t"] = World.Now(),
-                ["o"] = value
-            }.ToJsonString();
+                ["t"] = World.Now()
+            };
+            if (value != null) reply["o"] = value;
+            return reply.ToJsonString();
         }
 
                 /// <summary>

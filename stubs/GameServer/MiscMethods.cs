@@ -2,8 +2,8 @@
 // - VisitUser3 (GetUserGameDataCmd.Input {v visitor, i user}) answers GetUserGameDataCmd.Output {i user id,
 //   g game data} with the game data the data file's "otherUsers" holds for that user (keyed by user id), e.g.
 //   user 2001, whose base the map shows beside the player; the player and unknown users are left to GameMethods.
-// - "Buy" whose object carries building info (BuyCmd.Input {o scene object: i id, t type, c construction info
-//   {l level}, b building info}, n instantly) is answered, wrapped as a user reply, with BuyCmd.Output {i id,
+// - "Buy" whose object carries building or technology info (BuyCmd.Input {o scene object: i id, t type, c construction
+//   info {l level}, b building info or h technology info}, n instantly) is answered, wrapped as a user reply, with BuyCmd.Output {i id,
 //   p price, c construction blocks, t start, f finish}: the object's own id (a new one for a new building), the
 //   static data's price of the next level and its construction seconds (none when bought instantly). Troops
 //   are left to UnitsMethods, anything else to the reply tables.
@@ -40,7 +40,7 @@ namespace GameServer
             reply = null;
             var input = request == null ? null : request["o"] as JsonObject;
             var sceneObject = input == null ? null : input["o"] as JsonObject;
-            if (sceneObject == null || sceneObject["b"] == null || sceneObject["r"] != null) return false;
+            if (sceneObject == null || (sceneObject["b"] == null && sceneObject["h"] == null) || sceneObject["r"] != null) return false;
 
             var typeId = sceneObject["t"] == null ? 0 : (int)sceneObject["t"];
             var construction = sceneObject["c"] as JsonObject;
