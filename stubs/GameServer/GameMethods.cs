@@ -3,7 +3,7 @@
 // when the request names the player; the mail methods and the read/removed ids a request carries
 // through MailMethods; every other method from the data file's
 // reply tables: "gameFault" (a fault reply, e.g. payments: unpaid), "gamePlain" (the reply is the value), "gameUser" (wrapped in the ResponseDto the
-// client's UserResponse reads, echoing the request's known revision so no refresh follows) and
+// client's UserResponse reads, as a partial refresh: the next revision and the normalization time) and
 // "gameAlliance" (wrapped in an AllianceResponseDto). Program signs whatever this returns.
 using System;
 using System.Text.Json.Nodes;
@@ -72,8 +72,9 @@ namespace GameServer
         }
 
 /// <summary>
-        /// The value wrapped in the ResponseDto the client's UserResponse reads, echoing the request's
-        /// known revision so no refresh follows; "o" is left out when there is no value.
+        /// The value wrapped in the ResponseDto the client's UserResponse reads: the revision after the
+        /// request's known one and the normalization time (now), as a partial refresh, so the command's
+        /// Edit applies the value; "o" is left out when there is no value.
         /// </summary>
         public static string UserReply(JsonObject request, JsonNode value)
         {
@@ -81,8 +82,9 @@ namespace GameServer
             {
                 ["e"] = RefreshTimeoutMs,
                 ["f"] = RefreshUserNoteTimeoutMs,
-                ["v"] = request != null && request["r"] != null ? (long)request["r"] : 0,
-                ["t"] = World.Now()
+                ["v"] = (request != null && request["r"] != null ? (long)request["r"] : 0) + 1,
+                ["t"] = World.Now(),
+                ["n"] = World.Now()
             };
             if (value != null) reply["o"] = value;
             return reply.ToJsonString();

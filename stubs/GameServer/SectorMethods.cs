@@ -1,6 +1,7 @@
 // Stands in for the game server's sector, troop and hero methods, each reply shaped like the client
 // command's Output and built from the request, the static data and the stored player (changes kept
 // in memory for the run, World.Edit):
+// - BuyBoost (Input {p price, b item}): Output {r price}, the price asked (none for an item).
 // - BuyConstructionWorker: Output {r price}, the static extra-worker price (sc p) for the stored worker count.
 // - RepairBuilding (Input {i building}): Output {s start, f finish}, now and now plus the level's repair seconds.
 // - BlackMarket.Buy (Input {i type, n count or part}): Output {p price}, a drawing's price per part or the
@@ -15,8 +16,8 @@
 // - SendUnit (UnitSendCmd.Input {o owner, t target, u target type, ti troops, di trading}): the Unit with a new
 //   id, moving forward from now (the bunker time for a bunker order), or pending departure back for a return.
 // - CancelUnit, UnitReturnInstantly, UnitReturnBoost, UnitManager.ApplyMovementBoost: from the sent unit's times.
-// - ImproveSkill (Input {i type}): Output {s skill} with its level and times from now; DiscardPoints (Output
-//   {p price by attempt}) and DiscardPointsByItem (Output {p removed item, -1 for the free one}).
+// - ImproveSkill (Input {i type}): Output {s skill} with its level and times from now; DiscardPoints (Input {i points
+//   by skill type}; Output {p price by attempt}) and DiscardPointsByItem (Output {p removed item, -1 for the free one}).
 // Replies without a value leave "o" out.
 using System;
 using System.Text.Json.Nodes;
@@ -35,6 +36,7 @@ namespace GameServer
             switch (method)
             {
                 case "BuyConstructionWorker": reply = BuyConstructionWorker(world, request); return true;
+                case "BuyBoost": reply = GameMethods.UserReply(request, new JsonObject { ["r"] = input["p"] == null ? new JsonObject() : input["p"].DeepClone() }); return true;
                 case "RepairBuilding": reply = RepairBuilding(world, request, (JsonObject)input); return true;
                 case "BlackMarket.Buy": reply = BuyOffer(world, request, (JsonObject)input); return true;
                 case "StartConversionJob": reply = StartConversionJob(world, request, (JsonObject)input); return true;
@@ -51,8 +53,8 @@ namespace GameServer
                 case "UnitReturnBoost": reply = ReturnBoost(world, request, (JsonObject)input); return true;
                 case "UnitManager.ApplyMovementBoost": reply = MovementBoost(world, request, (JsonObject)input); return true;
                 case "ImproveSkill": reply = ImproveSkill(world, request, (JsonObject)input); return true;
-                case "DiscardPoints": reply = DiscardPoints(world, request, false); return true;
-                case "DiscardPointsByItem": reply = DiscardPoints(world, request, true); return true;
+                case "DiscardPoints": reply = DiscardPoints(world, request, (JsonObject)input, false); return true;
+                case "DiscardPointsByItem": reply = DiscardPoints(world, request, (JsonObject)input, true); return true;
             }
             return false;
         }
@@ -317,12 +319,22 @@ namespace GameServer
             return skill == null ? World.Fault(-1, "Skill " + typeId + " is at its maximum level") : GameMethods.UserReply(request, new JsonObject { ["s"] = skill });
         }
 
-        private static string DiscardPoints(World world, JsonObject request, bool byItem)
+        /// <summary>The points (Input {i points by skill type}) go back from the stored skills' levels to the free points.</summary>
+        private static string DiscardPoints(World world, JsonObject request, JsonObject input, bool byItem)
         {
             var prices = world.Get("staticData")["sa"]["d"].AsArray();
             var attempt = world.Edit(root =>
             {
                 var data = root["user"]["g"]["sa"].AsObject();
+                foreach (var pair in input["i"].AsObject())
+                {
+                    foreach (var skill in data["s"].AsArray())
+                    {
+                        if (skill["t"].ToString() != pair.Key) continue;
+                        skill["c"]["l"] = (int)skill["c"]["l"] - (int)pair.Value;
+                        data["p"] = (data["p"] == null ? 0 : (int)data["p"]) + (int)pair.Value;
+                    }
+                }
                 var count = data["d"] == null ? 0 : (int)data["d"];
                 data["d"] = count + 1;
                 return count;

@@ -1,0 +1,83 @@
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Model.Base;
+using Assets.Model.Base.Gameplay.Character.Commands;
+using Assets.Model.Base.Gameplay.Gems.Commands;
+using Assets.Model.Base.Gameplay.Inventory.Commands;
+using Assets.Model.Base.Gameplay.SectorScene;
+using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
+using Assets.Model.Base.Gameplay.Skills.Commands;
+using Xunit;
+using static Game.Tests.Sector.Server;
+
+namespace Game.Tests.Sector
+{
+    /// <summary>J17, J18, J26-J28: the sector renamed, avatar and hero chosen, skills learned and reset, an item equipped, a gem inserted (issue 23).</summary>
+    public class HeroTests
+    {
+        [Fact]
+        public void J17_TheRenamedSectorComesBackWithItsNewName()
+        {
+            Play(() =>
+            {
+                Exec(new SetSectorNameCmd("Northwind", true));
+                using (var user = AppModel.ReadUser()) Assert.Equal("Northwind", user.Sector.Name);
+            });
+        }
+
+        [Fact]
+        public void J18_AnAvatarAndAHeroAreChosen()
+        {
+            Play(() =>
+            {
+                Exec(new SetAvatarCmd("2", true));
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Equal("2", user.Sector.Avatar);
+                    Assert.Equal(480, user.Resources.Raw.GoldMoney);
+                }
+                Exec(new BuyBlackMarketItemCmd(902));
+                Exec(new SetRaceAndGenderCmd(2));
+                using (var user = AppModel.ReadUser()) Assert.Equal(2, user.Character.CharacterTypeId);
+            });
+        }
+
+        [Fact]
+        public void J26_ASkillIsLearnedAndPointsAreReset()
+        {
+            Play(() =>
+            {
+                Exec(new DiscardPointsCmd(new Dictionary<int, int> { { 1, 1 } }));
+                using (var user = AppModel.ReadUser()) Assert.Equal(4, user.Skills.Points);
+                Exec(new ImproveSkillCmd(1));
+                using (var user = AppModel.ReadUser())
+                {
+                    var info = user.Skills[1].ConstructionInfo;
+                    Assert.Equal(3, user.Skills.Points);
+                    Assert.Equal(490, user.Resources.Raw.GoldMoney);
+                    Assert.Equal(60, (info.ConstructionFinishTime.Value - info.ConstructionStartTime.Value).TotalSeconds, 0);
+                }
+            });
+        }
+
+        [Fact]
+        public void J27_AnItemIsEquippedInTheActiveSlot()
+        {
+            Play(() =>
+            {
+                Exec(new MoveInventoryItemToActiveSlotCmd(7001, 2));
+                using (var user = AppModel.ReadUser()) Assert.Equal(7001, user.Inventory.GetInventoryItemBySlotId(2).Id);
+            });
+        }
+
+        [Fact]
+        public void J28_AGemIsInserted()
+        {
+            Play(() =>
+            {
+                Exec(new ActivateGemCmd(1, 1));
+                using (var user = AppModel.ReadUser()) Assert.Equal(1, user.Gem.ActiveGems.Single().Id);
+            });
+        }
+    }
+}

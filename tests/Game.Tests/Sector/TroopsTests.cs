@@ -1,0 +1,109 @@
+using System;
+using System.Linq;
+using Assets.Model.Base;
+using Assets.Model.Base.Gameplay;
+using Assets.Model.Base.Gameplay.Common.SceneObjects;
+using Assets.Model.Base.Gameplay.Map;
+using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
+using Assets.Model.Base.Gameplay.Shop.Commands;
+using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Base.Gameplay.Troops;
+using Assets.Model.Base.Gameplay.Units;
+using Assets.Model.Base.Gameplay.Units.Payloads;
+using Xunit;
+using static Game.Tests.Sector.Server;
+
+namespace Game.Tests.Sector
+{
+    /// <summary>J20-J24: troops trained, bought, healed, sent to the bunker and to a target, and the march sped up and cancelled (issue 23).</summary>
+    public class TroopsTests
+    {
+        private static void Send(long target, TroopsOrderId order, int count)
+        {
+            Exec(new UnitSendCmd(AppModel.UserId, target, null, new TroopsPayload { Order = order, Troops = new Troops(1, count) }));
+        }
+
+        private static Unit March()
+        {
+            using (var user = AppModel.ReadUser()) return user.Units.Get().Single(u => u.TargetUserId == 2001);
+        }
+
+        [Fact]
+        public void J20_TroopsAreQueuedAndBoughtForGold()
+        {
+            Play(() =>
+            {
+                using (var user = AppModel.ReadUser()) Assert.Equal(4, user.ConstructionData.TroopsQueueHoursLimit[0]);
+                Exec(new BuyTroopsCmd(SceneObjectFactory.MakeBuyingTroops(StaticData.GetObjectType(1), 3)));
+                Exec(new BuyBlackMarketOfferCmd(1, 5));
+                using (var user = AppModel.ReadUser())
+                {
+                    var order = user.Troops.Factory.Orders.Single();
+                    Assert.Equal(3, order.TotalCount);
+                    Assert.Equal(5, user.Units.GetTroopsInBunkerAmount());
+                    Assert.Equal(490, user.Resources.Raw.GoldMoney);
+                }
+            });
+        }
+
+        [Fact]
+        public void J21_WoundedAreHealedForTheirPriceAndFree()
+        {
+            Play(() =>
+            {
+                Exec(new BuyResurrectionCmd(new Troops(1, 2)));
+                Exec(new BuyFreeResurrectionCmd(new Troops(1, 4)));
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Equal(496, user.Resources.Raw.GoldMoney);
+                    Assert.Equal(4, user.Troops.Losses.Single().Losses.CountByType[1]);
+                    Assert.Equal(6, user.Units.GetTroopsInBunkerAmount());
+                }
+            });
+        }
+
+        [Fact]
+        public void J22_TroopsMarchToTheBunker()
+        {
+            Play(() =>
+            {
+                Send(AppModel.UserId, TroopsOrderId.Bunker, 5);
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Equal(35, user.Troops.Get().CountByType[1]);
+                    Assert.Equal(5, user.Units.GetTroopsInBunkerAmount());
+                    Assert.NotEmpty(user.Sector.GetBuildings(150, 1));
+                }
+            });
+        }
+
+        [Fact]
+        public void J23_TroopsMarchToATarget()
+        {
+            Play(() =>
+            {
+                Send(2001, TroopsOrderId.Robbery, 5);
+                var march = March();
+                Assert.True(march.UnitId > 0 && march.OwnerUserId == AppModel.UserId);
+                Assert.Equal(TimeSpan.FromMinutes(10), march.StateMovingForward.ArrivalTime - march.StateMovingForward.DepartureTime);
+                using (var user = AppModel.ReadUser()) Assert.Equal(35, user.Troops.Get().CountByType[1]);
+            });
+        }
+
+        [Fact]
+        public void J24_AMarchIsSpedUpAndCancelled()
+        {
+            Play(() =>
+            {
+                Send(2001, TroopsOrderId.Robbery, 5);
+                UserRef<Unit> march;
+                using (var user = AppModel.ReadUser()) march = new UserRef<Unit>(user, user.Units.Get().Single(u => u.TargetUserId == 2001));
+                var arrival = March().StateMovingForward.ArrivalTime;
+                Exec(new ApplyMovementBoostCmd(march, 701));
+                Assert.InRange((March().StateMovingForward.ArrivalTime - DateTime.UtcNow).TotalMinutes, 4.5, 5.1);
+                Exec(new UnitCancelCmd(march));
+                Assert.True(March().StateMovingForward.Canceling);
+            });
+        }
+    }
+}
