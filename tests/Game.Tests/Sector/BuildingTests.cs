@@ -50,8 +50,8 @@ namespace Game.Tests.Sector
                     var built = user.Sector.GetBuildingOnSlot(4);
                     Assert.True(built.Id > 0 && built.ConstructionInfo.IsInProgress);
                     Assert.Equal(built.ConstructionInfo.ConstructionStartTime.Value.AddSeconds(60), built.ConstructionInfo.ConstructionFinishTime.Value, System.TimeSpan.FromSeconds(1));
-                    Assert.Equal(2, user.ConstructionData.ConstructionWorkersCount);
-                    Assert.Equal(400, user.Resources.Raw.GoldMoney);
+                    Assert.Equal(3, user.ConstructionData.ConstructionWorkersCount);
+                    Assert.Equal(300, user.Resources.Raw.GoldMoney);
                 }
             });
         }

@@ -43,6 +43,22 @@ namespace Game.Tests.Sector
         }
 
         [Fact]
+        public void J19_ALevelIsBoughtForGold()
+        {
+            Play(() =>
+            {
+                int level;
+                using (var user = AppModel.ReadUser()) level = user.Experience.Level;
+                Exec(new BuyExperienceCmd());
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Equal(level + 1, user.Experience.Level);
+                    Assert.True(user.Resources.Raw.GoldMoney < 500);
+                }
+            });
+        }
+
+        [Fact]
         public void J26_ASkillIsLearnedAndPointsAreReset()
         {
             Play(() =>
