@@ -2,7 +2,7 @@
 // {o scene object: t type, c construction info, r troops info: c count}) is answered with BuyCmd.Output
 // {i order id, p price, t time, f finish time}: the static data's price of the next level times the
 // count, and its training time times the count. Any other "Buy" (a building, a technology) is left to
-// the data file's reply tables. "GetOwnLocations" (the body is GetOwnLocationsFromSegmentCmd.Input {l location ids})
+// MiscMethods. "GetOwnLocations" (the body is GetOwnLocationsFromSegmentCmd.Input {l location ids})
 // asking for locations of the data file's "locations" list is answered with those (Output {l locations,
 // u user notes}); a request for none of them is left to the reply tables too.
 using System;
