@@ -19,6 +19,7 @@ namespace GameServer
         {
             var request = AuthMethods.Parse(body);
             MailMethods.ApplyReadAndRemoved(world, request);
+            SettingsMethods.ApplySettings(world, request);
             string mailReply;
             if (MailMethods.TryHandle(world, method, request, out mailReply))
             {
@@ -29,6 +30,7 @@ namespace GameServer
             if (MapMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
             if (MiscMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
             if (NotesMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
+            if (SettingsMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
 
             if (method == "SignIn2")
             {
@@ -159,6 +161,14 @@ namespace GameServer
             }
 
             var user = world.Get("user").AsObject();
+            // The user the auth server signed in (SignInDto "s": its social id "um" + id and name), with the stored game data.
+            var social = request == null ? null : request["s"] as JsonObject;
+            if (social != null && social["i"] != null && ((string)social["i"]).StartsWith("um"))
+            {
+                user["i"] = long.Parse(((string)social["i"]).Substring(2));
+                user["s"]["i"] = social["i"].DeepClone();
+                if (social["n"] != null) user["s"]["n"] = social["n"].DeepClone();
+            }
             // The stored state stands as of now: normalization time and the sign-in time.
             var gameData = user["g"] as JsonObject;
             if (gameData != null)

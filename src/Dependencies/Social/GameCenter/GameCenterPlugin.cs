@@ -4,8 +4,8 @@ using System.Collections.Generic;
 namespace Assets.Dependencies.Social.GameCenter
 {
     /// <summary>
-    /// Game Center exists only on iOS devices, which this build does not run on: sign-in answers
-    /// "not signed in" at once and nothing is reported.
+    /// Stands in for the Game Center plug-in: sign-in signs in one local player at once, and the
+    /// scores and achievement progress reported are printed (nothing is sent anywhere).
     /// </summary>
     public static class GameCenterPlugin
     {
@@ -16,29 +16,36 @@ namespace Assets.Dependencies.Social.GameCenter
             public Action<bool> ResultCallback;
         }
 
+        private static bool _signedIn;
+
         public static void Login(Action<bool> callback)
         {
+            _signedIn = true;
             if (callback != null)
             {
-                callback(false);
+                callback(true);
             }
         }
 
         public static string GetUserId()
         {
-            return null;
+            return _signedIn ? "G:1" : null;
         }
 
         public static string GetUserName()
         {
-            return null;
+            return _signedIn ? "Local Player" : null;
         }
 
         public static void ReportScore(Dictionary<string, long> scores, Action<bool> callback)
         {
+            foreach (var score in scores)
+            {
+                Console.WriteLine("[GameCenter] score " + score.Key + " = " + score.Value);
+            }
             if (callback != null)
             {
-                callback(false);
+                callback(_signedIn);
             }
         }
 
@@ -46,15 +53,17 @@ namespace Assets.Dependencies.Social.GameCenter
         {
             foreach (var item in progress)
             {
+                Console.WriteLine("[GameCenter] achievement " + item.Key + " = " + item.Progress + "%");
                 if (item.ResultCallback != null)
                 {
-                    item.ResultCallback(false);
+                    item.ResultCallback(_signedIn);
                 }
             }
         }
 
         public static void ShowAchievements()
         {
+            Console.WriteLine("[GameCenter] achievements shown");
         }
     }
 }

@@ -3,19 +3,22 @@ using System;
 namespace Assets.Dependencies.Social.GooglePlayGames
 {
     /// <summary>
-    /// Google Play Games services are not part of this build: the plugin is inactive, sign-in
-    /// answers "not signed in" at once and nothing is reported.
+    /// Stands in for the Google Play Games plug-in: active, sign-in signs in one local player at
+    /// once (access granted) until Logout, and the scores and achievement progress reported are
+    /// printed (nothing is sent anywhere).
     /// </summary>
     public static class GoogleGamesPlugin
     {
+        private static bool _signedIn;
+
         public static bool IsActive
         {
-            get { return false; }
+            get { return true; }
         }
 
         public static string AccountName
         {
-            get { return null; }
+            get { return _signedIn ? "local.player@example.com" : null; }
         }
 
         /// <summary>
@@ -26,30 +29,35 @@ namespace Assets.Dependencies.Social.GooglePlayGames
         }
 
         /// <summary>
-        /// The callback gets success and whether the player granted access; here both are false.
+        /// The callback gets success and whether the player granted access.
         /// </summary>
         public static void Login(bool interactive, Action<bool, bool> callback)
         {
+            _signedIn = true;
             if (callback != null)
             {
-                callback(false, false);
+                callback(true, true);
             }
         }
 
         public static void Logout()
         {
+            _signedIn = false;
         }
 
         public static void ShowAchievements()
         {
+            Console.WriteLine("[GooglePlay] achievements shown");
         }
 
         public static void ReportRaiting(string boardId, long score)
         {
+            Console.WriteLine("[GooglePlay] score " + boardId + " = " + score);
         }
 
         public static void ReportAchievements(string achievementId, int progress)
         {
+            Console.WriteLine("[GooglePlay] achievement " + achievementId + " = " + progress + "%");
         }
     }
 }

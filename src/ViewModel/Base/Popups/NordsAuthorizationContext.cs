@@ -1,5 +1,4 @@
 using Assets.Model.Base;
-using Assets.ViewModel.Base.Common.Contextes.Core;
 
 namespace Assets.ViewModel.Base.Popups
 {
@@ -8,8 +7,6 @@ namespace Assets.ViewModel.Base.Popups
     /// </summary>
     public class NordsAuthorizationContext : AuthorizationContext
     {
-        public readonly IntProperty ShowMode = new IntProperty();
-
         protected override void Set()
         {
             base.Set();
