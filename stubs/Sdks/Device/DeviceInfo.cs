@@ -1,9 +1,10 @@
 // Stands in for the device plug-in com.braredex.DeviceInfo that DeviceManager reaches through
 // AndroidJavaClass (the Java class is named the same): one local test device (an Android phone,
-// English, on Wi-Fi, notifications on, the game installed as BuildSettings.json's BundleIdentifier), answering the static calls DeviceManager makes. The
-// advertising info (a fixed test advertising id, tracking not limited) and the install referrer
-// (none) are answered at once through the receiver's OnAdvertisingInfoReceived /
-// OnInstallInfoReceived, as the device's UnitySendMessage does.
+// English, on Wi-Fi, notifications on, the game installed as BuildSettings.json's BundleIdentifier),
+// answering the static calls DeviceManager makes. The install referrer (none) is answered at once
+// through the receiver's OnInstallInfoReceived; the advertising info (a fixed test advertising id,
+// tracking not limited) through its OnAdvertisingInfoReceived a few seconds of game time later, as
+// Google Play services answer the device, delivered in a frame as the device's UnitySendMessage does.
 using UnityEngine;
 
 namespace com.braredex
@@ -12,9 +13,16 @@ namespace com.braredex
     {
         private const string AdvertisingInfo = "{\"Id\":\"38400000-8cf0-11bd-b23e-10b96e40000d\",\"isLAT\":false}";
 
+        /// <summary>Game seconds until the advertising info comes.</summary>
+        public const float AdvertisingInfoSeconds = 5;
+
         public static void GetAdvertisingInfoAsync(string receiverName)
         {
-            Answer(receiverName, "OnAdvertisingInfoReceived", AdvertisingInfo);
+            var receiver = GameObject.Find(receiverName);
+            if (receiver != null)
+            {
+                receiver.AddComponent<LaterAnswer>().At = Time.time + AdvertisingInfoSeconds;
+            }
         }
 
         public static void RequestInstallInfo(string receiverName)
@@ -49,6 +57,11 @@ namespace com.braredex
             {
                 return;
             }
+            Answer(receiver, message, value);
+        }
+
+        private static void Answer(GameObject receiver, string message, string value)
+        {
             foreach (var component in receiver.GetComponents<MonoBehaviour>())
             {
                 var method = component.GetType().GetMethod(message, new[] { typeof(string) });
@@ -56,6 +69,22 @@ namespace com.braredex
                 {
                     method.Invoke(component, new object[] { value });
                 }
+            }
+        }
+
+        /// <summary>Delivers the advertising info to the receiver object it sits on, in the first frame at or after At.</summary>
+        public class LaterAnswer : MonoBehaviour
+        {
+            public float At;
+
+            private void Update()
+            {
+                if (Time.time < At)
+                {
+                    return;
+                }
+                Destroy(this);
+                Answer(gameObject, "OnAdvertisingInfoReceived", AdvertisingInfo);
             }
         }
     }
