@@ -76,9 +76,10 @@ namespace GameServer
                 }
                 else if (method == "SetAllowShowProfileExt")
                 {
-                    // SetAllowShowProfileCmd.Input {a incognito}: kept for the next sign-in's social data.
+                    // SetAllowShowProfileCmd.Input {a}: whether others may see the profile (OptionsContext sends false for
+                    // incognito); the incognito mode is kept for the next sign-in's social data.
                     var user = DeviceAccount(world, request, CurrentClusterId(world, request), out fail);
-                    if (user != null) world.Edit(root => user["im"] = input != null && input["a"] != null && (bool)input["a"]);
+                    if (user != null) world.Edit(root => user["im"] = input != null && input["a"] != null && !(bool)input["a"]);
                 }
                 var reply = new JsonObject { ["a"] = actions, ["f"] = fail };
                 if (value != null) reply["o"] = value;
@@ -250,7 +251,8 @@ namespace GameServer
         }
 
         /// <summary>
-        /// ConnectFacebookCmd.Input {r {k known account id}, p incognito}, with the signed-in Facebook user as the
+        /// ConnectFacebookCmd.Input {r {k known account id}, p allow showing the profile (ConfirmAccountPopupContext passes
+        /// its AllowShowProfile)}, with the signed-in Facebook user as the
         /// request's "f": binds that Facebook id to the device's user and sends the block with it; when another
         /// account holds it, Output {e {i that account, e its e-mail bound}} unless the request names that
         /// account as known, which moves the binding here.
@@ -274,7 +276,7 @@ namespace GameServer
             world.Edit(root =>
             {
                 if (owner != null) owner.Remove("f");
-                if (known != null) user["im"] = input["p"] != null && (bool)input["p"];
+                if (known != null) user["im"] = input["p"] != null && !(bool)input["p"];
                 return user["f"] = facebook["i"].DeepClone();
             });
             PutIntoBlock(world, request, user, actions);

@@ -266,7 +266,7 @@ namespace Game.Tests.Login
             {
                 Main.SignInAt(port);
                 Assert.True(AppModel.Settings.Features.IncognitoModeEnabled);
-                Run(new SetAllowShowProfileCmd(true));
+                Run(new SetAllowShowProfileCmd(false)); // as OptionsContext sends incognito on: the profile not shown
                 Assert.True(Authenticate(null).Dto.Success.SocialData.IncognitoMode);
             });
         }
