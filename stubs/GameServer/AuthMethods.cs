@@ -381,13 +381,13 @@ namespace GameServer
             return Find(world, a => (long)a["i"] == world.PlayerId);
         }
 
-        /// <summary>A new guest in the cluster, with the next free id and a key of its own.</summary>
+        /// <summary>A new guest in the cluster, with the next free id from 3001 (below, the data's players) and a key of its own.</summary>
         private static JsonObject NewAccount(World world, int clusterId)
         {
             var accounts = Accounts(world);
             return world.Edit(root =>
             {
-                long id = 0;
+                long id = 3000;
                 foreach (var a in accounts) id = System.Math.Max(id, (long)a["i"]);
                 var account = new JsonObject
                 {
