@@ -19,6 +19,7 @@ namespace GameServer
         {
             var request = AuthMethods.Parse(body);
             MailMethods.ApplyReadAndRemoved(world, request);
+            SettingsMethods.ApplySettings(world, request);
             string mailReply;
             if (MailMethods.TryHandle(world, method, request, out mailReply))
             {
@@ -32,6 +33,7 @@ namespace GameServer
             if (NotesMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
             if (LocaleMethods.TryHandle(world, method, body, out mailReply)) return mailReply;
             if (ChatMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
+            if (SettingsMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
 
             if (method == "SignIn2")
             {
@@ -167,6 +169,14 @@ namespace GameServer
             }
 
             var user = world.Get("user").AsObject();
+            // The user the auth server signed in (SignInDto "s": its social id "um" + id and name), with the stored game data.
+            var social = request == null ? null : request["s"] as JsonObject;
+            if (social != null && social["i"] != null && ((string)social["i"]).StartsWith("um"))
+            {
+                user["i"] = long.Parse(((string)social["i"]).Substring(2));
+                user["s"]["i"] = social["i"].DeepClone();
+                if (social["n"] != null) user["s"]["n"] = social["n"].DeepClone();
+            }
             // The stored state stands as of now: normalization time and the sign-in time.
             var gameData = user["g"] as JsonObject;
             if (gameData != null)
