@@ -4,8 +4,12 @@
 // and sets the player's alliance id and rank in the user data ("aa": i, r, j), so a later sign-in
 // or user visit carries it; GetAlliance, VisitAlliance and GetAllianceNotes answer from the records,
 // Alliance.FindAppropriateAlliances lists the alliances the player is not in, Alliance.AddRequest
-// admits the player to an alliance that takes new members (or records a request), and every method of
-// the "gameAlliance" table answers with the player's alliance (n name, d game data) beside its value.
+// admits the player to an alliance that takes new members (or records a request; a trainee of its
+// academy becomes a recruit), Alliance.JoinAcademy / JoinRandomAcademy / AcceptInvitation /
+// DeclineInvitation, LeaveAlliance / CancelDeleteAlliance and Alliance.Extend change the stored
+// alliance and user data, and every method of the "gameAlliance" table is applied to the player's
+// alliance and answered with its output (o, left out when there is none); the alliance's data
+// (n name, d game data) goes along only when the request's known revision is behind the stored one.
 using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -17,7 +21,11 @@ namespace GameServer
         private const long RefreshTimeoutMs = 30000;
         private const long RefreshUserNoteTimeoutMs = 60000;
         private const int LeaderRank = 10;
+        private const int DeputyRank = 20;
         private const int RecruitRank = 80;
+        private const int CommonRoom = -1;
+        private const int TrialDays = 7;
+        private const int DeletionHours = 24;
         private const int DefaultMembersLimit = 20;
         private const int NotEnoughResourcesError = 5;
         private const int AlreadyInAllianceError = 3001;
@@ -54,24 +62,389 @@ namespace GameServer
                     reply = world.Edit(root => AddRequest(root, world.PlayerId, request));
                     return true;
             }
+            switch (method)
+            {
+                case "Alliance.JoinAcademy":
+                    reply = world.Edit(root => JoinAcademy(root, world.PlayerId, request == null || request["i"] == null ? (long?)null : (long)request["i"]));
+                    return true;
+                case "Alliance.JoinRandomAcademy":
+                    reply = world.Edit(root => JoinRandomAcademy(root, world.PlayerId, request));
+                    return true;
+                case "Alliance.AcceptInvitation":
+                    reply = world.Edit(root => AcceptInvitation(root, world.PlayerId, request));
+                    return true;
+                case "Alliance.DeclineInvitation":
+                    reply = world.Edit(root =>
+                    {
+                        var allianceId = request == null || request["o"] == null ? 0 : (long)request["o"];
+                        RemoveInvitation(root, allianceId, world.PlayerId);
+                        return UserReply(root, request, null, false);
+                    });
+                    return true;
+                case "LeaveAlliance":
+                    reply = world.Edit(root => Leave(root, world.PlayerId, BodyId(body)));
+                    return true;
+                case "CancelDeleteAlliance":
+                    reply = world.Edit(root =>
+                    {
+                        var alliance = Find(root, BodyId(body));
+                        if (alliance == null) return World.Fault(-1, "No alliance " + BodyId(body));
+                        alliance["d"]["d"] = false;
+                        alliance["d"]["e"] = null;
+                        return "null";
+                    });
+                    return true;
+                case "Alliance.Extend":
+                    reply = world.Edit(root => Extend(root, request));
+                    return true;
+                case "AllianceMission.SetUserAllianceMissionState":
+                    // SetUserAllianceMissionStateCmd.Input {a alliance, m mission, s state}: kept in the user's missions (aa.ms {a, m, s, l}).
+                    reply = world.Edit(root =>
+                    {
+                        var allianceData = root["user"]["g"]["aa"] as JsonObject;
+                        if (allianceData == null || request == null) return World.Fault(-1, "User is not in alliance");
+                        var missions = List(allianceData, "ms");
+                        var mission = missions.OfType<JsonObject>().FirstOrDefault(m => (long)m["a"] == (long)request["a"] && (long)m["m"] == (long)request["m"]);
+                        if (mission == null) missions.Add(mission = new JsonObject { ["a"] = (long)request["a"], ["m"] = (long)request["m"], ["l"] = 0 });
+                        mission["s"] = request["s"].DeepClone();
+                        return "null";
+                    });
+                    return true;
+            }
             if (world.TryGetReply("gameAlliance", method, out value))
             {
                 reply = world.Edit(root =>
                 {
                     var alliance = Find(root, PlayerAllianceId(root));
                     if (alliance == null) return null;
-                    return new JsonObject
+                    // The full alliance data goes along only when the client's known revision is behind; a change the
+                    // client applies itself (OnOkPartial) is kept here without a new revision.
+                    var known = request == null || request["r"] == null ? 0 : (long)request["r"];
+                    var stale = known < (alliance["d"]["r"] == null ? 0 : (long)alliance["d"]["r"]);
+                    var output = Apply(root, alliance, world.PlayerId, method, request == null ? null : request["o"]);
+                    if (output is string) return (string)output;
+                    var dto = new JsonObject { ["e"] = RefreshTimeoutMs, ["f"] = RefreshUserNoteTimeoutMs };
+                    if (stale)
                     {
-                        ["e"] = RefreshTimeoutMs,
-                        ["f"] = RefreshUserNoteTimeoutMs,
-                        ["n"] = alliance["n"]["n"].DeepClone(),
-                        ["d"] = alliance["d"].DeepClone(),
-                        ["o"] = value
-                    }.ToJsonString();
+                        dto["n"] = alliance["n"]["n"].DeepClone();
+                        dto["d"] = alliance["d"].DeepClone();
+                    }
+                    if (output != null) dto["o"] = ((JsonNode)output).DeepClone();
+                    return dto.ToJsonString();
                 });
                 return reply != null;
             }
             return false;
+        }
+
+        /// <summary>
+        /// Applies an alliance command (AllianceRequestDto {i, r, o input}) to the stored alliance and returns its
+        /// output (null when the command has none), or a fault text. Members, requests, invitations (m), settings
+        /// (a appearance, m, n academy), permissions (p), chat rooms and bans (q), message counts (y) are kept.
+        /// </summary>
+        private static object Apply(JsonObject root, JsonObject alliance, long playerId, string method, JsonNode input)
+        {
+            var data = alliance["d"].AsObject();
+            var membership = data["m"].AsObject();
+            var now = System.DateTime.UtcNow;
+            var userId = input != null && input.GetValueKind() == JsonValueKind.Number ? (long)input : 0;
+            switch (method)
+            {
+                case "Alliance.DeclineAllRequests":
+                    membership["c"] = new JsonArray();
+                    return null;
+                case "Alliance.DeclineRequest":
+                    RemoveWhere(membership["c"] as JsonArray, r => (long)r["u"] == userId);
+                    return null;
+                case "Alliance.AcceptRequest":
+                    RemoveWhere(membership["c"] as JsonArray, r => (long)r["u"] == userId);
+                    return AddMember(root, alliance, userId, RecruitRank, false);
+                case "Alliance.InviteUser":
+                    var invitation = new JsonObject { ["u"] = userId, ["i"] = playerId, ["d"] = World.Time(now) };
+                    List(membership, "i").Add(invitation);
+                    var other = OtherUser(root, userId);
+                    if (other != null)
+                    {
+                        var otherAlliance = other["aa"] as JsonObject;
+                        if (otherAlliance == null) other["aa"] = otherAlliance = new JsonObject();
+                        List(otherAlliance, "n").Add(new JsonObject { ["i"] = Id(alliance), ["u"] = playerId, ["d"] = World.Time(now) });
+                    }
+                    return new JsonObject { ["i"] = invitation.DeepClone() };
+                case "Alliance.CancelInvitation":
+                    RemoveWhere(membership["i"] as JsonArray, i => (long)i["u"] == userId);
+                    if (OtherUser(root, userId) != null && OtherUser(root, userId)["aa"] != null)
+                        RemoveWhere(OtherUser(root, userId)["aa"]["n"] as JsonArray, i => (long)i["i"] == Id(alliance));
+                    return null;
+                case "Alliance.RemoveFromAlliance":
+                    RemoveMember(root, alliance, userId);
+                    return null;
+                case "Alliance.ChangeRank":
+                    var changed = Member(alliance, (long)input["u"]);
+                    if (changed == null) return World.Fault(-1, "No member " + input["u"]);
+                    if ((int)input["r"] == LeaderRank)
+                    {
+                        SetRank(root, alliance, playerId, DeputyRank);
+                    }
+                    SetRank(root, alliance, (long)input["u"], (int)input["r"]);
+                    return null;
+                case "Alliance.UpdateSettings":
+                    var appearance = data["a"].AsObject();
+                    if (input["d"] != null) appearance["d"] = input["d"].DeepClone();
+                    if (input["e"] != null) appearance["e"] = input["e"].DeepClone();
+                    if (input["r"] != null) membership["r"] = input["r"].DeepClone();
+                    if (input["l"] != null) membership["a"] = input["l"].DeepClone();
+                    if (input["a"] != null) data["n"] = input["a"].DeepClone();
+                    membership["n"] = input["n"] != null && (bool)input["n"];
+                    alliance["n"]["a"] = data["n"] == null ? null : data["n"].DeepClone();
+                    return null;
+                case "Alliance.SavePermissions":
+                    data["p"] = new JsonObject { ["p"] = input["p"].DeepClone() };
+                    return null;
+                case "Alliance.SendMessage":
+                    // Daily counts (y: t date, l by the leader, d by deputies), restarted each day.
+                    var messages = data["y"] as JsonObject;
+                    if (messages == null || messages["t"] == null || System.DateTime.Parse((string)messages["t"]).ToUniversalTime().Date != now.Date)
+                        data["y"] = messages = new JsonObject { ["t"] = World.Time(now), ["l"] = 0, ["d"] = 0 };
+                    var sender = Member(alliance, playerId);
+                    var key = sender != null && (int)sender["r"] == LeaderRank ? "l" : "d";
+                    messages[key] = (int)messages[key] + 1;
+                    return new JsonObject { ["l"] = messages["l"].DeepClone(), ["d"] = messages["d"].DeepClone() };
+                case "AllianceManager.SetChatRoom":
+                    Rooms(data)[((int)input["r"]).ToString()] = input["s"].DeepClone();
+                    return null;
+                case "AllianceManager.RemoveChatRoom":
+                    Rooms(data).Remove(((int)input["r"]).ToString());
+                    return null;
+                case "AllianceManager.ChatBanUser":
+                    var roomKey = ((int)input["r"]).ToString();
+                    if (Rooms(data)[roomKey] == null)
+                    {
+                        if ((int)input["r"] != CommonRoom) return World.Fault(-1, "Room must be created.");
+                        Rooms(data)[roomKey] = new JsonObject { ["n"] = "Common", ["k"] = new JsonArray() };
+                    }
+                    var room = Rooms(data)[roomKey].AsObject();
+                    var banned = room["b"] as JsonObject;
+                    if (banned == null) room["b"] = banned = new JsonObject();
+                    banned[((long)input["u"]).ToString()] = new JsonObject
+                    {
+                        ["i"] = (long)input["u"], ["k"] = World.Time(now + System.TimeSpan.Parse((string)input["t"]))
+                    };
+                    return null;
+                case "AllianceManager.ChatUnbanUser":
+                    var unbanRoom = Rooms(data)[((int)input["r"]).ToString()];
+                    if (unbanRoom != null && unbanRoom["b"] is JsonObject) unbanRoom["b"].AsObject().Remove(((long)input["u"]).ToString());
+                    return null;
+            }
+            return null;
+        }
+
+        private static JsonObject Rooms(JsonObject data)
+        {
+            var chat = data["q"] as JsonObject;
+            if (chat == null) data["q"] = chat = new JsonObject();
+            var rooms = chat["r"] as JsonObject;
+            if (rooms == null) chat["r"] = rooms = new JsonObject();
+            return rooms;
+        }
+
+        /// <summary>
+        /// AllianceJoinAcademyCmd: input {i alliance}; no output. An alliance with an academy (n {e enabled, u
+        /// places}) takes the player as a trainee on trial (user data aa: i, r, t trial, j, tf trial end).
+        /// </summary>
+        private static string JoinAcademy(JsonObject root, long playerId, long? id)
+        {
+            var alliance = Find(root, id);
+            if (alliance == null) return World.Fault(-1, "No alliance " + id);
+            if (PlayerAllianceId(root) != null) return World.Fault(AlreadyInAllianceError, "User is already in alliance");
+            var academy = alliance["d"]["n"];
+            if (academy == null || academy["e"] == null || !(bool)academy["e"] || Vacancies(alliance) == 0) return World.Fault(-1, "The alliance takes no trainees");
+            AddMember(root, alliance, playerId, RecruitRank, true);
+            return "null";
+        }
+
+        /// <summary>
+        /// AllianceJoinRandomAcademyCmd (a user command, no input or output): the first alliance with an academy
+        /// and a free place takes the player as a trainee; a player already in an academy stays there. The reply
+        /// carries the stored user data (a full refresh), which names the alliance.
+        /// </summary>
+        private static string JoinRandomAcademy(JsonObject root, long playerId, JsonObject request)
+        {
+            if (PlayerAllianceId(root) == null)
+            {
+                var alliance = Alliances(root).OfType<JsonObject>().FirstOrDefault(a => a["d"]["n"] != null && a["d"]["n"]["e"] != null
+                    && (bool)a["d"]["n"]["e"] && Vacancies(a) > 0);
+                if (alliance == null) return World.Fault(-1, "No academy has a free place");
+                AddMember(root, alliance, playerId, RecruitRank, true);
+            }
+            return UserReply(root, request, null, true);
+        }
+
+        /// <summary>
+        /// AcceptAllianceInvitationCmd: input o alliance id; no output. The player joins the inviting alliance as a
+        /// recruit; the reply carries the stored user data (a full refresh), which names the alliance.
+        /// </summary>
+        private static string AcceptInvitation(JsonObject root, long playerId, JsonObject request)
+        {
+            var id = request == null || request["o"] == null ? (long?)null : (long)request["o"];
+            var alliance = Find(root, id);
+            var invitations = root["user"]["g"]["aa"] == null ? null : root["user"]["g"]["aa"]["n"] as JsonArray;
+            if (alliance == null || invitations == null || !invitations.Any(i => i != null && (long)i["i"] == id.Value)) return World.Fault(-1, "Alliance invitation not found.");
+            if (PlayerAllianceId(root) != null) return World.Fault(AlreadyInAllianceError, "User is already in alliance");
+            RemoveInvitation(root, id.Value, playerId);
+            AddMember(root, alliance, playerId, RecruitRank, false);
+            return UserReply(root, request, null, true);
+        }
+
+        /// <summary>
+        /// LeaveAllianceCmd: input the alliance id; output {t deletion time}. The leader's leaving starts the
+        /// alliance's deletion (d: d in progress, e time), which CancelDeleteAlliance stops; anyone else leaves.
+        /// </summary>
+        private static string Leave(JsonObject root, long playerId, long? id)
+        {
+            var alliance = Find(root, id);
+            if (alliance == null || PlayerAllianceId(root) != id) return World.Fault(-1, "User is not in alliance " + id);
+            var member = Member(alliance, playerId);
+            var deletion = System.DateTime.UtcNow.AddHours(DeletionHours);
+            if (member != null && (int)member["r"] == LeaderRank)
+            {
+                alliance["d"]["d"] = true;
+                alliance["d"]["e"] = World.Time(deletion);
+            }
+            else
+            {
+                RemoveMember(root, alliance, playerId);
+            }
+            return new JsonObject { ["t"] = World.Time(deletion) }.ToJsonString();
+        }
+
+        /// <summary>
+        /// AllianceExtendCmd (a user command): input {a alliance, i extension id}; no output. The static alliance
+        /// data's extension (yd.e: i, l members limit, p price) raises the alliance's members limit and is paid from
+        /// the player's resources; the alliance gets a new revision, so its next reply carries the full data.
+        /// </summary>
+        private static string Extend(JsonObject root, JsonObject request)
+        {
+            var input = request == null ? null : request["o"];
+            var alliance = Find(root, input == null || input["a"] == null ? (long?)null : (long)input["a"]);
+            var extensions = root["staticData"]["yd"]["e"] as JsonArray;
+            var extension = extensions == null || input == null ? null : extensions.FirstOrDefault(e => e != null && (int)e["i"] == (int)input["i"]);
+            if (alliance == null || extension == null) return World.Fault(-1, "No such alliance or extension");
+            alliance["d"]["m"]["l"] = extension["l"].DeepClone();
+            alliance["d"]["r"] = (long)alliance["d"]["r"] + 1;
+            var resources = root["user"]["g"]["a"]["r"].AsObject();
+            foreach (var price in extension["p"].AsObject()) resources[price.Key] = (resources[price.Key] == null ? 0 : (double)resources[price.Key]) - (double)price.Value;
+            return UserReply(root, request, null, false);
+        }
+
+        /// <summary>
+        /// A ResponseDto {e, f, v revision, t time, o value}; with refresh the user data has changed on the server:
+        /// the stored data goes along under a new revision (g, a full user refresh), else the known revision is echoed.
+        /// </summary>
+        private static string UserReply(JsonObject root, JsonObject request, JsonNode value, bool refresh)
+        {
+            var known = request != null && request["r"] != null ? (long)request["r"] : 0;
+            var dto = new JsonObject { ["e"] = RefreshTimeoutMs, ["f"] = RefreshUserNoteTimeoutMs, ["v"] = known, ["t"] = World.Now() };
+            if (refresh)
+            {
+                var gameData = root["user"]["g"].AsObject();
+                var revision = System.Math.Max(known, gameData["r"] == null ? 0 : (long)gameData["r"]) + 1;
+                gameData["r"] = revision;
+                gameData["t"] = World.Now();
+                dto["v"] = revision;
+                dto["g"] = gameData.DeepClone();
+            }
+            if (value != null) dto["o"] = value;
+            return dto.ToJsonString();
+        }
+
+        /// <summary>
+        /// Adds a member (rank, on trial or not) to the alliance and names the alliance in the member's user data
+        /// (the player's or another player's aa: i, r, j, t trial, tf trial end); returns the member.
+        /// </summary>
+        private static JsonObject AddMember(JsonObject root, JsonObject alliance, long userId, int rank, bool trial)
+        {
+            var now = World.Now();
+            var isPlayer = userId == (long)root["player"]["id"];
+            var gameData = isPlayer ? root["user"]["g"] : OtherUser(root, userId);
+            var map = gameData == null ? null : gameData["map"];
+            var member = new JsonObject
+            {
+                ["u"] = userId, ["r"] = rank, ["c"] = false, ["d"] = false,
+                ["s"] = new JsonObject { ["d"] = now, ["s"] = 0 },
+                ["l"] = now, ["j"] = now, ["m"] = map == null ? null : map.DeepClone(),
+                ["w"] = now, ["z"] = PlainTroopsStats()
+            };
+            var membership = alliance["d"]["m"];
+            membership["m"].AsArray().Add(member);
+            alliance["n"]["m"] = membership["m"].AsArray().Count;
+            if (gameData != null)
+            {
+                var allianceData = gameData["aa"] as JsonObject;
+                if (allianceData == null) gameData["aa"] = allianceData = new JsonObject();
+                allianceData["i"] = Id(alliance);
+                allianceData["r"] = rank;
+                allianceData["j"] = now;
+                allianceData["t"] = trial;
+                if (trial) allianceData["tf"] = World.Time(System.DateTime.UtcNow.AddDays(TrialDays));
+            }
+            return member.DeepClone().AsObject();
+        }
+
+        private static void RemoveMember(JsonObject root, JsonObject alliance, long userId)
+        {
+            var members = alliance["d"]["m"]["m"].AsArray();
+            RemoveWhere(members, m => (long)m["u"] == userId);
+            alliance["n"]["m"] = members.Count;
+            var gameData = userId == (long)root["player"]["id"] ? root["user"]["g"] : OtherUser(root, userId);
+            var allianceData = gameData == null ? null : gameData["aa"] as JsonObject;
+            if (allianceData != null)
+            {
+                allianceData["o"] = Id(alliance);
+                allianceData["i"] = null;
+                allianceData["r"] = null;
+                allianceData["t"] = false;
+            }
+        }
+
+        private static void SetRank(JsonObject root, JsonObject alliance, long userId, int rank)
+        {
+            var member = Member(alliance, userId);
+            if (member != null) member["r"] = rank;
+            var gameData = userId == (long)root["player"]["id"] ? root["user"]["g"] : OtherUser(root, userId);
+            if (gameData != null && gameData["aa"] != null) gameData["aa"]["r"] = rank;
+        }
+
+        /// <summary>Drops the alliance's invitation of the user from both sides (the alliance's m.i, the user's aa.n).</summary>
+        private static void RemoveInvitation(JsonObject root, long allianceId, long userId)
+        {
+            var alliance = Find(root, allianceId);
+            if (alliance != null) RemoveWhere(alliance["d"]["m"]["i"] as JsonArray, i => (long)i["u"] == userId);
+            var allianceData = root["user"]["g"]["aa"];
+            if (allianceData != null) RemoveWhere(allianceData["n"] as JsonArray, i => (long)i["i"] == allianceId);
+        }
+
+        private static JsonObject Member(JsonObject alliance, long userId)
+        {
+            return alliance["d"]["m"]["m"].AsArray().OfType<JsonObject>().FirstOrDefault(m => (long)m["u"] == userId);
+        }
+
+        private static JsonObject OtherUser(JsonObject root, long userId)
+        {
+            var others = root["otherUsers"] as JsonObject;
+            return others == null ? null : others[userId.ToString()] as JsonObject;
+        }
+
+        private static JsonArray List(JsonObject parent, string key)
+        {
+            var list = parent[key] as JsonArray;
+            if (list == null) parent[key] = list = new JsonArray();
+            return list;
+        }
+
+        private static void RemoveWhere(JsonArray list, System.Func<JsonNode, bool> match)
+        {
+            if (list == null) return;
+            foreach (var item in list.Where(i => i != null && match(i)).ToList()) list.Remove(item);
         }
 
         /// <summary>
@@ -130,7 +503,12 @@ namespace GameServer
                 },
                 ["h"] = new JsonObject { ["l"] = false, ["a"] = new JsonArray(), ["lc"] = now },
                 ["n"] = new JsonObject { ["e"] = false, ["w"] = false, ["u"] = 0 },
-                ["k"] = new JsonObject { ["c"] = 1, ["m"] = new JsonArray() },
+                // A new alliance starts on its first mission: troops trained, for a week.
+                ["k"] = new JsonObject { ["c"] = 1, ["m"] = new JsonArray(new JsonObject
+                {
+                    ["i"] = 1, ["a"] = 5, ["s"] = 1, ["f"] = now, ["t"] = World.Time(System.DateTime.UtcNow.AddDays(7)),
+                    ["v"] = 0, ["u"] = new JsonObject(), ["l"] = 0, ["n"] = new JsonArray()
+                }) },
                 ["q"] = new JsonObject { ["r"] = new JsonObject() }
             };
             list.Add(new JsonObject { ["n"] = note, ["v"] = 0, ["p"] = 0, ["d"] = gameData });
@@ -166,6 +544,14 @@ namespace GameServer
             var id = request == null || request["a"] == null ? (long?)null : (long)request["a"];
             var alliance = Find(root, id);
             if (alliance == null) return World.Fault(-1, "No alliance " + id);
+            var trial = root["user"]["g"]["aa"] != null && root["user"]["g"]["aa"]["t"] != null && (bool)root["user"]["g"]["aa"]["t"];
+            if (PlayerAllianceId(root) == id && trial)
+            {
+                // A trainee of the alliance's academy asks to join it: admitted as a recruit.
+                root["user"]["g"]["aa"]["t"] = false;
+                SetRank(root, alliance, playerId, RecruitRank);
+                return new JsonObject { ["r"] = null, ["m"] = Member(alliance, playerId).DeepClone() }.ToJsonString();
+            }
             if (PlayerAllianceId(root) != null) return World.Fault(AlreadyInAllianceError, "User is already in alliance");
             var now = World.Now();
             var membership = alliance["d"]["m"];
