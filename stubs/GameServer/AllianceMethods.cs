@@ -120,7 +120,7 @@ namespace GameServer
                     // The full alliance data goes along only when the client's known revision is behind; a change the
                     // client applies itself (OnOkPartial) is kept here without a new revision.
                     var known = request == null || request["r"] == null ? 0 : (long)request["r"];
-                    var stale = known < (alliance["d"]["r"] == null ? 0 : (long)alliance["d"]["r"]);
+                    var stale = known < (alliance["d"]["r"] == null ? 0 : Long(alliance["d"]["r"]));
                     var output = Apply(root, alliance, world.PlayerId, method, request == null ? null : request["o"]);
                     if (output is string) return (string)output;
                     var dto = new JsonObject { ["e"] = RefreshTimeoutMs, ["f"] = RefreshUserNoteTimeoutMs };
@@ -238,6 +238,18 @@ namespace GameServer
             return null;
         }
 
+        /// <summary>A number node's value, whether parsed or made here (a node made from an int casts to int only).</summary>
+        private static long Long(JsonNode node)
+        {
+            return (long)double.Parse(node.ToJsonString(), System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>A number node as a parsed one (which any numeric cast reads, as the data file's numbers).</summary>
+        private static JsonNode Num(double value)
+        {
+            return JsonNode.Parse(value.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
+        }
+
         private static JsonObject Rooms(JsonObject data)
         {
             var chat = data["q"] as JsonObject;
@@ -330,9 +342,9 @@ namespace GameServer
             var extension = extensions == null || input == null ? null : extensions.FirstOrDefault(e => e != null && (int)e["i"] == (int)input["i"]);
             if (alliance == null || extension == null) return World.Fault(-1, "No such alliance or extension");
             alliance["d"]["m"]["l"] = extension["l"].DeepClone();
-            alliance["d"]["r"] = (long)alliance["d"]["r"] + 1;
+            alliance["d"]["r"] = Long(alliance["d"]["r"]) + 1;
             var resources = root["user"]["g"]["a"]["r"].AsObject();
-            foreach (var price in extension["p"].AsObject()) resources[price.Key] = (resources[price.Key] == null ? 0 : (double)resources[price.Key]) - (double)price.Value;
+            foreach (var price in extension["p"].AsObject()) resources[price.Key] = Num((resources[price.Key] == null ? 0 : (double)resources[price.Key]) - (double)price.Value);
             return UserReply(root, request, null, false);
         }
 

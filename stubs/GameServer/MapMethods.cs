@@ -132,7 +132,7 @@ namespace GameServer
             if (resource != null)
             {
                 var resources = root["user"]["g"]["a"]["r"].AsObject();
-                resources[resource] = (resources[resource] == null ? 0 : (double)resources[resource]) + amount;
+                resources[resource] = Num((resources[resource] == null ? 0 : (double)resources[resource]) + amount);
             }
             return amount.ToString();
         }
@@ -147,7 +147,7 @@ namespace GameServer
             var level = tower["l"] == null ? 1 : (int)tower["l"];
             var prices = root["staticData"]["td"]["u"] as JsonArray;
             var held = tower["r"] as JsonObject ?? new JsonObject();
-            foreach (var resource in given) held[resource.Key] = (held[resource.Key] == null ? 0 : (double)held[resource.Key]) + (double)resource.Value;
+            foreach (var resource in given) held[resource.Key] = Num((held[resource.Key] == null ? 0 : (double)held[resource.Key]) + (double)resource.Value);
             var price = prices != null && level - 1 < prices.Count ? prices[level - 1] as JsonObject : null;
             // Gold pays the level at once; otherwise the tower goes up when the uranium, titanite and money it holds reach the price.
             var paid = price != null && (given["g"] != null && (double)given["g"] > 0
@@ -155,14 +155,20 @@ namespace GameServer
                 : new[] { "u", "t", "m" }.All(k => price[k] == null || (held[k] != null && (double)held[k] >= (double)price[k])));
             if (paid)
             {
-                tower["l"] = level + 1;
+                tower["l"] = Num(level + 1);
                 held = new JsonObject();
             }
             tower["r"] = held;
-            location["g"]["r"] = (location["g"]["r"] == null ? 0 : (long)location["g"]["r"]) + 1;
+            location["g"]["r"] = Num((location["g"]["r"] == null ? 0 : (double)location["g"]["r"]) + 1);
             var resources = root["user"]["g"]["a"]["r"].AsObject();
-            foreach (var resource in given) resources[resource.Key] = (resources[resource.Key] == null ? 0 : (double)resources[resource.Key]) - (double)resource.Value;
+            foreach (var resource in given) resources[resource.Key] = Num((resources[resource.Key] == null ? 0 : (double)resources[resource.Key]) - (double)resource.Value);
             return GameMethods.UserReply(request, given.DeepClone());
+        }
+
+        /// <summary>A number node as a parsed one (which any numeric cast reads, as the data file's numbers).</summary>
+        private static JsonNode Num(double value)
+        {
+            return JsonNode.Parse(value.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
         }
 
         /// <summary>The user data's resource key of a ResourceTypeId (0 money, 1 uranium, 2 titanite, 3 gold).</summary>
