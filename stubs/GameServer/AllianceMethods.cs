@@ -244,6 +244,12 @@ namespace GameServer
             return (long)double.Parse(node.ToJsonString(), System.Globalization.CultureInfo.InvariantCulture);
         }
 
+        /// <summary>A number node's value, whatever numeric type it was made from.</summary>
+        private static double Dbl(JsonNode node)
+        {
+            return double.Parse(node.ToJsonString(), System.Globalization.CultureInfo.InvariantCulture);
+        }
+
         /// <summary>A number node as a parsed one (which any numeric cast reads, as the data file's numbers).</summary>
         private static JsonNode Num(double value)
         {
@@ -344,7 +350,7 @@ namespace GameServer
             alliance["d"]["m"]["l"] = extension["l"].DeepClone();
             alliance["d"]["r"] = Long(alliance["d"]["r"]) + 1;
             var resources = root["user"]["g"]["a"]["r"].AsObject();
-            foreach (var price in extension["p"].AsObject()) resources[price.Key] = Num((resources[price.Key] == null ? 0 : (double)resources[price.Key]) - (double)price.Value);
+            foreach (var price in extension["p"].AsObject()) resources[price.Key] = Num((resources[price.Key] == null ? 0 : Dbl(resources[price.Key])) - Dbl(price.Value));
             return UserReply(root, request, null, false);
         }
 
@@ -515,8 +521,8 @@ namespace GameServer
                 },
                 ["h"] = new JsonObject { ["l"] = false, ["a"] = new JsonArray(), ["lc"] = now },
                 ["n"] = new JsonObject { ["e"] = false, ["w"] = false, ["u"] = 0 },
-                // A new alliance starts on its first mission: troops trained, for a week.
-                ["k"] = new JsonObject { ["c"] = 1, ["m"] = new JsonArray(new JsonObject
+                // A new alliance starts on its first mission (c names the next one): troops trained, for a week.
+                ["k"] = new JsonObject { ["c"] = 2, ["m"] = new JsonArray(new JsonObject
                 {
                     ["i"] = 1, ["a"] = 5, ["s"] = 1, ["f"] = now, ["t"] = World.Time(System.DateTime.UtcNow.AddDays(7)),
                     ["v"] = 0, ["u"] = new JsonObject(), ["l"] = 0, ["n"] = new JsonArray()

@@ -1,0 +1,169 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Model.Base;
+using Assets.Model.Base.Gameplay.Alliances.Commands;
+using Assets.Model.Base.Gameplay.Alliances.Data;
+using Assets.Model.Base.Gameplay.Chat;
+using Assets.Model.Base.Gameplay.Common;
+using Assets.Model.Base.Gameplay.Static;
+using Xunit;
+
+namespace Game.Tests.Alliances
+{
+    /// <summary>J36-J42 and J44 against the server stand-in: alliances found, joined, created, viewed and run (issues 24, 25).</summary>
+    public class AllianceTests
+    {
+        private static long AllianceId()
+        {
+            using (var user = AppModel.ReadUser()) return user.Alliance.Id;
+        }
+
+        /// <summary>The alliance as the server holds it (VisitAlliance).</summary>
+        private static AllianceGameData OnServer(long allianceId)
+        {
+            var visit = new AllianceVisitCmd(allianceId);
+            Assert.True(Commands.Ok(visit));
+            return visit.Dto.GameData;
+        }
+
+        [Fact]
+        public void J36_InvitationAcceptedMakesThePlayerAMember()
+        {
+            Commands.AtServer(() =>
+            {
+                Assert.True(Commands.Ok(new AcceptAllianceInvitationCmd(4001)));
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Equal(4001, user.Alliance.UserAllianceId);
+                    Assert.Empty(user.Alliance.UserAllianceInvitations);
+                }
+                Assert.Contains(OnServer(4001).MembershipData.Members, m => m.UserId == AppModel.UserId && m.RankId == AllianceMemberRankId.Recruit);
+            });
+        }
+
+        [Fact]
+        public void J37_CreatedAllianceIsLedByThePlayer()
+        {
+            Commands.AtServer(() =>
+            {
+                Commands.CreateAlliance("Iron Wolves", "IW");
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Equal("Iron Wolves", user.Alliance.Name);
+                    Assert.Equal(AllianceMemberRankId.Leader, user.Alliance.UserRankId);
+                }
+            });
+        }
+
+        [Fact]
+        public void J38_AnotherAllianceIsViewedWithItsLeader()
+        {
+            Commands.AtServer(() =>
+            {
+                var data = OnServer(4001);
+                var leader = data.MembershipData.Members.Single();
+                Assert.True(Commands.Ok(new GetNotesCmd(new List<long> { leader.UserId }, new List<long>(), new List<long>())));
+                Assert.Equal("Northern Keep", AppModel.UserNotes[leader.UserId].SectorName);
+                Assert.Equal(4001, AppModel.UserNotes[leader.UserId].AllianceId);
+            });
+        }
+
+        [Fact]
+        public void J39_LeaderLeavingStartsTheDeletionWhichCanBeCancelled()
+        {
+            Commands.AtServer(() =>
+            {
+                Commands.CreateAlliance("Short Lived", "SL");
+                var id = AllianceId();
+                Assert.True(Commands.Ok(new LeaveAllianceCmd(id)));
+                using (var user = AppModel.ReadUser()) Assert.True(user.Alliance.DeletionInProgress);
+                Assert.True(OnServer(id).DeletionInProgress);
+                Assert.True(Commands.Ok(new CancelDeleteAllianceCmd(id)));
+                using (var user = AppModel.ReadUser()) Assert.False(user.Alliance.DeletionInProgress);
+                Assert.False(OnServer(id).DeletionInProgress);
+            });
+        }
+
+        [Fact]
+        public void J40_SettingsAreKeptAndTheExtensionRaisesTheLimit()
+        {
+            Commands.AtServer(() =>
+            {
+                Commands.CreateAlliance("Iron Wolves", "IW");
+                var id = AllianceId();
+                Assert.True(Commands.Ok(new UpdateAllianceSettingsCmd("Wolves", "We hold the line.", 7)));
+                using (var user = AppModel.ReadUser()) Assert.Equal(7, user.Alliance.Membership.RequiredMemberLevel);
+
+                var extension = StaticData.Current.AllianceData.AllianceExtensions.First();
+                Assert.True(Commands.Ok(new AllianceExtendCmd(id, extension)));
+                // The next alliance reply carries the alliance's new data: the new limit, and the settings kept.
+                Assert.True(Commands.Ok(new SaveAlliancePermissionsCmd(new Dictionary<int, int> { { (int)AllianceMemberRankId.Recruit, (int)AlliancePermissionType.Statistics } })));
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Equal(extension.MembersLimit, user.Alliance.Membership.MembersLimit);
+                    Assert.Equal(7, user.Alliance.Membership.RequiredMemberLevel);
+                    Assert.Equal("We hold the line.", user.Alliance.Appearance.ExtendedDescription);
+                    Assert.True(user.Alliance.Permissions.HasPermission(AllianceMemberRankId.Recruit, AlliancePermissionType.Statistics));
+                }
+            });
+        }
+
+        [Fact]
+        public void J41_BroadcastsAreCountedForTheLeader()
+        {
+            Commands.AtServer(() =>
+            {
+                Commands.CreateAlliance("Iron Wolves", "IW");
+                Assert.True(Commands.Ok(new SendAllianceMessageCmd("Muster at dawn.", new List<int> { 10, 80 })));
+                Assert.True(Commands.Ok(new SendAllianceMessageCmd("Bring antigen.", new List<int> { 10 })));
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Equal(2, user.Alliance.Message.LeaderDailyMessagesSent);
+                    Assert.Equal(0, user.Alliance.Message.DeputiesDailyMessagesSent);
+                }
+            });
+        }
+
+        [Fact]
+        public void J42_NewAllianceRunsItsFirstMission()
+        {
+            Commands.AtServer(() =>
+            {
+                Commands.CreateAlliance("Iron Wolves", "IW");
+                using (var user = AppModel.ReadUser())
+                {
+                    var mission = user.Alliance.Missions.GetCurrentMission();
+                    Assert.Equal(AllianceMissionState.InProgress, mission.MissionState);
+                    Assert.Equal(3, StaticData.Current.AllianceData.MissionStepsByStatsType[(int)mission.StatsType].Count);
+                    Assert.Equal(0, user.Alliance.Missions.GetAllProgress(mission));
+                }
+                Assert.True(Commands.Ok(new SetUserAllianceMissionStateCmd(AllianceId(), 1)));
+            });
+        }
+
+        [Fact]
+        public void J44_ChatRoomIsMadeAndAMemberBannedAndUnbanned()
+        {
+            Commands.AtServer(() =>
+            {
+                Assert.True(AppModel.Settings.Features.AllianceChatModerationEnabled);
+                Commands.CreateAlliance("Chat Wardens", "CW");
+                Assert.True(Commands.Ok(new SetAllianceChatRoomCmd(AllianceChatRoomId.Main, "Officers", new[] { AllianceMemberRankId.Leader })));
+                Assert.True(Commands.Ok(new AllianceChatBanUserCmd(2001, AllianceChatRoomId.Main, TimeSpan.FromHours(1))));
+                using (var user = AppModel.ReadUser())
+                {
+                    var room = user.Alliance.Chat.Rooms[(int)AllianceChatRoomId.Main];
+                    Assert.Equal("Officers", room.Name);
+                    Assert.True(room.BannedMembers[2001].BannedUntil > AppModel.ServerTime.UtcNow);
+                }
+                Assert.Contains(2001L, OnServer(AllianceId()).ChatData.Rooms[(int)AllianceChatRoomId.Main].BannedMembers.Keys);
+
+                Assert.True(Commands.Ok(new AllianceChatUnbanUserCmd(2001, AllianceChatRoomId.Main)));
+                Assert.True(Commands.Ok(new RemoveAllianceChatRoomCmd(AllianceChatRoomId.Main)));
+                using (var user = AppModel.ReadUser()) Assert.False(user.Alliance.Chat.Rooms.ContainsKey((int)AllianceChatRoomId.Main));
+                Assert.Null(OnServer(AllianceId()).ChatData.Rooms.Values.FirstOrDefault());
+            });
+        }
+    }
+}

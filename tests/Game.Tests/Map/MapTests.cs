@@ -1,0 +1,136 @@
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Model.Base;
+using Assets.Model.Base.Gameplay.Alliances.Commands;
+using Assets.Model.Base.Gameplay.Locations;
+using Assets.Model.Base.Gameplay.Locations.Mines;
+using Assets.Model.Base.Gameplay.Locations.Towers.Commands;
+using Assets.Model.Base.Gameplay.Map;
+using Assets.Model.Base.Gameplay.Map.Commands;
+using Assets.Model.Base.Gameplay.Misc;
+using Assets.Model.Base.Gameplay.Raids.Data;
+using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
+using Assets.Model.Base.Gameplay.Users.Notes;
+using Assets.ViewModel.Base.Controls;
+using Assets.ViewModel.Base.Controls.MainScene.Map;
+using Xunit;
+using Resources = Assets.Model.Base.Gameplay.Common.Resources;
+
+namespace Game.Tests.Map
+{
+    /// <summary>J29-J34 against the server stand-in: the map, another player's sector, mines, raids, teleport, towers (issue 24).</summary>
+    public class MapTests
+    {
+        [Fact]
+        public void J29_TowerNumberGoesToTheTowerAndTheMapShowsItsNeighbours()
+        {
+            Commands.AtServer(() =>
+            {
+                int[] shown = null;
+                var keypad = new MapPosContext().Set((x, y) => shown = new[] { x, y });
+                keypad.OnShowHide();
+                keypad.OnEnterTowerIndex();
+                keypad.OnClick3(); keypad.OnClick0(); keypad.OnClick0(); keypad.OnClick2();
+                keypad.OnApply();
+                Main.Until(() => shown != null);
+                Assert.Equal(new[] { 124, 80 }, shown);
+
+                var unknown = new GetLocationPositionCmd(7777);
+                Assert.True(Commands.Ok(unknown));
+                Assert.Null(unknown.Response.Dto);
+
+                Assert.True(Commands.Ok(new GetMapCmd(new MapRect { X1 = 110, Y1 = 74, X2 = 131, Y2 = 95 })));
+                Assert.Equal("Outpost", AppModel.UserNotes[2001].SectorName);
+                Assert.NotNull(AppModel.LocationNotes.GetMineById(3001));
+            });
+        }
+
+        [Fact]
+        public void J30_AnotherPlayersSectorGetsANoteAndAnInvitation()
+        {
+            Commands.AtServer(() =>
+            {
+                Assert.True(Commands.Ok(new UserGetNotesCmd(new List<long> { 2001 })));
+                Assert.Equal(new MapPos(122, 84), AppModel.UserNotes[2001].MapPos);
+                using (var user = AppModel.EditUser())
+                {
+                    Assert.True(user.KnownUsers.CanAddFavoriteUser(2001));
+                    user.KnownUsers.MarkFavoriteUser(user, 2001, FavoriteUserTypeId.Robbery, "farm");
+                }
+
+                Commands.CreateAlliance("Map Wardens", "MW");
+                Assert.True(Commands.Ok(new AllianceInviteUserCmd(2001)));
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Equal("farm", user.KnownUsers.GetFavoriteUser(2001).Comment);
+                    Assert.Contains(user.Alliance.Membership.Invitations, i => i.UserId == 2001 && i.InviterUserId == AppModel.UserId);
+                }
+            });
+        }
+
+        [Fact]
+        public void J31_HeldMineIsCollectedOnceItHasMined()
+        {
+            Commands.AtServer(() =>
+            {
+                Assert.True(Commands.Ok(new GetOwnLocationsCmd(new List<long> { 3003 })));
+                Location mine;
+                using (var user = AppModel.ReadUser()) mine = user.Locations[3003];
+                Assert.True(Commands.Ok(new CollectMineResourcesCmd(mine)));
+                Assert.NotNull(mine.GameData.MineData.LastCollectionTime);
+                // Collected just now: nothing more until the mine's collection delay has passed.
+                Assert.False(Commands.Ok(new CollectMineResourcesCmd(mine)));
+            });
+        }
+
+        [Fact]
+        public void J32_StoryRaidOfTheFirstStoryStandsOnTheRadar()
+        {
+            Commands.AtServer(() =>
+            {
+                Assert.True(AppModel.Settings.Features.StoryRaidsEnabled);
+                Assert.True(Commands.Ok(new GetRadarLocationsCmd()));
+                using (var user = AppModel.ReadUser())
+                {
+                    // Step 1 of story 1 stands on the map, its location type from the story's own types.
+                    var story = user.Raids.Locations.First(l => l.StoryInfo != null);
+                    Assert.Equal(1, story.StoryInfo.StoryId);
+                    Assert.Equal(RaidLocationKindId.Attacking, story.KindId);
+                }
+            });
+        }
+
+        [Fact]
+        public void J33_TeleportToAFreeSector()
+        {
+            Commands.AtServer(() =>
+            {
+                Assert.True(Commands.Ok(new GetMapCmd(new MapRect { X1 = 110, Y1 = 74, X2 = 131, Y2 = 95 })));
+                var free = AppModel.UserNotes[2002];
+                Assert.Equal(GlobalMapSectorsHelper.SectorOwnerType.LandingZone, GlobalMapSectorsHelper.GetSectorOwnerType(free));
+                Assert.True(Commands.Ok(new BuyBlackMarketItemCmd(1700)));
+                Assert.True(Commands.Ok(new TeleportCmd(2002, free.MapPos)));
+                using (var user = AppModel.ReadUser())
+                    Assert.Equal(new MapPos(118, 88), user.Map.ChangingToMapPos);
+            });
+        }
+
+        [Fact]
+        public void J34_TowerGoesUpALevelWithTheLevelsPrice()
+        {
+            Commands.AtServer(() =>
+            {
+                Commands.CreateAlliance("Tower Keepers", "TK");
+                Assert.True(Commands.Ok(new GetOwnLocationsCmd(new List<long> { 3002 })));
+                Assert.True(Commands.Ok(new ContributeResourcesCmd(3002, Resources.FromTUM(3000, 3000, 3000))));
+                using (var user = AppModel.ReadUser())
+                    Assert.Equal(2, user.Locations[3002].GameData.TowerData.Level);
+                // The server keeps the new level.
+                using (var user = AppModel.EditUser()) user.Locations.CachedLocations.Clear();
+                Assert.True(Commands.Ok(new GetOwnLocationsCmd(new List<long> { 3002 })));
+                using (var user = AppModel.ReadUser())
+                    Assert.Equal(2, user.Locations[3002].GameData.TowerData.Level);
+            });
+        }
+    }
+}
