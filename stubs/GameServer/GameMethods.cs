@@ -29,6 +29,9 @@ namespace GameServer
             if (MapMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
             if (MiscMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
             if (NotesMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
+            if (ShopMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
+            if (QuestMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
+            if (RatingMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
 
             if (method == "SignIn2")
             {
@@ -76,14 +79,16 @@ namespace GameServer
         /// </summary>
         public static string UserReply(JsonObject request, JsonNode value)
         {
-            return new JsonObject
+            var reply = new JsonObject
             {
                 ["e"] = RefreshTimeoutMs,
                 ["f"] = RefreshUserNoteTimeoutMs,
                 ["v"] = request != null && request["r"] != null ? (long)request["r"] : 0,
-                ["t"] = World.Now(),
-                ["o"] = value
-            }.ToJsonString();
+                ["t"] = World.Now()
+            };
+            // "o" only when there is a value: a command without output reads a ResponseDto, which has no "o".
+            if (value != null) reply["o"] = value;
+            return reply.ToJsonString();
         }
 
                 /// <summary>

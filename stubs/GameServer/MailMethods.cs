@@ -1,7 +1,7 @@
 // Stands in for the game server's mailbox: the player's messages and black list kept in the data
 // file's user data ("md": m messages, b black list, each message {h header: i id, r read; b body:
 // t type, d time, f from, o to, x text, ...}). Every user or message request may carry the ids the
-// client read (m) and removed (z); MessageSend stores a private message and answers it back,
+// client read (m) and removed (z), and the news it read (y), which leave the unread news ids (gm: u); MessageSend stores a private message and answers it back,
 // GetConversation lists the private messages with one user, GetNewestMessages the reports, and the
 // black list methods change the list. Replies are the message lists MessageResponse reads.
 using System.Linq;
@@ -15,14 +15,15 @@ namespace GameServer
 
         /// <summary>
         /// Marks read and removes the messages a user request (RequestDto) or message request
-        /// (MessagesDto) names in m and z; both carry the known revision r.
+        /// (MessagesDto) names in m and z, and keeps the news named in y read; both carry the known revision r.
         /// </summary>
         public static void ApplyReadAndRemoved(World world, JsonObject request)
         {
             if (request == null || !request.ContainsKey("r")) return;
             var read = Ids(request["m"]);
             var removed = Ids(request["z"]);
-            if (read.Length == 0 && removed.Length == 0) return;
+            var newsRead = Ids(request["y"]);
+            if (read.Length == 0 && removed.Length == 0 && newsRead.Length == 0) return;
 
             world.Edit(root =>
             {
@@ -33,6 +34,8 @@ namespace GameServer
                     if (removed.Contains(id)) messages.Remove(message);
                     else if (read.Contains(id)) message["h"]["r"] = true;
                 }
+                var unreadNews = root["user"]["g"]["gm"] == null ? null : root["user"]["g"]["gm"]["u"] as JsonArray;
+                foreach (var item in unreadNews == null ? new JsonNode[0] : unreadNews.Where(i => newsRead.Contains((long)i)).ToArray()) unreadNews.Remove(item);
                 return 0;
             });
         }

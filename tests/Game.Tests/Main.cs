@@ -152,5 +152,15 @@ namespace Game.Tests
             }
             error?.Throw();
         }
+
+        /// <summary>Executes a game command and runs the main thread's queues until it has finished (inside Run).</summary>
+        public static void Execute<TRequest, TResponse>(Assets.Model.Base.Network.GameServer.BaseGameCmd<TRequest, TResponse> cmd)
+            where TRequest : Assets.Model.Base.Network.GameServer.GameRequest
+            where TResponse : Assets.Model.Base.Network.GameServer.GameResponse, new()
+        {
+            var done = false;
+            cmd.IfFinished(() => done = true).Execute();
+            Until(() => done);
+        }
     }
 }

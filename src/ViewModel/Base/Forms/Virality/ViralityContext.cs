@@ -155,7 +155,7 @@ namespace Assets.ViewModel.Base.Forms.Virality
                 }
 
                 bool hasGifts;
-                using (UserReadContext user = AppModel.ReadUser())
+                using (UserReadContext user = AppModel.ReadUserOrUseCurrent())
                 {
                     hasGifts = user.Stats.FreeGifts != null && AppViewModel.Facebook.IsConnected && user.Stats.FreeGifts.Gifts.Count > 0;
                     if (!hasGifts)

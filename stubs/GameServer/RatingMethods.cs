@@ -1,0 +1,183 @@
+// Stands in for the game server's ratings, from the players and alliances the data file holds: "ratings" gives the
+// rated players (i id, n note: a sector name, l level, u avatar; p points by rating type, each [all time, this week,
+// last week] as RatingPeriod counts) and the prizes by rating type (prizes: places 1, 2, ...); the player's note is
+// taken from the stored user. Alliances ("alliances": n note, v rating value) are rated by their value (influence,
+// type 14) and by the locations they hold (pure territory, type 15).
+// - Rating.GetTop {t type, r period, u entity, m move, c count}: GetRatingTopCmd.Output {t items {u id, p points}
+//   best first, from the entity on (after it when m is 1), d the alliances' territory beside their influence,
+//   u the players' notes, a the alliances' notes}.
+// - Rating.GetUserRatingsWithPosition (user id): UserRatingsOutput {a attacker, d defender, r robber, b raids:
+//   {n, e all-time points and place, p, l this week's, o, a last week's}}; null for a player not rated.
+// - Rating.FindAlliances {n name, f from, c count} / Rating.FindAlliance {a alliance id, c count}: the alliances
+//   whose name or short name holds the text (from f) or the page that holds the alliance, as tops by type
+//   {14, 15: {t items, p start position}} with the alliances' notes.
+// - Rating.GetPrizes (type) {t, p prizes} and Rating.GetPrizes2 (types) [{t, p}].
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+    public static class RatingMethods
+    {
+        private const int AllianceInfluence = 14;
+        private const int AlliancePureTerritory = 15;
+
+        public static bool TryHandle(World world, string method, JsonObject request, out string reply)
+        {
+            reply = null;
+            var input = request == null ? null : request["o"];
+            JsonNode value;
+            switch (method)
+            {
+                case "Rating.GetTop":
+                    value = Top(world, (int)input["t"], (int)input["r"], (long)input["u"], (int)input["m"], (int)input["c"]);
+                    break;
+                case "Rating.GetUserRatingsWithPosition":
+                    value = UserRatings(world, (long)input);
+                    break;
+                case "Rating.FindAlliances":
+                    var name = ((string)input["n"] ?? "").ToLowerInvariant();
+                    value = AllianceTops(world, Alliances(world).Where(a => Names(a, name)).ToList(), (int)input["f"], (int)input["c"]);
+                    break;
+                case "Rating.FindAlliance":
+                    var alliances = Alliances(world);
+                    var index = alliances.FindIndex(a => (long)a["n"]["i"] == (long)input["a"]);
+                    var count = (int)input["c"];
+                    value = AllianceTops(world, index < 0 ? new List<JsonNode>() : alliances, index < 0 ? 0 : index / count * count, count);
+                    break;
+                case "Rating.GetPrizes":
+                    value = Prizes(world, (int)input);
+                    break;
+                case "Rating.GetPrizes2":
+                    value = new JsonArray((input as JsonArray).Select(t => (JsonNode)Prizes(world, (int)t)).ToArray());
+                    break;
+                default:
+                    return false;
+            }
+            reply = value == null ? "null" : value.ToJsonString();
+            return true;
+        }
+
+        private static JsonObject Top(World world, int type, int period, long entity, int move, int count)
+        {
+            if (type >= 10)
+            {
+                var alliances = Alliances(world);
+                var page = Page(alliances.Select(a => (long)a["n"]["i"]).ToList(), entity, move, count);
+                return new JsonObject
+                {
+                    ["t"] = Items(page.Select(i => alliances[i]), a => (long)a["n"]["i"], a => AlliancePoints(world, a, type)),
+                    ["d"] = type == AllianceInfluence ? Items(page.Select(i => alliances[i]), a => (long)a["n"]["i"], a => AlliancePoints(world, a, AlliancePureTerritory)) : null,
+                    ["u"] = new JsonArray(),
+                    ["a"] = new JsonArray(page.Select(i => alliances[i]["n"].DeepClone()).ToArray())
+                };
+            }
+            var users = Users(world).OrderByDescending(u => Points(u, type, period)).ToList();
+            var userPage = Page(users.Select(u => (long)u["i"]).ToList(), entity, move, count);
+            return new JsonObject
+            {
+                ["t"] = Items(userPage.Select(i => users[i]), u => (long)u["i"], u => Points(u, type, period)),
+                ["u"] = new JsonArray(userPage.Select(i => (JsonNode)Note(users[i])).ToArray()),
+                ["a"] = new JsonArray()
+            };
+        }
+
+        /// <summary>The indexes of the page: from the top, or from the entity on (after it when move is 1).</summary>
+        private static List<int> Page(List<long> ids, long entity, int move, int count)
+        {
+            var start = entity == 0 ? 0 : Math.Max(0, ids.IndexOf(entity)) + move;
+            return Enumerable.Range(start, Math.Max(0, Math.Min(count, ids.Count - start))).ToList();
+        }
+
+        private static JsonArray Items(IEnumerable<JsonNode> entities, Func<JsonNode, long> id, Func<JsonNode, long> points)
+        {
+            return new JsonArray(entities.Select(e => (JsonNode)new JsonObject { ["u"] = id(e), ["p"] = points(e) }).ToArray());
+        }
+
+        private static JsonObject UserRatings(World world, long userId)
+        {
+            var users = Users(world);
+            var user = users.FirstOrDefault(u => (long)u["i"] == userId);
+            if (user == null) return null;
+            Func<int, JsonObject> rating = type =>
+            {
+                Func<int, int> place = period => 1 + users.Count(u => Points(u, type, period) > Points(user, type, period));
+                return new JsonObject
+                {
+                    ["n"] = Points(user, type, 0), ["e"] = place(0),
+                    ["p"] = Points(user, type, 1), ["l"] = place(1),
+                    ["o"] = Points(user, type, 2), ["a"] = place(2)
+                };
+            };
+            return new JsonObject { ["a"] = rating(1), ["d"] = rating(2), ["r"] = rating(3), ["b"] = rating(5) };
+        }
+
+        private static JsonObject AllianceTops(World world, List<JsonNode> alliances, int from, int count)
+        {
+            var page = alliances.Skip(from).Take(count).ToList();
+            return new JsonObject
+            {
+                ["t"] = new JsonObject
+                {
+                    [AllianceInfluence.ToString()] = new JsonObject { ["t"] = Items(page, a => (long)a["n"]["i"], a => AlliancePoints(world, a, AllianceInfluence)), ["p"] = from },
+                    [AlliancePureTerritory.ToString()] = new JsonObject { ["t"] = Items(page, a => (long)a["n"]["i"], a => AlliancePoints(world, a, AlliancePureTerritory)), ["p"] = from }
+                },
+                ["a"] = new JsonArray(page.Select(a => a["n"].DeepClone()).ToArray()),
+                ["o"] = new JsonArray(),
+                ["u"] = new JsonArray()
+            };
+        }
+
+        private static JsonObject Prizes(World world, int type)
+        {
+            var prizes = world.Get("ratings")["prizes"][type.ToString()];
+            return new JsonObject { ["t"] = type, ["p"] = prizes == null ? new JsonArray() : prizes.DeepClone() };
+        }
+
+        private static bool Names(JsonNode alliance, string text)
+        {
+            return ((string)alliance["n"]["n"] ?? "").ToLowerInvariant().Contains(text) || ((string)alliance["n"]["s"] ?? "").ToLowerInvariant().Contains(text);
+        }
+
+        /// <summary>The alliances best first by their rating value.</summary>
+        private static List<JsonNode> Alliances(World world)
+        {
+            return (world.Get("alliances") as JsonArray).OrderByDescending(a => a["v"] == null ? 0 : (long)a["v"]).ToList();
+        }
+
+        private static long AlliancePoints(World world, JsonNode alliance, int type)
+        {
+            if (type != AlliancePureTerritory) return alliance["v"] == null ? 0 : (long)alliance["v"];
+            var locations = world.Get("locations") as JsonArray;
+            return locations == null ? 0 : locations.Count(l => l["g"]["c"] != null && (long)l["g"]["c"] == (long)alliance["n"]["i"]);
+        }
+
+        /// <summary>The rated players; the player's note from the stored user.</summary>
+        private static List<JsonNode> Users(World world)
+        {
+            var users = (world.Get("ratings")["users"] as JsonArray).ToList();
+            var player = users.FirstOrDefault(u => (long)u["i"] == world.PlayerId);
+            if (player != null)
+            {
+                var gameData = world.Get("user")["g"];
+                player["n"] = new JsonObject { ["i"] = world.PlayerId, ["a"] = gameData["sd"]["i"].DeepClone(), ["l"] = gameData["a"]["l"].DeepClone(), ["u"] = gameData["sd"]["a"].DeepClone() };
+            }
+            return users;
+        }
+
+        private static JsonNode Note(JsonNode user)
+        {
+            var note = user["n"].DeepClone().AsObject();
+            note["i"] = user["i"].DeepClone();
+            return note;
+        }
+
+        private static long Points(JsonNode user, int type, int period)
+        {
+            var points = user["p"][type.ToString()] as JsonArray;
+            return points == null || period >= points.Count ? 0 : (long)points[period];
+        }
+    }
+}

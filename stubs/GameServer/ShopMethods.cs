@@ -1,0 +1,132 @@
+// Stands in for the game server's black market and blue light, on the player's stored data (kept for the run):
+// - BlackMarket.BuyItem (BuyBlackMarketItemCmd.Input {i type, b activate, c count}) takes the static item's price
+//   (staticData.bk.i: p) times the count from the player's resources, stores the bought items in the user's
+//   black market data (bm: l last item id, by items {d id, i type, t added, p bought}) unless they are activated
+//   at once, and answers BuyBlackMarketItemCmd.Output {p price, r {b {u boost end}, c {g gems}}}.
+// - BlackMarket.ActivateItem (ActivateBlackMarketItemCmd.Input {d item id, i type}) takes the named item, or the
+//   oldest of the type, out of the stored items and answers ActivateBlackMarketItemCmd.Output {d item id,
+//   b {u boost end}, c {g gems}}; a boost ends its duration (n: d seconds) from now.
+// - bluelight.removebonus (RemoveBlueLightBonusCmd.Input {i event id, bi bonus}) takes the bonus out of the
+//   stored blue light event (bl: d events by id, ob obtained bonuses).
+// Replies are user replies under the next revision (QuestMethods.EditReply), so the client applies their output.
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+    public static class ShopMethods
+    {
+        public static bool TryHandle(World world, string method, JsonObject request, out string reply)
+        {
+            reply = null;
+            var input = request == null ? null : request["o"] as JsonObject;
+            switch (method)
+            {
+                case "BlackMarket.BuyItem":
+                    reply = QuestMethods.EditReply(world, request, world.Edit(root => BuyItem(root, input)));
+                    return true;
+                case "BlackMarket.ActivateItem":
+                    reply = QuestMethods.EditReply(world, request, world.Edit(root => ActivateItem(root, input)));
+                    return true;
+                case "bluelight.removebonus":
+                    world.Edit(root => RemoveBonus(root, input));
+                    reply = QuestMethods.EditReply(world, request, null);
+                    return true;
+            }
+            return false;
+        }
+
+        private static JsonObject BuyItem(JsonObject root, JsonObject input)
+        {
+            var typeId = Int(input, "i");
+            var count = Math.Max(1, Int(input, "c"));
+            var activate = input != null && input["b"] != null && (bool)input["b"];
+            var item = Item(root, typeId);
+            var price = new JsonObject();
+            var itemPrice = item == null ? null : item["p"] as JsonObject;
+            var resources = User(root)["a"]["r"].AsObject();
+            if (itemPrice != null)
+            {
+                foreach (var pair in itemPrice)
+                {
+                    var value = (double)pair.Value * count;
+                    price[pair.Key] = value;
+                    resources[pair.Key] = (resources[pair.Key] == null ? 0 : (double)resources[pair.Key]) - value;
+                }
+            }
+            if (!activate)
+            {
+                var market = Market(root);
+                for (var i = 0; i < count; i++)
+                {
+                    var id = (market["l"] == null ? 0 : (long)market["l"]) + 1;
+                    market["l"] = id;
+                    Items(market).Add(new JsonObject { ["d"] = id, ["i"] = typeId, ["t"] = World.Now(), ["p"] = true });
+                }
+            }
+            return new JsonObject { ["p"] = price, ["r"] = Activation(item) };
+        }
+
+        private static JsonObject ActivateItem(JsonObject root, JsonObject input)
+        {
+            var typeId = Int(input, "i");
+            var items = Items(Market(root));
+            var stored = items.FirstOrDefault(i => input != null && input["d"] != null ? (long)i["d"] == (long)input["d"] : (int)i["i"] == typeId);
+            if (stored != null) items.Remove(stored);
+            var reply = Activation(Item(root, typeId));
+            if (stored != null) reply["d"] = stored["d"].DeepClone();
+            return reply;
+        }
+
+        /// <summary>{b {u boost end: now + the item's boost seconds}, c {g no gems}}; no end for an item that is no boost.</summary>
+        private static JsonObject Activation(JsonNode item)
+        {
+            var boost = item == null ? null : item["n"];
+            var until = boost == null || boost["d"] == null ? null : World.Time(DateTime.UtcNow.AddSeconds((double)boost["d"]));
+            var result = new JsonObject { ["b"] = new JsonObject(), ["c"] = new JsonObject { ["g"] = new JsonArray() } };
+            if (until != null) result["b"]["u"] = until;
+            return result;
+        }
+
+        private static int RemoveBonus(JsonObject root, JsonObject input)
+        {
+            var events = User(root)["bl"] == null ? null : User(root)["bl"]["d"] as JsonObject;
+            var state = events == null || input == null ? null : events[((long)input["i"]).ToString()];
+            var bonuses = state == null ? null : state["ob"] as JsonArray;
+            var bonus = bonuses == null ? null : bonuses.FirstOrDefault(b => (int)b == Int(input, "bi"));
+            if (bonus != null) bonuses.Remove(bonus);
+            return 0;
+        }
+
+        private static JsonNode Item(JsonObject root, int typeId)
+        {
+            var items = root["staticData"]["bk"]["i"] as JsonArray;
+            return items == null ? null : items.FirstOrDefault(i => (int)i["i"] == typeId);
+        }
+
+        private static JsonObject User(JsonObject root)
+        {
+            return root["user"]["g"].AsObject();
+        }
+
+        private static JsonObject Market(JsonObject root)
+        {
+            var market = User(root)["bm"] as JsonObject;
+            if (market == null) User(root)["bm"] = market = new JsonObject();
+            return market;
+        }
+
+        private static JsonArray Items(JsonObject market)
+        {
+            var items = market["by"] as JsonArray;
+            if (items == null) market["by"] = items = new JsonArray();
+            return items;
+        }
+
+        private static int Int(JsonObject input, string key)
+        {
+            return input == null || input[key] == null ? 0 : (int)input[key];
+        }
+    }
+}

@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using Assets.Model.Base;
+using Assets.Model.Base.Gameplay;
+using Assets.Model.Base.Gameplay.LoyalityProgram.Commands;
+using Assets.Model.Base.Gameplay.Quests;
+using Assets.Model.Base.Gameplay.Quests.Data;
+using Assets.Model.Base.Gameplay.SessionChest;
+using Xunit;
+
+namespace Game.Tests.Quests
+{
+    /// <summary>J55-J58: quest, daily quest, tournament and event prizes taken at the server stand-in (issue 25).</summary>
+    public class QuestTests
+    {
+        /// <summary>
+        /// Signs in at a server stand-in of its own and applies the rest of the sign-in as LoginManager does (news,
+        /// quests) and starts the model, so replies are applied (a full refresh too); stops it after the body.
+        /// </summary>
+        internal static void AtServer(Action body)
+        {
+            var server = Main.StartServer(out var port);
+            try
+            {
+                Main.Run(() =>
+                {
+                    var signIn = Main.SignInAt(port).Response.Dto.SignInResult;
+                    using (var user = AppModel.EditUser())
+                    {
+                        user.Messages.SetGlobalMessages(signIn.LastGlobalMessages);
+                        user.Quests.Update(signIn.Quests);
+                        user.Quests.CacheStates();
+                    }
+                    AppModel.Start();
+                    try { body(); }
+                    finally { AppModel.Stop(); }
+                });
+            }
+            finally { server.Kill(); server.WaitForExit(); }
+        }
+
+        private static double Money()
+        {
+            using (var user = AppModel.ReadUser()) return user.Resources.Raw.Money;
+        }
+
+        /// <summary>Closes the quest as the quest info and tournament forms do; the server's full refresh brings the result.</summary>
+        private static void Close(int prototypeId)
+        {
+            UserRef<QuestState> state;
+            using (var user = AppModel.ReadUser()) state = UserRef.Make(user, user.Quests.GetStateByPrototype(prototypeId));
+            Main.Execute(new CloseQuestCmd(state));
+        }
+
+        /// <summary>J56: a completed quest's reward is claimed: the quest is closed and its resources given.</summary>
+        [Fact]
+        public void CompletedQuestGivesItsReward()
+        {
+            AtServer(() =>
+            {
+                var money = Money();
+                Close(200501);
+                using (var user = AppModel.ReadUser())
+                    Assert.Null(user.Quests.GetStateByPrototype(200501));
+                Assert.Equal(300, Math.Floor(Money() - money));
+            });
+        }
+
+        /// <summary>J57: a daily quest started runs from now for its duration.</summary>
+        [Fact]
+        public void DailyQuestRunsItsDurationFromNow()
+        {
+            AtServer(() =>
+            {
+                Main.Execute(new StartQuestCmd(180001));
+                using (var user = AppModel.ReadUser())
+                {
+                    var state = user.Quests.GetStateByPrototype(180001);
+                    Assert.Equal(QuestStateId.InProgress, state.StateId);
+                    Assert.InRange((state.TimeDeadline.Value - AppModel.ServerTime.UtcNow).TotalMinutes, 59, 61);
+                }
+            });
+        }
+
+        /// <summary>J58: the finished tournament's prize is taken.</summary>
+        [Fact]
+        public void FinishedTournamentGivesItsPrize()
+        {
+            AtServer(() =>
+            {
+                var money = Money();
+                Close(20002);
+                using (var user = AppModel.ReadUser())
+                    Assert.Null(user.Quests.GetStateByPrototype(20002));
+                Assert.Equal(800, Math.Floor(Money() - money));
+            });
+        }
+
+        /// <summary>
+        /// J55: the treasure box is opened, today's loyalty prize is taken, and the
+        /// session chest's prize is taken with the next chest due later.
+        /// </summary>
+        [Fact]
+        public void TreasureLoyaltyAndChestPrizesAreTaken()
+        {
+            AtServer(() =>
+            {
+                var money = Money();
+                Main.Execute(new OpenTreasureBoxCmd(2, 90001));
+                Main.Execute(new GiveLoyaltyProgramPrizeCmd(new List<int> { 2 }));
+                Main.Execute(new ClaimSessionChestRewardCmd());
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Equal(QuestStateId.Completed, user.GlobalEvents.Treasure.StateId);
+                    Assert.False(user.LoyalityProgram.DayWithPrize(2));
+                    Assert.True(user.SessionChest.NextChestFinishTime > AppModel.ServerTime.UtcNow);
+                }
+                Assert.Equal(1000, Math.Floor(Money() - money));
+            });
+        }
+    }
+}
