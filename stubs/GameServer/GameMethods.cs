@@ -31,7 +31,7 @@ namespace GameServer
             if (NotesMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
             if (ShopMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
             if (QuestMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
-            if (RatingMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
+            if (RatingMethods.TryHandle(world, method, body, out mailReply)) return mailReply;
 
             if (method == "SignIn2")
             {

@@ -10,7 +10,7 @@
 //   one gives its bonuses' resources (the state's b, else the quest's).
 // - TryCompleteQuest {c code, p param}: completes the stored quests in progress whose open completions are
 //   met on the stored data (a building of the type at the level; a client code the request names); true when one was.
-// - StartQuest {i quest id}: a new quest starts now, its deadline its daily duration (c[0].l.d minutes) from now.
+// - StartQuest {i quest id}: a new quest (state 0) starts now, its deadline its daily duration (c[0].l.d minutes) from now.
 // - RefreshDailyQuests: the daily quests (prototypes from 180000) not in progress are new again; refreshed now.
 // - OpenTreasureBox {b box, p prototype}: the treasure event's box is opened: its state is completed; true.
 // - LoyalityProgramManager.GiveLoyalityProgramPrize {d days}: the days' prizes (staticData.lp) are taken and
@@ -153,7 +153,7 @@ namespace GameServer
 
         private static int Start(JsonObject root, int questId)
         {
-            var state = States(root).FirstOrDefault(s => (int)s["l"] == questId);
+            var state = States(root).FirstOrDefault(s => (int)s["l"] == questId && (int)s["s"] == 0);
             if (state == null) return 0;
             var daily = state["c"] is JsonArray completions && completions.Count > 0 ? completions[0]["l"] : null;
             var now = DateTime.UtcNow;

@@ -24,27 +24,28 @@ namespace GameServer
         private const int AllianceInfluence = 14;
         private const int AlliancePureTerritory = 15;
 
-        public static bool TryHandle(World world, string method, JsonObject request, out string reply)
+        /// <summary>The rating methods are game (not user) commands: the request body is the command's input itself.</summary>
+        public static bool TryHandle(World world, string method, string body, out string reply)
         {
             reply = null;
-            var input = request == null ? null : request["o"];
+            var input = string.IsNullOrWhiteSpace(body) ? null : JsonNode.Parse(body);
             JsonNode value;
             switch (method)
             {
                 case "Rating.GetTop":
-                    value = Top(world, (int)input["t"], (int)input["r"], (long)input["u"], (int)input["m"], (int)input["c"]);
+                    value = Top(world, (int)Long(input, "t"), (int)Long(input, "r"), Long(input, "u"), (int)Long(input, "m"), (int)Long(input, "c"));
                     break;
                 case "Rating.GetUserRatingsWithPosition":
                     value = UserRatings(world, (long)input);
                     break;
                 case "Rating.FindAlliances":
                     var name = ((string)input["n"] ?? "").ToLowerInvariant();
-                    value = AllianceTops(world, Alliances(world).Where(a => Names(a, name)).ToList(), (int)input["f"], (int)input["c"]);
+                    value = AllianceTops(world, Alliances(world).Where(a => Names(a, name)).ToList(), (int)Long(input, "f"), (int)Long(input, "c"));
                     break;
                 case "Rating.FindAlliance":
                     var alliances = Alliances(world);
-                    var index = alliances.FindIndex(a => (long)a["n"]["i"] == (long)input["a"]);
-                    var count = (int)input["c"];
+                    var index = alliances.FindIndex(a => (long)a["n"]["i"] == Long(input, "a"));
+                    var count = (int)Long(input, "c");
                     value = AllianceTops(world, index < 0 ? new List<JsonNode>() : alliances, index < 0 ? 0 : index / count * count, count);
                     break;
                 case "Rating.GetPrizes":
@@ -172,6 +173,12 @@ namespace GameServer
             var note = user["n"].DeepClone().AsObject();
             note["i"] = user["i"].DeepClone();
             return note;
+        }
+
+        /// <summary>A number of the request, 0 when it is left out.</summary>
+        private static long Long(JsonNode input, string key)
+        {
+            return input == null || input[key] == null ? 0 : (long)input[key];
         }
 
         private static long Points(JsonNode user, int type, int period)

@@ -15,9 +15,15 @@ namespace Game.Tests.Quests
     {
         /// <summary>
         /// Signs in at a server stand-in of its own and applies the rest of the sign-in as LoginManager does (news,
-        /// quests) and starts the model, so replies are applied (a full refresh too); stops it after the body.
+        /// quests, store products) and starts the model, so replies are applied (a full refresh too); stops it after the body.
         /// </summary>
         internal static void AtServer(Action body)
+        {
+            AtServer(port => body());
+        }
+
+        /// <summary>As AtServer; the body gets the server's port.</summary>
+        internal static void AtServer(Action<int> body)
         {
             var server = Main.StartServer(out var port);
             try
@@ -31,8 +37,9 @@ namespace Game.Tests.Quests
                         user.Quests.Update(signIn.Quests);
                         user.Quests.CacheStates();
                     }
+                    AppModel.Payments.LoadStore(signIn.UnityProducts);
                     AppModel.Start();
-                    try { body(); }
+                    try { body(port); }
                     finally { AppModel.Stop(); }
                 });
             }

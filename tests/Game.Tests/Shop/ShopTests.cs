@@ -1,0 +1,111 @@
+using System;
+using System.Linq;
+using Assets.Model.Base;
+using Assets.Model.Base.Gameplay.Bluelight.Commands;
+using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
+using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Base.Gameplay.Vip;
+using Assets.ViewModel.Base.Forms.Bank;
+using Game.Tests.Quests;
+using Xunit;
+
+namespace Game.Tests.Shop
+{
+    /// <summary>J51-J54: the black market, my items, VIP and blue light and the special offer packs at the server stand-in (issue 25).</summary>
+    public class ShopTests
+    {
+        private static double Gold()
+        {
+            using (var user = AppModel.ReadUser()) return user.Resources.Raw.GoldMoney;
+        }
+
+        /// <summary>J52: a resource kit is bought at the static price and used for its resources.</summary>
+        [Fact]
+        public void ResourceKitIsBoughtAndUsed()
+        {
+            QuestTests.AtServer(() =>
+            {
+                var gold = Gold();
+                double uranium;
+                using (var user = AppModel.ReadUser()) uranium = user.Resources.Raw.Uranium;
+                Main.Execute(new BuyBlackMarketItemCmd(2020));
+                Assert.Equal(gold - 20, Gold());
+                Main.Execute(new ActivateBlackMarketItemCmd(2020));
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.DoesNotContain(user.BlackMarket.BoughtItems, i => (int)i.TypeId == 2020);
+                    Assert.Equal(1000, Math.Floor(user.Resources.Raw.Uranium - uranium));
+                }
+            });
+        }
+
+        /// <summary>J53: a bought production boost used from my items runs its duration from now.</summary>
+        [Fact]
+        public void UsedBoostRunsItsDurationFromNow()
+        {
+            QuestTests.AtServer(() =>
+            {
+                Main.Execute(new BuyBlackMarketItemCmd(203));
+                Main.Execute(new ActivateBlackMarketItemCmd(203));
+                using (var user = AppModel.EditUser())
+                {
+                    var boost = user.ConstructionData.GetMiningBoost(user.BlackMarket.GetBoostType(StaticData.Current.BlackMarketData.GetType(203)));
+                    Assert.InRange((boost.Until - AppModel.ServerTime.UtcNow).TotalHours, 23.9, 24.1);
+                }
+            });
+        }
+
+        /// <summary>J54: VIP is on, and the won blue-light chest is taken off the event and opened for its prize.</summary>
+        [Fact]
+        public void BlueLightChestIsTakenAndOpened()
+        {
+            QuestTests.AtServer(() =>
+            {
+                double money;
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.True(VipWrapper.VipFeatureEnabled(user));
+                    money = user.Resources.Raw.Money;
+                }
+                Main.Execute(new RemoveBlueLightBonusCmd(5001, BlackMarketItemId.BluelightBonusPack2));
+                Main.Execute(new ActivateBlackMarketItemCmd(1, 12001, false));
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Empty(user.Bluelight.GetState(5001).ObtainedBonusIds);
+                    Assert.Empty(user.BlackMarket.BoughtItems);
+                    Assert.Equal(1000, Math.Floor(user.Resources.Raw.Money - money));
+                }
+            });
+        }
+
+        /// <summary>The first-deposit pack, as the special offer form shows it.</summary>
+        private class Pack : AggressivePackContext
+        {
+            public void Load()
+            {
+                using (var user = AppModel.ReadUser())
+                {
+                    Set(user, Assets.Model.Base.Gameplay.UserRef.Make(user, user.Quests.GetFirstDepositStates().First()), true, null);
+                    Refresh(user);
+                }
+            }
+        }
+
+        /// <summary>J51: the special offer pack goes to the store, which answers unpaid: no gold is given.</summary>
+        [Fact]
+        public void SpecialOfferPackStaysUnpaid()
+        {
+            QuestTests.AtServer(() =>
+            {
+                var gold = Gold();
+                var pack = new Pack();
+                pack.Load();
+                Assert.Equal("4.99 USD", (string)pack.Price);
+                pack.OnGetPack();
+                Assert.False(AppModel.Payments.IsBusy);
+                Assert.Equal(gold, Gold());
+            });
+        }
+    }
+}

@@ -1,0 +1,77 @@
+using System;
+using System.Linq;
+using Assets.Model.Base;
+using Assets.Model.Base.Gameplay.Achievements;
+using Assets.Model.Base.Gameplay.Effects.Commands;
+using Assets.Model.Base.Gameplay.Inventory.Commands;
+using Assets.Model.Base.Gameplay.Users.Notes;
+using Assets.ViewModel.Base.Forms.Virality;
+using Game.Tests.Quests;
+using Xunit;
+
+namespace Game.Tests.Social
+{
+    /// <summary>J47-J49: news, virality and another player's profile at the server stand-in (issue 25).</summary>
+    public class SocialTests
+    {
+        /// <summary>J47: the sign-in brings the news unread; one read rides on the next request and stays read.</summary>
+        [Fact]
+        public void ReadNewsStaysRead()
+        {
+            QuestTests.AtServer(port =>
+            {
+                using (var user = AppModel.EditUser())
+                {
+                    Assert.Equal(2, user.Messages.GetGlobalMessagesUnreadCount());
+                    user.Messages.MarkGlobalMessageAsRead(user.Messages.GlobalMessages.Single(m => m.Header == "Tournament starts").Id);
+                }
+                Main.Execute(new RemoveFinishedStatesCmd());
+
+                Main.SignInAt(port);
+                using (var user = AppModel.ReadUser())
+                    Assert.Equal(new[] { 12 }, user.RawGameData.GlobalMessagesData.UnreadMessageIds);
+            });
+        }
+
+        /// <summary>The info tab of the virality form, refreshed as the form shows it.</summary>
+        private class InfoTab : ViralityInfoTabContext
+        {
+            public void Load() { using (var user = AppModel.ReadUser()) Refresh(user); }
+        }
+
+        /// <summary>J48: the invite blocks show their achievements, whose waiting prize is taken; the share link is set.</summary>
+        [Fact]
+        public void InviteRewardIsTaken()
+        {
+            QuestTests.AtServer(() =>
+            {
+                Assert.False(string.IsNullOrEmpty(AppModel.Settings.Features.Share.Link));
+                new InfoTab().Load();
+                double gold;
+                using (var user = AppModel.ReadUser()) gold = user.Resources.Raw.GoldMoney;
+
+                Main.Execute(new ReadAchievementCmd(AchievementTypeId.FriendsRegistered, 1));
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.False(user.Stats.Achievements.Single(a => a.TypeId == AchievementTypeId.FriendsRegistered).IsPrizeAvailable);
+                    Assert.Equal(10, Math.Floor(user.Resources.Raw.GoldMoney - gold));
+                }
+            });
+        }
+
+        /// <summary>J49: another player's profile comes with that player's game data.</summary>
+        [Fact]
+        public void AnotherPlayersProfileIsLoaded()
+        {
+            QuestTests.AtServer(() =>
+            {
+                // Known by its note, as the map around the player gives it.
+                AppModel.UserNotes.Update(Json.JsonMain.FromJsonStr<UserNote>("{\"i\":2001,\"g\":0,\"a\":\"Outpost\",\"l\":5}"));
+                var visit = new GetUserGameDataCmd(2001);
+                Main.Execute(visit);
+                Assert.Equal(2001, visit.Response.Dto.UserId);
+                Assert.Equal("Outpost", visit.Response.Dto.GameData.Sector.Name);
+            });
+        }
+    }
+}
