@@ -10,7 +10,7 @@
 //   {n, e all-time points and place, p, l this week's, o, a last week's}}; null for a player not rated.
 // - Rating.FindAlliances {n name, f from, c count} / Rating.FindAlliance {a alliance id, c count}: the alliances
 //   whose name or short name holds the text (from f) or the page that holds the alliance, as tops by type
-//   {14, 15: {t items, p start position}} with the alliances' notes.
+//   {14, 15: {t items, p start position, i each item's place in the whole rating}} with the alliances' notes.
 // - Rating.GetPrizes (type) {t, p prizes} and Rating.GetPrizes2 (types) [{t, p}].
 using System;
 using System.Collections.Generic;
@@ -118,12 +118,14 @@ namespace GameServer
         private static JsonObject AllianceTops(World world, List<JsonNode> alliances, int from, int count)
         {
             var page = alliances.Skip(from).Take(count).ToList();
+            var ranking = Alliances(world).Select(a => (long)a["n"]["i"]).ToList();
+            Func<JsonArray> positions = () => new JsonArray(page.Select(a => (JsonNode)ranking.IndexOf((long)a["n"]["i"])).ToArray());
             return new JsonObject
             {
                 ["t"] = new JsonObject
                 {
-                    [AllianceInfluence.ToString()] = new JsonObject { ["t"] = Items(page, a => (long)a["n"]["i"], a => AlliancePoints(world, a, AllianceInfluence)), ["p"] = from },
-                    [AlliancePureTerritory.ToString()] = new JsonObject { ["t"] = Items(page, a => (long)a["n"]["i"], a => AlliancePoints(world, a, AlliancePureTerritory)), ["p"] = from }
+                    [AllianceInfluence.ToString()] = new JsonObject { ["t"] = Items(page, a => (long)a["n"]["i"], a => AlliancePoints(world, a, AllianceInfluence)), ["p"] = from, ["i"] = positions() },
+                    [AlliancePureTerritory.ToString()] = new JsonObject { ["t"] = Items(page, a => (long)a["n"]["i"], a => AlliancePoints(world, a, AlliancePureTerritory)), ["p"] = from, ["i"] = positions() }
                 },
                 ["a"] = new JsonArray(page.Select(a => a["n"].DeepClone()).ToArray()),
                 ["o"] = new JsonArray(),

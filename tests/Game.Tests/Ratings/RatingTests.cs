@@ -27,6 +27,7 @@ namespace Game.Tests.Ratings
                 var search = new FindAlliancesRatingCmd("guard", 0, 50);
                 Main.Execute(search);
                 Assert.Equal(new long[] { 4001 }, search.Response.Dto.Tops[14].Items.Select(i => i.EntityId));
+                Assert.Equal(new[] { 0 }, search.Response.Dto.Tops[14].ItemPositions);
             });
         }
 

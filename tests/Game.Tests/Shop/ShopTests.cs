@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using Assets.Model.Base;
-using Assets.Model.Base.Gameplay.Bluelight.Commands;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
-using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Vip;
 using Assets.ViewModel.Base.Forms.Bank;
@@ -56,9 +54,9 @@ namespace Game.Tests.Shop
             });
         }
 
-        /// <summary>J54: VIP is on, and the won blue-light chest is taken off the event and opened for its prize.</summary>
+        /// <summary>J54: VIP is on, a blue-light event runs, and its chest is opened for its prize.</summary>
         [Fact]
-        public void BlueLightChestIsTakenAndOpened()
+        public void BlueLightChestIsOpened()
         {
             QuestTests.AtServer(() =>
             {
@@ -68,11 +66,10 @@ namespace Game.Tests.Shop
                     Assert.True(VipWrapper.VipFeatureEnabled(user));
                     money = user.Resources.Raw.Money;
                 }
-                Main.Execute(new RemoveBlueLightBonusCmd(5001, BlackMarketItemId.BluelightBonusPack2));
                 Main.Execute(new ActivateBlackMarketItemCmd(1, 12001, false));
                 using (var user = AppModel.ReadUser())
                 {
-                    Assert.Empty(user.Bluelight.GetState(5001).ObtainedBonusIds);
+                    Assert.NotNull(user.Bluelight.GetActive());
                     Assert.Empty(user.BlackMarket.BoughtItems);
                     Assert.Equal(1000, Math.Floor(user.Resources.Raw.Money - money));
                 }

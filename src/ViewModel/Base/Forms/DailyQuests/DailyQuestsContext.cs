@@ -410,7 +410,7 @@ namespace Assets.ViewModel.Base.Forms.DailyQuests
 					break;
 			}
 
-			using(var user = AppModel.ReadUser())
+			using(var user = AppModel.ReadUserOrUseCurrent())
 			{
 				LoadQuests(user, kind);
 			}
