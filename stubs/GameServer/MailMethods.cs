@@ -1,9 +1,10 @@
 // Stands in for the game server's mailbox: the player's messages and black list kept in the data
 // file's user data ("md": m messages, b black list, each message {h header: i id, r read; b body:
 // t type, d time, f from, o to, x text, ...}). Every user or message request may carry the ids the
-// client read (m) and removed (z), and the news it read (y), which leave the unread news ids (gm: u); MessageSend stores a private message and answers it back,
-// GetConversation lists the private messages with one user, GetNewestMessages the reports, and the
-// black list methods change the list. Replies are the message lists MessageResponse reads.
+// client read (m) and removed (z), and the news it read (y), which leave the unread news ids (gm: u);
+// MessageSend stores a private message and answers it back, GetConversation lists the private
+// messages with one user, GetNewestMessages the reports, and the black list methods change the list.
+// Replies are the message lists MessageResponse reads.
 using System.Linq;
 using System.Text.Json.Nodes;
 
