@@ -10,7 +10,9 @@
 //   {n, e all-time points and place, p, l this week's, o, a last week's}}; null for a player not rated.
 // - Rating.FindAlliances {n name, f from, c count} / Rating.FindAlliance {a alliance id, c count}: the alliances
 //   whose name or short name holds the text (from f) or the page that holds the alliance, as tops by type
-//   {14, 15: {t items, p start position, i each item's place in the whole rating}} with the alliances' notes.
+//   {14, 15: {t items, p start position, i each item's place in the whole rating}} with the alliances' notes (a)
+//   and no owners' notes (o, u).
+// The rating methods are game (not user) commands: the request body is the command's input itself.
 // - Rating.GetPrizes (type) {t, p prizes} and Rating.GetPrizes2 (types) [{t, p}].
 using System;
 using System.Collections.Generic;
@@ -40,13 +42,17 @@ namespace GameServer
                     break;
                 case "Rating.FindAlliances":
                     var name = ((string)input["n"] ?? "").ToLowerInvariant();
-                    value = AllianceTops(world, Alliances(world).Where(a => Names(a, name)).ToList(), (int)Long(input, "f"), (int)Long(input, "c"));
+                    var found = AllianceTops(world, Alliances(world).Where(a => Names(a, name)).ToList(), (int)Long(input, "f"), (int)Long(input, "c"));
+                    found["o"] = new JsonArray();
+                    value = found;
                     break;
                 case "Rating.FindAlliance":
                     var alliances = Alliances(world);
                     var index = alliances.FindIndex(a => (long)a["n"]["i"] == Long(input, "a"));
                     var count = (int)Long(input, "c");
-                    value = AllianceTops(world, index < 0 ? new List<JsonNode>() : alliances, index < 0 ? 0 : index / count * count, count);
+                    var page = AllianceTops(world, index < 0 ? new List<JsonNode>() : alliances, index < 0 ? 0 : index / count * count, count);
+                    page["u"] = new JsonArray();
+                    value = page;
                     break;
                 case "Rating.GetPrizes":
                     value = Prizes(world, (int)input);
@@ -127,9 +133,7 @@ namespace GameServer
                     [AllianceInfluence.ToString()] = new JsonObject { ["t"] = Items(page, a => (long)a["n"]["i"], a => AlliancePoints(world, a, AllianceInfluence)), ["p"] = from, ["i"] = positions() },
                     [AlliancePureTerritory.ToString()] = new JsonObject { ["t"] = Items(page, a => (long)a["n"]["i"], a => AlliancePoints(world, a, AlliancePureTerritory)), ["p"] = from, ["i"] = positions() }
                 },
-                ["a"] = new JsonArray(page.Select(a => a["n"].DeepClone()).ToArray()),
-                ["o"] = new JsonArray(),
-                ["u"] = new JsonArray()
+                ["a"] = new JsonArray(page.Select(a => a["n"].DeepClone()).ToArray())
             };
         }
 
