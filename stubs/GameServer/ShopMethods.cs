@@ -4,8 +4,9 @@
 //   black market data (bm: l last item id, by items {d id, i type, t added, p bought}) unless they are activated
 //   at once, and answers BuyBlackMarketItemCmd.Output {p price, r {b {u boost end}, c {g gems}}}.
 // - BlackMarket.ActivateItem (ActivateBlackMarketItemCmd.Input {d item id, i type}) takes the named item, or the
-//   oldest of the type, out of the stored items and answers ActivateBlackMarketItemCmd.Output {d item id,
-//   b {u boost end}, c {g gems}}; a boost ends its duration (n: d seconds) from now.
+//   oldest of the type, out of the stored items, gives the resources it holds (a kit's r, a chest's bb prize) and
+//   answers ActivateBlackMarketItemCmd.Output {d item id, b {u boost end}, c {g gems}}; a boost ends its duration
+//   (n: d seconds) from now. An item bought and used at once gives its resources the same way.
 // - bluelight.removebonus (RemoveBlueLightBonusCmd.Input {i event id, bi bonus}) takes the bonus out of the
 //   stored blue light event (bl: d events by id, ob obtained bonuses).
 // Replies are user replies under the next revision (QuestMethods.EditReply), so the client applies their output.
@@ -55,7 +56,8 @@ namespace GameServer
                     resources[pair.Key] = (resources[pair.Key] == null ? 0 : (double)resources[pair.Key]) - value;
                 }
             }
-            if (!activate)
+            if (activate) Gain(root, item);
+            else
             {
                 var market = Market(root);
                 for (var i = 0; i < count; i++)
@@ -74,6 +76,7 @@ namespace GameServer
             var items = Items(Market(root));
             var stored = items.FirstOrDefault(i => input != null && input["d"] != null ? (long)i["d"] == (long)input["d"] : (int)i["i"] == typeId);
             if (stored != null) items.Remove(stored);
+            Gain(root, Item(root, typeId));
             var reply = Activation(Item(root, typeId));
             if (stored != null) reply["d"] = stored["d"].DeepClone();
             return reply;
@@ -87,6 +90,18 @@ namespace GameServer
             var result = new JsonObject { ["b"] = new JsonObject(), ["c"] = new JsonObject { ["g"] = new JsonArray() } };
             if (until != null) result["b"]["u"] = until;
             return result;
+        }
+
+        /// <summary>The resources an item used gives (a kit's r.r, a blue-light chest's bb.p.r) go to the player's stored resources.</summary>
+        private static void Gain(JsonObject root, JsonNode item)
+        {
+            var resources = User(root)["a"]["r"].AsObject();
+            foreach (var gain in new[] { item?["r"]?["r"], item?["bb"]?["p"]?["r"] })
+            {
+                if (!(gain is JsonObject add)) continue;
+                foreach (var pair in add)
+                    resources[pair.Key] = (resources[pair.Key] == null ? 0 : (double)resources[pair.Key]) + (double)pair.Value;
+            }
         }
 
         private static int RemoveBonus(JsonObject root, JsonObject input)
