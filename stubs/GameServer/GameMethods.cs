@@ -34,6 +34,9 @@ namespace GameServer
             if (LocaleMethods.TryHandle(world, method, body, out mailReply)) return mailReply;
             if (ChatMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
             if (SettingsMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
+            if (ShopMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
+            if (QuestMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
+            if (RatingMethods.TryHandle(world, method, body, out mailReply)) return mailReply;
 
             if (method == "SignIn2")
             {
@@ -75,7 +78,7 @@ namespace GameServer
             return World.Fault(-1, "Method " + method + " is not served by the stand-in");
         }
 
-/// <summary>
+        /// <summary>
         /// The value wrapped in the ResponseDto the client's UserResponse reads: the revision after the
         /// request's known one and the normalization time (now), as a partial refresh, so the command's
         /// Edit applies the value; "o" is left out when there is no value.
@@ -90,11 +93,12 @@ namespace GameServer
                 ["t"] = World.Now(),
                 ["n"] = World.Now()
             };
+            // "o" only when there is a value: a command without output reads a ResponseDto, which has no "o".
             if (value != null) reply["o"] = value;
             return reply.ToJsonString();
         }
 
-                /// <summary>
+        /// <summary>
         /// UserGetNotesCmd.Output {z notes}: the player's note when the request names the player by
         /// id (u) or social id (s); there are no other players.
         /// </summary>
