@@ -14,7 +14,8 @@ namespace KayakoRestApi.Core.Knowledgebase
     public class KayakoClient
     {
         /// <summary>
-        /// url names the support store folder: a folder path or a file:// URL. The device id, the
+        /// url names the support store folder: a folder path (under the resources folder when relative)
+        /// or a file:// URL. The device id, the
         /// keys, the proxy and the request type are not used: the local store checks no signature.
         /// </summary>
         public KayakoClient(string deviceGuid, string apiKey, string secretKey, string url, object proxy, ApiRequestType requestType)

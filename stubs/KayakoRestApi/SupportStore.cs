@@ -1,8 +1,9 @@
 // Stands in for the help desk server behind the Kayako support desk's REST client library: a small
-// local support store kept in JSON files in one folder (the KayakoUrl setting: a folder path or a
-// file:// URL).
-//   desk.json            written by the desk: {"DepartmentId": 1, "TicketTypes": [{"Id": 1, "Title": "..."}]}
-//   faq.json, faq.LANG.json  written by the desk: {"Categories": [{"Id", "Title",
+// local support store kept in JSON files. The desk's own files are in the folder the KayakoUrl setting
+// names (a folder path, taken under the resources folder when relative, or a file:// URL); what the
+// client writes goes under the player's data folder (Application.persistentDataPath/support).
+//   desk.json            the desk's: {"DepartmentId": 1, "TicketTypes": [{"Id": 1, "Title": "..."}]}
+//   faq.json, faq.LANG.json  the desk's: {"Categories": [{"Id", "Title",
 //                        "ParentKnowledgebaseCategoryId"}], "Articles": [{"Subject", "ContentsText",
 //                        "Categories": [ids]}]}; ids from 1, 0 is the root; faq.LANG.json is read
 //                        first when it exists
@@ -281,7 +282,7 @@ namespace KayakoRestApi
                 Uri uri;
                 if (!Uri.TryCreate(_url, UriKind.Absolute, out uri))
                 {
-                    return Path.GetFullPath(_url);
+                    return Path.GetFullPath(Path.Combine(UnityEngine.Resources.RootPath, _url));
                 }
 
                 if (!uri.IsFile)
@@ -293,16 +294,26 @@ namespace KayakoRestApi
             }
         }
 
+        /// <summary>
+        /// The player's data folder for the files written here, the desk's folder for its own.
+        /// </summary>
+        private string PathOf(string name)
+        {
+            return name == "users.json" || name == "tickets.json"
+                ? Path.Combine(UnityEngine.Application.persistentDataPath, "support", name)
+                : Path.Combine(Folder, name);
+        }
+
         private T Read<T>(string name) where T : new()
         {
-            var path = Path.Combine(Folder, name);
+            var path = PathOf(name);
             return File.Exists(path) ? JsonSerializer.Deserialize<T>(File.ReadAllText(path), Options) : new T();
         }
 
         private void Write<T>(string name, T value)
         {
-            Directory.CreateDirectory(Folder);
-            var path = Path.Combine(Folder, name);
+            var path = PathOf(name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path + ".tmp", JsonSerializer.Serialize(value, Options));
             File.Copy(path + ".tmp", path, true);
             File.Delete(path + ".tmp");
