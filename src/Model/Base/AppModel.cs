@@ -133,7 +133,8 @@ namespace Assets.Model.Base
 		/// <summary>
 		/// Called once from AppView.OnStart on the main thread: reads the build and device data,
 		/// points the settings at the auth server of the build and a game server in the device's
-		/// language, then loads the saved log and sign-in state and starts the social services.
+		/// language and reads the profanity word lists from the resources, then loads the saved log and
+		/// sign-in state and starts the social services.
 		/// </summary>
 		public static void Init()
 		{
@@ -147,6 +148,9 @@ namespace Assets.Model.Base
 			Settings.Device = CreateDeviceData();
 			Settings.AuthServer = new AuthServerSettings(BuildSettings.AuthSettings.Url);
 			Settings.GameServer = new GameServerSettings(BuildSettings.ClientVersion, Settings.GetDeviceCulture().Name);
+			StringResorces.SetProfanityWordsFromJson(UnityEngine.Resources.Load<UnityEngine.TextAsset>("StringResources/ProfanityWords").text);
+			StringResorces.SetProfanityWordStartsFromJson(UnityEngine.Resources.Load<UnityEngine.TextAsset>("StringResources/ProfanityWordStarts").text);
+			StringResorces.SetProfanityWordPartsFromJson(UnityEngine.Resources.Load<UnityEngine.TextAsset>("StringResources/ProfanityWordParts").text);
 
 			LogService.Initialize();
 			Auth.Initialize();
