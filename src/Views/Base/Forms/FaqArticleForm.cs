@@ -11,7 +11,7 @@ namespace Assets.Views.Base.Forms
 	{
 		public override FormType Type 
 		{
-			get { return FormType.FaqForm; }
+			get { return FormType.FaqArticleForm; }
 		}
 	}
 }

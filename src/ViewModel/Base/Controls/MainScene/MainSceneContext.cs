@@ -38,6 +38,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene
         public readonly AutoReportOpeningContext AutoBattleReportOpening = new AutoReportOpeningContext();
         public readonly AutoFirstOpenContext AutoFirstOpening = new AutoFirstOpenContext();
         public readonly MainSceneBluelightContext Bluelight = new MainSceneBluelightContext();
+        public readonly MainSceneQuestsContext Quests = new MainSceneQuestsContext();
         public readonly GlobalMapContext GlobalMap = new GlobalMapContext();
         public readonly NotificationsContext Notifications = new NotificationsContext();
         public readonly MainSceneChatContext Chat = new MainSceneChatContext();

@@ -197,7 +197,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Map
 
                     // Raids are filtered locally against CurrentRect, so they update right away
                     // without waiting for the server reply.
-                    using (UserReadContext user = AppModel.ReadUser())
+                    using (UserReadContext user = AppModel.ReadUserOrUseCurrent())
                     {
                         FillRaidLocations(user);
                     }
