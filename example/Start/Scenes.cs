@@ -28,7 +28,8 @@ namespace Start
         /// </summary>
         static void CreateMainSceneObjects()
         {
-            var map = Node(null, "GlobalMap", "Assets.Views.NGUI.Controls.MainScene.Map.GlobalMapUtils");
+            // The map's utilities, of both stacks: the units' controller is the Base stack's, with its own scroll controller.
+            var map = Node(null, "GlobalMap", "Assets.Views.NGUI.Controls.MainScene.Map.GlobalMapUtils", "Assets.Views.Base.Controls.MainScene.Map.GlobalMapUtils");
             map.SetActive(false);
             var templates = Node(map.transform, "Templates");
             templates.SetActive(false);
@@ -40,6 +41,7 @@ namespace Start
                 var controller = scroll.GetComponents<MonoBehaviour>()[0];
                 var view = Node(scroll.transform, "View", "Assets.Views.NGUI.Extensions.Cameras.DragCamera");
                 view.AddComponent<Camera>();
+                FillSerialized(view.AddComponent(_game.GetType("Assets.Views.NGUI.Extensions.Animations.Tweens.TweenCameraZoom")), 0);
                 var bounds = Node(view.transform, "ViewBounds").AddComponent<UIWidget>();
                 bounds.width = 1280;
                 bounds.height = 720;
@@ -47,7 +49,7 @@ namespace Start
                 Set(controller, "ViewBounds", bounds);
                 Set(controller, "Template", tile);
                 Set(controller, "TileSize", new Vector2(256, 256));
-                Set(controller, "TileSprites", new List<Sprite> { new Sprite { rect = new Rect(0, 0, 256, 256) } });
+                Set(controller, "TileSprites", TileSprites());
                 if (name == "ControllerTowers")
                 {
                     Set(controller, "CellType", Enum.ToObject(Field(controller, "CellType").FieldType, 1));
@@ -92,6 +94,71 @@ namespace Start
             Link(navigation.transform, navigation.transform, 0);
             navigation.SetActive(true);
             Log("creating GlobalMapNavigation (GlobalMapNavigationView)");
+
+            // The in-game notifications: one on the navigation layer, one over the forms (with its camera).
+            var notifications = Node(null, "Notifications");
+            notifications.SetActive(false);
+            notifications.AddComponent<Camera>().enabled = false;
+            foreach (var name in new[] { "ActionPanelNotificationView", "FormsNotificationView" })
+            {
+                var toast = Node(notifications.transform, name);
+                var popup = Node(toast.transform, "Popup");
+                popup.AddComponent<UIWidget>();
+                popup.AddComponent<TweenHeight>();
+                popup.AddComponent<AudioSource>();
+                var content = Node(popup.transform, "Content");
+                var view = toast.AddComponent(_game.GetType("Assets.Views.NGUI.Controls.MainScene.Notification." + name));
+                FillSerialized(view, 0);
+                Set(view, "Popup", popup);
+                Set(view, "Content", content);
+                popup.SetActive(false);
+            }
+            notifications.SetActive(true);
+            Log("creating Notifications (ActionPanelNotificationView, FormsNotificationView)");
+
+            Node(null, "DevelopmentPopupOpener", "Assets.Views.NGUI.Controls.DevelopmentPopupOpener");
+            Log("creating DevelopmentPopupOpener");
+        }
+
+        /// <summary>
+        /// Scene 3 (BattleGround): the battle controller with its view (BattleView), the heroes' controller,
+        /// the battleground's corner and attack points and its starting shade. The units' and heroes' models
+        /// are art: the battle controller asks for them by name.
+        /// </summary>
+        static void CreateBattleSceneObjects()
+        {
+            var battle = Node(null, "Battleground");
+            battle.SetActive(false);
+            var controller = battle.AddComponent(_game.GetType("Assets.Views.Base.Common.Animations.BattleController"));
+            FillSerialized(controller, 0);
+            Set(controller, "BattleView", Node(battle.transform, "BattleView", "Assets.Views.Base.Common.Animations.BattleView").GetComponents<MonoBehaviour>()[0]);
+            var points = Field(controller, "PositionPoints").GetValue(controller);
+            var z = 0f;
+            foreach (var name in new[] { "LeftTopCorner", "LeftAttackPoint", "RightAttackPoint", "RightBottomCorner" })
+            {
+                var point = Node(battle.transform, name);
+                point.transform.localPosition = new Vector3(name == "RightBottomCorner" ? 10 : 0, 0, z);
+                z += 3;
+                Set(points, name, point);
+            }
+            var ui = Field(controller, "UiConfig").GetValue(controller);
+            Set(ui, "Shade", Node(battle.transform, "Shade").AddComponent<UISprite>());
+            Link(battle.transform, battle.transform, 0);
+            battle.SetActive(true);
+            Log("creating Battleground (BattleController, BattleView)");
+        }
+
+        /// <summary>
+        /// The values the scenes set that differ from the code's defaults: _AppView's AppSettings.ActivateWizard
+        /// is on (a new player's tutorial runs).
+        /// </summary>
+        static void SetSceneValues(Component c)
+        {
+            var settings = c.GetType().GetField("Settings");
+            if (settings != null && settings.FieldType.Name == "AppSettings")
+            {
+                Set(settings.GetValue(c), "ActivateWizard", true);
+            }
         }
 
         /// <summary>The item view a map items controller makes from its template: the Nords one where the scene has it.</summary>
@@ -175,6 +242,12 @@ namespace Start
             Field(target, name).SetValue(target, value);
         }
 
+        /// <summary>The map's ground tiles: one blank 256-pixel sprite.</summary>
+        static List<Sprite> TileSprites()
+        {
+            return new List<Sprite> { new Sprite { rect = new Rect(0, 0, 256, 256) } };
+        }
+
         /// <summary>Whether the object is in the tree proper, not under an inactive template holder.</summary>
         static bool InTree(Transform root, Transform t)
         {
@@ -190,9 +263,9 @@ namespace Start
 
         /// <summary>
         /// The references a scene sets that the code above leaves alone: a component field left null points at
-        /// that component in the object's tree, or at a new child carrying it; an object field at a new blank child
+        /// that component in the object's tree (nearest first), or at a new child carrying it; an object field at a new blank child
         /// (a template, which names a prefab, stays as the code above sets it);
-        /// a font, material or texture at a blank one.
+        /// a font, material or texture at a blank one; an empty list of map tiles gets the blank tile.
         /// </summary>
         static void Link(Transform root, Transform node, int depth)
         {
@@ -211,7 +284,7 @@ namespace Start
                     }
                     else if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract)
                     {
-                        var found = root.GetComponentsInChildren(t, true).FirstOrDefault(x => InTree(root, x.transform));
+                        var found = node.GetComponentsInChildren(t, true).Concat(root.GetComponentsInChildren(t, true)).FirstOrDefault(x => InTree(root, x.transform));
                         if (!found)
                         {
                             var child = Node(node, f.Name);
@@ -223,6 +296,10 @@ namespace Start
                     else if (t == typeof(Font) || t == typeof(Material) || t == typeof(Texture2D))
                     {
                         f.SetValue(c, Activator.CreateInstance(t));
+                    }
+                    else if (f.Name == "TileSprites" && ((IList)f.GetValue(c)).Count == 0)
+                    {
+                        f.SetValue(c, TileSprites());
                     }
                 }
             }

@@ -52,6 +52,12 @@ namespace UnityEngine
             if (QuitRequested) Quit();
         }
 
+        /// <summary>Fingers on the screen from the next frame on (Input.touchCount); 0 lifts them.</summary>
+        public static void SetTouchCount(int count)
+        {
+            Input._touchCount = count;
+        }
+
         public static void SendApplicationPause(bool paused)
         {
             foreach (var mb in Behaviours()) Call(mb, "OnApplicationPause", paused);

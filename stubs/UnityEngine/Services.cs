@@ -264,12 +264,17 @@ namespace UnityEngine
 
     public enum KeyCode { None = 0, Escape = 27, UpArrow = 273, DownArrow = 274, Home = 278, End = 279, Menu = 319 }
 
-    /// <summary>No input device: no touches, no keys, no motion.</summary>
+    /// <summary>No input device: no keys, no motion; the fingers on the screen are those the host gives (Host.SetTouchCount).</summary>
     public static class Input
     {
-        public static int touchCount { get { return 0; } }
-        public static Touch[] touches { get { return new Touch[0]; } }
-        public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }
+        internal static int _touchCount;
+        public static int touchCount { get { return _touchCount; } }
+        public static Touch[] touches { get { return new Touch[_touchCount]; } }
+        public static Touch GetTouch(int index)
+        {
+            if (index < 0 || index >= _touchCount) throw new ArgumentException("Index out of bounds.");
+            return new Touch();
+        }
         public static Vector3 acceleration { get { return Vector3.zero; } }
         public static bool GetKeyDown(KeyCode key) { return false; }
     }

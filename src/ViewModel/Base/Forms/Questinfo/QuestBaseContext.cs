@@ -302,7 +302,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
                 return;
 
             QuestState state;
-            using (var user = Assets.Model.Base.AppModel.ReadUser())
+            using (var user = Assets.Model.Base.AppModel.ReadUserOrUseCurrent())
             {
                 state = CurrentQuestState.Get(user);
             }

@@ -82,6 +82,7 @@ namespace Assets.Views.NGUI.Controls.MainScene
             // The context is registered before opening a view, since OpenMap and OpenSector act on
             // it.
             AppViewModel.MainScene.SetMainSceneContext(Context);
+            AppViewModel.Wizard.Init();
 
             switch (DefaultView)
             {
@@ -102,6 +103,7 @@ namespace Assets.Views.NGUI.Controls.MainScene
 
             // Resets the shared main scene state after the base teardown, so the next load starts
             // fresh.
+            AppViewModel.Wizard.Reset();
             AppViewModel.MainScene.Reset();
         }
 

@@ -1,0 +1,57 @@
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace Game.Tests.Views
+{
+    /// <summary>
+    /// Issue 21: the scene objects and prefab parts the jobs need, from the whole start (first launch, New Game,
+    /// sign-in against the server stand-in): the tutorial (J68), the map (J29), the quest info form (J56), the
+    /// emblem lists (J37), the Facebook confirmation (J07), the FAQ article (J62) and the battle scene (J35).
+    /// </summary>
+    public class SceneObjectTests
+    {
+        [Fact]
+        public void TheStartsScenesAndPrefabsHoldWhatTheJobsNeed()
+        {
+            string output, calls;
+            var server = Main.StartServer(out var port);
+            try
+            {
+                // The client's resources, with the build settings pointing at this server.
+                var resources = Path.Combine(Path.GetTempPath(), "scene-tests-" + port);
+                foreach (var file in Directory.GetFiles(Path.Combine(Main.Root, "src/Resources"), "*", SearchOption.AllDirectories))
+                {
+                    var copy = Path.Combine(resources, Path.GetRelativePath(Path.Combine(Main.Root, "src/Resources"), file));
+                    Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                    File.WriteAllText(copy, File.ReadAllText(file).Replace("127.0.0.1:5080", "127.0.0.1:" + port));
+                }
+                var info = new ProcessStartInfo("dotnet", Path.Combine(Main.Root, "example/Start/bin/Debug/net10.0/Start.dll")
+                    + " --first-launch --new-game --no-server --seconds 120 --play tutorial,map,questinfo,emblems,facebook,faq,battle:5")
+                    { RedirectStandardOutput = true };
+                info.Environment["UNITY_RESOURCES"] = resources;
+                var start = Process.Start(info);
+                output = start.StandardOutput.ReadToEnd();
+                start.WaitForExit();
+            }
+            finally
+            {
+                server.Kill();
+                calls = server.StandardOutput.ReadToEnd();
+            }
+
+            // A new player's first sign-in starts the tutorial.
+            Assert.Contains("[Start] play tutorial: initialized True, wizard IntroWizardContext", output);
+            // The map sends GetMap on its first open and shows the neighbour, the mine and the raid around the player.
+            Assert.Contains("GetMap", calls);
+            Assert.Matches(@"\[Start\] play map: rect [1-9]\d* cells; sectors \[1001,2001\], mines \[3001\], raids \[1\]", output);
+            // The quest info form loads its quest type's module and shows the quest with its reward button.
+            Assert.Matches(@"\[Start\] play questinfo: module \w+QuestInfo\(Clone\), \w+QuestContext reward button \d", output);
+            Assert.Matches(@"\[Start\] play emblems: backgrounds [1-9]\d*, colors [1-9]\d*, logos [1-9]\d*", output);
+            Assert.Contains("[Start] play facebook: opened with ConfirmAccountPopupContext", output);
+            Assert.Contains("[Start] play faq: opened with \"How to build\"", output);
+            // A report's replay switches to scene 3, whose battle view reads the report.
+            Assert.Contains("[Start] play battle:5: scene BattleGround, battle view for report 5", output);
+        }
+    }
+}
