@@ -24,6 +24,7 @@ namespace Start
     {
         /// <summary>
         /// Each play, in order: map (the map button), tutorial (the tutorial's state after the first sign-in),
+        /// toast (a crystals-added notification), devtools (six fingers on the screen),
         /// questinfo (the quests button, then the recommended quest's info), emblems (the embassy's create-alliance
         /// tab), facebook (the account confirmation FacebookHelper opens), faq (an FAQ article as an FAQ category
         /// opens it), battle:ID (the replay of battle report ID; last, as it leaves the main scene).
@@ -47,6 +48,7 @@ namespace Start
         static string PlayOne(string play)
         {
             var main = AppViewModel.MainScene.Context;
+            string text;
             switch (play.Split(':')[0])
             {
                 case "map":
@@ -65,7 +67,7 @@ namespace Start
                     Wait(() => Screen<IForm>("QuestInfoForm") != null, 5);
                     var form = (QuestInfoForm)Screen<IForm>("QuestInfoForm");
                     var quest = form.Context.CurrentContext.Value;
-                    var text = "module " + (form.ModuleLoader.Instance == null ? "none" : form.ModuleLoader.Instance.name) + ", " + (quest == null ? "no quest" : quest.GetType().Name + " reward button " + quest.RewardButtonStateIndex.Value);
+                    text = "module " + (form.ModuleLoader.Instance == null ? "none" : form.ModuleLoader.Instance.name) + ", " + (quest == null ? "no quest" : quest.GetType().Name + " reward button " + quest.RewardButtonStateIndex.Value);
                     AppViewModel.Forms.CloseSync();
                     Frames(3);
                     return text;
@@ -93,6 +95,22 @@ namespace Start
                     var article = Screen<IForm>("FaqArticleForm") == null ? null : (FaqArticleFormContext)ContextOf(Screen<IForm>("FaqArticleForm"));
                     text = article == null ? "did not open" : "opened with \"" + article.ArticleTitle.Value + "\"";
                     AppViewModel.Forms.CloseSync();
+                    Frames(3);
+                    return text;
+                case "toast":
+                    using (var user = AppModel.EditUser())
+                    {
+                        user.Notifications.GoldMoneyAdded(100);
+                    }
+                    var toast = UnityEngine.Object.FindObjectOfType<Assets.Views.NGUI.Controls.MainScene.Notification.ActionPanelNotificationView>();
+                    Wait(() => toast.Content.activeInHierarchy, 5);
+                    return toast.Content.activeInHierarchy ? "shown" : "not shown";
+                case "devtools":
+                    Host.SetTouchCount(6);
+                    Wait(() => Screen<IPopup>("DevelopmentPopup") != null, 2);
+                    Host.SetTouchCount(0);
+                    text = Screen<IPopup>("DevelopmentPopup") == null ? "did not open" : "opened with " + ContextOf(Screen<IPopup>("DevelopmentPopup")).GetType().Name;
+                    AppViewModel.Popups.CloseSync(PopupType.DevelopmentPopup);
                     Frames(3);
                     return text;
                 case "battle":

@@ -75,6 +75,12 @@ namespace Start
             }
             Set(Field(mapView, "TowerLocations").GetValue(mapView), "ScrollViewTower", Field(mapView, "ControllerTowers").GetValue(mapView));
             Link(map.transform, map.transform, 0);
+            foreach (var baseScroll in map.GetComponentsInChildren(_game.GetType("Assets.Views.Base.Controls.MainScene.Map.GlobalMapScrollViewController"), true))
+            {
+                var baseTile = Node(templates.transform, "BaseTile", "Assets.Views.Base.Controls.MainScene.Map.Controls.GlobalMapTileView");
+                Link(baseTile.transform, baseTile.transform, 0);
+                Set(baseScroll, "Template", baseTile);
+            }
             map.SetActive(true);
             Log("creating GlobalMap (GlobalMapView with its controllers)");
 
@@ -263,7 +269,8 @@ namespace Start
 
         /// <summary>
         /// The references a scene sets that the code above leaves alone: a component field left null points at
-        /// that component in the object's tree (nearest first), or at a new child carrying it; an object field at a new blank child
+        /// that component in the object's tree (nearest first), or at a new child carrying it (a camera's
+        /// component on a camera); an object field at a new blank child
         /// (a template, which names a prefab, stays as the code above sets it);
         /// a font, material or texture at a blank one; an empty list of map tiles gets the blank tile.
         /// </summary>
@@ -288,6 +295,10 @@ namespace Start
                         if (!found)
                         {
                             var child = Node(node, f.Name);
+                            if (t.Name.Contains("Camera") && t != typeof(Camera))
+                            {
+                                child.AddComponent<Camera>();
+                            }
                             found = child.AddComponent(t);
                             FillSerialized(found, 0);
                         }

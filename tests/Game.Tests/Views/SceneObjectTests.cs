@@ -6,7 +6,7 @@ namespace Game.Tests.Views
 {
     /// <summary>
     /// Issue 21: the scene objects and prefab parts the jobs need, from the whole start (first launch, New Game,
-    /// sign-in against the server stand-in): the tutorial (J68), the map (J29), the quest info form (J56), the
+    /// sign-in against the server stand-in): the toast (J69), the developer popup's opener (J72), the map (J29), the quest info form (J56), the
     /// emblem lists (J37), the Facebook confirmation (J07), the FAQ article (J62) and the battle scene (J35).
     /// </summary>
     public class SceneObjectTests
@@ -27,7 +27,7 @@ namespace Game.Tests.Views
                     File.WriteAllText(copy, File.ReadAllText(file).Replace("127.0.0.1:5080", "127.0.0.1:" + port));
                 }
                 var info = new ProcessStartInfo("dotnet", Path.Combine(Main.Root, "example/Start/bin/Debug/net10.0/Start.dll")
-                    + " --first-launch --new-game --no-server --seconds 120 --play tutorial,map,questinfo,emblems,facebook,faq,battle:5")
+                    + " --first-launch --new-game --no-server --seconds 120 --play toast,devtools,map,questinfo,emblems,facebook,faq,battle:5")
                     { RedirectStandardOutput = true };
                 info.Environment["UNITY_RESOURCES"] = resources;
                 var start = Process.Start(info);
@@ -40,8 +40,9 @@ namespace Game.Tests.Views
                 calls = server.StandardOutput.ReadToEnd();
             }
 
-            // A new player's first sign-in starts the tutorial.
-            Assert.Contains("[Start] play tutorial: initialized True, wizard IntroWizardContext", output);
+            // A model notification shows in the main scene's toast view; six fingers open the developer popup.
+            Assert.Contains("[Start] play toast: shown", output);
+            Assert.Contains("[Start] play devtools: opened with DevelopmentPopupContext", output);
             // The map sends GetMap on its first open and shows the neighbour, the mine and the raid around the player.
             Assert.Contains("GetMap", calls);
             Assert.Matches(@"\[Start\] play map: rect [1-9]\d* cells; sectors \[1001,2001\], mines \[3001\], raids \[1\]", output);

@@ -82,7 +82,6 @@ namespace Assets.Views.NGUI.Controls.MainScene
             // The context is registered before opening a view, since OpenMap and OpenSector act on
             // it.
             AppViewModel.MainScene.SetMainSceneContext(Context);
-            AppViewModel.Wizard.Init();
 
             switch (DefaultView)
             {
@@ -103,7 +102,6 @@ namespace Assets.Views.NGUI.Controls.MainScene
 
             // Resets the shared main scene state after the base teardown, so the next load starts
             // fresh.
-            AppViewModel.Wizard.Reset();
             AppViewModel.MainScene.Reset();
         }
 
