@@ -27,7 +27,7 @@ namespace Start
         /// toast (a crystals-added notification), devtools (six fingers on the screen),
         /// questinfo (the quests button, then the recommended quest's info), emblems (the embassy's create-alliance
         /// tab), facebook (the account confirmation FacebookHelper opens), faq (an FAQ article as an FAQ category
-        /// opens it), battle:ID (the replay of battle report ID; last, as it leaves the main scene).
+        /// opens it), battle:ID (the replay of battle report ID, then the battleground's back button).
         /// </summary>
         static void Play(string[] plays)
         {
@@ -119,7 +119,15 @@ namespace Start
                     Wait(() => AppViewModel.CurrentScene == SceneId.BattleGround && UnityEngine.Object.FindObjectOfType<Assets.Views.Base.Common.Animations.BattleView>() != null, 10);
                     Wait(() => false, 2);
                     var battle = UnityEngine.Object.FindObjectOfType<Assets.Views.Base.Common.Animations.BattleView>();
-                    return "scene " + AppViewModel.CurrentScene + (battle == null ? ", no battle view" : ", battle view for report " + BattleContext.MessageId + ": left " + battle.Context.LeftTotalTroops.Value + " troops, right " + battle.Context.RightTotalTroops.Value);
+                    text = "scene " + AppViewModel.CurrentScene + (battle == null ? ", no battle view" : ", battle view for report " + BattleContext.MessageId + ": left " + battle.Context.LeftTotalTroops.Value + " troops, right " + battle.Context.RightTotalTroops.Value);
+                    if (battle != null)
+                    {
+                        // The battleground's back button.
+                        battle.Context.OnBackToMainScene();
+                        Wait(() => UnityEngine.Object.FindObjectOfType<Assets.Views.Nords.Controls.MainScene.NordsMainSceneView>() != null, 10);
+                        text += "; back: " + (UnityEngine.Object.FindObjectOfType<Assets.Views.Nords.Controls.MainScene.NordsMainSceneView>() == null ? "no main scene" : "main scene");
+                    }
+                    return text;
                 default:
                     throw new ArgumentException(play);
             }

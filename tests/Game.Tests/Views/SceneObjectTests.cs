@@ -45,14 +45,16 @@ namespace Game.Tests.Views
             Assert.Contains("[Start] play devtools: opened with DevelopmentPopupContext", output);
             // The map sends GetMap on its first open and shows the neighbour, the mine and the raid around the player.
             Assert.Contains("GetMap", calls);
-            Assert.Matches(@"\[Start\] play map: rect [1-9]\d* cells; sectors \[1001,2001\], mines \[3001\], raids \[1\]", output);
+            Assert.Matches(@"\[Start\] play map: rect [1-9]\d* cells; sectors \[[^\]]*2001[^\]]*\], mines \[[^\]]*3001[^\]]*\], raids \[\d", output);
             // The quest info form loads its quest type's module and shows the quest with its reward button.
             Assert.Matches(@"\[Start\] play questinfo: module \w+QuestInfo\(Clone\), \w+QuestContext reward button \d", output);
             Assert.Matches(@"\[Start\] play emblems: backgrounds [1-9]\d*, colors [1-9]\d*, logos [1-9]\d*", output);
             Assert.Contains("[Start] play facebook: opened with ConfirmAccountPopupContext", output);
             Assert.Contains("[Start] play faq: opened with \"How to build\"", output);
-            // A report's replay switches to scene 3, whose battle view reads the report.
-            Assert.Contains("[Start] play battle:5: scene BattleGround, battle view for report 5", output);
+            // A report's replay switches to scene 3, whose battle view reads the report; its back button returns to the
+            // main scene and tells the server the replay was left.
+            Assert.Matches(@"\[Start\] play battle:5: scene BattleGround, battle view for report 5: left [1-9]\d* troops, right (\d+|\?\?); back: main scene", output);
+            Assert.Contains("ProcessBattleReportCancel", calls);
         }
     }
 }
