@@ -62,7 +62,7 @@ namespace Start
             foreach (var name in new[] { "Sectors", "Raids", "Locations", "TowerLocations", "Units" })
             {
                 var field = Field(mapView, name);
-                var items = Node(map.transform, name, field.FieldType.FullName).GetComponent(field.FieldType);
+                var items = Node(map.transform, name, NordsFirst(field.FieldType).FullName).GetComponent(field.FieldType);
                 Set(mapView, name, items);
                 var scroll = Field(mapView, "Controller").GetValue(mapView);
                 if (Field(items, "ScrollView").FieldType.IsInstanceOfType(scroll))
@@ -175,8 +175,13 @@ namespace Start
             {
                 t = t.BaseType;
             }
-            var view = t.GetGenericArguments()[0];
-            return GameTypes().Where(v => !v.IsAbstract && view.IsAssignableFrom(v)).OrderBy(v => v.Name.StartsWith("Nords") ? 0 : 1).First();
+            return NordsFirst(t.GetGenericArguments()[0]);
+        }
+
+        /// <summary>The class the Nords scene holds for a field of that type: its Nords subclass if there is one.</summary>
+        static Type NordsFirst(Type type)
+        {
+            return GameTypes().Where(v => !v.IsAbstract && type.IsAssignableFrom(v)).OrderBy(v => v.Name.StartsWith("Nords") ? 0 : 1).First();
         }
 
         /// <summary>
@@ -270,7 +275,7 @@ namespace Start
         /// <summary>
         /// The references a scene sets that the code above leaves alone: a component field left null points at
         /// that component in the object's tree (nearest first), or at a new child carrying it (a camera's
-        /// component on a camera); an object field at a new blank child
+        /// component on a camera, a progress animator on a progress bar); an object field at a new blank child
         /// (a template, which names a prefab, stays as the code above sets it);
         /// a font, material or texture at a blank one; an empty list of map tiles gets the blank tile.
         /// </summary>
@@ -298,6 +303,10 @@ namespace Start
                             if (t.Name.Contains("Camera") && t != typeof(Camera))
                             {
                                 child.AddComponent<Camera>();
+                            }
+                            if (t.GetField("ProgressReceiver", BindingFlags.Instance | BindingFlags.NonPublic) != null)
+                            {
+                                FillSerialized(child.AddComponent(_game.GetType("Assets.Views.Base.Common.UI.SpriteProgressBar")), 0);
                             }
                             found = child.AddComponent(t);
                             FillSerialized(found, 0);
