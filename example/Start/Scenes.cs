@@ -81,6 +81,11 @@ namespace Start
                 Link(baseTile.transform, baseTile.transform, 0);
                 Set(baseScroll, "Template", baseTile);
             }
+            // The towers area's line and hex renderers draw with their prefab's mesh renderer and material: a blank placeholder here.
+            foreach (var mesh in map.GetComponentsInChildren<MeshFilter>(true))
+            {
+                (mesh.GetComponent<MeshRenderer>() ?? mesh.gameObject.AddComponent<MeshRenderer>()).sharedMaterial = new Material((Shader)null);
+            }
             map.SetActive(true);
             Log("creating GlobalMap (GlobalMapView with its controllers)");
 

@@ -36,7 +36,7 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Towers
         #region Bind
         
         public HexagonMap HexMap;
-        public BorderRender BorderRender;
+        public Base.Controls.MainScene.Map.Towers.BorderRender BorderRender;
        
 
         public void Bind(GlobalMapContext mapContext)
@@ -606,8 +606,8 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Towers
 
         private Base.Controls.MainScene.Map.Towers.Geometry _hexMapGeometry0 = new Base.Controls.MainScene.Map.Towers.Geometry();
         private Base.Controls.MainScene.Map.Towers.Geometry _hexMapGeometry1 = new Base.Controls.MainScene.Map.Towers.Geometry();
-        private Geometry _bordersGeometry0 = new Geometry();
-        private Geometry _bordersGeometry1 = new Geometry();
+        private Base.Controls.MainScene.Map.Towers.Geometry _bordersGeometry0 = new Base.Controls.MainScene.Map.Towers.Geometry();
+        private Base.Controls.MainScene.Map.Towers.Geometry _bordersGeometry1 = new Base.Controls.MainScene.Map.Towers.Geometry();
 
         private volatile bool _resultReady;
         private volatile bool _hexMapRegenerate;
