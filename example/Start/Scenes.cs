@@ -138,6 +138,7 @@ namespace Start
             var controller = battle.AddComponent(_game.GetType("Assets.Views.Base.Common.Animations.BattleController"));
             FillSerialized(controller, 0);
             Set(controller, "BattleView", Node(battle.transform, "BattleView", "Assets.Views.Base.Common.Animations.BattleView").GetComponents<MonoBehaviour>()[0]);
+            Set(controller, "UnitsPrefabsDirectoryPath", UnitModels + "U_{0}");
             var points = Field(controller, "PositionPoints").GetValue(controller);
             var z = 0f;
             foreach (var name in new[] { "LeftTopCorner", "LeftAttackPoint", "RightAttackPoint", "RightBottomCorner" })
@@ -152,6 +153,30 @@ namespace Start
             Link(battle.transform, battle.transform, 0);
             battle.SetActive(true);
             Log("creating Battleground (BattleController, BattleView)");
+        }
+
+        /// <summary>The folder of the units' models that the battle controller loads (its UnitsPrefabsDirectoryPath).</summary>
+        const string UnitModels = "Prefabs/Battle/Units/";
+
+        /// <summary>
+        /// A unit's model: its root moves it (TweenPosition), its child is the blank placeholder model (art) with its
+        /// animator, standing in its Idle state, and its BattleUnitAnimationController.
+        /// </summary>
+        static GameObject UnitModel(string path)
+        {
+            GameObject unit;
+            if (!_prefabs.TryGetValue(path, out unit))
+            {
+                unit = _prefabs[path] = Prefab(path, typeof(TweenPosition));
+                var model = Node(unit.transform, "Model");
+                var animator = model.AddComponent<Animator>();
+                animator.Play("Idle");
+                var controller = model.AddComponent(_game.GetType("Assets.Views.Base.Common.Animations.BattleUnitAnimationController"));
+                FillSerialized(controller, 0);
+                Set(controller, "Animator", animator);
+                Set(controller, "PositionTweener", unit.GetComponent<TweenPosition>());
+            }
+            return unit;
         }
 
         /// <summary>

@@ -51,9 +51,10 @@ namespace Game.Tests.Views
             Assert.Matches(@"\[Start\] play emblems: backgrounds [1-9]\d*, colors [1-9]\d*, logos [1-9]\d*", output);
             Assert.Contains("[Start] play facebook: opened with ConfirmAccountPopupContext", output);
             Assert.Contains("[Start] play faq: opened with \"How to build\"", output);
-            // A report's replay switches to scene 3, whose battle view reads the report; its back button returns to the
-            // main scene and tells the server the replay was left.
+            // A report's replay switches to scene 3, whose battle view reads the report and plays it (telling the server of
+            // its opening); its back button returns to the main scene and tells the server the replay was left.
             Assert.Matches(@"\[Start\] play battle:5: scene BattleGround, battle view for report 5: left [1-9]\d* troops, right (\d+|\?\?); back: main scene", output);
+            Assert.Contains("ProcessBattleReportOpening", calls);
             Assert.Contains("ProcessBattleReportCancel", calls);
         }
     }

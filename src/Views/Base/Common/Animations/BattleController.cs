@@ -578,6 +578,7 @@ namespace Assets.Views.Base.Common.Animations
 
         public void Play()
         {
+            Context.LogStartBattle();
             foreach (var battle in _subBattles)
             {
                 battle.InitAndPlay();
@@ -594,6 +595,7 @@ namespace Assets.Views.Base.Common.Animations
                 return;
             }
 
+            Context.LogFinishBattle();
             if (HeroesController)
             {
                 HeroesController.PlayEnding();
