@@ -129,7 +129,7 @@ namespace Start
         /// <summary>
         /// Scene 3 (BattleGround): the battle controller with its view (BattleView), the heroes' controller,
         /// the battleground's corner and attack points and its starting shade. The units' and heroes' models
-        /// are art: the battle controller asks for them by name.
+        /// are art: the battle controller asks for them by name, the units' ones from its units' folder (UnitModel).
         /// </summary>
         static void CreateBattleSceneObjects()
         {
