@@ -186,6 +186,7 @@ namespace GameServer
             if (gameData != null)
             {
                 gameData["t"] = World.Now();
+                world.Edit(root => root["user"]["g"]["t"] = gameData["t"].DeepClone());
                 var commonData = gameData["cd"] as JsonObject;
                 if (commonData != null) commonData["v"] = World.Now();
             }

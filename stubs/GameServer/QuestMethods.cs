@@ -96,7 +96,7 @@ namespace GameServer
             return reply.ToJsonString();
         }
 
-        /// <summary>A user reply carrying the stored game data under the next revision, which the client takes as a full refresh.</summary>
+        /// <summary>A user reply carrying the stored game data (standing at its stored normalization time, the sign-in) under the next revision, which the client takes as a full refresh.</summary>
         private static string Refresh(World world, JsonObject request, JsonNode value)
         {
             return world.Edit(root =>
@@ -104,7 +104,6 @@ namespace GameServer
                 var known = request != null && request["r"] != null ? (long)request["r"] : 0;
                 var revision = Math.Max(known, User(root)["r"] == null ? 0 : (long)User(root)["r"]) + 1;
                 User(root)["r"] = revision;
-                User(root)["t"] = World.Now();
                 var reply = new JsonObject { ["e"] = 30000, ["f"] = 60000, ["v"] = revision, ["t"] = World.Now(), ["g"] = User(root).DeepClone() };
                 if (value != null) reply["o"] = value.DeepClone();
                 return reply.ToJsonString();

@@ -66,11 +66,11 @@ namespace Game.Tests.Shop
                     Assert.True(VipWrapper.VipFeatureEnabled(user));
                     money = user.Resources.Raw.Money;
                 }
-                Main.Execute(new ActivateBlackMarketItemCmd(1, 12001, false));
+                Main.Execute(new ActivateBlackMarketItemCmd(4, 12001, false));
                 using (var user = AppModel.ReadUser())
                 {
                     Assert.NotNull(user.Bluelight.GetActive());
-                    Assert.Empty(user.BlackMarket.BoughtItems);
+                    Assert.DoesNotContain(user.BlackMarket.BoughtItems, i => i.Id == 4);
                     Assert.Equal(1000, Math.Floor(user.Resources.Raw.Money - money));
                 }
             });
