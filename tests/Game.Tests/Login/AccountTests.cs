@@ -213,6 +213,8 @@ namespace Game.Tests.Login
         {
             OnNewDevice((port, log) =>
             {
+                // A session of an earlier test (Game Center signed in) may have reported these achievements: the stop empties them.
+                AppModel.Stop();
                 Main.SignInAt(port);
                 Run(new PostSignInCmd());
                 var attack = AppModel.Ratings[AppModel.UserId, RatingPeriod.AllTime].AttackerRating.Points;

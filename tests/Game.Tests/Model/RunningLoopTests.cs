@@ -198,8 +198,6 @@ namespace Game.Tests.Model
                     popup.SetState(new LevelUpContext.State { OldLevel = 6, NewLevel = 7 });
                     Assert.NotEmpty(popup.Gifts);
                     scene.SetValue(null, SceneId.Loading);
-                    // The manager signed in to Game Center; the stop empties the achievements it reported.
-                    AppModel.Stop();
                 });
             }
             finally { server.Kill(); server.WaitForExit(); }
