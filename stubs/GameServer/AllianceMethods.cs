@@ -662,6 +662,18 @@ namespace GameServer
             };
         }
 
+        /// <summary>
+        /// The notes of the alliances the player's data names (aa: i its alliance, n invitations, a requests), which
+        /// SignIn2 hands on (SignInResultDto y) for the client's alliance-note store.
+        /// </summary>
+        public static JsonArray KnownNotes(JsonObject root)
+        {
+            var data = root["user"]["g"]["aa"];
+            var ids = new[] { "n", "a" }.SelectMany(k => data == null ? new JsonArray() : data[k] as JsonArray ?? new JsonArray())
+                .Where(i => i != null).Select(i => (long?)(long)i["i"]).Concat(new[] { PlayerAllianceId(root) }).ToList();
+            return new JsonArray(Alliances(root).Where(a => ids.Contains(Id(a))).Select(a => a["n"].DeepClone()).ToArray());
+        }
+
         private static int Vacancies(JsonObject alliance)
         {
             var membership = alliance["d"]["m"];

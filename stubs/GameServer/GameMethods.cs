@@ -154,8 +154,8 @@ namespace GameServer
 
         /// <summary>
         /// SignInResultDto2 {l sign-in result, s static data}: the template with this segment's
-        /// address, a new session, the server time and the user; the static data is left out when
-        /// the client already holds its hash.
+        /// address, a new session, the server time, the user and the notes of the alliances its data names (y);
+        /// the static data is left out when the client already holds its hash.
         /// </summary>
         private static JsonObject SignIn(World world, JsonObject request)
         {
@@ -199,6 +199,7 @@ namespace GameServer
             signIn["t"] = World.Now();
             signIn["e"] = RefreshTimeoutMs;
             signIn["u"] = user;
+            signIn["y"] = world.Edit(root => AllianceMethods.KnownNotes(root));
 
             return new JsonObject { ["l"] = signIn, ["s"] = staticData };
         }
