@@ -267,7 +267,8 @@ namespace GameServer
 
         /// <summary>
         /// AllianceJoinAcademyCmd: input {i alliance}; no output. An alliance with an academy (n {e enabled, u
-        /// places}) takes the player as a trainee on trial (user data aa: i, r, t trial, j, tf trial end).
+        /// places}) takes the player as a trainee on trial (user data aa: i, r, t trial, j, tf trial end), under the
+        /// user data's next revision.
         /// </summary>
         private static string JoinAcademy(JsonObject root, long playerId, long? id)
         {
@@ -277,6 +278,8 @@ namespace GameServer
             var academy = alliance["d"]["n"];
             if (academy == null || academy["e"] == null || !(bool)academy["e"] || Vacancies(alliance) == 0) return World.Fault(-1, "The alliance takes no trainees");
             AddMember(root, alliance, playerId, RecruitRank, true);
+            // The user's data has changed: its next refresh (AutoRefresh, a user command) carries it.
+            root["user"]["g"]["r"] = (root["user"]["g"]["r"] == null ? 0 : Long(root["user"]["g"]["r"])) + 1;
             return "null";
         }
 
