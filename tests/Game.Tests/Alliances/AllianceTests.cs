@@ -39,6 +39,8 @@ namespace Game.Tests.Alliances
                     Assert.Empty(user.Alliance.UserAllianceInvitations);
                 }
                 Assert.Contains(OnServer(4001).MembershipData.Members, m => m.UserId == AppModel.UserId && m.RankId == AllianceMemberRankId.Recruit);
+                // The model's running loop loads the alliance the full refresh named.
+                Main.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.HasAlliance && user.Alliance.Id == 4001; });
             });
         }
 
