@@ -81,6 +81,11 @@ namespace Start
                 Link(baseTile.transform, baseTile.transform, 0);
                 Set(baseScroll, "Template", baseTile);
             }
+            // The towers area's line and hex renderers draw with their prefab's mesh renderer and material: a blank placeholder here.
+            foreach (var mesh in map.GetComponentsInChildren<MeshFilter>(true))
+            {
+                (mesh.GetComponent<MeshRenderer>() ?? mesh.gameObject.AddComponent<MeshRenderer>()).sharedMaterial = new Material((Shader)null);
+            }
             map.SetActive(true);
             Log("creating GlobalMap (GlobalMapView with its controllers)");
 
@@ -129,7 +134,7 @@ namespace Start
         /// <summary>
         /// Scene 3 (BattleGround): the battle controller with its view (BattleView), the heroes' controller,
         /// the battleground's corner and attack points and its starting shade. The units' and heroes' models
-        /// are art: the battle controller asks for them by name.
+        /// are art: the battle controller asks for them by name, the units' ones from its units' folder (UnitModel).
         /// </summary>
         static void CreateBattleSceneObjects()
         {
@@ -138,6 +143,7 @@ namespace Start
             var controller = battle.AddComponent(_game.GetType("Assets.Views.Base.Common.Animations.BattleController"));
             FillSerialized(controller, 0);
             Set(controller, "BattleView", Node(battle.transform, "BattleView", "Assets.Views.Base.Common.Animations.BattleView").GetComponents<MonoBehaviour>()[0]);
+            Set(controller, "UnitsPrefabsDirectoryPath", UnitModels + "U_{0}");
             var points = Field(controller, "PositionPoints").GetValue(controller);
             var z = 0f;
             foreach (var name in new[] { "LeftTopCorner", "LeftAttackPoint", "RightAttackPoint", "RightBottomCorner" })
@@ -152,6 +158,30 @@ namespace Start
             Link(battle.transform, battle.transform, 0);
             battle.SetActive(true);
             Log("creating Battleground (BattleController, BattleView)");
+        }
+
+        /// <summary>The folder of the units' models that the battle controller loads (its UnitsPrefabsDirectoryPath).</summary>
+        const string UnitModels = "Prefabs/Battle/Units/";
+
+        /// <summary>
+        /// A unit's model: its root moves it (TweenPosition), its child is the blank placeholder model (art) with its
+        /// animator, standing in its Idle state, and its BattleUnitAnimationController.
+        /// </summary>
+        static GameObject UnitModel(string path)
+        {
+            GameObject unit;
+            if (!_prefabs.TryGetValue(path, out unit))
+            {
+                unit = _prefabs[path] = Prefab(path, typeof(TweenPosition));
+                var model = Node(unit.transform, "Model");
+                var animator = model.AddComponent<Animator>();
+                animator.Play("Idle");
+                var controller = model.AddComponent(_game.GetType("Assets.Views.Base.Common.Animations.BattleUnitAnimationController"));
+                FillSerialized(controller, 0);
+                Set(controller, "Animator", animator);
+                Set(controller, "PositionTweener", unit.GetComponent<TweenPosition>());
+            }
+            return unit;
         }
 
         /// <summary>
