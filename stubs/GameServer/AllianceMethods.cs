@@ -267,7 +267,8 @@ namespace GameServer
 
         /// <summary>
         /// AllianceJoinAcademyCmd: input {i alliance}; no output. An alliance with an academy (n {e enabled, u
-        /// places}) takes the player as a trainee on trial (user data aa: i, r, t trial, j, tf trial end).
+        /// places}) takes the player as a trainee on trial (user data aa: i, r, t trial, j, tf trial end), under the
+        /// user data's next revision.
         /// </summary>
         private static string JoinAcademy(JsonObject root, long playerId, long? id)
         {
@@ -277,6 +278,8 @@ namespace GameServer
             var academy = alliance["d"]["n"];
             if (academy == null || academy["e"] == null || !(bool)academy["e"] || Vacancies(alliance) == 0) return World.Fault(-1, "The alliance takes no trainees");
             AddMember(root, alliance, playerId, RecruitRank, true);
+            // The user's data has changed: its next refresh (AutoRefresh, a user command) carries it.
+            root["user"]["g"]["r"] = (root["user"]["g"]["r"] == null ? 0 : Long(root["user"]["g"]["r"])) + 1;
             return "null";
         }
 
@@ -660,6 +663,18 @@ namespace GameServer
                 }).ToArray()),
                 ["n"] = new JsonArray(others.Select(a => a["n"].DeepClone()).ToArray())
             };
+        }
+
+        /// <summary>
+        /// The notes of the alliances the player's data names (aa: i its alliance, n invitations, a requests), which
+        /// SignIn2 hands on (SignInResultDto y) for the client's alliance-note store.
+        /// </summary>
+        public static JsonArray KnownNotes(JsonObject root)
+        {
+            var data = root["user"]["g"]["aa"];
+            var ids = new[] { "n", "a" }.SelectMany(k => data == null ? new JsonArray() : data[k] as JsonArray ?? new JsonArray())
+                .Where(i => i != null).Select(i => (long?)(long)i["i"]).Concat(new[] { PlayerAllianceId(root) }).ToList();
+            return new JsonArray(Alliances(root).Where(a => ids.Contains(Id(a))).Select(a => a["n"].DeepClone()).ToArray());
         }
 
         private static int Vacancies(JsonObject alliance)
