@@ -153,6 +153,38 @@ namespace Game.Tests
             error?.Throw();
         }
 
+        /// <summary>The sign-in result of the test running in AtServer.</summary>
+        public static SignInResultDto SignInResult { get; private set; }
+
+        /// <summary>
+        /// Runs the body on the main thread signed in at a fresh server stand-in, with the rest of the sign-in applied as
+        /// LoginManager does (resurrection prices, news, quests, store products) and the model started, so replies are
+        /// applied (a full refresh too); stopped after, which empties the note caches. The body gets the server's port.
+        /// </summary>
+        public static void AtServer(Action<int> body)
+        {
+            var server = StartServer(out var port);
+            try
+            {
+                Run(() =>
+                {
+                    SignInResult = SignInAt(port).Response.Dto.SignInResult;
+                    using (var user = AppModel.EditUser())
+                    {
+                        user.Shop.SerRessurectionPrices(SignInResult.ResurrectionPrices);
+                        user.Messages.SetGlobalMessages(SignInResult.LastGlobalMessages);
+                        user.Quests.Update(SignInResult.Quests);
+                        user.Quests.CacheStates();
+                    }
+                    AppModel.Payments.LoadStore(SignInResult.UnityProducts);
+                    AppModel.Start();
+                    try { body(port); }
+                    finally { AppModel.Stop(); }
+                });
+            }
+            finally { server.Kill(); server.WaitForExit(); }
+        }
+
         /// <summary>Executes a game command and runs the main thread's queues until it has finished (inside Run).</summary>
         public static void Execute<TRequest, TResponse>(Assets.Model.Base.Network.GameServer.BaseGameCmd<TRequest, TResponse> cmd)
             where TRequest : Assets.Model.Base.Network.GameServer.GameRequest

@@ -7,29 +7,10 @@ namespace Game.Tests
     /// <summary>Runs the program's commands as its contexts do, on the main thread, until they finish.</summary>
     internal static class Commands
     {
-        /// <summary>
-        /// Runs the body on the main thread signed in at a fresh server stand-in, the sign-in's quests applied
-        /// and the model started as LoginManager does (and stopped after, which empties the note caches).
-        /// </summary>
+        /// <summary>Runs the body as Main.AtServer does.</summary>
         public static void AtServer(System.Action body)
         {
-            var server = Main.StartServer(out var port);
-            try
-            {
-                Main.Run(() =>
-                {
-                    var signIn = Main.SignInAt(port).Response.Dto.SignInResult;
-                    using (var user = AppModel.EditUser())
-                    {
-                        user.Quests.Update(signIn.Quests);
-                        user.Quests.CacheStates();
-                    }
-                    AppModel.Start();
-                    try { body(); }
-                    finally { AppModel.Stop(); }
-                });
-            }
-            finally { server.Kill(); server.WaitForExit(); }
+            Main.AtServer(port => body());
         }
 
         public static bool Ok<TRequest, TResponse>(BaseGameCmd<TRequest, TResponse> cmd)

@@ -13,37 +13,10 @@ namespace Game.Tests.Quests
     /// <summary>J55-J58: quest, daily quest, tournament and event prizes taken at the server stand-in (issue 25).</summary>
     public class QuestTests
     {
-        /// <summary>
-        /// Signs in at a server stand-in of its own and applies the rest of the sign-in as LoginManager does (news,
-        /// quests, store products) and starts the model, so replies are applied (a full refresh too); stops it after the body.
-        /// </summary>
+        /// <summary>Runs the body as Main.AtServer does.</summary>
         internal static void AtServer(Action body)
         {
-            AtServer(port => body());
-        }
-
-        /// <summary>As AtServer; the body gets the server's port.</summary>
-        internal static void AtServer(Action<int> body)
-        {
-            var server = Main.StartServer(out var port);
-            try
-            {
-                Main.Run(() =>
-                {
-                    var signIn = Main.SignInAt(port).Response.Dto.SignInResult;
-                    using (var user = AppModel.EditUser())
-                    {
-                        user.Messages.SetGlobalMessages(signIn.LastGlobalMessages);
-                        user.Quests.Update(signIn.Quests);
-                        user.Quests.CacheStates();
-                    }
-                    AppModel.Payments.LoadStore(signIn.UnityProducts);
-                    AppModel.Start();
-                    try { body(port); }
-                    finally { AppModel.Stop(); }
-                });
-            }
-            finally { server.Kill(); server.WaitForExit(); }
+            Main.AtServer(port => body());
         }
 
         private static double Money()

@@ -14,25 +14,7 @@ namespace Game.Tests.Sector
 
         public static void Play(Action body)
         {
-            var server = Main.StartServer(out var port);
-            try
-            {
-                Main.Run(() =>
-                {
-                    // Signed in and started as LoginManager does, so replies are applied; stopped after.
-                    SignIn = Main.SignInAt(port).Response.Dto.SignInResult;
-                    using (var user = AppModel.EditUser())
-                    {
-                        user.Shop.SerRessurectionPrices(SignIn.ResurrectionPrices);
-                        user.Quests.Update(SignIn.Quests);
-                        user.Quests.CacheStates();
-                    }
-                    AppModel.Start();
-                    try { body(); }
-                    finally { AppModel.Stop(); }
-                });
-            }
-            finally { server.Kill(); server.WaitForExit(); }
+            Main.AtServer(port => { SignIn = Main.SignInResult; body(); });
         }
 
         /// <summary>Executes the command until the server's reply is applied; fails when it ends in an error.</summary>

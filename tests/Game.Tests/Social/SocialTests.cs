@@ -18,7 +18,7 @@ namespace Game.Tests.Social
         [Fact]
         public void ReadNewsStaysRead()
         {
-            QuestTests.AtServer(port =>
+            Main.AtServer(port =>
             {
                 using (var user = AppModel.EditUser())
                 {
