@@ -14,6 +14,15 @@
 //   and no owners' notes (o, u).
 // The rating methods are game (not user) commands: the request body is the command's input itself.
 // - Rating.GetPrizes (type) {t, p prizes} and Rating.GetPrizes2 (types) [{t, p}].
+// Tournaments ("ratings"."tournaments" by prototype: l the league, u the other players' points, a the alliances'):
+// the player's points and league are those of its stored tournament quest state (go, l). Replies are RatingOutput.
+// - Rating.GetUsersTournamentRating {i prototype, l league, c count}: the league's players best first as the top
+//   prototype * 100 + league, with their notes (u).
+// - Rating.GetAlliancesTournamentRating {i, l, c}: the league's alliances as the top 2000000000 + prototype * 100 +
+//   league, with their notes (a).
+// - Rating.GetAllianceUsersTournamentRating {i, a alliance, c}: the players of the alliance as the top
+//   prototype * 1000000 + alliance, with their notes.
+// - Rating.GetTournamentRatingBonuses (prototype): {lrb, larb} the quest's prizes by place per league (lrb, arb).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -53,6 +62,15 @@ namespace GameServer
                     var page = AllianceTops(world, index < 0 ? new List<JsonNode>() : alliances, index < 0 ? 0 : index / count * count, count);
                     page["u"] = new JsonArray();
                     value = page;
+                    break;
+                case "Rating.GetUsersTournamentRating":
+                case "Rating.GetAlliancesTournamentRating":
+                case "Rating.GetAllianceUsersTournamentRating":
+                    value = TournamentTop(world, method, input);
+                    break;
+                case "Rating.GetTournamentRatingBonuses":
+                    var quest = (world.Get("signIn")["q"] as JsonArray).First(q => (int)q["i"] == (int)input);
+                    value = new JsonObject { ["lrb"] = quest["lrb"] == null ? new JsonArray() : quest["lrb"].DeepClone(), ["larb"] = quest["arb"] == null ? new JsonArray() : quest["arb"].DeepClone() };
                     break;
                 case "Rating.GetPrizes":
                     value = Prizes(world, (int)input);
@@ -137,6 +155,47 @@ namespace GameServer
             };
         }
 
+        /// <summary>A tournament's players of a league, its alliances of a league, or its players of an alliance, best first.</summary>
+        private static JsonObject TournamentTop(World world, string method, JsonNode input)
+        {
+            var prototype = (int)Long(input, "i");
+            var league = Long(input, "l");
+            var tournament = world.Get("ratings")["tournaments"][prototype.ToString()];
+            var users = world.Edit(NotesMethods.UserNotes);
+            var state = (world.Get("user")["g"]["qd"]["q"] as JsonArray).First(q => (int)q["i"] == prototype)["c"][0]["u"];
+            var players = (tournament["u"] as JsonArray).Select(u => new { Id = (long)u["i"], Points = (long)u["p"] }).ToList();
+            if (Long(state, "l") == (long)tournament["l"]) players.Add(new { Id = world.PlayerId, Points = Long(state, "go") });
+            var notes = new JsonArray();
+            var alliances = new JsonArray();
+            long top;
+            IEnumerable<JsonNode> items;
+            if (method == "Rating.GetAlliancesTournamentRating")
+            {
+                top = 2000000000L + prototype * 100 + league;
+                var entries = league == (long)tournament["l"] ? (tournament["a"] as JsonArray).ToList() : new List<JsonNode>();
+                items = entries.Select(a => (JsonNode)new JsonObject { ["u"] = a["i"].DeepClone(), ["p"] = a["p"].DeepClone() });
+                foreach (var a in entries) alliances.Add(Alliances(world).First(x => (long)x["n"]["i"] == (long)a["i"])["n"].DeepClone());
+            }
+            else
+            {
+                var alliance = Long(input, "a");
+                top = method == "Rating.GetUsersTournamentRating" ? prototype * 100 + league : prototype * 1000000L + alliance;
+                var chosen = players.Where(p => method == "Rating.GetUsersTournamentRating"
+                    ? league == (long)tournament["l"]
+                    : users.Any(n => (long)n["i"] == p.Id && n["x"] != null && (long)n["x"] == alliance)).ToList();
+                items = chosen.Select(p => (JsonNode)new JsonObject { ["u"] = p.Id, ["p"] = p.Points });
+                foreach (var p in chosen) notes.Add(users.First(n => (long)n["i"] == p.Id).DeepClone());
+            }
+            var count = (int)Long(input, "c");
+            var ranked = new JsonArray(items.OrderByDescending(i => (long)i["p"]).Take(count).ToArray());
+            return new JsonObject
+            {
+                ["t"] = new JsonObject { [top.ToString()] = new JsonObject { ["t"] = ranked, ["p"] = 0 } },
+                ["u"] = notes,
+                ["a"] = alliances
+            };
+        }
+
         private static JsonObject Prizes(World world, int type)
         {
             var prizes = world.Get("ratings")["prizes"][type.ToString()];
@@ -151,12 +210,12 @@ namespace GameServer
         /// <summary>The alliances best first by their rating value.</summary>
         private static List<JsonNode> Alliances(World world)
         {
-            return (world.Get("alliances") as JsonArray).OrderByDescending(a => a["v"] == null ? 0 : (long)a["v"]).ToList();
+            return (world.Get("alliances") as JsonArray).OrderByDescending(a => Long(a, "v")).ToList();
         }
 
         private static long AlliancePoints(World world, JsonNode alliance, int type)
         {
-            if (type != AlliancePureTerritory) return alliance["v"] == null ? 0 : (long)alliance["v"];
+            if (type != AlliancePureTerritory) return Long(alliance, "v");
             var locations = world.Get("locations") as JsonArray;
             return locations == null ? 0 : locations.Count(l => l["g"]["c"] != null && (long)l["g"]["c"] == (long)alliance["n"]["i"]);
         }
@@ -181,10 +240,10 @@ namespace GameServer
             return note;
         }
 
-        /// <summary>A number of the request, 0 when it is left out.</summary>
+        /// <summary>A number of the request or the data (read from its text: the stand-in's own edits store ints), 0 when it is left out.</summary>
         private static long Long(JsonNode input, string key)
         {
-            return input == null || input[key] == null ? 0 : (long)input[key];
+            return input == null || input[key] == null ? 0 : long.Parse(input[key].ToJsonString());
         }
 
         private static long Points(JsonNode user, int type, int period)

@@ -1,11 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.LoyalityProgram.Commands;
 using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Data;
+using Assets.Model.Base.Gameplay.Ratings;
+using Assets.Model.Base.Gameplay.Ratings.Tournaments;
 using Assets.Model.Base.Gameplay.SessionChest;
+using Assets.ViewModel.Base.Common.Misc;
 using Xunit;
 
 namespace Game.Tests.Quests
@@ -62,12 +66,22 @@ namespace Game.Tests.Quests
             });
         }
 
-        /// <summary>J58: the finished tournament's prize is taken.</summary>
+        /// <summary>J58: the running tournament's standings show best first with their prizes by place, and the finished tournament's prize is taken.</summary>
         [Fact]
-        public void FinishedTournamentGivesItsPrize()
+        public void TournamentStandingsAndTheFinishedOnesPrize()
         {
             AtServer(() =>
             {
+                Main.Execute(new GetTournamentRatingBonusesCmd(20001));
+                Main.Execute(new GetUserTournamentRatingCmd(1, 10, 20001));
+                using (var user = AppModel.ReadUser())
+                {
+                    var top = AppModel.Ratings[RatingPeriod.AllTime, AppModel.Ratings.GetGlobalMissionRatingId(20001, 1)];
+                    var rows = TournamentHelper.GetTournamentRatingList(user, top, AppModel.Ratings.GetTournamentUserPrize(20001, 1)).ToList();
+                    Assert.Equal(new[] { "300", "120", "40" }, rows.Select(r => r.Points.Value));
+                    Assert.Equal(new[] { "50", "20", "20" }, rows.Select(r => r.GoldMoneyValue.Value));
+                }
+
                 var money = Money();
                 Close(20002);
                 using (var user = AppModel.ReadUser())

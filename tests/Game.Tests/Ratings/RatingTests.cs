@@ -10,7 +10,7 @@ namespace Game.Tests.Ratings
     /// <summary>J59 and J61: leaderboards from the stand-in's players and alliances, and the rate settings (issue 25).</summary>
     public class RatingTests
     {
-        /// <summary>J59: the top lists the rated players best first, the player's own place follows it, and the alliance search finds by name.</summary>
+        /// <summary>J59: the top lists the rated players best first, the player's own place follows it, and the alliance search finds by name, the player's new alliance too.</summary>
         [Fact]
         public void LeaderboardsAndAllianceSearchAreFilled()
         {
@@ -28,6 +28,13 @@ namespace Game.Tests.Ratings
                 Main.Execute(search);
                 Assert.Equal(new long[] { 4001 }, search.Response.Dto.Tops[14].Items.Select(i => i.EntityId));
                 Assert.Equal(new[] { 0 }, search.Response.Dto.Tops[14].ItemPositions);
+
+                // An alliance the player made is rated and found too.
+                Commands.CreateAlliance("Iron Wolves", "IW");
+                search = new FindAlliancesRatingCmd("Wolves", 0, 50);
+                Main.Execute(search);
+                using (var user = AppModel.ReadUser())
+                    Assert.Equal(new[] { user.Alliance.Id }, search.Response.Dto.Tops[14].Items.Select(i => i.EntityId));
             });
         }
 
