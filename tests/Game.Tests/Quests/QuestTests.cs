@@ -66,7 +66,7 @@ namespace Game.Tests.Quests
             });
         }
 
-        /// <summary>J58: the running tournament's standings show best first with their prizes by place, and the finished tournament's prize is taken.</summary>
+        /// <summary>J58: the running tournament's standings show best first with their prizes by place; the finished tournament has won a prize, which is taken.</summary>
         [Fact]
         public void TournamentStandingsAndTheFinishedOnesPrize()
         {
@@ -80,6 +80,9 @@ namespace Game.Tests.Quests
                     var rows = TournamentHelper.GetTournamentRatingList(user, top, AppModel.Ratings.GetTournamentUserPrize(20001, 1)).ToList();
                     Assert.Equal(new[] { "300", "120", "40" }, rows.Select(r => r.Points.Value));
                     Assert.Equal(new[] { "50", "20", "20" }, rows.Select(r => r.GoldMoneyValue.Value));
+                    var finished = user.Quests.GetStateByPrototype(20002);
+                    var points = TournamentHelper.GetTotalCollectedUserPoints(finished.Completions[0].Tournament.GatheredUserPoints);
+                    Assert.True(TournamentRewardHelper.CheckRewardExistance(user, user.Quests[finished.QuestId], finished, (int)points));
                 }
 
                 var money = Money();
