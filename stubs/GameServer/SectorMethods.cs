@@ -9,8 +9,11 @@
 // - StartConversionJob (Input {i type, f factor}): Output {j job, p price}, the job type's price (times the
 //   factor for the instant one) and, for a timed one, the job with its times from now.
 // - CheckUserNameNotTaken (the name): Output {i invalid, t taken, a alternatives}: taken when a sector has it.
-// - SetSectorNameForItem (Input {n name}) and SetAvatar (Input {a avatar}): stored; the rename bumps the
-//   revision and hands the refreshed user back (ResponseDto g), so the new name replaces the placeholder.
+// - SetSectorNameForItem (Input {n name, b buy the item}) and SetAvatar (Input {a avatar}): stored; the rename takes
+//   the rename item's price when bought with it, bumps the revision and hands the refreshed user back (ResponseDto g,
+//   standing at its stored normalization time, the sign-in), so the new name replaces the placeholder.
+// - SetRaceAndGender (Input: the hero type): stored, and one change-of-hero item (902) is used up.
+// - CancelBuy (Input {t type, i object}): Output {c compensation, b blocks}, four fifths of the cancelled level's price.
 // - BuyResurrection / BuyFreeResurrection (Input {t troops}): the troops taken from the stored losses (paid
 //   td o, free td e, the latest first); Output {p price (signIn rp per troop for paid ones), t troops, i losses}.
 // - SendUnit (UnitSendCmd.Input {o owner, t target, u target type, ti troops, di trading}): the Unit with a new
@@ -45,6 +48,8 @@ namespace GameServer
                 case "SetAvatar":
                     world.Edit(root => root["user"]["g"]["sd"]["a"] = (string)input["a"]);
                     reply = GameMethods.UserReply(request, null); return true;
+                case "SetRaceAndGender": reply = SetCharacter(world, request, (int)input); return true;
+                case "CancelBuy": reply = CancelBuy(world, request, (JsonObject)input); return true;
                 case "BuyResurrection": reply = Resurrect(world, request, (JsonObject)input, "o", true); return true;
                 case "BuyFreeResurrection": reply = Resurrect(world, request, (JsonObject)input, "e", false); return true;
                 case "SendUnit": reply = SendUnit(world, request, (JsonObject)input); return true;
@@ -148,15 +153,53 @@ namespace GameServer
             {
                 var data = root["user"]["g"].AsObject();
                 data["sd"]["i"] = (string)input["n"];
+                // Bought with the rename (b): the rename item's price is taken from the stored gold.
+                if (input["b"] != null && (bool)input["b"])
+                    data["a"]["r"]["g"] = (double)data["a"]["r"]["g"] - (double)Item(world, 900)["p"]["g"];
                 var known = request["r"] == null ? 0 : (long)request["r"];
                 data["r"] = Math.Max(known, data["r"] == null ? 0 : (long)data["r"]) + 1;
-                data["t"] = World.Now();
                 return data.DeepClone();
             });
             var reply = JsonNode.Parse(GameMethods.UserReply(request, null)).AsObject();
             reply["v"] = gameData["r"].DeepClone();
             reply["g"] = gameData;
             return reply.ToJsonString();
+        }
+
+        /// <summary>The hero type is stored (ap r) and one change-of-hero item (902) is used up.</summary>
+        private static string SetCharacter(World world, JsonObject request, int typeId)
+        {
+            world.Edit(root =>
+            {
+                var data = root["user"]["g"].AsObject();
+                data["ap"] = new JsonObject { ["r"] = typeId };
+                var items = data["bm"]["by"].AsArray();
+                foreach (var item in items)
+                {
+                    if ((int)item["i"] != 902) continue;
+                    items.Remove(item);
+                    break;
+                }
+                return data;
+            });
+            return GameMethods.UserReply(request, null);
+        }
+
+        /// <summary>
+        /// CancelBuyCmd.Output {c compensation, b construction blocks}: four fifths of the price of the level being
+        /// cancelled, the one after the object's stored level (0 for an object the stored sector does not hold yet).
+        /// </summary>
+        private static string CancelBuy(World world, JsonObject request, JsonObject input)
+        {
+            var id = (long)input["i"];
+            var level = 0;
+            foreach (var so in world.Get("user")["g"]["sd"]["s"]["o"].AsArray())
+            {
+                if ((long)so["i"] == id) level = (int)so["c"]["l"];
+            }
+            var levelInfo = world.LevelInfo((int)input["t"], level + 1);
+            if (levelInfo == null) return World.Fault(-1, "No type " + input["t"] + " of level " + (level + 1) + " in the static data");
+            return GameMethods.UserReply(request, new JsonObject { ["c"] = Scale(levelInfo["p"], 0.8), ["b"] = 0 });
         }
 
         private static string Resurrect(World world, JsonObject request, JsonObject input, string lossesKey, bool paid)

@@ -62,11 +62,18 @@ namespace Game.Tests.Sector
             Play(() =>
             {
                 Exec(new RepairBuildingCmd(Building(122)));
+                double metal;
                 using (var user = AppModel.ReadUser())
                 {
                     var info = user.Sector.GetBuildingByType(122).ConstructionInfo;
                     Assert.Equal(120, (info.ConstructionFinishTime.Value - info.ConstructionStartTime.Value).TotalSeconds, 0);
+                    metal = user.Resources.Raw.Money;
                 }
+                // A cancelled upgrade gives back four fifths of its price (the warehouse's third level: 1800).
+                var warehouse = Building(108);
+                Exec(new UpgradeBuildingCmd(warehouse));
+                Exec(new CancelBuyCmd(warehouse));
+                using (var user = AppModel.ReadUser()) Assert.InRange(user.Resources.Raw.Money, metal - 361, metal - 359);
             });
         }
 

@@ -21,7 +21,11 @@ namespace Game.Tests.Sector
             Play(() =>
             {
                 Exec(new SetSectorNameCmd("Northwind", true));
-                using (var user = AppModel.ReadUser()) Assert.Equal("Northwind", user.Sector.Name);
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Equal("Northwind", user.Sector.Name);
+                    Assert.Equal(450, user.Resources.Raw.GoldMoney);
+                }
             });
         }
 
