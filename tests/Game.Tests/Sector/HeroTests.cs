@@ -40,9 +40,13 @@ namespace Game.Tests.Sector
                     Assert.Equal("2", user.Sector.Avatar);
                     Assert.Equal(480, user.Resources.Raw.GoldMoney);
                 }
-                Exec(new BuyBlackMarketItemCmd(902));
+                // The player's own change-of-hero item (902) is used up.
                 Exec(new SetRaceAndGenderCmd(2));
-                using (var user = AppModel.ReadUser()) Assert.Equal(2, user.Character.CharacterTypeId);
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Equal(2, user.Character.CharacterTypeId);
+                    Assert.Equal(0, user.BlackMarket.GetItemsCount(902));
+                }
             });
         }
 
