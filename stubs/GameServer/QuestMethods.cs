@@ -12,7 +12,8 @@
 //   met on the stored data (a building of the type at the level; a client code the request names); true when one was.
 // - StartQuest {i quest id}: a new quest (state 0) starts now, its deadline its daily duration (c[0].l.d minutes) from now.
 // - RefreshDailyQuests: the daily quests (prototypes from 180000) not in progress are new again; refreshed now.
-// - OpenTreasureBox {b box, p prototype}: the treasure event's box is opened: its state is completed; true.
+// - OpenTreasureBox {b box, p prototype}: the treasure event's box is opened: its state is completed and the
+//   discount the treasure quest holds (d) is won: it becomes the player's gift discount's (di); true.
 // - LoyalityProgramManager.GiveLoyalityProgramPrize {d days}: the days' prizes (staticData.lp) are taken and
 //   their resources answered (GiveLoyaltyProgramPrizeCmd.Output {r, s}).
 // - CalculateReward: CalculateRewardCmd.Output {p the stored chest prize}; ClaimReward: the prize is given, the
@@ -28,6 +29,7 @@ namespace GameServer
     {
         private const int InProgress = 5;
         private const int Completed = 9;
+        private const int GiftDiscount = 32;
         private const int DailyPrototypeStart = 180000;
         private static readonly TimeSpan ChestInterval = TimeSpan.FromMinutes(15);
 
@@ -185,6 +187,10 @@ namespace GameServer
             var state = States(root).FirstOrDefault(s => (int)s["i"] == prototypeId);
             if (state == null) return 0;
             state["s"] = Completed;
+            // The box's prize: the discount the treasure quest holds (its d) goes to the player's gift discount (di).
+            var discounts = Quest(root, q => (int)q["l"] == (int)state["l"])?["d"];
+            var gift = States(root).FirstOrDefault(s => (int?)Quest(root, q => (int)q["l"] == (int)s["l"])?["c"] == GiftDiscount);
+            if (discounts != null && gift != null) gift["di"] = discounts.DeepClone();
             return 1;
         }
 

@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
-using Assets.Model.Base.Gameplay.LoyalityProgram.Commands;
 using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.SessionChest;
+using Assets.Model.Base.Gameplay.Static;
+using Assets.ViewModel.Base.Forms.DailyLoyalty;
+using Assets.ViewModel.Base.Forms.TreasureBox;
 using Xunit;
 
 namespace Game.Tests.Quests
@@ -76,9 +79,18 @@ namespace Game.Tests.Quests
             });
         }
 
+        /// <summary>The treasure box form, refreshed as its subscriptions do.</summary>
+        private class Box : TreasureBoxContext
+        {
+            public void Load()
+            {
+                using (var user = AppModel.ReadUser()) Refresh(user);
+            }
+        }
+
         /// <summary>
-        /// J55: the treasure box is opened, today's loyalty prize is taken, and the
-        /// session chest's prize is taken with the next chest due later.
+        /// J55: the treasure box is opened and its won discount shown, today's loyalty prize is taken
+        /// from the loyalty days, and the session chest's prize is taken with the next chest due later.
         /// </summary>
         [Fact]
         public void TreasureLoyaltyAndChestPrizesAreTaken()
@@ -87,7 +99,21 @@ namespace Game.Tests.Quests
             {
                 var money = Money();
                 Main.Execute(new OpenTreasureBoxCmd(2, 90001));
-                Main.Execute(new GiveLoyaltyProgramPrizeCmd(new List<int> { 2 }));
+                var box = new Box();
+                box.Load();
+                Assert.Equal("-30", (string)box.DiscountPercent);
+
+                List<DailyLoyaltyItemContext> days;
+                using (var user = AppModel.ReadUser())
+                    days = StaticData.Current.LoyaltyProgramData.LoyalityProgramDays.Select(d =>
+                    {
+                        var day = new DailyLoyaltyItemContext();
+                        day.Set(user, d);
+                        return day;
+                    }).ToList();
+                days[1].Click();
+                Main.Until(() => days[1].DayPrizeStateId.Value == (int)DayPrizeStateEnum.NotCollected);
+
                 Main.Execute(new ClaimSessionChestRewardCmd());
                 using (var user = AppModel.ReadUser())
                 {

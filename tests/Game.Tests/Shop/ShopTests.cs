@@ -27,12 +27,14 @@ namespace Game.Tests.Shop
                 var gold = Gold();
                 double uranium;
                 using (var user = AppModel.ReadUser()) uranium = user.Resources.Raw.Uranium;
+                int kits;
+                using (var user = AppModel.ReadUser()) kits = user.BlackMarket.BoughtItems.Count(i => (int)i.TypeId == 2020);
                 Main.Execute(new BuyBlackMarketItemCmd(2020));
                 Assert.Equal(gold - 20, Gold());
                 Main.Execute(new ActivateBlackMarketItemCmd(2020));
                 using (var user = AppModel.ReadUser())
                 {
-                    Assert.DoesNotContain(user.BlackMarket.BoughtItems, i => (int)i.TypeId == 2020);
+                    Assert.Equal(kits, user.BlackMarket.BoughtItems.Count(i => (int)i.TypeId == 2020));
                     Assert.Equal(1000, Math.Floor(user.Resources.Raw.Uranium - uranium));
                 }
             });
