@@ -2,9 +2,11 @@ using System;
 using System.Linq;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
+using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Vip;
 using Assets.ViewModel.Base.Forms.Bank;
+using Assets.ViewModel.Base.Popups;
 using Game.Tests.Quests;
 using Xunit;
 
@@ -56,22 +58,40 @@ namespace Game.Tests.Shop
             });
         }
 
-        /// <summary>J54: VIP is on, a blue-light event runs, and its chest is opened for its prize.</summary>
+        /// <summary>The blue-light popup as the main scene opens it for a won bonus, refreshed as when it opens.</summary>
+        private class BlueLight : BlueLightPopupContext
+        {
+            public void Load()
+            {
+                SetState(new State());
+                using (var user = AppModel.ReadUser()) Refresh(user);
+            }
+        }
+
+        /// <summary>
+        /// J54: VIP is on and a blue-light event runs; its won bonus (which only a paid deposit brings, so the test
+        /// adds it as the refresh would) is shown in the popup, taken off the event and its chest opened for its prize.
+        /// </summary>
         [Fact]
-        public void BlueLightChestIsOpened()
+        public void BlueLightBonusIsTakenAndItsChestOpened()
         {
             QuestTests.AtServer(() =>
             {
                 double money;
-                using (var user = AppModel.ReadUser())
+                using (var user = AppModel.EditUser())
                 {
                     Assert.True(VipWrapper.VipFeatureEnabled(user));
                     money = user.Resources.Raw.Money;
+                    user.Bluelight.AddBonus(user.Bluelight.GetActive().EventId, (BlackMarketItemId)12001);
                 }
-                Main.Execute(new ActivateBlackMarketItemCmd(4, 12001, false));
+                var popup = new BlueLight();
+                popup.Load();
+                Assert.Equal("Bluelight chest", (string)popup.Name);
+                popup.OnOpenChest();
+                Main.Until(() => popup.Opened.Value);
                 using (var user = AppModel.ReadUser())
                 {
-                    Assert.NotNull(user.Bluelight.GetActive());
+                    Assert.Empty(user.Bluelight.GetActive().ObtainedBonusIds);
                     Assert.DoesNotContain(user.BlackMarket.BoughtItems, i => i.Id == 4);
                     Assert.Equal(1000, Math.Floor(user.Resources.Raw.Money - money));
                 }
