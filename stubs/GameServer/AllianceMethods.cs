@@ -485,9 +485,9 @@ namespace GameServer
             var staticAlliance = root["staticData"]["yd"];
             var price = staticAlliance == null || staticAlliance["p"] == null ? 0 : (long)staticAlliance["p"];
             var resources = root["user"]["g"]["a"]["r"].AsObject();
-            var gold = resources["g"] == null ? 0 : (long)resources["g"];
+            var gold = resources["g"] == null ? 0 : Long(resources["g"]);
             if (gold < price) return World.Fault(NotEnoughResourcesError, "Not enough gold money to create alliance");
-            resources["g"] = gold - price;
+            resources["g"] = Num(gold - price);
             var now = World.Now();
             var list = Alliances(root);
             var id = list.Select(Id).DefaultIfEmpty(5000).Max() + 1;

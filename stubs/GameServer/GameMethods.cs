@@ -1,6 +1,6 @@
 // Stands in for the game server's segment (http://{address}/segment.ashx): SignIn2 built from the
 // data file's sign-in template, user and static data; GetUserNotes and VisitUser3 from the player
-// when the request names the player; the mail methods and the read/removed ids a request carries
+// when the request names the player (VisitUser3 of a user no data holds: a fault); the mail methods and the read/removed ids a request carries
 // through MailMethods; every other method from the data file's
 // reply tables: "gameFault" (a fault reply, e.g. payments: unpaid), "gamePlain" (the reply is the value), "gameUser" (wrapped in the ResponseDto the
 // client's UserResponse reads, as a partial refresh: the next revision and the normalization time) and
@@ -49,7 +49,7 @@ namespace GameServer
             }
             if (method == "VisitUser3")
             {
-                return VisitUser(world, request).ToJsonString();
+                return VisitUser(world, request);
             }
 
             JsonNode value;
@@ -113,11 +113,12 @@ namespace GameServer
         }
 
         /// <summary>GetUserGameDataCmd.Output {i user id, g game data}: the player's data when asked for the player.</summary>
-        private static JsonObject VisitUser(World world, JsonObject request)
+        private static string VisitUser(World world, JsonObject request)
         {
             var userId = request != null && request["i"] != null ? (long)request["i"] : 0;
-            var gameData = userId == world.PlayerId ? world.Get("user")["g"] : null;
-            return new JsonObject { ["i"] = userId, ["g"] = gameData == null ? null : gameData.DeepClone() };
+            // A user the data does not hold: the fault Generic_ObjectNotFound (1), not game data the client can't read.
+            if (userId != world.PlayerId) return World.Fault(1, "User " + userId + " not found");
+            return new JsonObject { ["i"] = userId, ["g"] = world.Get("user")["g"].DeepClone() }.ToJsonString();
         }
 
         /// <summary>UserNote {i, g segment, v revision, s social id, r registered, l level, a sector name, u avatar, m map position}.</summary>
@@ -201,6 +202,7 @@ namespace GameServer
             signIn["e"] = RefreshTimeoutMs;
             signIn["u"] = user;
             signIn["y"] = world.Edit(root => AllianceMethods.KnownNotes(root));
+            signIn["o"] = world.Edit(root => NotesMethods.KnownNotes(root));
 
             return new JsonObject { ["l"] = signIn, ["s"] = staticData };
         }

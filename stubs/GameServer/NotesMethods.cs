@@ -8,6 +8,7 @@
 //   with the notes of the requested players, the player among them;
 // - "GetLocationPosition" (GetLocationPositionCmd.Input {n tower number: the tower's location id}) answers
 //   GetLocationPositionCmd.Output {x, y} with that tower's map position, and nothing (null) for an unknown one.
+// SignIn2 carries the notes of the players the player's data names (KnownNotes), as it does the alliances' notes.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
@@ -124,6 +125,22 @@ namespace GameServer
                 };
             }
             return note;
+        }
+
+        /// <summary>
+        /// The notes of the other players the player's data names (ku: u favourites, k known users; id: a, r invitations;
+        /// md: the messages' senders and addressees), which SignIn2 hands on (SignInResultDto o) for the client's note store.
+        /// </summary>
+        public static JsonArray KnownNotes(JsonObject root)
+        {
+            var data = root["user"]["g"];
+            var named = new List<JsonNode>();
+            if (data["ku"] != null) named.AddRange((data["ku"]["u"] as JsonArray ?? new JsonArray()).Concat((data["ku"]["k"] as JsonArray ?? new JsonArray()).Select(k => k?["u"])));
+            if (data["id"] != null) named.AddRange(new[] { "a", "r" }.SelectMany(k => data["id"][k] as JsonArray ?? new JsonArray()).Select(i => i?["u"]));
+            if (data["md"] != null) named.AddRange((data["md"]["m"] as JsonArray ?? new JsonArray()).SelectMany(m => new[] { m?["b"]?["f"], m?["b"]?["o"] }));
+            var ids = new HashSet<long>(named.Where(n => n != null).Select(n => long.Parse(n.ToJsonString())));
+            ids.Remove((long)root["player"]["id"]);
+            return new JsonArray(UserNotes(root).Where(n => ids.Contains((long)n["i"])).ToArray());
         }
 
         /// <summary>The stored list at the top-level key (the data file's, kept in memory for the run).</summary>
