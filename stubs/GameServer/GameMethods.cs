@@ -1,7 +1,7 @@
 // Stands in for the game server's segment (http://{address}/segment.ashx): SignIn2 built from the
 // data file's sign-in template, user and static data; GetUserNotes and VisitUser3 from the player
-// when the request names the player (VisitUser3 of a user no data holds: a fault); the mail methods and the read/removed ids a request carries
-// through MailMethods; every other method from the data file's
+// when the request names the player (VisitUser3 of a user no data holds: a fault); the mail methods and
+// the read/removed ids a request carries through MailMethods; every other method from the data file's
 // reply tables: "gameFault" (a fault reply, e.g. payments: unpaid), "gamePlain" (the reply is the value), "gameUser" (wrapped in the ResponseDto the
 // client's UserResponse reads, as a partial refresh: the next revision and the normalization time) and
 // "gameAlliance" (wrapped in an AllianceResponseDto). Program signs whatever this returns.
