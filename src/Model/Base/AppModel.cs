@@ -163,6 +163,7 @@ namespace Assets.Model.Base
 			StringResorces.SetProfanityWordsFromJson(UnityEngine.Resources.Load<UnityEngine.TextAsset>("StringResources/ProfanityWords").text);
 			StringResorces.SetProfanityWordStartsFromJson(UnityEngine.Resources.Load<UnityEngine.TextAsset>("StringResources/ProfanityWordStarts").text);
 			StringResorces.SetProfanityWordPartsFromJson(UnityEngine.Resources.Load<UnityEngine.TextAsset>("StringResources/ProfanityWordParts").text);
+			StringResorces.SetErrorCodesFromJson(UnityEngine.Resources.Load<UnityEngine.TextAsset>("StringResources/ErrorCodes").text);
 
 			LogService.Initialize();
 			Auth.Initialize();
