@@ -154,10 +154,10 @@ namespace GameServer
                     membership["c"] = new JsonArray();
                     return null;
                 case "Alliance.DeclineRequest":
-                    RemoveWhere(membership["c"] as JsonArray, r => (long)r["u"] == userId);
+                    RemoveWhere(membership["c"] as JsonArray, r => (long)r["i"] == userId);
                     return null;
                 case "Alliance.AcceptRequest":
-                    RemoveWhere(membership["c"] as JsonArray, r => (long)r["u"] == userId);
+                    RemoveWhere(membership["c"] as JsonArray, r => (long)r["i"] == userId);
                     return AddMember(root, alliance, userId, RecruitRank, false);
                 case "Alliance.InviteUser":
                     var invitation = new JsonObject { ["u"] = userId, ["i"] = playerId, ["d"] = World.Time(now) };
@@ -398,6 +398,8 @@ namespace GameServer
             var membership = alliance["d"]["m"];
             membership["m"].AsArray().Add(member);
             alliance["n"]["m"] = membership["m"].AsArray().Count;
+            // The player's invitation of this alliance is used up by joining it, however the player joins.
+            if (isPlayer) RemoveInvitation(root, Id(alliance), userId);
             if (gameData != null)
             {
                 var allianceData = gameData["aa"] as JsonObject;
@@ -581,8 +583,9 @@ namespace GameServer
             if (allianceData == null) root["user"]["g"]["aa"] = allianceData = new JsonObject();
             if (!open || Vacancies(alliance) == 0)
             {
-                // The user's requests (aa.a) keep the pending one.
+                // The user's requests (aa.a) keep the pending one, the alliance's received requests (m.c: i user, d) its sender.
                 var pending = new JsonObject { ["i"] = id.Value, ["d"] = now };
+                List(membership.AsObject(), "c").Add(new JsonObject { ["i"] = playerId, ["d"] = now });
                 var requests = allianceData["a"] as JsonArray;
                 if (requests == null) allianceData["a"] = requests = new JsonArray();
                 requests.Add(pending.DeepClone());
@@ -598,6 +601,7 @@ namespace GameServer
             };
             membership["m"].AsArray().Add(member);
             alliance["n"]["m"] = membership["m"].AsArray().Count;
+            RemoveInvitation(root, id.Value, playerId);
             allianceData["i"] = id.Value;
             allianceData["r"] = RecruitRank;
             allianceData["j"] = now;
