@@ -97,6 +97,9 @@ namespace GameServer
                 case "Alliance.Extend":
                     reply = world.Edit(root => Extend(root, request));
                     return true;
+                case "AllianceAchievement.ApplyBonus":
+                    reply = world.Edit(root => ApplyBonus(root, request));
+                    return true;
                 case "AllianceMission.SetUserAllianceMissionState":
                     // SetUserAllianceMissionStateCmd.Input {a alliance, m mission, s state}: kept in the user's missions (aa.ms {a, m, s, l}).
                     reply = world.Edit(root =>
@@ -355,6 +358,33 @@ namespace GameServer
             var resources = root["user"]["g"]["a"]["r"].AsObject();
             foreach (var price in extension["p"].AsObject()) resources[price.Key] = Num((resources[price.Key] == null ? 0 : Dbl(resources[price.Key])) - Dbl(price.Value));
             return UserReply(root, request, null, false);
+        }
+
+        /// <summary>
+        /// AllianceAchievementApplyBonusCmd (a user command): input o the achievement type. The player's active bonuses
+        /// of that type (user stats pd.ex: t type, i levels {b state 2 active / 3 applied, u alliance applied in}) are
+        /// applied in the player's alliance: their skill points (static yd.t levels li: b.s) go to the player's skill
+        /// points (sa.p); the reply carries the stored user data (a full refresh).
+        /// </summary>
+        private static string ApplyBonus(JsonObject root, JsonObject request)
+        {
+            var type = request == null || request["o"] == null ? -1 : Long(request["o"]);
+            var gameData = root["user"]["g"];
+            var achievements = gameData["pd"] == null ? null : gameData["pd"]["ex"] as JsonArray;
+            var info = achievements == null ? null : achievements.OfType<JsonObject>().FirstOrDefault(a => Long(a["t"]) == type);
+            var staticType = (root["staticData"]["yd"]["t"] as JsonArray ?? new JsonArray()).OfType<JsonObject>().FirstOrDefault(t => Long(t["i"]) == type);
+            if (info == null || !(info["i"] is JsonObject) || staticType == null || PlayerAllianceId(root) == null) return World.Fault(-1, "Cannot get bonus");
+            var points = 0L;
+            foreach (var level in info["i"].AsObject().Where(l => l.Value != null && Long(l.Value["b"]) == 2).ToList())
+            {
+                level.Value["b"] = 3;
+                level.Value["u"] = PlayerAllianceId(root).Value;
+                var levelInfo = staticType["li"][int.Parse(level.Key) - 1]["b"];
+                points += levelInfo == null || levelInfo["s"] == null ? 0 : Long(levelInfo["s"]);
+            }
+            var skills = gameData["sa"] as JsonObject;
+            if (skills != null) skills["p"] = (skills["p"] == null ? 0 : Long(skills["p"])) + points;
+            return UserReply(root, request, null, true);
         }
 
         /// <summary>

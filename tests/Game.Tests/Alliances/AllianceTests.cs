@@ -7,6 +7,8 @@ using Assets.Model.Base.Gameplay.Alliances.Data;
 using Assets.Model.Base.Gameplay.Chat;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Base.Gameplay.Achievements;
+using Assets.ViewModel.Base.Forms.Embassy.EmbassyItems;
 using Xunit;
 
 namespace Game.Tests.Alliances
@@ -59,7 +61,7 @@ namespace Game.Tests.Alliances
         }
 
         [Fact]
-        public void J38_AnotherAllianceIsViewedWithItsLeader()
+        public void J38_AllianceIsViewedWithItsLeaderAndItsAchievementBonusTaken()
         {
             Commands.AtServer(() =>
             {
@@ -68,6 +70,21 @@ namespace Game.Tests.Alliances
                 Assert.True(Commands.Ok(new GetNotesCmd(new List<long> { leader.UserId }, new List<long>(), new List<long>())));
                 Assert.Equal("Northern Keep", AppModel.UserNotes[leader.UserId].SectorName);
                 Assert.Equal(4001, AppModel.UserNotes[leader.UserId].AllianceId);
+
+                // As a member, the player takes the bonus the alliance's achievement holds for it: its skill points.
+                Assert.True(Commands.Ok(new AcceptAllianceInvitationCmd(4001)));
+                int points;
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.NotNull(AllianceAchievementHelper.GetActiveBonus(user, AllianceAchievementTypeId.TroopsTrained));
+                    points = user.Skills.Points;
+                }
+                Assert.True(Commands.Ok(new AllianceAchievementApplyBonusCmd(AllianceAchievementTypeId.TroopsTrained)));
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Equal(points + 1, user.Skills.Points);
+                    Assert.Null(AllianceAchievementHelper.GetActiveBonus(user, AllianceAchievementTypeId.TroopsTrained));
+                }
             });
         }
 
