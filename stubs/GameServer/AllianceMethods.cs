@@ -6,8 +6,8 @@
 // Alliance.FindAppropriateAlliances lists the alliances the player is not in, Alliance.AddRequest
 // admits the player to an alliance that takes new members (or records a request; a trainee of its
 // academy becomes a recruit), Alliance.JoinAcademy / JoinRandomAcademy / AcceptInvitation /
-// DeclineInvitation, LeaveAlliance / CancelDeleteAlliance and Alliance.Extend change the stored
-// alliance and user data, and every method of the "gameAlliance" table is applied to the player's
+// DeclineInvitation, LeaveAlliance / CancelDeleteAlliance, Alliance.Extend and AllianceAchievement.ApplyBonus
+// change the stored alliance and user data, and every method of the "gameAlliance" table is applied to the player's
 // alliance and answered with its output (o, left out when there is none); the alliance's data
 // (n name, d game data) goes along only when the request's known revision is behind the stored one.
 using System.Linq;
