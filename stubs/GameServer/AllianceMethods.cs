@@ -6,8 +6,8 @@
 // Alliance.FindAppropriateAlliances lists the alliances the player is not in, Alliance.AddRequest
 // admits the player to an alliance that takes new members (or records a request; a trainee of its
 // academy becomes a recruit), Alliance.JoinAcademy / JoinRandomAcademy / AcceptInvitation /
-// DeclineInvitation, LeaveAlliance / CancelDeleteAlliance and Alliance.Extend change the stored
-// alliance and user data, and every method of the "gameAlliance" table is applied to the player's
+// DeclineInvitation, LeaveAlliance / CancelDeleteAlliance, Alliance.Extend and AllianceAchievement.ApplyBonus
+// change the stored alliance and user data, and every method of the "gameAlliance" table is applied to the player's
 // alliance and answered with its output (o, left out when there is none); the alliance's data
 // (n name, d game data) goes along only when the request's known revision is behind the stored one.
 using System.Linq;
@@ -97,6 +97,9 @@ namespace GameServer
                 case "Alliance.Extend":
                     reply = world.Edit(root => Extend(root, request));
                     return true;
+                case "AllianceAchievement.ApplyBonus":
+                    reply = world.Edit(root => ApplyBonus(root, request));
+                    return true;
                 case "AllianceMission.SetUserAllianceMissionState":
                     // SetUserAllianceMissionStateCmd.Input {a alliance, m mission, s state}: kept in the user's missions (aa.ms {a, m, s, l}).
                     reply = world.Edit(root =>
@@ -154,10 +157,10 @@ namespace GameServer
                     membership["c"] = new JsonArray();
                     return null;
                 case "Alliance.DeclineRequest":
-                    RemoveWhere(membership["c"] as JsonArray, r => (long)r["u"] == userId);
+                    RemoveWhere(membership["c"] as JsonArray, r => (long)r["i"] == userId);
                     return null;
                 case "Alliance.AcceptRequest":
-                    RemoveWhere(membership["c"] as JsonArray, r => (long)r["u"] == userId);
+                    RemoveWhere(membership["c"] as JsonArray, r => (long)r["i"] == userId);
                     return AddMember(root, alliance, userId, RecruitRank, false);
                 case "Alliance.InviteUser":
                     var invitation = new JsonObject { ["u"] = userId, ["i"] = playerId, ["d"] = World.Time(now) };
@@ -358,6 +361,33 @@ namespace GameServer
         }
 
         /// <summary>
+        /// AllianceAchievementApplyBonusCmd (a user command): input o the achievement type. The player's active bonuses
+        /// of that type (user stats pd.ex: t type, i levels {b state 2 active / 3 applied, u alliance applied in}) are
+        /// applied in the player's alliance: their skill points (static yd.t levels li: b.s) go to the player's skill
+        /// points (sa.p); the reply carries the stored user data (a full refresh).
+        /// </summary>
+        private static string ApplyBonus(JsonObject root, JsonObject request)
+        {
+            var type = request == null || request["o"] == null ? -1 : Long(request["o"]);
+            var gameData = root["user"]["g"];
+            var achievements = gameData["pd"] == null ? null : gameData["pd"]["ex"] as JsonArray;
+            var info = achievements == null ? null : achievements.OfType<JsonObject>().FirstOrDefault(a => Long(a["t"]) == type);
+            var staticType = (root["staticData"]["yd"]["t"] as JsonArray ?? new JsonArray()).OfType<JsonObject>().FirstOrDefault(t => Long(t["i"]) == type);
+            if (info == null || !(info["i"] is JsonObject) || staticType == null || PlayerAllianceId(root) == null) return World.Fault(-1, "Cannot get bonus");
+            var points = 0L;
+            foreach (var level in info["i"].AsObject().Where(l => l.Value != null && Long(l.Value["b"]) == 2).ToList())
+            {
+                level.Value["b"] = 3;
+                level.Value["u"] = PlayerAllianceId(root).Value;
+                var levelInfo = staticType["li"][int.Parse(level.Key) - 1]["b"];
+                points += levelInfo == null || levelInfo["s"] == null ? 0 : Long(levelInfo["s"]);
+            }
+            var skills = gameData["sa"] as JsonObject;
+            if (skills != null) skills["p"] = (skills["p"] == null ? 0 : Long(skills["p"])) + points;
+            return UserReply(root, request, null, true);
+        }
+
+        /// <summary>
         /// A ResponseDto {e, f, v revision, t time, o value}; with refresh the user data has changed on the server:
         /// the stored data goes along under a new revision (g, a full user refresh), else the known revision is echoed.
         /// </summary>
@@ -398,6 +428,8 @@ namespace GameServer
             var membership = alliance["d"]["m"];
             membership["m"].AsArray().Add(member);
             alliance["n"]["m"] = membership["m"].AsArray().Count;
+            // The player's invitation of this alliance is used up by joining it, however the player joins.
+            if (isPlayer) RemoveInvitation(root, Id(alliance), userId);
             if (gameData != null)
             {
                 var allianceData = gameData["aa"] as JsonObject;
@@ -581,8 +613,9 @@ namespace GameServer
             if (allianceData == null) root["user"]["g"]["aa"] = allianceData = new JsonObject();
             if (!open || Vacancies(alliance) == 0)
             {
-                // The user's requests (aa.a) keep the pending one.
+                // The user's requests (aa.a) keep the pending one, the alliance's received requests (m.c: i user, d) its sender.
                 var pending = new JsonObject { ["i"] = id.Value, ["d"] = now };
+                List(membership.AsObject(), "c").Add(new JsonObject { ["i"] = playerId, ["d"] = now });
                 var requests = allianceData["a"] as JsonArray;
                 if (requests == null) allianceData["a"] = requests = new JsonArray();
                 requests.Add(pending.DeepClone());
@@ -598,6 +631,7 @@ namespace GameServer
             };
             membership["m"].AsArray().Add(member);
             alliance["n"]["m"] = membership["m"].AsArray().Count;
+            RemoveInvitation(root, id.Value, playerId);
             allianceData["i"] = id.Value;
             allianceData["r"] = RecruitRank;
             allianceData["j"] = now;
