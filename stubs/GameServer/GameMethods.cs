@@ -172,6 +172,7 @@ namespace GameServer
                 }
             }
 
+            SectorMethods.Depart(world);
             var user = world.Get("user").AsObject();
             // The user the auth server signed in (SignInDto "s": its social id "um" + id and name), with the stored game data.
             var social = request == null ? null : request["s"] as JsonObject;

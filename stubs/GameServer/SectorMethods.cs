@@ -14,8 +14,10 @@
 // - BuyResurrection / BuyFreeResurrection (Input {t troops}): the troops taken from the stored losses (paid
 //   td o, free td e, the latest first); Output {p price (signIn rp per troop for paid ones), t troops, i losses}.
 // - SendUnit (UnitSendCmd.Input {o owner, t target, u target type, ti troops, di trading}): the Unit with a new
-//   id, moving forward from now (the bunker time for a bunker order), or pending departure back for a return.
-// - CancelUnit, UnitReturnInstantly, UnitReturnBoost, UnitManager.ApplyMovementBoost: from the sent unit's times.
+//   id, moving forward from now (the bunker time for a bunker order), the bunker unit moving back home for a
+//   return from the player's bunker, or pending departure back for any other return.
+// - CancelUnit, UnitReturnInstantly, UnitReturnBoost, UnitManager.ApplyMovementBoost: from the sent unit's or the
+//   stored march's times (the stored player's marches leave at sign-in, Depart).
 // - ImproveSkill (Input {i type}): Output {s skill} with its level and times from now; DiscardPoints (Input {i points
 //   by skill type}; Output {p price by attempt}) and DiscardPointsByItem (Output {p removed item, -1 for the free one}).
 // Replies without a value leave "o" out.
@@ -193,14 +195,15 @@ namespace GameServer
 
         /// <summary>
         /// The Unit the client reads: a new id, the request's owner, target and payloads; a return (order 9)
-        /// waits to depart back now, any other order moves forward from now (to the bunker in the static
-        /// bunker time, elsewhere in the stand-in's march time of ten minutes).
+        /// from the player's own bunker is the bunker unit (order 7) moving back home from now in the static
+        /// bunker time, any other return waits to depart back now, any other order moves forward from now
+        /// (to the bunker in the static bunker time, elsewhere in the stand-in's march time of ten minutes).
         /// </summary>
         private static string SendUnit(World world, JsonObject request, JsonObject input)
         {
             var order = input["ti"] == null ? 0 : (int)input["ti"]["o"];
             var now = DateTime.UtcNow;
-            var travel = order == 7 ? TimeSpan.Parse((string)world.Get("staticData")["bts"]) : TimeSpan.FromMinutes(10);
+            var travel = order == 7 || order == 9 ? TimeSpan.Parse((string)world.Get("staticData")["bts"]) : TimeSpan.FromMinutes(10);
             var unit = new JsonObject
             {
                 ["i"] = _nextUnitId++,
@@ -208,9 +211,12 @@ namespace GameServer
                 ["t"] = input["t"].DeepClone(),
                 ["u"] = input["u"] == null ? 0 : input["u"].DeepClone()
             };
-            if (order == 9) unit["sr"] = new JsonObject { ["d"] = World.Time(now) };
+            var fromBunker = order == 9 && input["t"].ToString() == input["o"].ToString();
+            if (fromBunker) unit["sb"] = new JsonObject { ["d"] = World.Time(now), ["a"] = World.Time(now + travel), ["o"] = travel.ToString() };
+            else if (order == 9) unit["sr"] = new JsonObject { ["d"] = World.Time(now) };
             else unit["sf"] = new JsonObject { ["d"] = World.Time(now), ["a"] = World.Time(now + travel), ["o"] = travel.ToString() };
             if (input["ti"] != null) unit["pt"] = input["ti"].DeepClone();
+            if (fromBunker) unit["pt"]["o"] = 7;
             if (input["di"] != null) unit["pd"] = input["di"].DeepClone();
             world.Edit(root =>
             {
@@ -356,11 +362,32 @@ namespace GameServer
             return GameMethods.UserReply(request, new JsonObject { ["p"] = removed });
         }
 
+        /// <summary>The player's marches in the stored data (wd u with sf) leave as of now: arrival now plus their travel time (sf o).</summary>
+        public static void Depart(World world)
+        {
+            var now = DateTime.UtcNow;
+            world.Edit(root =>
+            {
+                foreach (var unit in root["user"]["g"]["wd"]["u"].AsArray())
+                {
+                    var moving = unit["sf"] as JsonObject;
+                    if (moving == null) continue;
+                    moving["d"] = World.Time(now);
+                    moving["a"] = World.Time(now + TimeSpan.Parse((string)moving["o"]));
+                }
+                return root;
+            });
+        }
+
         private static JsonObject EditUnit(World world, JsonNode id, Func<JsonObject, JsonObject> edit)
         {
             return world.Edit(root =>
             {
                 var unit = (root["sentUnits"] as JsonObject)?[id.ToString()] as JsonObject;
+                foreach (var stored in root["user"]["g"]["wd"]["u"].AsArray())
+                {
+                    if (unit == null && stored["i"].ToString() == id.ToString()) unit = stored.AsObject();
+                }
                 return unit == null ? null : edit(unit);
             });
         }

@@ -43,7 +43,8 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter
 			TroopsInSector,
 			UnitsAtFront,
 			MovingUnits,
-			Mines
+			Mines,
+			Contacts
 		}
 
 		public CommandCenterContext()
@@ -141,6 +142,13 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter
 					new LocationsContext()
 					);
 		}
+
+		protected virtual TabItem GetContactsTab()
+		{
+			return new TabItem(
+					new ContactsContext()
+					);
+		}
 		
 		/// <summary>
 		/// Sums troop capacity, not unit count, over this user's troop units in the given state;
@@ -208,6 +216,8 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter
 					return GetMovingUnitsTab();
 				case Tab.Mines:
 					return GetMinesTab();
+				case Tab.Contacts:
+					return GetContactsTab();
 			}
 
 			// Reached only for a Tab value without a case; adding a Tab member needs a matching
