@@ -15,7 +15,7 @@ using static Game.Tests.Sector.Server;
 
 namespace Game.Tests.Sector
 {
-    /// <summary>J20-J24: troops trained, bought, healed, sent to the bunker and to a target, and the march sped up and cancelled (issue 23).</summary>
+    /// <summary>J20-J24: troops trained, bought, healed, sent to the bunker and back and to a target, and a march sped up and cancelled (issue 23).</summary>
     public class TroopsTests
     {
         private static void Send(long target, TroopsOrderId order, int count)
@@ -63,7 +63,7 @@ namespace Game.Tests.Sector
         }
 
         [Fact]
-        public void J22_TroopsMarchToTheBunker()
+        public void J22_TroopsMarchToTheBunkerAndBack()
         {
             Play(() =>
             {
@@ -71,9 +71,12 @@ namespace Game.Tests.Sector
                 using (var user = AppModel.ReadUser())
                 {
                     Assert.Equal(35, user.Troops.Get().CountByType[1]);
-                    Assert.Equal(5, user.Units.GetTroopsInBunkerAmount());
                     Assert.NotEmpty(user.Sector.GetBuildings(150, 1));
                 }
+                // A return from the bunker comes back as the bunker unit moving home, out of the bunker at once.
+                Send(AppModel.UserId, TroopsOrderId.Return, 2);
+                using (var user = AppModel.ReadUser()) Assert.Equal(3, user.Units.GetTroopsInBunkerAmount());
+                Main.Until(() => { using (var user = AppModel.ReadUser()) return user.Troops.Get().CountByType[1] == 37; });
             });
         }
 
@@ -82,27 +85,32 @@ namespace Game.Tests.Sector
         {
             Play(() =>
             {
+                using (var user = AppModel.ReadUser()) Assert.Equal(500, user.Units.GetTroopsLimitConsumption(2001));
                 Send(2001, TroopsOrderId.Robbery, 5);
                 var march = March();
                 Assert.True(march.UnitId > 0 && march.OwnerUserId == AppModel.UserId);
                 Assert.Equal(TimeSpan.FromMinutes(10), march.StateMovingForward.ArrivalTime - march.StateMovingForward.DepartureTime);
-                using (var user = AppModel.ReadUser()) Assert.Equal(35, user.Troops.Get().CountByType[1]);
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Equal(35, user.Troops.Get().CountByType[1]);
+                    Assert.Equal(2, user.Units.RobberyCounter);
+                }
             });
         }
 
         [Fact]
-        public void J24_AMarchIsSpedUpAndCancelled()
+        public void J24_TheStoredMarchIsSpedUpAndCancelled()
         {
             Play(() =>
             {
-                Send(2001, TroopsOrderId.Robbery, 5);
+                // The player's march in the stored data left at sign-in.
+                Func<Unit> stored = () => { using (var user = AppModel.ReadUser()) return user.Units.Get().Single(u => u.TargetUserId == 2002); };
                 UserRef<Unit> march;
-                using (var user = AppModel.ReadUser()) march = new UserRef<Unit>(user, user.Units.Get().Single(u => u.TargetUserId == 2001));
-                var arrival = March().StateMovingForward.ArrivalTime;
+                using (var user = AppModel.ReadUser()) march = new UserRef<Unit>(user, stored());
                 Exec(new ApplyMovementBoostCmd(march, 701));
-                Assert.InRange((March().StateMovingForward.ArrivalTime - DateTime.UtcNow).TotalMinutes, 4.5, 5.1);
+                Assert.InRange((stored().StateMovingForward.ArrivalTime - DateTime.UtcNow).TotalMinutes, 4.5, 5.1);
                 Exec(new UnitCancelCmd(march));
-                Assert.True(March().StateMovingForward.Canceling);
+                Assert.True(stored().StateMovingForward.Canceling);
             });
         }
     }
