@@ -94,14 +94,14 @@ namespace GameServer
                 newPos = free["map"].DeepClone();
                 others.Remove(target.ToString());
             }
-            // The item used: the player's own of that type (black market data bm.a), else one of that type.
+            // The item used: the player's own of that type (black market data bm.by, as BlackMarket.BuyItem stores it), else one of that type.
             var type = random ? RandomTeleportItem : TeleportItem;
-            var items = gameData["bm"] == null ? null : gameData["bm"]["a"] as JsonObject;
-            var owned = items == null ? null : items.Where(i => i.Value != null && i.Value["i"] != null && (int)i.Value["i"] == type).Select(i => i.Key).FirstOrDefault();
+            var items = gameData["bm"] == null ? null : gameData["bm"]["by"] as JsonArray;
+            var owned = items == null ? null : items.FirstOrDefault(i => i != null && i["i"] != null && (int)i["i"] == type);
             JsonNode item = new JsonObject { ["d"] = 0, ["i"] = type, ["p"] = true };
             if (owned != null)
             {
-                item = items[owned].DeepClone();
+                item = owned.DeepClone();
                 items.Remove(owned);
             }
             gameData["map"] = newPos.DeepClone();
@@ -166,13 +166,13 @@ namespace GameServer
         }
 
         /// <summary>A number node's value, whatever numeric type it was made from.</summary>
-        private static double Dbl(JsonNode node)
+        internal static double Dbl(JsonNode node)
         {
             return double.Parse(node.ToJsonString(), System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>A number node as a parsed one (which any numeric cast reads, as the data file's numbers).</summary>
-        private static JsonNode Num(double value)
+        internal static JsonNode Num(double value)
         {
             return JsonNode.Parse(value.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
         }

@@ -10,6 +10,7 @@ using Assets.Model.Base.Gameplay.Map.Commands;
 using Assets.Model.Base.Gameplay.Misc;
 using Assets.Model.Base.Gameplay.Raids.Data;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
+using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Users.Notes;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
@@ -111,7 +112,11 @@ namespace Game.Tests.Map
                 Assert.True(Commands.Ok(new BuyBlackMarketItemCmd(1700)));
                 Assert.True(Commands.Ok(new TeleportCmd(2002, free.MapPos)));
                 using (var user = AppModel.ReadUser())
+                {
                     Assert.Equal(new MapPos(118, 88), user.Map.ChangingToMapPos);
+                    // The teleport used is the one bought: it is gone from the player's items.
+                    Assert.DoesNotContain(user.BlackMarket.BoughtItems, i => i.TypeId == BlackMarketItemId.SectorTeleport);
+                }
             });
         }
 
