@@ -55,6 +55,8 @@ namespace Game.Tests.Map
                 Assert.Equal(new MapPos(122, 84), AppModel.UserNotes[2001].MapPos);
                 using (var user = AppModel.EditUser())
                 {
+                    // A robbery is open to the player (TroopsSendingHelper.CheckAndOpenRobbery asks for one left).
+                    Assert.True(user.Units.RobberyCounter > 0);
                     Assert.True(user.KnownUsers.CanAddFavoriteUser(2001));
                     user.KnownUsers.MarkFavoriteUser(user, 2001, FavoriteUserTypeId.Robbery, "farm");
                 }
