@@ -8,12 +8,15 @@ using Assets.Model.Base.Gameplay.Locations.Towers.Commands;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Map.Commands;
 using Assets.Model.Base.Gameplay.Misc;
+using Assets.Model.Base.Gameplay.Quests;
+using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Raids.Data;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Users.Notes;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
+using Assets.ViewModel.Base.Forms.SideMissions;
 using Xunit;
 using Resources = Assets.Model.Base.Gameplay.Common.Resources;
 
@@ -99,7 +102,15 @@ namespace Game.Tests.Map
                     var story = user.Raids.Locations.First(l => l.StoryInfo != null);
                     Assert.Equal(1, story.StoryInfo.StoryId);
                     Assert.Equal(RaidLocationKindId.Attacking, story.KindId);
+                    // The side mission of that step is the story quest the radar's story map names; it starts as the form shows it.
+                    Assert.True(SideMissionContext.GetCurrentStory(user, out var storyId, out var stepId));
+                    Assert.Equal((1, 1), (storyId, stepId));
                 }
+                var quest = 0;
+                using (var user = AppModel.ReadUser()) quest = user.Quests.RaidStoryState.QuestId;
+                Assert.True(Commands.Ok(new StartQuestCmd(quest)));
+                using (var user = AppModel.ReadUser())
+                    Assert.Equal(QuestStateId.InProgress, user.Quests.GetStateById(quest).StateId);
             });
         }
 
