@@ -60,6 +60,8 @@ namespace Game.Tests.Map
                 {
                     // A robbery is open to the player (TroopsSendingHelper.CheckAndOpenRobbery asks for one left).
                     Assert.True(user.Units.RobberyCounter > 0);
+                    // ...and an order may carry troops: the troops form's kind buttons select up to this consumption.
+                    Assert.True(user.Units.GetTroopsLimitConsumption(2001) > 0);
                     Assert.True(user.KnownUsers.CanAddFavoriteUser(2001));
                     user.KnownUsers.MarkFavoriteUser(user, 2001, FavoriteUserTypeId.Robbery, "farm");
                 }
