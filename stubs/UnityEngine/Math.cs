@@ -45,6 +45,7 @@ namespace UnityEngine
         public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1})", x, y); }
     }
 
+    [Serializable]
     public struct Vector3
     {
         public float x, y, z;
