@@ -8,11 +8,15 @@ using Assets.Model.Base.Gameplay.Locations.Towers.Commands;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Map.Commands;
 using Assets.Model.Base.Gameplay.Misc;
+using Assets.Model.Base.Gameplay.Quests;
+using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Raids.Data;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
+using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Users.Notes;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
+using Assets.ViewModel.Base.Forms.SideMissions;
 using Xunit;
 using Resources = Assets.Model.Base.Gameplay.Common.Resources;
 
@@ -54,6 +58,10 @@ namespace Game.Tests.Map
                 Assert.Equal(new MapPos(122, 84), AppModel.UserNotes[2001].MapPos);
                 using (var user = AppModel.EditUser())
                 {
+                    // A robbery is open to the player (TroopsSendingHelper.CheckAndOpenRobbery asks for one left).
+                    Assert.True(user.Units.RobberyCounter > 0);
+                    // ...and an order may carry troops: the troops form's kind buttons select up to this consumption.
+                    Assert.True(user.Units.GetTroopsLimitConsumption(2001) > 0);
                     Assert.True(user.KnownUsers.CanAddFavoriteUser(2001));
                     user.KnownUsers.MarkFavoriteUser(user, 2001, FavoriteUserTypeId.Robbery, "farm");
                 }
@@ -96,7 +104,15 @@ namespace Game.Tests.Map
                     var story = user.Raids.Locations.First(l => l.StoryInfo != null);
                     Assert.Equal(1, story.StoryInfo.StoryId);
                     Assert.Equal(RaidLocationKindId.Attacking, story.KindId);
+                    // The side mission of that step is the story quest the radar's story map names; it starts as the form shows it.
+                    Assert.True(SideMissionContext.GetCurrentStory(user, out var storyId, out var stepId));
+                    Assert.Equal((1, 1), (storyId, stepId));
                 }
+                var quest = 0;
+                using (var user = AppModel.ReadUser()) quest = user.Quests.RaidStoryState.QuestId;
+                Assert.True(Commands.Ok(new StartQuestCmd(quest)));
+                using (var user = AppModel.ReadUser())
+                    Assert.Equal(QuestStateId.InProgress, user.Quests.GetStateById(quest).StateId);
             });
         }
 
@@ -111,7 +127,11 @@ namespace Game.Tests.Map
                 Assert.True(Commands.Ok(new BuyBlackMarketItemCmd(1700)));
                 Assert.True(Commands.Ok(new TeleportCmd(2002, free.MapPos)));
                 using (var user = AppModel.ReadUser())
+                {
                     Assert.Equal(new MapPos(118, 88), user.Map.ChangingToMapPos);
+                    // The teleport used is the one bought: it is gone from the player's items.
+                    Assert.DoesNotContain(user.BlackMarket.BoughtItems, i => i.TypeId == BlackMarketItemId.SectorTeleport);
+                }
             });
         }
 
