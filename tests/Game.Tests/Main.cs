@@ -158,7 +158,7 @@ namespace Game.Tests
 
         /// <summary>
         /// Runs the body on the main thread signed in at a fresh server stand-in, with the rest of the sign-in applied as
-        /// LoginManager does (resurrection prices, news, quests, store products) and the model started, so replies are
+        /// LoginManager does (the notes, resurrection prices, news, quests, store products) and the model started, so replies are
         /// applied (a full refresh too); stopped after, which empties the note caches. The body gets the server's port.
         /// </summary>
         public static void AtServer(Action<int> body)
@@ -169,6 +169,10 @@ namespace Game.Tests
                 Run(() =>
                 {
                     SignInResult = SignInAt(port).Response.Dto.SignInResult;
+                    SignInResult.UserNotes.Add(new Assets.Model.Base.Gameplay.Users.Notes.UserNote(SignInResult.User, SignInResult.SegmentId));
+                    AppModel.UserNotes.Update(SignInResult.UserNotes);
+                    AppModel.LocationNotes.Update(SignInResult.LocationNotes);
+                    AppModel.AllianceNotes.Update(SignInResult.AllianceNotes);
                     using (var user = AppModel.EditUser())
                     {
                         user.Shop.SerRessurectionPrices(SignInResult.ResurrectionPrices);

@@ -16,8 +16,10 @@ namespace Game.Tests.Alliances
     /// <summary>J36-J42 and J44 against the server stand-in: alliances found, joined, created, viewed and run (issues 24, 25).</summary>
     public class AllianceTests
     {
+        /// <summary>The player's alliance, once the model has loaded it (the player starts as the Northern Guard's leader).</summary>
         private static long AllianceId()
         {
+            Main.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.HasAlliance; });
             using (var user = AppModel.ReadUser()) return user.Alliance.Id;
         }
 
@@ -30,16 +32,13 @@ namespace Game.Tests.Alliances
         }
 
         [Fact]
-        public void J36_InvitationAcceptedMakesThePlayerAMember()
+        public void J36_RequestToAnOpenAllianceMakesThePlayerAMember()
         {
             Commands.AtServer(() =>
             {
-                Assert.True(Commands.Ok(new AcceptAllianceInvitationCmd(4001)));
-                using (var user = AppModel.ReadUser())
-                {
-                    Assert.Equal(4001, user.Alliance.UserAllianceId);
-                    Assert.Empty(user.Alliance.UserAllianceInvitations);
-                }
+                Commands.LeaveAlliance();
+                Assert.True(Commands.Ok(new AddAllianceRequestCmd(4001)));
+                using (var user = AppModel.ReadUser()) Assert.Equal(4001, user.Alliance.UserAllianceId);
                 Assert.Contains(OnServer(4001).MembershipData.Members, m => m.UserId == AppModel.UserId && m.RankId == AllianceMemberRankId.Recruit);
                 // The model's running loop loads the alliance the full refresh named.
                 Main.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.HasAlliance && user.Alliance.Id == 4001; });
@@ -51,28 +50,32 @@ namespace Game.Tests.Alliances
         {
             Commands.AtServer(() =>
             {
-                Commands.CreateAlliance("Iron Wolves", "IW");
+                Commands.LeaveAlliance();
+                Assert.True(Commands.Ok(new CreateAllianceCmd("Iron Wolves", "IW", "bg:1,img:1,col:1")));
+                long id;
                 using (var user = AppModel.ReadUser())
                 {
-                    Assert.Equal("Iron Wolves", user.Alliance.Name);
+                    id = user.Alliance.UserAllianceId.Value;
                     Assert.Equal(AllianceMemberRankId.Leader, user.Alliance.UserRankId);
                 }
+                Assert.Equal("Iron Wolves", AppModel.AllianceNotes[id].Name);
+                // (The model loads it once its throttle of alliance loads, 30 s after the left one's, has passed.)
+                Assert.Contains(OnServer(id).MembershipData.Members, m => m.UserId == AppModel.UserId && m.RankId == AllianceMemberRankId.Leader);
             });
         }
 
         [Fact]
-        public void J38_AllianceIsViewedWithItsLeaderAndItsAchievementBonusTaken()
+        public void J38_AllianceIsViewedWithItsDeputyAndItsAchievementBonusTaken()
         {
             Commands.AtServer(() =>
             {
                 var data = OnServer(4001);
-                var leader = data.MembershipData.Members.Single();
-                Assert.True(Commands.Ok(new GetNotesCmd(new List<long> { leader.UserId }, new List<long>(), new List<long>())));
-                Assert.Equal("Northern Keep", AppModel.UserNotes[leader.UserId].SectorName);
-                Assert.Equal(4001, AppModel.UserNotes[leader.UserId].AllianceId);
+                var deputy = data.MembershipData.Members.Single(m => m.RankId == AllianceMemberRankId.Deputy);
+                Assert.True(Commands.Ok(new GetNotesCmd(new List<long> { deputy.UserId }, new List<long>(), new List<long>())));
+                Assert.Equal("Northern Keep", AppModel.UserNotes[deputy.UserId].SectorName);
+                Assert.Equal(4001, AppModel.UserNotes[deputy.UserId].AllianceId);
 
                 // As a member, the player takes the bonus the alliance's achievement holds for it: its skill points.
-                Assert.True(Commands.Ok(new AcceptAllianceInvitationCmd(4001)));
                 int points;
                 using (var user = AppModel.ReadUser())
                 {
@@ -93,7 +96,6 @@ namespace Game.Tests.Alliances
         {
             Commands.AtServer(() =>
             {
-                Commands.CreateAlliance("Short Lived", "SL");
                 var id = AllianceId();
                 Assert.True(Commands.Ok(new LeaveAllianceCmd(id)));
                 using (var user = AppModel.ReadUser()) Assert.True(user.Alliance.DeletionInProgress);
@@ -109,7 +111,6 @@ namespace Game.Tests.Alliances
         {
             Commands.AtServer(() =>
             {
-                Commands.CreateAlliance("Iron Wolves", "IW");
                 var id = AllianceId();
                 Assert.True(Commands.Ok(new UpdateAllianceSettingsCmd("Wolves", "We hold the line.", 7)));
                 using (var user = AppModel.ReadUser()) Assert.Equal(7, user.Alliance.Membership.RequiredMemberLevel);
@@ -133,7 +134,7 @@ namespace Game.Tests.Alliances
         {
             Commands.AtServer(() =>
             {
-                Commands.CreateAlliance("Iron Wolves", "IW");
+                AllianceId();
                 Assert.True(Commands.Ok(new SendAllianceMessageCmd("Muster at dawn.", new List<int> { 10, 80 })));
                 Assert.True(Commands.Ok(new SendAllianceMessageCmd("Bring antigen.", new List<int> { 10 })));
                 using (var user = AppModel.ReadUser())
@@ -145,19 +146,19 @@ namespace Game.Tests.Alliances
         }
 
         [Fact]
-        public void J42_NewAllianceRunsItsFirstMission()
+        public void J42_AllianceMissionShowsItsMembersProgress()
         {
             Commands.AtServer(() =>
             {
-                Commands.CreateAlliance("Iron Wolves", "IW");
+                var id = AllianceId();
                 using (var user = AppModel.ReadUser())
                 {
                     var mission = user.Alliance.Missions.GetCurrentMission();
                     Assert.Equal(AllianceMissionState.InProgress, mission.MissionState);
                     Assert.Equal(3, StaticData.Current.AllianceData.MissionStepsByStatsType[(int)mission.StatsType].Count);
-                    Assert.Equal(0, user.Alliance.Missions.GetAllProgress(mission));
+                    Assert.Equal(6, user.Alliance.Missions.GetAllProgress(mission));
                 }
-                Assert.True(Commands.Ok(new SetUserAllianceMissionStateCmd(AllianceId(), 1)));
+                Assert.True(Commands.Ok(new SetUserAllianceMissionStateCmd(id, 2)));
             });
         }
 
@@ -167,7 +168,7 @@ namespace Game.Tests.Alliances
             Commands.AtServer(() =>
             {
                 Assert.True(AppModel.Settings.Features.AllianceChatModerationEnabled);
-                Commands.CreateAlliance("Chat Wardens", "CW");
+                AllianceId();
                 Assert.True(Commands.Ok(new SetAllianceChatRoomCmd(AllianceChatRoomId.Main, "Officers", new[] { AllianceMemberRankId.Leader })));
                 Assert.True(Commands.Ok(new AllianceChatBanUserCmd(2001, AllianceChatRoomId.Main, TimeSpan.FromHours(1))));
                 using (var user = AppModel.ReadUser())

@@ -30,11 +30,18 @@ namespace Game.Tests
             return ok.Value;
         }
 
-        /// <summary>The embassy's create button: the player leads a new alliance, loaded as the client loads it.</summary>
-        public static void CreateAlliance(string name, string shortName)
+        /// <summary>
+        /// The members form's way out for the leader the player starts as: the lead handed to the deputy (1002),
+        /// then the alliance left.
+        /// </summary>
+        public static void LeaveAlliance()
         {
-            Xunit.Assert.True(Ok(new CreateAllianceCmd(name, shortName, "bg:1,img:1,col:1")));
+            long id;
             Main.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.HasAlliance; });
+            using (var user = AppModel.ReadUser()) id = user.Alliance.Id;
+            Xunit.Assert.True(Ok(new ChangeRankCmd(1002, Assets.Model.Base.Gameplay.Alliances.Data.AllianceMemberRankId.Leader)));
+            Xunit.Assert.True(Ok(new LeaveAllianceCmd(id)));
+            using (var user = AppModel.ReadUser()) Xunit.Assert.Null(user.Alliance.UserAllianceId);
         }
     }
 }

@@ -66,7 +66,8 @@ namespace Game.Tests.Map
                     user.KnownUsers.MarkFavoriteUser(user, 2001, FavoriteUserTypeId.Robbery, "farm");
                 }
 
-                Commands.CreateAlliance("Map Wardens", "MW");
+                // The player leads the Northern Guard: its invitation goes to the other player.
+                Main.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.HasAlliance; });
                 Assert.True(Commands.Ok(new AllianceInviteUserCmd(2001)));
                 using (var user = AppModel.ReadUser())
                 {
@@ -140,7 +141,7 @@ namespace Game.Tests.Map
         {
             Commands.AtServer(() =>
             {
-                Commands.CreateAlliance("Tower Keepers", "TK");
+                Main.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.HasAlliance; });
                 Assert.True(Commands.Ok(new GetOwnLocationsCmd(new List<long> { 3002 })));
                 Assert.True(Commands.Ok(new ContributeResourcesCmd(3002, Resources.FromTUM(3000, 3000, 3000))));
                 using (var user = AppModel.ReadUser())

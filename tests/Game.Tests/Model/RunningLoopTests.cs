@@ -146,7 +146,7 @@ namespace Game.Tests.Model
                         var radio = chat.GetRoom(ChatTab.Global);
                         Assert.Equal("radio", radio.RoomId);
                         Assert.NotNull(chat.GetRoom(ChatTab.Regional));
-                        Assert.Null(chat.GetRoom(ChatTab.Alliance));
+                        Assert.Equal("alliance_4001", chat.GetRoom(ChatTab.Alliance).RoomId);
 
                         var sent = false;
                         new ChatSendMessageCmd("Hello radio", radio.RoomId).IfFinished(() => sent = true).Execute();

@@ -10,7 +10,7 @@ namespace Game.Tests.Ratings
     /// <summary>J59 and J61: leaderboards from the stand-in's players and alliances, and the rate settings (issue 25).</summary>
     public class RatingTests
     {
-        /// <summary>J59: the top lists the rated players best first, the player's own place follows it, and the alliance search finds by name, the player's new alliance too.</summary>
+        /// <summary>J59: the top lists the rated players best first, the player's own place follows it, and the alliance search finds by name and the player's own alliance by its id.</summary>
         [Fact]
         public void LeaderboardsAndAllianceSearchAreFilled()
         {
@@ -29,12 +29,12 @@ namespace Game.Tests.Ratings
                 Assert.Equal(new long[] { 4001 }, search.Response.Dto.Tops[14].Items.Select(i => i.EntityId));
                 Assert.Equal(new[] { 0 }, search.Response.Dto.Tops[14].ItemPositions);
 
-                // An alliance the player made is rated and found too.
-                Commands.CreateAlliance("Iron Wolves", "IW");
-                search = new FindAlliancesRatingCmd("Wolves", 0, 50);
-                Main.Execute(search);
-                using (var user = AppModel.ReadUser())
-                    Assert.Equal(new[] { user.Alliance.Id }, search.Response.Dto.Tops[14].Items.Select(i => i.EntityId));
+                // The player's own alliance (the Northern Guard it leads) is found on its page, as the alliances tab finds it.
+                long alliance;
+                using (var user = AppModel.ReadUser()) alliance = user.Alliance.UserAllianceId.Value;
+                var page = new FindAllianceRatingCmd(alliance, 50);
+                Main.Execute(page);
+                Assert.Contains(alliance, page.Response.Dto.Tops[14].Items.Select(i => i.EntityId));
             });
         }
 

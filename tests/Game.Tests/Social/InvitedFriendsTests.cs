@@ -17,16 +17,15 @@ namespace Game.Tests.Social
         }
 
         /// <summary>
-        /// The friend the player invited is listed by the note the sign-in brings, is invited into the player's new
-        /// alliance, and the invite reward is still paid after the alliance took its gold.
+        /// The friend the player invited is listed by the note the sign-in brings, is invited into the player's
+        /// alliance (the Northern Guard, which the player leads), and the invite reward is paid.
         /// </summary>
         [Fact]
         public void InvitedFriendIsListedAndInvitedToTheAlliance()
         {
             Commands.AtServer(() =>
             {
-                AppModel.UserNotes.Update(Main.SignInResult.UserNotes); // as LoginManager does
-                Commands.CreateAlliance("Old Friends", "OF");
+                Main.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.HasAlliance; });
                 var tab = new FriendsTab();
                 tab.Load();
                 var friend = Enumerable.Single<InvitedFriendItemContext>(tab.Friends);
