@@ -244,19 +244,7 @@ namespace GameServer
         /// <summary>A number node's value, whether parsed or made here (a node made from an int casts to int only).</summary>
         private static long Long(JsonNode node)
         {
-            return (long)double.Parse(node.ToJsonString(), System.Globalization.CultureInfo.InvariantCulture);
-        }
-
-        /// <summary>A number node's value, whatever numeric type it was made from.</summary>
-        private static double Dbl(JsonNode node)
-        {
-            return double.Parse(node.ToJsonString(), System.Globalization.CultureInfo.InvariantCulture);
-        }
-
-        /// <summary>A number node as a parsed one (which any numeric cast reads, as the data file's numbers).</summary>
-        private static JsonNode Num(double value)
-        {
-            return JsonNode.Parse(value.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
+            return (long)World.Number(node);
         }
 
         private static JsonObject Rooms(JsonObject data)
@@ -356,7 +344,7 @@ namespace GameServer
             alliance["d"]["m"]["l"] = extension["l"].DeepClone();
             alliance["d"]["r"] = Long(alliance["d"]["r"]) + 1;
             var resources = root["user"]["g"]["a"]["r"].AsObject();
-            foreach (var price in extension["p"].AsObject()) resources[price.Key] = Num((resources[price.Key] == null ? 0 : Dbl(resources[price.Key])) - Dbl(price.Value));
+            foreach (var price in extension["p"].AsObject()) resources[price.Key] = World.Num((resources[price.Key] == null ? 0 : World.Number(resources[price.Key])) - World.Number(price.Value));
             return UserReply(root, request, null, false);
         }
 
@@ -519,7 +507,7 @@ namespace GameServer
             var resources = root["user"]["g"]["a"]["r"].AsObject();
             var gold = resources["g"] == null ? 0 : Long(resources["g"]);
             if (gold < price) return World.Fault(NotEnoughResourcesError, "Not enough gold money to create alliance");
-            resources["g"] = Num(gold - price);
+            resources["g"] = World.Num(gold - price);
             var now = World.Now();
             var list = Alliances(root);
             var id = list.Select(Id).DefaultIfEmpty(5000).Max() + 1;

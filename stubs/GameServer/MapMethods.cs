@@ -122,17 +122,17 @@ namespace GameServer
             var mine = data["md"].AsObject();
             var now = DateTime.UtcNow;
             var since = mine["s"] != null ? DateTime.Parse((string)mine["s"]).ToUniversalTime() : DateTime.Parse((string)data["d"]).ToUniversalTime();
-            var delay = mine["d"] == null ? 0 : Dbl(mine["d"]);
+            var delay = mine["d"] == null ? 0 : World.Number(mine["d"]);
             if ((now - since).TotalHours < delay) return World.Fault(-1, "Nothing to collect yet");
             // Mined evenly over the mine's life: total / (days to live * 24) an hour, up to the collection limit.
-            var perHour = Dbl(mine["r"]) / (Dbl(mine["l"]) * 24);
-            var amount = (int)Math.Min((now - since).TotalHours * perHour, Dbl(mine["b"]));
+            var perHour = World.Number(mine["r"]) / (World.Number(mine["l"]) * 24);
+            var amount = (int)Math.Min((now - since).TotalHours * perHour, World.Number(mine["b"]));
             mine["s"] = World.Time(now);
             var resource = mine["h"] == null ? null : ResourceKey((int)mine["h"]);
             if (resource != null)
             {
                 var resources = root["user"]["g"]["a"]["r"].AsObject();
-                resources[resource] = Num((resources[resource] == null ? 0 : Dbl(resources[resource])) + amount);
+                resources[resource] = World.Num((resources[resource] == null ? 0 : World.Number(resources[resource])) + amount);
             }
             return amount.ToString();
         }
@@ -147,34 +147,22 @@ namespace GameServer
             var level = tower["l"] == null ? 1 : (int)tower["l"];
             var prices = root["staticData"]["td"]["u"] as JsonArray;
             var held = tower["r"] as JsonObject ?? new JsonObject();
-            foreach (var resource in given) held[resource.Key] = Num((held[resource.Key] == null ? 0 : Dbl(held[resource.Key])) + Dbl(resource.Value));
+            foreach (var resource in given) held[resource.Key] = World.Num((held[resource.Key] == null ? 0 : World.Number(held[resource.Key])) + World.Number(resource.Value));
             var price = prices != null && level - 1 < prices.Count ? prices[level - 1] as JsonObject : null;
             // Gold pays the level at once; otherwise the tower goes up when the uranium, titanite and money it holds reach the price.
-            var paid = price != null && (given["g"] != null && Dbl(given["g"]) > 0
+            var paid = price != null && (given["g"] != null && World.Number(given["g"]) > 0
                 ? true
-                : new[] { "u", "t", "m" }.All(k => price[k] == null || (held[k] != null && Dbl(held[k]) >= Dbl(price[k]))));
+                : new[] { "u", "t", "m" }.All(k => price[k] == null || (held[k] != null && World.Number(held[k]) >= World.Number(price[k]))));
             if (paid)
             {
-                tower["l"] = Num(level + 1);
+                tower["l"] = World.Num(level + 1);
                 held = new JsonObject();
             }
             tower["r"] = held;
-            location["g"]["r"] = Num((location["g"]["r"] == null ? 0 : Dbl(location["g"]["r"])) + 1);
+            location["g"]["r"] = World.Num((location["g"]["r"] == null ? 0 : World.Number(location["g"]["r"])) + 1);
             var resources = root["user"]["g"]["a"]["r"].AsObject();
-            foreach (var resource in given) resources[resource.Key] = Num((resources[resource.Key] == null ? 0 : Dbl(resources[resource.Key])) - Dbl(resource.Value));
+            foreach (var resource in given) resources[resource.Key] = World.Num((resources[resource.Key] == null ? 0 : World.Number(resources[resource.Key])) - World.Number(resource.Value));
             return GameMethods.UserReply(request, given.DeepClone());
-        }
-
-        /// <summary>A number node's value, whatever numeric type it was made from.</summary>
-        internal static double Dbl(JsonNode node)
-        {
-            return double.Parse(node.ToJsonString(), System.Globalization.CultureInfo.InvariantCulture);
-        }
-
-        /// <summary>A number node as a parsed one (which any numeric cast reads, as the data file's numbers).</summary>
-        internal static JsonNode Num(double value)
-        {
-            return JsonNode.Parse(value.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
         }
 
         /// <summary>The user data's resource key of a ResourceTypeId (0 money, 1 uranium, 2 titanite, 3 gold).</summary>

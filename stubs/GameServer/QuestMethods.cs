@@ -268,13 +268,7 @@ namespace GameServer
         {
             if (!(resources is JsonObject add)) return;
             foreach (var pair in add)
-                to[pair.Key] = (to[pair.Key] == null ? 0 : Number(to[pair.Key])) + Number(pair.Value);
-        }
-
-        /// <summary>A number read from its text: values the stand-in's own edits store keep their type (a long, an int).</summary>
-        private static double Number(JsonNode value)
-        {
-            return double.Parse(value.ToJsonString(), System.Globalization.CultureInfo.InvariantCulture);
+                to[pair.Key] = (to[pair.Key] == null ? 0 : World.Number(to[pair.Key])) + World.Number(pair.Value);
         }
     }
 }

@@ -243,7 +243,7 @@ namespace GameServer
         /// <summary>A number of the request or the data (read from its text: the stand-in's own edits store ints), 0 when it is left out.</summary>
         private static long Long(JsonNode input, string key)
         {
-            return input == null || input[key] == null ? 0 : long.Parse(input[key].ToJsonString());
+            return input == null || input[key] == null ? 0 : (long)World.Number(input[key]);
         }
 
         private static long Points(JsonNode user, int type, int period)

@@ -53,7 +53,7 @@ namespace GameServer
                 {
                     var value = (double)pair.Value * count;
                     price[pair.Key] = value;
-                    resources[pair.Key] = MapMethods.Num((resources[pair.Key] == null ? 0 : MapMethods.Dbl(resources[pair.Key])) - value);
+                    resources[pair.Key] = World.Num((resources[pair.Key] == null ? 0 : World.Number(resources[pair.Key])) - value);
                 }
             }
             if (activate) Gain(root, item);
@@ -100,7 +100,7 @@ namespace GameServer
             {
                 if (!(gain is JsonObject add)) continue;
                 foreach (var pair in add)
-                    resources[pair.Key] = MapMethods.Num((resources[pair.Key] == null ? 0 : MapMethods.Dbl(resources[pair.Key])) + (double)pair.Value);
+                    resources[pair.Key] = World.Num((resources[pair.Key] == null ? 0 : World.Number(resources[pair.Key])) + (double)pair.Value);
             }
         }
 

@@ -83,6 +83,18 @@ namespace GameServer
             return utc.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
         }
 
+        /// <summary>A number node's value, whatever numeric type it was made from (a node the stand-in's own edits made from an int casts to int only).</summary>
+        public static double Number(JsonNode node)
+        {
+            return double.Parse(node.ToJsonString(), System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>A number node as a parsed one (which any numeric cast reads, as the data file's numbers).</summary>
+        public static JsonNode Num(double value)
+        {
+            return JsonNode.Parse(value.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
+        }
+
         public static string Fault(int code, string message)
         {
             return "e" + new JsonObject { ["c"] = code, ["m"] = message }.ToJsonString();
