@@ -64,8 +64,8 @@ namespace Assets.ViewModel.Base.Forms.BuildingInfo
         }
 
         /// <summary>
-        /// A built object gets the upgrade controls; a bought one that is not built yet gets the
-        /// construction controls for the slot.
+        /// A built object or one under its first construction gets the upgrade controls (progress,
+        /// boost, cancel); one not bought yet gets the construction controls for the slot.
         /// </summary>
         public void Set(UserRef<SceneObject> objectRef, int? slotId, UserRef<SceneObject> currentSotRef, Mode mode)
         {
@@ -80,7 +80,7 @@ namespace Assets.ViewModel.Base.Forms.BuildingInfo
                 using (var user = AppModel.ReadUserOrUseCurrent())
                 {
                     var so = objectRef.Get(user);
-                    if (so.IsBuilt)
+                    if (so.IsBuilt || so.InProgress)
                         Upgrade.SetSceneObjectForUpgrade(objectRef);
                     else
                         Upgrade.SetSceneObjectForContruct(so.Type, slotId, currentSotRef);
