@@ -1,7 +1,7 @@
 // Stands in for the game server's segment (http://{address}/segment.ashx): SignIn2 built from the
 // data file's sign-in template, user and static data; GetUserNotes and VisitUser3 from the player
 // when the request names the player (VisitUser3 of a user no data holds: a fault); the mail methods and
-// the read/removed ids a request carries through MailMethods; every other method from the data file's
+// the read/removed ids a request carries through MailMethods, its producer collections through SectorMethods; every other method from the data file's
 // reply tables: "gameFault" (a fault reply, e.g. payments: unpaid), "gamePlain" (the reply is the value), "gameUser" (wrapped in the ResponseDto the
 // client's UserResponse reads, as a partial refresh: the next revision and the normalization time) and
 // "gameAlliance" (wrapped in an AllianceResponseDto). Program signs whatever this returns.
@@ -20,6 +20,7 @@ namespace GameServer
             var request = AuthMethods.Parse(body);
             MailMethods.ApplyReadAndRemoved(world, request);
             SettingsMethods.ApplySettings(world, request);
+            SectorMethods.ApplyClicks(world, request);
             string mailReply;
             if (MailMethods.TryHandle(world, method, request, out mailReply))
             {

@@ -5,9 +5,12 @@
 // - "Buy" whose object carries building or technology info (BuyCmd.Input {o scene object: i id, t type, c construction
 //   info {l level}, b building info or h technology info}, n instantly) is answered, wrapped as a user reply, with BuyCmd.Output {i id,
 //   p price, c construction blocks, t start, f finish}: the object's own id (a new one for a new building), the
-//   static data's price of the next level and its construction seconds (none when bought instantly). Troops
+//   static data's price of the next level (its instant price when bought instantly), its construction block price and its
+//   construction seconds (none when bought instantly). The stored sector (sd s o) or technology list (hd tl) holds the object
+//   under construction from then and the stored resources lose the price, under the next revision. Troops
 //   are left to UnitsMethods, anything else to the reply tables.
 using System;
+using System.Linq;
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -55,15 +58,31 @@ namespace GameServer
             }
 
             var id = sceneObject["i"] == null ? 0 : (long)sceneObject["i"];
+            if (id <= 0) id = _nextBuildingId++;
             var seconds = instantly || levelInfo["c"] == null ? 0 : (double)levelInfo["c"];
+            var price = (instantly ? levelInfo["n"] : levelInfo["p"]) ?? new JsonObject();
             var now = DateTime.UtcNow;
+            var started = new JsonObject { ["l"] = level - 1, ["s"] = World.Time(now), ["f"] = World.Time(now.AddSeconds(seconds)) };
+            // Stored: the object (a new one takes the request's, with its id) under construction, and its price taken.
+            world.Edit(root =>
+            {
+                var data = root["user"]["g"];
+                var objects = (sceneObject["b"] != null ? data["sd"]["s"]["o"] : data["hd"]["tl"]).AsArray();
+                var stored = objects.FirstOrDefault(o => (long)o["i"] == id);
+                if (stored == null) objects.Add(stored = sceneObject.DeepClone());
+                stored["i"] = id;
+                stored["c"] = started.DeepClone();
+                World.AddResources(data["a"]["r"], price, -1);
+                World.Revise(root, request);
+                return stored;
+            });
             reply = GameMethods.UserReply(request, new JsonObject
             {
-                ["i"] = id > 0 ? id : _nextBuildingId++,
-                ["p"] = levelInfo["p"] == null ? new JsonObject() : levelInfo["p"].DeepClone(),
-                ["c"] = 0,
-                ["t"] = World.Time(now),
-                ["f"] = World.Time(now.AddSeconds(seconds))
+                ["i"] = id,
+                ["p"] = price.DeepClone(),
+                ["c"] = levelInfo["b"] == null ? 0 : (int)levelInfo["b"],
+                ["t"] = started["s"].DeepClone(),
+                ["f"] = started["f"].DeepClone()
             });
             return true;
         }

@@ -1,9 +1,13 @@
 // Stands in for the game server's sector, troop and hero methods, each reply shaped like the client
 // command's Output and built from the request, the static data and the stored player (changes kept
 // in memory for the run, World.Edit):
-// - BuyBoost (Input {p price, b item}): Output {r price}, the price asked (none for an item).
-// - BuyConstructionWorker: Output {r price}, the static extra-worker price (sc p) for the stored worker count.
-// - RepairBuilding (Input {i building}): Output {s start, f finish}, now and now plus the level's repair seconds.
+// - BuyBoost (Input {t type, i object, l level, p price, b item}): Output {r price}; a building's or technology's
+//   construction ends now (priced from its time left and the data's boost prices) or sooner by the item's seconds,
+//   other boosts cost the price asked (none for an item); the price and the item are taken from the stored player.
+// - BuyConstructionWorker: Output {r price}, the static extra-worker price (sc p) for the stored worker count, taken
+//   from the stored resources.
+// - RepairBuilding (Input {i building}): Output {s start, f finish}, now and now plus the level's repair seconds,
+//   stored as the broken building's construction.
 // - BlackMarket.Buy (Input {i type, n count or part}): Output {p price}, a drawing's price per part or the
 //   black market's troop price times the count.
 // - StartConversionJob (Input {i type, f factor}): Output {j job, p price}, the job type's price (times the
@@ -13,18 +17,22 @@
 //   the rename item's price when bought with it, bumps the revision and hands the refreshed user back (ResponseDto g,
 //   standing at its stored normalization time, the sign-in), so the new name replaces the placeholder.
 // - SetRaceAndGender (Input: the hero type): stored, and one change-of-hero item (902) is used up.
-// - CancelBuy (Input {t type, i object}): Output {c compensation, b blocks}, four fifths of the cancelled level's price.
+// - CancelBuy (Input {t type, i object}): Output {c compensation, b blocks}, four fifths of the cancelled level's price
+//   and its blocks; the stored construction is dropped (a first building's with the building) and the compensation paid.
+// - Any request's producer collections (RequestDto e, ApplyClicks) move to the stored resources.
 // - BuyResurrection / BuyFreeResurrection (Input {t troops}): the troops taken from the stored losses (paid
 //   td o, free td e, the latest first); Output {p price (signIn rp per troop for paid ones), t troops, i losses}.
 // - SendUnit (UnitSendCmd.Input {o owner, t target, u target type, ti troops, di trading}): the Unit with a new
 //   id, moving forward from now (the bunker time for a bunker order), the bunker unit moving back home for a
 //   return from the player's bunker, or pending departure back for any other return.
 // - CancelUnit, UnitReturnInstantly, UnitReturnBoost, UnitManager.ApplyMovementBoost: from the sent unit's or the
-//   stored march's times (the stored player's marches leave at sign-in, Depart).
+//   stored march's times (the stored player's marches leave at sign-in, Depart); a stored march's change raises the
+//   revision past the reply's, so the next refresh carries it.
 // - ImproveSkill (Input {i type}): Output {s skill} with its level and times from now; DiscardPoints (Input {i points
 //   by skill type}; Output {p price by attempt}) and DiscardPointsByItem (Output {p removed item, -1 for the free one}).
 // Replies without a value leave "o" out.
 using System;
+using System.Linq;
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -41,7 +49,7 @@ namespace GameServer
             switch (method)
             {
                 case "BuyConstructionWorker": reply = BuyConstructionWorker(world, request); return true;
-                case "BuyBoost": reply = GameMethods.UserReply(request, new JsonObject { ["r"] = input["p"] == null ? new JsonObject() : input["p"].DeepClone() }); return true;
+                case "BuyBoost": reply = BuyBoost(world, request, (JsonObject)input); return true;
                 case "RepairBuilding": reply = RepairBuilding(world, request, (JsonObject)input); return true;
                 case "BlackMarket.Buy": reply = BuyOffer(world, request, (JsonObject)input); return true;
                 case "StartConversionJob": reply = StartConversionJob(world, request, (JsonObject)input); return true;
@@ -75,6 +83,8 @@ namespace GameServer
                 var count = construction["w"] == null ? 1 : (int)construction["w"];
                 if (count > prices.Count) return null;
                 construction["w"] = count + 1;
+                World.AddResources(root["user"]["g"]["a"]["r"], prices[count - 1], -1);
+                World.Revise(root, request);
                 return prices[count - 1].DeepClone();
             });
             if (price == null) return World.Fault(-1, "No more construction workers to buy");
@@ -84,22 +94,21 @@ namespace GameServer
         private static string RepairBuilding(World world, JsonObject request, JsonObject input)
         {
             var id = (long)input["i"];
-            var building = world.Edit(root =>
-            {
-                foreach (var so in root["user"]["g"]["sd"]["s"]["o"].AsArray())
-                {
-                    if ((long)so["i"] != id) continue;
-                    so["b"]["b"] = false;
-                    return so.DeepClone();
-                }
-                return null;
-            });
-            var levels = building == null ? null : Type(world, (int)building["t"])?["bi"]?["lc"] as JsonArray;
-            if (levels == null) return World.Fault(-1, "No building " + id + " to repair");
-            var level = (int)building["c"]["l"];
-            var seconds = levels[level - 1]["t"] == null ? 0 : (double)levels[level - 1]["t"];
             var now = DateTime.UtcNow;
-            return GameMethods.UserReply(request, new JsonObject { ["s"] = World.Time(now), ["f"] = World.Time(now.AddSeconds(seconds)) });
+            // Stored: the broken building under repair (it stands repaired when the repair ends, as the client finishes it).
+            var repair = world.Edit(root =>
+            {
+                var building = SceneObject(root, false, "i", id);
+                var levels = building == null ? null : Type(world, (int)building["t"])?["bi"]?["lc"] as JsonArray;
+                if (levels == null) return null;
+                var level = (int)building["c"]["l"];
+                var seconds = levels[level - 1]["t"] == null ? 0 : (double)levels[level - 1]["t"];
+                building["c"]["s"] = World.Time(now);
+                building["c"]["f"] = World.Time(now.AddSeconds(seconds));
+                World.Revise(root, request);
+                return new JsonObject { ["s"] = building["c"]["s"].DeepClone(), ["f"] = building["c"]["f"].DeepClone() };
+            });
+            return repair == null ? World.Fault(-1, "No building " + id + " to repair") : GameMethods.UserReply(request, repair);
         }
 
         private static string BuyOffer(World world, JsonObject request, JsonObject input)
@@ -189,19 +198,127 @@ namespace GameServer
 
         /// <summary>
         /// CancelBuyCmd.Output {c compensation, b construction blocks}: four fifths of the price of the level being
-        /// cancelled, the one after the object's stored level (0 for an object the stored sector does not hold yet).
+        /// cancelled, the one after the object's stored level (0 for an object the stored sector does not hold yet), and
+        /// that level's construction blocks. Stored: the construction is gone (a building under its first one with it),
+        /// and the compensation is added to the stored resources.
         /// </summary>
         private static string CancelBuy(World world, JsonObject request, JsonObject input)
         {
+            var typeId = (int)input["t"];
             var id = (long)input["i"];
-            var level = 0;
-            foreach (var so in world.Get("user")["g"]["sd"]["s"]["o"].AsArray())
+            var reply = world.Edit(root =>
             {
-                if ((long)so["i"] == id) level = (int)so["c"]["l"];
+                var so = SceneObject(root, Type(world, typeId)?["bi"] == null, "i", id);
+                var level = so == null ? 0 : (int)so["c"]["l"];
+                var levelInfo = world.LevelInfo(typeId, level + 1);
+                if (levelInfo == null) return null;
+                if (so != null && level == 0 && so["b"] != null) so.Parent.AsArray().Remove(so);
+                else if (so != null) so["c"] = new JsonObject { ["l"] = level };
+                var compensation = Scale(levelInfo["p"], 0.8);
+                World.AddResources(root["user"]["g"]["a"]["r"], compensation, 1);
+                World.Revise(root, request);
+                return new JsonObject { ["c"] = compensation, ["b"] = levelInfo["b"] == null ? 0 : (int)levelInfo["b"] };
+            });
+            if (reply == null) return World.Fault(-1, "No type " + typeId + " to cancel in the static data");
+            return GameMethods.UserReply(request, reply);
+        }
+
+        /// <summary>
+        /// BuyBoostCmd.Output {r price} for a boost (Input {t boost type, i object, l level, b item, p price}). A building's or
+        /// technology's (t 0, 1: the stored object by id, a technology by type) construction of the requested level ends now
+        /// for gold, priced from the time left as the data's boost prices run (BoostGold), or sooner by the item's seconds;
+        /// other boosts, whose times the stand-in does not store, cost the price asked. Stored: the construction's times,
+        /// the price taken from the stored resources, the item used up.
+        /// </summary>
+        private static string BuyBoost(World world, JsonObject request, JsonObject input)
+        {
+            var boostType = (int)input["t"];
+            var item = input["b"] == null ? null : Item(world, (int)input["b"]);
+            var staticData = world.Get("staticData");
+            var price = world.Edit(root =>
+            {
+                var data = root["user"]["g"];
+                var cost = item != null || input["p"] == null ? new JsonObject() : input["p"].DeepClone();
+                var so = boostType > 1 || input["i"] == null ? null : SceneObject(root, boostType == 1, boostType == 1 ? "t" : "i", (long)input["i"]);
+                var level = so == null ? 0 : (int)so["c"]["l"];
+                if (so != null && so["c"]["f"] != null && input["l"] != null && (int)input["l"] == level + 1)
+                {
+                    var now = DateTime.UtcNow;
+                    var finish = DateTime.Parse((string)so["c"]["f"]).ToUniversalTime();
+                    var levelInfo = world.LevelInfo((int)so["t"], level + 1);
+                    if (item == null) cost = new JsonObject { ["g"] = BoostGold(staticData, finish - now, levelInfo?["a"] != null && (bool)levelInfo["a"]) };
+                    var seconds = item == null ? (finish - now).TotalSeconds : (double)item["b"]["d"];
+                    if (finish.AddSeconds(-seconds) > now && so["c"]["s"] != null)
+                        so["c"]["s"] = World.Time(DateTime.Parse((string)so["c"]["s"]).ToUniversalTime().AddSeconds(-seconds));
+                    so["c"]["f"] = World.Time(finish.AddSeconds(-seconds) > now ? finish.AddSeconds(-seconds) : now);
+                }
+                World.AddResources(data["a"]["r"], cost, -1);
+                var items = data["bm"]["by"].AsArray();
+                var used = item == null ? null : items.FirstOrDefault(owned => (int)owned["i"] == (int)item["i"]);
+                if (used != null) items.Remove(used);
+                World.Revise(root, request);
+                return cost;
+            });
+            return GameMethods.UserReply(request, new JsonObject { ["r"] = price });
+        }
+
+        /// <summary>
+        /// The gold a construction's time left costs (ShopWrapperReadOnly.GetInstantObjectBoostPrice): nothing within the free
+        /// five minutes; past them, the hours times the data's price per hour at those hours (ph over the hours ih, through the
+        /// next point's parabola), within the data's least and most price (mp, xp, rounded up to fives between) and the boost
+        /// limit (bmx); an additional level has no most price nor limit.
+        /// </summary>
+        private static double BoostGold(JsonNode staticData, TimeSpan left, bool additional)
+        {
+            if (left.TotalMinutes - 5 < 0.01) return 0;
+            var hours = (left - TimeSpan.FromMinutes(5)).TotalHours;
+            var x = staticData["ih"].AsArray().Select(World.Number).ToArray();
+            var y = staticData["ph"].AsArray().Select(World.Number).ToArray();
+            var perHour = hours <= x[0] ? y[0] : y[y.Length - 1];
+            for (var i = 1; i < y.Length && hours > x[0] && hours < x[x.Length - 1]; i++)
+            {
+                if (hours > x[i]) continue;
+                if (i == y.Length - 1) perHour = (hours - x[i - 1]) * (y[i] - y[i - 1]) / (x[i] - x[i - 1]) + y[i - 1];
+                else
+                {
+                    var a = ((y[i + 1] - y[i - 1]) * (x[i] - x[i - 1]) - (y[i] - y[i - 1]) * (x[i + 1] - x[i - 1]))
+                        / ((x[i + 1] * x[i + 1] - x[i - 1] * x[i - 1]) * (x[i] - x[i - 1]) - (x[i] * x[i] - x[i - 1] * x[i - 1]) * (x[i + 1] - x[i - 1]));
+                    var b = (y[i] - y[i - 1] - a * (x[i] * x[i] - x[i - 1] * x[i - 1])) / (x[i] - x[i - 1]);
+                    perHour = a * hours * hours + b * hours + y[i - 1] - a * x[i - 1] * x[i - 1] - b * x[i - 1];
+                }
+                break;
             }
-            var levelInfo = world.LevelInfo((int)input["t"], level + 1);
-            if (levelInfo == null) return World.Fault(-1, "No type " + input["t"] + " of level " + (level + 1) + " in the static data");
-            return GameMethods.UserReply(request, new JsonObject { ["c"] = Scale(levelInfo["p"], 0.8), ["b"] = 0 });
+            var price = perHour * hours;
+            var least = World.Number(staticData["mp"]);
+            var most = additional ? double.MaxValue : World.Number(staticData["xp"]);
+            price = price < least ? least : price > most ? most : Math.Ceiling(price / 5) * 5;
+            var limit = (int)staticData["bmx"];
+            return !additional && limit > 0 ? Math.Min(price, limit) : price;
+        }
+
+        /// <summary>
+        /// The producers' collections a request carries (RequestDto e: [{c click id, i building, r resources}]): stored, the
+        /// resources move from the building's storage (b s) to the account, the building was collected now (b c) and the
+        /// sector's last click id (sd c) is the latest one.
+        /// </summary>
+        public static void ApplyClicks(World world, JsonObject request)
+        {
+            var clicks = request == null ? null : request["e"] as JsonArray;
+            if (clicks == null) return;
+            world.Edit(root =>
+            {
+                var data = root["user"]["g"];
+                foreach (var click in clicks)
+                {
+                    var building = SceneObject(root, false, "i", (long)click["i"]);
+                    if (building?["b"]?["s"] != null) World.AddResources(building["b"]["s"], click["r"], -1);
+                    if (building != null) building["b"]["c"] = World.Now();
+                    World.AddResources(data["a"]["r"], click["r"], 1);
+                    var last = data["sd"]["c"] == null ? 0 : (long)World.Number(data["sd"]["c"]);
+                    if (click["c"] != null) data["sd"]["c"] = Math.Max(last, (long)click["c"]);
+                }
+                return data;
+            });
         }
 
         private static string Resurrect(World world, JsonObject request, JsonObject input, string lossesKey, bool paid)
@@ -274,7 +391,7 @@ namespace GameServer
         /// <summary>A cancelled march turns back now and takes as long back as it went.</summary>
         private static string CancelUnit(World world, JsonObject request, JsonObject input)
         {
-            var found = EditUnit(world, input["i"], unit =>
+            var found = EditUnit(world, request, input["i"], unit =>
             {
                 var now = DateTime.UtcNow;
                 var departure = DateTime.Parse((string)unit["sf"]["d"]).ToUniversalTime();
@@ -290,7 +407,7 @@ namespace GameServer
         {
             var now = DateTime.UtcNow;
             var hoursLeft = 0.0;
-            EditUnit(world, input["i"], unit =>
+            EditUnit(world, request, input["i"], unit =>
             {
                 if (unit["sb"] != null) hoursLeft = Math.Max(0, (DateTime.Parse((string)unit["sb"]["a"]).ToUniversalTime() - now).TotalHours);
                 unit["sb"] = new JsonObject { ["d"] = World.Time(now), ["a"] = World.Time(now) };
@@ -309,7 +426,7 @@ namespace GameServer
             var seconds = (double)Item(world, (int)input["b"])["b"]["d"];
             var now = DateTime.UtcNow;
             var arrival = now;
-            EditUnit(world, input["i"], unit =>
+            EditUnit(world, request, input["i"], unit =>
             {
                 var back = unit["sb"] == null ? now : DateTime.Parse((string)unit["sb"]["a"]).ToUniversalTime();
                 arrival = back.AddSeconds(-seconds) < now ? now : back.AddSeconds(-seconds);
@@ -325,7 +442,7 @@ namespace GameServer
             var coefficient = (double)Item(world, (int)input["b"])["b"]["p"];
             var now = DateTime.UtcNow;
             var arrival = now;
-            var found = EditUnit(world, input["u"], unit =>
+            var found = EditUnit(world, request, input["u"], unit =>
             {
                 var forward = DateTime.Parse((string)unit["sf"]["a"]).ToUniversalTime();
                 arrival = forward < now ? now : now + TimeSpan.FromTicks((long)((forward - now).Ticks * coefficient));
@@ -422,17 +539,32 @@ namespace GameServer
             });
         }
 
-        private static JsonObject EditUnit(World world, JsonNode id, Func<JsonObject, JsonObject> edit)
+        /// <summary>
+        /// Edits the sent unit or the stored player's march. A march of the stored player changes under a revision past the
+        /// reply's (the request's known one and one), so the next refresh (AutoRefresh) carries it to the client.
+        /// </summary>
+        private static JsonObject EditUnit(World world, JsonObject request, JsonNode id, Func<JsonObject, JsonObject> edit)
         {
             return world.Edit(root =>
             {
                 var unit = (root["sentUnits"] as JsonObject)?[id.ToString()] as JsonObject;
                 foreach (var stored in root["user"]["g"]["wd"]["u"].AsArray())
                 {
-                    if (unit == null && stored["i"].ToString() == id.ToString()) unit = stored.AsObject();
+                    if (unit != null || stored["i"].ToString() != id.ToString()) continue;
+                    unit = stored.AsObject();
+                    // The reply's revision, then the march's own change after it.
+                    World.Revise(root, request);
+                    World.Revise(root, request);
                 }
                 return unit == null ? null : edit(unit);
             });
+        }
+
+        /// <summary>The stored building (sd s o) or technology (hd tl) whose key (i id, t type) has the value, or null.</summary>
+        private static JsonNode SceneObject(JsonObject root, bool technology, string key, long value)
+        {
+            var objects = technology ? root["user"]["g"]["hd"]["tl"] : root["user"]["g"]["sd"]["s"]["o"];
+            return objects.AsArray().FirstOrDefault(so => (long)so[key] == value);
         }
 
         private static JsonNode Type(World world, int typeId)

@@ -95,6 +95,25 @@ namespace GameServer
             return JsonNode.Parse(value.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
         }
 
+        /// <summary>Adds the amount's resources (Resources {g, m, u, t, c, i}) times the factor to the stored ones, none below nothing.</summary>
+        public static void AddResources(JsonNode resources, JsonNode amount, double factor)
+        {
+            if (amount == null) return;
+            foreach (var pair in amount.AsObject())
+            {
+                var held = resources[pair.Key] == null ? 0 : Number(resources[pair.Key]);
+                resources[pair.Key] = Num(Math.Max(0, held + Number(pair.Value) * factor));
+            }
+        }
+
+        /// <summary>The stored user's next revision (g r) after the request's known one, as the user reply carries it (GameMethods.UserReply).</summary>
+        public static void Revise(JsonObject root, JsonObject request)
+        {
+            var data = root["user"]["g"];
+            var known = request == null || request["r"] == null ? 0 : (long)request["r"];
+            data["r"] = Math.Max(known, data["r"] == null ? 0 : (long)Number(data["r"])) + 1;
+        }
+
         public static string Fault(int code, string message)
         {
             return "e" + new JsonObject { ["c"] = code, ["m"] = message }.ToJsonString();

@@ -1,22 +1,33 @@
 using System.Linq;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Base.Gameplay.AutoRefresh;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.ResourcesConversion;
+using Assets.Model.Base.Gameplay.SectorScene;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Base.Gameplay.Shop.Commands;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Base.Forms.BuildingInfo;
 using Xunit;
 using static Game.Tests.Sector.Server;
 
 namespace Game.Tests.Sector
 {
-    /// <summary>J11-J16: the sector's buildings and what is built, repaired, sped up, researched and converted there (issue 23).</summary>
+    /// <summary>J11-J16: the sector's buildings and what is built, repaired, sped up, researched and converted there, as the server stores it (issues 23, 34, 35).</summary>
     public class BuildingTests
     {
         private static UserRef<SceneObject> Building(int typeId)
         {
             using (var user = AppModel.ReadUser()) return new UserRef<SceneObject>(user, user.Sector.GetBuildingByType(typeId));
+        }
+
+        /// <summary>The rename (50 gold) hands back the stored user, so what follows reads what the server stored.</summary>
+        private static void Rename()
+        {
+            Exec(new SetSectorNameCmd("Northwind", true));
         }
 
         [Fact]
@@ -33,6 +44,17 @@ namespace Game.Tests.Sector
                     }
                     Assert.All(new[] { 110, 127, 138, 149, 150, 151, 152 }, t => Assert.NotNull(user.Sector.GetBuildingByType(t)));
                 }
+                // The uranium mine's stock, collected, goes out with the next request and stands in the stored account.
+                Main.Until(() => { using (var user = AppModel.ReadUser()) return user.Resources.ResourcesLimit.Uranium > 0; });
+                double uranium;
+                using (var user = AppModel.EditUser())
+                {
+                    Assert.True(user.Sector.TryClickResourceBuilding(user.Sector.Buildings.Single(b => b.Id == 4)));
+                    uranium = user.Resources.Raw.Uranium;
+                }
+                AppModel.ServerRequestResponse.SetFullRefresh();
+                Main.Execute(new AutoRefreshCmd());
+                using (var user = AppModel.ReadUser()) Assert.InRange(user.Resources.Raw.Uranium, uranium - 1, uranium + 1);
             });
         }
 
@@ -45,14 +67,25 @@ namespace Game.Tests.Sector
                 using (var user = AppModel.ReadUser()) Assert.Contains(arsenal, user.Buying.ShopTabs[0]);
                 Exec(new BuyBuildingCmd(arsenal, 4));
                 Exec(new BuyConstructionWorkerCmd());
+                Rename();
+                UserRef<SceneObject> arsenalRef;
                 using (var user = AppModel.ReadUser())
                 {
                     var built = user.Sector.GetBuildingOnSlot(4);
                     Assert.True(built.Id > 0 && built.ConstructionInfo.IsInProgress);
                     Assert.Equal(built.ConstructionInfo.ConstructionStartTime.Value.AddSeconds(60), built.ConstructionInfo.ConstructionFinishTime.Value, System.TimeSpan.FromSeconds(1));
                     Assert.Equal(3, user.ConstructionData.ConstructionWorkersCount);
-                    Assert.Equal(300, user.Resources.Raw.GoldMoney);
+                    Assert.Equal(250, user.Resources.Raw.GoldMoney);
+                    Assert.InRange(user.Resources.Raw.Uranium, 4900, 4901);
+                    arsenalRef = new UserRef<SceneObject>(user, built);
                 }
+                // The plot, opened again, shows the construction, whose Cancel takes the building off.
+                var tab = new BuildingInfoTabContext(true);
+                tab.Set(arsenalRef, 4);
+                ((IContext)tab).Enable();
+                Main.Until(() => AppViewModel.RefreshQueue.TryRefresh() && tab.Upgrade.ProgressVisibility.Value && tab.Upgrade.CancelVisibility.Value);
+                tab.Upgrade.OnCancelClick();
+                Main.Until(() => { using (var user = AppModel.ReadUser()) return user.Sector.GetBuildingOnSlot(4) == null; });
             });
         }
 
@@ -73,7 +106,14 @@ namespace Game.Tests.Sector
                 var warehouse = Building(108);
                 Exec(new UpgradeBuildingCmd(warehouse));
                 Exec(new CancelBuyCmd(warehouse));
-                using (var user = AppModel.ReadUser()) Assert.InRange(user.Resources.Raw.Money, metal - 361, metal - 359);
+                Rename();
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.InRange(user.Resources.Raw.Money, metal - 361, metal - 359);
+                    Assert.False(user.Sector.GetBuildingByType(108).InProgress);
+                    var info = user.Sector.GetBuildingByType(122).ConstructionInfo;
+                    Assert.Equal(120, (info.ConstructionFinishTime.Value - info.ConstructionStartTime.Value).TotalSeconds, 0);
+                }
             });
         }
 
@@ -85,10 +125,18 @@ namespace Game.Tests.Sector
                 var warehouse = Building(108);
                 Exec(new UpgradeBuildingCmd(warehouse));
                 Exec(new BuyBuildingBoostCmd(warehouse, 302));
+                // The senate's upgrade ends now for the gold its time left costs (9 minutes: the least price, 1).
+                var senate = Building(100);
+                Exec(new UpgradeBuildingCmd(senate));
+                Exec(new BuyBuildingBoostCmd(senate));
+                Rename();
                 using (var user = AppModel.ReadUser())
                 {
                     Assert.Equal(0, user.BlackMarket.GetItemsCount(302));
-                    Assert.Equal(500, user.Resources.Raw.GoldMoney);
+                    Assert.Equal(449, user.Resources.Raw.GoldMoney);
+                    var info = user.Sector.GetBuildingByType(108).ConstructionInfo;
+                    Assert.InRange((info.ConstructionFinishTime.Value - System.DateTime.UtcNow).TotalSeconds, 200, 241);
+                    Assert.Equal(3, user.Sector.GetBuildingByType(100).Level);
                 }
             });
         }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Base.Gameplay.AutoRefresh;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
@@ -111,6 +112,9 @@ namespace Game.Tests.Sector
                 Assert.InRange((stored().StateMovingForward.ArrivalTime - DateTime.UtcNow).TotalMinutes, 4.5, 5.1);
                 Exec(new UnitCancelCmd(march));
                 Assert.True(stored().StateMovingForward.Canceling);
+                // The next refresh carries the march turned back.
+                Main.Execute(new AutoRefreshCmd());
+                Assert.NotNull(stored().StateMovingBack);
             });
         }
     }
