@@ -551,7 +551,7 @@ namespace Assets.Views.Base.Common.Animations
                         // Under total fatality each other unit just moves and strikes once, with a
                         // death attack if it loses its whole health.
                         unit.Schedule.Add(unit.Config.Loses == unit.Config.Health ?
-                            (int)SubBattleController.AnimationState.Death : (int)SubBattleController.AnimationState.Attack);
+                            (int)SubBattleController.AnimationState.Attack : (int)SubBattleController.AnimationState.Attack);
                     }
                 }
                 else
@@ -841,7 +841,7 @@ namespace Assets.Views.Base.Common.Animations
                             halfRoundIndex == config.HalfRounds - 1 &&
                             config.Loses == config.Health)
                         {
-                            schedule[schedule.Count - 1] = (int)SubBattleController.AnimationState.Death;
+                            schedule[schedule.Count - 1] = (int)SubBattleController.AnimationState.Attack;
                         }
                     }
                 }
