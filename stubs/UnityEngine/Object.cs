@@ -274,7 +274,10 @@ namespace UnityEngine
             root.name = go.name + "(Clone)";
             foreach (var pair in map)
                 if (pair.Key is Component && !(pair.Key is Transform))
+                {
                     CopyFields(pair.Key, pair.Value, map, 0);
+                    pair.Value.OnCloned();
+                }
             if (root._activeSelf)
                 Host.ApplyActivation(root.transform, new Dictionary<GameObject, bool>());
             return map[original];

@@ -318,18 +318,20 @@ namespace UnityEngine
     /// <summary>Keeps its parameters and the state last played; there is no state machine.</summary>
     public class Animator : Behaviour
     {
-        readonly Dictionary<string, object> _params = new Dictionary<string, object>();
+        Dictionary<string, object> _params = new Dictionary<string, object>();
         int _state;
         float _stateTime;
         public static int StringToHash(string name) { unchecked { var h = 17; foreach (var c in name ?? "") h = h * 31 + c; return h; } }
         T Get<T>(string n) { object v; return _params.TryGetValue(n, out v) && v is T ? (T)v : default(T); }
         public bool GetBool(string n) { return Get<bool>(n); }
         public void SetBool(string n, bool v) { _params[n] = v; }
+        public int GetInteger(string n) { return Get<int>(n); }
         public void SetInteger(string n, int v) { _params[n] = v; }
         public void Play(string stateName) { Play(StringToHash(stateName), -1, 0); }
         public void Play(int stateNameHash, int layer, float normalizedTime) { _state = stateNameHash; _stateTime = normalizedTime < 0 ? 0 : normalizedTime; }
         public void CrossFade(string stateName, float transitionDuration) { Play(stateName); }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { _hash = _state, _time = _stateTime }; }
+        internal override void OnCloned() { _params = new Dictionary<string, object>(_params); }
     }
 
     /// <summary>Keeps its emission settings and emits nothing.</summary>
