@@ -11,6 +11,7 @@ using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Forms.Embassy;
 using Assets.ViewModel.Base.Forms.Faq;
+using Assets.ViewModel.Base.Forms.MailForm;
 using Assets.ViewModel.Base.Forms.Questinfo;
 using Assets.ViewModel.Base.Forms.Quests;
 using Assets.ViewModel.Base.Popups;
@@ -27,7 +28,8 @@ namespace Start
         /// toast (a crystals-added notification), devtools (six fingers on the screen),
         /// questinfo (the quests button, then the recommended quest's info), emblems (the embassy's create-alliance
         /// tab), facebook (the account confirmation FacebookHelper opens), faq (an FAQ article as an FAQ category
-        /// opens it), battle:ID (the replay of battle report ID, then the battleground's back button).
+        /// opens it), battle:ID (battle report ID's details and, where they offer it, its replay to its result, then the
+        /// battleground's back button).
         /// </summary>
         static void Play(string[] plays)
         {
@@ -115,13 +117,30 @@ namespace Start
                     return text;
                 case "battle":
                     var id = long.Parse(play.Split(':')[1]);
-                    AppViewModel.MainScene.OpenBattle(id, null);
+                    // The report's details (the battle result form, as the mail's military tab opens them), then its
+                    // show-battle button where the form offers one.
+                    AppViewModel.Forms.Open(FormType.BattleResultForm, new BattleResultContext.State { MessageId = id });
+                    Wait(() => Screen<IForm>("BattleResultForm") != null, 5);
+                    Frames(3);
+                    var details = (BattleResultContext)ContextOf(Screen<IForm>("BattleResultForm"));
+                    if (!details.BattleCanBeShown.Value)
+                    {
+                        AppViewModel.Forms.CloseSync();
+                        Frames(3);
+                        return "no replay offered";
+                    }
+                    details.OnShowBattle();
                     Wait(() => AppViewModel.CurrentScene == SceneId.BattleGround && UnityEngine.Object.FindObjectOfType<Assets.Views.Base.Common.Animations.BattleView>() != null, 10);
-                    Wait(() => false, 2);
                     var battle = UnityEngine.Object.FindObjectOfType<Assets.Views.Base.Common.Animations.BattleView>();
+                    // The replay to its end: its result header (or the result popup, where the battle brought trophies).
+                    var result = battle == null ? null : UnityEngine.Object.FindObjectOfType<Assets.Views.Base.Common.Animations.BattleController>().UiConfig.ResultBig;
+                    Wait(() => result == null || result.gameObject.activeSelf || Screen<IPopup>("BattlegroundResultPopup") != null, 30);
                     text = "scene " + AppViewModel.CurrentScene + (battle == null ? ", no battle view" : ", battle view for report " + BattleContext.MessageId + ": left " + battle.Context.LeftTotalTroops.Value + " troops, right " + battle.Context.RightTotalTroops.Value);
                     if (battle != null)
                     {
+                        text += result.gameObject.activeSelf || Screen<IPopup>("BattlegroundResultPopup") != null
+                            ? "; result: left " + battle.Context.LeftAliveTroops.Value + " alive, right " + battle.Context.RightAliveTroops.Value + (battle.Context.IsVictory.Value ? ", victory" : ", defeat")
+                            : "; no result";
                         // The battleground's back button.
                         battle.Context.OnBackToMainScene();
                         Wait(() => UnityEngine.Object.FindObjectOfType<Assets.Views.Nords.Controls.MainScene.NordsMainSceneView>() != null, 10);

@@ -133,7 +133,7 @@ namespace Start
 
         /// <summary>
         /// Scene 3 (BattleGround): the battle controller with its view (BattleView), the heroes' controller,
-        /// the battleground's corner and attack points and its starting shade. The units' and heroes' models
+        /// the battleground's corner and attack points, its starting shade and its result header. The units' and heroes' models
         /// are art: the battle controller asks for them by name, the units' ones from its units' folder (UnitModel).
         /// </summary>
         static void CreateBattleSceneObjects()
@@ -155,6 +155,9 @@ namespace Start
             }
             var ui = Field(controller, "UiConfig").GetValue(controller);
             Set(ui, "Shade", Node(battle.transform, "Shade").AddComponent<UISprite>());
+            var result = Node(battle.transform, "ResultBig");
+            result.SetActive(false);
+            Set(ui, "ResultBig", result.AddComponent<UIWidget>());
             Link(battle.transform, battle.transform, 0);
             battle.SetActive(true);
             Log("creating Battleground (BattleController, BattleView)");
@@ -165,7 +168,7 @@ namespace Start
 
         /// <summary>
         /// A unit's model: its root moves it (TweenPosition), its child is the blank placeholder model (art) with its
-        /// animator, standing in its Idle state, and its BattleUnitAnimationController.
+        /// animator, standing in its Idle state, its clips (UnitModelClips) and its BattleUnitAnimationController.
         /// </summary>
         static GameObject UnitModel(string path)
         {
@@ -176,12 +179,59 @@ namespace Start
                 var model = Node(unit.transform, "Model");
                 var animator = model.AddComponent<Animator>();
                 animator.Play("Idle");
+                model.AddComponent<UnitModelClips>();
                 var controller = model.AddComponent(_game.GetType("Assets.Views.Base.Common.Animations.BattleUnitAnimationController"));
                 FillSerialized(controller, 0);
                 Set(controller, "Animator", animator);
                 Set(controller, "PositionTweener", unit.GetComponent<TweenPosition>());
             }
             return unit;
+        }
+
+        /// <summary>
+        /// The placeholder unit model's clips (art): the state its animator's State parameter selects plays a clip of
+        /// ClipSeconds; the clips of the states that end by an animation event (Attack, Fatality, TakeHit, Death) send
+        /// that event (OnAction) to the model's scripts at their end.
+        /// </summary>
+        class UnitModelClips : MonoBehaviour
+        {
+            const float ClipSeconds = 0.5f;
+            const string EndEvent = "OnAction";
+            /// <summary>Attack, Fatality, TakeHit and Death, by their State values (SubBattleController.AnimationState).</summary>
+            static readonly int[] EventStates = { 2, 3, 4, 5 };
+
+            int _state;
+            float _time;
+
+            void Update()
+            {
+                var animator = GetComponent<Animator>();
+                if (animator.GetInteger("State") != _state)
+                {
+                    _state = animator.GetInteger("State");
+                    _time = 0;
+                }
+                var playing = _time < ClipSeconds;
+                _time += Time.deltaTime;
+                if (!playing || _time < ClipSeconds || !EventStates.Contains(_state))
+                {
+                    return;
+                }
+                foreach (var script in GetComponents<MonoBehaviour>())
+                {
+                    var handler = script.GetType().GetMethod(EndEvent, Type.EmptyTypes);
+                    if (handler != null)
+                    {
+                        handler.Invoke(script, null);
+                    }
+                }
+                // A state the event left (Idle, or the next one already set) plays afresh; a Death that stays ends its clip.
+                if (animator.GetInteger("State") != _state)
+                {
+                    _state = animator.GetInteger("State");
+                    _time = 0;
+                }
+            }
         }
 
         /// <summary>

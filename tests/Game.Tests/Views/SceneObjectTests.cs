@@ -27,7 +27,7 @@ namespace Game.Tests.Views
                     File.WriteAllText(copy, File.ReadAllText(file).Replace("127.0.0.1:5080", "127.0.0.1:" + port));
                 }
                 var info = new ProcessStartInfo("dotnet", Path.Combine(Main.Root, "example/Start/bin/Debug/net10.0/Start.dll")
-                    + " --first-launch --new-game --no-server --seconds 120 --play toast,devtools,map,questinfo,emblems,facebook,faq,battle:5")
+                    + " --first-launch --new-game --no-server --seconds 120 --play toast,devtools,map,questinfo,emblems,facebook,faq,battle:1,battle:5")
                     { RedirectStandardOutput = true };
                 info.Environment["UNITY_RESOURCES"] = resources;
                 var start = Process.Start(info);
@@ -51,11 +51,13 @@ namespace Game.Tests.Views
             Assert.Matches(@"\[Start\] play emblems: backgrounds [1-9]\d*, colors [1-9]\d*, logos [1-9]\d*", output);
             Assert.Contains("[Start] play facebook: opened with ConfirmAccountPopupContext", output);
             Assert.Contains("[Start] play faq: opened with \"How to build\"", output);
-            // A report's replay switches to scene 3, whose battle view reads the report and plays it (telling the server of
-            // its opening); its back button returns to the main scene and tells the server the replay was left.
-            Assert.Matches(@"\[Start\] play battle:5: scene BattleGround, battle view for report 5: left [1-9]\d* troops, right (\d+|\?\?); back: main scene", output);
+            // A caravan's report offers no replay. A battle's replay switches to scene 3, whose battle view reads the report and
+            // plays it to its end and its result (telling the server of its opening and finish); its back button returns to
+            // the main scene.
+            Assert.Contains("[Start] play battle:1: no replay offered", output);
+            Assert.Matches(@"\[Start\] play battle:5: scene BattleGround, battle view for report 5: left [1-9]\d* troops, right (\d+|\?\?); result: left \d+ alive, right (\d+|\?\?), (victory|defeat); back: main scene", output);
             Assert.Contains("ProcessBattleReportOpening", calls);
-            Assert.Contains("ProcessBattleReportCancel", calls);
+            Assert.Contains("ProcessBattleReportFinish", calls);
         }
     }
 }
