@@ -548,8 +548,8 @@ namespace Assets.Views.Base.Common.Animations
                     foreach (var unit in battle.AttackerUnits.Union(battle.DefenderUnits).Where(unit => !unit.Config.Fatality))
                     {
                         unit.Schedule.Add((int)SubBattleController.AnimationState.Run);
-                        // Under total fatality each other unit just moves and strikes once, with a
-                        // death attack if it loses its whole health.
+                        // Under total fatality each other unit just moves and strikes once; a unit that
+                        // loses its whole health dies when the sub-battle finishes (FinishSubBattle).
                         unit.Schedule.Add(unit.Config.Loses == unit.Config.Health ?
                             (int)SubBattleController.AnimationState.Attack : (int)SubBattleController.AnimationState.Attack);
                     }
@@ -823,20 +823,22 @@ namespace Assets.Views.Base.Common.Animations
                 {
                     // Attacker and defender take turns across half-rounds. The attacker defends on
                     // odd half-rounds and the defender on even ones. On each of its own turns a
-                    // unit adds one Attack for every enemy still alive in that half-round.
+                    // unit adds one Attack while an enemy is still alive in that half-round: an Attack
+                    // hits every enemy whose next step is TakeHit.
                     if (halfRoundIndex % 2 == (isDefender ? 1 : 0))
                     {
                         schedule.Add((int)SubBattleController.AnimationState.TakeHit);
                     }
                     else
                     {
-                        schedule.AddRange(
+                        schedule.AddRange((
                             from unit in defenders
                             where unit.Config.HalfRounds > halfRoundIndex
-                            select (int)SubBattleController.AnimationState.Attack);
+                            select (int)SubBattleController.AnimationState.Attack).Take(1));
 
                         // When a unit loses its whole health, its last attack on its final
-                        // half-round is replaced with a death attack.
+                        // half-round is its death attack: in this version an Attack, the death
+                        // being played by FinishSubBattle.
                         if (schedule.Count > 0 && schedule[schedule.Count - 1] == (int)SubBattleController.AnimationState.Attack &&
                             halfRoundIndex == config.HalfRounds - 1 &&
                             config.Loses == config.Health)
