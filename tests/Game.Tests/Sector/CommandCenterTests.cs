@@ -4,26 +4,30 @@ using Assets.Model.Base.Gameplay.Misc;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.CommandCenter;
-using Assets.ViewModel.Base.Forms.CommandCenter.Contacts;
+using Assets.ViewModel.Base.Forms.CommandCenter.Locations;
+using Assets.ViewModel.Base.Forms.MailFriends;
 using Assets.ViewModel.Nords.Forms.CommandCenter;
 using Xunit;
 using static Game.Tests.Sector.Server;
 
 namespace Game.Tests.Sector
 {
-    /// <summary>J25: the command center's contacts tab lists the player marked a favourite in the notes popup (issue 23).</summary>
+    /// <summary>J25: the contacts (the mail friends form) list the player marked a favourite in the notes popup; the command center's mines tab lists the player's own mine (issues 23, 32).</summary>
     public class CommandCenterTests
     {
         [Fact]
-        public void J25_AFavouriteStandsInTheCommandCentersContacts()
+        public void J25_AFavouriteStandsInTheContactsAndTheOwnMineInTheCommandCenter()
         {
             Play(() =>
             {
-                var contacts = (ContactsContext)new NordsCommandCenterContext().Tabs[(int)CommandCenterContext.Tab.Contacts];
+                var contacts = new MailFriendsContext();
+                var mines = (LocationsContext)new NordsCommandCenterContext().Tabs[(int)CommandCenterContext.Tab.Mines];
                 using (var user = AppModel.EditUser()) user.KnownUsers.MarkFavoriteUser(user, 2001, FavoriteUserTypeId.Robbery, "rich target");
                 ((IContext)contacts).Enable();
-                // The queue a frame refreshes the enabled contexts from.
-                Main.Until(() => AppViewModel.RefreshQueue.TryRefresh() && contacts.ContactsList.Any(c => c.IsFavoriteUser && (string)c.Comment == "rich target"));
+                ((IContext)mines).Enable();
+                // The queue a frame refreshes the enabled contexts from; the mines come with the GetOwnLocations reply.
+                Main.Until(() => AppViewModel.RefreshQueue.TryRefresh() && contacts.ContactsList.Any(c => c.IsFavoriteUser && (string)c.Comment == "rich target")
+                    && mines.LocationsList.Any(l => l.IsUserOwner));
             });
         }
     }

@@ -43,8 +43,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter
 			TroopsInSector,
 			UnitsAtFront,
 			MovingUnits,
-			Mines,
-			Contacts
+			Mines
 		}
 
 		public CommandCenterContext()
@@ -142,13 +141,6 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter
 					new LocationsContext()
 					);
 		}
-
-		protected virtual TabItem GetContactsTab()
-		{
-			return new TabItem(
-					new ContactsContext()
-					);
-		}
 		
 		/// <summary>
 		/// Sums troop capacity, not unit count, over this user's troop units in the given state;
@@ -216,8 +208,6 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter
 					return GetMovingUnitsTab();
 				case Tab.Mines:
 					return GetMinesTab();
-				case Tab.Contacts:
-					return GetContactsTab();
 			}
 
 			// Reached only for a Tab value without a case; adding a Tab member needs a matching
