@@ -78,7 +78,7 @@ namespace Assets.ViewModel.Base.Forms.MailDialog
             TextMessageToSend.Set(string.Empty);
             // Id 0 is the game's own sender, matching the IsNpcMessage check on single messages.
             TargetUserIsLapidus.Set(userId == 0);
-            using (var userEx = AppModel.EditUserOrUseCurrent())
+            using (var userEx = AppModel.EditUser())
                 userEx.Messages.MarkDialogAsRead(CurrentState.UserId);
         }
 
@@ -87,7 +87,7 @@ namespace Assets.ViewModel.Base.Forms.MailDialog
             var messageDialog = user.Messages.Repository.GetDialog(CurrentState.UserId);
             // Marking read on every load keeps messages that arrive while the form is open from
             // counting as unread.
-            using (var userEx = AppModel.EditUserOrUseCurrent())
+            using (var userEx = AppModel.EditUser())
                 userEx.Messages.MarkDialogAsRead(CurrentState.UserId);
             // With no conversation stored yet, the list shows as empty instead of failing.
             return messageDialog == null ? Enumerable.Empty<Message>() : messageDialog.Messages;

@@ -2,14 +2,11 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace Assets.Views.Base.Common.Bindings.Core
 {
-    /// <summary>
-    /// The direction in which a binding carries changes.
-    /// </summary>
     public enum BindingDirection
     {
-        TwoWays = 0,
-        ModelToViewOnly = 1,
-        ViewToModelOnly = 2
+        TwoWays,
+        ModelToViewOnly,
+        ViewToModelOnly
     }
 
     [ExcludeFromCodeCoverage]
