@@ -77,6 +77,7 @@ namespace Assets.ViewModel.Base {
         SupportForm = 70,
         SupportDialogForm = 71,
         SupportTicketsManagerForm = 72,
-        MyItemsForm = 73
+        MyItemsForm = 73,
+        UserInfoForm = 74
     }
 }

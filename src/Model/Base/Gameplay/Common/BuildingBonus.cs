@@ -54,7 +54,9 @@ namespace Assets.Model.Base.Gameplay.Common
                     Name = Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-reducebuildingConsumptionSpeed"),
                     Value = string.Format("{0}{1}%", "- ", UnityEngine.Mathf.RoundToInt((float)levelInfo.ConsumptionBonusPercent))
                 };
-            if (levelInfo.BuildingAcceleration.HasValue)
+            // For the building centre this shows even with no acceleration value, and the number
+            // part of the text is then blank.
+            if (levelInfo.BuildingAcceleration.HasValue || type.Id == BuildingTypeId.BuildingCenter)
                 return new BuildingBonus
                 {
                     Name = Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-buildingSpeed"),
@@ -133,6 +135,22 @@ Localizer.Instance.Localize("forms-formUnitDescription_kmh"));
                     Name = Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-searchRedius"),
                     Value = string.Format("{0} {1}", levelInfo.MineRadarRadius, Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-km"))
                 };
+            // Mines below the top level show 20% per level above the first, so level 4 gives +60%;
+            // the top level instead shows one extra mine.
+            if (type.Id == BuildingTypeId.ResourceMines)
+            {
+                if (type.BuildingInfo.LevelInfos.Length != level)
+                    return new BuildingBonus
+                    {
+                        Name = Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-mineMax1"),
+                        Value = string.Format("+{0}%", (level - 1) * 20)
+                    };
+                return new BuildingBonus
+                {
+                    Name = Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-mineMax2"),
+                    Value = string.Format("+1 {0}", Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-mine"))
+                };
+            }
             if (type.Id == BuildingTypeId.BuildingIdBunker)
                 return new BuildingBonus
                 {
@@ -168,6 +186,12 @@ Localizer.Instance.Localize("forms-formUnitDescription_kmh"));
                     };
                 }
             }
+            if (type.Id == BuildingTypeId.AllianceDepository)
+                return new BuildingBonus
+                {
+                    Name = Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-bonus"),
+                    Resources = resources
+                };
 
             // When a queue-hours limit exists, it takes priority over troops acceleration in this
             // single-bonus method.
@@ -225,7 +249,7 @@ Localizer.Instance.Localize("forms-formUnitDescription_kmh"));
                         string.Format("{0}{1}%", "- ",
                             UnityEngine.Mathf.RoundToInt((float) levelInfo.ConsumptionBonusPercent))
                 });
-            if (levelInfo.BuildingAcceleration.HasValue)
+            if (levelInfo.BuildingAcceleration.HasValue || type.Id == BuildingTypeId.BuildingCenter)
                 result.Add(new BuildingBonus
                 {
                     Name = Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-buildingSpeed"),
@@ -307,6 +331,27 @@ Localizer.Instance.Localize("forms-formUnitDescription_kmh"));
                     Value = string.Format("{0} {1}", levelInfo.MineRadarRadius,
                         Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-km"))
                 });
+            if (type.Id == BuildingTypeId.ResourceMines)
+            {
+                if (type.BuildingInfo.LevelInfos.Length != level)
+                {
+                    result.Add(new BuildingBonus
+                    {
+                        Name = Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-mineMax1"),
+                        Value = string.Format("+{0}%", (level - 1)*20)
+                    });
+                }
+                else
+                {
+                    result.Add(new BuildingBonus
+                    {
+                        Name = Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-mineMax2"),
+                        Value =
+                            string.Format("+1 {0}",
+                                Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-mine"))
+                    });
+                }
+            }
             if (type.Id == BuildingTypeId.BuildingIdBunker)
             {
                 result.Add(new BuildingBonus
@@ -347,6 +392,12 @@ Localizer.Instance.Localize("forms-formUnitDescription_kmh"));
                     });
                 }
             }
+            if (type.Id == BuildingTypeId.AllianceDepository)
+                result.Add(new BuildingBonus
+                {
+                    Name = Localizer.Instance.Localize("model-data-scenes-types-info-buildingTypeInfo-bonus"),
+                    Resources = resources
+                });
             // Unlike GetBonus, a zero troops acceleration is left out, and it is listed alongside
             // any queue limit instead of being replaced by it.
             if (levelInfo.TroopsAcceleration != null && levelInfo.TroopsAcceleration.Count > 0)

@@ -12,7 +12,9 @@ namespace Assets.Model.Base.Gameplay.Misc
 
         EnabledWithoutSound,
 
-        Disabled
+        Disabled,
+
+        NotUsed
 
     }
 

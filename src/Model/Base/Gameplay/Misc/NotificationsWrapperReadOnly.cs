@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Assets.Model.Base.Common.Events;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Users;
@@ -95,6 +96,21 @@ namespace Assets.Model.Base.Gameplay.Misc
                 }
             }
             return row;
+        }
+
+        /// <summary>
+        /// The user's notification settings, one per settings group and keyed by its id: the group,
+        /// the first notification type it covers and the group's state, read through the context
+        /// open on this thread.
+        /// </summary>
+        public IEnumerator<KeyValuePair<int, NotificationSetting>> GetEnumerator()
+        {
+            return StaticData.Current.GetNotificationGroupsData().Select(g => new KeyValuePair<int, NotificationSetting>(g.GroupId, new NotificationSetting
+            {
+                Type = g.Group,
+                NotificationType = g.NotificationTypes.FirstOrDefault(),
+                State = GetStateForGroup(UserReadContext.Current, g.Group)
+            })).GetEnumerator();
         }
 
         public bool IsInternalDisabled()

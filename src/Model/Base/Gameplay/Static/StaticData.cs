@@ -803,5 +803,17 @@ namespace Assets.Model.Base.Gameplay.Static
 		{
 			return NotificationsData != null ? NotificationsData.NotificationSettings : null;
 		}
+
+		/// <summary>
+		/// Every notification settings group, each with the id it is keyed by.
+		/// </summary>
+		public IEnumerable<NotificationSettingsGroupData> GetNotificationGroupsData()
+		{
+			foreach (var pair in NotificationsData.NotificationSettings)
+			{
+				pair.Value.GroupId = pair.Key;
+				yield return pair.Value;
+			}
+		}
 	}
 }

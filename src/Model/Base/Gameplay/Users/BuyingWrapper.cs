@@ -143,10 +143,18 @@ namespace Assets.Model.Base.Gameplay.Users
 			_tabsData = new List<ShopTabData>()
 			                            {
 											new ShopTabData{Tab = ShopTab.RegularBuildings, 
-												Groups = new List<int> { (int)BuildingGroupId.Administrative, (int)BuildingGroupId.Military, (int)BuildingGroupId.Resource, (int)BuildingGroupId.BlackMarket } },
+												Groups = new List<int> { BuldingGroup.Resource, BuldingGroup.Adcanced, BuldingGroup.Plan }, 
+												ExcludeIds = new int[]{ Building.PortalId, Building.JumpGateId, Building.GuildWarPortalId } },
 											new ShopTabData{Tab = ShopTab.DefensiveBuildings, 
-												Groups = new List<int> { (int)BuildingGroupId.Defensive } }
+												Groups = new List<int> { BuldingGroup.Defensive, BuldingGroup.ArmyCamp, BuldingGroup.HeroMenhir } }
 			                            };
+
+			if (AppModel.Settings.Features.FilterTopAchievements)
+			{
+				var data = _tabsData.Find(d => d.Tab == ShopTab.DefensiveBuildings);
+				// Replaces the tab's exclusion list rather than extending it.
+				data.ExcludeIds = new int[] { Building.LabyrinthId, Building.ChamberOfOrderId };
+			}
 
 			foreach (var data in _tabsData)
 			{

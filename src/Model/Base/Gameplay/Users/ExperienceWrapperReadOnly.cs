@@ -115,7 +115,7 @@ namespace Assets.Model.Base.Gameplay.Users
 					// instead of a fifth of the gold price.
 					DefensiveKind kind = typeInfo.DefensiveKind == null ? DefensiveKind.Wall : typeInfo.DefensiveKind.Value;
 					Resources buildingPrice = User.Shop.GetPrice(sceneObject.Type, level, false);
-					if (kind == DefensiveKind.Gate || kind == DefensiveKind.Tower || kind == DefensiveKind.DefenseObjects || kind == DefensiveKind.Road)
+					if (kind == DefensiveKind.Gate || kind == DefensiveKind.NotSet || kind == DefensiveKind.Tower || kind == DefensiveKind.DefenseObjects || kind == DefensiveKind.Road)
 						points = (int)(buildingPrice.GoldMoney / 5);
 					else if (buildingPrice.GoldMoney > 0 && sceneObject.Type.GraphicsInfo.SizeX != null && sceneObject.Type.GraphicsInfo.SizeY != null)
 						points = sceneObject.Type.GraphicsInfo.SizeX.Value * sceneObject.Type.GraphicsInfo.SizeY.Value;

@@ -35,14 +35,13 @@ namespace Assets.ViewModel.Base.Common.Misc
         }
 
         /// <summary>
-        /// Only the first entry of a regular troop group (below the Missile group at 20, the end of the
-        /// gap after Bugs) is checked. With no such entry, the
+        /// Only the first entry whose group ranks below Hero is checked. With no such entry, the
         /// default pair has a count of 0, which gives false.
         /// </summary>
         private static bool IsContainsRobots(Troops troops)
         {
             return troops.CountByType
-                .FirstOrDefault(pair => (int) StaticData.GetObjectType(pair.Key).TroopsInfo.GroupId < (int) TroopsGroupId.Missile)
+                .FirstOrDefault(pair => (int) StaticData.GetObjectType(pair.Key).TroopsInfo.GroupId < (int) TroopsGroupId.Hero)
                 .Value > 0;
         }
     }

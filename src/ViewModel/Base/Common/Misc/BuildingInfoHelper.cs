@@ -264,10 +264,24 @@ namespace Assets.ViewModel.Base.Common.Misc
             var localizer    = Localizer.Instance;
             string troopName;
 
-            // The auto-bunker buildings of the infantry, armoured, artillery and air kinds have no
-            // type in this game's building list, so no building gets this description.
             switch (sot.Id)
             {
+                case BuildingsTypeId.DEFENSE_INFANTRY_BUNKER:
+                    troopName = "forms-buildingInfo-autoBunker-infantry";
+                    break;
+
+                case BuildingsTypeId.DEFENSE_ARMORED_BUNKER:
+                    troopName = "forms-buildingInfo-autoBunker-armoured";
+                    break;
+
+                case BuildingsTypeId.DEFENSE_ARTILLERY__BUNKER:
+                    troopName = "forms-buildingInfo-autoBunker-artillery";
+                    break;
+
+                case BuildingsTypeId.DEFENSE_AIR__BUNKER:
+                    troopName = "forms-buildingInfo-autoBunker-air";
+                    break;
+
                 default:
                     return string.Empty;
             }

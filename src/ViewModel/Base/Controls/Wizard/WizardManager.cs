@@ -49,6 +49,7 @@ namespace Assets.ViewModel.Base.Controls.Wizard
 																						{(int) FormType.CurrentUserInfoForm, "controls-wizardPopup-openedUnitInfo"},
 																						{(int) FormType.DailyQuestsForm, "controls-wizardPopup-dailyQuests"},
 																						{(int) FormType.GlobalMissionForm, "controls-wizardPopup-globalMissionIntro"},
+																						{(int) FormType.UserInfoForm, "controls-wizardPopup-userInfoAssistantOnly"},
 																						{(int) FormType.ScientificCenterForm, "controls-wizardPopup-techTreeAssistantOnly"},
 																						{(int) FormType.PvpQuestForm, "controls-wizardPopup-pvpIntro"},
 																						{(int) FormType.HospitalForm, "controls-wizardPopup-hospital"},
@@ -376,6 +377,12 @@ namespace Assets.ViewModel.Base.Controls.Wizard
 			return Wizards.BlackMarketActive;
 		}
 
+		public static void CheckSelectedMemberItemmenu(bool opened)
+		{
+			if (Wizards.SendResourcesUnitActive)
+				Wizards.Current.SetWizardStep(opened ? WizardStep.WhiteListItemSelected : WizardStep.AllianceWhiteList);
+		}
+
 		public static void SettingsCheckTab(SettingsContext.Tab tab)
 		{
 			if (!Wizards.HelpActive)
@@ -538,6 +545,14 @@ namespace Assets.ViewModel.Base.Controls.Wizard
 		public bool NeedBlockCoordPicker
 		{
 			get { return Wizards.MapNavigationActive && Wizards.Current.Step == WizardStep.GoToPosition; }
+		}
+
+		/// <summary>
+		/// True moves to the coordinate picker step. False moves to the map pin view step.
+		/// </summary>
+		public void ProcessPickerStep(bool flag)
+		{
+			Wizards.Current.SetWizardStep(flag ? WizardStep.CoordPicker : WizardStep.MapPinView);
 		}
 
 		public void DisableByCoordsPickerHiding()
@@ -786,6 +801,40 @@ namespace Assets.ViewModel.Base.Controls.Wizard
 					}
 					break;
 
+
+				case FormType.GlobalMissionForm:
+
+					if (!state.IsOpened)
+						return;
+
+					using (UserReadContext user = AppModel.ReadUser())
+					{
+						// This break leaves the switch from inside the using block, so the wizard
+						// is not started.
+						if (user.Quests.IsWizardCompleted(WizardKindId.GlobalMission))
+							break;
+
+						SetWizard(user, WizardType.GlobalMission);
+					}
+					_wProvider.Current.SetWizardStep(WizardStep.GlobalMissionInfo);
+					new AddCompletedWizardCmd(WizardKindId.GlobalMission).Execute();
+					break;
+
+				case FormType.PvpQuestForm:
+
+					if (!state.IsOpened)
+						return;
+
+					using (UserReadContext user = AppModel.ReadUser())
+					{
+						if (user.Quests.IsWizardCompleted(WizardKindId.PvP))
+							break;
+
+						SetWizard(user, WizardType.PVP);
+					}
+					_wProvider.Current.SetWizardStep(WizardStep.PVPIntro);
+					new AddCompletedWizardCmd(WizardKindId.PvP).Execute();
+					break;
 
 				case FormType.VipStatusForm:
 					if (!state.IsOpened)

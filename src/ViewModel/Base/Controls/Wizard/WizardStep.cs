@@ -146,6 +146,8 @@ namespace Assets.ViewModel.Base.Controls.Wizard
 		OpenBeaconsMap = 812,
 		BeaconsMapAssistantOnly = 813,
 		BeaconsMap = 814,
+		CoordPicker = 815,
+		MapPinView = 816,
 
 		#endregion
 
@@ -156,6 +158,8 @@ namespace Assets.ViewModel.Base.Controls.Wizard
 		AllianceMemberSend = 903,
 		SendResourcesButton = 904,
 		ResourceUnitOnMap = 905,
+		WhiteListItemSelected = 906,
+		AllianceWhiteList = 907,
 		
 
 		#endregion

@@ -35,7 +35,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket {
         }
 
         private static IEnumerable<SpecialPackItemContext.State> GetItems(UserReadContext user, int typeId, bool isAvailable) {
-            foreach(BlackMarketItem item in Assets.Model.Base.Gameplay.Static.StaticData.Current.BlackMarketData.Items) {
+            foreach(BlackMarketItem item in user.BlackMarket.Items) {
                 // Keeps only chest items whose key delivers an item that requires this exact
                 // technology; chests without key data are dropped.
                 if(!item.IsInventoryChestItem || item.InventoryKeyData == null || item.InventoryKeyData.RequiredTechnology != typeId) continue;

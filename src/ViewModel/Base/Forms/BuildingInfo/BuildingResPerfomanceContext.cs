@@ -116,7 +116,7 @@ namespace Assets.ViewModel.Base.Forms.BuildingInfo
             // long so no fraction appears.
             ProducedResources.Set(string.Format("{0} / {1}", (long)sceneObject.BuildingInfo.LocalStorage.GetAny(), _buildingLevelInfo.LocalStorageLimit.GetAny()));
 
-            var leftTime = sceneObject.GetLocalStorageFullTime() ?? TimeSpan.Zero;
+            var leftTime = sceneObject.GetLocalStorageFullTime();
             var timeString = FormatHelper.GetDateTimeString(leftTime, DateFormatModes.Full, false, false, false, false);
             var storageIsFullString = Localizer.Instance.Localize("forms-buildingInfo-resourseBuilding-storageIsFull");
             // A zero time-to-full means the storage is full, so the localized full text replaces

@@ -109,7 +109,7 @@ namespace Assets.ViewModel.Base.Forms.BuildingInfo
             CurrResAmount.Set(sceneObject.BuildingInfo.LocalStorage);
             ProducedResources.Set(BuildingInfoHelper.GetProducedResourcesString(sceneObject, buildingLevelInfo));
 
-            var leftTime = sceneObject.GetLocalStorageFullTime() ?? TimeSpan.Zero;
+            var leftTime = sceneObject.GetLocalStorageFullTime();
             LeftTimeToFillStorage.Set(BuildingInfoHelper.GetStorageFillingLeftTimeString(leftTime));
 
             IsStorageFull.Set(leftTime == TimeSpan.Zero);

@@ -168,6 +168,8 @@ namespace Assets.ViewModel.Base.Forms.Embassy
 				case Tab.Alliances: return GetAlliancesTab();
 				case Tab.BuildingInfo: return GetBuildingInfoTab();
 				case Tab.CreateAlliance: return GetCreateAllianceTab();
+				case Tab.AllianceNews:
+				case Tab.Diplomacy: return GetAllianceInfoTab();
 				default: throw new InvalidOperationException("Tab doesn't exists");
 			}
 		}
@@ -183,7 +185,9 @@ namespace Assets.ViewModel.Base.Forms.Embassy
 			BuildingInfo = 0,
 			AllianceInfo = 1,
 			CreateAlliance = 2,
-			Alliances = 3
+			Alliances = 3,
+			AllianceNews = 4,
+			Diplomacy = 5
 		}
 
 		public class State

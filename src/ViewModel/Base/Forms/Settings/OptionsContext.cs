@@ -125,25 +125,33 @@ namespace Assets.ViewModel.Base.Forms.Settings
 
         private static IEnumerable<NotificationSettingsItemContext.State> GetNotifications(UserReadContext user)
         {
-            var settings = StaticData.Current.GetNotificationsSettings();
-            if (settings == null)
-                yield break;
+            var data = new Dictionary<int, NotificationSettingsGroupData>();
 
-            // One row per notification group, with the group's combined state.
-            foreach (var pair in settings)
+            foreach (var settingsGroupData in StaticData.Current.GetNotificationGroupsData())
             {
                 // Group -1 is the global internal switch, not a user-configurable group, so it is
                 // left out of the row list.
-                if (pair.Key == -1)
-                    continue;
+                if (settingsGroupData.GroupId != -1)
+                    data.Add(settingsGroupData.GroupId, settingsGroupData);
+            }
 
-                var group = (NotificationSettingsGroup)pair.Key;
-                yield return new NotificationSettingsItemContext.State
+            foreach (var notification in user.Notifications)
+            {
+                if (notification.Value.State != NotificationState.NotUsed)
                 {
-                    Group = group,
-                    NotifState = user.Notifications.GetStateForGroup(user, group),
-                    Notifications = group.ToString()
-                };
+                    // A notification type listed in several groups is shown under the first match
+                    // only; types in no group yield no row.
+                    var notificationInGroup = data.Values.Where((ngd) => ngd.NotificationTypes.Contains(notification.Value.NotificationType)).FirstOrDefault();
+                    if (notificationInGroup != null)
+                    {
+                        yield return new NotificationSettingsItemContext.State
+                        {
+                            Group = notificationInGroup.Group,
+                            NotifState = notification.Value.State,
+                            Notifications = notification.Value.Type.ToString()
+                        };
+                    }
+                }
             }
         }
 

@@ -162,7 +162,7 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
 
 			AppViewModel.Forms.Open(FormType.EmbassyForm, new EmbassyContext.State
 			                                              {
-				                                              TabToOpen = isOwn ? EmbassyContext.Tab.AllianceInfo : EmbassyContext.Tab.AllianceInfo
+				                                              TabToOpen = isOwn ? EmbassyContext.Tab.AllianceNews : EmbassyContext.Tab.Diplomacy
 			                                              });
 		}
 

@@ -271,6 +271,13 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjectTypes
 		public const int BuildingIdWomanStatue = 801;
 		public const int BuildingIdRepairingRobot = 802;
 		public const int BuildingIdLogisticsCenter = 850;
+		/// <summary>
+		/// The building centre, resource mines and alliance depository codes are taken by no other
+		/// type.
+		/// </summary>
+		public const int BuildingCenter = 153;
+		public const int ResourceMines = 154;
+		public const int AllianceDepository = 155;
 
 		/// <summary>
 		/// These limits are plain counts that share this class with the type codes. They are not

@@ -189,18 +189,18 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjects {
 
         /// <summary>
         /// Time until the building's own storage is full at its production rate; zero when full,
-        /// null when it has no storage or does not produce.
+        /// and when it has no storage or does not produce.
         /// </summary>
-        public TimeSpan? GetLocalStorageFullTime() {
+        public TimeSpan GetLocalStorageFullTime() {
             var info = GetBuildingLevelInfo();
-            if (info == null || info.LocalStorageLimit == null || info.Resources == null) return null;
+            if (info == null || info.LocalStorageLimit == null || info.Resources == null) return TimeSpan.Zero;
 
             var limit = info.LocalStorageLimit.GetAny();
             var stored = BuildingInfo == null || BuildingInfo.LocalStorage == null ? 0 : BuildingInfo.LocalStorage.GetAny();
             if (stored >= limit) return TimeSpan.Zero;
 
             var perHour = info.Resources.GetAny() * AppModel.Settings.Features.LocalStorage.LocalStorageFactor;
-            if (perHour <= 0) return null;
+            if (perHour <= 0) return TimeSpan.Zero;
             return TimeSpan.FromHours((limit - stored) / perHour);
         }
 

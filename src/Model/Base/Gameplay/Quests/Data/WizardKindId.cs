@@ -89,9 +89,11 @@ namespace Assets.Model.Base.Gameplay.Quests.Data
         OpenBattleDefault = 73,
         BunkerFirst = 74,
         /// <summary>
-        /// Values run without gaps from 1 to 75. A new step takes the next free number, so existing
+        /// Values run without gaps from 1 to 77. A new step takes the next free number, so existing
         /// values keep their meaning.
         /// </summary>
         VipForm = 75,
+        GlobalMission = 76,
+        PvP = 77,
     }
 }

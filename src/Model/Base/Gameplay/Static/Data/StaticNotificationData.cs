@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Assets.Model.Base.Common.Localization;
+using Assets.Model.Base.Gameplay.Misc;
 using Json;
 
 namespace Assets.Model.Base.Gameplay.Static.Data
@@ -19,5 +20,12 @@ namespace Assets.Model.Base.Gameplay.Static.Data
     {
         [JsonAttribute("n")] public List<int> NotificationTypes;
         [JsonAttribute("g")] public LocalizedText GroupName;
+
+        /// <summary>
+        /// The key the group is stored under, set as StaticData lists the groups.
+        /// </summary>
+        [JsonSkip] public int GroupId;
+
+        public NotificationSettingsGroup Group { get { return (NotificationSettingsGroup)GroupId; } }
     }
 }

@@ -26,7 +26,9 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info
 
         Military,
 
-        Decor
+        Decor,
+
+        NotSet
 
     }
 

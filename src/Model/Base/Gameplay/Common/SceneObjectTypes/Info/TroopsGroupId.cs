@@ -2,7 +2,7 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info
 
 {
     /// <summary>
-    /// Missile is 20, leaving a gap after Bugs at 9.
+    /// Missile is 20, leaving a gap after Hero at 10.
     /// </summary>
     public enum TroopsGroupId
 
@@ -28,6 +28,7 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info
 
         Bugs = 9,
 
+        Hero = 10,
 
         Missile = 20
 

@@ -40,10 +40,9 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands
                 throw new ClientLogicException(ErrorCode.CitySkin_AlreadyPurchased, "Ты уже купил этот скин.");
             }
 
-            // A skin is refused if it is withdrawn from sale (Status holds a SectorSkinTypeStatuses
-            // value, and ForceDisabled is by its name the one that takes a skin off sale) or past
-            // its expiry date on server time.
-            if (type.Status == (int)SectorSkinTypeStatuses.ForceDisabled || type.DateExpires < AppModel.ServerTime.UtcNow)
+            // A skin is refused if it is out of stock, past its stock period, or past its expiry
+            // date on server time.
+            if (type.Status == SectorSkinState.OutOfStock || type.Status == SectorSkinState.PostStock || type.DateExpires < AppModel.ServerTime.UtcNow)
                 throw new ClientLogicException(ErrorCode.CitySkin_Expired, "Акция закончилась и этот скин больше не продается.");
 
             // This check reuses the AlreadyPurchased error code for the level requirement.

@@ -1,4 +1,5 @@
 using System;
+using Assets.Model.Base.Gameplay.Static;
 using Json;
 
 namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Data
@@ -58,6 +59,14 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Data
             hash = (hash * 397) ^ IsExpirable.GetHashCode();
             hash = (hash * 397) ^ (TimeAdded == null ? 0 : TimeAdded.GetHashCode());
             return hash;
+        }
+
+        /// <summary>
+        /// The item's shop type in the static data, null for a type id it does not hold.
+        /// </summary>
+        public static explicit operator BlackMarketItem(UserBlackMarketItem item)
+        {
+            return StaticData.Current.BlackMarketData.GetType((int)item.TypeId);
         }
     }
 }
