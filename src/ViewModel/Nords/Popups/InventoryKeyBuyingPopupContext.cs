@@ -43,6 +43,9 @@ namespace Assets.ViewModel.Nords.Popups
                 case TechnologyTypeId.ArmouredUnitsFactory:
                     this.KeyRace.Set(1);
                     break;
+                case TechnologyTypeId.TacticalMissilesTroopsFactory:
+                    this.KeyRace.Set(1);
+                    break;
                 case TechnologyTypeId.ArtillerySystemsCenter:
                     this.KeyRace.Set(2);
                     break;

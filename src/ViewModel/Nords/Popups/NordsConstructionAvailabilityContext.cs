@@ -77,7 +77,7 @@ namespace Assets.ViewModel.Nords.Popups
         {
             foreach (var worker in user.Workers.Workers)
             {
-                if (worker.State == WorkerState.Ready || (worker.Until is long))
+                if (worker.State == WorkerState.Free || (worker.Until is long))
                 {
                     // The model keeps no per-worker name or art here, only the worker's price.
                     var workerItem = new ConstructionWorkerItemContext.State();
@@ -91,7 +91,7 @@ namespace Assets.ViewModel.Nords.Popups
         {
             // Picks a free worker, or a time-limited one that is not busy; null when none
             // qualifies.
-            return user.Workers.Workers.FirstOrDefault(worker => worker.State == WorkerState.Ready || (worker.Until is long && worker.State != WorkerState.Busy));
+            return user.Workers.Workers.FirstOrDefault(worker => worker.State == WorkerState.Free || (worker.Until is long && worker.State != WorkerState.Busy));
         }
 
         protected override void SetRecommendationText(Model.Base.Gameplay.Common.SceneObjects.SceneObject so, bool hasDisabledWorker)

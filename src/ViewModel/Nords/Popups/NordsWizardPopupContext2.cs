@@ -1,5 +1,4 @@
 using System.Linq;
-using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
@@ -45,32 +44,29 @@ namespace Assets.ViewModel.Nords.Popups
             ButtonText.Set(Model.Base.Common.Localization.Localizer.Instance.Localize(Intro ? "controls-wizardPopup-weAreUnderAttack-watchBattle" : "controls-wizardPopup-continueButtonText"));
             using (var user = Model.Base.AppModel.ReadUser())
             {
-                // The character type is a static data id; its race and gender come from static
-                // data, and the Nord race is Race.Human. A type without an entry matches no case.
-                var info = Model.Base.Gameplay.Static.StaticData.Current.CharacterData.Get(user.Character.CharacterTypeId);
-                switch (info == null ? -1 : (int)info.CharacterRace * 2 + (int)info.CharacterGender)
+                switch (user.Character.CharacterTypeId)
                 {
-                    case (int)Race.Human * 2 + (int)Gender.Male:
+                    case (int)Model.Base.Gameplay.Users.Hero.LeaderType.Nord_Male:
                         Text.Set(Model.Base.Common.Localization.Localizer.Instance.Localize(Intro ?  "controls-wizardPopup-weAreUnderAttack-NordMale-intro" : "controls-wizardPopup-weAreUnderAttack-NordMale-outro"));
                         break;
 
-                    case (int)Race.Human * 2 + (int)Gender.Female:
+                    case (int)Model.Base.Gameplay.Users.Hero.LeaderType.Nord_Female:
                         Text.Set(Model.Base.Common.Localization.Localizer.Instance.Localize(Intro ? "controls-wizardPopup-weAreUnderAttack-NordFemale-intro" : "controls-wizardPopup-weAreUnderAttack-NordFemale-outro"));
                         break;
 
-                    case (int)Race.Elf * 2 + (int)Gender.Male:
+                    case (int)Model.Base.Gameplay.Users.Hero.LeaderType.Elf_Male:
                         Text.Set(Model.Base.Common.Localization.Localizer.Instance.Localize(Intro ? "controls-wizardPopup-weAreUnderAttack-ElfMale-intro" : "controls-wizardPopup-weAreUnderAttack-ElfMale-outro"));
                         break;
 
-                    case (int)Race.Elf * 2 + (int)Gender.Female:
+                    case (int)Model.Base.Gameplay.Users.Hero.LeaderType.Elf_Female:
                         Text.Set(Model.Base.Common.Localization.Localizer.Instance.Localize(Intro ? "controls-wizardPopup-weAreUnderAttack-ElfFemale-intro" : "controls-wizardPopup-weAreUnderAttack-ElfFemale-outro"));
                         break;
 
-                    case (int)Race.Orc * 2 + (int)Gender.Male:
+                    case (int)Model.Base.Gameplay.Users.Hero.LeaderType.Orc_Male:
                         Text.Set(Model.Base.Common.Localization.Localizer.Instance.Localize(Intro ? "controls-wizardPopup-weAreUnderAttack-OrcMale-intro" : "controls-wizardPopup-weAreUnderAttack-OrcMale-outro"));
                         break;
 
-                    case (int)Race.Orc * 2 + (int)Gender.Female:
+                    case (int)Model.Base.Gameplay.Users.Hero.LeaderType.Orc_Female:
                         Text.Set(Model.Base.Common.Localization.Localizer.Instance.Localize(Intro ? "controls-wizardPopup-weAreUnderAttack-OrcFemale-intro" : "controls-wizardPopup-weAreUnderAttack-OrcFemale-outro"));
                         break;
                 }

@@ -4,7 +4,7 @@ using Assets.Views.Base.Common;
 
 namespace Assets.Views.Base.Controls
 {
-	internal class ViralitySharingControl : BaseView
+	internal class ViralitySharingControl : BaseView<ViralitySharingContext>
 	{
 		public FormType Type = FormType.QuestsForm;
 

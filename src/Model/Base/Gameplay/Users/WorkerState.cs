@@ -8,6 +8,10 @@ namespace Assets.Model.Base.Gameplay.Users
         Disabled = 0,
         Ready = 1,
         Busy = 2,
-        Locked = 3
+        Locked = 3,
+        /// <summary>
+        /// A free worker is a Ready one: owned and building nothing.
+        /// </summary>
+        Free = Ready
     }
 }

@@ -73,6 +73,8 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket {
 				if (discount==null){
 					switch (id)
 					{
+						case StaticDiscountTypeId.None:
+							break;
 						case StaticDiscountTypeId.BlackMarket:
 							HasTroopsDiscount.Set(false);
 					        HasLegendaryTroopsDiscount.Set(false);

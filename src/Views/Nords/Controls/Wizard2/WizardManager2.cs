@@ -899,7 +899,7 @@ namespace Assets.Views.Nords.Controls.Wizard2
                                     StaticData.Current.SlotData.Slots.Find(s => s.Id == bsState.SlotId);
                                 _statesCache.Add(slotInfo != null
                                     ? (int) slotInfo.KindId
-                                    : -1);
+                                    : (int) SlotKindId.Undefined);
                             }
                             break;
                         case FormType.CurrentUserInfoForm:

@@ -39,6 +39,8 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjectTypes
 
         ArmouredUnitsFactory = 1063,
 
+        TacticalMissilesTroopsFactory = 1064,
+
         Elephant = 1079,
 
         ArtillerySystemsCenter = 1065,

@@ -1,7 +1,6 @@
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Alliances.Data;
-using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Locations;
 using Assets.Model.Base.Gameplay.Locations.Towers.Commands;
 using Assets.Model.Base.Gameplay.Troops;
@@ -118,9 +117,8 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmitterConversion
         }
 
         /// <summary>
-        /// Level 1 allows no groups; each level from 2 to 5 adds one more, in the order of
-        /// TroopsWrapperReadOnly.GetRequiredLevelForMutation, so level 4 lists Infantry, Armoured
-        /// and Artillery.
+        /// Level 1 allows no groups; each level from 2 to 5 adds one more, so level 4 lists
+        /// Catapult, MagicCatapult and Troll.
         /// </summary>
         private void SetAvailableTroopsGroupText(int emitterlevel)
         {
@@ -135,13 +133,13 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmitterConversion
             ShowAvailableTroops.Set(true);
             var groups = new List<int>();
             if (emitterlevel >= 2)        
-                groups.Add((int)TroopsGroupId.Infantry);
+                groups.Add((int)TroopIcon.Catapult);
 		    if (emitterlevel >= 3)
-                groups.Add((int)TroopsGroupId.Armoured);
+                groups.Add((int)TroopIcon.MagicCatapult);
 		    if (emitterlevel >= 4)
-                groups.Add((int)TroopsGroupId.Artillery);
+                groups.Add((int)TroopIcon.Troll);
 		    if (emitterlevel >= 5)
-                groups.Add((int)TroopsGroupId.Aerospace);
+                groups.Add((int)TroopIcon.Ghost);
 
             var availableGroupsListText = new StringBuilder(Localizer.Instance.Localize(TroopsLocalizationHelper.GetTroopsGroupIdTitle(groups[0])));
 

@@ -55,7 +55,9 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info
         /// </summary>
         UraniumPreparationFactory = 20,
 
-        DragonHatchery = 21
+        DragonHatchery = 21,
+
+        Undefined = -1
 
     }
 
