@@ -6,6 +6,7 @@ namespace Assets.ViewModel.Base.Controls
         /// Own is 0 and is the default; the other owner type is 1.
         /// </summary>
         Own = 0,
-        Foreigh
+        Foreigh,
+        Other = Foreigh
     }
 }

@@ -56,6 +56,7 @@ namespace Assets.ViewModel.Nords.Popups
 				// on.
 				_needFacebookLogout = false;
 				AppModel.Auth.Option = AuthOption.ForceLogin;
+				AppModel.Settings.AuthServer.Credentials = null;
 				AppViewModel.Restart();
 			}
 		}

@@ -1,3 +1,5 @@
+using Assets.Model.Base.Gameplay.Login;
+
 namespace Assets.Model.Base.Common.Settings
 {
 	/// <summary>
@@ -6,6 +8,7 @@ namespace Assets.Model.Base.Common.Settings
 	public class AuthServerSettings
 	{
 		public readonly string AuthUrl;
+		public AuthServerUserCredentials Credentials;
 
 		public AuthServerSettings(string authUrl)
 		{

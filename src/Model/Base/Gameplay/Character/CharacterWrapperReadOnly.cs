@@ -1,5 +1,7 @@
 using Assets.Model.Base.Common.Events;
 using Assets.Model.Base.Gameplay.Character.Data;
+using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.Model.Base.Gameplay.Users;
 using Assets.Model.Base.Gameplay.Users.Data;
 
@@ -29,6 +31,13 @@ namespace Assets.Model.Base.Gameplay.Character
             {
                 GameData.CharacterData = value;
             }
+        }
+        /// <summary>
+        /// The characters a player can choose from (static data).
+        /// </summary>
+        public StaticCharacterData CharacterData
+        {
+            get { return StaticData.Current.CharacterData; }
         }
         public bool HasData
         {

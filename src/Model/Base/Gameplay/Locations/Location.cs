@@ -23,6 +23,14 @@ namespace Assets.Model.Base.Gameplay.Locations
         [JsonAttribute ("g")]
         public LocationGameData GameData { get; set; }
 
+        /// <summary>
+        /// A tower when it carries tower data, a mine otherwise.
+        /// </summary>
+        public LocationType LocationType
+        {
+            get { return GameData.TowerData != null ? LocationType.Tower : LocationType.Mine; }
+        }
+
         #region IUpdatable implementation
 
         /// <summary>

@@ -324,6 +324,15 @@ namespace Assets.ViewModel.Base.Common.Misc
 				                ToList();
 		}
 
+		/// <summary>
+		/// A tower slot's units, shown as its garrison. The units keep no general army apart from
+		/// the garrison, so they are given back as found, in a tower or a mine alike.
+		/// </summary>
+		public static List<Unit> ReplaceGenArmyToGarrisonInEmitter(List<Unit> units, Assets.Model.Base.Gameplay.Locations.LocationType locationType)
+		{
+			return units;
+		}
+
 		public static TroopInSectorItemContext CreateEmptyTroopInSectorItem(UserReadContext user, bool isFirst,
 			TroopsFilterCategories filter)
 		{

@@ -156,7 +156,7 @@ namespace Assets.ViewModel.Base.Forms.AllianceStatistics
 						}
 						return t.Value.DefensivePowerByGroup.Sum(f => f.Value.Power);
 					})),
-					Note = AppModel.UserNotes[u.UserId]
+					Note = AppModel.UserNotes[u.UserId] ?? new Model.Base.Gameplay.Users.Notes.UserNote(u.GameDataSummary, u.GeoLocation.ClusterCount)
 				};
 			}
 		}

@@ -37,31 +37,36 @@ namespace Assets.ViewModel.Base.Forms.Emitters
         public readonly BoolProperty DefenderLimitEnabled = new BoolProperty();
 
         public readonly TabsContext Tabs;
-        public readonly EmitterInfoTabContext EmitterInfo;
-        public readonly EmitterUnitsTabContext EmitterGarrison;
-        public readonly EmitterConversionTabContext EmitterConversion;
-        public readonly EmitterHistoryTabContext EmitterHistory;
+        public readonly EmitterInfoTabContext EmitterInfo = new EmitterInfoTabContext();
+        public readonly EmitterUnitsTabContext EmitterGarrison = new EmitterUnitsTabContext();
+        public readonly EmitterConversionTabContext EmitterConversion = new EmitterConversionTabContext();
+        public readonly EmitterHistoryTabContext EmitterHistory = new EmitterHistoryTabContext();
 
-        public EmitterInfoContext() : this(null, null, null, null)
+        public EmitterInfoContext()
         {
-        }
-
-        /// <summary>
-        /// Any null tab is replaced by the default one; without a units tab the garrison tab is
-        /// chosen by the defender limit feature setting, read once when the form is built.
-        /// </summary>
-        public EmitterInfoContext(EmitterInfoTabContext info, EmitterUnitsTabContext units, EmitterConversionTabContext conversion, EmitterHistoryTabContext history)
-        {
-            EmitterInfo = info ?? new EmitterInfoTabContext();
-            EmitterGarrison = units ?? GetUnitsTab();
-            EmitterConversion = conversion ?? new EmitterConversionTabContext();
-            EmitterHistory = history ?? new EmitterHistoryTabContext();
+            // The garrison tab is replaced here according to the defender limit feature setting,
+            // which is read once when the form is built.
+            EmitterGarrison = GetUnitsTab();
             Tabs = new TabsContext(EmitterInfo,
                                    EmitterGarrison,
                                    EmitterConversion,
                                    EmitterHistory);
             // Switching tabs writes the index back into the state, so a later refresh reopens the
             // same tab.
+            Tabs.OnTabIndexChange += SaveCurrentTabIndex;
+        }
+
+        /// <summary>
+        /// A null tab keeps the one made above; without a units tab the garrison tab is chosen as
+        /// the constructor above chooses it.
+        /// </summary>
+        public EmitterInfoContext(EmitterInfoTabContext info, EmitterUnitsTabContext units, EmitterConversionTabContext conversion, EmitterHistoryTabContext history)
+        {
+            EmitterInfo = info ?? EmitterInfo;
+            EmitterGarrison = units ?? GetUnitsTab();
+            EmitterConversion = conversion ?? EmitterConversion;
+            EmitterHistory = history ?? EmitterHistory;
+            Tabs = new TabsContext(EmitterInfo, EmitterGarrison, EmitterConversion, EmitterHistory);
             Tabs.OnTabIndexChange += SaveCurrentTabIndex;
         }
 

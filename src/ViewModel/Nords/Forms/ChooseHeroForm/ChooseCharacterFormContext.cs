@@ -91,7 +91,7 @@ namespace Assets.ViewModel.Nords.Forms.ChooseHeroForm
         /// </summary>
         private IEnumerable<NordsSelectAvatarItemContext> GetCharacters(UserReadContext user)
         {
-            foreach (var data in StaticData.Current.CharacterData.Characters)
+            foreach (var data in user.Character.CharacterData.Characters)
             {
                 var character = new NordsSelectAvatarItemContext();
                 character.Set(data, SetCharacterInfo, _currentCharacter);

@@ -1,4 +1,5 @@
 using Assets.Model.Base.Gameplay.Map;
+using Assets.Model.Base.Gameplay.Users;
 using System;
 using Json;
 
@@ -42,6 +43,19 @@ namespace Assets.Model.Base.Gameplay.Alliances.Data
 
 		[Json("y")]
 		public AllianceUserTroopsStats UserTroopsStatsLastWeek;
+
+		/// <summary>
+		/// The member's user and where it plays, for a note of a member the client has none of;
+		/// the server's member record carries neither.
+		/// </summary>
+		public User GameDataSummary;
+
+		public AllianceMemberGeoLocation GeoLocation;
+	}
+
+	public class AllianceMemberGeoLocation
+	{
+		public int ClusterCount;
 	}
 
 	/// <summary>

@@ -86,9 +86,9 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Map
             get { return _unit == null ? (long?) null : _unit.OwnerUserId; }
         }
 
-        public long? TargetId
+        public long TargetId
         {
-            get { return _unit == null ? (long?) null : _unit.TargetUserId; }
+            get { return _unit == null ? 0 : _unit.TargetUserId; }
         }
 
         public MapObjectTypeId TargetTypeId

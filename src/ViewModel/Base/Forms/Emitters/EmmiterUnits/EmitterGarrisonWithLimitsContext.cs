@@ -154,12 +154,13 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
 
                     #region Find slot's units
 
-                    // Passed as found, as EmitterGarrisonNoLimitsContext does for the same filter.
-                    var units = location.GameData.WorldData.Units.FindAll(u => u.OwnerUserId == tusObject.UserId.Value);
+                    var units = UnitHelper.ReplaceGenArmyToGarrisonInEmitter(
+                        location.GameData.WorldData.Units.FindAll(u => u.OwnerUserId == tusObject.UserId.Value),
+                        location.LocationType);
 
                     #endregion
 
-                    entry.TroopsParameters.Set(user, units, TroopsFilterCategories.AllyUnitInEmitter, TroopsOwnerType.Foreigh);
+                    entry.TroopsParameters.Set(user, units, TroopsFilterCategories.AllyUnitInEmitter, TroopsOwnerType.Other);
                     yield return entry;
                 }
         } 

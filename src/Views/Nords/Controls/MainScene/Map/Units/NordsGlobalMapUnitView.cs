@@ -210,8 +210,8 @@ namespace Assets.Views.Nords.Controls.MainScene.Map.Units
         {
             var unitStatic = Context.CurrentStaticState.Value;
             long id = unitStatic.TargetType != GlobalMapUnitContext.MapTargetType.Location && unitStatic.TargetType != GlobalMapUnitContext.MapTargetType.Tower
-                ? Context.TargetId.GetValueOrDefault()
-                : -Context.TargetId.GetValueOrDefault();
+                ? Context.TargetId
+                : -Context.TargetId;
             return id;
         }
 

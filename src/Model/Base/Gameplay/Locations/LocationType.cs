@@ -1,0 +1,8 @@
+namespace Assets.Model.Base.Gameplay.Locations
+{
+    public enum LocationType
+    {
+        Mine,
+        Tower
+    }
+}
