@@ -161,6 +161,14 @@ namespace Assets.Model.Base.Gameplay.Static
 		[JsonAttribute("ais")]
 		public List<AvatarInfo> AvatarInfosData;
 
+		/// <summary>
+		/// The scene object types by kind, read from SceneObjectTypes.
+		/// </summary>
+		public StaticObjectTypesData ObjectTypesData
+		{
+			get { return new StaticObjectTypesData(SceneObjectTypes); }
+		}
+
 		[JsonAttribute("uml")]
 		public int UserMessagesPerDayLimit;
 

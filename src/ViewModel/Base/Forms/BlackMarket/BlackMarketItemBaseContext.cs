@@ -31,12 +31,24 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
             public DateTime? TimeAdded;
             public Action ApplyCallback;
             public SceneObjectType Type;
+            public bool Enabled;
+            public string Description;
+            public int Index;
+            public Action<UserReadContext> OnCancelDeal;
+            public event Action OnRechargeFinished;
 
             private int? _id;
             
             public Parameters(int count)
             {
                 Count = count;
+            }
+
+            /// <summary>
+            /// A count of 0.
+            /// </summary>
+            public Parameters()
+            {
             }
             
             /// <summary>

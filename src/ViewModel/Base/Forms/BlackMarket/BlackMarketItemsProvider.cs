@@ -62,6 +62,20 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
             return StaticData.Current.BlackMarketData.BlackMarketItemsByTypeId[(int)type];
         }
 
+        /// <summary>
+        /// The chests that recharge (the static bonus packs, mission chests among them) and the
+        /// items that do (the bluelight bonus items).
+        /// </summary>
+        public static IEnumerable<BlackMarketItem> rechargeableChestTypes
+        {
+            get { return ItemsByType(BlackMarketItemTypeId.StaticBonusPackItems); }
+        }
+
+        public static IEnumerable<BlackMarketItem> rechargeableItems
+        {
+            get { return ItemsByType(BlackMarketItemTypeId.BluelightBonusItems); }
+        }
+
         public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetResourceAccelerationItems(UserReadContext user, State state)
         {
             var list = new List<BlackMarketItemBaseContext.Parameters>();

@@ -5,6 +5,7 @@ using System.Linq;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
+using Assets.Model.Base.Gameplay.Construction;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
@@ -183,7 +184,8 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
         {
             List<BlackMarketItemBaseContext.Parameters> allItems = new List<BlackMarketItemBaseContext.Parameters>();
              
-            // Only market items with bonus pack data are chests.
+            // Only market items with bonus pack data are chests; the description below reads
+            // StaticBonusPackData.Value, which relies on this filter.
             IEnumerator<BlackMarketItem> marketItemSelector = StaticData.Current.BlackMarketData.Items.Where(i => i.StaticBonusPackData != null).GetEnumerator();
 
             while (marketItemSelector.MoveNext())
@@ -194,10 +196,13 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
                 var chestsCount = user.BlackMarket.Items.Count(i => (int) i.TypeId == item.Id);
                 if (chestsCount > 0)
                 {
-                    var itemParamerters = new BlackMarketItemBaseContext.Parameters(chestsCount)
+                    var itemParamerters = new BlackMarketItemBaseContext.Parameters
                     {
                         Item = item,
-                        IsOwnItem = true
+                        Enabled = true,
+                        IsOwnItem = true,
+                        Description = SafeLocalization.Instance.GetText(LocalizationKeys.ITEM_LOOT_CHEST_DESCRIPTION_FORMAT, item.StaticBonusPackData.Value),
+                        OnCancelDeal = Refresh
                     };
 
                     allItems.Add(itemParamerters);
@@ -260,7 +265,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
             return StaticData.Current.BlackMarketData.Items
                 .Where(itemType => itemType != null && itemType.ResourcesData != null && Math.Abs(itemType.ResourcesData.Resources.GoldMoney) > double.Epsilon && user.BlackMarket.GetItemsCount(itemType) > 0)
                 .OrderBy(itemType => itemType.ResourcesData.Resources.GoldMoney)
-                .Select(itemType => new BlackMarketItemBaseContext.Parameters(user.BlackMarket.GetItemsCount(itemType)) { IsOwnItem = true, Item = itemType });
+                .Select((itemType, index) => new BlackMarketItemBaseContext.Parameters { IsOwnItem = true, Index = index, Item = itemType });
         }
 
         /// <summary>
@@ -311,12 +316,13 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
                     return res.Money.CompareTo(otherRes.Money);
             });
 
-            // Items follow the sorted order.
+            // Index follows the sorted order, e.g. three owned money kits get indexes 0, 1 and 2.
             for (int i = 0; i < resKitItems.Count; i++)
             {
-                var resItem = new BlackMarketItemBaseContext.Parameters(user.BlackMarket.GetItemsCount(resKitItems[i]))
+                var resItem = new BlackMarketItemBaseContext.Parameters()
                     {
                         IsOwnItem = true,
+                        Index = i,
                         Item = resKitItems[i]
                     };
 

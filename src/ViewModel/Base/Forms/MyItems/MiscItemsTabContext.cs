@@ -59,13 +59,13 @@ namespace Assets.ViewModel.Base.Forms.MyItems
             BlackMarketItemsProvider.GetConstructionItems(user, BlackMarketItemsProvider.State.OwnItemsOnly);
 
         /// <summary>
-        /// Pairs each mission chest type with every owned item of that type, so two copies of
+        /// Pairs each rechargeable chest type with every owned item of that type, so two copies of
         /// one chest give two entries. Output is grouped by the provider's chest order, not by
         /// purchase order.
         /// </summary>
         protected IEnumerable<BlackMarketItemBaseContext.Parameters> GetMissionChests(UserReadContext user)
         {
-            foreach (BlackMarketItem item in Assets.Model.Base.Gameplay.Static.StaticData.Current.BlackMarketData.BlackMarketItemsByTypeId[(int)BlackMarketItemTypeId.StaticBonusPackItems])
+            foreach (BlackMarketItem item in BlackMarketItemsProvider.rechargeableChestTypes)
             {
                 // The enumerator is not disposed when the loop ends. It restarts for each chest
                 // type, so the cost is types times owned items.
@@ -77,18 +77,23 @@ namespace Assets.ViewModel.Base.Forms.MyItems
                     // id. An item whose type matches no listed chest is skipped.
                     if ((int) marketItem.TypeId == item.Id)
                     {
-                        yield return GetNewItem(marketItem, item);
+                        BlackMarketItemBaseContext.Parameters param = GetNewItem(marketItem, item);
+                        // Once a chest finishes recharging, the tab is marked dirty so the list is
+                        // rebuilt. A new handler is attached each time an entry is made.
+                        param.OnRechargeFinished += () => this.MarkAsDirty();
+                        yield return param;
                     }
                 }
             }
         }
 
         /// <summary>
-        /// Same pairing as the mission chests, but over the blue light bonus items.
+        /// Same pairing as the mission chests, but over rechargeable items. No recharge handler is
+        /// attached, so these entries do not mark the tab dirty themselves.
         /// </summary>
         protected IEnumerable<BlackMarketItemBaseContext.Parameters> GetBluelightItems(UserReadContext user)
         {
-            foreach (BlackMarketItem item in Assets.Model.Base.Gameplay.Static.StaticData.Current.BlackMarketData.BlackMarketItemsByTypeId[(int)BlackMarketItemTypeId.BluelightBonusItems])
+            foreach (BlackMarketItem item in BlackMarketItemsProvider.rechargeableItems)
             {
                 IEnumerator<UserBlackMarketItem> enumerator2 = user.BlackMarket.Items.GetEnumerator();
                 while (enumerator2.MoveNext())

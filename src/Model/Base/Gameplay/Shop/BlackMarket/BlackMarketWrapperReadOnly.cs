@@ -57,6 +57,14 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket {
         public UserEvent ResourcePacksLimitChanged = new UserEvent("BlackMarketWrapper.ResourcePacksLimitChanged");
 
         /// <summary>
+        /// This wrapper read only, with the caravan capacity and extra favourite users boosts on
+        /// sale (static data).
+        /// </summary>
+        public BlackMarketWrapperReadOnly ReadOnly { get { return this; } }
+        public IEnumerable<Static.Data.CaravansCapacityBoostType> CaravanBoostAmounts { get { return StaticData.Current.BlackMarketData.CaravansCapacityBoosts; } }
+        public IEnumerable<ExtraFavoriteUsersBoostType> ExtraFavoriteUsersBoostAmounts { get { return StaticData.Current.BlackMarketData.ExtraFavoriteUsersBoosts; } }
+
+        /// <summary>
         /// Unlike the counters above, this dereferences BlackMarketData without a null check, and
         /// it yields null rather than an empty collection when no items are loaded.
         /// </summary>

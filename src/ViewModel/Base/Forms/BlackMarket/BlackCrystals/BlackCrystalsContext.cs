@@ -75,7 +75,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals
         /// </summary>
         protected virtual IEnumerable<BlackMarketCaravansBoostContext.State> GetCaravansBoosts(Assets.Model.Base.Gameplay.UserReadContext user)
         {
-            foreach (var caravanBoostType in Assets.Model.Base.Gameplay.Static.StaticData.Current.BlackMarketData.CaravansCapacityBoosts)
+            foreach (var caravanBoostType in user.NotNull(u => u.BlackMarket.ReadOnly.CaravanBoostAmounts))
             {
                 yield return new BlackMarketCaravansBoostContext.State
                 {
@@ -87,7 +87,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals
 
         protected virtual IEnumerable<ExtraFavouriteUsersItemContext.State> GetExtraFavouriteUserItems(Assets.Model.Base.Gameplay.UserReadContext user)
         {
-            foreach (var extraFavouriteUserType in Assets.Model.Base.Gameplay.Static.StaticData.Current.BlackMarketData.ExtraFavoriteUsersBoosts)
+            foreach (var extraFavouriteUserType in user.NotNull(u => u.BlackMarket.ReadOnly.ExtraFavoriteUsersBoostAmounts))
             {
                 yield return new ExtraFavouriteUsersItemContext.State
                 {
@@ -130,9 +130,9 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals
         /// </summary>
         protected virtual IEnumerable<int> GetDrawings(Assets.Model.Base.Gameplay.UserReadContext user)
         {
-            foreach (var technologyType in System.Linq.Enumerable.Where(Assets.Model.Base.Gameplay.Static.StaticData.Current.SceneObjectTypes, t => t.IsTechnology))
+            foreach (var technologyType in Assets.Model.Base.Gameplay.Static.StaticData.Current.ObjectTypesData.Technologies)
             {
-                if (Assets.Model.Base.Gameplay.Static.StaticData.GetDrawingForTechnology(technologyType.Id) != null && !user.Drawings.HasDrawingForTechnology(technologyType.Id))
+                if (technologyType.DrawingInfo != null && !user.Drawings.HasDrawingForTechnology(technologyType.Id))
                     yield return technologyType.Id;
             }
         }

@@ -9,5 +9,10 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Data
     {
         [JsonAttribute("i")]
         public int PackId;
+
+        /// <summary>
+        /// The pack id, the one value the data holds.
+        /// </summary>
+        public int Value { get { return PackId; } }
     }
 }
