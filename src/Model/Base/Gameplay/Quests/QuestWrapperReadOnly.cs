@@ -91,6 +91,7 @@ namespace Assets.Model.Base.Gameplay.Quests
         public UserEvent DiscountStatesChanged = new UserEvent("QuestWrapper.DiscountStatesChanged");
         public UserEvent DailyQuestsChanged = new UserEvent("QuestWrapper.DailyQuestsChanged");
         public UserEvent<QuestState> QuestStateChanged = new UserEvent<QuestState>("QuestWrapper.QuestStateChanged");
+        public UserEvent<Quest> QuestStarted = new UserEvent<Quest>("QuestWrapper.QuestStarted");
 
         protected List<int> RemovedStates;
         protected UserWrapper User;

@@ -471,6 +471,17 @@ namespace Assets.ViewModel.Base.Common.Contextes
             _onUserNormalized.Subscribe(_markAsDirtyOnNormalized);
         }
 
+        /// <summary>
+        /// Normalization ticks (through the given user, or the current one when null) and the
+        /// event, the latter only when the mask passes its argument.
+        /// </summary>
+        public void EnableOnNormalized<TArg>(UserEvent<TArg> e, Func<TArg, bool> mask, UserReadContext user)
+        {
+            if (user != null) EnableOnNormalized(user);
+            else EnableOnNormalized();
+            _subscriber.Subscribe<TArg>(e, (u, a) => { if (mask(a)) _markAsDirtyOnOther(); });
+        }
+
         public void DisableOnNormalized()
         {
             if (_onUserNormalized == null) return;

@@ -2,6 +2,8 @@ using System;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Quests.Data;
+using Assets.Model.Base.Gameplay.Quests.Events;
+using Assets.Model.Base.Gameplay.Quests.Manager;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 
@@ -77,7 +79,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
 		{
 			// Refreshes whenever a quest in the global events tab starts, so the item can reflect
 			// newly started events.
-			base.Subscriber.Enable(user.Quests.StatesChanged);
+			base.Subscriber.EnableOnNormalized<Quest>(user.Quests.QuestStarted, QuestManager.EventMask.Normalized_Started(MissionTab.GlobalEvents), null);
 		}
 
 		protected virtual void ClickListItem()

@@ -86,6 +86,10 @@ namespace Assets.Model.Base.Gameplay.Quests.Data
                     {
                         u.Quests.DiscountStatesChanged.Enqueue();
                     }
+
+                    // A state the server adds is a quest started.
+                    if (quest != null)
+                        u.Quests.QuestStarted.Enqueue(quest);
                 },
                 (u, state) =>
                 {
