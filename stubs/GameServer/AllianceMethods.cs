@@ -24,6 +24,7 @@ namespace GameServer
         private const int DeputyRank = 20;
         private const int RecruitRank = 80;
         private const int CommonRoom = -1;
+        private const int AllianceGlobalMessage = 66;
         private const int TrialDays = 7;
         private const int DeletionHours = 24;
         private const int DefaultMembersLimit = 20;
@@ -143,7 +144,8 @@ namespace GameServer
         /// <summary>
         /// Applies an alliance command (AllianceRequestDto {i, r, o input}) to the stored alliance and returns its
         /// output (null when the command has none), or a fault text. Members, requests, invitations (m), settings
-        /// (a appearance, m, n academy), permissions (p), chat rooms and bans (q), message counts (y) are kept.
+        /// (a appearance, m, n academy), permissions (p), chat rooms and bans (q; the rooms also in the members' own data),
+        /// message counts (y; the messages in the members' mail) are kept.
         /// </summary>
         private static object Apply(JsonObject root, JsonObject alliance, long playerId, string method, JsonNode input)
         {
@@ -211,12 +213,15 @@ namespace GameServer
                     var sender = Member(alliance, playerId);
                     var key = sender != null && (int)sender["r"] == LeaderRank ? "l" : "d";
                     messages[key] = (int)messages[key] + 1;
+                    Broadcast(root, alliance, playerId, input);
                     return new JsonObject { ["l"] = messages["l"].DeepClone(), ["d"] = messages["d"].DeepClone() };
                 case "AllianceManager.SetChatRoom":
                     Rooms(data)[((int)input["r"]).ToString()] = input["s"].DeepClone();
+                    SetMembersRooms(root, alliance);
                     return null;
                 case "AllianceManager.RemoveChatRoom":
                     Rooms(data).Remove(((int)input["r"]).ToString());
+                    SetMembersRooms(root, alliance);
                     return null;
                 case "AllianceManager.ChatBanUser":
                     var roomKey = ((int)input["r"]).ToString();
@@ -245,6 +250,62 @@ namespace GameServer
         private static long Long(JsonNode node)
         {
             return (long)World.Number(node);
+        }
+
+        /// <summary>
+        /// SendAllianceMessageCmd.Input {t text, r ranks}: the text as an alliance message (t AllianceGlobalMessage, f the
+        /// sender, o the addressee, a the alliance) in the mail of each other member of the ranks and, read and with no
+        /// addressee, in the sender's, each under a new revision of its owner's data, so the next refresh carries it.
+        /// </summary>
+        private static void Broadcast(JsonObject root, JsonObject alliance, long playerId, JsonNode input)
+        {
+            var ranks = (input["r"] as JsonArray ?? new JsonArray()).Select(r => (int)r).ToList();
+            foreach (var member in alliance["d"]["m"]["m"].AsArray().OfType<JsonObject>())
+            {
+                var userId = (long)member["u"];
+                var gameData = OtherUser(root, userId);
+                if (userId == playerId || gameData == null || !ranks.Contains((int)member["r"])) continue;
+                MailMethods.Store(gameData, AllianceMessage(alliance, playerId, userId, input), false);
+                Raise(gameData);
+            }
+            MailMethods.Store(root["user"]["g"], AllianceMessage(alliance, playerId, null, input), true);
+            Raise(root["user"]["g"]);
+        }
+
+        private static JsonObject AllianceMessage(JsonObject alliance, long playerId, long? userId, JsonNode input)
+        {
+            return new JsonObject
+            {
+                ["t"] = AllianceGlobalMessage, ["d"] = World.Now(), ["f"] = playerId, ["o"] = userId, ["a"] = Id(alliance),
+                ["x"] = input["t"] == null ? string.Empty : (string)input["t"]
+            };
+        }
+
+        /// <summary>
+        /// The alliance's chat rooms in its members' own alliance data (aa.cs, the rooms the client's chat joins): each
+        /// member gets the rooms its rank may read (k), under a new revision of its data.
+        /// </summary>
+        private static void SetMembersRooms(JsonObject root, JsonObject alliance)
+        {
+            foreach (var member in alliance["d"]["m"]["m"].AsArray().OfType<JsonObject>())
+            {
+                var userId = (long)member["u"];
+                var gameData = userId == (long)root["player"]["id"] ? root["user"]["g"] : OtherUser(root, userId);
+                if (gameData == null || !(gameData["aa"] is JsonObject)) continue;
+                var rooms = new JsonObject();
+                foreach (var room in Rooms(alliance["d"].AsObject()))
+                {
+                    if (room.Value["k"] is JsonArray && room.Value["k"].AsArray().Any(k => (int)k == (int)member["r"])) rooms[room.Key] = room.Value.DeepClone();
+                }
+                gameData["aa"]["cs"] = rooms;
+                Raise(gameData);
+            }
+        }
+
+        /// <summary>Raises the revision of a player's game data (r), so the next refresh carries the changed data.</summary>
+        private static void Raise(JsonNode gameData)
+        {
+            gameData["r"] = (gameData["r"] == null ? 0 : Long(gameData["r"])) + 1;
         }
 
         private static JsonObject Rooms(JsonObject data)

@@ -4,7 +4,8 @@
 // client read (m) and removed (z), and the news it read (y), which leave the unread news ids (gm: u);
 // MessageSend stores a private message and answers it back, GetConversation lists the private
 // messages with one user, GetNewestMessages the reports, and the black list methods change the list.
-// Replies are the message lists MessageResponse reads.
+// Replies are the message lists MessageResponse reads. Store keeps a message in any player's mail (the
+// alliance's messages, Alliance.SendMessage).
 using System.Linq;
 using System.Text.Json.Nodes;
 
@@ -28,7 +29,7 @@ namespace GameServer
 
             world.Edit(root =>
             {
-                var messages = Messages(root);
+                var messages = Messages(root["user"]["g"]);
                 foreach (var message in messages.ToList())
                 {
                     var id = (long)message["h"]["i"];
@@ -61,8 +62,8 @@ namespace GameServer
                     var blocked = value == null ? 0 : (long)value;
                     world.Edit(root =>
                     {
-                        var list = MessageData(root)["b"] as JsonArray;
-                        if (list == null) MessageData(root)["b"] = list = new JsonArray();
+                        var list = MessageData(root["user"]["g"])["b"] as JsonArray;
+                        if (list == null) MessageData(root["user"]["g"])["b"] = list = new JsonArray();
                         foreach (var item in list.Where(i => (long)i == blocked).ToList()) list.Remove(item);
                         if (method == "MessageBlackListAdd") list.Add(blocked);
                         return 0;
@@ -77,24 +78,30 @@ namespace GameServer
         /// <summary>Stores the message from the player with a new id and the server time; answers [message].</summary>
         private static JsonArray Send(JsonObject root, long playerId, JsonObject message)
         {
-            var messages = Messages(root);
-            var id = messages.Select(m => (long)m["h"]["i"]).DefaultIfEmpty(0).Max() + 1;
             var body = message == null || message["b"] == null ? new JsonObject() : message["b"].DeepClone().AsObject();
             body["t"] = UserMessage;
             body["d"] = World.Now();
             body["f"] = playerId;
+            return new JsonArray(Store(root["user"]["g"], body, true).DeepClone());
+        }
+
+        /// <summary>Stores a message body in a player's mail (the game data's md.m) with the mail's next id, read or not; returns it.</summary>
+        public static JsonObject Store(JsonNode gameData, JsonObject body, bool read)
+        {
+            var messages = Messages(gameData);
+            var id = messages.Select(m => (long)m["h"]["i"]).DefaultIfEmpty(0).Max() + 1;
             var stored = new JsonObject
             {
-                ["h"] = new JsonObject { ["i"] = id, ["r"] = true, ["u"] = null, ["v"] = 0 },
+                ["h"] = new JsonObject { ["i"] = id, ["r"] = read, ["u"] = null, ["v"] = 0 },
                 ["b"] = body
             };
             messages.Add(stored);
-            return new JsonArray(stored.DeepClone());
+            return stored;
         }
 
         private static JsonArray Select(JsonObject root, System.Func<JsonNode, bool> filter)
         {
-            return new JsonArray(Messages(root).Where(filter).Select(m => m.DeepClone()).ToArray());
+            return new JsonArray(Messages(root["user"]["g"]).Where(filter).Select(m => m.DeepClone()).ToArray());
         }
 
         private static bool IsPrivate(JsonNode message)
@@ -112,17 +119,16 @@ namespace GameServer
             return message["b"]["o"] == null ? (long?)null : (long)message["b"]["o"];
         }
 
-        private static JsonObject MessageData(JsonObject root)
+        private static JsonObject MessageData(JsonNode gameData)
         {
-            var gameData = root["user"]["g"].AsObject();
             var data = gameData["md"] as JsonObject;
             if (data == null) gameData["md"] = data = new JsonObject();
             return data;
         }
 
-        private static JsonArray Messages(JsonObject root)
+        private static JsonArray Messages(JsonNode gameData)
         {
-            var data = MessageData(root);
+            var data = MessageData(gameData);
             var messages = data["m"] as JsonArray;
             if (messages == null) data["m"] = messages = new JsonArray();
             return messages;

@@ -1,8 +1,9 @@
 // Stands in for the game server's ratings, from the players and alliances the data file holds: "ratings" gives the
 // rated players (i id, n note: a sector name, l level, u avatar; p points by rating type, each [all time, this week,
-// last week] as RatingPeriod counts) and the prizes by rating type (prizes: places 1, 2, ...); the player's note is
-// taken from the stored user. Alliances ("alliances": n note, v rating value) are rated by their value (influence,
-// type 14) and by the locations they hold (pure territory, type 15).
+// last week] as RatingPeriod counts) and the prizes by rating type (prizes: places 1, 2, ...); a rated player's note is
+// the one GetNotes gives (NotesMethods.UserNote, from the stored player's or other player's data). Alliances
+// ("alliances": n note, v rating value) are rated by their value (influence, type 14) and by the locations they hold
+// (pure territory, type 15).
 // - Rating.GetTop {t type, r period, u entity, m move, c count}: GetRatingTopCmd.Output {t items {u id, p points}
 //   best first, from the entity on (after it when m is 1), d the alliances' territory beside their influence,
 //   u the players' notes, a the alliances' notes}.
@@ -220,15 +221,15 @@ namespace GameServer
             return locations == null ? 0 : locations.Count(l => l["g"]["c"] != null && (long)l["g"]["c"] == (long)alliance["n"]["i"]);
         }
 
-        /// <summary>The rated players; the player's note from the stored user.</summary>
+        /// <summary>The rated players, each with its note as GetNotes gives it (from the stored player or other player).</summary>
         private static List<JsonNode> Users(World world)
         {
             var users = (world.Get("ratings")["users"] as JsonArray).ToList();
-            var player = users.FirstOrDefault(u => (long)u["i"] == world.PlayerId);
-            if (player != null)
+            var notes = world.Edit(NotesMethods.UserNotes);
+            foreach (var user in users)
             {
-                var gameData = world.Get("user")["g"];
-                player["n"] = new JsonObject { ["i"] = world.PlayerId, ["a"] = gameData["sd"]["i"].DeepClone(), ["l"] = gameData["a"]["l"].DeepClone(), ["u"] = gameData["sd"]["a"].DeepClone() };
+                var note = notes.FirstOrDefault(n => (long)n["i"] == (long)user["i"]);
+                if (note != null) user["n"] = note;
             }
             return users;
         }

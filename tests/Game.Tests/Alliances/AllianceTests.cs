@@ -8,6 +8,8 @@ using Assets.Model.Base.Gameplay.Chat;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Achievements;
+using Assets.Model.Base.Gameplay.AutoRefresh;
+using Assets.ViewModel.Base.Forms.AllianceBroadcastMessage;
 using Assets.ViewModel.Base.Forms.Embassy.EmbassyItems;
 using Xunit;
 
@@ -129,8 +131,14 @@ namespace Game.Tests.Alliances
             });
         }
 
+        /// <summary>The alliance broadcast form, its list loaded as Refresh does.</summary>
+        private class BroadcastForm : AllianceBroadcastMessageContext
+        {
+            public void Load() { using (var user = AppModel.ReadUser()) LoadMessages(user); }
+        }
+
         [Fact]
-        public void J41_BroadcastsAreCountedForTheLeader()
+        public void J41_BroadcastsAreCountedForTheLeaderAndKeptInTheMail()
         {
             Commands.AtServer(() =>
             {
@@ -142,6 +150,11 @@ namespace Game.Tests.Alliances
                     Assert.Equal(2, user.Alliance.Message.LeaderDailyMessagesSent);
                     Assert.Equal(0, user.Alliance.Message.DeputiesDailyMessagesSent);
                 }
+                // The next refresh brings them in the player's mail, which the broadcast form lists.
+                Assert.True(Commands.Ok(new AutoRefreshCmd()));
+                var form = new BroadcastForm();
+                form.Load();
+                Assert.Equal(new[] { "Muster at dawn.", "Bring antigen." }, form.Messages.List.Select(m => (string)m.MessageText));
             });
         }
 

@@ -2,8 +2,10 @@ using System;
 using System.Linq;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay.Achievements;
+using Assets.Model.Base.Gameplay.Alliances.Data;
 using Assets.Model.Base.Gameplay.Effects.Commands;
 using Assets.Model.Base.Gameplay.Inventory.Commands;
+using Assets.Model.Base.Gameplay.Ratings;
 using Assets.Model.Base.Gameplay.Users.Notes;
 using Assets.ViewModel.Base.Forms.Virality;
 using Game.Tests.Quests;
@@ -59,9 +61,9 @@ namespace Game.Tests.Social
             });
         }
 
-        /// <summary>J49: another player's profile comes with that player's game data.</summary>
+        /// <summary>J49: another player's profile comes with that player's game data; the ratings screen's notes keep the players' map position, alliance and rank.</summary>
         [Fact]
-        public void AnotherPlayersProfileIsLoaded()
+        public void AnotherPlayersProfileIsLoadedAndKeptAfterTheRatings()
         {
             QuestTests.AtServer(() =>
             {
@@ -71,6 +73,11 @@ namespace Game.Tests.Social
                 Main.Execute(visit);
                 Assert.Equal(2001, visit.Response.Dto.UserId);
                 Assert.Equal("Outpost", visit.Response.Dto.GameData.Sector.Name);
+
+                Main.Execute(new GetRatingTopCmd(RatingType.UserAttacker, RatingPeriod.AllTime, 0, 0, 0, 50));
+                Assert.Equal(122, AppModel.UserNotes[2001].MapPos.X);
+                Assert.Equal(4001, AppModel.UserNotes[1002].AllianceId);
+                Assert.Equal(AllianceMemberRankId.Deputy, AppModel.UserNotes[1002].AllianceRankId);
             });
         }
     }
