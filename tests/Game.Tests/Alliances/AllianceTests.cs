@@ -9,8 +9,15 @@ using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Achievements;
 using Assets.Model.Base.Gameplay.AutoRefresh;
+using Assets.Model.Base.Gameplay.Chat.Data;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Base.Controls.MainScene;
 using Assets.ViewModel.Base.Forms.AllianceBroadcastMessage;
+using Assets.ViewModel.Base.Forms.Chat;
 using Assets.ViewModel.Base.Forms.Embassy.EmbassyItems;
+using Assets.ViewModel.Base.Popups;
+using Assets.Views.Base.Popups;
 using Xunit;
 
 namespace Game.Tests.Alliances
@@ -175,28 +182,47 @@ namespace Game.Tests.Alliances
             });
         }
 
+        /// <summary>
+        /// A room made joins the chat at the next refresh; the leader taps the deputy's message in the chat form's
+        /// alliance tab, and the card that opens bans and unbans him in that room.
+        /// </summary>
         [Fact]
-        public void J44_ChatRoomIsMadeAndAMemberBannedAndUnbanned()
+        public void J44_ChatRoomJoinsTheChatAndTheLeadersCardBansAndUnbansAMember()
         {
-            Commands.AtServer(() =>
+            Commands.AtServer(() => Screens.InMainScene(() =>
             {
                 Assert.True(AppModel.Settings.Features.AllianceChatModerationEnabled);
-                AllianceId();
+                var id = AllianceId();
+                var signIn = Main.SignInResult;
+                AppModel.Chat.Init(signIn.ChatUsersPerRadioRoom, signIn.ChatUsersPerRegionalRoom, signIn.ChatMaxMessagesPerRoom);
+                var officers = AppModel.Chat.GetCustomAllianceRoomId(id, AllianceChatRoomId.Main);
                 Assert.True(Commands.Ok(new SetAllianceChatRoomCmd(AllianceChatRoomId.Main, "Officers", new[] { AllianceMemberRankId.Leader })));
-                Assert.True(Commands.Ok(new AllianceChatBanUserCmd(2001, AllianceChatRoomId.Main, TimeSpan.FromHours(1))));
-                using (var user = AppModel.ReadUser())
-                {
-                    var room = user.Alliance.Chat.Rooms[(int)AllianceChatRoomId.Main];
-                    Assert.Equal("Officers", room.Name);
-                    Assert.True(room.BannedMembers[2001].BannedUntil > AppModel.ServerTime.UtcNow);
-                }
-                Assert.Contains(2001L, OnServer(AllianceId()).ChatData.Rooms[(int)AllianceChatRoomId.Main].BannedMembers.Keys);
-
-                Assert.True(Commands.Ok(new AllianceChatUnbanUserCmd(2001, AllianceChatRoomId.Main)));
+                Assert.True(Commands.Ok(new AutoRefreshCmd()));
+                Assert.NotNull(AppModel.Chat.GetRoom(officers));
                 Assert.True(Commands.Ok(new RemoveAllianceChatRoomCmd(AllianceChatRoomId.Main)));
-                using (var user = AppModel.ReadUser()) Assert.False(user.Alliance.Chat.Rooms.ContainsKey((int)AllianceChatRoomId.Main));
-                Assert.Null(OnServer(AllianceId()).ChatData.Rooms.Values.FirstOrDefault());
-            });
+                Assert.True(Commands.Ok(new AutoRefreshCmd()));
+                Assert.Null(AppModel.Chat.GetRoom(officers));
+
+                // The deputy's message in the alliance room, as a refresh hands it on.
+                var message = new ChatMessage { Id = 100, UserId = 1002, UserName = "Warden", Text = "Orders?", Time = AppModel.ServerTime.UtcNow };
+                AppModel.Chat.Update(new ChatRefreshResponse { RoomUpdates = new List<ChatRoomUpdate>
+                    { new ChatRoomUpdate { RoomId = AppModel.Chat.GetAllianceRoomId(id), Messages = new List<ChatMessage> { message } } } });
+                var chat = new ChatContext();
+                ((IContext)AppViewModel.MainScene.Context.Chat).Enable();
+                ((IContext)chat).Enable();
+                chat.SelectTab((int)ChatTab.Alliance);
+                Main.Until(() => AppViewModel.RefreshQueue.TryRefresh() && chat.Messages.AllianceChatMessages.Count > 0);
+                chat.Messages.AllianceChatMessages.List.Single(m => m.AuthorId.Value == 1002).OnClick();
+                var card = Screens.Opened<ChatUserContext>();
+                Assert.True(card.ShowBanButton.Value);
+
+                card.OnBanClick();
+                Main.Until(() => AppViewModel.RefreshQueue.TryRefresh() && card.IsBanned.Value);
+                Assert.Contains(1002L, OnServer(id).ChatData.Rooms[(int)AllianceChatRoomId.Common].BannedMembers.Keys);
+                card.OnBanClick();
+                Main.Until(() => AppViewModel.RefreshQueue.TryRefresh() && !card.IsBanned.Value);
+                Assert.Empty(OnServer(id).ChatData.Rooms[(int)AllianceChatRoomId.Common].BannedMembers);
+            }, typeof(ChatUserPopup)));
         }
     }
 }

@@ -1,14 +1,9 @@
 using System.Linq;
 using Assets.Model.Base;
-using Assets.Model.Base.Common.Settings;
-using Assets.Model.Base.Gameplay.Login.Commands;
-using Assets.Model.Base.Gameplay.Static;
-using Assets.Model.Base.Gameplay.Users.Data;
-using Assets.Model.Base.Gameplay.Users.Notes;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Forms.Embassy.Members;
 using Assets.ViewModel.Base.Forms.MailDialog;
-using Assets.Model.Base.Gameplay.Users;
-using Json;
-using Newtonsoft.Json.Linq;
+using Assets.Views.Base.Forms;
 using Xunit;
 
 namespace Game.Tests.Mail
@@ -16,36 +11,27 @@ namespace Game.Tests.Mail
     /// <summary>J46: a private message sent from the dialog form comes back in the conversation (issue 14).</summary>
     public class DialogTests
     {
-        /// <summary>The dialog form, its list loaded as Refresh does.</summary>
-        private class Dialog : MailDialogContext { public void Load() { using (var u = AppModel.ReadUser()) LoadMessages(u); } }
-
+        /// <summary>"Write" on a member of the player's alliance (J39) opens the dialog form with him, where the message is sent.</summary>
         [Fact]
         public void MessageSentFromTheDialogStandsInTheConversation()
         {
-            var server = Main.StartServer(out var port);
-            try
+            Commands.AtServer(() => Screens.InMainScene(() =>
             {
-                Main.Run(() =>
-                {
-                    var result = Main.SignInAt(port).Response.Dto.SignInResult;
+                var member = new AllianceMembersListItemContext();
+                Main.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.HasAlliance && AppModel.UserNotes[1002] != null; });
+                using (var user = AppModel.ReadUser())
+                    member.Set(user, user.Alliance.Membership.Members.Single(m => m.UserId == 1002), user.Alliance.Id);
+                member.OnSendMessage();
+                var dialog = Screens.Opened<MailDialogContext>();
+                Assert.Equal(1002, dialog.TargetUser.UserId);
 
-                    // The other player, known by a note as the form's player card needs.
-                    var other = JObject.Parse(JsonMain.ToJsonStr(result.User));
-                    other["i"] = 2002;
-                    AppModel.UserNotes.Update(new UserNote(JsonMain.FromJsonStr<User>(other.ToString()), 1));
-                    var dialog = new Dialog { CurrentState = new MailDialogContext.State { UserId = 2002 } };
-                    dialog.TargetUser.Set(2002L);
-                    dialog.TextMessageToSend.Set("  Hello neighbour  ");
-                    dialog.SendMessegeToTargetUser();
-                    Main.Until(() => (string)dialog.TextMessageToSend == string.Empty);
-
-                    dialog.Load();
-                    Assert.Equal(new[] { "Hello neighbour" }, dialog.DialogMessages.List.Select(m => (string)m.MessageText));
-                    using (var user = AppModel.ReadUser())
-                        Assert.Equal(1001, user.Messages.Repository.GetDialog(2002).Messages.Single().Body.UserIdFrom);
-                });
-            }
-            finally { server.Kill(); server.WaitForExit(); }
+                dialog.TextMessageToSend.Set("  Hello neighbour  ");
+                dialog.SendMessegeToTargetUser();
+                Main.Until(() => AppViewModel.RefreshQueue.TryRefresh() && dialog.DialogMessages.List.Count > 0);
+                Assert.Equal(new[] { "Hello neighbour" }, dialog.DialogMessages.List.Select(m => (string)m.MessageText));
+                using (var user = AppModel.ReadUser())
+                    Assert.Equal(1001, user.Messages.Repository.GetDialog(1002).Messages.Single().Body.UserIdFrom);
+            }, typeof(MailDialogForm)));
         }
     }
 }

@@ -72,7 +72,22 @@ namespace Assets.ViewModel.Base.Forms.Chat
 
         private void OpenUser(long userId, string roomId)
         {
-            AppViewModel.Popups.Open(PopupType.ChatUserPopup, new ChatUserContext.State { UserId = userId });
+            AppViewModel.Popups.Open(PopupType.ChatUserPopup, new ChatUserContext.State { UserId = userId, AllianceChatRoomId = GetAllianceChatRoomId(roomId) });
+        }
+
+        /// <summary>
+        /// The alliance room of the alliance tab whose chat room is the one given, or null for a room
+        /// that is no alliance tab's (the radio and regional rooms).
+        /// </summary>
+        private AllianceChatRoomId? GetAllianceChatRoomId(string roomId)
+        {
+            foreach (var tab in Chat.ActiveTabs)
+            {
+                var room = Chat.IsAllianceChatTab(tab) ? Chat.GetRoom(tab) : null;
+                if (room != null && room.RoomId == roomId)
+                    return (AllianceChatRoomId) AllianceChatTabRoomsIds[(int) tab];
+            }
+            return null;
         }
     }
 }

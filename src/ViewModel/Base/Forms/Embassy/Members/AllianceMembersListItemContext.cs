@@ -266,7 +266,7 @@ namespace Assets.ViewModel.Base.Forms.Embassy.Members
         public void OnSendMessage()
         {
             IsMenuOpened.Set(false);
-            AppViewModel.Forms.Open(FormType.MailForm, new MailDialogContext.State {UserId = _userNote.Id});
+            AppViewModel.Forms.Open(FormType.MailDialogForm, new MailDialogContext.State {UserId = _userNote.Id});
         }
 
         #endregion
