@@ -599,6 +599,8 @@ namespace GameServer
             var open = membership["n"] != null && (bool)membership["n"];
             var allianceData = root["user"]["g"]["aa"] as JsonObject;
             if (allianceData == null) root["user"]["g"]["aa"] = allianceData = new JsonObject();
+            // The user's data changes either way: its next refresh (AutoRefresh, a user command) carries it.
+            root["user"]["g"]["r"] = (root["user"]["g"]["r"] == null ? 0 : Long(root["user"]["g"]["r"])) + 1;
             if (!open || Vacancies(alliance) == 0)
             {
                 // The user's requests (aa.a) keep the pending one, the alliance's received requests (m.c: i user, d) its sender.

@@ -7,7 +7,7 @@
 // game data under a new revision (ResponseDto v, g); the others as user replies under the next revision (EditReply),
 // so the client applies their output:
 // - CloseQuest {i quest id} / CloseQuests {q [{i}]}: the quest's state leaves the stored quests; a completed
-//   one gives its bonuses' resources (the state's b, else the quest's).
+//   one gives its bonuses' resources and experience (the state's b, else the quest's: r, e to a.x).
 // - TryCompleteQuest {c code, p param}: completes the stored quests in progress whose open completions are
 //   met on the stored data (a building of the type at the level; a client code the request names); true when one was.
 // - StartQuest {i quest id}: a new quest (state 0) starts now, its deadline its daily duration (c[0].l.d minutes) from now.
@@ -15,10 +15,13 @@
 // - OpenTreasureBox {b box, p prototype}: the treasure event's box is opened: its state is completed and the
 //   discount the treasure quest holds (d) is won: it becomes the player's gift discount's (di); true.
 // - LoyalityProgramManager.GiveLoyalityProgramPrize {d days}: the days' prizes (staticData.lp) are taken and
-//   their resources answered (GiveLoyaltyProgramPrizeCmd.Output {r, s}).
+//   their resources answered (GiveLoyaltyProgramPrizeCmd.Output {r, s}); a day taken already or after today (lp d)
+//   is refused with the fault LoyalityProgram_NoPrizeForSuchDay (4500) and nothing is taken.
 // - CalculateReward: CalculateRewardCmd.Output {p the stored chest prize}; ClaimReward: the prize is given, the
 //   next chest is due a chest interval from now: ClaimSessionChestRewardCmd.Output {n next, p next prize}.
 // - ReadAchievement {i type, l level}: the achievement is read, its gold and resources given.
+// - SendFreeGifts {u receivers' social ids}: they join the ids sent a gift today (pd.fg s), which are answered;
+//   AcceptFreeGifts {i request ids}: the received gifts (pd.fg g) of those requests are taken and their resources given.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -31,6 +34,7 @@ namespace GameServer
         private const int Completed = 9;
         private const int GiftDiscount = 32;
         private const int DailyPrototypeStart = 180000;
+        private const int NoPrizeForSuchDay = 4500;
         private static readonly TimeSpan ChestInterval = TimeSpan.FromMinutes(15);
 
         public static bool TryHandle(World world, string method, JsonObject request, out string reply)
@@ -63,7 +67,8 @@ namespace GameServer
                     reply = Refresh(world, request, true);
                     return true;
                 case "LoyalityProgramManager.GiveLoyalityProgramPrize":
-                    reply = EditReply(world, request, world.Edit(root => GiveLoyaltyPrize(root, input["d"] as JsonArray)));
+                    var prize = world.Edit(root => GiveLoyaltyPrize(root, input["d"] as JsonArray));
+                    reply = prize == null ? World.Fault(NoPrizeForSuchDay, "There is no prize for such day") : EditReply(world, request, prize);
                     return true;
                 case "CalculateReward":
                     reply = EditReply(world, request, world.Edit(root => new JsonObject { ["p"] = Chest(root)["p"] == null ? null : Chest(root)["p"].DeepClone() }));
@@ -74,6 +79,12 @@ namespace GameServer
                 case "ReadAchievement":
                     world.Edit(root => ReadAchievement(root, (int)input["i"], (int)input["l"]));
                     reply = Refresh(world, request, null);
+                    return true;
+                case "SendFreeGifts":
+                    reply = EditReply(world, request, world.Edit(root => SendGifts(root, input["u"] as JsonArray)));
+                    return true;
+                case "AcceptFreeGifts":
+                    reply = EditReply(world, request, world.Edit(root => AcceptGifts(root, input["i"] as JsonArray)));
                     return true;
             }
             return false;
@@ -121,6 +132,7 @@ namespace GameServer
             {
                 var bonuses = state["b"] ?? Quest(root, q => (int)q["l"] == questId)?["b"];
                 Give(root, bonuses == null ? null : bonuses["r"]);
+                if (bonuses != null && bonuses["e"] != null) User(root)["a"]["x"] = World.Num(World.Number(User(root)["a"]["x"]) + World.Number(bonuses["e"]));
             }
             return 1;
         }
@@ -194,16 +206,19 @@ namespace GameServer
             return 1;
         }
 
+        /// <summary>The days' prizes taken, or null (nothing taken) when a day has no prize waiting: taken already, or after today (lp d).</summary>
         private static JsonObject GiveLoyaltyPrize(JsonObject root, JsonArray days)
         {
             var resources = new JsonObject();
             var skillPoints = 0;
             var loyalty = User(root)["lp"]["p"] as JsonArray;
-            foreach (var day in days.Select(d => (int)d))
+            var today = (int)User(root)["lp"]["d"];
+            var prizes = days.Select(d => (root["staticData"]["lp"]["p"] as JsonArray).FirstOrDefault(p => (int)p["d"] == (int)d)).ToList();
+            if (loyalty == null || prizes.Any(p => p == null || p["p"] == null || (int)p["d"] > today || (int)p["d"] > loyalty.Count || !(bool)loyalty[(int)p["d"] - 1])) return null;
+            foreach (var day in prizes)
             {
-                var prize = (root["staticData"]["lp"]["p"] as JsonArray).FirstOrDefault(p => (int)p["d"] == day)?["p"];
-                if (prize == null || loyalty == null || day < 1 || day > loyalty.Count || !(bool)loyalty[day - 1]) continue;
-                loyalty[day - 1] = false;
+                var prize = day["p"];
+                loyalty[(int)day["d"] - 1] = false;
                 Add(resources, prize["r"]);
                 skillPoints += prize["s"] == null ? 0 : (int)prize["s"];
             }
@@ -234,6 +249,37 @@ namespace GameServer
             if (achievement["p"] != null) Add(prize, new JsonObject { ["g"] = achievement["p"].DeepClone() });
             Give(root, prize);
             return 1;
+        }
+
+        /// <summary>The receivers join the social ids sent a gift today (pd.fg s); the ids sent today are answered.</summary>
+        private static JsonArray SendGifts(JsonObject root, JsonArray receivers)
+        {
+            var sent = Gifts(root)["s"] as JsonArray;
+            if (sent == null) Gifts(root)["s"] = sent = new JsonArray();
+            foreach (var receiver in receivers.Select(r => (string)r).Where(r => !sent.Any(s => (string)s == r)).ToList()) sent.Add(receiver);
+            return (JsonArray)sent.DeepClone();
+        }
+
+        /// <summary>
+        /// The named gifts (pd.fg g: f sender, r resources, i request id) are taken: their resources given, today's
+        /// count (t) raised; AcceptFreeGiftsCmd.Output {r removed request ids, a the account, m removed on the client too}.
+        /// </summary>
+        private static JsonObject AcceptGifts(JsonObject root, JsonArray requestIds)
+        {
+            var gifts = Gifts(root)["g"].AsArray();
+            var accepted = gifts.Where(g => requestIds.Any(i => (string)i == (string)g["i"])).ToList();
+            foreach (var gift in accepted)
+            {
+                gifts.Remove(gift);
+                Give(root, gift["r"]);
+            }
+            Gifts(root)["t"] = (Gifts(root)["t"] == null ? 0 : (int)Gifts(root)["t"]) + accepted.Count;
+            return new JsonObject { ["r"] = new JsonArray(accepted.Select(g => g["i"].DeepClone()).ToArray()), ["a"] = User(root)["a"].DeepClone(), ["m"] = true };
+        }
+
+        private static JsonObject Gifts(JsonObject root)
+        {
+            return User(root)["pd"]["fg"].AsObject();
         }
 
         private static JsonObject User(JsonObject root)

@@ -405,7 +405,10 @@ namespace GameServer
             return GameMethods.UserReply(request, new JsonObject { ["p"] = removed });
         }
 
-        /// <summary>The player's marches in the stored data (wd u with sf) leave as of now: arrival now plus their travel time (sf o).</summary>
+        /// <summary>
+        /// The player's marches in the stored data (wd u with sf) leave as of now: arrival now plus their travel time (sf o);
+        /// the stored losses (td o paid, e free) are as of now: lost now (d), to be healed until the static days limit (sx d) from now (e).
+        /// </summary>
         public static void Depart(World world)
         {
             var now = DateTime.UtcNow;
@@ -418,6 +421,12 @@ namespace GameServer
                     moving["d"] = World.Time(now);
                     moving["a"] = World.Time(now + TimeSpan.Parse((string)moving["o"]));
                 }
+                foreach (var list in new[] { "o", "e" })
+                    foreach (var loss in root["user"]["g"]["td"][list].AsArray())
+                    {
+                        loss["d"] = World.Time(now);
+                        loss["e"] = World.Time(now.AddDays((double)root["staticData"]["sx"]["d"]));
+                    }
                 return root;
             });
         }

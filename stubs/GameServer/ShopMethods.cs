@@ -6,7 +6,8 @@
 // - BlackMarket.ActivateItem (ActivateBlackMarketItemCmd.Input {d item id, i type}) takes the named item, or the
 //   oldest of the type, out of the stored items, gives the resources it holds (a kit's r, a chest's bb prize) and
 //   answers ActivateBlackMarketItemCmd.Output {d item id, b {u boost end}, c {g gems}}; a boost ends its duration
-//   (n: d seconds) from now. An item bought and used at once gives its resources the same way.
+//   (n: d seconds) from now; a VIP points item (v p) raises the stored VIP points and level. An item bought and used
+//   at once gives its resources the same way.
 // - bluelight.removebonus (RemoveBlueLightBonusCmd.Input {i event id, bi bonus}) takes the bonus out of the
 //   stored blue light event (bl: d events by id, ob obtained bonuses).
 // Replies are user replies under the next revision (QuestMethods.EditReply), so the client applies their output.
@@ -92,7 +93,10 @@ namespace GameServer
             return result;
         }
 
-        /// <summary>The resources an item used gives (a kit's r.r, a blue-light chest's bb.p.r) go to the player's stored resources.</summary>
+        /// <summary>
+        /// The resources an item used gives (a kit's r.r, a blue-light chest's bb.p.r) go to the player's stored resources;
+        /// VIP points (v.p) to the stored VIP data (vd: p points, l the highest static level (staticData.vd.l) they reach).
+        /// </summary>
         private static void Gain(JsonObject root, JsonNode item)
         {
             var resources = User(root)["a"]["r"].AsObject();
@@ -102,6 +106,12 @@ namespace GameServer
                 foreach (var pair in add)
                     resources[pair.Key] = World.Num((resources[pair.Key] == null ? 0 : World.Number(resources[pair.Key])) + (double)pair.Value);
             }
+            if (item?["v"]?["p"] == null) return;
+            var vip = User(root)["vd"] as JsonObject;
+            if (vip == null) User(root)["vd"] = vip = new JsonObject();
+            var points = (vip["p"] == null ? 0 : (int)World.Number(vip["p"])) + (int)item["v"]["p"];
+            vip["p"] = points;
+            vip["l"] = root["staticData"]["vd"]["l"].AsArray().Where(l => (int)l["p"] <= points).Max(l => (int)l["l"]);
         }
 
         private static int RemoveBonus(JsonObject root, JsonObject input)

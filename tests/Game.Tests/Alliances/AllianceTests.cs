@@ -8,6 +8,8 @@ using Assets.Model.Base.Gameplay.Chat;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Achievements;
+using Assets.Model.Base.Gameplay.Inventory.Commands;
+using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Forms.Embassy.EmbassyItems;
 using Xunit;
 
@@ -37,6 +39,12 @@ namespace Game.Tests.Alliances
             Commands.AtServer(() =>
             {
                 Commands.LeaveAlliance();
+                // The Red Falcons' invitation is declined.
+                UserAllianceInvitation invitation;
+                using (var user = AppModel.ReadUser()) invitation = user.Alliance.UserAllianceInvitations.Single();
+                Assert.Equal(4002, invitation.AllianceId);
+                Assert.True(Commands.Ok(new DeclineAllianceInvitationCmd(invitation)));
+                Assert.Empty(OnServer(4002).MembershipData.InvitationsSent);
                 Assert.True(Commands.Ok(new AddAllianceRequestCmd(4001)));
                 using (var user = AppModel.ReadUser()) Assert.Equal(4001, user.Alliance.UserAllianceId);
                 Assert.Contains(OnServer(4001).MembershipData.Members, m => m.UserId == AppModel.UserId && m.RankId == AllianceMemberRankId.Recruit);
@@ -157,8 +165,13 @@ namespace Game.Tests.Alliances
                     Assert.Equal(AllianceMissionState.InProgress, mission.MissionState);
                     Assert.Equal(3, StaticData.Current.AllianceData.MissionStepsByStatsType[(int)mission.StatsType].Count);
                     Assert.Equal(6, user.Alliance.Missions.GetAllProgress(mission));
+                    // The events selector lists the finished mission too, whose outro the player is then shown.
+                    Assert.Contains(GlobalEventsHelper.GetAllianceMissionsContextList(user), row => row.StateId.Value == (int)AllianceMissionState.Completed);
                 }
-                Assert.True(Commands.Ok(new SetUserAllianceMissionStateCmd(id, 2)));
+                Assert.True(Commands.Ok(new SetUserAllianceMissionStateCmd(id, 1)));
+                var visit = new GetUserGameDataCmd(AppModel.UserId);
+                Main.Execute(visit);
+                Assert.Equal(AllianceMissionState.OutroShown, visit.Response.Dto.GameData.AllianceData.AllianceMissions.Single(m => m.MissionId == 1).State);
             });
         }
 

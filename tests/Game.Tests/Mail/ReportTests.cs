@@ -1,28 +1,30 @@
 using System.Linq;
 using Assets.Model.Base;
 using Assets.Model.Base.Network.GameServer.Dto;
+using Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems;
 using Json;
 using Xunit;
 
 namespace Game.Tests.Mail
 {
     /// <summary>
-    /// J45: the reports of the user's message data, marked read or deleted, reach the server in the
-    /// next request (issue 14).
+    /// J45: the reports of the user's message data, which read as the other players sent them, marked read or
+    /// deleted, reach the server in the next request (issues 14, 35).
     /// </summary>
     public class ReportTests
     {
         [Fact]
         public void ReadAndDeletedReportsGoOutOnceInTheNextRequest()
         {
-            Main.Run(() =>
+            Commands.AtServer(() =>
             {
                 // The stand-in's player has five unread reports, ids 1 to 5.
-                Main.SignIn();
                 using (var user = AppModel.ReadUser())
                 {
                     Assert.Equal(new long[] { 1, 2, 3, 4, 5 }, user.Messages.Repository.Messages.Select(m => m.Header.Id).OrderBy(id => id));
                     Assert.DoesNotContain(user.Messages.Repository.Messages, m => m.Header.IsRead);
+                    Assert.Equal(new[] { "Outpost sent your troops back.", "Northern Keep sent you resources.", "Your sector beat off Outpost." },
+                        new long[] { 1, 2, 5 }.Select(id => AdvisersReportHelper.GetReportText(user.Messages.Repository.GetMessage(id))));
                 }
 
                 using (var user = AppModel.EditUser())

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Model.Base.Common.Errors;
+using Assets.Model.Base.Gameplay.LoyalityProgram.Commands;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Ratings.Tournaments;
@@ -38,16 +40,21 @@ namespace Game.Tests.Quests
             Main.Execute(new CloseQuestCmd(state));
         }
 
-        /// <summary>J56: a completed quest's reward is claimed: the quest is closed and its resources given.</summary>
+        /// <summary>J56: a completed quest's reward is claimed: the quest is closed and its resources and experience given.</summary>
         [Fact]
         public void CompletedQuestGivesItsReward()
         {
             AtServer(() =>
             {
                 var money = Money();
+                long experience;
+                using (var user = AppModel.ReadUser()) experience = user.Experience.Experience;
                 Close(200501);
                 using (var user = AppModel.ReadUser())
+                {
                     Assert.Null(user.Quests.GetStateByPrototype(200501));
+                    Assert.Equal(experience + 20, user.Experience.Experience);
+                }
                 Assert.Equal(300, Math.Floor(Money() - money));
             });
         }
@@ -105,8 +112,8 @@ namespace Game.Tests.Quests
         }
 
         /// <summary>
-        /// J55: the treasure box is opened and its won discount shown, today's loyalty prize is taken
-        /// from the loyalty days, and the session chest's prize is taken with the next chest due later.
+        /// J55: the treasure box is opened and its won discount shown, today's loyalty prize, shown waiting, is taken
+        /// from the loyalty days (tomorrow's is refused), and the session chest's prize is taken with the next chest due later.
         /// </summary>
         [Fact]
         public void TreasureLoyaltyAndChestPrizesAreTaken()
@@ -127,14 +134,21 @@ namespace Game.Tests.Quests
                         day.Set(user, d);
                         return day;
                     }).ToList();
+                Assert.Equal("Day 2", days[1].DayNumber.Value);
+                Assert.Equal((int)DayPrizeStateEnum.Collected, days[0].DayPrizeStateId.Value);
+                Assert.Equal((int)DayPrizeStateEnum.NotCollected, days[1].DayPrizeStateId.Value);
                 days[1].Click();
-                Main.Until(() => days[1].DayPrizeStateId.Value == (int)DayPrizeStateEnum.NotCollected);
+                Main.Until(() => days[1].DayPrizeStateId.Value == (int)DayPrizeStateEnum.Collected);
+                var tomorrow = new GiveLoyaltyProgramPrizeCmd(new List<int> { 3 });
+                Assert.False(Commands.Ok(tomorrow));
+                Assert.Equal("There is no prize for this day.", AppModel.Errors.GetMessage(tomorrow.Response.FaultDto, ErrorSource.GameCommand).MainMessage);
 
                 Main.Execute(new ClaimSessionChestRewardCmd());
                 using (var user = AppModel.ReadUser())
                 {
                     Assert.Equal(QuestStateId.Completed, user.GlobalEvents.Treasure.StateId);
                     Assert.False(user.LoyalityProgram.DayWithPrize(2));
+                    Assert.True(user.LoyalityProgram.DayWithPrize(3));
                     Assert.True(user.SessionChest.NextChestFinishTime > AppModel.ServerTime.UtcNow);
                 }
                 Assert.Equal(1000, Math.Floor(Money() - money));

@@ -57,6 +57,7 @@ namespace Game.Tests.Sector
                 {
                     Assert.Equal(496, user.Resources.Raw.GoldMoney);
                     Assert.Equal(4, user.Troops.Losses.Single().Losses.CountByType[1]);
+                    Assert.InRange((user.Troops.Losses.Single().ExpirationDate - AppModel.ServerTime.UtcNow).TotalDays, 1.9, 2);
                     Assert.Equal(6, user.Units.GetTroopsInBunkerAmount());
                 }
             });

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Assets.Model.Base;
+using Assets.Model.Base.Gameplay.Inventory.Commands;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
@@ -71,6 +72,7 @@ namespace Game.Tests.Shop
         /// <summary>
         /// J54: VIP is on and a blue-light event runs; its won bonus (which only a paid deposit brings, so the test
         /// adds it as the refresh would) is shown in the popup, taken off the event and its chest opened for its prize.
+        /// VIP points bought with gold and used raise the VIP level, kept at the server.
         /// </summary>
         [Fact]
         public void BlueLightBonusIsTakenAndItsChestOpened()
@@ -95,6 +97,15 @@ namespace Game.Tests.Shop
                     Assert.DoesNotContain(user.BlackMarket.BoughtItems, i => i.Id == 4);
                     Assert.Equal(1000, Math.Floor(user.Resources.Raw.Money - money));
                 }
+
+                var gold = Gold();
+                Main.Execute(new BuyBlackMarketItemCmd(606));
+                Assert.Equal(gold - 20, Gold());
+                Main.Execute(new ActivateBlackMarketItemCmd(606));
+                using (var user = AppModel.ReadUser()) Assert.Equal(1, user.Vip.VipLevel);
+                var visit = new GetUserGameDataCmd(AppModel.UserId);
+                Main.Execute(visit);
+                Assert.Equal(100, visit.Response.Dto.GameData.VipData.VipPoints);
             });
         }
 

@@ -16,9 +16,16 @@ namespace Game.Tests.Social
             public void Load() { using (var user = AppModel.ReadUser()) Refresh(user); }
         }
 
+        /// <summary>The received gifts tab, refreshed as the virality form shows it.</summary>
+        private class GiftsTab : ViralityGivenGiftsTabContext
+        {
+            public void Load() { using (var user = AppModel.ReadUser()) Refresh(user); }
+        }
+
         /// <summary>
         /// The friend the player invited is listed by the note the sign-in brings, is invited into the player's
-        /// alliance (the Northern Guard, which the player leads), and the invite reward is paid.
+        /// alliance (the Northern Guard, which the player leads), and the invite reward is paid. With Facebook
+        /// connected, the gifts received are taken and gifts sent back to their senders, as the server keeps them.
         /// </summary>
         [Fact]
         public void InvitedFriendIsListedAndInvitedToTheAlliance()
@@ -37,10 +44,26 @@ namespace Game.Tests.Social
                 using (var user = AppModel.ReadUser())
                     Assert.Contains(user.Alliance.Membership.Invitations, i => i.UserId == 2001);
 
-                double gold;
+                new ConnectToFacebookControlContext().OnFBCLick();
+                Main.Until(() => AppModel.Social.Facebook.Notes[100000000000003L] != null && AppModel.Social.Facebook.Notes[100000000000003L].SocialId == "um1002");
+                var gifts = new GiftsTab();
+                gifts.Load();
+                Assert.Equal(2, gifts.Items.Count);
+                double gold, uranium;
+                using (var user = AppModel.ReadUser()) uranium = user.Resources.Raw.Uranium;
+                gifts.ClaimAndSend();
+                Main.Until(() => { using (var user = AppModel.ReadUser()) return user.Stats.FreeGifts.SentToSocialIdsToday.Count == 2; });
+
                 using (var user = AppModel.ReadUser()) gold = user.Resources.Raw.GoldMoney;
+                // A user command answered with the stored user data (a full refresh).
                 Assert.True(Commands.Ok(new ReadAchievementCmd(AchievementTypeId.FriendsRegistered, 1)));
-                using (var user = AppModel.ReadUser()) Assert.Equal(10, Math.Floor(user.Resources.Raw.GoldMoney - gold));
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Equal(10, Math.Floor(user.Resources.Raw.GoldMoney - gold));
+                    Assert.Empty(user.Stats.FreeGifts.Gifts);
+                    Assert.Equal(new[] { "um1002", "um2001" }, user.Stats.FreeGifts.SentToSocialIdsToday.OrderBy(id => id));
+                    Assert.Equal(200, Math.Round(user.Resources.Raw.Uranium - uranium));
+                }
             });
         }
     }

@@ -13,15 +13,15 @@ namespace Assets.ViewModel.Base.Common.Misc
         }
 
         /// <summary>
-        /// Returns null on a new day. Otherwise it is true when the given day has no recorded
-        /// prize.
+        /// Returns null on a new day. Otherwise it is true when the given day's prize is still to
+        /// be claimed.
         /// </summary>
         public static bool? GetLoyaltyPrizeState(UserReadContext user, LoyalityProgramDay day, bool isNewDay)
         {
             if (isNewDay)
                 return null;
 
-            return !user.LoyalityProgram.DayWithPrize(day.Day);
+            return user.LoyalityProgram.DayWithPrize(day.Day);
         }
 
         public static UserPrize GetCurrentLoyaltyProgramPrize(UserReadContext user)

@@ -232,7 +232,7 @@ namespace Assets.ViewModel.Base.Common.Misc
         public static IEnumerable<GlobalEventAllianceMissionItemContext> GetAllianceMissionsContextList(UserReadContext user)
         {
             return user.Alliance.Missions.GetAllianceMissions()
-                .Where(m => m.MissionState == AllianceMissionState.InProgress)
+                .Where(m => m.MissionState == AllianceMissionState.InProgress || m.MissionState == AllianceMissionState.Completed)
                 .Select(m =>
                 {
                     var item = new GlobalEventAllianceMissionItemContext();
