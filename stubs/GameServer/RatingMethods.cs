@@ -1,5 +1,5 @@
 // Stands in for the game server's ratings, from the players and alliances the data file holds: "ratings" gives the
-// rated players (i id, n note: a sector name, l level, u avatar; p points by rating type, each [all time, this week,
+// rated players (i id; p points by rating type, each [all time, this week,
 // last week] as RatingPeriod counts) and the prizes by rating type (prizes: places 1, 2, ...); a rated player's note is
 // the one GetNotes gives (NotesMethods.UserNote, from the stored player's or other player's data). Alliances
 // ("alliances": n note, v rating value) are rated by their value (influence, type 14) and by the locations they hold

@@ -216,10 +216,6 @@ namespace Game.Tests.Alliances
                 Assert.True(Commands.Ok(new AutoRefreshCmd()));
                 Assert.Null(AppModel.Chat.GetRoom(officers));
 
-                // The deputy's message in the alliance room, as a refresh hands it on.
-                var message = new ChatMessage { Id = 100, UserId = 1002, UserName = "Warden", Text = "Orders?", Time = AppModel.ServerTime.UtcNow };
-                AppModel.Chat.Update(new ChatRefreshResponse { RoomUpdates = new List<ChatRoomUpdate>
-                    { new ChatRoomUpdate { RoomId = AppModel.Chat.GetAllianceRoomId(id), Messages = new List<ChatMessage> { message } } } });
                 var chat = new ChatContext();
                 ((IContext)AppViewModel.MainScene.Context.Chat).Enable();
                 ((IContext)chat).Enable();
