@@ -2,7 +2,7 @@
 // - "AutoRefresh" (AutoRefreshRequestDto: the RequestDto fields, r known revision and j full refresh asked
 //   among them, and chat {s session, i known message id, r room ids}) is answered with AutoRefreshResponseDto:
 //   e/f timeouts, t now, v the stored user's revision, g the stored user's game data (standing as of now) when
-//   the request's revision is older or j is set, and chat {s this run's chat session, i the last message id,
+//   the request's revision is older or j is set, and chat {s this run's chat session, i the named rooms' last message id,
 //   r [{r room, m messages}]}: the messages of the named rooms (the data file's "chatRooms") after the known id,
 //   all of them when the request's session is not this run's.
 // - "ChatSendMessage" (ChatSendMessageCmd.Input {r room, m text}) adds the player's message to the room, with
@@ -66,8 +66,9 @@ namespace GameServer
                 foreach (var message in room.Value.AsArray())
                 {
                     var id = (long)message["i"];
+                    if (!named) continue;
                     lastId = Math.Max(lastId, id);
-                    if (named && id > knownId) messages.Add(message.DeepClone());
+                    if (id > knownId) messages.Add(message.DeepClone());
                 }
                 if (messages.Count > 0) updates.Add(new JsonObject { ["r"] = room.Key, ["m"] = messages });
             }
