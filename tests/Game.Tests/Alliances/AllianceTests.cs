@@ -9,7 +9,6 @@ using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Achievements;
 using Assets.Model.Base.Gameplay.AutoRefresh;
-using Assets.Model.Base.Gameplay.Chat.Data;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.MainScene;
