@@ -331,7 +331,7 @@ namespace GameServer
             if (academy == null || academy["e"] == null || !(bool)academy["e"] || Vacancies(alliance) == 0) return World.Fault(-1, "The alliance takes no trainees");
             AddMember(root, alliance, playerId, RecruitRank, true);
             // The user's data has changed: its next refresh (AutoRefresh, a user command) carries it.
-            root["user"]["g"]["r"] = (root["user"]["g"]["r"] == null ? 0 : Long(root["user"]["g"]["r"])) + 1;
+            Raise(root["user"]["g"]);
             return "null";
         }
 
@@ -661,7 +661,7 @@ namespace GameServer
             var allianceData = root["user"]["g"]["aa"] as JsonObject;
             if (allianceData == null) root["user"]["g"]["aa"] = allianceData = new JsonObject();
             // The user's data changes either way: its next refresh (AutoRefresh, a user command) carries it.
-            root["user"]["g"]["r"] = (root["user"]["g"]["r"] == null ? 0 : Long(root["user"]["g"]["r"])) + 1;
+            Raise(root["user"]["g"]);
             if (!open || Vacancies(alliance) == 0)
             {
                 // The user's requests (aa.a) keep the pending one, the alliance's received requests (m.c: i user, d) its sender.
