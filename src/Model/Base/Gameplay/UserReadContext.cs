@@ -371,6 +371,11 @@ namespace Assets.Model.Base.Gameplay
             get { return Wrapper.Buying; }
         }
 
+        public Network.Http.Portraits Portraits
+        {
+            get { return new Network.Http.Portraits(); }
+        }
+
         #endregion
     }
 }

@@ -32,21 +32,25 @@ namespace Assets.ViewModel.Base.Forms.Virality
         public readonly BoolProperty Selected = new BoolProperty();
         public readonly BoolProperty HasBonus = new BoolProperty();
         public readonly StringProperty NickName = new StringProperty();
-        public readonly StringProperty Name = new StringProperty();
+        public NameProperty Name = new NameProperty();
         public readonly StringProperty BonusTime = new StringProperty();
         public readonly AvatarContext Avatar = new AvatarContext();
         public readonly ResourcesContext Resources = new ResourcesContext();
         public event Action SelectionChanged;
+        public string SocialIdType, PortraitUrl, ShortPortraitUrl, ShortPortraitId;
+        public bool FacebookSigned;
+        public UserCardPreRenderedOptions Options;
 
         public FreeFBGiftItem() { }
 
-        public Resources GiftResources { get { return _giftResources; } }
+        public Resources GiftResources { get { return _giftResources; } set { _giftResources = value; } }
         public long FacebookId
         {
             get
             {
                 return _fbId;
             }
+            set { _fbId = value; _fbIdStr = value.ToString(CultureInfo.InvariantCulture); }
         }
 
         public string FacebookIdStr
@@ -56,6 +60,8 @@ namespace Assets.ViewModel.Base.Forms.Virality
                 return _fbIdStr;
             }
         }
+
+        public string SocialId { get { return _socialId; } set { _socialId = value; } }
 
         public string FromSocialId
         {
@@ -210,6 +216,19 @@ namespace Assets.ViewModel.Base.Forms.Virality
         public void OnSendInvites()
         {
             AppModel.Social.Facebook.SendInvites();
+        }
+
+        /// <summary>
+        /// The name's property, which a plain string converts to (a new property holding it).
+        /// </summary>
+        public class NameProperty : StringProperty
+        {
+            public static implicit operator NameProperty(string value)
+            {
+                var property = new NameProperty();
+                property.Set(value);
+                return property;
+            }
         }
     }
 }

@@ -41,17 +41,45 @@ namespace Assets.ViewModel.Base.Forms.Virality
 		private IEnumerable<FreeFBGiftItem> GetItems(UserReadContext user)
 		{
 
-			// One row per Facebook friend, with the friend's sector note when there is one.
-			foreach (FacebookNote note in AppModel.Social.Facebook.Friends ?? new List<FacebookNote>())
+            NoteAndUser[] uniqueFriends = GetUniqueFriendsNotes(user);
+            foreach (NoteAndUser friend in uniqueFriends)
 			{
+				FacebookNote note = friend.Note;
+			    UserNote userNote = friend.User;
 				// Friends without a game social id cannot be credited by the server, so they are
 				// left out of the list.
 				if (note == null || string.IsNullOrEmpty(note.SocialId))
 				{
 					continue;
 				}
-				yield return new FreeFBGiftItem().Set(note, AppModel.UserNotes.GetBySocialId(note.SocialId));
+				yield return new FreeFBGiftItem
+				{
+					SocialId = note.SocialId,
+					SocialIdType = "FB",
+					FacebookId = note.FacebookId,
+					Name = note.Name,
+					PortraitUrl = note.PortraitUrl,
+					FacebookSigned = note.FacebookSigned,
+					ShortPortraitUrl = note.SmallPortraitUrl,
+					ShortPortraitId = note.SmallPortraitId,
+					Options = userNote == null ? null : new UserCardPreRenderedOptions(userNote, note.SerializeForPreRender(), note.SerializeForPreRenderPortrait())
+				}.Set(note, userNote);
 			}
+		}
+
+		/// <summary>
+		/// The Facebook friends, each once, with the friend's sector note when there is one.
+		/// </summary>
+		private static NoteAndUser[] GetUniqueFriendsNotes(UserReadContext user)
+		{
+			return (AppModel.Social.Facebook.Friends ?? new List<FacebookNote>()).GroupBy(note => note.Id).Select(g => g.First())
+				.Select(note => new NoteAndUser { Note = note, User = AppModel.UserNotes.GetBySocialId(note.SocialId) }).ToArray();
+		}
+
+		private class NoteAndUser
+		{
+			public FacebookNote Note;
+			public UserNote User;
 		}
 
 		private void ExecuteSend()

@@ -10,6 +10,7 @@ namespace Assets.ViewModel.Base.Forms.Virality
 	using Model.Base.Gameplay.Misc;
 	using Model.Base.Gameplay.Stats.Commands;
 	using Model.Base.Network.GameServer;
+	using Model.Base.Network.Http;
 
 	using ViewModel.Base.Common.Contextes.Core;
 	using ViewModel.Base.Common.Localization;
@@ -59,7 +60,22 @@ namespace Assets.ViewModel.Base.Forms.Virality
                 .CompareTo(a.Resources.Money + a.Resources.Titanite + a.Resources.Uranium));
             foreach (var item in gifts)
             {
-                yield return new FreeFBGiftItem().Set(user, item);
+                var portrait = user.Portraits.GetFriend(item.FromSocialId);
+                // A sender without a portrait gets an empty portrait URL and no name.
+                var portraitUrl = portrait == null ? @"" : portrait.PortraitUrl;
+                var note = portrait != null ? portrait.Note : null;
+                yield return
+                    new FreeFBGiftItem
+                        {
+                            SocialId = item.FromSocialId,
+                            SocialIdType = item.FromSocialIdType,
+                            PortraitUrl = portraitUrl,
+                            Name = note == null ? (string)null : note.Name,
+                            ShortPortraitUrl = note == null ? (string)null : note.SmallPortraitUrl,
+                            ShortPortraitId = note == null ? (string)null : note.SmallPortraitId,
+                            FacebookSigned = note == null ? false : note.FacebookSigned,
+                            GiftResources = item.Resources
+                        }.Set(user, item);
             }
         }
 

@@ -22,6 +22,16 @@ namespace Assets.Model.Base.Common.SocialInteraction.Facebook
         [JsonAttribute("id")]
         public long Id { get; set; }
 
+        public string PortraitUrl, SmallPortraitUrl, SmallPortraitId;
+
+        public bool FacebookSigned;
+
+        [JsonSkip]
+        public long FacebookId
+        {
+            get { return Id; }
+        }
+
         [JsonSkip]
         public Dictionary<int, string> SocialIds;
 
@@ -45,6 +55,22 @@ namespace Assets.Model.Base.Common.SocialInteraction.Facebook
                 SocialIds.TryGetValue(clusterId.Value, out value);
                 return value;
             }
+        }
+
+        /// <summary>
+        /// The note as a pre-rendered user card keys it: its JSON.
+        /// </summary>
+        public string SerializeForPreRender()
+        {
+            return this.ToJsonStr();
+        }
+
+        /// <summary>
+        /// The note's portrait as a pre-rendered user card keys it: the portrait members' JSON.
+        /// </summary>
+        public string SerializeForPreRenderPortrait()
+        {
+            return new[] { PortraitUrl, SmallPortraitUrl, SmallPortraitId }.ToJsonStr();
         }
     }
 

@@ -13,6 +13,8 @@ namespace Assets.Model.Base.Gameplay.Misc.FreeGifts {
 		[JsonAttribute("f")]
 		public string FromSocialId;
 
+		public string FromSocialIdType;
+
 		[JsonAttribute("r")]
 		public Resources Resources;
 
