@@ -36,6 +36,12 @@ namespace Assets.Model.Base.Gameplay.Troops
 		[JsonAttribute("t")]
 		public Dictionary<int, long> CountByType = new Dictionary<int, long>();
 		
+		/// <summary>
+		/// Premium amounts keyed by troops type id; a reward lists them as troops boosts.
+		/// </summary>
+		[JsonAttribute("p")]
+		public Dictionary<int, double> PremiumData = new Dictionary<int, double>();
+		
 		public bool IsEmpty => 
 			CountByType.Count == 0;
 		

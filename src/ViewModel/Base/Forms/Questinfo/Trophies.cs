@@ -18,6 +18,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 		public enum Types
 		{
 			Resources,
+			Resource = Resources,
 			Experience,
 			Troops,
 			ResourceBoost,

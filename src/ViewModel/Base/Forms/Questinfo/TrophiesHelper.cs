@@ -2,6 +2,8 @@ using System;
 using Assets.Dependencies.Logging;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Achievements;
+using Assets.Model.Base.Gameplay.AI.Attack;
+using Assets.Model.Base.Gameplay.AI.Attack.Base;
 using Assets.Model.Base.Gameplay.Chat.Data;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Effects;
@@ -10,6 +12,7 @@ using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Raids.Data;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Base.Gameplay.Static.Technologies;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.ViewModel.Base.Common.Misc;
 
@@ -211,7 +214,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 
         public static int GetTrophyWeight(Trophies.Parameters data)
         {
-            if (data.Trophy == Trophies.Types.Resources)
+            if (data.Trophy == Trophies.Types.Resource)
             {
                 // Count is only set above zero for resources that come from a shop item, so a
                 // positive Count selects the pack table and zero or less selects the plain
@@ -365,26 +368,53 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
         }
 
         /// <summary>
-        /// One troops entry per troop type with a positive count.
+        /// Only troops whose controller has a time boost type produce entries. The boost types
+        /// other than the two handled here yield nothing.
         /// </summary>
         public static IEnumerable<Trophies.Parameters> GetTrophiesContexts(this Troops troops, QuestBonusesWeights weights = null, MakerParams parameters = default(MakerParams))
         {
-            // One entry per troop type with a positive count.
-            foreach (var pair in troops.CountByType)
+            foreach (var pair in troops.PremiumData)
             {
-                if (pair.Value <= 0)
+                var trooper = Trooper.GetController(pair.Key);
+
+                if (trooper == null)
                 {
                     continue;
                 }
 
-                yield return new Trophies.Parameters
-                                 {
-                                     Trophy = Trophies.Types.Troops
-                                     , Troop = (TroopsTypeId)pair.Key
-                                     , Count = pair.Value
-                                     , Weight = weights != null ? SafeGetWeight(weights.Troops, pair.Key) : 0
-                                     , NumberFormatRequired = parameters.ValueFormatRequired
-                                 };
+                var boostType = trooper.TimeBoostType;
+
+                if (boostType.IsSome() == false)
+                {
+                    continue;
+                }
+
+                switch (boostType.Unwrap())
+                {
+                    case TroopsBoostType.PremiumImpossible:
+                        yield return new Trophies.Parameters
+                                         {
+                                             Trophy = Trophies.Types.TroopsBoost
+                                             , StringValue = Localizer.Instance.Localize("forms-global-variableWithPercentage", TroopsBoostTypes.Boost25 * 100)
+                                             , Count = (long)pair.Value
+                                             , TimeBoostIndex = GetTroopsBoosIconIndex(TroopsBoostTypes.Boost25)
+                                             , Weight = weights != null ? SafeGetWeight(weights.Other, (int)TrophiesWeights.Unit1) : 0
+                                             , NumberFormatRequired = parameters.ValueFormatRequired
+                                         };
+                        break;
+
+                    case TroopsBoostType.PremiumOnly:
+                        yield return new Trophies.Parameters
+                                         {
+                                             Trophy = Trophies.Types.TroopsBoost
+                                             , StringValue = Localizer.Instance.Localize("forms-global-variableWithPercentage", TroopsBoostTypes.Boost50 * 100)
+                                             , Count = (long)pair.Value
+                                             , TimeBoostIndex = GetTroopsBoosIconIndex(TroopsBoostTypes.Boost50)
+                                             , Weight = weights != null ? SafeGetWeight(weights.Other, (int)TrophiesWeights.Unit2) : 0
+                                             , NumberFormatRequired = parameters.ValueFormatRequired
+                                         };
+                        break;
+                }
             }
         }
 
@@ -519,7 +549,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
                     Trophy = Trophies.Types.Experience
                     , DoubleValue = bonuses.Experience
                     , Count = bonuses.Experience
-                    , Weight = bonuses.Weights != null ? SafeGetWeight(bonuses.Weights.Other, (int)QuestBonusTypeId.Experience) : 0
+                    , Weight = bonuses.Weights != null ? SafeGetWeight(bonuses.Weights.Other, (int)TrophiesWeights.Experience) : 0
                     , NumberFormatRequired = parameters.ValueFormatRequired
                 };
             }
@@ -537,7 +567,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
                     Trophy = Trophies.Types.SkillPoints
                     , DoubleValue = bonuses.SkillPoints
                     , Count = bonuses.SkillPoints
-                    , Weight = bonuses.Weights != null ? SafeGetWeight(bonuses.Weights.Other, (int)QuestBonusTypeId.SkillPoints) : 0
+                    , Weight = bonuses.Weights != null ? SafeGetWeight(bonuses.Weights.Other, (int)TrophiesWeights.SkillPoints) : 0
                     , NumberFormatRequired = parameters.ValueFormatRequired
                 };
             }
@@ -548,7 +578,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
                     Trophy = Trophies.Types.VipPoints
                     , DoubleValue = bonuses.VipPoints
                     , Count = bonuses.VipPoints
-                    , Weight = bonuses.Weights != null ? SafeGetWeight(bonuses.Weights.Other, (int)QuestBonusTypeId.VipPoints) : 0
+                    , Weight = bonuses.Weights != null ? SafeGetWeight(bonuses.Weights.Other, (int)TrophiesWeights.VipPoints) : 0
                     , NumberFormatRequired = parameters.ValueFormatRequired
                 };
             }
@@ -593,7 +623,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
                     {
                         Trophy = Trophies.Types.Worker
                         , Count = bonuses.ConstructionWorkers
-                        , Weight = bonuses.Weights != null ? SafeGetWeight(bonuses.Weights.Other, (int)QuestBonusTypeId.Worker) : 0
+                        , Weight = bonuses.Weights != null ? SafeGetWeight(bonuses.Weights.Other, (int)TrophiesWeights.TemporalWorker) : 0
                         , NumberFormatRequired = parameters.ValueFormatRequired
                     };
                 }
@@ -893,7 +923,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
                                          {
                                              Trophy = Trophies.Types.TemporalWorker
                                              , Count = quantity
-                                             , Weight = weights != null ? SafeGetWeight(weights.Other, (int)QuestBonusTypeId.Worker) : 0
+                                             , Weight = weights != null ? SafeGetWeight(weights.Other, (int)TrophiesWeights.TemporalWorker) : 0
                                              , NumberFormatRequired = parameters.ValueFormatRequired
                                          };
                     }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base.Common.Localization;
+using Assets.Model.Base.Gameplay.Static.Technologies;
 using Assets.Model.Base.Gameplay.Troops;
 using Json;
 
@@ -22,6 +23,11 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info {
         public int DiePriority;
         [JsonAttribute("lc")]
         public TroopsLevelInfo[] LevelInfos { get; set; }
+        /// <summary>
+        /// None for a type whose troops rewards give no troops boost.
+        /// </summary>
+        [JsonAttribute("tb")]
+        public TroopsBoostType? TimeBoostType;
     }
 
     /// <summary>
