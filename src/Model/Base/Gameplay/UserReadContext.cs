@@ -371,6 +371,11 @@ namespace Assets.Model.Base.Gameplay
             get { return Wrapper.Buying; }
         }
 
+        public Caravans.CaravansWrapperReadOnly Caravans
+        {
+            get { return new Caravans.CaravansWrapperReadOnly(this); }
+        }
+
         #endregion
     }
 }

@@ -39,6 +39,14 @@ namespace Assets.Model.Base.Gameplay.Misc
 		public List<KnownUser> EnemyUserData;
 
 		/// <summary>
+		/// The extra favourite users the user keeps; one count serves every boost type.
+		/// </summary>
+		public int GetExtraFavoriteUsers(Shop.BlackMarket.Data.ExtraFavoriteUsersBoostTypeId boostType)
+		{
+			return ExtraFavoriteUsersCount;
+		}
+
+		/// <summary>
 		/// Both events are queued every time, even when nothing differs.
 		/// </summary>
 		public void Update(UserEditContext user, KnownUsersData other)

@@ -474,6 +474,15 @@ namespace Assets.Model.Base.Gameplay.Static
 			return type;
 		}
 
+		/// <summary>
+		/// The static info of that kind with that id: a technology is its scene object type. Null
+		/// for an unknown id.
+		/// </summary>
+		public static T GetInfo<T>(DatabaseEntities.StaticDataType type, int id, object[] args) where T : class
+		{
+			return GetObjectType(id) as T;
+		}
+
 		public static SaleableLevelInfo GetTroopsSaleableLevelInfo(SceneObjectType sot)
 		{
 			// Troops without their own SaleableInfo whose first level has no antigen fall back to

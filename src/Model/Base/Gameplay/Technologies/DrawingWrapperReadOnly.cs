@@ -26,6 +26,19 @@ namespace Assets.Model.Base.Gameplay.Technologies
             this.Data = user.GameData.DrawingArchive.MustBeUpdatable();
         }
 
+        /// <summary>
+        /// The user's drawings.
+        /// </summary>
+        public System.Collections.Generic.IEnumerable<SceneObject> Collection
+        {
+            get { return this.Data.Drawings; }
+        }
+
+        /// <summary>
+        /// The drawing last chosen to be boosted with proto crystals.
+        /// </summary>
+        public SceneObject BoostedDrawing { get; set; }
+
         #region Methods
 
         /// <summary>

@@ -47,6 +47,14 @@ namespace Assets.Model.Base.Gameplay.Technologies
             }
         }
 
+        /// <summary>
+        /// The type of the user's technology of that type id, as the indexer gives it.
+        /// </summary>
+        public SceneObjectType GetCurrent(int typeId)
+        {
+            return this[typeId].Type;
+        }
+
         public IEnumerable<SceneObject> Get()
         {
             // Yields an empty sequence instead of failing when the researched list is null.

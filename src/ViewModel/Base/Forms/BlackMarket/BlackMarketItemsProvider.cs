@@ -521,6 +521,27 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
         }
         #endregion
 
+        #region By own items flag
+
+        /// <summary>
+        /// The lists by a flag instead of a state: true gives the own items only, false all items.
+        /// The inventory keys read the user this thread has open.
+        /// </summary>
+        private static State ToState(bool ownItemsOnly) { return ownItemsOnly ? State.OwnItemsOnly : State.AllItems; }
+
+        public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetInventoryKeyItems(bool ownItemsOnly) { using (var user = ReadUserOrUseCurrent()) return GetInventoryKeyItems(user, ToState(ownItemsOnly)); }
+        public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetGemRemovalItems(UserReadContext user, bool ownItemsOnly, bool slotKeyEnabed = true) { return GetGemRemovalItems(user, ToState(ownItemsOnly), slotKeyEnabed); }
+        public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetGemChestItems(UserReadContext user, bool ownItemsOnly) { return GetGemChestItems(user, ToState(ownItemsOnly)); }
+        public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetVipActivators(UserReadContext user, int myVipLevel, bool ownItemsOnly) { return GetVipActivators(user, myVipLevel, ToState(ownItemsOnly)); }
+        public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetVipPoints(UserReadContext user, bool ownItemsOnly) { return GetVipPoints(user, ToState(ownItemsOnly)); }
+        public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetConstructionBlocksItems(UserReadContext user, bool ownItemsOnly) { return GetConstructionBlocksItems(user, ToState(ownItemsOnly)); }
+        public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetVipItems(UserReadContext user, bool ownItemsOnly) { return GetVipItems(user, ToState(ownItemsOnly)); }
+        public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetConstructionItems(UserReadContext user, bool ownItemsOnly) { return GetConstructionItems(user, ToState(ownItemsOnly)); }
+        public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetSendTroopsBoostItems(UserReadContext user, bool ownItemsOnly) { return GetSendTroopsBoostItems(user, ToState(ownItemsOnly)); }
+        public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetResourceAccelerationItems(UserReadContext user, bool ownItemsOnly) { return GetResourceAccelerationItems(user, ToState(ownItemsOnly)); }
+        public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetTeleportItems(UserReadContext user, bool ownItemsOnly) { return GetTeleportItems(user, ToState(ownItemsOnly)); }
+        #endregion
+
         /// <summary>
         /// Null arguments fall back to defaults: accept every item; in BuyableItems require a
         /// price; key by id, so nothing merges unless ids round to the same key.

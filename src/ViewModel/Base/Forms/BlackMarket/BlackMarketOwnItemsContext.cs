@@ -130,7 +130,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
         /// </summary>
         protected IEnumerable<BlackMarketItemBaseContext.Parameters> GetIventoryKeys(UserReadContext user)
         {
-            return BlackMarketItemsProvider.GetInventoryKeyItems(user, BlackMarketItemsProvider.State.OwnItemsOnly).Where(context =>
+            return BlackMarketItemsProvider.GetInventoryKeyItems(true).Where(context =>
             {
                 return user.BlackMarket.GetItemsCount(context.Item) > 0;
             });
@@ -138,7 +138,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         protected IEnumerable<BlackMarketItemBaseContext.Parameters> GetGemRemovals(UserReadContext user)
         {
-            return BlackMarketItemsProvider.GetGemRemovalItems(user, BlackMarketItemsProvider.State.OwnItemsOnly, true).Where(context =>
+            return BlackMarketItemsProvider.GetGemRemovalItems(user, true, true).Where(context =>
             {
                 return user.BlackMarket.GetItemsCount(context.Item) > 0;
             });
@@ -146,7 +146,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         protected IEnumerable<BlackMarketItemBaseContext.Parameters> GetGemChests(UserReadContext user)
         {
-            return BlackMarketItemsProvider.GetGemChestItems(user, BlackMarketItemsProvider.State.OwnItemsOnly).Where(context =>
+            return BlackMarketItemsProvider.GetGemChestItems(user, true).Where(context =>
             {
                 return user.BlackMarket.GetItemsCount(context.Item) > 0;
             });
@@ -154,7 +154,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         protected IEnumerable<BlackMarketItemBaseContext.Parameters> GetVipActivators(UserReadContext user)
         {
-            return BlackMarketItemsProvider.GetVipActivators(user, user.Vip.VipLevel, BlackMarketItemsProvider.State.OwnItemsOnly).Where(context =>
+            return BlackMarketItemsProvider.GetVipActivators(user, user.Vip.VipLevel, true).Where(context =>
             {
                 return user.BlackMarket.GetItemsCount(context.Item) > 0;
             });
@@ -162,7 +162,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         protected IEnumerable<BlackMarketItemBaseContext.Parameters> GetVipPoints(UserReadContext user)
         {
-            return BlackMarketItemsProvider.GetVipPoints(user, BlackMarketItemsProvider.State.OwnItemsOnly).Where(context =>
+            return BlackMarketItemsProvider.GetVipPoints(user, true).Where(context =>
             {
                 return user.BlackMarket.GetItemsCount(context.Item) > 0;
             });
@@ -170,7 +170,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         protected IEnumerable<BlackMarketItemBaseContext.Parameters> GetConstructionBlocks(UserReadContext user)
         {
-            return BlackMarketItemsProvider.GetConstructionBlocksItems(user, BlackMarketItemsProvider.State.OwnItemsOnly).Where(context =>
+            return BlackMarketItemsProvider.GetConstructionBlocksItems(user, true).Where(context =>
             {
                 return user.BlackMarket.GetItemsCount(context.Item) > 0;
             });
@@ -218,7 +218,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         protected IEnumerable<BlackMarketItemBaseContext.Parameters> GetVipItemsList(UserReadContext user)
         {
-            return BlackMarketItemsProvider.GetVipItems(user, BlackMarketItemsProvider.State.OwnItemsOnly).Where(context =>
+            return BlackMarketItemsProvider.GetVipItems(user, true).Where(context =>
             {
                 return  user.BlackMarket.GetItemsCount(context.Item) > 0;
             });
@@ -231,18 +231,18 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         protected IEnumerable<BlackMarketItemBaseContext.Parameters> GetBoostsList(UserReadContext user)
         {
-            return BlackMarketItemsProvider.GetConstructionItems(user, BlackMarketItemsProvider.State.OwnItemsOnly).Where(context =>
+            return BlackMarketItemsProvider.GetConstructionItems(user, true).Where(context =>
             {
                 return user.BlackMarket.GetItemsCount(context.Item) > 0;
             });
         }
         protected IEnumerable<BlackMarketItemBaseContext.Parameters> GetBoostsSendingTroopsList(UserReadContext user)
         {
-            return BlackMarketItemsProvider.GetSendTroopsBoostItems(user, BlackMarketItemsProvider.State.OwnItemsOnly).Where(ctx => user.BlackMarket.GetItemsCount(ctx.Item) > 0);
+            return BlackMarketItemsProvider.GetSendTroopsBoostItems(user, true).Where(ctx => user.BlackMarket.GetItemsCount(ctx.Item) > 0);
         }
         protected IEnumerable<BlackMarketItemBaseContext.Parameters> GetResourcesBoostsList(UserReadContext user)
         {
-            return BlackMarketItemsProvider.GetResourceAccelerationItems(user, BlackMarketItemsProvider.State.OwnItemsOnly).Where(context =>
+            return BlackMarketItemsProvider.GetResourceAccelerationItems(user, true).Where(context =>
             {
                 return user.BlackMarket.GetItemsCount(context.Item) > 0;
             });
@@ -250,7 +250,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         protected IEnumerable<BlackMarketItemBaseContext.Parameters> GetTeleportsList(UserReadContext user)
         {
-            return BlackMarketItemsProvider.GetTeleportItems(user, BlackMarketItemsProvider.State.OwnItemsOnly).Where(context =>
+            return BlackMarketItemsProvider.GetTeleportItems(user, true).Where(context =>
             {
                 return user.BlackMarket.GetItemsCount(context.Item) > 0;
             });

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Base.Gameplay.DatabaseEntities;
 using Assets.Model.Base.Gameplay.Common;
 using static Assets.Model.Base.Gameplay.Common.Resources;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
@@ -13,6 +14,8 @@ using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems;
 using Assets.ViewModel.Base.Popups;
+using ExtraFavoriteUsersBoostType = Assets.Model.Base.Gameplay.Shop.BlackMarket.Data.ExtraFavoriteUsersBoostTypeId;
+using Technology = Assets.Model.Base.Gameplay.Common.SceneObjectTypes.SceneObjectType;
 
 namespace Assets.ViewModel.Base.Forms.BlackMarket
 {
@@ -77,23 +80,62 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 		}
 
 		/// <summary>
-		/// Lazy sequence: yields the caravan boosts, then the extra favourite users boosts, in
-		/// static data order.
+		/// Lazy sequence: yields two caravan boosts (Small, then Big), then one forgotten-friend
+		/// entry per enum value, in declaration order.
 		/// </summary>
 		private IEnumerable<ProtoCrystallsParameters> GetItems(UserReadContext user)
 		{
-			foreach (CaravansCapacityBoostType boost in StaticData.Current.BlackMarketData.CaravansCapacityBoosts)
-				yield return new ProtoCrystallsParameters { Type = BlackMarketProtoCrystalsItemContext.ItemType.CaravansBoost, CaravanBoost = boost };
-			foreach (ExtraFavoriteUsersBoostType boost in StaticData.Current.BlackMarketData.ExtraFavoriteUsersBoosts)
-				yield return new ProtoCrystallsParameters { Type = BlackMarketProtoCrystalsItemContext.ItemType.ExtraFavouriteUsers, FavoriteUsersBoost = boost };
+			yield return new ProtoCrystallsParameters
+			{
+				Type = BlackMarketProtoCrystalsItemContext.ItemType.IncreaseCaravan,
+				Count = user.Caravans.Capacity.GetCurrentBonusCount(CaravansCapacityBoostType.Small),
+				CaravanBoost = CaravansCapacityBoostType.Small,
+				TechId = user.Technologies.GetCurrent(TableStringConstants.ProtoCrystalsCaravanSize.ToId()).Id,
+				Price = (int) user.Caravans.Capacity.GetIncreasePrice(CaravansCapacityBoostType.Small),
+				CmdOkCallback = null
+			};
+			yield return new ProtoCrystallsParameters
+			{
+				Type = BlackMarketProtoCrystalsItemContext.ItemType.IncreaseCaravan,
+				Count = user.Caravans.Capacity.GetCurrentBonusCount(CaravansCapacityBoostType.Big),
+				CaravanBoost = CaravansCapacityBoostType.Big,
+				TechId = user.Technologies.GetCurrent(TableStringConstants.ProtoCrystalsCaravanSize.ToId()).Id,
+				Price = (int) user.Caravans.Capacity.GetIncreasePrice(CaravansCapacityBoostType.Big),
+				CmdOkCallback = null
+			};
+			foreach (ExtraFavoriteUsersBoostType type in Enum.GetValues(typeof(ExtraFavoriteUsersBoostType)))
+			{
+				int empty = 0;
+				int extraFavoriteUsers = user.RawGameData.Invitation.GetExtraFavoriteUsers(type);
+				// At 50 or more extra favourite users the count stays 0 for that boost type.
+				if (extraFavoriteUsers < 50)
+					empty = user.Caravans.Capacity.GetCurrentBonusCount(type);
+				yield return new ProtoCrystallsParameters
+				{
+					Type = BlackMarketProtoCrystalsItemContext.ItemType.ForgottenFriend,
+					Count = empty,
+					FavoriteUsersBoost = type,
+					TechId = StaticData.GetInfo<Technology>(StaticDataType.Technologies, TableStringConstants.ProtoCrystalsFavoriteUsers.ToId(), new object[0]).Id,
+					Price = (int) user.Caravans.Capacity.GetFavoriteUsersIncreasePrice(type),
+					CmdOkCallback = null
+				};
+			}
 		}
 
 		private IEnumerable<ProtoCrystallsParameters> GetDrawings(UserReadContext user)
 		{
-			// Only technologies with no drawing parts collected yet can be boosted.
-			foreach (int techId in StaticData.Current.ProtoCrystalsTechnologiesIds)
-				if (!user.Drawings.HasDrawingForTechnology(techId))
-					yield return new ProtoCrystallsParameters { Type = BlackMarketProtoCrystalsItemContext.ItemType.Drawing, TechId = techId };
+			foreach (SceneObject obj in user.Drawings.Collection)
+			{
+				// Only drawings with no parts collected yet can be boosted.
+				if (obj.DrawingInfo.PartsCollected == 0)
+					yield return new ProtoCrystallsParameters
+					{
+						Type = BlackMarketProtoCrystalsItemContext.ItemType.Drawing,
+						Price = (int) (double) Specifications.Calc(IntProperty.ProtoCrystalsDrawingsPrice, obj.Type, Enumerable.Empty<Modifier>(), 0.0),
+						TechId = StaticData.GetInfo<Technology>(StaticDataType.Technologies, TableStringConstants.ProtoCrystalsDrawings.ToId(), new object[0]).Id,
+						CmdOkCallback = (Action) (() => user.Drawings.BoostedDrawing = obj)
+					};
+			}
 		}
 
 		protected void OnShowHelp()

@@ -5,6 +5,7 @@ using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Base.Common.Contextes.Setter;
 using Assets.ViewModel.Base.Forms.TechInfo;
 using UnityEngine;
 
@@ -30,7 +31,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket {
             IsAvailable.Set(technology.Level > 0);
             SetTitle(typeId);
             Items.GetSetter<SpecialPackItemContext, SpecialPackItemContext.State>(
-                GetItems(user, typeId, IsAvailable)).Set<SpecialPackItemContext>(user);
+                GetItems(user, typeId, IsAvailable)).Set(user);
             TechId.Set(typeId);
         }
 
@@ -38,7 +39,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket {
             foreach(BlackMarketItem item in user.BlackMarket.Items) {
                 // Keeps only chest items whose key delivers an item that requires this exact
                 // technology; chests without key data are dropped.
-                if(!item.IsInventoryChestItem || item.InventoryKeyData == null || item.InventoryKeyData.RequiredTechnology != typeId) continue;
+                if(!item.IsInventoryChestItem || item.InventoryKeyData == null || item.InventoryKeyData.DeliverInventoryItemRequiredTechnologyId != typeId) continue;
                 
                 yield return new SpecialPackItemContext.State {
                     Item = item,

@@ -70,11 +70,16 @@ namespace Assets.ViewModel.Nords.Forms.BlackMarket
         }
 
         /// <summary>
-        /// Yields each technology id that has artefact chests, one pack panel per technology.
+        /// Yields at most one artefact pack id per goods group: the first match in each list.
         /// </summary>
         static IEnumerable<int> GetArtefactItems(UserReadContext user)
         {
-            return Assets.Model.Base.Gameplay.Static.StaticData.Current.BlackMarketData.InventoryChestsByTechnology.Keys;
+            foreach (var item in user.BlackMarket.BlackMarketGoods.Keys)
+            {
+                var data = user.BlackMarket.BlackMarketGoods[item].Find(d => d.PackData != null && d.PackData.IsArtifact);
+                if (data != null)
+                    yield return data.Id;
+            }
         }
     }
 }

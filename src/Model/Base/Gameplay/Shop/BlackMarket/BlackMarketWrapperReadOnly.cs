@@ -65,6 +65,15 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket {
         public IEnumerable<ExtraFavoriteUsersBoostType> ExtraFavoriteUsersBoostAmounts { get { return StaticData.Current.BlackMarketData.ExtraFavoriteUsersBoosts; } }
 
         /// <summary>
+        /// The goods by technology: for each technology that has inventory chests, its artefact
+        /// pack, which goes by the technology's id.
+        /// </summary>
+        public Dictionary<int, List<BlackMarketItem>> BlackMarketGoods
+        {
+            get { return StaticData.Current.BlackMarketData.InventoryChestsByTechnology.ToDictionary(p => p.Key, p => new List<BlackMarketItem> { new BlackMarketItem { Id = p.Key, PackData = new BlackMarketPackData { IsArtifact = true } } }); }
+        }
+
+        /// <summary>
         /// Unlike the counters above, this dereferences BlackMarketData without a null check, and
         /// it yields null rather than an empty collection when no items are loaded.
         /// </summary>

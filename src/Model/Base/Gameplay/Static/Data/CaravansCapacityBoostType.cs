@@ -1,3 +1,4 @@
+using System.Linq;
 using Assets.Model.Base.Gameplay.Common;
 
 namespace Assets.Model.Base.Gameplay.Static.Data
@@ -18,5 +19,12 @@ namespace Assets.Model.Base.Gameplay.Static.Data
 
 		[Json.Json("b")]
 		public int BoostValue;
+
+		/// <summary>
+		/// The boosts on sale with the smallest and with the biggest boost value.
+		/// </summary>
+		public static CaravansCapacityBoostType Small { get { return StaticData.Current.BlackMarketData.CaravansCapacityBoosts.OrderBy(b => b.BoostValue).First(); } }
+
+		public static CaravansCapacityBoostType Big { get { return StaticData.Current.BlackMarketData.CaravansCapacityBoosts.OrderBy(b => b.BoostValue).Last(); } }
 	}
 }

@@ -462,6 +462,11 @@ namespace Assets.Model.Base.Gameplay.Users.Data
         [Json("id")]
         public UserInvitationData InvitationData;
 
+        /// <summary>
+        /// The known users data, where the extra favourite users the user keeps are counted.
+        /// </summary>
+        public KnownUsersData Invitation { get { return KnownUsersData; } }
+
         [Json("vn")]
         public UserInventoryData InventoryData;
 

@@ -247,6 +247,11 @@ namespace Assets.ViewModel.Base.Common.Contextes.Core
 		{
 		}
 
+		/// <summary>
+		/// A drawing type's price per part in proto crystals, for Specifications.Calc.
+		/// </summary>
+		public static readonly System.Func<Model.Base.Gameplay.Common.SceneObjectTypes.SceneObjectType, double> ProtoCrystalsDrawingsPrice = type => type.DrawingInfo.PricePerPart.BlackCrystals;
+
 		public override bool IsValueDifferent( int value )
 		{
 			return this.Value != value;

@@ -51,7 +51,9 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems
 		public enum ItemType
 		{
 			CaravansBoost,
+			IncreaseCaravan = CaravansBoost,
 			ExtraFavouriteUsers,
+			ForgottenFriend = ExtraFavouriteUsers,
 			SkillPoints,
 			Drawing
 		}

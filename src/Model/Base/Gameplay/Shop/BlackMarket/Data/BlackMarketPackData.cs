@@ -13,5 +13,11 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Data
 
         [JsonAttribute("c")]
         public int ItemCount;
+
+        /// <summary>
+        /// Set on the artefact packs the wrapper's goods give, one per technology with chests.
+        /// </summary>
+        [JsonSkip]
+        public bool IsArtifact;
     }
 }

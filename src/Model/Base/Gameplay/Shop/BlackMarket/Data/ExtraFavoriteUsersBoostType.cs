@@ -1,4 +1,6 @@
+using System.Linq;
 using Assets.Model.Base.Gameplay.Common;
+using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Network.GameServer;
 using Json;
 
@@ -17,5 +19,13 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Data
 
         [JsonAttribute("b")]
         public int BoostValue;
+
+        /// <summary>
+        /// The boost on sale with that type id, null when the static data holds none.
+        /// </summary>
+        public static implicit operator ExtraFavoriteUsersBoostType(ExtraFavoriteUsersBoostTypeId typeId)
+        {
+            return StaticData.Current.BlackMarketData.ExtraFavoriteUsersBoosts.SingleOrDefault(b => b.TypeId == typeId);
+        }
     }
 }

@@ -20,5 +20,10 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Data
 
         [JsonAttribute("c")]
         public int Count;
+
+        /// <summary>
+        /// The technology that the inventory item this key delivers requires.
+        /// </summary>
+        public int DeliverInventoryItemRequiredTechnologyId { get { return RequiredTechnology; } }
     }
 }

@@ -1,0 +1,10 @@
+namespace Assets.Model.Base.Gameplay.DatabaseEntities
+{
+	/// <summary>
+	/// The kinds of static data StaticData.GetInfo looks up.
+	/// </summary>
+	public enum StaticDataType
+	{
+		Technologies
+	}
+}
