@@ -376,6 +376,11 @@ namespace Assets.Model.Base.Gameplay
             get { return new Network.Http.Portraits(); }
         }
 
+        public Caravans.CaravansWrapperReadOnly Caravans
+        {
+            get { return new Caravans.CaravansWrapperReadOnly(this); }
+        }
+
         #endregion
     }
 }
