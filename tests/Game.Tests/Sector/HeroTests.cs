@@ -7,6 +7,9 @@ using Assets.Model.Base.Gameplay.Inventory.Commands;
 using Assets.Model.Base.Gameplay.SectorScene;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Base.Gameplay.Skills.Commands;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Nords.Forms.UserInfo;
 using Xunit;
 using static Game.Tests.Sector.Server;
 
@@ -91,6 +94,12 @@ namespace Game.Tests.Sector
             {
                 Exec(new MoveInventoryItemToActiveSlotCmd(7001, 2));
                 using (var user = AppModel.ReadUser()) Assert.Equal(7001, user.Inventory.GetInventoryItemBySlotId(2).Id);
+                // The item's panel shows its bonus: the sword's attack on infantry, at its first level and its last.
+                var info = new InventoryItemInfoContext();
+                ((IContext)info).Enable();
+                info.Set(7001, null, null);
+                Main.Until(() => AppViewModel.RefreshQueue.TryRefresh() && info.Bonuses.Count > 0);
+                Assert.Equal(new[] { "Infantry", "+1%", "+6%" }, new[] { info.Bonuses[0].Title.Value, info.Bonuses[0].Value.Value, info.Bonuses[0].NewValue.Value });
             });
         }
 

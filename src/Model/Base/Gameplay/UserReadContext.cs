@@ -180,6 +180,14 @@ namespace Assets.Model.Base.Gameplay
         }
 
         /// <summary>
+        /// The user's artifacts, as ArtifactData.
+        /// </summary>
+        public UserArtifactData Artifacts
+        {
+            get { return ArtifactData; }
+        }
+
+        /// <summary>
         /// The sequence the getter gives, or an empty one when it gives null.
         /// </summary>
         public IEnumerable<T> NotNull<T>(Func<UserReadContext, IEnumerable<T>> getter)

@@ -165,19 +165,76 @@ namespace Assets.ViewModel.Nords.Popups
         /// </summary>
         private IEnumerable<InventoryItemBonusListItem.Params> GetBonuses(UserReadContext user, Assets.Model.Base.Gameplay.Common.SceneObjects.SceneObject item)
         {
-            // One row per troop group the item affects: the bonus now and at the next level.
-            var isAttacking = item.InventoryItemInfo.BaseAttackBonus > 0;
-            var current = Assets.Model.Base.Gameplay.Inventory.InventoryWrapperReadOnly.GetInventoryItemPowerBonus(item);
-            var next = item.Level + 1 < item.Type.InventoryItemInfo.LevelInfos.Length ? Assets.Model.Base.Gameplay.Inventory.InventoryWrapperReadOnly.GetInventoryItemPowerBonus(item, item.Level + 1) : current;
-            foreach (var group in item.Type.InventoryItemInfo.AffectedTroopsGroups ?? new List<int>())
+            // The trailing 0 makes the base bonus row always come last, even when the item has no
+            // powers.
+            var powers = new List<int>(item.InventoryItemInfo.Powers) { 0 };
+            foreach (var power in powers)
             {
-                yield return new InventoryItemBonusListItem.Params
+                PowerBonus old = null;
+                PowerBonus @new = null;
+                if (power != 0)
                 {
-                    Group = (TroopsGroupId)group,
-                    IsAttacking = isAttacking,
-                    BonusValue = isAttacking ? current.AttackBonus : current.DefenseBonus,
-                    NewValue = isAttacking ? next.AttackBonus : next.DefenseBonus
+                    var powerInfo = StaticData.Current.GetInventoryItemPowerInfo(power);
+                    // The current bonus comes from the Existence entry keyed by the power id; with
+                    // no such entry old stays null and no difference is shown.
+                    foreach (var pi in item.Existence)
+                    {
+                    	if (pi.Key == power)
+                    	{
+                    		old = powerInfo.GetPowerBonus(pi.Value, user.Artifacts);
+                    		break;
+                    	}
+                    }
+                    // The new value is always the power at its maximum level, not one step above
+                    // the current one.
+                    @new = powerInfo.GetPowerBonus(powerInfo.GetMaxLevelValue(), user.Artifacts);
+                }
+
+                // Counts base armor, base attack and every entry in powers, which already includes
+                // the added 0, so parity can be off by one from the visible rows.
+                var countBonuses = (item.InventoryItemInfo.BaseArmorBonus > 0 ? 1 : 0) + (item.InventoryItemInfo.BaseAttackBonus > 0 ? 1 : 0) + powers.Count;
+                var isOddBonuseCount = countBonuses % 2 == 1;
+
+                var increasedStr = string.Empty;
+                // Power info 70 is used for attack items and 71 for the rest, leveled by the
+                // item's Upgraded existence value.
+                var boost = (item.InventoryItemInfo.BaseAttackBonus > 0 ? StaticData.Current.GetInventoryItemPowerInfo(70) : StaticData.Current.GetInventoryItemPowerInfo(71)).GetPowerBonus(item.Existence[(long)ExistenceProperty.Upgraded], user.Artifacts);
+                if (@new != null)
+                {
+                    increasedStr = $"{@new.Value.ToStringForHero(true)}";
+
+                    // For percent bonuses the shown value is the sum of maximum and current values
+                    // rather than the maximum alone.
+                    if (@new.Type == PowerType.PercentBonus && boost != null)
+                    {
+                        var increasedVal = @new.Value + (old != null ? old.Value : 0);
+                        increasedStr = $"{increasedVal.ToStringForHero(true)}";
+                    }
+
+                    if (old != null)
+                    {
+                        var difference = $"{(@new.Value - old.Value).ToStringPercentFormat()}";
+                        // The difference is appended only when it is an increase; equal or lower
+                        // values show the bare number.
+                        if (@new.Value - old.Value > 0)
+                        {
+                            increasedStr += $" ({difference})";
+                        }
+                    }
+                }
+
+                // The base row has no Existence entry of its own and so always reports 0.
+                var expireIn = power != 0 ? item.Existence[power] : 0;
+                var param = new InventoryItemBonusListItem.Params
+                {
+                    Bonus = power == 0 ? item.Type.InventoryItemInfo.GetFirstBonusInfo() : StaticData.Current.GetInventoryItemPowerInfo(power),
+                    IncreasedValue = increasedStr,
+                    PreviousValue = old != null ? old.Value : 0,
+                    ExpireIn = expireIn,
+                    IsOddItemsCount = isOddBonuseCount
                 };
+
+                yield return param;
             }
         }
 

@@ -4,6 +4,7 @@ using System.Linq;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Inventory.Data;
+using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Users;
 using Assets.Model.Base.Gameplay.Static;
 
@@ -241,6 +242,15 @@ namespace Assets.Model.Base.Gameplay.Inventory
             };
 
             return true;
+        }
+
+        /// <summary>
+        /// The items of a black market item type in the given chests data: its sealed items are
+        /// chests, the others inventory items, and it holds nothing of any other type.
+        /// </summary>
+        public static int GetInventoryItemCount(BlackMarketItemTypeId typeId, UserInventoryData chestsData)
+        {
+            return chestsData.InventoryItemsById.Values.Count(i => (i.InventoryItemInfo.Sealed ? BlackMarketItemTypeId.InventoryChestItems : BlackMarketItemTypeId.InventoryItems) == typeId);
         }
 
         #endregion

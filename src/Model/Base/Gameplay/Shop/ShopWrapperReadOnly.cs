@@ -588,6 +588,22 @@ namespace Assets.Model.Base.Gameplay.Shop
             return resources == null ? null : resources.Round();
         }
 
+        /// <summary>
+        /// The black market's static data, the goods on sale.
+        /// </summary>
+        public StaticBlackMarketData Shop
+        {
+            get { return StaticData.Current.BlackMarketData; }
+        }
+
+        /// <summary>
+        /// The user's own black market items; empty, never null.
+        /// </summary>
+        public IEnumerable<UserBlackMarketItem> GetBlackMarket()
+        {
+            return User.BlackMarket.Items;
+        }
+
         public Resources GetBlackMarketItemPrice(int typeId)
         {
             return GetBlackMarketItemPrice(StaticData.Current.BlackMarketData.GetType(typeId));

@@ -466,6 +466,14 @@ namespace Assets.Model.Base.Gameplay.Static
 			return prize;
 		}
 
+		/// <summary>
+		/// The inventory item power with the given id; an id the data lacks throws.
+		/// </summary>
+		public InventoryItemPowerInfo GetInventoryItemPowerInfo(int id)
+		{
+			return InventoryData.PowerInfos[id];
+		}
+
 		public static SceneObjectType GetObjectType(int id)
 		{
 			SceneObjectType type;

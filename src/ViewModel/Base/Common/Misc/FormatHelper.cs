@@ -142,5 +142,22 @@ namespace Assets.ViewModel.Base.Common.Misc
                 String.Format("{0:#.#}{1}",count/1000, Localizer.Instance.Localize("command-shortening-thousand")) : 
                 count.ToString(CultureInfo.InvariantCulture);
         }
+
+        /// <summary>
+        /// A hero item's bonus value with at most one decimal, followed by "%" when isPercent is
+        /// set: 12.5 gives "12.5%".
+        /// </summary>
+        public static string ToStringForHero(this double value, bool isPercent)
+        {
+            return value.ToString("0.#", CultureInfo.InvariantCulture) + (isPercent ? "%" : string.Empty);
+        }
+
+        /// <summary>
+        /// A value in percent with its sign: 3 gives "+3%", -1.5 gives "-1.5%".
+        /// </summary>
+        public static string ToStringPercentFormat(this double value)
+        {
+            return value.ToString("+0.#;-0.#;0", CultureInfo.InvariantCulture) + "%";
+        }
     }
 }

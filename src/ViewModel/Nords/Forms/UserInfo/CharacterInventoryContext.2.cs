@@ -33,6 +33,37 @@ namespace Assets.ViewModel.Nords.Forms.UserInfo
             public double BonusValue;
             public TroopsGroupId Group;
             public bool IsAttacking;
+            public string IncreasedValue;
+            public double PreviousValue;
+            public int ExpireIn;
+            public bool IsOddItemsCount;
+
+            public Params()
+            {
+            }
+
+            /// <summary>
+            /// The row of the index-th bonus of the inventory item type typeId.
+            /// </summary>
+            public Params(int typeId, int index)
+            {
+                Bonus = StaticData.GetObjectType(typeId).InventoryItemInfo.GetBonusInfo(index);
+            }
+
+            /// <summary>
+            /// The bonus the row shows: its troop group, attack or defence, and its value at the
+            /// first level and at the last.
+            /// </summary>
+            public InventoryItemPowerInfo Bonus
+            {
+                set
+                {
+                    Group = value.Group;
+                    IsAttacking = value.IsAttacking;
+                    BonusValue = value.Values[0];
+                    NewValue = value.Values[value.GetMaxLevelValue()];
+                }
+            }
         }
 
         public readonly StringProperty NewValue = new StringProperty();
@@ -197,13 +228,22 @@ namespace Assets.ViewModel.Nords.Forms.UserInfo
 
         private System.Collections.Generic.IEnumerable<InventoryKeyItemContext> SetKeys(UserReadContext user, long techId, int type)
         {
-            // Keeps only key items (not chests) that are tied to this tier's technology.
-            System.Collections.Generic.IEnumerable<BlackMarketItem> items = StaticData.Current.BlackMarketData.Items.Where(i => !i.IsInventoryChestItem && i.InventoryKeyData != null && i.InventoryKeyData.RequiredTechnology == techId);
+            // Keeps only key items (not chests) with a known rareness that are tied to this tier's
+            // technology.
+            System.Collections.Generic.IEnumerable<BlackMarketItem> items = user.Shop.Shop.GetGeneralBlackMarket().Where(i => !i.IsInventoryChestItem && i.InventoryKeyData.Rareness != ItemRareness.Unknown && i.InventoryKeyData.RequiredTechnology == techId);
+            System.Collections.Generic.IEnumerable<UserBlackMarketItem> userBlackMarket = user.Shop.GetBlackMarket();
             foreach (BlackMarketItem item in items)
             {
+                if (item.InventoryKeyData == null)
+                    continue;
+
                 int ratity = (int)item.InventoryKeyData.Rareness;
-                // The owned count is the number of bought items of this type.
-                int itemCount = user.BlackMarket.GetItemsCount(item);
+                UserGameData gameData = user.RawGameData;
+                // The owned count is what sits in chest data (0 when there is none) plus every
+                // black-market stack with the same type id.
+                int itemCount = gameData.ChestsData == null ? 0 : InventoryWrapper.GetInventoryItemCount(item.ItemTypeId, gameData.ChestsData);
+                foreach (UserBlackMarketItem uItem in userBlackMarket.Where(i => (int)i.TypeId == item.TypeId))
+                    itemCount += (int)uItem.Count;
 
                 InventoryKeyItemContext keyItem = new InventoryKeyItemContext();
                 keyItem.Set(ratity, itemCount, type);

@@ -143,7 +143,7 @@ namespace Assets.ViewModel.Nords.Forms.UserInfo
             ShowMoveButton.Set(currentSlot.Kind == InventorySlotKind.TempStorage);
             // The temporary storage countdown is driven by the normalized tick, so the tick is
             // enabled here and RefreshOnNormalized stops it once time runs out.
-            if (ShowMoveButton.Value)
+            if (ShowMoveButton.Read())
                 Subscriber.EnableOnNormalized(user);
 
             CurrentLevel.Set(item.Level != 0 ? item.Level.ToString(CultureInfo.InvariantCulture) : string.Empty);
@@ -182,7 +182,7 @@ namespace Assets.ViewModel.Nords.Forms.UserInfo
             Name.Set(item.Type.Name);
             RarenessIndex.Set((int)item.Type.InventoryItemInfo.Rareness);
             EffectType.Set(item.InventoryItemInfo.BaseAttackBonus > 0);
-            EffectTitle.Set(Localizer.Instance.Localize(!EffectType.Value
+            EffectTitle.Set(Localizer.Instance.Localize(!EffectType.Read()
                 ? "forms-unitInfo-troopsKindDefensice"
                 : "forms-troopsInfo-filterAttack"));
             var type = Localizer.Instance.Localize("forms-formHero_inventoryControlDescription_type");
@@ -255,7 +255,7 @@ namespace Assets.ViewModel.Nords.Forms.UserInfo
 
             // An item in temporary storage shows the expiry countdown instead of work progress;
             // the two share one tick subscription.
-            if (ShowMoveButton.Value)
+            if (ShowMoveButton.Read())
             {
                 var tempStorageInterval = AppModel.Settings.Features.Inventory.StorageTime;
                 // Expiry is the issue time plus the configured storage interval minus the
@@ -281,19 +281,20 @@ namespace Assets.ViewModel.Nords.Forms.UserInfo
 
         private IEnumerable<InventoryItemBonusListItem.Params> GetBonuses(UserReadContext user, SceneObject item)
         {
-            // One row per troop group the item affects: the bonus now and at the next level.
-            var isAttacking = item.InventoryItemInfo.BaseAttackBonus > 0;
-            var current = Assets.Model.Base.Gameplay.Inventory.InventoryWrapperReadOnly.GetInventoryItemPowerBonus(item);
-            var next = item.Level + 1 < item.Type.InventoryItemInfo.LevelInfos.Length ? Assets.Model.Base.Gameplay.Inventory.InventoryWrapperReadOnly.GetInventoryItemPowerBonus(item, item.Level + 1) : current;
-            foreach (var group in item.Type.InventoryItemInfo.AffectedTroopsGroups ?? new List<int>())
+            var i = 0;
+            foreach (var target in item.InventoryItemInfo.BonusTargets)
             {
-                yield return new InventoryItemBonusListItem.Params
-                {
-                    Group = (TroopsGroupId)group,
-                    IsAttacking = isAttacking,
-                    BonusValue = isAttacking ? current.AttackBonus : current.DefenseBonus,
-                    NewValue = isAttacking ? next.AttackBonus : next.DefenseBonus
-                };
+                // The bonus is recalculated from the whole item on each pass, and target is not
+                // used; only a null result skips a row, and i counts only the rows actually
+                // returned.
+                var bonus = item.InventoryItemInfo.CalculateBonuses(item);
+                if (bonus == null)
+                    continue;
+
+                // Each row gets the item type and its position among the rows returned, not the
+                // position of the target in BonusTargets.
+                yield return new InventoryItemBonusListItem.Params(item.TypeId, i);
+                i++;
             }
         }
 
@@ -306,14 +307,14 @@ namespace Assets.ViewModel.Nords.Forms.UserInfo
             FreeBoostindicator.Set((int)_boostCost.GoldMoney == 0 ? 1 : 0);
             // ForceBoost means a paid boost with no time boost items bought, so the boost form is
             // skipped and the player goes straight to paying gold.
-            ForceBoost.Set(!BoostsHelper.HasTimeBoostItems(user.BlackMarket.BoughtItems) && FreeBoostindicator.Value != 1);
+            ForceBoost.Set(!BoostsHelper.HasTimeBoostItems(user.BlackMarket.BoughtItems) && FreeBoostindicator.Read() != 1);
             BoostCost.Set(_boostCost.GoldMoney.ToString("F0"));
             // Free boost gets its own label; when ForceBoost is set the label stays empty and only
             // the cost is shown.
             if ((int)_boostCost.GoldMoney == 0)
                 BoostText.Set(Localizer.Instance.Localize("forms-techInfo-freeBoost"));
             else
-                BoostText.Set(!ForceBoost.Value ? Localizer.Instance.Localize("forms-techInfo-boost") : string.Empty);
+                BoostText.Set(!ForceBoost.Read() ? Localizer.Instance.Localize("forms-techInfo-boost") : string.Empty);
         }
 
         private void OnActionFinished()
@@ -418,13 +419,13 @@ namespace Assets.ViewModel.Nords.Forms.UserInfo
 
             // The indicator is 1 only when the last boost price cost no gold, so the purchase runs
             // without confirmation.
-            if (FreeBoostindicator.Value == 1)
+            if (FreeBoostindicator.Read() == 1)
                 buyBoost();
             else
             {
                 // Without ForceBoost the boost form lets the player use boost items; otherwise the
                 // mini bank check must pass before the purchase confirmation opens.
-                if (!ForceBoost.Value)
+                if (!ForceBoost.Read())
                     AppViewModel.Forms.Open(FormType.BoostForm, new BoostContext.State(_item));
                 else if (MiniBankHelper.CheckAndOpen(_boostCost))
                 {

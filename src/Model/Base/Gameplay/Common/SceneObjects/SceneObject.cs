@@ -74,6 +74,15 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjects {
             get { return ConstructionInfo == null ? 0 : ConstructionInfo.Level; }
         }
 
+        /// <summary>
+        /// The object's existence values by power id or ExistenceProperty: its upgrades, at its
+        /// level.
+        /// </summary>
+        [JsonSkip]
+        public Dictionary<long, int> Existence {
+            get { return new Dictionary<long, int> { { (long)ExistenceProperty.Upgraded, Level } }; }
+        }
+
         [JsonSkip]
         public bool InProgress {
             get { return ConstructionInfo != null && ConstructionInfo.IsInProgress; }

@@ -7,5 +7,10 @@ namespace Assets.Model.Base.Gameplay.Inventory.Data
 	{
 		public double DefenseBonus { get; set; }
 		public double AttackBonus { get; set; }
+		/// <summary>
+		/// The value of one power's bonus, and how it counts.
+		/// </summary>
+		public double Value { get; set; }
+		public PowerType Type { get; set; }
 	}
 }

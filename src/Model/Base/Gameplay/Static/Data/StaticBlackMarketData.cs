@@ -59,6 +59,13 @@ namespace Assets.Model.Base.Gameplay.Static.Data
 			return itemType;
 		}
 
+		/// <summary>
+		/// The goods of the hero's inventory: the keys and the chests, the items that carry key data.
+		/// </summary>
+		public List<BlackMarketItem> GetGeneralBlackMarket() {
+			return Items.FindAll(i => i.InventoryKeyData != null);
+		}
+
 		public Dictionary<int, List<BlackMarketItem>> BlackMarketItemsByTypeId {
 			// Built once on first read and not rebuilt, so Items must be loaded before then.
 			get { return _blackMarketItemsByTypeId ?? (_blackMarketItemsByTypeId = CreateTypeIdsDictionary()); }

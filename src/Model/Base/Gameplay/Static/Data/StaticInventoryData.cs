@@ -15,6 +15,10 @@ namespace Assets.Model.Base.Gameplay.Static.Data
     {
         [JsonAttribute("is")] public List<InventorySlotInfo> InventorySlots;
         [JsonAttribute("ii")] public Dictionary<long, SceneObjectType> InventoryItemById;
+        /// <summary>
+        /// The powers of inventory items by id.
+        /// </summary>
+        [JsonAttribute("ip")] public Dictionary<int, InventoryItemPowerInfo> PowerInfos;
 
         /// <summary>
         /// Filled by Cache from the slots whose IsActive returns true, in the order they appear in

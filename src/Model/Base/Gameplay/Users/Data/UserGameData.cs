@@ -465,6 +465,15 @@ namespace Assets.Model.Base.Gameplay.Users.Data
         [Json("vn")]
         public UserInventoryData InventoryData;
 
+        /// <summary>
+        /// The user's chests: the inventory, which holds them as its sealed items.
+        /// </summary>
+        [JsonSkip]
+        public UserInventoryData ChestsData
+        {
+            get { return InventoryData; }
+        }
+
         [Json("ap")]
         public UserCharacterData CharacterData;
 

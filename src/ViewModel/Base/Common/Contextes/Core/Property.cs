@@ -103,6 +103,14 @@ namespace Assets.ViewModel.Base.Common.Contextes.Core
 			return prop.Value;
 		}
 		public abstract T Value { get; }
+
+		/// <summary>
+		/// The current value, as Value gives it.
+		/// </summary>
+		public T Read()
+		{
+			return this.Value;
+		}
 	}
 
 	public class Property<T> : ReadProperty<T>

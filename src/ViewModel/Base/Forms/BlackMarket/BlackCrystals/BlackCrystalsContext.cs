@@ -142,7 +142,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals
         /// </summary>
         public void OnShowHelp()
         {
-            ShowHelp.Set(!ShowHelp.Value);
+            ShowHelp.Set(!ShowHelp.Read());
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Json;
 
 namespace Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info {
@@ -35,6 +36,24 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info {
         public double? MaxBaseDefenseBonus;
         [JsonAttribute("li")]
         public InventoryItemLevelInfo[] LevelInfos { get; set; }
+
+        public InventoryItemPowerInfo GetFirstBonusInfo() {
+            return GetBonusInfo(0);
+        }
+
+        /// <summary>
+        /// The bonus to the index-th troop group the type affects: attack when its levels add
+        /// attack, defence otherwise, its value at a level being the sum of the levels up to it.
+        /// </summary>
+        public InventoryItemPowerInfo GetBonusInfo(int index) {
+            var isAttacking = LevelInfos[0].AttackBonus > 0;
+            double sum = 0;
+            return new InventoryItemPowerInfo {
+                Group = (TroopsGroupId)AffectedTroopsGroups[index],
+                IsAttacking = isAttacking,
+                Values = LevelInfos.Select(l => sum += isAttacking ? l.AttackBonus : l.DefenseBonus).ToArray()
+            };
+        }
     }
 
     /// <summary>

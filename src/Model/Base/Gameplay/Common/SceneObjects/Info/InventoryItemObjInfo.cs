@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using Assets.Model.Base.Gameplay.Inventory;
+using Assets.Model.Base.Gameplay.Inventory.Data;
 
 namespace Assets.Model.Base.Gameplay.Common.SceneObjects.Info {
     /// <summary>
@@ -19,6 +22,36 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjects.Info {
         [JsonAttribute("d")]
         public double BaseDefenseBonus;
 
+        /// <summary>
+        /// The troop groups the item's bonus goes to, as it was issued.
+        /// </summary>
+        [JsonAttribute("g")]
+        public List<int> BonusTargets = new List<int>();
+
+        /// <summary>
+        /// The base defence bonus, the armour the item gives.
+        /// </summary>
+        [JsonSkip]
+        public double BaseArmorBonus {
+            get { return BaseDefenseBonus; }
+        }
+
+        /// <summary>
+        /// The item's powers beside its base bonus: none, an item here having only the base bonus
+        /// its type's levels raise.
+        /// </summary>
+        [JsonSkip]
+        public IEnumerable<int> Powers {
+            get { return new int[0]; }
+        }
+
+        /// <summary>
+        /// The attack and defence bonus the item gives at its level.
+        /// </summary>
+        public PowerBonus CalculateBonuses(SceneObject item) {
+            return InventoryWrapperReadOnly.GetInventoryItemPowerBonus(item);
+        }
+
         public void Update(UserEditContext user, InventoryItemObjInfo other) {
             SlotId = other.SlotId;
             IssueTime = other.IssueTime;
@@ -26,6 +59,7 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjects.Info {
             MinUserLevel = other.MinUserLevel;
             BaseAttackBonus = other.BaseAttackBonus;
             BaseDefenseBonus = other.BaseDefenseBonus;
+            BonusTargets = other.BonusTargets;
         }
 
         public int CalcHash() {

@@ -119,6 +119,14 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Data
         [JsonSkip]
         public Resources OriginalPrice { get { return _price; } }
 
+        /// <summary>
+        /// The type id a user's item of this kind carries: this item's Id.
+        /// </summary>
+        public int TypeId
+        {
+            get { return Id; }
+        }
+
         public BlackMarketItemTypeId ItemTypeId
         {
             get

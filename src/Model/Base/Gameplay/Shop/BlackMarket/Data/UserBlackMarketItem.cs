@@ -25,6 +25,14 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Data
         [JsonAttribute("e")]
         public bool IsExpirable;
 
+        /// <summary>
+        /// The items this entry holds: one, each bought item being an entry of its own.
+        /// </summary>
+        public int Count
+        {
+            get { return 1; }
+        }
+
         public UserBlackMarketItem(long id, int typeId, bool isBought)
         {
             Id = id;
