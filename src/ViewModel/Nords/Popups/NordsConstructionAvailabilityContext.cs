@@ -71,7 +71,8 @@ namespace Assets.ViewModel.Nords.Popups
         }
 
         /// <summary>
-        /// Lists free workers and every time-limited worker, busy or not, each with its price.
+        /// Lists free workers and every time-limited worker, busy or not, each with art and level
+        /// taken from its first black market item.
         /// </summary>
         private IEnumerable<ConstructionWorkerItemContext.State> GetItems(UserReadContext user)
         {
@@ -79,9 +80,26 @@ namespace Assets.ViewModel.Nords.Popups
             {
                 if (worker.State == WorkerState.Free || (worker.Until is long))
                 {
-                    // The model keeps no per-worker name or art here, only the worker's price.
                     var workerItem = new ConstructionWorkerItemContext.State();
-                    workerItem.Price = worker.Price == null ? 0 : (int)worker.Price.GoldMoney;
+                   
+                    workerItem.Worker = worker;
+
+                    var blackMarketItems = new List<int>(worker.RepositoryWorker.WorkerInfo.BlackMarketItemIdsRef);
+                    // When the item list is empty or the item is not a worker offer, the entry
+                    // keeps default art and level but still gets its name.
+                    if (blackMarketItems != null && blackMarketItems.Count > 0)
+                    {
+                        var blackMarketItem = StaticData.Current.BlackMarketData[blackMarketItems[0]] as BlackMarketWorkerItem;
+                        if (blackMarketItem != null)
+                        {
+                            workerItem.BackGroundId = blackMarketItem.WorkerData.Id;
+                            workerItem.IconGroundId = blackMarketItem.WorkerData.Id;
+                            workerItem.IconPath = blackMarketItem.WorkerData.Icon;
+                            workerItem.MaxLevelForCurrentAccountLevel = blackMarketItem.MaxLevelForCurrentAccountLevel;
+                            workerItem.Level = blackMarketItem.Level;
+                        }
+                    }
+                    workerItem.WorkerName = worker.RepositoryWorker.WorkerInfo.NameLocalized;
                     yield return workerItem;
                 }
             }

@@ -13,6 +13,7 @@ namespace Assets.Model.Base.Gameplay.Users
         public Resources Price { get; private set; }
         public SceneObject BuildingObject { get; private set; }
         public DateTime? Until { get; private set; }
+        public readonly RepositoryWorker RepositoryWorker = new RepositoryWorker();
 
         public WorkerInfo()
         {

@@ -59,6 +59,10 @@ namespace Assets.Model.Base.Gameplay.Static.Data
 			return itemType;
 		}
 
+		public BlackMarketItem this[int typeId] {
+			get { return GetType(typeId); }
+		}
+
 		public Dictionary<int, List<BlackMarketItem>> BlackMarketItemsByTypeId {
 			// Built once on first read and not rebuilt, so Items must be loaded before then.
 			get { return _blackMarketItemsByTypeId ?? (_blackMarketItemsByTypeId = CreateTypeIdsDictionary()); }
