@@ -241,7 +241,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter
 		/// </summary>
 		public class State
 		{
-			public Tab TabToOpen;
+			public Tab? TabToOpen;
 
 			public State()
 				: this(Tab.Info)

@@ -150,7 +150,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
                 {
                     TowerUnitSlot tusObject = s;
 
-                    var entry = ContextUtils.Make<EmitterUnitsSlotItem, TroopInSectorItemContext.Params>(user, new TroopInSectorItemContext.Params { Location = location, UnitsSlot = tusObject });
+                    var entry = ContextUtils.Make<EmitterUnitsSlotItem, KeyValuePair<Location, TowerUnitSlot>>(user, new KeyValuePair<Location, TowerUnitSlot>(location, tusObject));
 
                     #region Find slot's units
 

@@ -31,7 +31,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
   /// One row of a tower's troop slot list: shows a free or paid slot, its warning and price, and
   /// opens buying or sending for that slot.
   /// </summary>
-  public class EmitterUnitsSlotItem : TroopInSectorItemContext
+  public class EmitterUnitsSlotItem : TroopInSectorItemContext, ISettableContext2<KeyValuePair<Location, TowerUnitSlot>>
   {
     private UserRef<Location> _locationRef;
     private Resources _price;
@@ -105,6 +105,11 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
       this._price = unitSlotById.Price;
       this.Price.Set((int) unitSlotById.Price.GoldMoney);
     }
+
+    /// <summary>
+    /// A row for one of the location's unit slots.
+    /// </summary>
+    public void Set(UserReadContext user, KeyValuePair<Location, TowerUnitSlot> slot) => this.Set(user, new TroopInSectorItemContext.Params() { Location = slot.Key, UnitsSlot = slot.Value });
 
     /// <summary>
     /// The low rank message wins over the free or paid text, but only when the slot holds a user's

@@ -89,7 +89,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
     {
       AppViewModel.Forms.Open(FormType.CommandCenter, new CommandCenterContext.State()
       {
-        TabToOpen = CommandCenterContext.Tab.MovingUnits
+        TabToOpen = new CommandCenterContext.Tab?(CommandCenterContext.Tab.MovingUnits)
       });
     }
 
