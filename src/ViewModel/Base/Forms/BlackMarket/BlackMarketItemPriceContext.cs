@@ -33,6 +33,14 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
             SetValue(resources, Price);
         }
         
+        /// <summary>
+        /// A price of an item not owned yet.
+        /// </summary>
+        public void Set(Resources resources)
+        {
+            Set(resources, false);
+        }
+
         public void Set(Resources price, bool isOwn, Resources oldPRice)
         {
             // Order matters: SetOldPrice relies on ResourceType and ShowPrice set by this call.

@@ -462,7 +462,7 @@ namespace Assets.Views.Base.Common.Animations
                 raidLocationType = note.RaidLocation.TypeId;
             }
 
-            HeroesController.InitRequiredPrefabsList(!Context.IsVictory.Value, playerHero, targetHero, raidLocationType);
+            HeroesController.InitRequiredPrefabsList(!Context.IsVictory.Read(), playerHero, targetHero, raidLocationType);
         }
 
         public bool InitSubBattles()
@@ -657,7 +657,7 @@ namespace Assets.Views.Base.Common.Animations
             {
                 // Fatality damage always hits the losing side: the right side on victory, the left
                 // side on defeat.
-                var currentArmy = Context.IsVictory.Value ? battle.RightUnits : battle.LeftUnits;
+                var currentArmy = Context.IsVictory.Read() ? battle.RightUnits : battle.LeftUnits;
                 foreach (var unit in currentArmy)
                 {
                     unit.ExecuteFatalityDamage();

@@ -38,8 +38,8 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals
             var partsCount = 0;
             var partsCollected = 0;
 
-            var drawingType = StaticData.GetDrawingForTechnology(TechId.Value);
-            var technologyType = StaticData.GetObjectType(TechId.Value);
+            var drawingType = StaticData.GetDrawingForTechnology(TechId.Read());
+            var technologyType = StaticData.GetObjectType(TechId.Read());
             Name.Set(technologyType != null ? technologyType.Name : string.Empty);
             if (drawingType != null)
             {
@@ -47,11 +47,11 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals
                 partsCount = drawingType.DrawingInfo.PartsCount;
                 if (drawingType.DrawingInfo != null)
                 {
-                    ItemPrice.Set(drawingType.DrawingInfo.PricePerPart, false);
+                    ItemPrice.Set(drawingType.DrawingInfo.PricePerPart);
                 }
             }
 
-            var playerDrawing = user.Drawings.GetDrawingForTechnology(TechId.Value);
+            var playerDrawing = user.Drawings.GetDrawingForTechnology(TechId.Read());
 
             // Without a player drawing the first part is offered and zero parts count as
             // collected.
@@ -103,7 +103,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals
             var playerTech = new SceneObject();
             using (var readUser = AppModel.ReadUserOrUseCurrent())
             {
-                var drawingTechnology = readUser.Technologies[TechId.Value];
+                var drawingTechnology = readUser.Technologies[TechId.Read()];
                 var requiredObjects = drawingTechnology.RequiredObjects;
                 foreach (var requiredObject in requiredObjects)
                 {
@@ -130,7 +130,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals
 
         public void OnClick()
         {
-            AppViewModel.Forms.Open(FormType.TechInfoForm, new TechInfoContext.State(TechId.Value));
+            AppViewModel.Forms.Open(FormType.TechInfoForm, new TechInfoContext.State(TechId.Read()));
         }
     }
 }
