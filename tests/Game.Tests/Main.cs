@@ -126,6 +126,16 @@ namespace Game.Tests
             return server;
         }
 
+        /// <summary>
+        /// Stops the periodic refresh (the model's timer sends one at start, from its own thread) once a refresh that
+        /// is being sent has gone, so the test's own requests alone take the pending changes and replies.
+        /// </summary>
+        public static void WithoutAutoRefresh()
+        {
+            AppModel.Settings.GameServer.AutoRefreshEnabled = false;
+            Thread.Sleep(1500);
+        }
+
         /// <summary>Runs the main thread's queues, as AppView's frames do, until the condition holds (10 s at most).</summary>
         public static void Until(Func<bool> condition)
         {

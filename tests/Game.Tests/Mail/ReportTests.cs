@@ -18,6 +18,7 @@ namespace Game.Tests.Mail
         {
             Commands.AtServer(() =>
             {
+                Main.WithoutAutoRefresh();
                 // The stand-in's player has five unread reports, ids 1 to 5.
                 using (var user = AppModel.ReadUser())
                 {

@@ -32,6 +32,7 @@ namespace Game.Tests.Social
         {
             Commands.AtServer(() =>
             {
+                Main.WithoutAutoRefresh();
                 Main.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.HasAlliance; });
                 var tab = new FriendsTab();
                 tab.Load();
