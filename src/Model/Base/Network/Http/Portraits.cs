@@ -13,13 +13,17 @@ namespace Assets.Model.Base.Network.Http
         public Portrait GetFriend(string socialId)
         {
             var note = AppModel.Social.Facebook.Notes.GetBySocialId(socialId);
-            return note == null ? null : new Portrait { Note = note, PortraitUrl = note.PortraitUrl };
+            return note == null ? null : new Portrait { Note = note };
         }
     }
 
     public class Portrait
     {
         public FacebookNote Note;
-        public string PortraitUrl;
+
+        public string PortraitUrl
+        {
+            get { return Note.PortraitUrl; }
+        }
     }
 }

@@ -70,7 +70,7 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket {
         /// </summary>
         public Dictionary<int, List<BlackMarketItem>> BlackMarketGoods
         {
-            get { return StaticData.Current.BlackMarketData.InventoryChestsByTechnology.ToDictionary(p => p.Key, p => new List<BlackMarketItem> { new BlackMarketItem { Id = p.Key, PackData = new BlackMarketPackData { IsArtifact = true } } }); }
+            get { return StaticData.Current.BlackMarketData.ArtefactPacksByTechnology; }
         }
 
         /// <summary>

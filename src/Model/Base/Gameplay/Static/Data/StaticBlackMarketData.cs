@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.LoyalityProgram.Data;
@@ -48,6 +49,7 @@ namespace Assets.Model.Base.Gameplay.Static.Data
 		[Json.JsonSkip] public Dictionary<int, List<BlackMarketItem>> InventoryChestsByTechnology;
 
 		[Json.JsonSkip] private Dictionary<int, List<BlackMarketItem>> _blackMarketItemsByTypeId;
+		[Json.JsonSkip] private Dictionary<int, List<BlackMarketItem>> _artefactPacksByTechnology;
 
 		/// <summary>
 		/// Returns null for an unknown id. Cache must run first, or _itemById is null and this
@@ -73,6 +75,17 @@ namespace Assets.Model.Base.Gameplay.Static.Data
 		public Dictionary<int, List<BlackMarketItem>> BlackMarketItemsByTypeId {
 			// Built once on first read and not rebuilt, so Items must be loaded before then.
 			get { return _blackMarketItemsByTypeId ?? (_blackMarketItemsByTypeId = CreateTypeIdsDictionary()); }
+		}
+
+		/// <summary>
+		/// For each technology that has inventory chests, its artefact pack, which goes by the
+		/// technology's id. Built once on first read, after Cache.
+		/// </summary>
+		public Dictionary<int, List<BlackMarketItem>> ArtefactPacksByTechnology {
+			get {
+				return _artefactPacksByTechnology ?? (_artefactPacksByTechnology = InventoryChestsByTechnology.ToDictionary(p => p.Key,
+					p => new List<BlackMarketItem> { new BlackMarketItem { Id = p.Key, PackData = new BlackMarketPackData { IsArtifact = true } } }));
+			}
 		}
 
 		/// <summary>
