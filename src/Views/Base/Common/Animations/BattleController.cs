@@ -539,7 +539,7 @@ namespace Assets.Views.Base.Common.Animations
                 var fatalityUnit = battle.AttackerUnits.Union(battle.DefenderUnits).FirstOrDefault(unit => unit.Config.Fatality);
                 if (fatalityUnit != null)
                 {
-                    fatalityUnit.Schedule.Add((int)SubBattleController.AnimationState.Fatality);
+                    fatalityUnit.Schedule.Add((int)HalFState.Fatality);
                 }
 
                 // Если включена общая фатальность, раздать расписания юнитам без фатальности. В противном случае - основные расписания
@@ -547,22 +547,22 @@ namespace Assets.Views.Base.Common.Animations
                 {
                     foreach (var unit in battle.AttackerUnits.Union(battle.DefenderUnits).Where(unit => !unit.Config.Fatality))
                     {
-                        unit.Schedule.Add((int)SubBattleController.AnimationState.Run);
-                        // Under total fatality each other unit just moves and strikes once; a unit that
-                        // loses its whole health dies when the sub-battle finishes (FinishSubBattle).
+                        unit.Schedule.Add((int)HalFState.Move);
+                        // Under total fatality each other unit just moves and strikes once, with a
+                        // death attack if it loses its whole health.
                         unit.Schedule.Add(unit.Config.Loses == unit.Config.Health ?
-                            (int)SubBattleController.AnimationState.Attack : (int)SubBattleController.AnimationState.Attack);
+                            (int)HalFState.DeathAttack : (int)HalFState.Attack);
                     }
                 }
                 else
                 {
                     foreach (var unit in battle.AttackerUnits)
                     {
-                        unit.Schedule.Add((int)SubBattleController.AnimationState.Run);
+                        unit.Schedule.Add((int)HalFState.Move);
                     }
                     foreach (var unit in battle.DefenderUnits)
                     {
-                        unit.Schedule.Add((int)SubBattleController.AnimationState.Run);
+                        unit.Schedule.Add((int)HalFState.Move);
                     }
 
                     SetMainSchedule(battle, false);
@@ -827,23 +827,22 @@ namespace Assets.Views.Base.Common.Animations
                     // hits every enemy whose next step is TakeHit.
                     if (halfRoundIndex % 2 == (isDefender ? 1 : 0))
                     {
-                        schedule.Add((int)SubBattleController.AnimationState.TakeHit);
+                        schedule.Add((int)HalFState.Defend);
                     }
                     else
                     {
                         schedule.AddRange((
                             from unit in defenders
                             where unit.Config.HalfRounds > halfRoundIndex
-                            select (int)SubBattleController.AnimationState.Attack).Take(1));
+                            select (int)HalFState.Attack).Take(1));
 
                         // When a unit loses its whole health, its last attack on its final
-                        // half-round is its death attack: in this version an Attack, the death
-                        // being played by FinishSubBattle.
-                        if (schedule.Count > 0 && schedule[schedule.Count - 1] == (int)SubBattleController.AnimationState.Attack &&
+                        // half-round is replaced with a death attack.
+                        if (schedule.Count > 0 && schedule[schedule.Count - 1] == (int)HalFState.Attack &&
                             halfRoundIndex == config.HalfRounds - 1 &&
                             config.Loses == config.Health)
                         {
-                            schedule[schedule.Count - 1] = (int)SubBattleController.AnimationState.Attack;
+                            schedule[schedule.Count - 1] = (int)HalFState.DeathAttack;
                         }
                     }
                 }
