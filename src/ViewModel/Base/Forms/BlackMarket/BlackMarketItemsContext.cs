@@ -76,6 +76,11 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
         private const int GemsChamberBuildingType = 151;
 
+        /// <summary>
+        /// The app's feature settings as they stand when read.
+        /// </summary>
+        private static Model.Base.Common.Settings.FeatureSettings Features { get { return Model.Base.AppModel.Settings.Features; } }
+
         protected bool SlotKeyEnabled;
 
         public readonly ContextList<BlackMarketResourceBoostContext> ResourceAccelerationCollection =
@@ -190,23 +195,23 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
             TitaniteKitCollection.Set(BlackMarketItemsProvider.CreateResKitCollection(user, ResourceTypeId.Titanite));
             MoneyKitCollection.Set(BlackMarketItemsProvider.CreateResKitCollection(user, ResourceTypeId.Money));
 
-            ResourceAccelerationCollection.Set(BlackMarketItemsProvider.GetResourceAccelerationItems(user, BlackMarketItemsProvider.State.AllItems));
-            ConstructionItemsCollection.Set(BlackMarketItemsProvider.GetConstructionItems(user, BlackMarketItemsProvider.State.AllItems));
+            ResourceAccelerationCollection.Set(BlackMarketItemsProvider.GetResourceAccelerationItems(user, false));
+            ConstructionItemsCollection.Set(BlackMarketItemsProvider.GetConstructionItems(user, false));
 
             // Teleports need a map position. Without one the list is set to null.
-            TeleportItemsCollection.Set(user.MapPos == null ? null : BlackMarketItemsProvider.GetTeleportItems(user, BlackMarketItemsProvider.State.AllItems));
+            TeleportItemsCollection.Set(user.MapPos == null ? null : BlackMarketItemsProvider.GetTeleportItems(user, false));
 
-            ShowSendingTroopsBoosts.Set(Model.Base.AppModel.Settings.Features.MovementBoostsEnabled);
+            ShowSendingTroopsBoosts.Set(Features.MovementBoostsEnabled);
 
             // Sending-troops boosts are loaded only when the movement boosts feature is on.
             if (ShowSendingTroopsBoosts.Value)
             {
-                SendingTroopsBoostItemsCollection.Set(BlackMarketItemsProvider.GetSendTroopsBoostItems(user, BlackMarketItemsProvider.State.AllItems));
+                SendingTroopsBoostItemsCollection.Set(BlackMarketItemsProvider.GetSendTroopsBoostItems(user, false));
             }
 
-            GemChests.Set(BlackMarketItemsProvider.GetGemChestItems(user, BlackMarketItemsProvider.State.AllItems));
-            ConstructionBlocks.Set(BlackMarketItemsProvider.GetConstructionBlocksItems(user, BlackMarketItemsProvider.State.AllItems));
-            VipItems.Set(BlackMarketItemsProvider.GetVipItems(user, BlackMarketItemsProvider.State.AllItems));
+            GemChests.Set(BlackMarketItemsProvider.GetGemChestItems(user, false));
+            ConstructionBlocks.Set(BlackMarketItemsProvider.GetConstructionBlocksItems(user, false));
+            VipItems.Set(BlackMarketItemsProvider.GetVipItems(user, false));
 
             // If VIP data has not arrived yet, the VIP lists and flags keep their previous values.
             if (user.Vip.HasData)
@@ -216,7 +221,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
                 if (vipLevel > 0)
                 {
                     VipActivators.Set(
-                        BlackMarketItemsProvider.GetVipActivators(user, vipLevel, BlackMarketItemsProvider.State.AllItems));
+                        BlackMarketItemsProvider.GetVipActivators(user, vipLevel, false));
                 }
 
                 // VipLevels index Count - 1 is the top level. VIP points are offered only below
@@ -224,7 +229,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
                 if (StaticData.Current.VipData != null &&
                     vipLevel < StaticData.Current.VipData.VipLevels.Count - 1)
                 {
-                    VipPoints.Set(BlackMarketItemsProvider.GetVipPoints(user, BlackMarketItemsProvider.State.AllItems));
+                    VipPoints.Set(BlackMarketItemsProvider.GetVipPoints(user, false));
                 }
                 else
                 {
@@ -256,7 +261,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
             // SlotKeyEnabled must be computed before this call, because the gem removal list
             // depends on it.
-            GemRemovals.Set(BlackMarketItemsProvider.GetGemRemovalItems(user, BlackMarketItemsProvider.State.AllItems, SlotKeyEnabled));
+            GemRemovals.Set(BlackMarketItemsProvider.GetGemRemovalItems(user, false, SlotKeyEnabled));
         }
 
         protected void SetParameters(UserReadContext user)
@@ -278,7 +283,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
                 ShowResKitBuyingLimit(user);
             }
 
-            GemsEnabled.Set(Model.Base.AppModel.Settings.Features.Unit.GemsEnabled);
+            GemsEnabled.Set(Features.Unit.GemsEnabled);
 
             // When gems are off, the gem chamber lookup and the gem removal flag are skipped.
             if (!GemsEnabled.Value)

@@ -12,6 +12,14 @@ namespace Assets.ViewModel.Base.Common.Contextes.Core
 	public static class CollectionUtils
 	{
 		/// <summary>
+		/// The item as a sequence of one.
+		/// </summary>
+		public static IEnumerable<T> ToEnumerbale<T>(this T item)
+		{
+			return new[] { item };
+		}
+
+		/// <summary>
 		/// Fills the collection with count fresh placeholder items, each initialised through
 		/// SetFake.
 		/// </summary>

@@ -133,7 +133,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Map
 
         protected override void Initialize(UserReadContext user)
         {
-            Sectors.Set(new[] { AppModel.UserNotes[AppModel.UserId] });
+            Sectors.Set(AppModel.UserNotes[AppModel.UserId].ToEnumerbale());
 
             // This label reads the name of static object type 138. If that type is missing, the
             // label keeps its previous value.

@@ -27,7 +27,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals
         public void Set(State state)
         {
             _caravanBoostType = state.Type;
-            ItemPrice.Set(Resources.FromBlackCrystals(state.Type.Price.BlackCrystals), false);
+            ItemPrice.Set(Resources.FromBlackCrystals(state.Type.Price.BlackCrystals));
             BoostValue.Set(state.Type.BoostValue);
             _callback = state.Callback;
         }

@@ -21,7 +21,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals
         {
             _extraSkills = count;
             SkillsCount.Set(count);
-            ItemPrice.Set(Resources.FromBlackCrystals(StaticData.Current.BlackMarketData.SkillPointBlackCrystalPrice), false);
+            ItemPrice.Set(Resources.FromBlackCrystals(StaticData.Current.BlackMarketData.SkillPointBlackCrystalPrice));
         }
 
         public void OnBuy()

@@ -28,7 +28,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals
         {
             _extraFavouriteUsersType = state.BoostType;
             MaxExtraFavoriteUsersLimit.Set(StaticData.Current.KnownUsersData.MaxExtraFavoriteUsersLimit);
-            ItemPrice.Set(Resources.FromBlackCrystals(_extraFavouriteUsersType.Price.BlackCrystals), false);
+            ItemPrice.Set(Resources.FromBlackCrystals(_extraFavouriteUsersType.Price.BlackCrystals));
             _callback = state.Callback;
             BoostValue.Set(state.BoostType.BoostValue);
         }
