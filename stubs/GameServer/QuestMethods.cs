@@ -20,7 +20,7 @@
 // - CalculateReward: CalculateRewardCmd.Output {p the stored chest prize}; ClaimReward: the prize is given, the
 //   next chest is due a chest interval from now: ClaimSessionChestRewardCmd.Output {n next, p next prize}.
 // - ReadAchievement {i type, l level}: the achievement is read, its gold and resources given.
-// - SendFreeGifts {u receivers' social ids}: they join the ids sent a gift today (pd.fg s), which are answered;
+// - SendFreeGifts {u receivers' social ids}: they join the ids sent a gift today (pd.fg s); those new to it are answered;
 //   AcceptFreeGifts {i request ids}: the received gifts (pd.fg g) of those requests are taken and their resources given.
 using System;
 using System.Linq;
@@ -251,13 +251,14 @@ namespace GameServer
             return 1;
         }
 
-        /// <summary>The receivers join the social ids sent a gift today (pd.fg s); the ids sent today are answered.</summary>
+        /// <summary>The receivers join the social ids sent a gift today (pd.fg s); those new to it (accepted) are answered.</summary>
         private static JsonArray SendGifts(JsonObject root, JsonArray receivers)
         {
             var sent = Gifts(root)["s"] as JsonArray;
             if (sent == null) Gifts(root)["s"] = sent = new JsonArray();
-            foreach (var receiver in receivers.Select(r => (string)r).Where(r => !sent.Any(s => (string)s == r)).ToList()) sent.Add(receiver);
-            return (JsonArray)sent.DeepClone();
+            var accepted = receivers.Select(r => (string)r).Where(r => !sent.Any(s => (string)s == r)).ToList();
+            foreach (var receiver in accepted) sent.Add(receiver);
+            return new JsonArray(accepted.Select(r => JsonValue.Create(r)).ToArray());
         }
 
         /// <summary>

@@ -72,12 +72,13 @@ namespace Game.Tests.Shop
         /// <summary>
         /// J54: VIP is on and a blue-light event runs; its won bonus (which only a paid deposit brings, so the test
         /// adds it as the refresh would) is shown in the popup, taken off the event and its chest opened for its prize.
-        /// VIP points bought with gold and used raise the VIP level, kept at the server.
+        /// VIP points bought with gold and used raise the VIP level, kept at the server; the chest's troops are there
+        /// after a new sign-in.
         /// </summary>
         [Fact]
         public void BlueLightBonusIsTakenAndItsChestOpened()
         {
-            QuestTests.AtServer(() =>
+            Main.AtServer(port =>
             {
                 double money;
                 using (var user = AppModel.EditUser())
@@ -106,6 +107,8 @@ namespace Game.Tests.Shop
                 var visit = new GetUserGameDataCmd(AppModel.UserId);
                 Main.Execute(visit);
                 Assert.Equal(100, visit.Response.Dto.GameData.VipData.VipPoints);
+                Main.SignInAt(port);
+                using (var user = AppModel.ReadUser()) Assert.Equal(45, user.Troops.Get().CountByType[1]);
             });
         }
 

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay.Achievements;
+using Assets.Model.Base.Gameplay.Stats.Commands;
 using Assets.ViewModel.Base.Forms.Virality;
 using Xunit;
 
@@ -54,6 +56,9 @@ namespace Game.Tests.Social
                 using (var user = AppModel.ReadUser()) uranium = user.Resources.Raw.Uranium;
                 gifts.ClaimAndSend();
                 Main.Until(() => { using (var user = AppModel.ReadUser()) return user.Stats.FreeGifts.SentToSocialIdsToday.Count == 2; });
+                // A second send, as the gifts-for-friends tab makes it: each receiver stays in the sent list once.
+                Main.Execute(new SendFreeGiftsCmd(new List<string> { "um2001" }, false, "1"));
+                using (var user = AppModel.ReadUser()) Assert.Equal(2, user.Stats.FreeGifts.SentToSocialIdsToday.Count);
 
                 using (var user = AppModel.ReadUser()) gold = user.Resources.Raw.GoldMoney;
                 // A user command answered with the stored user data (a full refresh).
