@@ -24,6 +24,7 @@ namespace GameServer
         private const int DeputyRank = 20;
         private const int RecruitRank = 80;
         private const int CommonRoom = -1;
+        private const int OutroShown = 10;
         private const int AllianceGlobalMessage = 66;
         private const int TrialDays = 7;
         private const int DeletionHours = 24;
@@ -103,6 +104,8 @@ namespace GameServer
                     return true;
                 case "AllianceMission.SetUserAllianceMissionState":
                     // SetUserAllianceMissionStateCmd.Input {a alliance, m mission, s state}: kept in the user's missions (aa.ms {a, m, s, l}).
+                    // The first outro shown puts the mission's chests (staticData.yd.bbs, one per step the alliance's mission
+                    // completed: its l) into the player's stored items (bm.by {d, i, t, p}), under a new revision.
                     reply = world.Edit(root =>
                     {
                         var allianceData = root["user"]["g"]["aa"] as JsonObject;
@@ -110,6 +113,17 @@ namespace GameServer
                         var missions = List(allianceData, "ms");
                         var mission = missions.OfType<JsonObject>().FirstOrDefault(m => (long)m["a"] == (long)request["a"] && (long)m["m"] == (long)request["m"]);
                         if (mission == null) missions.Add(mission = new JsonObject { ["a"] = (long)request["a"], ["m"] = (long)request["m"], ["l"] = 0 });
+                        if ((int)request["s"] == OutroShown && (mission["s"] == null || (int)mission["s"] != OutroShown))
+                        {
+                            var missionData = Find(root, (long)request["a"])["d"]["k"]["m"].AsArray().First(m => (long)m["i"] == (long)request["m"]);
+                            var market = root["user"]["g"]["bm"].AsObject();
+                            for (var step = 0; step < (int)missionData["l"]; step++)
+                            {
+                                market["l"] = (long)market["l"] + 1;
+                                List(market, "by").Add(new JsonObject { ["d"] = (long)market["l"], ["i"] = root["staticData"]["yd"]["bbs"][step].DeepClone(), ["t"] = World.Now(), ["p"] = true });
+                            }
+                            Raise(root["user"]["g"]);
+                        }
                         mission["s"] = request["s"].DeepClone();
                         return "null";
                     });

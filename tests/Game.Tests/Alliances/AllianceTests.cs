@@ -187,10 +187,16 @@ namespace Game.Tests.Alliances
                     // The events selector lists the finished mission too, whose outro the player is then shown.
                     Assert.Contains(GlobalEventsHelper.GetAllianceMissionsContextList(user), row => row.StateId.Value == (int)AllianceMissionState.Completed);
                 }
+                Func<int> chests = () => { using (var user = AppModel.ReadUser()) return user.BlackMarket.Items.Count(i => (int)i.TypeId == StaticData.Current.AllianceData.MissionItemIdByStep[0]); };
+                Assert.Equal(0, chests());
                 Assert.True(Commands.Ok(new SetUserAllianceMissionStateCmd(id, 1)));
                 var visit = new GetUserGameDataCmd(AppModel.UserId);
                 Main.Execute(visit);
                 Assert.Equal(AllianceMissionState.OutroShown, visit.Response.Dto.GameData.AllianceData.AllianceMissions.Single(m => m.MissionId == 1).State);
+                // Its two completed steps' chests reach the player's items at the next refresh, once.
+                Assert.True(Commands.Ok(new SetUserAllianceMissionStateCmd(id, 1)));
+                Assert.True(Commands.Ok(new AutoRefreshCmd()));
+                Assert.Equal(2, chests());
             });
         }
 
