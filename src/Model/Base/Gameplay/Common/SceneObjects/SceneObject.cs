@@ -76,11 +76,15 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjects {
 
         /// <summary>
         /// The object's existence values by power id or ExistenceProperty: its upgrades, at its
-        /// level.
+        /// level, and an inventory item's powers, at theirs.
         /// </summary>
         [JsonSkip]
         public Dictionary<long, int> Existence {
-            get { return new Dictionary<long, int> { { (long)ExistenceProperty.Upgraded, Level } }; }
+            get {
+                var existence = new Dictionary<long, int> { { (long)ExistenceProperty.Upgraded, Level } };
+                foreach (var power in InventoryItemInfo.PowerLevels) existence.Add(power.Key, power.Value);
+                return existence;
+            }
         }
 
         [JsonSkip]

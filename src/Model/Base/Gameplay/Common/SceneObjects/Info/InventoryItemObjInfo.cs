@@ -37,12 +37,18 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjects.Info {
         }
 
         /// <summary>
-        /// The item's powers beside its base bonus: none, an item here having only the base bonus
-        /// its type's levels raise.
+        /// The item's powers beside its base bonus, as it was issued: each power's level (its
+        /// existence value) by the power's id.
+        /// </summary>
+        [JsonAttribute("p")]
+        public Dictionary<int, int> PowerLevels = new Dictionary<int, int>();
+
+        /// <summary>
+        /// The ids of the item's powers beside its base bonus.
         /// </summary>
         [JsonSkip]
         public IEnumerable<int> Powers {
-            get { return new int[0]; }
+            get { return PowerLevels.Keys; }
         }
 
         /// <summary>
@@ -60,6 +66,7 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjects.Info {
             BaseAttackBonus = other.BaseAttackBonus;
             BaseDefenseBonus = other.BaseDefenseBonus;
             BonusTargets = other.BonusTargets;
+            PowerLevels = other.PowerLevels;
         }
 
         public int CalcHash() {
