@@ -11,7 +11,8 @@
 //   mined since the last collection (or the occupation), up to the mine's collection limit; they go to
 //   the player's resources and the mine keeps the collection time. The reply is the amount.
 // - ContributeResources (ContributeResourcesCmd.Input {t tower, r resources}) adds the resources to the tower;
-//   when they reach the level's upgrade price the tower goes up a level. The reply is the resources taken.
+//   when they reach the level's upgrade price the tower goes up a level, its unit slots then those of the new level
+//   (static td ts); the tower's history keeps the contribution. The reply is the resources taken.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -157,8 +158,13 @@ namespace GameServer
             {
                 tower["l"] = World.Num(level + 1);
                 held = new JsonObject();
+                // The new level's unit slots (static td ts), each slot the tower had keeping its state.
+                var slots = tower["s"].AsArray();
+                tower["s"] = new JsonArray(root["staticData"]["td"]["ts"][level].AsArray().Select(info => slots.FirstOrDefault(slot => (int)slot["i"] == (int)info["i"])?.DeepClone()
+                    ?? new JsonObject { ["i"] = info["i"].DeepClone(), ["b"] = info["p"] == null }).ToArray());
             }
             tower["r"] = held;
+            tower["h"].AsArray().Insert(0, new JsonObject { ["u"] = root["player"]["id"].DeepClone(), ["d"] = World.Now(), ["r"] = given.DeepClone() });
             location["g"]["r"] = World.Num((location["g"]["r"] == null ? 0 : World.Number(location["g"]["r"])) + 1);
             var resources = root["user"]["g"]["a"]["r"].AsObject();
             foreach (var resource in given) resources[resource.Key] = World.Num((resources[resource.Key] == null ? 0 : World.Number(resources[resource.Key])) - World.Number(resource.Value));

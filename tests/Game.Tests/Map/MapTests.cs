@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base;
+using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Alliances.Commands;
 using Assets.Model.Base.Gameplay.Locations;
 using Assets.Model.Base.Gameplay.Locations.Mines;
@@ -14,8 +15,11 @@ using Assets.Model.Base.Gameplay.Raids.Data;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Users.Notes;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
+using Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits;
 using Assets.ViewModel.Base.Forms.SideMissions;
 using Xunit;
 using Resources = Assets.Model.Base.Gameplay.Common.Resources;
@@ -151,6 +155,23 @@ namespace Game.Tests.Map
                 Assert.True(Commands.Ok(new GetOwnLocationsCmd(new List<long> { 3002 })));
                 using (var user = AppModel.ReadUser())
                     Assert.Equal(2, user.Locations[3002].GameData.TowerData.Level);
+            });
+        }
+
+        [Fact]
+        public void J34_GarrisonTabListsTheTowersSlotsAndTroops()
+        {
+            Commands.AtServer(() =>
+            {
+                Main.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.HasAlliance; });
+                Assert.True(Commands.Ok(new GetOwnLocationsCmd(new List<long> { 9001 })));
+                var garrison = new NordsEmitterUnitsTabContext();
+                using (var user = AppModel.ReadUser()) garrison.Set(new UserRef<Location>(user, user.Locations[9001]));
+                ((IContext)garrison).Enable();
+                Main.Until(() => AppViewModel.RefreshQueue.TryRefresh() && garrison.UnitsSlotsList.Count > 0);
+                // The tower's troops, its paid slot (for 50 gold), then its free slots: the deputy's troops in the first.
+                Assert.Equal(new long[] { 25, 0, 25, 0 }, garrison.UnitsSlotsList.Select(r => r.TroopsParameters.TroopsAmount.Value));
+                Assert.Equal(new[] { 0, 50, 0, 0 }, garrison.UnitsSlotsList.Select(r => r.Price.Value));
             });
         }
     }
