@@ -7,7 +7,8 @@
 //   oldest of the type, out of the stored items, gives the resources it holds (a kit's r, a chest's bb prize) and
 //   answers ActivateBlackMarketItemCmd.Output {d item id, b {u boost end}, c {g gems}}; a boost ends its duration
 //   (n: d seconds) from now; a VIP points item (v p) raises the stored VIP points and level. An item bought and used
-//   at once gives its resources the same way. A chest's prize troops (bb p t) join the stored troops (td r).
+//   at once gives its resources the same way. A chest's prize (bb p, or a bonus pack's (f) static fp by item id)
+//   gives its resources and its regular troops (t t, to the stored td r).
 // - bluelight.removebonus (RemoveBlueLightBonusCmd.Input {i event id, bi bonus}) takes the bonus out of the
 //   stored blue light event (bl: d events by id, ob obtained bonuses).
 // Replies are user replies under the next revision (QuestMethods.EditReply), so the client applies their output.
@@ -94,21 +95,23 @@ namespace GameServer
         }
 
         /// <summary>
-        /// The resources an item used gives (a kit's r.r, a blue-light chest's bb.p.r) go to the player's stored resources,
-        /// a chest's regular troops (bb.p.t.t) to the stored troops (td.r.t); VIP points (v.p) to the stored VIP data
+        /// The resources an item used gives (a kit's r.r, a chest's prize: a blue-light chest's bb.p or a bonus pack's
+        /// static staticData.bk.fp by the item's id, its r) go to the player's stored resources, the prize's regular
+        /// troops (t.t) to the stored troops (td.r.t); VIP points (v.p) to the stored VIP data
         /// (vd: p points, l the highest static level (staticData.vd.l) they reach).
         /// </summary>
         private static void Gain(JsonObject root, JsonNode item)
         {
             var resources = User(root)["a"]["r"].AsObject();
-            foreach (var gain in new[] { item?["r"]?["r"], item?["bb"]?["p"]?["r"] })
+            var prize = item?["bb"]?["p"] ?? (item?["f"] == null ? null : root["staticData"]["bk"]["fp"][item["i"].ToString()]);
+            foreach (var gain in new[] { item?["r"]?["r"], prize?["r"] })
             {
                 if (!(gain is JsonObject add)) continue;
                 foreach (var pair in add)
                     resources[pair.Key] = World.Num((resources[pair.Key] == null ? 0 : World.Number(resources[pair.Key])) + (double)pair.Value);
             }
             var troops = User(root)["td"]["r"]["t"].AsObject();
-            if (item?["bb"]?["p"]?["t"]?["t"] is JsonObject prizeTroops)
+            if (prize?["t"]?["t"] is JsonObject prizeTroops)
                 foreach (var pair in prizeTroops)
                     troops[pair.Key] = World.Num((troops[pair.Key] == null ? 0 : World.Number(troops[pair.Key])) + (double)pair.Value);
             if (item?["v"]?["p"] == null) return;
