@@ -116,12 +116,8 @@ namespace GameServer
                         if ((int)request["s"] == OutroShown && (mission["s"] == null || (int)mission["s"] != OutroShown))
                         {
                             var missionData = Find(root, (long)request["a"])["d"]["k"]["m"].AsArray().First(m => (long)m["i"] == (long)request["m"]);
-                            var market = root["user"]["g"]["bm"].AsObject();
                             for (var step = 0; step < (int)missionData["l"]; step++)
-                            {
-                                market["l"] = (long)market["l"] + 1;
-                                List(market, "by").Add(new JsonObject { ["d"] = (long)market["l"], ["i"] = root["staticData"]["yd"]["bbs"][step].DeepClone(), ["t"] = World.Now(), ["p"] = true });
-                            }
+                                ShopMethods.Store(root, (int)root["staticData"]["yd"]["bbs"][step]);
                             Raise(root["user"]["g"]);
                         }
                         mission["s"] = request["s"].DeepClone();

@@ -60,15 +60,7 @@ namespace GameServer
             }
             if (activate) Gain(root, item);
             else
-            {
-                var market = Market(root);
-                for (var i = 0; i < count; i++)
-                {
-                    var id = (market["l"] == null ? 0 : (long)market["l"]) + 1;
-                    market["l"] = id;
-                    Items(market).Add(new JsonObject { ["d"] = id, ["i"] = typeId, ["t"] = World.Now(), ["p"] = true });
-                }
-            }
+                for (var i = 0; i < count; i++) Store(root, typeId);
             return new JsonObject { ["p"] = price, ["r"] = Activation(item) };
         }
 
@@ -136,6 +128,15 @@ namespace GameServer
         {
             var items = root["staticData"]["bk"]["i"] as JsonArray;
             return items == null ? null : items.FirstOrDefault(i => (int)i["i"] == typeId);
+        }
+
+        /// <summary>An item of the type joins the player's stored items (bm by) under the next stored item id (bm l).</summary>
+        internal static void Store(JsonObject root, int typeId)
+        {
+            var market = Market(root);
+            var id = (market["l"] == null ? 0 : (long)market["l"]) + 1;
+            market["l"] = id;
+            Items(market).Add(new JsonObject { ["d"] = id, ["i"] = typeId, ["t"] = World.Now(), ["p"] = true });
         }
 
         private static JsonObject User(JsonObject root)
