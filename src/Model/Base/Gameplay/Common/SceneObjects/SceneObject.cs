@@ -143,16 +143,16 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjects {
         }
 
         /// <summary>
-        /// The level the next purchase or upgrade leads to; may exceed MaxLevel.
+        /// The level the next purchase or upgrade leads to, or -1 past the last one (its callers test NextLevel < 0).
         /// </summary>
         [JsonSkip]
         public int NextLevel {
-            get { return Level + 1; }
+            get { return Level < MaxLevel ? Level + 1 : -1; }
         }
 
         [JsonSkip]
         public bool IsUpgradeable {
-            get { return !InProgress && NextLevel <= MaxLevel; }
+            get { return !InProgress && NextLevel > 0; }
         }
 
         /// <summary>
