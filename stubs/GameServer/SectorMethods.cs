@@ -8,6 +8,9 @@
 //   from the stored resources.
 // - RepairBuilding (Input {i building}): Output {s start, f finish}, now and now plus the level's repair seconds,
 //   stored as the broken building's construction.
+// - UpgradeRobot (Input {o robot, l new type}): Output {o robot, p price}, the stored robot as the new type under its first
+//   level's construction from now, for that level's price less the price of the robot's own level (each resource by
+//   itself); stored, and the price taken from the stored resources.
 // - BlackMarket.Buy (Input {i type, n count or part}): Output {p price}, a drawing's price per part or the
 //   black market's troop price times the count.
 // - StartConversionJob (Input {i type, f factor}): Output {j job, p price}, the job type's price (times the
@@ -51,6 +54,7 @@ namespace GameServer
                 case "BuyConstructionWorker": reply = BuyConstructionWorker(world, request); return true;
                 case "BuyBoost": reply = BuyBoost(world, request, (JsonObject)input); return true;
                 case "RepairBuilding": reply = RepairBuilding(world, request, (JsonObject)input); return true;
+                case "UpgradeRobot": reply = UpgradeRobot(world, request, (JsonObject)input); return true;
                 case "BlackMarket.Buy": reply = BuyOffer(world, request, (JsonObject)input); return true;
                 case "StartConversionJob": reply = StartConversionJob(world, request, (JsonObject)input); return true;
                 case "CheckUserNameNotTaken": reply = CheckName(world, (string)input); return true;
@@ -109,6 +113,31 @@ namespace GameServer
                 return new JsonObject { ["s"] = building["c"]["s"].DeepClone(), ["f"] = building["c"]["f"].DeepClone() };
             });
             return repair == null ? World.Fault(-1, "No building " + id + " to repair") : GameMethods.UserReply(request, repair);
+        }
+
+        private static string UpgradeRobot(World world, JsonObject request, JsonObject input)
+        {
+            var id = (long)input["o"];
+            var typeId = (int)input["l"];
+            var now = DateTime.UtcNow;
+            // Stored: the robot of the new type at level 0 under construction (the client finishes it), and the price taken.
+            var upgrade = world.Edit(root =>
+            {
+                var robot = SceneObject(root, false, "i", id);
+                var own = robot == null ? null : world.LevelInfo((int)robot["t"], (int)robot["c"]["l"]);
+                var first = world.LevelInfo(typeId, 1);
+                if (own == null || first == null) return null;
+                var price = Scale(first["p"], 1);
+                foreach (var pair in own["p"].AsObject())
+                    price[pair.Key] = (price[pair.Key] == null ? 0 : (double)price[pair.Key]) - World.Number(pair.Value);
+                var seconds = first["c"] == null ? 0 : (double)first["c"];
+                robot["t"] = typeId;
+                robot["c"] = new JsonObject { ["l"] = 0, ["s"] = World.Time(now), ["f"] = World.Time(now.AddSeconds(seconds)) };
+                World.AddResources(root["user"]["g"]["a"]["r"], price, -1);
+                World.Revise(root, request);
+                return new JsonObject { ["o"] = robot.DeepClone(), ["p"] = price };
+            });
+            return upgrade == null ? World.Fault(-1, "No robot " + id + " to upgrade to type " + typeId) : GameMethods.UserReply(request, upgrade);
         }
 
         private static string BuyOffer(World world, JsonObject request, JsonObject input)

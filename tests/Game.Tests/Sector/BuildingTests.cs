@@ -118,6 +118,26 @@ namespace Game.Tests.Sector
         }
 
         [Fact]
+        public void J13_ARobotIsUpgradedOnceForThePriceDifferenceAndKeepsItsId()
+        {
+            Play(() =>
+            {
+                double metal;
+                using (var user = AppModel.ReadUser()) metal = user.Resources.Raw.Money;
+                Exec(new UpgradeRobotCmd(Building(506), 507));
+                Rename();
+                using (var user = AppModel.ReadUser())
+                {
+                    var robot = user.Sector.GetBuildingOnSlot(19);
+                    Assert.Equal(new[] { 18L, 507 }, new[] { robot.Id, robot.TypeId });
+                    Assert.True(robot.ConstructionInfo.IsInProgress);
+                    // The combat robot's first level (2000) less the guard robot's third (900).
+                    Assert.InRange(user.Resources.Raw.Money, metal - 1101, metal - 1099);
+                }
+            });
+        }
+
+        [Fact]
         public void J14_AnUpgradeIsSpedUpWithAnOwnedBoostItem()
         {
             Play(() =>
