@@ -26,6 +26,7 @@ namespace GameServer
             {
                 return mailReply;
             }
+            if (InventoryMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
             if (AllianceMethods.TryHandle(world, method, body, request, out mailReply)) return mailReply;
             if (UnitsMethods.TryHandle(world, method, request, out mailReply)) return mailReply;
             if (SectorMethods.TryHandle(world, method, request, out mailReply)) return mailReply;

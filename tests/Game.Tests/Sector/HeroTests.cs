@@ -15,7 +15,7 @@ using static Game.Tests.Sector.Server;
 
 namespace Game.Tests.Sector
 {
-    /// <summary>J17, J18, J26-J28: the sector renamed, avatar and hero chosen, skills learned and reset, an item equipped, a gem inserted (issue 23).</summary>
+    /// <summary>J17, J18, J26-J28: the sector renamed, avatar and hero chosen, skills learned and reset, an item equipped, upgraded and powdered (issue 43), a gem inserted (issue 23).</summary>
     public class HeroTests
     {
         [Fact]
@@ -100,6 +100,45 @@ namespace Game.Tests.Sector
                 info.Set(7001, null, null);
                 Main.Until(() => AppViewModel.RefreshQueue.TryRefresh() && info.Bonuses.Count > 0);
                 Assert.Equal(new[] { "Infantry", "+1%", "+6%" }, new[] { info.Bonuses[0].Title.Value, info.Bonuses[0].Value.Value, info.Bonuses[0].NewValue.Value });
+            });
+        }
+
+        [Fact]
+        public void J27_AnUpgradeIsChargedOnce()
+        {
+            Main.AtServer(port =>
+            {
+                Exec(new UpgradeInventoryItemCmd(7001));
+                using (var user = AppModel.ReadUser()) Assert.Equal(10, user.Inventory.DustAmount);
+                Main.SignInAt(port);
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Equal(10, user.Inventory.DustAmount);
+                    Assert.True(user.Inventory.GetInventoryItem(7001).BuildingInProgress());
+                }
+            });
+        }
+
+        [Fact]
+        public void J27_APowderedItemsDustArrivesOnceItsTimeHasPassed()
+        {
+            Main.AtServer(port =>
+            {
+                Exec(new PowderInventoryItemCmd(7004));
+                System.DateTime finish;
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Equal(30, user.Inventory.DustAmount);
+                    finish = user.Inventory.GetInventoryItem(7004).ConstructionInfo.ConstructionFinishTime.Value;
+                }
+                System.Threading.Thread.Sleep(finish - System.DateTime.UtcNow + System.TimeSpan.FromSeconds(1));
+                // The server's stored inventory: the item gone, its dust (10) in the stored dust.
+                var visit = new GetUserGameDataCmd(AppModel.UserId);
+                Main.Execute(visit);
+                Assert.False(visit.Response.Dto.GameData.InventoryData.InventoryItemsById.ContainsKey(7004));
+                Assert.Equal(40, visit.Response.Dto.GameData.InventoryData.DustAmount);
+                Main.SignInAt(port);
+                using (var user = AppModel.ReadUser()) Assert.Equal(40, user.Inventory.DustAmount);
             });
         }
 
