@@ -9,7 +9,7 @@
 // - RepairBuilding (Input {i building}): Output {s start, f finish}, now and now plus the level's repair seconds,
 //   stored as the broken building's construction.
 // - BlackMarket.Buy (Input {i type, n count or part}): Output {p price}, a drawing's price per part or the
-//   black market's troop price times the count.
+//   black market's troop price times the count; a drawing part's price is taken and the part stored (dd d).
 // - StartConversionJob (Input {i type, f factor}): Output {j job, p price}, the job type's price (times the
 //   factor for the instant one) and, for a timed one, the job with its times from now.
 // - CheckUserNameNotTaken (the name): Output {i invalid, t taken, a alternatives}: taken when a sector has it.
@@ -30,6 +30,13 @@
 //   revision past the reply's, so the next refresh carries it.
 // - ImproveSkill (Input {i type}): Output {s skill} with its level and times from now; DiscardPoints (Input {i points
 //   by skill type}; Output {p price by attempt}) and DiscardPointsByItem (Output {p removed item, -1 for the free one}).
+// - Gems (stored ed: g storage, a active gems, l open slots, s slot count, n next gem id): ActivateGem (Input {g gem,
+//   s slot}) moves the gem from storage into the slot; BreakGem (Input {i gem}) takes it out of its slot, back to storage
+//   when the sign-in's unit settings (us h, lg) allow extracting its level, destroyed otherwise; RemoveGem (Input {g gem,
+//   i item type}) takes it back to storage and uses up the extractor item; BuyGemSlot (Input {i slot}) opens the slot
+//   (one more than the stored count, the settings' f at first) and uses up a slot activator (800): Output true;
+//   UpgradeGem (Input {g two gem ids}) merges the two into one a level up under the next gem id: Output {g the stored
+//   gems, p no price (the static data prices no crafting)}.
 // Replies without a value leave "o" out.
 using System;
 using System.Linq;
@@ -70,6 +77,11 @@ namespace GameServer
                 case "ImproveSkill": reply = ImproveSkill(world, request, (JsonObject)input); return true;
                 case "DiscardPoints": reply = DiscardPoints(world, request, (JsonObject)input, false); return true;
                 case "DiscardPointsByItem": reply = DiscardPoints(world, request, (JsonObject)input, true); return true;
+                case "ActivateGem": reply = ActivateGem(world, request, (JsonObject)input); return true;
+                case "BreakGem": reply = BreakGem(world, request, (JsonObject)input); return true;
+                case "RemoveGem": reply = RemoveGem(world, request, (JsonObject)input); return true;
+                case "BuyGemSlot": reply = BuyGemSlot(world, request, (JsonObject)input); return true;
+                case "UpgradeGem": reply = UpgradeGem(world, request, (JsonObject)input); return true;
             }
             return false;
         }
@@ -116,7 +128,26 @@ namespace GameServer
             var typeId = (int)input["i"];
             var count = (int)input["n"];
             var type = Type(world, typeId);
-            if (type != null && type["di"] != null) return GameMethods.UserReply(request, new JsonObject { ["p"] = type["di"]["c"].DeepClone() });
+            if (type != null && type["di"] != null)
+            {
+                // Stored: the price taken, the part (n, from 0) counted in the stored drawing (dd d), a new drawing at its first part.
+                world.Edit(root =>
+                {
+                    World.AddResources(root["user"]["g"]["a"]["r"], type["di"]["c"], -1);
+                    var drawings = root["user"]["g"]["dd"]["d"].AsArray();
+                    var drawing = drawings.FirstOrDefault(d => (int)d["t"] == typeId);
+                    if (drawing == null)
+                    {
+                        var none = new JsonArray();
+                        for (var i = 0; i < (int)type["di"]["p"]; i++) none.Add(0);
+                        drawings.Add(drawing = new JsonObject { ["i"] = -1, ["t"] = typeId, ["c"] = new JsonObject { ["l"] = 0 }, ["d"] = new JsonObject { ["p"] = none } });
+                    }
+                    drawing["d"]["p"][count] = (int)drawing["d"]["p"][count] + 1;
+                    World.Revise(root, request);
+                    return drawing;
+                });
+                return GameMethods.UserReply(request, new JsonObject { ["p"] = type["di"]["c"].DeepClone() });
+            }
             foreach (var offer in world.Get("staticData")["bk"]["a"].AsArray())
             {
                 if ((int)offer["t"] == typeId) return GameMethods.UserReply(request, new JsonObject { ["p"] = Scale(offer["p"], count) });
@@ -546,6 +577,109 @@ namespace GameServer
                     }
                 return root;
             });
+        }
+
+        private static string ActivateGem(World world, JsonObject request, JsonObject input)
+        {
+            world.Edit(root =>
+            {
+                var gem = TakeGem(Gems(root)["g"], (long)input["g"]);
+                gem["m"] = new JsonObject { ["s"] = (int)input["s"] };
+                Gems(root)["a"].AsArray().Add(gem);
+                World.Revise(root, request);
+                return gem;
+            });
+            return GameMethods.UserReply(request, null);
+        }
+
+        /// <summary>The gem leaves its slot; it goes back to storage when low-level extraction (us h) covers its level (us lg).</summary>
+        private static string BreakGem(World world, JsonObject request, JsonObject input)
+        {
+            var unit = UnitSettings(world);
+            world.Edit(root =>
+            {
+                var gem = TakeGem(Gems(root)["a"], (long)input["i"]);
+                if (unit["h"] != null && (bool)unit["h"] && (int)gem["c"]["l"] <= (int)unit["lg"]) Gems(root)["g"].AsArray().Add(gem);
+                World.Revise(root, request);
+                return gem;
+            });
+            return GameMethods.UserReply(request, null);
+        }
+
+        private static string RemoveGem(World world, JsonObject request, JsonObject input)
+        {
+            world.Edit(root =>
+            {
+                var gem = TakeGem(Gems(root)["a"], (long)input["g"]);
+                gem["m"] = new JsonObject { ["s"] = -1 };
+                Gems(root)["g"].AsArray().Add(gem);
+                TakeItem(root, (int)input["i"]);
+                World.Revise(root, request);
+                return gem;
+            });
+            return GameMethods.UserReply(request, null);
+        }
+
+        private static string BuyGemSlot(World world, JsonObject request, JsonObject input)
+        {
+            var unit = UnitSettings(world);
+            world.Edit(root =>
+            {
+                var gems = Gems(root);
+                if (gems["l"] == null) gems["l"] = unit["os"].DeepClone();
+                gems["l"].AsArray().Add((int)input["i"]);
+                gems["s"] = (gems["s"] == null ? (int)unit["f"] : (int)gems["s"]) + 1;
+                TakeItem(root, 800);
+                World.Revise(root, request);
+                return gems;
+            });
+            return GameMethods.UserReply(request, true);
+        }
+
+        /// <summary>The two stored gems become one of their type a level up, under the next gem id (ed n).</summary>
+        private static string UpgradeGem(World world, JsonObject request, JsonObject input)
+        {
+            var stored = world.Edit(root =>
+            {
+                var gems = Gems(root);
+                JsonNode gem = null;
+                foreach (var id in input["g"].AsArray()) gem = TakeGem(gems["g"], (long)id);
+                var next = gems["n"] == null ? 1 : (long)gems["n"];
+                gems["n"] = next + 1;
+                gems["g"].AsArray().Add(new JsonObject { ["i"] = next, ["t"] = gem["t"].DeepClone(), ["c"] = new JsonObject { ["l"] = (int)gem["c"]["l"] + 1 }, ["m"] = new JsonObject() });
+                World.Revise(root, request);
+                return gems["g"].DeepClone();
+            });
+            return GameMethods.UserReply(request, new JsonObject { ["g"] = stored, ["p"] = new JsonObject() });
+        }
+
+        /// <summary>The stored gem data (ed).</summary>
+        private static JsonObject Gems(JsonObject root)
+        {
+            return root["user"]["g"]["ed"].AsObject();
+        }
+
+        /// <summary>Takes the gem with the id out of the list and hands it back.</summary>
+        private static JsonNode TakeGem(JsonNode list, long id)
+        {
+            var gem = list.AsArray().First(g => (long)g["i"] == id);
+            list.AsArray().Remove(gem);
+            return gem;
+        }
+
+        /// <summary>Uses up the player's first stored item of the type (bm by).</summary>
+        private static void TakeItem(JsonObject root, int typeId)
+        {
+            var items = root["user"]["g"]["bm"]["by"].AsArray();
+            var item = items.FirstOrDefault(i => (int)i["i"] == typeId);
+            if (item != null) items.Remove(item);
+        }
+
+        /// <summary>The sign-in's unit settings (the signIn z entry "us:{...}").</summary>
+        private static JsonNode UnitSettings(World world)
+        {
+            var entry = world.Get("signIn")["z"].AsArray().Select(z => (string)z).First(z => z.StartsWith("us:"));
+            return JsonNode.Parse(entry.Substring(3));
         }
 
         /// <summary>

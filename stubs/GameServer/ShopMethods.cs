@@ -11,6 +11,12 @@
 //   gives its resources and its regular troops (t t, to the stored td r).
 // - bluelight.removebonus (RemoveBlueLightBonusCmd.Input {i event id, bi bonus}) takes the bonus out of the
 //   stored blue light event (bl: d events by id, ob obtained bonuses).
+// - BlackMarket.BuySkillPoints (Input: the count) takes the static skill point price (staticData.bk.s black crystals)
+//   times the count from the player's resources and adds the points to the stored skill points (sa p).
+// - EffectManager.ActivateEffectItem (ActivateEffectItemCmd.Input {i type, t target}) uses up the player's oldest stored
+//   item of the type and answers the EffectItem its effect data (ed: e type, d seconds, p power) makes: {o player,
+//   z target, t type, a active state {s 100 active, i the next state id (ef n), d until now + its seconds, v power,
+//   c item type, l its duration}}; stored among the player's effects (ef s), in place of one of the same type and target.
 // Replies are user replies under the next revision (QuestMethods.EditReply), so the client applies their output.
 using System;
 using System.Linq;
@@ -31,6 +37,13 @@ namespace GameServer
                     return true;
                 case "BlackMarket.ActivateItem":
                     reply = QuestMethods.EditReply(world, request, world.Edit(root => ActivateItem(root, input)));
+                    return true;
+                case "BlackMarket.BuySkillPoints":
+                    world.Edit(root => BuySkillPoints(root, (int)request["o"]));
+                    reply = QuestMethods.EditReply(world, request, null);
+                    return true;
+                case "EffectManager.ActivateEffectItem":
+                    reply = QuestMethods.EditReply(world, request, world.Edit(root => ActivateEffect(root, world.PlayerId, input)));
                     return true;
                 case "bluelight.removebonus":
                     world.Edit(root => RemoveBonus(root, input));
@@ -74,6 +87,39 @@ namespace GameServer
             var reply = Activation(Item(root, typeId));
             if (stored != null) reply["d"] = stored["d"].DeepClone();
             return reply;
+        }
+
+        private static int BuySkillPoints(JsonObject root, int count)
+        {
+            World.AddResources(User(root)["a"]["r"], new JsonObject { ["b"] = (int)root["staticData"]["bk"]["s"] * count }, -1);
+            var skills = User(root)["sa"];
+            skills["p"] = (skills["p"] == null ? 0 : (int)skills["p"]) + count;
+            return count;
+        }
+
+        private static JsonObject ActivateEffect(JsonObject root, long playerId, JsonObject input)
+        {
+            var typeId = Int(input, "i");
+            var items = Items(Market(root));
+            items.Remove(items.FirstOrDefault(i => (int)i["i"] == typeId));
+            var data = Item(root, typeId)["ed"];
+            var effects = User(root)["ef"].AsObject();
+            var id = effects["n"] == null ? 1 : (long)effects["n"];
+            effects["n"] = id + 1;
+            var seconds = (double)data["d"];
+            var effect = new JsonObject
+            {
+                ["o"] = playerId, ["z"] = (long)input["t"], ["t"] = data["e"].DeepClone(),
+                ["a"] = new JsonObject
+                {
+                    ["s"] = 100, ["i"] = id, ["d"] = World.Time(DateTime.UtcNow.AddSeconds(seconds)), ["v"] = data["p"]?.DeepClone(),
+                    ["c"] = typeId, ["l"] = TimeSpan.FromSeconds(seconds).ToString()
+                }
+            };
+            var stored = effects["s"].AsArray();
+            stored.Remove(stored.FirstOrDefault(e => (int)e["t"] == (int)effect["t"] && (long)e["z"] == (long)input["t"]));
+            stored.Add(effect.DeepClone());
+            return effect;
         }
 
         /// <summary>{b {u boost end: now + the item's boost seconds}, c {g no gems}}; no end for an item that is no boost.</summary>
