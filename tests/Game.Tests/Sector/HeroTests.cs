@@ -15,7 +15,7 @@ using static Game.Tests.Sector.Server;
 
 namespace Game.Tests.Sector
 {
-    /// <summary>J17, J18, J26-J28: the sector renamed, avatar and hero chosen, skills learned and reset, an item equipped, a gem inserted (issue 23).</summary>
+    /// <summary>J17, J18, J26-J28: the sector renamed, avatar and hero chosen, skills learned and reset, an item equipped, a gem inserted (issue 23) and extracted (issue 43).</summary>
     public class HeroTests
     {
         [Fact]
@@ -104,12 +104,20 @@ namespace Game.Tests.Sector
         }
 
         [Fact]
-        public void J28_AGemIsInserted()
+        public void J28_AGemIsInsertedAndExtractedBackToStorage()
         {
-            Play(() =>
+            Main.AtServer(port =>
             {
                 Exec(new ActivateGemCmd(1, 1));
                 using (var user = AppModel.ReadUser()) Assert.Equal(1, user.Gem.ActiveGems.Single().Id);
+                // A gem of a level the sign-in lets extract (up to 4) goes back to storage, kept at the server.
+                Exec(new BreakGemCmd(1));
+                Main.SignInAt(port);
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Empty(user.Gem.ActiveGems);
+                    Assert.Contains(user.Gem.Gems, g => g.Id == 1);
+                }
             });
         }
     }

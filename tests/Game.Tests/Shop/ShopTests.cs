@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using Assets.Model.Base;
+using Assets.Model.Base.Gameplay.Effects;
+using Assets.Model.Base.Gameplay.Effects.Commands;
 using Assets.Model.Base.Gameplay.Inventory.Commands;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
@@ -55,6 +57,22 @@ namespace Game.Tests.Shop
                 {
                     var boost = user.ConstructionData.GetMiningBoost(user.BlackMarket.GetBoostType(StaticData.Current.BlackMarketData.GetType(203)));
                     Assert.InRange((boost.Until - AppModel.ServerTime.UtcNow).TotalHours, 23.9, 24.1);
+                }
+            });
+        }
+
+        /// <summary>J52: an owned attack bonus item used is active at its power for its duration from now.</summary>
+        [Fact]
+        public void UsedEffectItemRunsItsDurationFromNow()
+        {
+            QuestTests.AtServer(() =>
+            {
+                Main.Execute(new ActivateEffectItemCmd(11507, AppModel.UserId));
+                using (var user = AppModel.ReadUser())
+                {
+                    var effect = user.Effect.GetActiveEffect(EffectTypeId.UserAttackPowerBonus, AppModel.UserId);
+                    Assert.Equal(10, effect.ActiveState.Power);
+                    Assert.InRange((effect.ActiveState.Until - AppModel.ServerTime.UtcNow).TotalHours, 23.9, 24.1);
                 }
             });
         }
