@@ -156,7 +156,7 @@ namespace Game.Tests.Sector
                     var tech = user.Technologies[1051];
                     Assert.True(tech.Id > 0 && tech.ConstructionInfo.IsInProgress);
                     Assert.Equal(1, user.Drawings.GetDrawingForTechnology(1051).DrawingInfo.PartsCollected);
-                    Assert.Equal(490, user.Resources.Raw.GoldMoney);
+                    Assert.Equal(20, user.Resources.Raw.BlackCrystals);
                 }
             });
         }
