@@ -13,6 +13,23 @@
 // - ContributeResources (ContributeResourcesCmd.Input {t tower, r resources}) adds the resources to the tower;
 //   when they reach the level's upgrade price the tower goes up a level, its unit slots then those of the new level
 //   (static td ts); the tower's history keeps the contribution. The reply is the resources taken.
+// - SendAntigen (SendAntigenCmd.Input {s source tower, d target tower, a antigen}) moves the antigen: the amount leaves
+//   the source and the target gets it less the transfer penalty (static td: w by distance step s, all of it beyond the
+//   steps, z per level the target stands above the source; no farther than d), as the client's send form counts it.
+//   The reply is SendAntigenCmd.Output {t the transfer: u sender, d now, a amount, s source, t target}, kept in both
+//   towers' history.
+// - BuyTowerUnitSlot (BuyTowerUnitSlotCmd.BuyTowerSlotDto {i tower, s slot}) buys the tower's unbought paid slot of its
+//   level (static td ts, p price) for that price, taken from the player's resources; the reply is {p the price}.
+// - ReturnUnitFromTowerSlot (ReturnUnitFromTowerSlotCmd.Input {i tower, s slot, t troops, r all}): the troops standing
+//   in the slot (all, or those named) leave the tower, the slot is free once none are left; the player's own go home
+//   as the player's stored march, moving back from now in the stand-in's march time (ten minutes), which the next
+//   refresh carries. The reply is null.
+// - MutateTroops (MutateTroopsCmd.Input {l tower, t troops}): the player's troops standing in the tower take their
+//   mutant form (type + 63: the base families 1-16 to 64-79, as the client's TroopsTypeId orders them); a type whose
+//   static level 1 antigen (ti lc a) is negative converts, once the tower has its group's level (infantry 2, armoured 3,
+//   artillery 4, air 5), each troop for that antigen, taken from the tower's. The reply is MutateTroopsCmd.Output {a
+//   antigen used, t the unit's troops now, m the mutation: u player, d now, a antigen}, stored in the tower's unit, the
+//   player's march and the tower's history.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -51,6 +68,18 @@ namespace GameServer
                     return true;
                 case "ContributeResources":
                     reply = world.Edit(root => Contribute(root, request, input));
+                    return true;
+                case "SendAntigen":
+                    reply = world.Edit(root => SendAntigen(root, request));
+                    return true;
+                case "BuyTowerUnitSlot":
+                    reply = world.Edit(root => BuySlot(root, request, input));
+                    return true;
+                case "ReturnUnitFromTowerSlot":
+                    reply = world.Edit(root => ReturnFromSlot(root, request));
+                    return true;
+                case "MutateTroops":
+                    reply = world.Edit(root => Mutate(root, request));
                     return true;
             }
             reply = null;
@@ -169,6 +198,129 @@ namespace GameServer
             var resources = root["user"]["g"]["a"]["r"].AsObject();
             foreach (var resource in given) resources[resource.Key] = World.Num((resources[resource.Key] == null ? 0 : World.Number(resources[resource.Key])) - World.Number(resource.Value));
             return GameMethods.UserReply(request, given.DeepClone());
+        }
+
+        private static string SendAntigen(JsonObject root, JsonObject request)
+        {
+            JsonNode source = Tower(root, request["s"]), target = Tower(root, request["d"]), data = root["staticData"]["td"];
+            var amount = request["a"] == null ? 0 : World.Number(request["a"]);
+            if (source == null || target == null) return World.Fault(-1, "No towers " + request["s"] + ", " + request["d"]);
+            if (amount <= 0 || amount > World.Number(source["td"]["a"])) return World.Fault(-1, "The tower holds less antigen than " + amount);
+            var distance = Math.Sqrt(Math.Pow((int)target["m"]["x"] - (int)source["m"]["x"], 2) + Math.Pow((int)target["m"]["y"] - (int)source["m"]["y"], 2));
+            if (distance > World.Number(data["d"])) return World.Fault(2107, "The tower is too far to send antigen");
+            var step = (int)(distance / World.Number(data["s"]));
+            var rate = step >= data["w"].AsArray().Count ? 1 : World.Number(data["w"][step]) + Math.Max(0, (int)target["td"]["l"] - (int)source["td"]["l"]) * World.Number(data["z"]);
+            source["td"]["a"] = World.Num(World.Number(source["td"]["a"]) - amount);
+            target["td"]["a"] = World.Num(World.Number(target["td"]["a"]) + amount - amount * Math.Min(rate, 1));
+            var transfer = new JsonObject { ["u"] = root["player"]["id"].DeepClone(), ["d"] = World.Now(), ["a"] = World.Num(amount), ["s"] = request["s"].DeepClone(), ["t"] = request["d"].DeepClone() };
+            foreach (var tower in new[] { source, target })
+            {
+                tower["td"]["t"].AsArray().Add(transfer.DeepClone());
+                Raise(tower);
+            }
+            return new JsonObject { ["t"] = transfer }.ToJsonString();
+        }
+
+        private static string BuySlot(JsonObject root, JsonObject request, JsonObject input)
+        {
+            var tower = Tower(root, input["i"]);
+            var slotId = (int)input["s"];
+            var slot = tower?["td"]["s"].AsArray().FirstOrDefault(s => (int)s["i"] == slotId);
+            var info = tower == null ? null : root["staticData"]["td"]["ts"][(int)tower["td"]["l"] - 1].AsArray().FirstOrDefault(s => (int)s["i"] == slotId);
+            if (slot == null || info?["p"] == null || (bool)slot["b"]) return World.Fault(-1, "No slot " + slotId + " to buy in tower " + input["i"]);
+            slot["b"] = true;
+            World.AddResources(root["user"]["g"]["a"]["r"], info["p"], -1);
+            Raise(tower);
+            World.Revise(root, request);
+            return GameMethods.UserReply(request, new JsonObject { ["p"] = info["p"].DeepClone() });
+        }
+
+        private static string ReturnFromSlot(JsonObject root, JsonObject request)
+        {
+            var tower = Tower(root, request["i"]);
+            var slotId = (int)request["s"];
+            var units = tower?["wd"]["u"].AsArray();
+            var unit = units?.FirstOrDefault(u => u["pt"]?["si"] != null && (int)u["pt"]["si"] == slotId);
+            if (unit == null) return World.Fault(-1, "No troops in slot " + slotId + " of tower " + request["i"]);
+            var all = (request["r"] != null && (bool)request["r"]) || request["t"]?["t"] == null;
+            var returned = (all ? unit["pt"]["t"]["t"] : request["t"]["t"]["t"]).DeepClone().AsObject();
+            var left = unit["pt"]["t"]["t"].AsObject();
+            foreach (var pair in returned)
+            {
+                var count = (long)left[pair.Key] - (long)pair.Value;
+                if (count > 0) left[pair.Key] = count; else left.Remove(pair.Key);
+            }
+            if (left.Count == 0)
+            {
+                units.Remove(unit);
+                var slot = tower["td"]["s"].AsArray().First(s => (int)s["i"] == slotId).AsObject();
+                slot.Remove("uid");
+                slot.Remove("aid");
+            }
+            Raise(tower);
+            // The player's own troops: the stored march (the rest of it staying, when some stay) goes home.
+            var marches = root["user"]["g"]["wd"]["u"].AsArray();
+            var march = marches.FirstOrDefault(u => (long)u["i"] == (long)unit["i"]);
+            if (march == null) return "null";
+            var back = left.Count == 0 ? march.AsObject() : new JsonObject { ["i"] = marches.Max(u => (long)u["i"]) + 1, ["o"] = march["o"].DeepClone(), ["t"] = march["t"].DeepClone(), ["u"] = march["u"].DeepClone(), ["pt"] = march["pt"].DeepClone() };
+            if (left.Count > 0)
+            {
+                march["pt"]["t"]["t"] = left.DeepClone();
+                marches.Add(back);
+            }
+            var now = DateTime.UtcNow;
+            var travel = TimeSpan.FromMinutes(10);
+            back.Remove("ss");
+            back["pt"]["t"]["t"] = returned;
+            back["pt"].AsObject().Remove("si");
+            back["sb"] = new JsonObject { ["d"] = World.Time(now), ["a"] = World.Time(now + travel), ["o"] = travel.ToString() };
+            World.Revise(root, request);
+            return "null";
+        }
+
+        private static string Mutate(JsonObject root, JsonObject request)
+        {
+            var tower = Tower(root, request["l"]);
+            var playerId = (long)root["player"]["id"];
+            var unit = tower?["wd"]["u"].AsArray().FirstOrDefault(u => (long)u["o"] == playerId && u["pt"] != null);
+            if (unit == null) return World.Fault(-1, "No troops of the player in tower " + request["l"]);
+            var troops = unit["pt"]["t"]["t"].DeepClone().AsObject();
+            var used = 0.0;
+            foreach (var pair in request["t"]["t"].AsObject())
+            {
+                var type = int.Parse(pair.Key);
+                var info = root["staticData"]["sot"].AsArray().FirstOrDefault(t => (int)t["i"] == type)?["ti"];
+                var count = (long)pair.Value;
+                var held = troops[pair.Key] == null ? 0 : (long)troops[pair.Key];
+                if (info == null || type > 16 || World.Number(info["lc"][0]["a"]) >= 0 || count > held || (int)tower["td"]["l"] < new[] { 2, 2, 4, 4, 3, 3, 5, 5 }[(int)info["g"]])
+                    return World.Fault(-1, count + " troops of type " + type + " cannot be converted in tower " + request["l"]);
+                used += Math.Floor(-World.Number(info["lc"][0]["a"]) * count);
+                if (count == held) troops.Remove(pair.Key); else troops[pair.Key] = held - count;
+                var mutant = (type + 63).ToString();
+                troops[mutant] = (troops[mutant] == null ? 0 : (long)troops[mutant]) + count;
+            }
+            if (used > World.Number(tower["td"]["a"])) return World.Fault(2106, "Not enough antigen for the mutation");
+            tower["td"]["a"] = World.Num(World.Number(tower["td"]["a"]) - used);
+            var mutation = new JsonObject { ["u"] = playerId, ["d"] = World.Now(), ["a"] = World.Num(used) };
+            tower["td"]["m"].AsArray().Add(mutation.DeepClone());
+            Raise(tower);
+            unit["pt"]["t"]["t"] = troops.DeepClone();
+            var march = root["user"]["g"]["wd"]["u"].AsArray().FirstOrDefault(u => (long)u["i"] == (long)unit["i"]);
+            if (march != null) march["pt"]["t"]["t"] = troops.DeepClone();
+            return new JsonObject { ["a"] = World.Num(used), ["t"] = new JsonObject { ["t"] = troops }, ["m"] = mutation }.ToJsonString();
+        }
+
+        /// <summary>The stored tower's game data (a location with td), or null.</summary>
+        private static JsonNode Tower(JsonObject root, JsonNode id)
+        {
+            var location = id == null ? null : NotesMethods.Stored(root, "locations").FirstOrDefault(l => l != null && (long)l["i"] == (long)id && l["g"]["td"] != null);
+            return location == null ? null : location["g"];
+        }
+
+        /// <summary>The location's next revision (g r), as a change of it needs.</summary>
+        private static void Raise(JsonNode data)
+        {
+            data["r"] = World.Num((data["r"] == null ? 0 : World.Number(data["r"])) + 1);
         }
 
         /// <summary>The user data's resource key of a ResourceTypeId (0 money, 1 uranium, 2 titanite, 3 gold).</summary>

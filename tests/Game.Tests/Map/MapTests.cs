@@ -169,9 +169,9 @@ namespace Game.Tests.Map
                 using (var user = AppModel.ReadUser()) garrison.Set(new UserRef<Location>(user, user.Locations[9001]));
                 ((IContext)garrison).Enable();
                 Main.Until(() => AppViewModel.RefreshQueue.TryRefresh() && garrison.UnitsSlotsList.Count > 0);
-                // The tower's troops, its paid slot (for 50 gold), then its free slots: the deputy's troops in the first.
-                Assert.Equal(new long[] { 25, 0, 25, 0 }, garrison.UnitsSlotsList.Select(r => r.TroopsParameters.TroopsAmount.Value));
-                Assert.Equal(new[] { 0, 50, 0, 0 }, garrison.UnitsSlotsList.Select(r => r.Price.Value));
+                // The tower's troops, its paid slot (for 50 gold), then its free slots: the player's troops, the deputy's, an empty one.
+                Assert.Equal(new long[] { 45, 0, 20, 25, 0 }, garrison.UnitsSlotsList.Select(r => r.TroopsParameters.TroopsAmount.Value));
+                Assert.Equal(new[] { 0, 50, 0, 0, 0 }, garrison.UnitsSlotsList.Select(r => r.Price.Value));
             });
         }
     }
