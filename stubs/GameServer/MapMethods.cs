@@ -274,7 +274,8 @@ namespace GameServer
             back["pt"]["t"]["t"] = returned;
             back["pt"].AsObject().Remove("si");
             back["sb"] = new JsonObject { ["d"] = World.Time(now), ["a"] = World.Time(now + travel), ["o"] = travel.ToString() };
-            World.Revise(root, request);
+            // The request's r is its return-all flag, not a known revision.
+            World.Revise(root, null);
             return "null";
         }
 

@@ -14,6 +14,7 @@ using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Raids.Data;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Base.Gameplay.Users.Notes;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes.Core;
@@ -172,6 +173,74 @@ namespace Game.Tests.Map
                 // The tower's troops, its paid slot (for 50 gold), then its free slots: the player's troops, the deputy's, an empty one.
                 Assert.Equal(new long[] { 45, 0, 20, 25, 0 }, garrison.UnitsSlotsList.Select(r => r.TroopsParameters.TroopsAmount.Value));
                 Assert.Equal(new[] { 0, 50, 0, 0, 0 }, garrison.UnitsSlotsList.Select(r => r.Price.Value));
+            });
+        }
+
+        [Fact]
+        public void J34_SentAntigenArrivesAtTheTargetLessItsPenalty()
+        {
+            Commands.AtServer(() =>
+            {
+                Main.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.HasAlliance; });
+                Assert.True(Commands.Ok(new GetOwnLocationsCmd(new List<long> { 9001, 9002 })));
+                UserRef<Location> north;
+                using (var user = AppModel.ReadUser()) north = new UserRef<Location>(user, user.Locations[9001]);
+                Assert.True(Commands.Ok(new SendAntigenCmd(north, 9002, 30)));
+                // As the server keeps them: North gave 30, South got them less the first distance step's 5%.
+                using (var user = AppModel.EditUser()) user.Locations.CachedLocations.Clear();
+                Assert.True(Commands.Ok(new GetOwnLocationsCmd(new List<long> { 9001, 9002 })));
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Equal(90, user.Locations[9001].GameData.TowerData.Antigen);
+                    Assert.Equal(40 + 28.5, user.Locations[9002].GameData.TowerData.Antigen);
+                    Assert.Equal(30, user.Locations[9002].GameData.TowerData.AntigenTransferHistory.Single().AntigenSent);
+                }
+            });
+        }
+
+        [Fact]
+        public void J34_ABoughtUnitSlotIsChargedItsPriceOnce()
+        {
+            Commands.AtServer(() =>
+            {
+                Main.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.HasAlliance; });
+                Assert.True(Commands.Ok(new GetOwnLocationsCmd(new List<long> { 9001 })));
+                UserRef<Location> north;
+                double gold;
+                using (var user = AppModel.ReadUser())
+                {
+                    north = new UserRef<Location>(user, user.Locations[9001]);
+                    gold = user.Resources.Raw.GoldMoney;
+                }
+                Assert.True(Commands.Ok(new BuyTowerUnitSlotCmd(north, 11)));
+                using (var user = AppModel.EditUser()) user.Locations.CachedLocations.Clear();
+                Assert.True(Commands.Ok(new GetOwnLocationsCmd(new List<long> { 9001 })));
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Equal(gold - 50, user.Resources.Raw.GoldMoney);
+                    Assert.True(user.Locations[9001].GameData.TowerData.GetUnitSlot(11).Bought);
+                }
+            });
+        }
+
+        [Fact]
+        public void J34_ConvertedTroopsStayInTheTowerInTheirMutantFormForTheirAntigen()
+        {
+            Commands.AtServer(() =>
+            {
+                Main.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.HasAlliance; });
+                Assert.True(Commands.Ok(new GetOwnLocationsCmd(new List<long> { 9001 })));
+                Assert.True(Commands.Ok(new MutateTroopsCmd(9001, new Troops(TroopsTypeId.InfantryUnit1, 20))));
+                using (var user = AppModel.EditUser()) user.Locations.CachedLocations.Clear();
+                Assert.True(Commands.Ok(new GetOwnLocationsCmd(new List<long> { 9001 })));
+                using (var user = AppModel.ReadUser())
+                {
+                    // 20 infantry at 1 antigen each, out of the tower's 120.
+                    Assert.Equal(100, user.Locations[9001].GameData.TowerData.Antigen);
+                    var unit = user.Units.FindInSectorUnit(user.Id, -9001);
+                    Assert.Equal(20, unit.TroopsPayload.Troops.Get(TroopsTypeId.InfantryUnit1Mutant));
+                    Assert.Equal(unit.TroopsPayload.Troops.CountByType, user.Locations[9001].GameData.WorldData.Units.Single(u => u.OwnerUserId == user.Id).TroopsPayload.Troops.CountByType);
+                }
             });
         }
     }
