@@ -9,7 +9,8 @@
 // - CloseQuest {i quest id} / CloseQuests {q [{i}]}: the quest's state leaves the stored quests; a completed
 //   one gives its bonuses' resources and experience (the state's b, else the quest's: r, e to a.x).
 // - TryCompleteQuest {c code, p param}: completes the stored quests in progress whose open completions are
-//   met on the stored data (a building of the type at the level; a client code the request names); true when one was.
+//   met on the stored data (a building of the type at the level, the next one once its construction's finish has passed;
+//   a client code the request names; a daily one's deadline passed); true when one was, stored under a revision past the reply's.
 // - StartQuest {i quest id}: a new quest (state 0) starts now, its deadline its daily duration (c[0].l.d minutes) from now.
 // - RefreshDailyQuests: the daily quests (prototypes from 180000) not in progress are new again; refreshed now.
 // - OpenTreasureBox {b box, p prototype}: the treasure event's box is opened: its state is completed and the
@@ -52,7 +53,7 @@ namespace GameServer
                     reply = EditReply(world, request, null);
                     return true;
                 case "TryCompleteQuest":
-                    reply = EditReply(world, request, world.Edit(root => TryComplete(root, input)));
+                    reply = EditReply(world, request, world.Edit(root => TryComplete(root, input, request)));
                     return true;
                 case "StartQuest":
                     world.Edit(root => Start(root, (int)input["i"]));
@@ -137,7 +138,7 @@ namespace GameServer
             return 1;
         }
 
-        private static bool TryComplete(JsonObject root, JsonNode input)
+        private static bool TryComplete(JsonObject root, JsonNode input, JsonObject request)
         {
             var code = input == null || input["c"] == null ? 0 : (int)input["c"];
             var buildings = User(root)["sd"]["s"]["o"] as JsonArray;
@@ -149,8 +150,9 @@ namespace GameServer
                 {
                     var building = completion["b"];
                     var byClient = completion["c"];
-                    if ((building != null && buildings.Any(o => (int)o["t"] == (int)building["i"] && o["c"]?["l"] != null && (int)o["c"]["l"] >= (int)building["l"]))
-                        || (byClient != null && byClient["c"] != null && (int)byClient["c"] == code))
+                    if ((building != null && buildings.Any(o => (int)o["t"] == (int)building["i"] && o["c"]?["l"] != null && Level(o) >= (int)building["l"]))
+                        || (byClient != null && byClient["c"] != null && (int)byClient["c"] == code)
+                        || (completion["l"] != null && state["d"] != null && Passed(state["d"])))
                     {
                         completion["s"] = Completed;
                     }
@@ -161,7 +163,25 @@ namespace GameServer
                     completed = true;
                 }
             }
+            // The reply's revision, then the completion's after it, so the next refresh (AutoRefresh) carries it.
+            if (completed)
+            {
+                World.Revise(root, request);
+                World.Revise(root, request);
+            }
             return completed;
+        }
+
+        /// <summary>A stored building's level as the client shows it: the next one once its construction's finish has passed (a repair's raises none).</summary>
+        private static int Level(JsonNode building)
+        {
+            var broken = building["b"]?["b"] != null && (bool)building["b"]["b"];
+            return (int)building["c"]["l"] + (building["c"]["f"] != null && Passed(building["c"]["f"]) && !broken ? 1 : 0);
+        }
+
+        private static bool Passed(JsonNode time)
+        {
+            return DateTime.Parse((string)time).ToUniversalTime() <= DateTime.UtcNow;
         }
 
         private static int Start(JsonObject root, int questId)
