@@ -12,7 +12,8 @@
 //   met on the stored data (a building of the type at the level, the next one once its construction's finish has passed;
 //   a client code the request names; a daily one's deadline passed); true when one was, stored under a revision past the reply's.
 // - StartQuest {i quest id}: a new quest (state 0) starts now, its deadline its daily duration (c[0].l.d minutes) from now.
-// - RefreshDailyQuests: the daily quests (prototypes from 180000) not in progress are new again; refreshed now.
+// - RefreshDailyQuests: the daily quests (prototypes from 180000) neither in progress nor completed (their prize waiting)
+//   are new again; refreshed now (qd a: r time, n count).
 // - OpenTreasureBox {b box, p prototype}: the treasure event's box is opened: its state is completed and the
 //   discount the treasure quest holds (d) is won: it becomes the player's gift discount's (di); true.
 // - LoyalityProgramManager.GiveLoyalityProgramPrize {d days}: the days' prizes (staticData.lp) are taken and
@@ -198,7 +199,7 @@ namespace GameServer
 
         private static int RefreshDaily(JsonObject root)
         {
-            foreach (var state in States(root).Where(s => (int)s["i"] >= DailyPrototypeStart && (int)s["s"] != InProgress))
+            foreach (var state in States(root).Where(s => (int)s["i"] >= DailyPrototypeStart && (int)s["s"] != InProgress && (int)s["s"] != Completed))
             {
                 state["s"] = 0;
                 state["a"] = World.Now();

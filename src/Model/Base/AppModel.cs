@@ -233,7 +233,7 @@ namespace Assets.Model.Base
 		/// <summary>
 		/// The model's running loop, on a timer thread from Start to Stop: normalizes the user to
 		/// the present (limits, finished timers, workers) and loads or refreshes its alliance
-		/// (AllianceWrapper.RefreshAlliance), then, when the sign-in enabled it, sends
+		/// (AllianceWrapper.RefreshAlliance) and its quests (QuestWrapper.Refresh), then, when the sign-in enabled it, sends
 		/// the refresh once its period (UserRefreshTimeoutSec) has passed since the last one went,
 		/// unless one is still running or a user edit command is (BackgroundGameCmdAllowed).
 		/// </summary>
@@ -249,6 +249,7 @@ namespace Assets.Model.Base
 					// Loads the alliance the user has joined (or drops the one left); AllianceWrapper
 					// keeps its own timeouts.
 					user.Alliance.RefreshAlliance();
+					user.Quests.Refresh();
 				}
 
 				if (Settings.GameServer.AutoRefreshEnabled && BackgroundGameCmdAllowed && !_refreshing && DateTime.UtcNow >= _nextRefreshTime)

@@ -17,7 +17,7 @@ using Xunit;
 namespace Game.Tests.Model
 {
     /// <summary>
-    /// Issue 20: the model's running loop (normalization and the refresh), the chat rooms it fills,
+    /// Issue 20: the model's running loop (normalization and the refresh; the daily quests' refresh, issue 44), the chat rooms it fills,
     /// and the first commit's callers that open a user context inside another.
     /// </summary>
     public class RunningLoopTests
@@ -122,6 +122,17 @@ namespace Game.Tests.Model
                 });
             }
             finally { server.Kill(); server.WaitForExit(); }
+        }
+
+        /// <summary>J57: the loop refreshes the daily quests once their refresh is due (the stored last one is long past): counted today.</summary>
+        [Fact]
+        public void DailyQuestsAreRefreshedWhenDue()
+        {
+            Main.AtServer(port =>
+            {
+                Main.Until(() => Read(u => u.Quests.DailyQuestData.RefreshesNumber) == 1);
+                Assert.Equal(AppModel.ServerTime.UtcNow.Date, Read(u => u.Quests.DailyQuestData.LastRefreshTime.Date));
+            });
         }
 
         /// <summary>
