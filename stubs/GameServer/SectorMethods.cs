@@ -3,7 +3,8 @@
 // in memory for the run, World.Edit):
 // - BuyBoost (Input {t type, i object, l level, p price, b item}): Output {r price}; a building's or technology's
 //   construction ends now (priced from its time left and the data's boost prices) or sooner by the item's seconds,
-//   other boosts cost the price asked (none for an item); the price and the item are taken from the stored player.
+//   a daily quest's deadline (t 10) likewise, under a revision past the reply's; other boosts cost the price asked
+//   (none for an item); the price and the item are taken from the stored player.
 // - BuyConstructionWorker: Output {r price}, the static extra-worker price (sc p) for the stored worker count, taken
 //   from the stored resources.
 // - RepairBuilding (Input {i building}): Output {s start, f finish}, now and now plus the level's repair seconds,
@@ -227,8 +228,9 @@ namespace GameServer
         /// BuyBoostCmd.Output {r price} for a boost (Input {t boost type, i object, l level, b item, p price}). A building's or
         /// technology's (t 0, 1: the stored object by id, a technology by type) construction of the requested level ends now
         /// for gold, priced from the time left as the data's boost prices run (BoostGold), or sooner by the item's seconds;
-        /// other boosts, whose times the stand-in does not store, cost the price asked. Stored: the construction's times,
-        /// the price taken from the stored resources, the item used up.
+        /// a daily quest's (t 10, i quest id) deadline moves to now for gold or sooner by the item's seconds; other boosts, whose
+        /// times the stand-in does not store, cost the price asked, as the daily quest's does. Stored: the construction's times,
+        /// the quest's deadline, the price taken from the stored resources, the item used up.
         /// </summary>
         private static string BuyBoost(World world, JsonObject request, JsonObject input)
         {
@@ -251,6 +253,15 @@ namespace GameServer
                     if (finish.AddSeconds(-seconds) > now && so["c"]["s"] != null)
                         so["c"]["s"] = World.Time(DateTime.Parse((string)so["c"]["s"]).ToUniversalTime().AddSeconds(-seconds));
                     so["c"]["f"] = World.Time(finish.AddSeconds(-seconds) > now ? finish.AddSeconds(-seconds) : now);
+                }
+                // A daily quest's (BoostTypeId.DailyQuest) deadline: sooner by the item's seconds, now at the latest (for gold, now).
+                var quest = boostType != 10 ? null : data["qd"]["q"].AsArray().FirstOrDefault(q => (int)q["l"] == (int)input["i"] && q["d"] != null);
+                if (quest != null)
+                {
+                    var deadline = DateTime.Parse((string)quest["d"]).ToUniversalTime().AddSeconds(item == null ? 0 : -(double)item["b"]["d"]);
+                    quest["d"] = World.Time(item != null && deadline > DateTime.UtcNow ? deadline : DateTime.UtcNow);
+                    // The reply's revision, then the quest's change after it, so the next refresh (AutoRefresh) carries it.
+                    World.Revise(root, request);
                 }
                 World.AddResources(data["a"]["r"], cost, -1);
                 var items = data["bm"]["by"].AsArray();

@@ -3,11 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base.Common.Errors;
 using Assets.Model.Base.Gameplay.LoyalityProgram.Commands;
+using Assets.Model.Base.Gameplay.AutoRefresh;
+using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Ratings.Tournaments;
 using Assets.Model.Base.Gameplay.Ratings;
 using Assets.Model.Base.Gameplay.SessionChest;
+using Assets.Model.Base.Gameplay.Shop.Commands;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base;
@@ -18,7 +21,7 @@ using Xunit;
 
 namespace Game.Tests.Quests
 {
-    /// <summary>J55-J58: quest, daily quest, tournament and event prizes taken at the server stand-in (issue 25).</summary>
+    /// <summary>J55-J58: quest, daily quest, tournament and event prizes taken at the server stand-in (issues 25, 44).</summary>
     public class QuestTests
     {
         /// <summary>Runs the body as Main.AtServer does.</summary>
@@ -59,19 +62,47 @@ namespace Game.Tests.Quests
             });
         }
 
-        /// <summary>J57: a daily quest started runs from now for its duration.</summary>
+        /// <summary>Refreshes until the quest's stored state comes back completed (the running loop asks its completion).</summary>
+        private static void UntilCompleted(int prototypeId)
+        {
+            Main.Until(() =>
+            {
+                Main.Execute(new AutoRefreshCmd());
+                using (var user = AppModel.ReadUser()) return user.Quests.GetStateByPrototype(prototypeId).StateId == QuestStateId.Completed;
+            });
+        }
+
+        /// <summary>J56: the Senate's upgrade finished with the gold boost counts as its next level, so "Build up the Senate" (to 3) completes.</summary>
+        [Fact]
+        public void BoostedConstructionCountsAsItsNextLevel()
+        {
+            AtServer(() =>
+            {
+                UserRef<SceneObject> senate;
+                using (var user = AppModel.ReadUser()) senate = new UserRef<SceneObject>(user, user.Sector.GetBuildingByType(100));
+                Main.Execute(new UpgradeBuildingCmd(senate));
+                Main.Execute(new BuyBuildingBoostCmd(senate));
+                UntilCompleted(200500);
+            });
+        }
+
+        /// <summary>J57: a daily quest started runs from now for its duration; the gold boost ends it.</summary>
         [Fact]
         public void DailyQuestRunsItsDurationFromNow()
         {
             AtServer(() =>
             {
                 Main.Execute(new StartQuestCmd(180001));
+                UserRef<QuestState> daily;
                 using (var user = AppModel.ReadUser())
                 {
                     var state = user.Quests.GetStateByPrototype(180001);
                     Assert.Equal(QuestStateId.InProgress, state.StateId);
                     Assert.InRange((state.TimeDeadline.Value - AppModel.ServerTime.UtcNow).TotalMinutes, 59, 61);
+                    daily = UserRef.Make(user, state);
                 }
+                Main.Execute(new BuyDailyBoostCmd(daily));
+                UntilCompleted(180001);
             });
         }
 
