@@ -192,6 +192,8 @@ namespace Game.Tests
                     }
                     AppModel.Payments.LoadStore(SignInResult.UnityProducts);
                     AppModel.Start();
+                    // The model's timer refreshes the daily quests at start (the stored refresh is long past); the body follows it.
+                    Until(() => { using (var user = AppModel.ReadUser()) return AppModel.BackgroundGameCmdAllowed && user.Quests.DailyQuestData.RefreshesNumber > 0; });
                     try { body(port); }
                     finally { AppModel.Stop(); }
                 });

@@ -249,7 +249,7 @@ namespace Assets.Model.Base
 					// Loads the alliance the user has joined (or drops the one left); AllianceWrapper
 					// keeps its own timeouts.
 					user.Alliance.RefreshAlliance();
-					user.Quests.Refresh();
+					if (BackgroundGameCmdAllowed) user.Quests.Refresh();
 				}
 
 				if (Settings.GameServer.AutoRefreshEnabled && BackgroundGameCmdAllowed && !_refreshing && DateTime.UtcNow >= _nextRefreshTime)

@@ -102,26 +102,15 @@ namespace Game.Tests.Model
         [Fact]
         public void ResumeBringsTheFullUserBack()
         {
-            var server = Main.StartServer(out var port);
-            try
+            Main.AtServer(port =>
             {
-                Main.Run(() =>
-                {
-                    try
-                    {
-                        Main.SignInAt(port);
-                        AppModel.Start();
-                        using (var user = AppModel.EditUser())
-                            user.Resources.Raw.Money = 1;
+                using (var user = AppModel.EditUser())
+                    user.Resources.Raw.Money = 1;
 
-                        AppModel.Suspend();
-                        AppModel.Resume();
-                        Main.Until(() => Read(u => u.Resources.Raw.Money) > 19000);
-                    }
-                    finally { AppModel.Stop(); }
-                });
-            }
-            finally { server.Kill(); server.WaitForExit(); }
+                AppModel.Suspend();
+                AppModel.Resume();
+                Main.Until(() => Read(u => u.Resources.Raw.Money) > 19000);
+            });
         }
 
         /// <summary>J57: the loop refreshes the daily quests once their refresh is due (the stored last one is long past): counted today.</summary>
