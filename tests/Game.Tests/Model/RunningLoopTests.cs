@@ -17,7 +17,7 @@ using Xunit;
 namespace Game.Tests.Model
 {
     /// <summary>
-    /// Issue 20: the model's running loop (normalization and the refresh), the chat rooms it fills,
+    /// Issue 20: the model's running loop (normalization and the refresh; the daily quests' refresh, issue 44), the chat rooms it fills,
     /// and the first commit's callers that open a user context inside another.
     /// </summary>
     public class RunningLoopTests
@@ -102,26 +102,26 @@ namespace Game.Tests.Model
         [Fact]
         public void ResumeBringsTheFullUserBack()
         {
-            var server = Main.StartServer(out var port);
-            try
+            Main.AtServer(port =>
             {
-                Main.Run(() =>
-                {
-                    try
-                    {
-                        Main.SignInAt(port);
-                        AppModel.Start();
-                        using (var user = AppModel.EditUser())
-                            user.Resources.Raw.Money = 1;
+                using (var user = AppModel.EditUser())
+                    user.Resources.Raw.Money = 1;
 
-                        AppModel.Suspend();
-                        AppModel.Resume();
-                        Main.Until(() => Read(u => u.Resources.Raw.Money) > 19000);
-                    }
-                    finally { AppModel.Stop(); }
-                });
-            }
-            finally { server.Kill(); server.WaitForExit(); }
+                AppModel.Suspend();
+                AppModel.Resume();
+                Main.Until(() => Read(u => u.Resources.Raw.Money) > 19000);
+            });
+        }
+
+        /// <summary>J57: the loop refreshes the daily quests once their refresh is due (the stored last one is long past): counted today.</summary>
+        [Fact]
+        public void DailyQuestsAreRefreshedWhenDue()
+        {
+            Main.AtServer(port =>
+            {
+                Main.Until(() => Read(u => u.Quests.DailyQuestData.RefreshesNumber) == 1);
+                Assert.Equal(AppModel.ServerTime.UtcNow.Date, Read(u => u.Quests.DailyQuestData.LastRefreshTime.Date));
+            });
         }
 
         /// <summary>
