@@ -18,7 +18,6 @@
 //   inventory_purchase_storage_slot_count, are unlocked for the sum of their static prices (id is p), taken from the
 //   stored resources; Output {p price}.
 using System;
-using System.Globalization;
 using System.Linq;
 using System.Text.Json.Nodes;
 
@@ -60,7 +59,7 @@ namespace GameServer
             foreach (var pair in items.ToList())
             {
                 var construction = pair.Value["c"] as JsonObject;
-                if (construction == null || construction["f"] == null || Time(construction["f"]) > DateTime.UtcNow) continue;
+                if (construction == null || construction["f"] == null || !World.Passed(construction["f"])) continue;
                 var level = (int)construction["l"];
                 if (construction["d"] != null && (bool)construction["d"])
                 {
@@ -167,11 +166,6 @@ namespace GameServer
         private static JsonNode Type(JsonObject root, int typeId)
         {
             return root["staticData"]["sot"].AsArray().First(t => (int)t["i"] == typeId);
-        }
-
-        private static DateTime Time(JsonNode time)
-        {
-            return DateTime.Parse((string)time, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal);
         }
     }
 }

@@ -153,7 +153,7 @@ namespace GameServer
                     var byClient = completion["c"];
                     if ((building != null && buildings.Any(o => (int)o["t"] == (int)building["i"] && o["c"]?["l"] != null && Level(o) >= (int)building["l"]))
                         || (byClient != null && byClient["c"] != null && (int)byClient["c"] == code)
-                        || (completion["l"] != null && state["d"] != null && Passed(state["d"])))
+                        || (completion["l"] != null && state["d"] != null && World.Passed(state["d"])))
                     {
                         completion["s"] = Completed;
                     }
@@ -177,12 +177,7 @@ namespace GameServer
         private static int Level(JsonNode building)
         {
             var broken = building["b"]?["b"] != null && (bool)building["b"]["b"];
-            return (int)building["c"]["l"] + (building["c"]["f"] != null && Passed(building["c"]["f"]) && !broken ? 1 : 0);
-        }
-
-        private static bool Passed(JsonNode time)
-        {
-            return DateTime.Parse((string)time).ToUniversalTime() <= DateTime.UtcNow;
+            return (int)building["c"]["l"] + (building["c"]["f"] != null && World.Passed(building["c"]["f"]) && !broken ? 1 : 0);
         }
 
         private static int Start(JsonObject root, int questId)

@@ -83,6 +83,12 @@ namespace GameServer
             return utc.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
         }
 
+        /// <summary>Whether a stored UTC time (as the client's JSON reads it) has come.</summary>
+        public static bool Passed(JsonNode time)
+        {
+            return DateTime.Parse((string)time).ToUniversalTime() <= DateTime.UtcNow;
+        }
+
         /// <summary>A number node's value, whatever numeric type it was made from (a node the stand-in's own edits made from an int casts to int only).</summary>
         public static double Number(JsonNode node)
         {
