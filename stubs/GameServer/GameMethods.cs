@@ -192,7 +192,11 @@ namespace GameServer
                 gameData["t"] = World.Now();
                 world.Edit(root => root["user"]["g"]["t"] = gameData["t"].DeepClone());
                 var commonData = gameData["cd"] as JsonObject;
-                if (commonData != null) commonData["v"] = World.Now();
+                if (commonData != null)
+                {
+                    commonData["v"] = World.Now();
+                    world.Edit(root => root["user"]["g"]["cd"]["v"] = commonData["v"].DeepClone());
+                }
             }
 
             signIn["r"] = null;

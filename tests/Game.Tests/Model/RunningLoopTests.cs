@@ -124,6 +124,13 @@ namespace Game.Tests.Model
             });
         }
 
+        /// <summary>J11: the sign-in time stands after the first reply that carries the stored user, so mining isn't cut as after days away.</summary>
+        [Fact]
+        public void TheSignInTimeSurvivesTheFirstReply()
+        {
+            Main.AtServer(port => Assert.Equal(AppModel.ServerTime.UtcNow.Date, Read(u => u.Stats.LastSignInTime.Date)));
+        }
+
         /// <summary>
         /// J43: the tabs' rooms fill from the refresh, another player's message among them; a message sent to the
         /// global tab's room is taken (no ban) and comes back into the room with the next refresh.
