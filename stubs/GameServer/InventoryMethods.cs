@@ -14,6 +14,8 @@
 //   rareness, with that type's least base bonuses (ri ma, md); its sealed data goes and the player's oldest key of the
 //   type's rareness and tier (bm by; static bk i e {r rareness, t tier: ri rs}) is used up; Output {i type, a, d}.
 // - RemoveInventoryItem (Input {i item}): the item and its sealed data go.
+// - MoveInventoryItemToActiveSlot, MoveInventoryItemFromActiveSlot, MoveInventoryItemToStorageSlot (Input {i item,
+//   s slot}): the item's slot (v s) becomes the requested one, as the commands' PreEdit sets it; no Output.
 // - BuyInventoryStorageSlots: the slots after the last unlocked one, as many as signIn z
 //   inventory_purchase_storage_slot_count, are unlocked for the sum of their static prices (id is p), taken from the
 //   stored resources; Output {p price}.
@@ -38,6 +40,9 @@ namespace GameServer
                 case "UpgradeInventoryItem": output = world.Edit(root => Upgrade(root, world, id)); break;
                 case "UnsealInventoryItem": output = world.Edit(root => Unseal(root, id)); break;
                 case "RemoveInventoryItem": output = world.Edit(root => Remove(root, id)); break;
+                case "MoveInventoryItemToActiveSlot":
+                case "MoveInventoryItemFromActiveSlot":
+                case "MoveInventoryItemToStorageSlot": output = world.Edit(root => Move(root, id, input)); break;
                 case "BuyInventoryStorageSlots": output = world.Edit(BuySlots); break;
                 default: return false;
             }
@@ -45,7 +50,7 @@ namespace GameServer
             else
             {
                 world.Edit(root => { World.Revise(root, request); return 0; });
-                reply = GameMethods.UserReply(request, method == "RemoveInventoryItem" ? null : output);
+                reply = GameMethods.UserReply(request, method == "RemoveInventoryItem" || method.StartsWith("MoveInventoryItem") ? null : output);
             }
             return true;
         }
@@ -130,6 +135,14 @@ namespace GameServer
             var inventory = Inventory(root);
             if (!inventory["r"].AsObject().Remove(id)) return null;
             (inventory["s"] as JsonObject)?.Remove(id);
+            return new JsonObject();
+        }
+
+        private static JsonNode Move(JsonObject root, string id, JsonObject input)
+        {
+            var item = Inventory(root)["r"][id];
+            if (item == null) return null;
+            item["v"]["s"] = input["s"].DeepClone();
             return new JsonObject();
         }
 

@@ -104,6 +104,17 @@ namespace Game.Tests.Sector
         }
 
         [Fact]
+        public void J27_AnEquippedItemStaysEquippedAfterANewSignIn()
+        {
+            Main.AtServer(port =>
+            {
+                Exec(new MoveInventoryItemToActiveSlotCmd(7001, 2));
+                Main.SignInAt(port);
+                using (var user = AppModel.ReadUser()) Assert.Equal(7001, user.Inventory.GetInventoryItemBySlotId(2).Id);
+            });
+        }
+
+        [Fact]
         public void J27_AnUpgradeIsChargedOnce()
         {
             Main.AtServer(port =>
