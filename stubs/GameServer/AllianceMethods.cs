@@ -154,7 +154,7 @@ namespace GameServer
         /// <summary>
         /// Applies an alliance command (AllianceRequestDto {i, r, o input}) to the stored alliance and returns its
         /// output (null when the command has none), or a fault text. Members, requests, invitations (m), settings
-        /// (a appearance, m, n academy), permissions (p), chat rooms and bans (q; the rooms also in the members' own data),
+        /// (a appearance, m, n academy), permissions (p), tower troop permissions (t), chat rooms and bans (q; the rooms also in the members' own data),
         /// message counts (y; the messages in the members' mail) are kept.
         /// </summary>
         private static object Apply(JsonObject root, JsonObject alliance, long playerId, string method, JsonNode input)
@@ -211,6 +211,12 @@ namespace GameServer
                     if (input["a"] != null) data["n"] = input["a"].DeepClone();
                     membership["n"] = input["n"] != null && (bool)input["n"];
                     alliance["n"]["a"] = data["n"] == null ? null : data["n"].DeepClone();
+                    return null;
+                case "SetMembersPermittedToReturnTowerTroops":
+                case "SetMembersPermittedToReturnTowerTroopsFromSlots":
+                    // The tower data's permitted members (t p, ts from slots), replaced whole, under a new revision.
+                    data["t"][method.EndsWith("FromSlots") ? "ts" : "p"] = input.DeepClone();
+                    Raise(data);
                     return null;
                 case "Alliance.SavePermissions":
                     data["p"] = new JsonObject { ["p"] = input["p"].DeepClone() };

@@ -24,6 +24,8 @@
 //   in the slot (all, or those named) leave the tower, the slot is free once none are left; the player's own go home
 //   as the player's stored march, moving back from now in the stand-in's march time (ten minutes), which the next
 //   refresh carries. The reply is null.
+// - ReturnTowerAttackingUnits (ReturnTowerAttackingUnitsCmd.Input {t tower}): each unit in the tower's slots sends its
+//   attacking-kind troops (static ti k 0) home as ReturnUnitFromTowerSlot does. The reply is null.
 // - MutateTroops (MutateTroopsCmd.Input {l tower, t troops}): the player's troops standing in the tower take their
 //   mutant form (type + 63: the base families 1-16 to 64-79, as the client's TroopsTypeId orders them); a type whose
 //   static level 1 antigen (ti lc a) is negative converts, once the tower has its group's level (infantry 2, armoured 3,
@@ -77,6 +79,9 @@ namespace GameServer
                     return true;
                 case "ReturnUnitFromTowerSlot":
                     reply = world.Edit(root => ReturnFromSlot(root, request));
+                    return true;
+                case "ReturnTowerAttackingUnits":
+                    reply = world.Edit(root => ReturnAttacking(root, request));
                     return true;
                 case "MutateTroops":
                     reply = world.Edit(root => Mutate(root, request));
@@ -197,6 +202,7 @@ namespace GameServer
             location["g"]["r"] = World.Num((location["g"]["r"] == null ? 0 : World.Number(location["g"]["r"])) + 1);
             var resources = root["user"]["g"]["a"]["r"].AsObject();
             foreach (var resource in given) resources[resource.Key] = World.Num((resources[resource.Key] == null ? 0 : World.Number(resources[resource.Key])) - World.Number(resource.Value));
+            World.Revise(root, request);
             return GameMethods.UserReply(request, given.DeepClone());
         }
 
@@ -276,6 +282,20 @@ namespace GameServer
             back["sb"] = new JsonObject { ["d"] = World.Time(now), ["a"] = World.Time(now + travel), ["o"] = travel.ToString() };
             // The request's r is its return-all flag, not a known revision.
             World.Revise(root, null);
+            return "null";
+        }
+
+        private static string ReturnAttacking(JsonObject root, JsonObject request)
+        {
+            var tower = Tower(root, request["t"]);
+            if (tower == null) return World.Fault(-1, "No tower " + request["t"]);
+            var attacking = root["staticData"]["sot"].AsArray().Where(t => t["ti"] != null && ((int?)t["ti"]["k"] ?? 0) == 0).Select(t => t["i"].ToString()).ToList();
+            foreach (var unit in tower["wd"]["u"].AsArray().Where(u => u["pt"]?["si"] != null).ToList())
+            {
+                var troops = new JsonObject();
+                foreach (var pair in unit["pt"]["t"]["t"].AsObject().Where(p => attacking.Contains(p.Key))) troops[pair.Key] = pair.Value.DeepClone();
+                if (troops.Count > 0) ReturnFromSlot(root, new JsonObject { ["i"] = request["t"].DeepClone(), ["s"] = unit["pt"]["si"].DeepClone(), ["t"] = new JsonObject { ["t"] = new JsonObject { ["t"] = troops } } });
+            }
             return "null";
         }
 

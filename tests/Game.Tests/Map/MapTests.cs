@@ -3,6 +3,7 @@ using System.Linq;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Alliances.Commands;
+using Assets.Model.Base.Gameplay.AutoRefresh;
 using Assets.Model.Base.Gameplay.Locations;
 using Assets.Model.Base.Gameplay.Locations.Mines;
 using Assets.Model.Base.Gameplay.Locations.Towers.Commands;
@@ -240,6 +241,25 @@ namespace Game.Tests.Map
                     var unit = user.Units.FindInSectorUnit(user.Id, -9001);
                     Assert.Equal(20, unit.TroopsPayload.Troops.Get(TroopsTypeId.InfantryUnit1Mutant));
                     Assert.Equal(unit.TroopsPayload.Troops.CountByType, user.Locations[9001].GameData.WorldData.Units.Single(u => u.OwnerUserId == user.Id).TroopsPayload.Troops.CountByType);
+                }
+            });
+        }
+
+        [Fact]
+        public void J34_ReturnedAttackingTroopsLeaveTheTowerAndMarchHome()
+        {
+            Commands.AtServer(() =>
+            {
+                Main.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.HasAlliance; });
+                Assert.True(Commands.Ok(new GetOwnLocationsCmd(new List<long> { 9001 })));
+                Assert.True(Commands.Ok(new ReturnTowerAttackingUnitsCmd(9001)));
+                // The units tab's reload lists no troops in the tower; the next refresh has the player's on their way home.
+                Assert.True(Commands.Ok(new GetOwnLocationsCmd(new List<long> { 9001 })));
+                Assert.True(Commands.Ok(new AutoRefreshCmd()));
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Empty(user.Locations[9001].GameData.WorldData.Units);
+                    Assert.NotNull(user.Units.Get().Single(u => u.UnitId == 9102).StateMovingBack);
                 }
             });
         }
