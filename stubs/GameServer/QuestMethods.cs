@@ -14,6 +14,9 @@
 // - StartQuest {i quest id}: a new quest (state 0) starts now, its deadline its daily duration (c[0].l.d minutes) from now.
 // - RefreshDailyQuests: the daily quests (prototypes from 180000) neither in progress nor completed (their prize waiting)
 //   are new again; refreshed now (qd a: r time, n count).
+// - BlackMarket.ActivateItem of a daily quests reset item (staticData bk i rd: k kind), once ShopMethods has used it up:
+//   counted (qd a z), and the data's daily prototypes (dailyQuests) of its kind (static dd q k) neither in progress nor
+//   completed (their prize waiting) open anew; answered with the stored game data, so the client lists them.
 // - OpenTreasureBox {b box, p prototype}: the treasure event's box is opened: its state is completed and the
 //   discount the treasure quest holds (d) is won: it becomes the player's gift discount's (di); true.
 // - LoyalityProgramManager.GiveLoyalityProgramPrize {d days}: the days' prizes (staticData.lp) are taken and
@@ -51,6 +54,8 @@ namespace GameServer
                     return true;
                 case "CloseQuests":
                     world.Edit(root => (input["q"] as JsonArray).Sum(q => Close(root, (int)q["i"])));
+                    // The reply's revision, then the closing's after it, so the next refresh (AutoRefresh) carries it: the client counts its daily quests (a reset item's check) from full data only.
+                    world.Edit(root => { World.Revise(root, request); World.Revise(root, request); return 0; });
                     reply = EditReply(world, request, null);
                     return true;
                 case "TryCompleteQuest":
@@ -208,6 +213,28 @@ namespace GameServer
             daily["r"] = World.Now();
             daily["n"] = (daily["n"] == null ? 0 : (int)daily["n"]) + 1;
             return 0;
+        }
+
+        /// <summary>The activation's reply, or for a daily quests reset item the stored game data after the reset, with the activation's output.</summary>
+        public static string ResetDaily(World world, JsonObject request, string activated)
+        {
+            return world.Edit(root =>
+            {
+                var reset = (root["staticData"]["bk"]["i"] as JsonArray).FirstOrDefault(i => (int)i["i"] == (int)request["o"]["i"])?["rd"];
+                if (reset == null) return activated;
+                var daily = User(root)["qd"]["a"];
+                daily["z"] = (daily["z"] == null ? 0 : (int)daily["z"]) + 1;
+                var kinds = root["staticData"]["dd"]["q"].AsArray();
+                foreach (var prototype in root["dailyQuests"].AsArray().Where(p => kinds.Any(q => (int)q["i"] == (int)p["i"] - DailyPrototypeStart && (int)q["k"] == (int)reset["k"])
+                    && !States(root).Any(s => (int)s["i"] == (int)p["i"] && ((int)s["s"] == InProgress || (int)s["s"] == Completed))))
+                {
+                    States(root).Remove(States(root).FirstOrDefault(s => (int)s["i"] == (int)prototype["i"]));
+                    var state = prototype.DeepClone();
+                    state["a"] = World.Now();
+                    States(root).Add(state);
+                }
+                return Refresh(world, request, JsonNode.Parse(activated)["o"]);
+            });
         }
 
         private static int OpenBox(JsonObject root, int prototypeId)

@@ -37,6 +37,7 @@ namespace GameServer
                     return true;
                 case "BlackMarket.ActivateItem":
                     reply = QuestMethods.EditReply(world, request, world.Edit(root => ActivateItem(root, input)));
+                    reply = QuestMethods.ResetDaily(world, request, reply);
                     return true;
                 case "BlackMarket.BuySkillPoints":
                     world.Edit(root => BuySkillPoints(root, (int)request["o"]));

@@ -11,6 +11,7 @@ using Assets.Model.Base.Gameplay.Ratings.Tournaments;
 using Assets.Model.Base.Gameplay.Ratings;
 using Assets.Model.Base.Gameplay.SessionChest;
 using Assets.Model.Base.Gameplay.Shop.Commands;
+using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base;
@@ -103,6 +104,24 @@ namespace Game.Tests.Quests
                 }
                 Main.Execute(new BuyDailyBoostCmd(daily));
                 UntilCompleted(180001);
+            });
+        }
+
+        /// <summary>J57: the daily quests reset item used after a daily quest's prize is taken lists both daily quests again; they stay after a refresh.</summary>
+        [Fact]
+        public void DailyResetItemOpensNewDailyQuests()
+        {
+            AtServer(() =>
+            {
+                Close(180002);
+                Main.Execute(new ActivateBlackMarketItemCmd(10002));
+                Main.Execute(new RefreshDailyQuestsCmd());
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Equal(new[] { 180001, 180002 }, user.Quests.GetDailyQuests().Where(s => s.StateId == QuestStateId.New).Select(s => s.PrototypeId).OrderBy(i => i));
+                    Assert.Equal(1, user.BlackMarket.ResetDailyQuestCount);
+                    Assert.Equal(0, user.BlackMarket.GetItemsCount(10002));
+                }
             });
         }
 
