@@ -17,6 +17,15 @@
 //   item of the type and answers the EffectItem its effect data (ed: e type, d seconds, p power) makes: {o player,
 //   z target, t type, a active state {s 100 active, i the next state id (ef n), d until now + its seconds, v power,
 //   c item type, l its duration}}; stored among the player's effects (ef s), in place of one of the same type and target.
+// - EffectManager.RemoveFinishedStates: the stored effects with no next state (n) and no active one still running (a d) go.
+// - BlackMarket.BuyExperience (Input: the next level): the experience the stored level still needs (staticData.ld p), at most
+//   signIn z saleable_experience_max_count, for its gold price (times saleable_experience_crystal_price, at least
+//   saleable_experience_min_price, up to tens) is taken from the stored resources and added to the stored experience (a x);
+//   each level it reaches (a l) gives its prize (ld a: r resources, t t troops, s skill points); Output {Item1 gold, Item2 experience}.
+// - BlackMarket.BuyCaravansCapacity / BlackMarket.BuyExtraFavoriteUsers (Input {i offer}): the static offer's (bk cc / eu:
+//   r price, b boost) price is taken and its boost added to the stored caravan capacity percent boost (ad pb) / extra favourite
+//   users (ku a), up to the static limit (ku c / a); the caravan capacity percent (ad p) rises with it, and the capacity
+//   (ad c) is the static one (cc) at that percent.
 // Replies are user replies under the next revision (QuestMethods.EditReply), so the client applies their output.
 using System;
 using System.Linq;
@@ -44,6 +53,21 @@ namespace GameServer
                     return true;
                 case "EffectManager.ActivateEffectItem":
                     reply = QuestMethods.EditReply(world, request, world.Edit(root => ActivateEffect(root, world.PlayerId, input)));
+                    return true;
+                case "EffectManager.RemoveFinishedStates":
+                    world.Edit(RemoveFinished);
+                    reply = QuestMethods.EditReply(world, request, null);
+                    return true;
+                case "BlackMarket.BuyExperience":
+                    reply = QuestMethods.EditReply(world, request, world.Edit(BuyExperience));
+                    return true;
+                case "BlackMarket.BuyCaravansCapacity":
+                    world.Edit(root => Caravans(root, BuyBoost(root, "cc", Int(input, "i"), User(root)["ad"], "pb", "c")));
+                    reply = QuestMethods.EditReply(world, request, null);
+                    return true;
+                case "BlackMarket.BuyExtraFavoriteUsers":
+                    world.Edit(root => BuyBoost(root, "eu", Int(input, "i"), User(root)["ku"], "a", "a"));
+                    reply = QuestMethods.EditReply(world, request, null);
                     return true;
                 case "bluelight.removebonus":
                     world.Edit(root => RemoveBonus(root, input));
@@ -120,6 +144,59 @@ namespace GameServer
             stored.Remove(stored.FirstOrDefault(e => (int)e["t"] == (int)effect["t"] && (long)e["z"] == (long)input["t"]));
             stored.Add(effect.DeepClone());
             return effect;
+        }
+
+        private static int RemoveFinished(JsonObject root)
+        {
+            var stored = User(root)["ef"]["s"].AsArray();
+            foreach (var effect in stored.Where(e => e["n"] == null && (e["a"] == null || World.Passed(e["a"]["d"]))).ToList()) stored.Remove(effect);
+            return 0;
+        }
+
+        private static JsonObject BuyExperience(JsonObject root)
+        {
+            var account = User(root)["a"];
+            var levels = root["staticData"]["ld"];
+            var level = (int)account["l"];
+            var experience = Math.Min(World.Number(levels["p"][level]) - World.Number(account["x"]), Setting(root, "saleable_experience_max_count:"));
+            var gold = Math.Ceiling(Math.Max(experience * Setting(root, "saleable_experience_crystal_price:"), Setting(root, "saleable_experience_min_price:")) / 10) * 10;
+            World.AddResources(account["r"], new JsonObject { ["g"] = gold }, -1);
+            account["x"] = World.Num(World.Number(account["x"]) + experience);
+            for (; level < levels["p"].AsArray().Count && World.Number(levels["p"][level]) <= World.Number(account["x"]); level++)
+            {
+                var prize = levels["a"][(level + 1).ToString()];
+                World.AddResources(account["r"], prize?["r"], 1);
+                World.AddResources(User(root)["td"]["r"]["t"], prize?["t"]?["t"], 1);
+                World.AddResources(User(root)["sa"], prize?["s"] == null ? null : new JsonObject { ["p"] = prize["s"].DeepClone() }, 1);
+            }
+            account["l"] = level;
+            return new JsonObject { ["Item1"] = gold, ["Item2"] = experience };
+        }
+
+        /// <summary>The boost added (the stored one's rise).</summary>
+        private static int BuyBoost(JsonObject root, string offers, int typeId, JsonNode stored, string key, string limit)
+        {
+            var offer = root["staticData"]["bk"][offers].AsArray().First(o => (int)o["i"] == typeId);
+            World.AddResources(User(root)["a"]["r"], offer["r"], -1);
+            var held = stored[key] == null ? 0 : (int)stored[key];
+            stored[key] = Math.Min(held + (int)offer["b"], (int)root["staticData"]["ku"][limit]);
+            return (int)stored[key] - held;
+        }
+
+        /// <summary>The stored caravan capacity percent (ad p) rises by the boost added, and the capacity (ad c) is the static one (cc) at that percent, rounded up, as the client's UpdateAcceleration sets them.</summary>
+        private static int Caravans(JsonObject root, int added)
+        {
+            var construction = User(root)["ad"];
+            construction["p"] = (construction["p"] == null ? 0 : (int)construction["p"]) + added;
+            construction["c"] = Math.Ceiling(World.Number(root["staticData"]["cc"]) * (100 + (int)construction["p"]) / 100);
+            return 0;
+        }
+
+        /// <summary>The number of the sign-in setting "name:value" (signIn z).</summary>
+        private static double Setting(JsonObject root, string name)
+        {
+            var entry = root["signIn"]["z"].AsArray().Select(z => (string)z).First(z => z.StartsWith(name));
+            return double.Parse(entry.Substring(name.Length), System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>{b {u boost end: now + the item's boost seconds}, c {g no gems}}; no end for an item that is no boost.</summary>

@@ -1,6 +1,9 @@
 using System.Linq;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay.Misc;
+using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
+using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.CommandCenter;
@@ -28,6 +31,24 @@ namespace Game.Tests.Sector
                 // The queue a frame refreshes the enabled contexts from; the mines come with the GetOwnLocations reply.
                 Main.Until(() => AppViewModel.RefreshQueue.TryRefresh() && contacts.ContactsList.Any(c => c.IsFavoriteUser && (string)c.Comment == "rich target")
                     && mines.LocationsList.Any(l => l.IsUserOwner));
+            });
+        }
+
+        /// <summary>J23, J25: the caravan capacity boost and the extra favourite places bought for black crystals are kept at the server: a new sign-in brings them back.</summary>
+        [Fact]
+        public void J25_BoughtFavouritePlacesAndCaravanCapacityStayAfterANewSignIn()
+        {
+            Main.AtServer(port =>
+            {
+                Exec(new BuyCaravansCapacityBoostCmd(CaravansCapacityBoostTypeId.BoostValue1));
+                Exec(new BuyExtraFavoriteUsersCmd(ExtraFavoriteUsersBoostTypeId.BoostValue1));
+                Main.SignInAt(port);
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Equal(1100, user.Units.CaravanCapacity);
+                    Assert.Equal(25, user.KnownUsers.FavoriteUsersCurrentLimit);
+                    Assert.Equal(20, user.Resources.Raw.BlackCrystals);
+                }
             });
         }
     }

@@ -69,6 +69,24 @@ namespace Game.Tests.Sector
             });
         }
 
+        /// <summary>J19: the bought level, its price and its level's prize are kept at the server: a new sign-in brings them back.</summary>
+        [Fact]
+        public void J19_ABoughtLevelStaysAfterANewSignIn()
+        {
+            Main.AtServer(port =>
+            {
+                Exec(new BuyExperienceCmd());
+                Main.SignInAt(port);
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Equal(6, user.Experience.Level);
+                    Assert.Equal(1500, user.Experience.Experience);
+                    Assert.Equal(470, user.Resources.Raw.GoldMoney);
+                    Assert.Equal(15, user.Troops.Get().CountByType[5]);
+                }
+            });
+        }
+
         [Fact]
         public void J26_ASkillIsLearnedAndPointsAreReset()
         {
