@@ -149,8 +149,7 @@ namespace GameServer
         private static JsonNode BuySlots(JsonObject root)
         {
             var inventory = Inventory(root);
-            var setting = root["signIn"]["z"].AsArray().Select(z => (string)z).FirstOrDefault(z => z.StartsWith("inventory_purchase_storage_slot_count:"));
-            var count = setting == null ? 0 : int.Parse(setting.Split(':')[1]);
+            var count = (int)World.Setting(root, "inventory_purchase_storage_slot_count:");
             var last = inventory["l"] == null ? 0 : (int)inventory["l"];
             var price = new JsonObject();
             for (var slotId = last + 1; slotId <= last + count; slotId++)

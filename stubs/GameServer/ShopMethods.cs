@@ -159,8 +159,8 @@ namespace GameServer
             var account = User(root)["a"];
             var levels = root["staticData"]["ld"];
             var level = (int)account["l"];
-            var experience = Math.Min(World.Number(levels["p"][level]) - World.Number(account["x"]), Setting(root, "saleable_experience_max_count:"));
-            var gold = Math.Ceiling(Math.Max(experience * Setting(root, "saleable_experience_crystal_price:"), Setting(root, "saleable_experience_min_price:")) / 10) * 10;
+            var experience = Math.Min(World.Number(levels["p"][level]) - World.Number(account["x"]), World.Setting(root, "saleable_experience_max_count:"));
+            var gold = Math.Ceiling(Math.Max(experience * World.Setting(root, "saleable_experience_crystal_price:"), World.Setting(root, "saleable_experience_min_price:")) / 10) * 10;
             World.AddResources(account["r"], new JsonObject { ["g"] = gold }, -1);
             account["x"] = World.Num(World.Number(account["x"]) + experience);
             for (; level < levels["p"].AsArray().Count && World.Number(levels["p"][level]) <= World.Number(account["x"]); level++)
@@ -191,13 +191,6 @@ namespace GameServer
             construction["p"] = (construction["p"] == null ? 0 : (int)construction["p"]) + added;
             construction["c"] = Math.Ceiling(World.Number(root["staticData"]["cc"]) * (100 + (int)construction["p"]) / 100);
             return 0;
-        }
-
-        /// <summary>The number of the sign-in setting "name:value" (signIn z).</summary>
-        private static double Setting(JsonObject root, string name)
-        {
-            var entry = root["signIn"]["z"].AsArray().Select(z => (string)z).First(z => z.StartsWith(name));
-            return double.Parse(entry.Substring(name.Length), System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>{b {u boost end: now + the item's boost seconds}, c {g no gems}}; no end for an item that is no boost.</summary>

@@ -3,6 +3,7 @@
 // default replies, keyed as the client's DTO classes read them. "{address}" in the file becomes
 // this server's host:port, so the cluster and its segment point back here.
 using System;
+using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -87,6 +88,13 @@ namespace GameServer
         public static bool Passed(JsonNode time)
         {
             return DateTime.Parse((string)time).ToUniversalTime() <= DateTime.UtcNow;
+        }
+
+        /// <summary>The number of the sign-in setting "name:value" (signIn z); 0 when the data has none.</summary>
+        public static double Setting(JsonObject root, string name)
+        {
+            var entry = root["signIn"]["z"].AsArray().Select(z => (string)z).FirstOrDefault(z => z.StartsWith(name));
+            return entry == null ? 0 : double.Parse(entry.Substring(name.Length), System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>A number node's value, whatever numeric type it was made from (a node the stand-in's own edits made from an int casts to int only).</summary>
