@@ -28,7 +28,8 @@
 //   td o, free td e, the latest first); Output {p price (signIn rp per troop for paid ones), t troops, i losses}.
 // - SendUnit (UnitSendCmd.Input {o owner, t target, u target type, ti troops, di trading}): the Unit with a new
 //   id, moving forward from now (the bunker time for a bunker order), the bunker unit moving back home for a
-//   return from the player's bunker, or pending departure back for any other return.
+//   return from the player's bunker, or pending departure back for any other return; a caravan (di) is stored
+//   among the player's marches (wd u) and its resources (di r) taken from the stored ones.
 // - CancelUnit, UnitReturnInstantly, UnitReturnBoost, UnitManager.ApplyMovementBoost: from the sent unit's or the
 //   stored march's times (the stored player's marches leave at sign-in, Depart); a stored march's change raises the
 //   revision past the reply's, so the next refresh carries it.
@@ -451,6 +452,14 @@ namespace GameServer
             if (input["di"] != null) unit["pd"] = input["di"].DeepClone();
             world.Edit(root =>
             {
+                // A caravan is the stored player's march, its resources taken from the stored ones, so the next refresh carries both.
+                if (input["di"] != null)
+                {
+                    root["user"]["g"]["wd"]["u"].AsArray().Add(unit.DeepClone());
+                    World.AddResources(root["user"]["g"]["a"]["r"], input["di"]["r"], -1);
+                    World.Revise(root, request);
+                    return unit;
+                }
                 var units = root["sentUnits"] as JsonObject;
                 if (units == null) root["sentUnits"] = units = new JsonObject();
                 units[unit["i"].ToString()] = unit.DeepClone();

@@ -3,6 +3,7 @@ using System.Linq;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.AutoRefresh;
+using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
@@ -96,6 +97,23 @@ namespace Game.Tests.Sector
                 {
                     Assert.Equal(35, user.Troops.Get().CountByType[1]);
                     Assert.Equal(2, user.Units.RobberyCounter);
+                }
+            });
+        }
+
+        /// <summary>J23: a caravan sent to an alliance member takes its resources at the server: a new sign-in brings the caravan and the resources left (issue 47).</summary>
+        [Fact]
+        public void J23_ASentCaravanStaysAfterANewSignIn()
+        {
+            Main.AtServer(port =>
+            {
+                using (var user = AppModel.ReadUser()) Assert.Equal(1000, user.Units.CaravanCapacity);
+                Exec(new UnitSendCmd(AppModel.UserId, 1002, new TradingPayload { NumberOfCaravans = 1, CaravanSpeed = 10, Resources = new Resources { Uranium = 300 } }, null));
+                Main.SignInAt(port);
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Equal(300, user.Units.Get().Single(u => u.TargetUserId == 1002).TradingPayload.Resources.Uranium);
+                    Assert.InRange(user.Resources.Raw.Uranium, 4700, 4710);
                 }
             });
         }
