@@ -28,10 +28,13 @@
 //   td o, free td e, the latest first); Output {p price (signIn rp per troop for paid ones), t troops, i losses}.
 // - SendUnit (UnitSendCmd.Input {o owner, t target, u target type, ti troops, di trading}): the Unit with a new
 //   id, moving forward from now (the bunker time for a bunker order), the bunker unit moving back home for a
-//   return from the player's bunker, or pending departure back for any other return; a caravan (di) is stored
-//   among the player's marches (wd u) and its resources (di r) taken from the stored ones.
-// - CancelUnit, UnitReturnInstantly, UnitReturnBoost, UnitManager.ApplyMovementBoost: from the sent unit's or the
-//   stored march's times (the stored player's marches leave at sign-in, Depart); a stored march's change raises the
+//   return from the player's bunker, or pending departure back for any other return; stored as UnitSendCmd.Edit
+//   changes the client's: the march among the player's marches (wd u), its troops (less those from the bunker, bt) or
+//   resources (di r) taken from the stored ones, a robbery at a player counted (wd r, d); troops to the bunker stand in
+//   the stored bunker unit at once (the bunker time), troops back from it leave it for the sector, and a return
+//   leaves the unit standing at the target.
+// - CancelUnit, UnitReturnInstantly, UnitReturnBoost, UnitManager.ApplyMovementBoost: from the stored
+//   march's times (the stored player's marches leave at sign-in, Depart); a stored march's change raises the
 //   revision past the reply's, so the next refresh carries it.
 // - ImproveSkill (Input {i type}): Output {s skill} with its level and times from now; DiscardPoints (Input {i points
 //   by skill type}; Output {p price by attempt}) and DiscardPointsByItem (Output {p removed item, -1 for the free one}).
@@ -452,20 +455,75 @@ namespace GameServer
             if (input["di"] != null) unit["pd"] = input["di"].DeepClone();
             world.Edit(root =>
             {
-                // A caravan is the stored player's march, its resources taken from the stored ones, so the next refresh carries both.
-                if (input["di"] != null)
+                // The stored player's data changes as UnitSendCmd.Edit changes the client's, so the next refresh carries it.
+                var data = root["user"]["g"];
+                var units = data["wd"]["u"].AsArray();
+                var sector = data["td"]["r"]["t"];
+                var troops = input["ti"]?["t"]["t"];
+                var bunker = units.FirstOrDefault(u => u["ss"] != null && (int)u["pt"]["o"] == 7 && u["o"].ToString() == data.Parent["i"].ToString() && u["t"].ToString() == u["o"].ToString());
+                if (input["di"] != null) World.AddResources(data["a"]["r"], input["di"]["r"], -1);
+                if (input["bt"] != null) TakeFromUnit(units, bunker, input["bt"]["t"]);
+                if (order == 7)
                 {
-                    root["user"]["g"]["wd"]["u"].AsArray().Add(unit.DeepClone());
-                    World.AddResources(root["user"]["g"]["a"]["r"], input["di"]["r"], -1);
-                    World.Revise(root, request);
-                    return unit;
+                    // The bunker time is the static one, so the troops stand in the stored bunker unit (the first one is this unit).
+                    AddTroops(sector, troops, -1);
+                    if (bunker == null) units.Add(new JsonObject { ["i"] = unit["i"].DeepClone(), ["o"] = unit["o"].DeepClone(), ["t"] = unit["t"].DeepClone(), ["u"] = 0, ["ss"] = new JsonObject(), ["pt"] = new JsonObject { ["o"] = 7, ["t"] = new JsonObject { ["t"] = troops.DeepClone() } } });
+                    else AddTroops(bunker["pt"]["t"]["t"], troops, 1);
                 }
-                var units = root["sentUnits"] as JsonObject;
-                if (units == null) root["sentUnits"] = units = new JsonObject();
-                units[unit["i"].ToString()] = unit.DeepClone();
-                return units;
+                else if (fromBunker)
+                {
+                    TakeFromUnit(units, bunker, troops);
+                    AddTroops(sector, troops, 1);
+                }
+                else
+                {
+                    // A return leaves the unit standing at the target (UnitWrapper.Sent); any other march takes its troops from the sector, less those from the bunker.
+                    var standing = units.FirstOrDefault(u => u["ss"] != null && u["o"].ToString() == unit["o"].ToString() && u["t"].ToString() == unit["t"].ToString());
+                    if (order == 9 && standing != null) TakeFromUnit(units, standing, troops);
+                    else if (troops != null)
+                    {
+                        AddTroops(sector, troops, -1);
+                        if (input["bt"] != null) AddTroops(sector, input["bt"]["t"], 1);
+                    }
+                    if (order == 2 && (int)unit["u"] != 1 && !units.Any(u => u["ss"] != null && (int)u["pt"]["o"] == 3 && u["t"].ToString() == unit["t"].ToString()))
+                        UseRobbery(data["wd"], (int)root["staticData"]["ku"]["r"], now);
+                    units.Add(unit.DeepClone());
+                }
+                World.Revise(root, request);
+                return unit;
             });
             return GameMethods.UserReply(request, unit);
+        }
+
+        /// <summary>Adds the troops (count by type) to the held ones times the factor; a type that runs out is dropped.</summary>
+        private static void AddTroops(JsonNode held, JsonNode troops, int factor)
+        {
+            World.AddResources(held, troops, factor);
+            foreach (var type in held.AsObject().Where(t => World.Number(t.Value) == 0).Select(t => t.Key).ToList()) held.AsObject().Remove(type);
+        }
+
+        /// <summary>Takes the troops out of the standing unit (the bunker's); an emptied unit goes.</summary>
+        private static void TakeFromUnit(JsonArray units, JsonNode standing, JsonNode troops)
+        {
+            if (standing == null) return;
+            AddTroops(standing["pt"]["t"]["t"], troops, -1);
+            if (standing["pt"]["t"]["t"].AsObject().Count == 0) units.Remove(standing);
+        }
+
+        /// <summary>
+        /// One robbery used up as UnitWrapper.DecRobberyCounter does (wd r left, wd d the next one's date): none left and a date
+        /// pending refuses it, none left without a date starts again from the limit; below the limit a robbery comes back
+        /// 24 / limit hours after the pending date (or now), and a pending date still to come stays.
+        /// </summary>
+        private static void UseRobbery(JsonNode world, int limit, DateTime now)
+        {
+            var left = world["r"] == null ? 0 : (int)world["r"];
+            var pending = world["d"] == null ? (DateTime?)null : DateTime.Parse((string)world["d"]).ToUniversalTime();
+            if (left <= 0 && pending != null) return;
+            if (left <= 0) left = limit;
+            world["r"] = left = Math.Max(0, left - 1);
+            if (left >= limit) world["d"] = null;
+            else if (pending == null || pending <= now) world["d"] = World.Time((pending ?? now).AddHours(24.0 / limit));
         }
 
         /// <summary>A cancelled march turns back now and takes as long back as it went.</summary>
@@ -732,14 +790,14 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Edits the sent unit or the stored player's march. A march of the stored player changes under a revision past the
+        /// Edits the stored player's march. A march of the stored player changes under a revision past the
         /// reply's (the request's known one and one), so the next refresh (AutoRefresh) carries it to the client.
         /// </summary>
         private static JsonObject EditUnit(World world, JsonObject request, JsonNode id, Func<JsonObject, JsonObject> edit)
         {
             return world.Edit(root =>
             {
-                var unit = (root["sentUnits"] as JsonObject)?[id.ToString()] as JsonObject;
+                JsonObject unit = null;
                 foreach (var stored in root["user"]["g"]["wd"]["u"].AsArray())
                 {
                     if (unit != null || stored["i"].ToString() != id.ToString()) continue;

@@ -118,6 +118,26 @@ namespace Game.Tests.Sector
             });
         }
 
+        /// <summary>J22, J23: a robbery, troops sent to the bunker and some back are stored at the server: a new sign-in brings the march, the troops where they went and one robbery fewer (issue 50).</summary>
+        [Fact]
+        public void J23_ASentMarchAndTheBunkerTroopsStayAfterANewSignIn()
+        {
+            Main.AtServer(port =>
+            {
+                Send(2001, TroopsOrderId.Robbery, 5);
+                Send(AppModel.UserId, TroopsOrderId.Bunker, 5);
+                Send(AppModel.UserId, TroopsOrderId.Return, 2);
+                Main.SignInAt(port);
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Equal(5, March().TroopsPayload.Troops.CountByType[1]);
+                    Assert.Equal(32, user.Troops.Get().CountByType[1]);
+                    Assert.Equal(3, user.Units.GetTroopsInBunkerAmount());
+                    Assert.Equal(2, user.Units.RobberyCounter);
+                }
+            });
+        }
+
         [Fact]
         public void J24_TheStoredMarchIsSpedUpAndCancelled()
         {
