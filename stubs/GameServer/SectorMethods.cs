@@ -460,7 +460,9 @@ namespace GameServer
                 var units = data["wd"]["u"].AsArray();
                 var sector = data["td"]["r"]["t"];
                 var troops = input["ti"]?["t"]["t"];
-                var bunker = units.FirstOrDefault(u => u["ss"] != null && (int)u["pt"]["o"] == 7 && u["o"].ToString() == data.Parent["i"].ToString() && u["t"].ToString() == u["o"].ToString());
+                // The unit standing at a target (in its sector); the player's own is the bunker unit (UnitWrapper.FindInBunkerUnit).
+                Func<JsonNode, JsonNode, JsonNode> standingAt = (owner, target) => units.FirstOrDefault(u => u["ss"] != null && u["o"].ToString() == owner.ToString() && u["t"].ToString() == target.ToString());
+                var bunker = standingAt(data.Parent["i"], data.Parent["i"]);
                 if (input["di"] != null) World.AddResources(data["a"]["r"], input["di"]["r"], -1);
                 if (input["bt"] != null) TakeFromUnit(units, bunker, input["bt"]["t"]);
                 if (order == 7)
@@ -478,7 +480,7 @@ namespace GameServer
                 else
                 {
                     // A return leaves the unit standing at the target (UnitWrapper.Sent); any other march takes its troops from the sector, less those from the bunker.
-                    var standing = units.FirstOrDefault(u => u["ss"] != null && u["o"].ToString() == unit["o"].ToString() && u["t"].ToString() == unit["t"].ToString());
+                    var standing = standingAt(unit["o"], unit["t"]);
                     if (order == 9 && standing != null) TakeFromUnit(units, standing, troops);
                     else if (troops != null)
                     {
