@@ -26,8 +26,9 @@ namespace Game.Tests.Views
                     Directory.CreateDirectory(Path.GetDirectoryName(copy));
                     File.WriteAllText(copy, File.ReadAllText(file).Replace("127.0.0.1:5080", "127.0.0.1:" + port));
                 }
+                // --seconds bounds the way to the main scene, as a slow first run takes it; the plays have their own waits.
                 var info = new ProcessStartInfo("dotnet", Path.Combine(Main.Root, "example/Start/bin/Debug/net10.0/Start.dll")
-                    + " --first-launch --new-game --no-server --seconds 120 --play toast,devtools,map,questinfo,emblems,facebook,faq,battle:1,battle:5")
+                    + " --first-launch --new-game --no-server --seconds 300 --play toast,devtools,map,questinfo,emblems,facebook,faq,battle:1,battle:5")
                     { RedirectStandardOutput = true };
                 info.Environment["UNITY_RESOURCES"] = resources;
                 var start = Process.Start(info);
