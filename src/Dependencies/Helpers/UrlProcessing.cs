@@ -35,7 +35,7 @@ namespace Assets.Dependencies.Helpers
 
       foreach (string xPair in s.Split('&'))
       {
-        string[] xPairSplitted = xPair.Split('=');
+        string[] xPairSplitted = xPair.Split(new[] { '=' }, 2);
         nvc.Add(xPairSplitted[0], (xPairSplitted.Length == 2 ? xPairSplitted[1] : string.Empty));
       }
 
