@@ -73,6 +73,9 @@ namespace Assets.Dependencies.NGUI.Scripts.UI
 		// Request all symbols only once
 		private static string _requestedSymbols = null;
 		
+		// Fonts that already got the current symbols string
+		private static readonly HashSet<Font> _fontsRequested = new HashSet<Font>();
+		
 		// Request symbols more than one times
 		// if size of font will changes
 		private static bool	_fontChanged 	= false;
@@ -166,8 +169,9 @@ namespace Assets.Dependencies.NGUI.Scripts.UI
 					}
 				}
 				_requestedSymbols = chars.ToString();
+				_fontsRequested.Clear();
 			}
-			else if (!force) {
+			else if (!force && _fontsRequested.Contains(font)) {
 				// skip symbols request
 				// as last symbols array eq current
 				return;
@@ -201,6 +205,7 @@ namespace Assets.Dependencies.NGUI.Scripts.UI
 			}
 			while (_fontChanged);
 			_reqSymCall = false;
+			_fontsRequested.Add(font);
 			
 			// Labels are given fresh UVs only after a rebuild or a forced request, because their
 			// glyph rects in the texture move only then.
@@ -239,6 +244,13 @@ namespace Assets.Dependencies.NGUI.Scripts.UI
 				// Hack!!! For some reason at start label has not setup
 				targetFont.RequestCharactersInTexture(label.text, label._fittedFontSize, FontStyle.Normal);
 				
+				// Ellipsis quads do not follow the text order, so such labels rebuild their mesh.
+				if (label.IsEllipsis)
+				{
+					label.MarkAsChanged();
+					continue;
+				}
+				
 				for (int i = 0; i < label.text.Length; i++)
 				{
 					var ch = label.text[i];
@@ -250,6 +262,10 @@ namespace Assets.Dependencies.NGUI.Scripts.UI
 						if (ch == ' ')
 							continue;
 					}
+
+					// BuildMesh draws no quad for unprinted chars either.
+					if (!label._isPrintedChar(i))
+						continue;
 
 					CharacterInfo charInfo;
 					if (targetFont.GetCharacterInfo(ch, out charInfo, label._fittedFontSize, FontStyle.Normal))
@@ -567,6 +583,7 @@ namespace Assets.Dependencies.NGUI.Scripts.UI
 				if (ch == '\n') 
 				{
 					pos = AddLineFake(pos, i);
+					breakPoint = -1;
 					continue;
 				}
 				else if (ch == ' ')
@@ -612,6 +629,10 @@ namespace Assets.Dependencies.NGUI.Scripts.UI
 							// but break only if current line no empty
 							if (_cantStartLine.Contains(ch) || (i > 0 && _cantEndLine.Contains(text[i - 1])))
 								--i;
+
+							// Nothing fits on a fresh line, so wrapping stops instead of retrying the same glyph
+							if (pos.x == 0f || (_newLinesIndexs.Count > 0 && _newLinesIndexs[_newLinesIndexs.Count - 1] == i))
+								break;
 
 							pos = AddLineFake(pos, i);
 
@@ -1015,7 +1036,7 @@ namespace Assets.Dependencies.NGUI.Scripts.UI
 					{
 						// Starting from -1 counts the gaps between printed chars, not the chars; a
 						// line of 5 chars has 4 gaps.
-						iterationNum += _isPrintedChar(i) ? 1 : 0;
+						iterationNum += _isPrintedChar(i) && !(_newLinesIndexs.Contains(i) && text[i] == ' ') ? 1 : 0;
 					}
 					
 					if (iterationNum < 1) break;
