@@ -128,7 +128,7 @@ namespace Assets.Dependencies.NGUI.Scripts.UI {
 			if (list.Count > 0) { list.RemoveAt(list.Count - 1); }
 		}
 		/* Default style*/
-		private static readonly Style _initStyle = new Style();
+		private readonly Style _initStyle = new Style();
 		#endregion
 
 		private static void ClearArays() {
