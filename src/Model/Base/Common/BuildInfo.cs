@@ -6,7 +6,7 @@ namespace Assets.Model.Base.Common {
 	/// <summary>
 	/// Set on an assembly to describe the build; Initialize reads it once at startup.
 	/// </summary>
-	[AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
+	[AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Class, AllowMultiple = false)]
 	public class BuildInfo : Attribute {
 
 		private static readonly ILog Log = LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
