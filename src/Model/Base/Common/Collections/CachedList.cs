@@ -258,13 +258,19 @@ namespace Assets.Model.Base.Common.Collections
             get { return _values[index]; }
             set
             {
-                // The dictionary entry stays under the old item's key; if the new value has a
-                // different key, lookups by key go through the old key.
+                // The dictionary entry moves to the new item's key; a key already held by another
+                // item throws before either store changes.
                 var prev = _values[index];
                 var key = prev.Key;
 
+                if (!_cache.Comparer.Equals(key, value.Key))
+                {
+                    _cache.Add(value.Key, value);
+                    _cache.Remove(key);
+                }
+
                 _values[index] = value;
-                _cache[key] = value;
+                _cache[value.Key] = value;
             }
         }
     }
