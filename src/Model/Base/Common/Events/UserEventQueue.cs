@@ -147,14 +147,14 @@ namespace Assets.Model.Base.Common.Events
                 {
                     return false;
                 }
-                return ReferenceEquals(_event, item._event) && _arg1.Equals(item._arg1);
+                return ReferenceEquals(_event, item._event) && EqualityComparer<TArg1>.Default.Equals(_arg1, item._arg1);
             }
 
             public override int GetHashCode()
             {
                 unchecked
                 {
-                    return (_arg1.GetHashCode() * 397) ^ (_event == null ? 0 : _event.GetHashCode());
+                    return (EqualityComparer<TArg1>.Default.GetHashCode(_arg1) * 397) ^ (_event == null ? 0 : _event.GetHashCode());
                 }
             }
 
