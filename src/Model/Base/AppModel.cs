@@ -308,7 +308,7 @@ namespace Assets.Model.Base
 		/// <summary>
 		/// Back from the background: the user state may be stale, so the next game request asks
 		/// for a full refresh and the refresh goes at once; logs written to the temp file meanwhile
-		/// are moved to the log.
+		/// are moved to the log (during a send, once that send is released).
 		/// </summary>
 		public static void Resume()
 		{

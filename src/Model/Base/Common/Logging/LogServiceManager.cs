@@ -103,7 +103,7 @@ namespace Assets.Model.Base.Common.Logging
 
         public List<ClientLogRecord> AcquireLogs()
         {
-            if (!AppModel.Settings.LogService.IsEnabled)
+            if (AppModel.Settings.LogService == null || !AppModel.Settings.LogService.IsEnabled)
                 return null;
 
             try
@@ -147,7 +147,7 @@ namespace Assets.Model.Base.Common.Logging
 
         public void Release(bool removeLogs)
         {
-            if (!AppModel.Settings.LogService.IsEnabled)
+            if (AppModel.Settings.LogService == null || !AppModel.Settings.LogService.IsEnabled)
                 return;
 
             lock (SyncObject)
@@ -179,14 +179,14 @@ namespace Assets.Model.Base.Common.Logging
 
         public void FlushLogs()
         {
-            if (!AppModel.IsActive || !AppModel.Settings.LogService.IsEnabled)
+            if (!AppModel.IsActive || AppModel.Settings.LogService == null || !AppModel.Settings.LogService.IsEnabled)
                 return;
 
             try
             {
                 lock (SyncObject)
                 {
-                    if (!File.Exists(_tempLogsFilePath))
+                    if (_logsSending || !File.Exists(_tempLogsFilePath))
                         return;
 
                     var total = 0;
