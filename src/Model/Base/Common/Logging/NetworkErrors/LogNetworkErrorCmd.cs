@@ -30,7 +30,7 @@ namespace Assets.Model.Base.Common.Logging.NetworkErrors
             AddTestCommands();
             AddGetStateCommand();
 
-            foreach (var cmd in _testCommands)
+            foreach (var cmd in _testCommands.ToArray())
             {
                 cmd.Execute();
             }
