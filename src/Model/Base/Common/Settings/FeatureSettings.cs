@@ -1,6 +1,7 @@
 namespace Assets.Model.Base.Common.Settings
 {
     using System;
+    using System.Globalization;
     using System.Linq;
     using Assets.Model.Base.Gameplay.Login;
     using UnityEngine;
@@ -206,9 +207,9 @@ namespace Assets.Model.Base.Common.Settings
             var value = speedLevelString.Split(':')[1];
 
             var valueToDouble = 1.0;
-            // Parsed with the current culture, so a device locale that uses ',' as its decimal
-            // separator affects parsing. Falls back to 1 on failure.
-            if (double.TryParse(value, out valueToDouble))
+            // Parsed with the invariant culture, so the device locale does not affect parsing.
+            // Falls back to 1 on failure.
+            if (double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out valueToDouble))
             {
                 return valueToDouble; 
             }
