@@ -21,9 +21,9 @@ public static class SettingsExtensions {
 
     T loadedSaveData = default(T);
     try {
-      // Reads from the local store, not from the settings passed in, while deletion below goes
-      // through the passed settings.
-      var json = AppModel.Settings.Local.GetString(key);
+      // Reads from the settings passed in, the same store that deletion below goes
+      // through.
+      var json = settings.GetString(key);
       if (!string.IsNullOrEmpty(json))
         loadedSaveData = Json.JsonMain.FromJsonStr<T>(json);
     } catch (Exception e) {
