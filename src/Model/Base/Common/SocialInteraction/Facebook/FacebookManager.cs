@@ -510,7 +510,7 @@ namespace Assets.Model.Base.Common.SocialInteraction.Facebook
 					From = note.Id.ToString(CultureInfo.InvariantCulture),
 					FromSocialId = note.SocialId,
 				};
-			}).ToList();
+			}).Where(g => g != null).ToList();
 	        if (clientGifts.Count > 0)
 	        {
 		        new InitializeGiftsCmd(clientGifts).Execute();
