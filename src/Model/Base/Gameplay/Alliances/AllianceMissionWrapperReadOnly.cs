@@ -130,11 +130,10 @@ namespace Assets.Model.Base.Gameplay.Alliances
 		{
 			var currentMission = GetCurrentMission();
 
-			// With no mission in progress every user's progress reads as zero, even for past
-			// missions.
+			// With no mission in progress every user's progress reads as the stored value.
 			if( currentMission == null )
 			{
-				return 0;
+				return TryGetValue( userId, mission.ValueByUser );
 			}
 
 			var userValue = TryGetValue( userId, mission.ValueByUser );
