@@ -41,10 +41,11 @@ namespace Assets.Model.Base.Gameplay.Alliances
 
 		/// <summary>
 		/// Each sub-wrapper is bound before OnChanged is queued, so listeners see consistent data.
-		/// Alliance itself is not assigned here.
+		/// Alliance itself is assigned first.
 		/// </summary>
 		void IAllianceWrapper.InitImpl	(Alliance alliance)
 		{
+			Alliance = alliance;
 			((IAllianceWrapper)Membership).InitImpl	(alliance);
 			((IAllianceWrapper)Permissions).InitImpl(alliance);
 			((IAllianceWrapper)Towers).InitImpl		(alliance);
