@@ -41,6 +41,7 @@ namespace Assets.Model.Base.Gameplay.Alliances.Data
 			MemberPermittedToReturnTroopsFromSlots = other.MemberPermittedToReturnTroopsFromSlots;
 			OccupiedTeritory = other.OccupiedTeritory;
 			OccupiedTeritoryPure = other.OccupiedTeritoryPure;
+			InfluencePoints = other.InfluencePoints;
 
 			// Marks the listed towers in location notes as owned by the user's current alliance.
 			// It must run after OccupiedTowerIds is replaced.
