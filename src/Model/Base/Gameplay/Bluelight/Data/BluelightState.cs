@@ -73,8 +73,8 @@ namespace Assets.Model.Base.Gameplay.Bluelight.Data
         }
 
         /// <summary>
-        /// The arrays use their reference hash, so two lists with the same content can hash
-        /// differently.
+        /// The arrays are hashed by their contents, so two lists with the same content hash
+        /// alike.
         /// </summary>
         public int CalcHash()
         {
@@ -88,8 +88,8 @@ namespace Assets.Model.Base.Gameplay.Bluelight.Data
             result = (result * 397) ^ EndTime.GetHashCode();
             result = (result * 397) ^ StateId.GetHashCode();
             result = (result * 397) ^ BonusId.GetHashCode();
-            result = (result * 397) ^ (StepsPoints != null ? StepsPoints.GetHashCode() : 0);
-            result = (result * 397) ^ (ObtainedBonusIds != null ? ObtainedBonusIds.GetHashCode() : 0);
+            result = (result * 397) ^ (StepsPoints != null ? StepsPoints.CalcHash() : 0);
+            result = (result * 397) ^ (ObtainedBonusIds != null ? ObtainedBonusIds.CalcHash() : 0);
             return result;
         }
     }

@@ -30,8 +30,8 @@ namespace Assets.Model.Base.Gameplay.Bluelight.Data
         {
             var result = PointsOverflow.GetHashCode();
             result = (result * 397) ^ LastBluelightEventId.GetHashCode();
-            // Each entry combines its key with the state's GetHashCode, not with CalcHash.
-            result = (result * 397) ^ (BluelightByEventIds != null ? UpdatableUtils.CalcHash(BluelightByEventIds, kvp => kvp.Key.GetHashCode() * 397 ^ kvp.Value.GetHashCode()) : 0);
+            // Each entry combines its key with the state's CalcHash.
+            result = (result * 397) ^ (BluelightByEventIds != null ? UpdatableUtils.CalcHash(BluelightByEventIds, kvp => kvp.Key.GetHashCode() * 397 ^ kvp.Value.CalcHash()) : 0);
             return result;
         }
     }
