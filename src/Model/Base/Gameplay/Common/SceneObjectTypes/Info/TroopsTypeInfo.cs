@@ -180,6 +180,8 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info {
         /// </summary>
         private double GetMaxValue(List<SupportItem> items) {
             double max = 0;
+            if (items == null)
+                return max;
             for (int i = 0; i < items.Count; i++) {
                 var item = items[i];
                 if (item.Bonus > max)
