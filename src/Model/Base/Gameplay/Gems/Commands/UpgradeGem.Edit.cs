@@ -53,7 +53,7 @@ namespace Assets.Model.Base.Gameplay.Gems.Commands
       _oldGems[0] = gem0;
       // LevelInfos is indexed by Level - 1, so the maximum level equals the array length. For
       // example, with 5 entries a level-5 gem cannot be upgraded.
-      if (gem0.Level >= sceneObjectType.GemInfo.LevelInfos.Length + 1)
+      if (gem0.Level >= sceneObjectType.GemInfo.LevelInfos.Length)
       {
         throw new ClientLogicException(ErrorCode.Gem_GemIsAlreadyOfMaxLevel, "Gem is already of max level");
       }
@@ -66,8 +66,12 @@ namespace Assets.Model.Base.Gameplay.Gems.Commands
           throw new ClientLogicException(ErrorCode.Gem_GemNotFound, "Can't find gem");
         }
 
-        // The two ids are not checked for being distinct, so passing the same id twice passes this
-        // check.
+        // The same id given more than once does not count as another gem.
+        if (input.GemIds.Take(i).Contains(input.GemIds[i]))
+        {
+          throw new ClientLogicException(ErrorCode.Gem_IncorrectGemsCountForUpgrade, "Gems count to upgrade is incorrect");
+        }
+
         if (gem.TypeId != gem0.TypeId || gem.ConstructionInfo.Level != gem0.ConstructionInfo.Level)
         {
           throw new ClientLogicException(ErrorCode.Gem_IncostintentGemsTypeOrLevel, "Gems to upgrade are of different types or levels");
