@@ -42,9 +42,12 @@ namespace Assets.Model.Base.Gameplay.Gems.Data
       hash = hash * 397 ^ UpdatableUtils.CalcHash(Gems, g => g.CalcHash());
       hash = hash * 397 ^ UpdatableUtils.CalcHash(ActiveGems, g => g.CalcHash());
       hash = hash * 397 ^ (ActiveGemsCount == null ? 0 : ActiveGemsCount.GetHashCode());
-      // This hashes the list reference, not its contents, so two equal slot lists can give
-      // different hashes.
-      hash = hash * 397 ^ (ActivatedSlots == null ? 0 : ActivatedSlots.GetHashCode());
+      // This hashes the slot list contents, so two equal slot lists give the same hash.
+      int slotsHash = 0;
+      if (ActivatedSlots != null)
+        foreach (var slot in ActivatedSlots)
+          slotsHash = slotsHash * 397 ^ slot;
+      hash = hash * 397 ^ slotsHash;
       return hash;
     }
   }
