@@ -35,8 +35,8 @@ namespace Assets.Model.Base.Gameplay.Inventory.Commands
 			{
 				throw new ClientLogicException(ErrorCode.Inventory_CouldNotFindInventoryItem, "Could not find item in user's inventory");
 			}
-			// Level must stay below LevelInfos.Length to be upgradable.
-			if (_inventoryItem.ConstructionInfo.Level >= _inventoryItem.Type.SaleableInfo.LevelInfos.Length)
+			// Level + 1 must stay below LevelInfos.Length to be upgradable.
+			if (_inventoryItem.ConstructionInfo.Level + 1 >= _inventoryItem.Type.SaleableInfo.LevelInfos.Length)
 			{
 				throw new ClientLogicException(ErrorCode.Inventory_InventoryItemMaxLevelReached, "Item's level is maximal already");
 			}
