@@ -36,8 +36,8 @@ namespace Assets.Model.Base.Gameplay.Inventory.Data
 
 		public bool IsActive()
 		{
-			// Active means a Storage slot that accepts at least one item group.
-			return Kind == InventorySlotKind.Storage && InventoryItemGroups != null && InventoryItemGroups.Count > 0;
+			// Active means an Active-kind slot that accepts at least one item group.
+			return Kind == InventorySlotKind.Active && InventoryItemGroups != null && InventoryItemGroups.Count > 0;
 		}
 
 		#region Json
