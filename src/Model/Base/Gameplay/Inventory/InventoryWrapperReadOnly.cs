@@ -252,12 +252,14 @@ namespace Assets.Model.Base.Gameplay.Inventory
 		}
 
 		public int? GetFreeStorageSlotId() {
+			if (!HasData) return null;
 			foreach(var staticSlot in StaticData.Current.InventoryData.InventorySlots
 				.Where(s => s.Kind == InventorySlotKind.Storage)) {
 				// Items is null when there is no data, and GetSlot can be null for a slot the user
-				// lacks, so both calls here throw in those cases.
-				if(!Items.Any(i => i.InventoryItemInfo.SlotId.HasValue && i.InventoryItemInfo.SlotId.Value == staticSlot.Id) 
-					&& !GetSlot(staticSlot.Id).Locked) {
+				// lacks, so both cases are checked before use.
+				var userSlot = GetSlot(staticSlot.Id);
+				if(userSlot != null && !Items.Any(i => i.InventoryItemInfo.SlotId.HasValue && i.InventoryItemInfo.SlotId.Value == staticSlot.Id) 
+					&& !userSlot.Locked) {
 					return staticSlot.Id;
 				}
 			}
@@ -361,9 +363,10 @@ namespace Assets.Model.Base.Gameplay.Inventory
 				// user's slot dictionary isn't needed.
 				if (isCurrentUser) {
 					itemSlot = GetSlotByInventoryItemId(item.Id, inventoryData);
-					// When the item has no slot, GetSlotByInventoryItemId returns null and
-					// itemSlot.Id throws, so every unsealed item with affected troop types has to
-					// sit in a slot.
+					// When the item has no slot, GetSlotByInventoryItemId returns null and the
+					// item is skipped.
+					if (itemSlot == null)
+						continue;
 					itemSlotInfo = StaticData.Current.InventoryData.GetSlot(itemSlot.Id);
 					if (itemSlotInfo == null)
 						continue;
@@ -410,8 +413,9 @@ namespace Assets.Model.Base.Gameplay.Inventory
 						continue;
 
 				// Same rule as above: an unslotted item that affects this troop type makes
-				// itemSlot null and throws here.
+				// itemSlot null and is skipped here.
 				UserInventorySlot itemSlot = GetSlotByInventoryItemId(item.Id);
+				if (itemSlot == null) continue;
 				InventorySlotInfo itemSlotInfo = StaticData.Current.InventoryData.GetSlot(itemSlot.Id);
 
 				if (itemSlotInfo == null) continue;
