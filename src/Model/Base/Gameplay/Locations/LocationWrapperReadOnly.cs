@@ -455,7 +455,13 @@ public abstract class LocationWrapperReadOnly
 
         LocationMineData mineData = location.GameData.MineData;
         Unit unit = GetOccupiedDynamicMineUnit(location);
-        // Unit is not null-checked here, unlike in GetDynamicMineCollectedResources.
+        // Unit is null-checked here, as in GetDynamicMineCollectedResources.
+        if (unit == null)
+        {
+            collectedResources = null;
+            exhausted = false;
+            return null;
+        }
         Troops.Troops troops = unit.TroopsPayload.Troops;
         double totalResources = mineData.DynamicMineData.Resources;
         double mineMiningSpeed = location.GameData.MineData.DynamicMineData.MiningSpeed;
