@@ -79,7 +79,8 @@ namespace Assets.Model.Base.Gameplay.Locations.Towers.Commands {
 
         protected override void Edit(UserEditContext user, BuyTowerSlotDto input, BuyTowerSlotResultDto output) {
             if (_price.NotEquals(output.Price)) {
-                user.Resources.Add(_price.Substract(output.Price));
+                user.Resources.Add(_price);
+                user.Resources.Substract(output.Price);
             }
         }
 
