@@ -58,8 +58,10 @@ namespace Assets.Model.Base.Gameplay.Locations.Towers.Commands {
 
         protected override void Edit(UserEditContext user, Input input, Resources resources) {
             var features = AppModel.Settings.Features;
-            if (input.Resources.NotEquals(resources))
-                user.Resources.Add(input.Resources.Substract(resources));
+            if (input.Resources.NotEquals(resources)) {
+                user.Resources.Add(input.Resources.Clone().Substract(resources));
+                input.Resources = resources.Clone();
+            }
 
             var location = user.Locations[input.TowerId];
             if (location == null) {
