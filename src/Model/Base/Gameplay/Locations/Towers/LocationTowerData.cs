@@ -99,6 +99,11 @@ namespace Assets.Model.Base.Gameplay.Locations.Towers
 
             var levelSlots = unitSlotsByLevel[levelIndex];
 
+            if (UnitSlots == null)
+            {
+                UnitSlots = new List<TowerUnitSlot>();
+            }
+
             // The old slots are copied before Clear, because the same list instance is refilled.
             var oldSlots = new List<TowerUnitSlot>(UnitSlots);
             UnitSlots.Clear();
