@@ -607,13 +607,16 @@ namespace Assets.Model.Base.Gameplay.Login
         }
 
         /// <summary>
-        /// Unlike the other getters this does not check for a null state before looping.
+        /// Returns an empty list when there is no state.
         /// </summary>
         public List<int> GetUserClusterIds()
         {
             lock (_syncObject)
             {
                 var result = new List<int>();
+
+                if (_state == null)
+                    return result;
 
                 foreach (var kvp in _state.ClusterIdToBlock)
                 {
