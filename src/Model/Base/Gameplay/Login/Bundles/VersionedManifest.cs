@@ -111,6 +111,7 @@ namespace Assets.Model.Base.Gameplay.Login.Bundles
                 // ApplyDiff sets the base Version to the change's version, so after the loop the
                 // base carries the target version.
                 ApplyDiff(this, Diffs[key]);
+                Version = base.Version;
                 Diffs.Remove(key);
                 // The cached order is cleared on each removal because the dictionary changed; the
                 // loop itself walks the copied key list, so removing from Diffs is allowed here.
@@ -137,10 +138,11 @@ namespace Assets.Model.Base.Gameplay.Login.Bundles
             }
             else
             {
-                var diff = Diffs[oldVersion];
+                var oldKey = Diffs.Keys.First(k => ClientVersion.CompareTo(k, oldVersion) == 0);
+                var diff = Diffs[oldKey];
                 diff.Version = newVersion;
                 Diffs[newVersion] = diff;
-                Diffs.Remove(oldVersion);
+                Diffs.Remove(oldKey);
                 ResetOrderedKeys();
             }
 
