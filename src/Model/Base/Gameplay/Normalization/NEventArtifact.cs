@@ -34,7 +34,7 @@ namespace Assets.Model.Base.Gameplay.Normalization {
             }
 
             // active artifact expired
-            if (_artifact.ArtifactInfo.StorageId == ArtifactStorageId.None) {
+            if (_artifact.ArtifactInfo.StorageId != ArtifactStorageId.None && _artifact.ArtifactInfo.StorageId != ArtifactStorageId.Storage) {
                 cx.ConstructionData.UpdateAcceleration(cx, Time);
             }
         }
