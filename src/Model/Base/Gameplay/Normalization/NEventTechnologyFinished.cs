@@ -37,9 +37,9 @@ namespace Assets.Model.Base.Gameplay.Normalization
             user.GlobalEvents.TechnologyFinished(_technology);
             QuestCompletionByTechnology.TryComplete(user, _technology.TypeId, _technology.Level);
         
-            // Uses fromTime, the previous normalization time, not this event's Time, unlike the
+            // Uses this event's Time, not fromTime, the previous normalization time, like the
             // building and skill events.
-            user.ConstructionData.UpdateAcceleration(user, fromTime);
+            user.ConstructionData.UpdateAcceleration(user, Time);
             user.Technologies.OnChanged.Enqueue(_technology);
             user.Buying.Update(true, true);
         }
