@@ -183,6 +183,10 @@ namespace Assets.Model.Base.Gameplay.Quests
         {
             if (_commandDelayState == DelayState.FlushedNotExecuted)
             {
+                var user = UserEditContext.Current;
+                _commandDelayState = DelayState.Executed;
+                foreach (var beforeExecutedAddedData in _notProcessedClosedQuests)
+                    AddState(user, beforeExecutedAddedData.State, beforeExecutedAddedData.SelectableBonusesIds);
                 base.ExecuteImpl();
             }
             else if (_commandDelayState == DelayState.NotExecuted)
