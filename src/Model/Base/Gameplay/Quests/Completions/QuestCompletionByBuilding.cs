@@ -30,7 +30,7 @@ namespace Assets.Model.Base.Gameplay.Quests.Completions
                     return false;
                 int countBuilt;
                 if (byBuilding.CountBuilt < 0)
-                    countBuilt = user.Sector.GetBuildings(sotId, level).Count();
+                    countBuilt = user.Sector.GetBuildings(sotId, byBuilding.Level).Count();
                 else
                     countBuilt = ++byBuilding.CountBuilt;
                 return countBuilt >= byBuilding.CountRequired;
