@@ -36,11 +36,11 @@ namespace Assets.Model.Base.Gameplay.Quests.Completions
                     return false;
                 long count;
                 // A negative CountBuilt means the live troop total is read instead of adding to
-                // the count. Note that the non-strict branch reads only the given variant.
+                // the count. Note that the strict branch reads only the given variant.
                 if (byTroops.CountBuilt < 0)
                 {
                     var troops = user.Troops.Get();
-                    if(!byTroops.StrictTypeMatch)
+                    if(byTroops.StrictTypeMatch)
                         count = troops.Get(type);
                     else
                         count = troops.Get(type.ToRegular()) + troops.Get(type.ToGold());
