@@ -115,6 +115,10 @@ namespace Assets.Model.Base.Gameplay.Quests.Data
             {
                 newBonuses.ConstructionBlocks = newBonuses.ConstructionBlocks + bonuses.ConstructionBlocks;
             }
+            if (bonuses.ConstructionWorkers > 0)
+            {
+                newBonuses.ConstructionWorkers = newBonuses.ConstructionWorkers + bonuses.ConstructionWorkers;
+            }
             // The bunker flag is set only when both bundles have it; Clone drops it, so this line
             // is what carries it into the result.
             newBonuses.MoveTroopsBonusToBunker = MoveTroopsBonusToBunker && bonuses.MoveTroopsBonusToBunker;
