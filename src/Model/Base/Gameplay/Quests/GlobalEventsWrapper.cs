@@ -152,9 +152,12 @@ namespace Assets.Model.Base.Gameplay.Quests
                         continue;
                     }
 
-                    // This assumes a completion with a Tournament exists whenever Completions is
-                    // set.
+                    // States whose completions carry no Tournament data are skipped.
                     var completion = state.Completions.Find(c => c.Tournament != null);
+                    if (completion == null)
+                    {
+                        continue;
+                    }
                     var points = completion.Tournament.GatheredUserPoints.Find(i => i.StatsType == statisticsItem.StatsType);
                     if (points != null)
                     {
@@ -232,7 +235,7 @@ namespace Assets.Model.Base.Gameplay.Quests
                     continue;
                 }
 
-                var completion = state.Completions.Find(c => c.Tournament != null);
+                var completion = state.Completions == null ? null : state.Completions.Find(c => c.Tournament != null);
                 if (completion == null)
                 {
                     continue;
