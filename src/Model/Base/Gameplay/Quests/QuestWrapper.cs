@@ -425,9 +425,9 @@ namespace Assets.Model.Base.Gameplay.Quests
                     User.Resources.Substract(bonuses.Resources);
                 if (bonuses.Troops != null)
                 {
-                    // Only MoveTroopsBonusToBunker is checked here, not the auto-move effect used
-                    // by AddReward; the bunker unit is removed once it is empty.
-                    if (!bonuses.MoveTroopsBonusToBunker)
+                    // Same condition as AddReward: the bonus flag or the auto-move effect; the
+                    // bunker unit is removed once it is empty.
+                    if (!bonuses.MoveTroopsBonusToBunker && !User.Effect.IsActiveEffectForCurrentUser(EffectTypeId.UserAutoMoveTroopsBunker))
                         User.Troops.RemoveTroops(bonuses.Troops);
                     else
                     {
