@@ -163,7 +163,7 @@ namespace Assets.Model.Base.Gameplay.Quests
 
         public bool HasOpenStateByPrototype(int prototypeId)
         {
-            var state = GetByPrototype(prototypeId);
+            var state = GetStateByPrototype(prototypeId);
 
             return state == null ? false : true;
         }
@@ -724,8 +724,8 @@ namespace Assets.Model.Base.Gameplay.Quests
         public List<QuestState> GetSortedMilitaryQuests()
         {
             // Only the first completion of each quest is looked at below, so the states must have
-            // at least one completion; null lists are filtered out here.
-            var militaryQuests = GetQuests(QuestCategoryId.Military).Where(q => q.Completions != null).ToList();
+            // at least one completion; null and empty lists are filtered out here.
+            var militaryQuests = GetQuests(QuestCategoryId.Military).Where(q => q.Completions != null && q.Completions.Count > 0).ToList();
 
             var storyRaidQuests = AppModel.Settings.Features.StoryRaidsEnabled ? GetOpenedStoryQuests() : null;
 
