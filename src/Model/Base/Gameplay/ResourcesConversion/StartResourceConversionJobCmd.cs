@@ -130,7 +130,10 @@ namespace Assets.Model.Base.Gameplay.ResourcesConversion
             // When the server charged a different price, the difference is refunded; e.g. 100
             // reserved and 80 charged returns 20.
             if(_inResources.NotEquals(output.Price))
-                user.Resources.Add(_inResources.Substract(output.Price));
+            {
+                user.Resources.Add(_inResources);
+                user.Resources.Substract(output.Price);
+            }
 
             if (!_instantJob)
             {

@@ -53,10 +53,10 @@ namespace Assets.Model.Base.Gameplay.Shop.Commands
 
 		protected override void Edit(UserEditContext user, Output output)
 		{
-			// Refunds the gap when the server charged a different amount; a negative gap means the
-			// server charged more.
+			// Refunds the gap when the server charged a different amount, leaving the static price as
+			// it is; a negative gap means the server charged more.
 			if (_price.NotEquals(output.Price))
-				user.Resources.Add(_price.Substract(output.Price));
+				user.Resources.Add(Resources.Substract(_price, output.Price));
 		}
 
 		protected override bool Undo(UserEditContext user)
