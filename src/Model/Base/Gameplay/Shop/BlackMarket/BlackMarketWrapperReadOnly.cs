@@ -297,7 +297,7 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket {
         private int GetExpirableItemsCount(BlackMarketItem itemType) {
             // Only valid for types with a lifetime; callers route untimed types through CountById.
             if (itemType == null || itemType.LifeTime == null) throw new ArgumentException("itemType");
-            return BoughtItems == null ? 0 : BoughtItems.Count(item => (int)item.TypeId == itemType.Id && !IsItemExpired(item));
+            return GameData.BlackMarketData == null || BoughtItems == null ? 0 : BoughtItems.Count(item => (int)item.TypeId == itemType.Id && !IsItemExpired(item));
         }
     }
 }
