@@ -154,7 +154,7 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands
                 else
                 {
                     SceneObject technology = user.Technologies[techTypeId];
-                    if (technology == null && user.Technologies.GetNearestUnlearnedTechnologiesWithDrawings().Any(type => type.Id == techTypeId))
+                    if (technology == null && user.Technologies.GetNearestUnlearnedTechnologiesWithDrawings().All(type => type.Id != techTypeId))
                     {
                         throw new ClientLogicException(
                             ErrorCode.BlackMarket_TechnologyShouldBeLearnedOrBeNearestToLearn,
