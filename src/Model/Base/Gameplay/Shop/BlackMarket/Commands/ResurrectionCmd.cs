@@ -99,11 +99,20 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands
             SetRawLosses(user, output.TroopsLosses);
 
             // If the server revived different troops, the requested ones are removed from the
-            // sector and the granted ones are added there, whichever destination PreEdit used.
+            // destination PreEdit used and the granted ones are added there.
             if (!output.Troops.Equals(input.Troops))
             {
-                user.Troops.RemoveTroops(input.Troops);
-                user.Troops.AddTroops(output.Troops);
+                if (AppModel.Settings.Features.BlackMarket.MoveTroopsToSector)
+                {
+                    user.Troops.RemoveTroops(input.Troops);
+                    user.Troops.AddTroops(output.Troops);
+                }
+                else
+                {
+                    Unit bunker = user.Units.FindOrCreateInBunkerUnit();
+                    bunker.TroopsPayload.Troops.RemoveTroops(input.Troops);
+                    bunker.MergeTroopsPayload(output.Troops);
+                }
             }
 
             user.Troops.OnLossesChanged.Enqueue();
