@@ -102,7 +102,7 @@ namespace Assets.Model.Base.Gameplay.Shop.Commands
         }
 
         /// <summary>
-        /// The price taken in PreEdit is not given back here.
+        /// The price taken in PreEdit is given back here.
         /// </summary>
         protected override bool Undo(UserEditContext user, Input input)
         {
@@ -125,6 +125,7 @@ namespace Assets.Model.Base.Gameplay.Shop.Commands
                 _drawing.DrawingInfo.UndoUtilize();
             }
 
+            user.Resources.Add(_price);
             user.Buying.Update(true, true);
             user.Technologies.OnChanged.Enqueue(sceneObject);
 
