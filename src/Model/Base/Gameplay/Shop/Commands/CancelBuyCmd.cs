@@ -123,9 +123,9 @@ namespace Assets.Model.Base.Gameplay.Shop.Commands
 
             if (_constructionBlockCompensation != output.ConstructionBlocks)
             {
-                // This adds the local amount minus the server amount. Example: local 5, server 3,
-                // so 2 more blocks are added.
-                user.Invitation.ConstructionBlocks += (_constructionBlockCompensation - output.ConstructionBlocks);
+                // This adds the server amount minus the local amount. Example: local 5, server 3,
+                // so 2 blocks are taken back.
+                user.Invitation.ConstructionBlocks += (output.ConstructionBlocks - _constructionBlockCompensation);
             }
 
             Common.SceneObjects.SceneObject sceneObject = _sceneObjectRef.Get(user);
