@@ -159,7 +159,7 @@ namespace Assets.Model.Base.Gameplay.Skills.Commands
 
             // The server removed a different item than the local one, so the local item is put
             // back and the server's choice is removed.
-            if (_item != null && _item.Id != output.RemovedItemId)
+            if (_item != null && output.RemovedItemId != -1 && _item.Id != output.RemovedItemId)
             {
                 user.BlackMarket.AddItem(_item);
                 user.BlackMarket.RemoveItem(output.RemovedItemId);
@@ -216,10 +216,10 @@ namespace Assets.Model.Base.Gameplay.Skills.Commands
         protected override void Edit(UserEditContext user, BaseDiscardPointsCmd<Output>.Input input, Output output)
         {
             // If the server charged a different price, the difference between the local price and
-            // the server price is added back.
+            // the server price is added back, leaving the static price as it is.
             if (_price.NotEquals(output.Price))
             {
-                user.Resources.Add(_price.Substract(output.Price));
+                user.Resources.Add(Resources.Substract(_price, output.Price));
             }
             base.Edit(user, input, output);
         }
