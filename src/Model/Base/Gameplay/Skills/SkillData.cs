@@ -36,10 +36,9 @@ namespace Assets.Model.Base.Gameplay.Skills
         public ConstructionObjInfo ConstructionInfo;
 
         /// <summary>
-        /// Reads the _type field, not the property, so this is false until SkillType has been
-        /// accessed once.
+        /// Reads the type through the SkillType property, so it is looked up when needed.
         /// </summary>
-        public bool IsMaxLevel { get { return !(_type == null || ConstructionInfo == null) && ConstructionInfo.Level == _type.LevelsCount; } }
+        public bool IsMaxLevel { get { return !(SkillType == null || ConstructionInfo == null) && ConstructionInfo.Level == SkillType.LevelsCount; } }
 
         public void Update(UserEditContext user, Skill other)
         {
@@ -196,6 +195,8 @@ namespace Assets.Model.Base.Gameplay.Skills
         {
             get
             {
+                if (!HasSkillData)
+                    return false;
                 foreach (var skillType in StaticData.Current.SkillData.SkillTypes)
                 {
                     // Every static skill type needs a player skill at its maximum level. Any
