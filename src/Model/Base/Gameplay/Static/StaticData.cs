@@ -578,9 +578,8 @@ namespace Assets.Model.Base.Gameplay.Static
 				else
 				{
 					var requiredObjects = sot.SaleableInfo.RequiredObjects;
-					// Assumes SaleableInfo.RequiredObjects is non-null whenever no level carries
-					// required objects.
-					if (requiredObjects.Any(ro => ro.TypeId == type.Id))
+					// Types with no type-wide required objects are skipped.
+					if (requiredObjects != null && requiredObjects.Any(ro => ro.TypeId == type.Id))
 					{
 						requireds.Add(new RequiredObject
 						{

@@ -121,11 +121,11 @@ namespace Assets.Model.Base.Gameplay.Technologies
         #region Technology requirements
         /// <summary>
         /// True when any required object of the type carries drawing info; types without technology
-        /// or saleable info never need drawings.
+        /// or saleable info, or without type-wide required objects, never need drawings.
         /// </summary>
         public bool TechnologyRequiresDrawings(SceneObjectType objectType)
         {
-            if (objectType.TechnologyInfo == null || objectType.SaleableInfo == null) return false;
+            if (objectType.TechnologyInfo == null || objectType.SaleableInfo == null || objectType.SaleableInfo.RequiredObjects == null) return false;
 
             foreach (var requiredObject in objectType.SaleableInfo.RequiredObjects)
             {
@@ -233,6 +233,7 @@ namespace Assets.Model.Base.Gameplay.Technologies
             var requiredObjects = !sceneObjectType.SaleableInfo.LevelInfos.All(li => li.RequiredObjects == null)
                 ? sceneObjectType.SaleableInfo.LevelInfos[0].RequiredObjects
                 : sceneObjectType.SaleableInfo.RequiredObjects;
+            if (requiredObjects == null) return precedingTechnologies;
             foreach (var reqObj in requiredObjects)
             {
                 var reqSot = StaticData.GetObjectType(reqObj.TypeId);
