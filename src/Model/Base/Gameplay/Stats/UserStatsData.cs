@@ -231,6 +231,13 @@ namespace Assets.Model.Base.Gameplay.Stats {
             PurchasesDefencePower = other.PurchasesDefencePower;
             PurchasesOffencePower = other.PurchasesOffencePower;
             ForceSendPayments = other.ForceSendPayments;
+            PowderedInventoryItems = other.PowderedInventoryItems;
+            SuccessfulAttackCount = other.SuccessfulAttackCount;
+            InvitationSent = other.InvitationSent;
+            RegisteredFriends = other.RegisteredFriends;
+            FriendsReached15 = other.FriendsReached15;
+            OpenTransactions = other.OpenTransactions;
+            ClosedTransactions = other.ClosedTransactions;
 
             // The three lists below are merged through the edit context instead of assigned. Items
             // match by TypeId, and achievements also by Level, so the same achievement type at two
