@@ -179,11 +179,11 @@ namespace Assets.Model.Base.Gameplay.Technologies
                 // The first bonus with emitter limits sets the array length; a copy is taken so
                 // the static data is not changed by the sums below.
                 if (result.EmitterLimits == null) result.EmitterLimits = armySize.EmitterLimits?.ToArray();
-                else
+                else if (armySize.EmitterLimits != null)
                     for (var index = 0; index < result.EmitterLimits.Length; index++)
                     {
-                        // Assumes every later bonus has an emitter array at least as long as the
-                        // first.
+                        // Assumes every later bonus with an emitter array has one at least as long
+                        // as the first.
                         result.EmitterLimits[index] += armySize.EmitterLimits[index];
                     }
             }
@@ -258,6 +258,7 @@ namespace Assets.Model.Base.Gameplay.Technologies
 
             var technology = this[completion.ByTechnology.SotId];
             if (technology == null || technology.Level != completion.ByTechnology.Level - 1
+                                   || technology.ConstructionInfo == null
                                    || !technology.ConstructionInfo.IsInProgress)
                 return null;
 
