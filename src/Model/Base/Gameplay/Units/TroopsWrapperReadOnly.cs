@@ -413,9 +413,8 @@ namespace Assets.Model.Base.Gameplay.Units
     public double GetTroopSpeed(SceneObjectType sot, bool needRaidBonus)
     {
       double speed = sot.TroopsInfo.LevelInfos[0].Speed;
-      // When needRaidBonus is false the raid bonus is used and otherwise the plain speed bonus,
-      // the opposite of what the name suggests.
-      var vipBonus = !needRaidBonus ? User.Vip.GetRaidSpeedBonus() : User.Vip.GetSpeedBonus();
+      // When needRaidBonus is true the raid bonus is used and otherwise the plain speed bonus.
+      var vipBonus = needRaidBonus ? User.Vip.GetRaidSpeedBonus() : User.Vip.GetSpeedBonus();
 
       // The bonus lowers the value, e.g. speed 10 with a 20% bonus gives 8.
       return speed - speed * vipBonus / 100;
@@ -556,13 +555,13 @@ namespace Assets.Model.Base.Gameplay.Units
         // and written back to the completion.
         if (troopsCompletion.CountBuilt < 0)
         {
-          if (!troopsCompletion.StrictTypeMatch)
+          if (troopsCompletion.StrictTypeMatch)
           {
             troopsCompletion.CountBuilt = this.TroopsData.Troops.Get(troopsCompletion.TroopsTypeId);
           }
           else
           {
-            // Strict matching adds the regular and gold versions of the type together.
+            // Non-strict matching adds the regular and gold versions of the type together.
             troopsCompletion.CountBuilt = this.TroopsData.Troops.Get(troopsCompletion.TroopsTypeId.ToRegular()) +
                                           this.TroopsData.Troops.Get(troopsCompletion.TroopsTypeId.ToGold());
           }
