@@ -251,13 +251,10 @@ namespace Assets.Model.Base.Gameplay.Units
 
         public void Sent(Unit unit)
         {
-            // Only the owner's return units that are pending departure go on; any other unit is
-            // ignored.
-            if (unit.OwnerUserId != AppModel.UserId || unit.StatePendingDepartureBack == null || unit.TroopsPayload == null || unit.TroopsPayload.Order != TroopsOrderId.Return)
-            {
-                return;
-            }
-            List<Unit> inSectorUnits = FindInSectorUnits();
+            // Only the owner's return units that are pending departure reduce in-sector units;
+            // any other unit skips that step.
+            bool isPendingReturn = unit.OwnerUserId == AppModel.UserId && unit.StatePendingDepartureBack != null && unit.TroopsPayload != null && unit.TroopsPayload.Order == TroopsOrderId.Return;
+            List<Unit> inSectorUnits = isPendingReturn ? FindInSectorUnits() : new List<Unit>();
             // Only the first in-sector unit with the same owner and target is reduced, because of
             // the break. It is dropped once its troops are empty.
             foreach (Unit unit2 in inSectorUnits)
