@@ -298,7 +298,7 @@ namespace Assets.Model.Base.Gameplay.Units
         private TimeSpan GetTimeSpan(TroopsPayload payload, MapPos from, MapPos to, bool fastMoving,
             bool includingBunkerTroops)
         {
-            double speed = GetSpeed(payload);
+            double speed = payload != null ? GetSpeed(payload) : GetSpeed(new Troops.Troops());
             return GetTimeSpan(from, to, speed, fastMoving, includingBunkerTroops);
         }
 
