@@ -203,7 +203,7 @@ namespace Assets.Model.Base.Gameplay.Users.Data
             hash = hash * 397 ^ ActiveRepairingRobotsCount;
             hash = hash * 397 ^ ConsumptionBonusPercent.GetHashCode();
             hash = hash * 397 ^ FreeTechnologiesResearched.GetHashCode();
-            hash = hash * 397 ^ AdditionalWorkersExpireDateTimes.GetHashCode();
+            hash = hash * 397 ^ (AdditionalWorkersExpireDateTimes == null ? 0 : AdditionalWorkersExpireDateTimes.Aggregate(0, (h, d) => h * 397 ^ d.GetHashCode()));
             hash = hash * 397 ^ (ResourceMiningBoosts == null ? 0 : ResourceMiningBoosts.CalcHash());
             hash = hash * 397 ^ (ResourceConsumptionBonusBoosts == null ? 0 : ResourceConsumptionBonusBoosts.CalcHash());
             hash = hash * 397 ^ (TroopsAcceleration == null ? 0 : TroopsAcceleration.CalcHash(kvp => kvp.Value.GetHashCode()));
