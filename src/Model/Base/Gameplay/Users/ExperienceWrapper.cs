@@ -94,7 +94,7 @@ namespace Assets.Model.Base.Gameplay.Users
 			User.GlobalEvents.ExperienceGained(-amount);
 
 			int levelDown = 0;
-			for (int i = Level; i >= 0; i--)
+			for (int i = Level; i > 0; i--)
 			{
 				if (StaticData.Current.UserLevelData.PointsForLevel[i - 1] > Experience)
 					levelDown++;
