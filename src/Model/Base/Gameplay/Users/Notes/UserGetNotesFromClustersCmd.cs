@@ -163,7 +163,7 @@ namespace Assets.Model.Base.Gameplay.Users.Notes
             // Commands are started only after all are registered; starting inside the first loop
             // could let an early one finish, find the list empty and complete the command too
             // soon.
-            foreach (var cmd in _commands)
+            foreach (var cmd in _commands.ToList())
             {
                 cmd.Execute();
             }
