@@ -225,7 +225,7 @@ namespace Assets.Model.Base.Gameplay.Users.Notes
 
             // Эти статусы актуальны при AppModel.IsActive, так как эта функция часто вызывается из
             // платформенного кода, когда AppModel неактивен
-            if (!isThisUser && !isDemoUser)
+            if (!isThisUser && !isDemoUser && AppModel.IsActive)
             {
                 using (var user = AppModel.ReadUserOrUseCurrent())
                 {
