@@ -1,5 +1,5 @@
-// Stands in for the Zlib library's GZipStream, CompressionMode and ZlibException (namespace Zlib);
-// the work is done by System.IO.Compression.GZipStream.
+// Stands in for the Zlib library's GZipStream, ZlibStream, CompressionMode and ZlibException (namespace Zlib);
+// the work is done by System.IO.Compression.GZipStream and ZLibStream.
 using System;
 using System.IO;
 
@@ -28,15 +28,7 @@ namespace Zlib
         /// </summary>
         public MemoryStream ReadFromStream()
         {
-            var result = new MemoryStream();
-            try
-            {
-                CopyTo(result);
-            }
-            catch (InvalidDataException e)
-            {
-                throw new ZlibException("Bad gzip data: " + e.Message, e);
-            }
+            var result = ZlibStream.CopyAll(this, "gzip");
             var source = BaseStream;
             if (source.CanSeek && source.Length >= 18)
             {
@@ -49,6 +41,67 @@ namespace Zlib
                 }
             }
             result.Position = 0;
+            return result;
+        }
+    }
+
+    /// <summary>
+    /// A zlib ("deflate" content encoding) stream over another stream; closing it closes that stream too.
+    /// </summary>
+    public class ZlibStream : IDisposable
+    {
+        private readonly System.IO.Compression.ZLibStream _stream;
+
+        public ZlibStream(Stream stream, CompressionMode mode)
+        {
+            _stream = new System.IO.Compression.ZLibStream(stream, (System.IO.Compression.CompressionMode)mode);
+        }
+
+        public void Dispose()
+        {
+            _stream.Dispose();
+        }
+
+        /// <summary>
+        /// Reads the rest of the decompressed data into a new stream at position 0. Broken data, or
+        /// data that does not match the Adler-32 trailer of a seekable source (a cut-off body),
+        /// throws ZlibException.
+        /// </summary>
+        public MemoryStream ReadFromStream()
+        {
+            var result = CopyAll(_stream, "zlib");
+            var source = _stream.BaseStream;
+            if (source.CanSeek && source.Length >= 6)
+            {
+                source.Position = source.Length - 4;
+                var trailer = new byte[4];
+                source.Read(trailer, 0, 4);
+                uint a = 1, b = 0;
+                foreach (var x in result.GetBuffer().AsSpan(0, (int)result.Length))
+                {
+                    a = (a + x) % 65521;
+                    b = (b + a) % 65521;
+                }
+                if ((uint)(trailer[0] << 24 | trailer[1] << 16 | trailer[2] << 8 | trailer[3]) != (b << 16 | a))
+                {
+                    throw new ZlibException("Zlib data is cut off", null);
+                }
+            }
+            result.Position = 0;
+            return result;
+        }
+
+        internal static MemoryStream CopyAll(Stream decompressing, string format)
+        {
+            var result = new MemoryStream();
+            try
+            {
+                decompressing.CopyTo(result);
+            }
+            catch (InvalidDataException e)
+            {
+                throw new ZlibException("Bad " + format + " data: " + e.Message, e);
+            }
             return result;
         }
     }

@@ -383,14 +383,22 @@ namespace Assets.Model.Base.Network.HttpServer
 					StopTimer();
 				}
 
-				// Only gzip is decompressed here; a truncated stream raises ZlibException, which
-				// is turned into a retryable ReceiveFailure.
+				// Gzip and deflate are decompressed here; a truncated stream raises ZlibException,
+				// which is turned into a retryable ReceiveFailure.
 				if (data != null && streamEnc == StreamEncodingType.GZip)
 				{
 					data.Position = 0;
 					using (var gZipStream = new GZipStream(data, CompressionMode.Decompress))
 					{
 						data = gZipStream.ReadFromStream();
+					}
+				}
+				else if (data != null && string.Equals(contentEncoding, "deflate", StringComparison.OrdinalIgnoreCase))
+				{
+					data.Position = 0;
+					using (var zlibStream = new ZlibStream(data, CompressionMode.Decompress))
+					{
+						data = zlibStream.ReadFromStream();
 					}
 				}
 				
