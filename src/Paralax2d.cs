@@ -54,7 +54,7 @@ public class Paralax2D : MonoBehaviour
 	{
 		updateMath();
 		transform.position = new Vector3(updateCoordinate(roll, startX, maxX), updateCoordinate(pitch, startY, maxY), transform.position.z);
-		transform.eulerAngles = new Vector3(updateCoordinate(pitch, startRotY, maxRotY), updateCoordinate(roll, startRotX, maxRotX));
+		transform.eulerAngles = new Vector3(updateCoordinate(pitch, startRotX, maxRotY), updateCoordinate(roll, startRotY, maxRotX), transform.eulerAngles.z);
 	}
 
 	/// <summary>

@@ -35,8 +35,8 @@ namespace Assets.Views.Base.Common.Animations
 			float calcY = coordinateUpdate(-1f*Input.acceleration.x, _max_y/100, _gameObjectTransform.rotation.eulerAngles.y);
 			// set x rotation 
 			float calcX = coordinateUpdate(Input.acceleration.y, _max_x/100, _gameObjectTransform.rotation.eulerAngles.x,true);
-			// Z rotation is reset to zero every frame.
-			_gameObjectTransform.eulerAngles = new Vector3(calcX, calcY);
+			// Z rotation is kept as it is.
+			_gameObjectTransform.eulerAngles = new Vector3(calcX, calcY, _gameObjectTransform.eulerAngles.z);
 		}
 
 		/// <summary>

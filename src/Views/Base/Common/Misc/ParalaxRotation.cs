@@ -39,7 +39,7 @@ public class ParalaxRotation : MonoBehaviour {
 
 			float angle_x = coordinateUpdate(Input.acceleration.y, _max_x/100f, _gameObjectTransform.rotation.eulerAngles.x, true);
 
-			_gameObjectTransform.eulerAngles = new Vector3(angle_x, angle_y);
+			_gameObjectTransform.eulerAngles = new Vector3(angle_x, angle_y, _gameObjectTransform.eulerAngles.z);
 		}
 
 		private float coordinateUpdate(float ac, float one_per, float coordinate, bool isX = false){
