@@ -86,6 +86,8 @@ namespace Assets.ViewModel.Base.Common.Contextes.Core
 			// the list cannot change under the loop.
 			if ( this._running ) return;
 			this._running = true;
+			try
+			{
 
 			// Null data counts as an empty sequence: every context is removed and only the removed
 			// events fire.
@@ -130,7 +132,11 @@ namespace Assets.ViewModel.Base.Common.Contextes.Core
 			this.PurgeRemoving();
 
 			this.CountProperty.Set( this._list.Count );
-			this._running = false;
+			}
+			finally
+			{
+				this._running = false;
+			}
 		}
 
 		/// <summary>
