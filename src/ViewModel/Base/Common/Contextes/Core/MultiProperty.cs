@@ -71,7 +71,7 @@ namespace Assets.ViewModel.Base.Common.Contextes.Core
 			if ( this._changing ) return false;
 			this._changing = true;
 			T oldVal = this._values[index];
-			if ( oldVal.Equals( value ) )
+			if ( object.Equals( oldVal, value ) )
 			{
 				this._changing = false;
 				return false;
