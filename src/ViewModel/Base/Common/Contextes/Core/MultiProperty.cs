@@ -56,9 +56,15 @@ namespace Assets.ViewModel.Base.Common.Contextes.Core
 			// A Set from inside a change handler returns false and writes nothing.
 			if( this._changing ) return false;
 			this._changing = true;
+			try
+			{
 			for( int i = 0; i < values.Length; i++ ) this._values[i] = values[i];
 			OnValueChanged();
-			this._changing = false;
+			}
+			finally
+			{
+				this._changing = false;
+			}
 			return true;
 		}
 
@@ -77,8 +83,14 @@ namespace Assets.ViewModel.Base.Common.Contextes.Core
 				return false;
 			}
 			this._values[index] = value;
+			try
+			{
 			OnValueChanged();
-			this._changing = false;
+			}
+			finally
+			{
+				this._changing = false;
+			}
 			return true;
 		}
 		

@@ -157,6 +157,8 @@ namespace Assets.ViewModel.Base.Common.Contextes.Core
 			if (_changing) return false;
 
 			_changing = true;
+			try
+			{
 			// Value types go through the virtual IsValueDifferent so subclasses can compare with a
 			// tolerance. Reference types use static object.Equals, which accepts null on either
 			// side.
@@ -171,8 +173,12 @@ namespace Assets.ViewModel.Base.Common.Contextes.Core
 				OnValueChanged( );
 			}
 
-			_changing = false;
 			return isChanged;
+			}
+			finally
+			{
+				_changing = false;
+			}
 		}
 
 		public virtual bool IsValueDifferent( T value )
@@ -217,8 +223,9 @@ namespace Assets.ViewModel.Base.Common.Contextes.Core
 
 		public override System.Type GetNestedType()
 		{
-			// Reports the runtime type of the current value rather than T.
-			return this.Value.GetType();
+			// Reports the runtime type of the current value rather than T, or T when the value is null.
+			object raw = this.Value;
+			return raw != null ? raw.GetType() : typeof( T );
 		}
 
 		/// <summary>
@@ -330,6 +337,7 @@ namespace Assets.ViewModel.Base.Common.Contextes.Core
 
 		public bool SetWithFormat( string format, params object[] args )
 		{
+			this._localizationKey = null;
 			return base.Set( string.Format( format, args ) );
 		}
 
