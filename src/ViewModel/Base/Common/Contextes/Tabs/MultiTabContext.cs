@@ -17,6 +17,7 @@ namespace Assets.ViewModel.Base.Common.Contextes.Tabs
             TabIndex = new IntProperty();
 
         private readonly GroupLink[] _links;
+        private bool _settingData;
 
         public MultiTabContext(params GroupLink[] links)
         {
@@ -55,7 +56,9 @@ namespace Assets.ViewModel.Base.Common.Contextes.Tabs
                 {
                     if (!datas[j].Equals(cat)) continue;
 
-                    TabIndex.Set(i);
+                    _settingData = true;
+                    try { TabIndex.Set(i); }
+                    finally { _settingData = false; }
                     VisibleGroup.Set(j);
                     Data = cat;
                     return true;
@@ -69,6 +72,7 @@ namespace Assets.ViewModel.Base.Common.Contextes.Tabs
         {
             // Switching tab resets the selection to the first entry of the group and raises the
             // user change event only if the data differs.
+            if (_settingData) return;
             var group = _links[TabIndex];
             if (group == null || group.Datas.Length == 0) return;
 
