@@ -785,6 +785,7 @@ namespace Assets.ViewModel.Base.Common.Login
             }
             else
             {
+                _onFinishLoadRequiredBundled = _onFinishPrepareToFinishLogic;
                 ShowBundlesLoadedError(ex,
                     () =>
                         {
