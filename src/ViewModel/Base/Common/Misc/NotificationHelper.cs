@@ -451,9 +451,9 @@ namespace Assets.ViewModel.Base.Common.Misc
             var sourceRef = GetQuestStateRef(notification);
             if (sourceRef.IsNull) return null;
             
-            // The resolved quest state is used without a null check, so a ref that no longer
-            // resolves will throw here.
+            // A ref that no longer resolves to a quest state gives no icon.
             var source = sourceRef.Get(user);
+            if (source == null) return null;
             var completions = source.Completions;
             // Precedence: && binds tighter than ||, so this reads as "completions is null, or the
             // first completion has none of the three targets". A non-null but empty array throws
