@@ -21,9 +21,9 @@ namespace Assets.ViewModel.Base.Common.Misc
             var nextSkillLevel = type.LevelInfos.Length;
             // A null skill means it was never learned, so it counts as level zero.
             var currentSkillLevel = skill == null ? 0 : skill.ConstructionInfo.Level;
-            // Any one satisfied requirement is enough, and a null requirement list means the skill
+            // Every requirement must be satisfied, and a null requirement list means the skill
             // has no prerequisites.
-            return nextSkillLevel != currentSkillLevel && (type.RequiredSkills == null || type.RequiredSkills.Any(requiredSkill => CheckRequired(requiredSkill, user)));
+            return nextSkillLevel != currentSkillLevel && (type.RequiredSkills == null || type.RequiredSkills.All(requiredSkill => CheckRequired(requiredSkill, user)));
         }
 
         /// <summary>
