@@ -215,7 +215,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             // IsUserBeforeTournamentMiddle only when an alliance case applies.
             var completion = state.Completions[0].Tournament;
 
-            // Alliance checks run in a fixed order: no alliance, then trial, then joined before
+            // Alliance checks run in a fixed order: no alliance, then trial, then joined after
             // the middle, then active. A user in more than one of these cases gets the earliest
             // state.
             if (hasAllianceRewards || hasAllianceMultiplier || quest.TournamentForAlliances)
@@ -230,14 +230,14 @@ namespace Assets.ViewModel.Base.Common.Misc
                     return TournamentMultiplierDisplayState.TrialPeriod;
                 }
 
-                if (IsUserBeforeTournamentMiddle(user, completion))
+                if (!IsUserBeforeTournamentMiddle(user, completion))
                 {
                     return hasAllianceMultiplier ? TournamentMultiplierDisplayState.NoMultiplier : TournamentMultiplierDisplayState.NoReward;
                 }
 
                 if (hasAllianceMultiplier)
                 {
-                    return hasAllianceRewards ? TournamentMultiplierDisplayState.NoRewardAndMultiplier : TournamentMultiplierDisplayState.IsActiveAllianceMemberWithReward;
+                    return hasAllianceRewards ? TournamentMultiplierDisplayState.IsActiveAllianceMemberWithMultiplier : TournamentMultiplierDisplayState.IsActiveAllianceMemberWithReward;
                 }
 
                 return hasAllianceRewards ? TournamentMultiplierDisplayState.IsActiveAllianceMemberWithMultiplier : TournamentMultiplierDisplayState.IsActiveAllianceMemberWithReward;
@@ -448,7 +448,7 @@ namespace Assets.ViewModel.Base.Common.Misc
         {
             Quest quest = user.Quests[questState.QuestId];
 
-            if (quest == null || questState.Completions == null || questState.Completions[0].Tournament == null)
+            if (quest == null || questState.Completions == null || questState.Completions.Count == 0 || questState.Completions[0].Tournament == null)
             {
                 return null;
             }
