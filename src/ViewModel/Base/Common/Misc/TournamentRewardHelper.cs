@@ -147,9 +147,8 @@ namespace Assets.ViewModel.Base.Common.Misc
         /// <param name="questState">Состояние данного турнира у пользователя.</param>
         public static bool CheckRewardExistance(UserReadContext user, Quest quest, QuestState questState, int userCollectedPoints)
         {
-            // Completions[0] is read before any count check, so an empty Completions list throws
-            // instead of returning false.
-            if (quest == null || questState == null || questState.Completions == null || questState.Completions[0].Tournament == null)
+            // An empty Completions list returns false before Completions[0] is read.
+            if (quest == null || questState == null || questState.Completions == null || questState.Completions.Count == 0 || questState.Completions[0].Tournament == null)
             {
                 return false;
             }
@@ -224,8 +223,7 @@ namespace Assets.ViewModel.Base.Common.Misc
         }
 
         /// <summary>
-        /// True as soon as any step in any Item has an empty reward, not only when everything is
-        /// empty.
+        /// True only when every step in every Item has an empty reward.
         /// </summary>
         private static bool RewardIsEmpty(TournamentReward tournamentReward)
         {
@@ -238,14 +236,14 @@ namespace Assets.ViewModel.Base.Common.Misc
             {
                 foreach (var step in item.Steps)
                 {
-                    if (step.Reward.IsEmpty())
+                    if (!step.Reward.IsEmpty())
                     {
-                        return true;
+                        return false;
                     }
                 }
             }
 
-            return false;
+            return true;
         }
 
         /// <summary>
@@ -357,7 +355,7 @@ namespace Assets.ViewModel.Base.Common.Misc
         /// <param name="collectedPoints">Собранные баллы.</param>
         public static IEnumerable<TournamentTrophyGroupItemContext.Params> GetTournamentTrophyParams(UserReadContext user, IEnumerable<BonusScale> bonusScales, QuestState questState, Quest quest, double bonusScaleCoeff, long collectedPoints)
         {
-            if (bonusScales == null || questState == null || questState.Completions == null || questState.Completions[0].Tournament == null)
+            if (bonusScales == null || questState == null || questState.Completions == null || questState.Completions.Count == 0 || questState.Completions[0].Tournament == null)
             {
                 return null;
             }
@@ -370,7 +368,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                 var rewards = GetTournamentReward(scaledBonus);
 
                 // && binds tighter than ||. A completed tournament hides scales with nothing
-                // earned, and scales where any step is empty are always hidden.
+                // earned, and scales where every step is empty are always hidden.
                 if (questState.StateId == QuestStateId.Completed && !CheckRewardExistance(rewards, GetCurrentCollectedPoints(user, quest, questState)) || RewardIsEmpty(rewards))
                 {
                     continue;
@@ -398,7 +396,7 @@ namespace Assets.ViewModel.Base.Common.Misc
         public static IEnumerable<BonusScale> GetTournamentBonusScale(UserReadContext user, QuestState questState)
         {
 
-            if (questState == null || questState.Completions == null || questState.Completions[0].Tournament == null)
+            if (questState == null || questState.Completions == null || questState.Completions.Count == 0 || questState.Completions[0].Tournament == null)
             {
                 return null;
             }
