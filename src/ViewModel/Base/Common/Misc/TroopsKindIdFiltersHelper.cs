@@ -45,10 +45,8 @@ namespace Assets.ViewModel.Base.Common.Misc
                 var firstParameter = GetBattleParameter(_user, _orderId, firstSot, _troops);
                 var secondParameter = GetBattleParameter(_user, _orderId, secondSot, _troops);
 
-                // Sorts descending by battle parameter; Math.Floor truncates the gap, so 10.4
-                // against 10.0 floors to 0 and falls through to group id, while 10.0 against 10.4
-                // floors to -1.
-                var parameterGreater = (int) Math.Floor(secondParameter - firstParameter);
+                // Sorts descending by battle parameter; equal parameters fall through to group id.
+                var parameterGreater = secondParameter.CompareTo(firstParameter);
                 if (parameterGreater != 0)
                     return parameterGreater;
 
@@ -239,10 +237,8 @@ Localizer.Instance.Localize("forms-troopsSending-warningMessage-reconTroopsToAtt
             if (filters == null || kindId != TroopsKindId.All)
                 return FilterTroopsByKindId(orderedTroops, kindId).ToList();
 
-            // List.Sort is unstable, so after this sort the battle-parameter order within one kind
-            // is not guaranteed to survive.
-            orderedTroops.Sort(new CompareTroopsByKindId(filters));
-            return orderedTroops;
+            // OrderBy is stable, so the battle-parameter order within one kind survives this sort.
+            return orderedTroops.OrderBy(id => id, new CompareTroopsByKindId(filters)).ToList();
         }
 
         private static List<int> OrderTroops(UserReadContext user, Dictionary<int, long> troops, TroopsOrderId orderId)
