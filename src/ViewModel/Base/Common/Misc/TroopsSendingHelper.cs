@@ -289,7 +289,12 @@ namespace Assets.ViewModel.Base.Common.Misc
             var resDict = new Dictionary<int, long>();
             foreach (var troop in troops)
                 if ((int)troop.SendTroop.InputSelectorValue > 0)
-                    resDict.Add(troop.Id, troop.SendTroop.InputSelectorValue.Value);
+                {
+                    if (resDict.ContainsKey(troop.Id))
+                        resDict[troop.Id] += troop.SendTroop.InputSelectorValue.Value;
+                    else
+                        resDict.Add(troop.Id, troop.SendTroop.InputSelectorValue.Value);
+                }
 
             return resDict;
         }
