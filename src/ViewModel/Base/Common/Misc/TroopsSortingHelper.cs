@@ -120,9 +120,8 @@ namespace Assets.ViewModel.Base.Common.Misc {
         public static void SelectKindIdTroops(Contextes.Core.Collection<TroopItemContext> troopsCollection, Assets.Model.Base.Gameplay.Troops.Troops troopsLimit) {
             foreach (var troop in troopsCollection) {
                 var id = troop.Id;
-                // This return ends the whole loop at the first troop missing from the limit, so
-                // the troops after it keep their previous selection.
-                if (!troopsLimit.CountByType.ContainsKey(id)) return;
+                // A troop missing from the limit is skipped and keeps its previous selection.
+                if (!troopsLimit.CountByType.ContainsKey(id)) continue;
                 troop.SendTroop.SelectCustomTroopsAmount((int)troopsLimit.CountByType[id]);
             }
         }
