@@ -94,9 +94,10 @@ namespace Assets.ViewModel.Base.Common.Misc
             //Resources
             var prizeList = levelInfo.Resources ?? new Resources();
             // Gold prize is folded into the resource bundle so it is listed with the other
-            // resources; this mutates levelInfo.Resources when that object is present.
+            // resources; levelInfo.Resources, when present, is restored once the list is built.
             prizeList.GoldMoney += levelInfo.GoldMoneyPrize;
             var trophies = TrophiesHelper.GetTrophiesContexts(prizeList).ToList();
+            prizeList.GoldMoney -= levelInfo.GoldMoneyPrize;
             
             //SP
             if (levelInfo.SkillPoints > 0)
