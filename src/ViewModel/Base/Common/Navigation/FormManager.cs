@@ -225,11 +225,14 @@ namespace Assets.ViewModel.Base.Common.Navigation
             if (last.Form != null)
             {
                 // Only the top form is closed; cached instances are destroyed after its close
-                // finishes.
+                // finishes, unless a form was opened meanwhile.
                 _formController.CloseForm(last.Form, FormOpenMethod.Clean, () =>
                 {
                     RaiseFormStateChanged(last);
-                    ClearCache();
+                    if (!_openedForms.Any(f => f.Form != null && f.Form.IsOpened))
+                    {
+                        ClearCache();
+                    }
                 });
             }
             
@@ -395,9 +398,10 @@ namespace Assets.ViewModel.Base.Common.Navigation
         private void OnSceneLoaded()
         {
             _formsAddingDisabled = false;
-            // Only primary references are forgotten here, as they belonged to the unloaded scene;
+            // Primary and secondary references are forgotten here, as they belonged to the unloaded scene;
             // queued opens run after.
             _forms.Clear();
+            _secondaryForms.Clear();
             OpenFromQueue();
             UpdateFormChainOpened();
         }
