@@ -35,7 +35,7 @@ namespace Assets.ViewModel.Base.Common.Navigation
                 throw new ArgumentNullException("action");
             }
 
-            if (_queueState == UserEditState.Unblocked)
+            if (_queueState == UserEditState.Unblocked && _customState == UserEditState.Unblocked)
             {
                 action();
             }
