@@ -167,9 +167,8 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel.Items
                 // Progress, so 40 becomes 0.4.
                 Progress.Set(unit.Progress == null ? 0f : unit.Progress.Value / 100f);
                 TimeLeft.Set(unit.LeftTime == null ? string.Empty : FormatHelper.GetDateTimeString(unit.LeftTime.Value, DateFormatModes.Short, true, false, false, false));
-                // Only the Milliseconds component is checked, not the total duration. A LeftTime
-                // of exactly 5 s has Milliseconds 0 and hides the button.
-                ShowButton.Set(unit.LeftTime != null && unit.LeftTime.Value.Milliseconds > 0);
+                // The button shows while some time remains.
+                ShowButton.Set(unit.LeftTime != null && unit.LeftTime.Value.TotalMilliseconds > 0);
 
                 Action = GetActionType(user, _nearestUnit);
 
@@ -219,10 +218,9 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel.Items
                 {
                     continue;
                 }
-                // index == 0 seeds the minimum. If units[0] is null or has no LeftTime, the
-                // tracker stays at TimeSpan.Zero, so no later unit can win and _nearestUnit stays
-                // null even when other units are moving.
-                if ((index == 0 || unit.LeftTime < leftTimeTracker))
+                // The first unit with a LeftTime seeds the minimum. Null units and units without a
+                // LeftTime are skipped above.
+                if ((_nearestUnit == null || unit.LeftTime < leftTimeTracker))
                 {
                     leftTimeTracker = unit.LeftTime.Value;
                     _nearestUnit = unit;
