@@ -141,7 +141,7 @@ namespace Assets.ViewModel.Base.Controls
 
         public void LockSendRequestButton()
         {
-            SendRequestButtonLocked.Set(false);
+            SendRequestButtonLocked.Set(true);
         }
 
         public void OnNoteAddClick()
