@@ -129,6 +129,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene
 
 		private void UnSubscribe()
 		{
+			AppViewModel.Forms.FormsChainOpened.OnChange -= CheckClosedForms;
 			AppViewModel.Popups.PopupChanged -= CheckClosedPopups;
 			AppViewModel.Alerts.PopupChanged -= CheckClosedPopups;
 			AppViewModel.OnSceneLoaded -= TryOpen;
@@ -331,8 +332,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene
 					TryOpenForm(user);
 				return;
 			}
-			// UnSubscribe does not detach this handler, so it is removed here once the form queue
-			// is empty.
+			// This handler is also removed here as soon as the form queue is empty.
 			AppViewModel.Forms.FormsChainOpened.OnChange -= CheckClosedForms;
 			CheckConditionsSatisfaction();
 		}
