@@ -459,7 +459,8 @@ namespace Assets.ViewModel.Base.Controls.MainScene
         {
             // Server UTC time is used here instead of the normalization time. A negative remainder
             // shows as empty text through GetTime.
-            ActiveItemsTimer.Set(!_currentEffect.IsNull ? GetTime(new TimeSpan?(_currentEffect.Get(user).ActiveState.Until - AppModel.ServerTime.UtcNow)) : string.Empty);
+            var effect = !_currentEffect.IsNull ? _currentEffect.Get(user) : null;
+            ActiveItemsTimer.Set((effect != null) && (effect.ActiveState != null) ? GetTime(new TimeSpan?(effect.ActiveState.Until - AppModel.ServerTime.UtcNow)) : string.Empty);
         }
 
         public void OnQuestsButtonClick()
