@@ -161,9 +161,8 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Map
 				? AppModel.ServerTime.UtcNow - Note.LastSectorRobberyDate.Value
 				: (TimeSpan?) null;
 			
-			// Reached only while fire is lit, so the robbery date is set; after 60 minutes the
-			// periodic refresh stops itself.
-			if (timeSpan.Value.TotalMinutes > FireMinutes)
+			// With no robbery date, or after 60 minutes, the periodic refresh stops itself.
+			if (timeSpan == null || timeSpan.Value.TotalMinutes > FireMinutes)
 			{
 				FireEnabled.Set(false);
 				Subscriber.DisableOnNormalized();
