@@ -21,7 +21,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Map
 		{
 			return base.CheckEquals(value)
 			       && Note.OccupantAllianceId == value.OccupantAllianceId
-			       && Note.TowerInfo.Level == value.TowerInfo.Level;
+			       && Note.TowerInfo?.Level == value.TowerInfo?.Level;
 		}
 
 		public event Action<GlobalMapTowerLocationAreaContext> OnRefreshed;

@@ -34,7 +34,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Map
 			return base.CheckEquals(value)
 			       && Note.OccupantAllianceId == value.OccupantAllianceId
 			       && Note.Name == value.Name
-			       && Note.TowerInfo.Level == value.TowerInfo.Level;
+			       && Note.TowerInfo?.Level == value.TowerInfo?.Level;
 		}
 
 		protected override void OnEnabled()
