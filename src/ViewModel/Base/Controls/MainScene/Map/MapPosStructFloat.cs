@@ -57,9 +57,9 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Map
 
         public static MapPosStructFloat operator *(MapPosStructFloat first, float val)
         {
-            // Each product is truncated toward zero by the int cast, so X 2.5 times 3 gives 7 and
-            // -2.5 times 3 gives -7.
-            return new MapPosStructFloat((int)(first.X * val), (int)(first.Y * val));
+            // Each product keeps its fractional part, so X 2.5 times 3 gives 7.5 and
+            // -2.5 times 3 gives -7.5.
+            return new MapPosStructFloat(first.X * val, first.Y * val);
         }
         public static MapPosStructFloat operator /(MapPosStructFloat first, float val)
         {
