@@ -85,6 +85,8 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings
             RadarClickerVisibility.Set(CurrentType == SpecialClickerType.Radar);
             SkillPointVisible.Set(CurrentType == SpecialClickerType.SkillPointCenter);
             FreeGiftsVisiility.Set(CurrentType == SpecialClickerType.LogisticCenter);
+            GiftsToSendVisiility.Set(CurrentType == SpecialClickerType.LogisticCenter);
+            FBNotDisconnected.Set(CurrentType == SpecialClickerType.LogisticCenter);
             AltarClickerVisibility.Set(CurrentType == SpecialClickerType.Altar);
 
             switch (CurrentType)

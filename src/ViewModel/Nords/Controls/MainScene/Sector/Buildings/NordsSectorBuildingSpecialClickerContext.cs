@@ -52,6 +52,10 @@ namespace Assets.ViewModel.Nords.Controls.MainScene.Sector.Buildings
 				case SpecialClickerType.LogisticCenter:
 					UpdateLogisticCenterClicker(user);
 					break;
+				default:
+					// A type without a clicker here clears one left from the slot's previous building.
+					ClickerVisibility.Set(false);
+					break;
 			}
 			ClickerIconIndex.Set((int)CurrentType);
 			CounterIconIndex.Set(counterIconExtension);
