@@ -88,6 +88,7 @@ namespace Assets.ViewModel.Base.Controls
 			{
 				this.NoteType.Set(2);
 				this.Name.Set(note.Type.Name);
+				this._noteMapPos = note.MapPos;
 				this.MapPosX.Set((note.MapPos == null) ? "?" : note.MapPos.X.ToString());
 				this.MapPosY.Set((note.MapPos == null) ? "?" : note.MapPos.Y.ToString());
 				this.AvatarContext.Set(note);
