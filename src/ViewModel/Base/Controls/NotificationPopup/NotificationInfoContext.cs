@@ -242,10 +242,9 @@ namespace Assets.ViewModel.Base.Controls.NotificationPopup
             // 0, Technology 1, Troops 2, Inventory 3.
             var notificationObjectType = (int)notificationObjectTypeCv;
             _objectTypeIdTemp = notificationObjectType;
-            // For troops, Index is taken from the object-kind ordinal passed to GetTroopType, not
-            // from the troop type id, so every troop notification gets the same Index here.
+            // For troops, Index is taken from the troop type id passed to GetTroopType.
             if (notificationObjectTypeCv == NotificationObjectType.Troops)
-                Index.Set((int)TroopsItemHelper.GetTroopType(notificationObjectType));
+                Index.Set((int)TroopsItemHelper.GetTroopType(sceneObjectType.Id));
         }
 
         private void SetUserAvatar()
