@@ -133,6 +133,10 @@ namespace Assets.ViewModel.Base.Controls
 			{
 				Name.SetLocalizedValue("forms-techInfo-technology", sceneObjectType.Name);
 			}
+			else
+			{
+				Name.Set((string)sceneObjectType.Name);
+			}
 			SimpleName.Set((string)sceneObjectType.Name);
 			GroupId.Set(GetGroupId(sceneObjectType));
 			NameVisibility.Set(true);
