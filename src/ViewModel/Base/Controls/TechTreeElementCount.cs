@@ -33,7 +33,7 @@ namespace Assets.ViewModel.Base.Controls
             {
                 foreach (var el in StaticData.Current.TechnologyTreeData)
                 {
-                    if (el.Y > top)
+                    if (el.Y > top && el.Y > ElementCount)
                     {
                         ElementCount = el.Y;
                     }
@@ -43,7 +43,7 @@ namespace Assets.ViewModel.Base.Controls
             {
                 foreach (var el in StaticData.Current.SkillTreeData)
                 {
-                    if (el.Y > top)
+                    if (el.Y > top && el.Y > ElementCount)
                     {
                         ElementCount = el.Y;
                     }
