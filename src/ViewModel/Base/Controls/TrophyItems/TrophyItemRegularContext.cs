@@ -498,7 +498,7 @@ namespace Assets.ViewModel.Base.Controls.TrophyItems
                     ResourceBoostType.Set(Params.ResourceBoostIndex);
                     Title.Set(TrophyHelper.SetName(Params.Trophy, Params.BoostId, Params.Count));
                     Info.SetLocalizedValue("controls-trophyItem-resourceBoosterInfo", Params.StringValue);
-                    Description.SetLocalizedValue("controls-trophyItem-resourceBoosterInfo", Params.Count);
+                    Description.SetLocalizedValue("controls-trophyItem-resourceBoosterInfo", Params.StringValue);
                     Duration.Set(FormatHelper.GetDateTimeString(TimeSpan.FromSeconds(Params.Duration),
                         DateFormatModes.Short, false, false, false, false));
                     break;
