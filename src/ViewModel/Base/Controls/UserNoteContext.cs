@@ -258,16 +258,14 @@ namespace Assets.ViewModel.Base.Controls
 			{
 				IsCurrentUser.Set(_userId == AppModel.UserId);
 
-				// IsFavoriteUser and FavUserTypeId are only ever set when a favourite entry
-				// exists. Removing a favourite leaves the old values in place.
+				// With no favourite entry, or no icon for it, IsFavoriteUser is cleared and
+				// FavUserTypeId gets the no-icon value -1.
 				var favoriteUser = user.KnownUsers.GetFavoriteUser(_userId);
-				if (favoriteUser != null)
-				{
-					var favUserImageIndex = AvatarHelper.GetFavoriteUserIconTypeId(favoriteUser.TypeId);
-					IsFavoriteUser.Set(favUserImageIndex != -1);
-					if (IsFavoriteUser.Value)
-						FavUserTypeId.Set(favUserImageIndex);
-				}
+				var favUserImageIndex = favoriteUser != null
+					? AvatarHelper.GetFavoriteUserIconTypeId(favoriteUser.TypeId)
+					: -1;
+				IsFavoriteUser.Set(favUserImageIndex != -1);
+				FavUserTypeId.Set(favUserImageIndex);
 			}
 			else
 				IsCurrentUser.Set(false);
