@@ -130,9 +130,10 @@ namespace Assets.ViewModel.Base.Controls.Wizard
                             using (UserReadContext c = AppModel.ReadUser())
                                 sender = _formState.SceneObjectRef.Get(c);
                             // The opened technology must match the drawing id minus 100; any other
-                            // technology ends the guide. This assumes the first completion names a
+                            // technology ends the guide, as does a first completion that names no
                             // drawing.
-                            if (sender.TypeId != (GetQuestState(RefState)).Completions[0].ByDrawingOrTechnology.DrawingId - 100)
+                            var drawing = (GetQuestState(RefState)).Completions[0].ByDrawingOrTechnology;
+                            if (drawing == null || sender.TypeId != drawing.DrawingId - 100)
                                 DisableWizard();
                             else
                                 SetWizardStep(WizardStep.Drawing);
