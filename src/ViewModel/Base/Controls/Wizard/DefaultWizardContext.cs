@@ -72,7 +72,7 @@ namespace Assets.ViewModel.Base.Controls.Wizard
             // are left.
             if (hasCompletedQuests && Step == WizardStep.AllTutorialQuestsCompleted) return;
             if (!hasCompletedQuests && Step == WizardStep.AllTutorialQuestsCompleted) DisableWizard();
-            else SetWizardStep(!hasCompletedQuests ? WizardStep.QuestsRewardPointer : WizardStep.RecommendedQuest);
+            else SetWizardStep(hasCompletedQuests ? WizardStep.QuestsRewardPointer : WizardStep.RecommendedQuest);
         }
         private void ScheduleStep()
         {
