@@ -266,10 +266,10 @@ namespace Assets.ViewModel.Base.Controls.Wizard {
 			RefState = new UserRef<QuestState>(user, state);
 			if (state != null){
 				_questPrototype = state.PrototypeId;
+				// After switching to quest 200103, the target building id is found by
+				// SetTargetBuildingId.
+				SetTargetBuildingId(user);
 			}
-			// After switching to quest 200103, the target building id is set to 1 rather than
-			// found by SetTargetBuildingId.
-			_buildingId = 1;
 		}
 
 		private void SetParamters(WizardPopupParams parameters){
@@ -493,7 +493,7 @@ namespace Assets.ViewModel.Base.Controls.Wizard {
 							SwitchQuest(user);
 						}
 						QuestState state = GetQuestState(user);
-						if (state.PrototypeId == 200103 && state.StateId == QuestStateId.Completed){
+						if (state != null && state.PrototypeId == 200103 && state.StateId == QuestStateId.Completed){
 							SetWizardStep(WizardStep.Outro);
 						}else {
 							SetWizardStep(WizardStep.PreRecommendedQuest);
