@@ -229,6 +229,7 @@ namespace Assets.ViewModel.Base.Controls.Wizard
         private void SetSectorNavigationAlliancesStep()
         {            
             Parameters = new WizardPopupParams { ShowNavigation = true, NavArrowType = WizardPopupContext.ArrowType.Top, Text = String.Empty };
+            ExpectedForm = FormType.EmbassyForm;
             AppViewModel.Wizard.UImanager.SetStep(WizardStep.SectorNavigationAlliances);
             
         }

@@ -280,6 +280,7 @@ namespace Assets.ViewModel.Base.Controls.Wizard
                 NavArrowType = WizardPopupContext.ArrowType.Top,
                 Text = string.Empty
             };
+            ExpectedForm = FormType.EmbassyForm;
             AppViewModel.Wizard.UImanager.SetStep(WizardStep.SectorNavigationAlliances);
         }
 
