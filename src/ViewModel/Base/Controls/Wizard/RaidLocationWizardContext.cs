@@ -65,7 +65,7 @@ namespace Assets.ViewModel.Base.Controls.Wizard
         /// <summary>
         /// When the quest completes, the next step depends on how far the player got: still at the
         /// attack button ends the tutorial, the first quest jumps to the newest military report,
-        /// otherwise the report step is only recorded.
+        /// otherwise the report step is set up.
         /// </summary>
         protected override void Refresh(UserReadContext user)
         {
@@ -97,9 +97,9 @@ namespace Assets.ViewModel.Base.Controls.Wizard
                 }
                 else
                 {
-                    // Only the step is set here; its popup is built later when the battle result
-                    // form opens or another refresh runs.
-                    Step = WizardStep.MilitaryReport;
+                    // The report popup parameters are built here; the popup is shown when the
+                    // battle result form opens.
+                    SetWizardStep(WizardStep.MilitaryReport);
                 }
             }
             else
