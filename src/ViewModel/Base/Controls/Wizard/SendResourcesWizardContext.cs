@@ -36,8 +36,6 @@ namespace Assets.ViewModel.Base.Controls.Wizard
             }
             if (!user.Technologies.HasActiveTechnology(1052, 1) || !user.Alliance.UserInAlliance || user.Alliance.Membership == null)
             {
-                // This reader is disposed here but not on the other exit paths of this method.
-                user.Dispose();
                 DisableWizard();
                 return;
             }
