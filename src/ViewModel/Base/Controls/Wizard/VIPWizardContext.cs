@@ -9,8 +9,8 @@ namespace Assets.ViewModel.Base.Controls.Wizard
     {
         public VIPWizardContext()
         {
-            // The tutorial expects the global mission form to be the one opened while it runs.
-            ExpectedForm    = FormType.GlobalMissionForm;
+            // The tutorial expects the VIP status form to be the one opened while it runs.
+            ExpectedForm    = FormType.VipStatusForm;
             Step            = WizardStep.None;
             PrevStep        = WizardStep.None;
         }
