@@ -46,6 +46,12 @@ namespace Assets.ViewModel.Base.Forms.AllianceMissionForm
 			TitleText.Set(Localizer.Instance.Localize("forms-allianceMissionForm-formTitle"));
         }
 
+		protected override void OnStateChanged()
+		{
+			// Each opening starts with no tab shown, so an unfinished mission opens on its info tab.
+			_currentTab = null;
+		}
+
 		protected override void Subscribe(UserReadContext user)
 		{
             Subscriber.Enable(user.Alliance.Missions.OnMissionChanged);
@@ -75,9 +81,16 @@ namespace Assets.ViewModel.Base.Forms.AllianceMissionForm
             }
             else
             {
-                // An unfinished mission is always forced to the mission info tab, even if the user
-                // picked another one.
-                TabIndex.Set(1);
+                // An unfinished mission opens on the mission info tab when no tab is shown yet;
+                // otherwise the user's tab is kept and rebound to the current mission.
+				if (_currentTab == null && TabIndex.Value != 1)
+				{
+					TabIndex.Set(1);
+				}
+				else
+				{
+					TabIndexOnChange();
+				}
             }
 		}
 
