@@ -51,6 +51,10 @@ namespace Assets.ViewModel.Base.Forms.AllianceStatistics
 		{
 			get
 			{
+				if (_troopsKindId == TroopsKindId.Recon)
+				{
+					return null;
+				}
 				switch (TroopsType.Index)
 				{
 					case 0:
@@ -124,8 +128,7 @@ namespace Assets.ViewModel.Base.Forms.AllianceStatistics
 			CollectionUtils.Set(StatisticsItems, GetItems(user));
 			StatisticsItems.Sort(Sort);
 
-			// Recon hides the group filter, but TroopsGroup still applies if its index was left
-			// non-zero.
+			// Recon hides the group filter, and TroopsGroup ignores its index there.
 			ShowTroopsFilter.Set(_troopsKindId != TroopsKindId.Recon);
 
 			NoStatistics.Set(StatisticsItems.Count == 0);
