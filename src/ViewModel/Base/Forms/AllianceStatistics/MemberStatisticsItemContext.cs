@@ -107,13 +107,18 @@ namespace Assets.ViewModel.Base.Forms.AllianceStatistics
 					if (state.Member.UserTroopsStatsLastWeek != null)
 					{
 						lastWeekPower = GetTroopPower(state.Member.UserTroopsStatsLastWeek.IntelligencePowerByGroup, state.GroupId);
+
+						if (state.Member.UserTroopsStatsLastWeek.AttackingIntelligencePowerByGroup != null)
+						{
+							lastWeekPower += GetTroopPower(state.Member.UserTroopsStatsLastWeek.AttackingIntelligencePowerByGroup, state.GroupId);
+						}
 					}
 
 					troopsCount = GetTroopCount(state.Member.UserTroopsStats.IntelligencePowerByGroup, state.GroupId);
 
 					// Recon adds attacking intelligence on top of the ordinary intelligence power
-					// and count. The last-week value uses only the ordinary part, so the change
-					// can include the attacking share.
+					// and count. The last-week value includes the attacking part as well, so the
+					// change compares like with like.
 					if (state.Member.UserTroopsStats.AttackingIntelligencePowerByGroup != null)
 					{
 						currentPoints += GetTroopPower(state.Member.UserTroopsStats.AttackingIntelligencePowerByGroup, state.GroupId);
