@@ -67,6 +67,7 @@ namespace Assets.ViewModel.Base.Forms.Bioreactor
             if (user.ResourcesConversion.CurrentJob == null)
             {
                 Subscriber.DisableOnNormalized();
+                ConvertationInProgressFlag.Set(false);
                 return;
             }
             if (user.ResourcesConversion.CurrentJob.TypeId == _type.Id)
