@@ -179,6 +179,8 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
                 OriginalPrice = BaseItem.OriginalPrice;
                 basePrice = BaseItemPrice;
             }
+            else
+                return;
             
             ItemPrice.Set(basePrice, IsOwnItem, OriginalPrice);
             
