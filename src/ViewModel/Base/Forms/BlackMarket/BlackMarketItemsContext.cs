@@ -321,8 +321,10 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
                 Subscriber.DisableOnNormalized();
                 ShowResKitBuyingLimit(user);
             }
-
-            ShowLeftTimeToUnlockBuing(user);
+            else
+            {
+                ShowLeftTimeToUnlockBuing(user);
+            }
         }
 
         public void Set(State state)
