@@ -108,11 +108,12 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
                 ShowSendingTroopsBoosts.Set(SendingTroopsBoostItemsCollection.Count > 0);
             }
 
-            // NoItems ignores construction blocks, mission chests and sending-troops boosts, so it
-            // can be true while those sections are visible.
+            // NoItems is true only when every section, teleports included, is empty.
             NoItems.Set(!CrystalsVisibility && !BoostsVisibility && !ResourcesBoostsVisibility &&
                         !VipItemsVisibility && !ResourcesPacksVisibility && !VipActivatorsVisibility && !VipPointsVisibility &&
-                        !GemChestsVisibility && !GemRemovalsVisibility);
+                        !GemChestsVisibility && !GemRemovalsVisibility &&
+                        !ConstructionBlocksVisibility && !MissionChestVisibility && !ShowSendingTroopsBoosts &&
+                        TeleportItemsCollection.Count == 0);
         }
 
         /// <summary>
