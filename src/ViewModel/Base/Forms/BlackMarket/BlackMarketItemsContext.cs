@@ -316,7 +316,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
         {
             // Once the countdown reaches zero, stop the per-second refresh and switch the text
             // back to the remaining-kits count.
-            if (GetLeftTimeToUnlockBuying(user).Equals(TimeSpan.Zero))
+            if (GetLeftTimeToUnlockBuying(user) <= TimeSpan.Zero)
             {
                 Subscriber.DisableOnNormalized();
                 ShowResKitBuyingLimit(user);

@@ -70,8 +70,8 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
         /// </summary>
         protected override void RefreshOnNormalized(UserReadContext user)
         {
-            // Only an exact zero ends the countdown; a negative span keeps the countdown running.
-            if (GetLeftTimeToUnlockBuying(user).Equals(TimeSpan.Zero))
+            // A zero or negative span ends the countdown.
+            if (GetLeftTimeToUnlockBuying(user) <= TimeSpan.Zero)
             {
                 Subscriber.DisableOnNormalized();
                 ShowResKitBuyingLimit(user, GetLimit(user));
