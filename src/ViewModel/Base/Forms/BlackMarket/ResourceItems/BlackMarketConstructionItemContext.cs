@@ -44,7 +44,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems
 			{
 				// Both this and SetParameters require more than one block available, not just one.
 				bool isItemBuyAvailable = StaticData.Current.GetAvailableForBuyingConstructionBlocksQuantity(user) > 1;
-				ShowUseButton.Set(value.IsOwnItem && isItemBuyAvailable);
+				ShowUseButton.Set(value.IsOwnItem && StaticData.Current.GetAvailableForBuyingConstructionBlocksQuantity(user) > 0);
 
 				Slider.Set(user, BaseItemPrice, SliderSelectableType.ConstructionBlock);
 				SliderVisibility.Set(isItemBuyAvailable && !value.IsOwnItem && 
