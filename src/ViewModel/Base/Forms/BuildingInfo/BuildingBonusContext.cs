@@ -44,6 +44,7 @@ namespace Assets.ViewModel.Base.Forms.BuildingInfo {
       this.Name.Set(Localizer.Instance.Localize("forms-gems-maxGemsLvl"));
       this.Value.Set(level);
       this.ValueVisibility.Set(true);
+      this.BonusVisibility.Set(true);
       this.Resources.IsHideEmpty = true;
       this.Resources.Set(null, string.Empty);
       this.IsResourceProduction.Set(false);
