@@ -102,6 +102,7 @@ namespace Assets.ViewModel.Base.Forms.BuildingInfo
             {
                 // Starting construction inside the tab switches the form to the new object and
                 // resubscribes to its events.
+                BuildingInfo.OnSceneObjectConstructionStarted -= SetObject;
                 BuildingInfo.OnSceneObjectConstructionStarted += SetObject;
             }
         }
