@@ -117,8 +117,8 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.Locations
             // also null.
             IsUserOwner.Set(Location.GameData.OccupantUserId == user.Id && Location.GameData.OccupantUserId != null);
             SetResource(Location.GameData.MineData.TypeId, Location.GameData.MineData.ResourceTotal, user.Locations.GetMineRemainingResources(Location));
-            // Passes the location id, which must be a key of FindInLocationUnits(); the indexer
-            // fails for a location with no unit there.
+            // Passes the location id, looked up in FindInLocationUnits(); a location with no unit
+            // there shows no garrison.
             SetGarrisonInfo(user, location.Id);
         }
 
@@ -231,7 +231,8 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.Locations
 
         protected void SetGarrisonInfo(UserReadContext user, long id)
         {
-            var capacity = user.Units.FindInLocationUnits()[id].TroopsPayload.Troops.Capacity();
+            var locationUnits = user.Units.FindInLocationUnits();
+            var capacity = locationUnits.ContainsKey(id) ? locationUnits[id].TroopsPayload.Troops.Capacity() : 0;
             // A zero or negative capacity shows as blank text rather than "0".
             Garrison.Set((capacity <= 0) ? String.Empty : String.Format(Localizer.Instance.Localize("forms-radar-garrison"), capacity));
             GarrisonCapacity.Set((capacity <= 0) ? String.Empty : capacity.ToString(CultureInfo.InvariantCulture));
