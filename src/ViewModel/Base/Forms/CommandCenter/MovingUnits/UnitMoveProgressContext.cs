@@ -84,7 +84,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.MovingUnits
                 return;
 
             var leftTime = unit.LeftTime;
-            if (leftTime == null || unit.LeftTime.Equals(TimeSpan.Zero))
+            if (leftTime == null || leftTime.Value <= TimeSpan.Zero)
             {
                 UpdateState(unit);
                 SimpleUpdate(unit);
@@ -101,7 +101,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.MovingUnits
         {
             _unit = unit;
             var inMoving = _unit.StateMovingBack != null || _unit.StateMovingForward != null;
-            if (inMoving && _unit.LeftTime != null && !_unit.LeftTime.Equals(TimeSpan.Zero))
+            if (inMoving && _unit.LeftTime != null && _unit.LeftTime.Value > TimeSpan.Zero)
             {
                 DurationText.Set(FormatHelper.GetDateTimeString(_unit.LeftTime.Value, DateFormatModes.Full, true));
             }
