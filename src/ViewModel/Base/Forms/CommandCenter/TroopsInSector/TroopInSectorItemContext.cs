@@ -160,8 +160,8 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.TroopsInSector
 			MapObjectTypeId targetTypeId;
 			TroopsOrderId orderId;
 
-	        // The property is set to the negation of whether a unit was given.
-	        UnitIsMoving.Set(!isUnitInMovement);
+	        // The property is set to whether a unit was given.
+	        UnitIsMoving.Set(isUnitInMovement);
 			// Set only when there is no unit and the slot belongs to another user.
 			UnitNotSeen.Set(!isUnitInMovement && unitIsNotInSlot && data.UnitsSlot.UserId.Value != AppModel.UserId);
 	        TroopsOwnerType owner;
