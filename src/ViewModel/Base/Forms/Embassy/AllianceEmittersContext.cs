@@ -65,6 +65,7 @@ namespace Assets.ViewModel.Base.Forms.Embassy
             // alliance are never shown under the new one.
             if (_lastAllianceId != CurrentState.AllianceId) {
                 Emitters.Set(null);
+                _isDirty = true;
             }
             _lastAllianceId = CurrentState.AllianceId;
 
