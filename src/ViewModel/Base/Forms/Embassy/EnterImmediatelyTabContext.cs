@@ -134,6 +134,7 @@ namespace Assets.ViewModel.Base.Forms.Embassy
 		        .IfCancelledOrError(cmd =>
 				{
 					ResetFlags();
+					Alliances.Set(null);
 					LoadAlliancesImpl();
 					LoadInvites();
 				})
