@@ -306,9 +306,8 @@ namespace Assets.ViewModel.Base.Forms.Embassy.Members
             {
                 TimeSpan countdown = user.Alliance.DeletionTime.Value - user.Normalization.Time;
 
-                // Milliseconds is only the millisecond part of the span, not its total length, so
-                // the text is not updated when that part is zero or negative.
-                if (countdown.Milliseconds > 0)
+                // The text is updated only while some time remains.
+                if (countdown.TotalMilliseconds > 0)
                 {
                     Countdown.Set(Common.Misc.FormatHelper.GetDateTimeString(countdown, Common.Misc.DateFormatModes.Full, false, false, false, false));
                 }
