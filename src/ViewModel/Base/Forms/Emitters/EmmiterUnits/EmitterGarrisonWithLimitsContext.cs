@@ -155,7 +155,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
                     #region Find slot's units
 
                     var units = UnitHelper.ReplaceGenArmyToGarrisonInEmitter(
-                        location.GameData.WorldData.Units.FindAll(u => u.OwnerUserId == tusObject.UserId.Value),
+                        location.GameData.WorldData.Units.FindAll(u => tusObject.UserId.HasValue && u.OwnerUserId == tusObject.UserId.Value),
                         location.LocationType);
 
                     #endregion
