@@ -168,6 +168,10 @@ namespace Assets.ViewModel.Base.Forms.Emitters
         {
             var value = (int)Math.Round(SliderSelectorValue.Value);
             InputSelectorValue.Set(value);
+            if (_selected == null)
+            {
+                return;
+            }
             using (var user = AppModel.ReadUserOrUseCurrent())
             {
                 Location enemyLoc = _selected.LocationRef.Get(user);
