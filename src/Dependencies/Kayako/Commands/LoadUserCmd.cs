@@ -77,6 +77,8 @@ namespace Assets.Dependencies.Kayako.Commands
             var startUnread = 0;
             foreach (var ticket in tickets)
             {
+                // A ticket without posts has nothing unread and no post id to record.
+                if (ticket.LastPost == null) { ticket.IsRead = true; continue; }
                 if (knownPostsDict.ContainsKey(ticket.Id))
                 {
                     ticket.IsRead = ticket.LastPost.Id == knownPostsDict[ticket.Id] || !ticket.LastPost.IsAdministrator;

@@ -113,8 +113,8 @@ namespace Assets.ViewModel.Base.Forms.Faq
         private void SetItems()
         {
             // Open tickets come before closed ones, unread before read, then newest post first;
-            // this sort reads LastPost without a null check.
-            Items.Set(AppViewModel.KayakoSupport.Tickets.Where(t => IsNeedToDisplay(t)).OrderBy(t => t.IsClosed).ThenBy(t => t.IsRead).ThenByDescending(t => t.LastPost.DateTime));
+            // tickets without posts sort after those with posts.
+            Items.Set(AppViewModel.KayakoSupport.Tickets.Where(t => IsNeedToDisplay(t)).OrderBy(t => t.IsClosed).ThenBy(t => t.IsRead).ThenByDescending(t => t.LastPost == null ? DateTime.MinValue : t.LastPost.DateTime));
             HaveTickets.Set(AppViewModel.KayakoSupport.Tickets.Count > 0);
         }
 
