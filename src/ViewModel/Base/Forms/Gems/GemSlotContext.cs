@@ -1,3 +1,4 @@
+using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.ViewModel.Base.Common.Contextes;
@@ -30,9 +31,10 @@ namespace Assets.ViewModel.Base.Forms.Gems
 
         protected override void Refresh(UserReadContext user)
         {
-            // An explicit activated-slot list decides first; without it, slots with an Id above
-            // ActiveGemsCount are locked, and with neither the slot is unlocked.
-            SlotLocked.Set((user.Gem.ActivatedSlots != null) ? !user.Gem.ActivatedSlots.Contains(Id) : user.Gem.ActiveGemsCount != null && Id > user.Gem.ActiveGemsCount);
+            // An explicit activated-slot list decides first; without it, slots past the first
+            // ActiveGemsCount are locked (ids start at 0 with the slot fix, else at 1), and with
+            // neither the slot is unlocked.
+            SlotLocked.Set((user.Gem.ActivatedSlots != null) ? !user.Gem.ActivatedSlots.Contains(Id) : user.Gem.ActiveGemsCount != null && (AppModel.Settings.Features.IsGemSlotsFixEnabled ? Id + 1 : Id) > user.Gem.ActiveGemsCount);
 
             _activeGem = GetActiveGem(user, Id);
             if (_activeGem == null)
