@@ -107,6 +107,7 @@ namespace Assets.ViewModel.Base.Forms.Gems
         {
             // GemsStorageEnabled is updated even when the early return below is taken.
             var tab = (Tab) TabIndex.Value;
+            var previousTab = _currentTab;
             GemsStorageEnabled.Set(tab != Tab.Info);
             if (_gemsStorage == null)
                 return;
@@ -157,7 +158,9 @@ namespace Assets.ViewModel.Base.Forms.Gems
                     throw new InvalidOperationException("Tab doesn't exists");
                 }
             }
-            // The previous tab is not disabled here.
+            // The previous tab is disabled here when the tab changes.
+            if (previousTab != null && previousTab != _currentTab)
+                previousTab.Disable();
             _currentTab.Enable();
             // Saved so the same tab opens next time.
             CurrentState.TabToOpen = tab;
