@@ -160,11 +160,16 @@ namespace Assets.ViewModel.Base.Forms.Gems
 
         protected override void OnEnabled()
         {
-            // Filters reset to "all" in the dropdowns on every enable, while the private filter
-            // fields keep their old values.
+            // Filters reset to "all" in the dropdowns and in the private filter fields on every
+            // enable.
+            _filterGemByTroopsType = GemsHelper.FilterGemTroopsType.All;
+            _filterGemByTroopsGroup = -1;
+            MarkAsDirty();
             GemsTypeDropDownItems.Set(_filterListGemsTypes, 0, true);
             GemsPurposeDropDownItems.Set(_filterListGemsPurpose, 0, true);
+            GemsTypeDropDownItems.OnItemSelected -= OnGemsTypeSelected;
             GemsTypeDropDownItems.OnItemSelected += OnGemsTypeSelected;
+            GemsPurposeDropDownItems.OnItemSelected -= OnGemsPurposeSelected;
             GemsPurposeDropDownItems.OnItemSelected += OnGemsPurposeSelected;
         }
 
