@@ -21,9 +21,8 @@ namespace Assets.ViewModel.Base.Forms.GlobalEvents
         {
             base.Set(user, data);
 
-            // Completions[0] assumes a non-null list has at least one element; an empty list would
-            // throw here.
-            if (data.State == null || data.State.Completions == null || data.State.Completions[0].Tournament == null)
+            // An empty Completions list returns here before Completions[0] is read.
+            if (data.State == null || data.State.Completions == null || data.State.Completions.Count == 0 || data.State.Completions[0].Tournament == null)
                 return;
 
             _tournamentRef = new UserRef<QuestState>(user, data.State);
@@ -69,14 +68,14 @@ namespace Assets.ViewModel.Base.Forms.GlobalEvents
 
         private void SetInfo(UserReadContext user, QuestState state)
         {
-            if (state == null || state.Completions == null || state.Completions[0].Tournament == null)
+            if (state == null || state.Completions == null || state.Completions.Count == 0 || state.Completions[0].Tournament == null)
                 return;
 
             Quest quest = user.Quests[state.QuestId];
 
             // Quests without statistics weights are skipped, because the icon colour below reads
             // StatisticsWeights[0].
-            if (quest.StatisticsWeights == null || quest.StatisticsWeights.Count == 0)
+            if (quest == null || quest.StatisticsWeights == null || quest.StatisticsWeights.Count == 0)
                 return;
 
             QuestCompletionTournament currentTournament = state.Completions[0].Tournament;
