@@ -91,6 +91,9 @@ namespace Assets.ViewModel.Base.Forms.HospitalForm
             if (_context != null)
                 _context.Disable();
 
+            if (_context == BuildingInfo)
+                ((IContext)Bonus).Disable();
+
             var tab = (Tab)TabIndex.Value;
             switch (tab)
             {
