@@ -171,7 +171,7 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 						if (message.Body.UserIdFrom < 0)
 						{
 							location = notes[-message.Body.UserIdFrom.Value];
-							messageBody = Localizer.Instance.Localize(location.MineInfo == null ? "tools-adviserReports-MessageInfo23" : "tools-adviserReports-MessageInfo6");
+							messageBody = Localizer.Instance.Localize(location == null || location.MineInfo == null ? "tools-adviserReports-MessageInfo23" : "tools-adviserReports-MessageInfo6");
 						}
 						else
 						{
