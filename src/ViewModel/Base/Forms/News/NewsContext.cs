@@ -452,13 +452,13 @@ namespace Assets.ViewModel.Base.Forms.News
                     AppViewModel.Forms.Open(FormType.MyItemsForm, myItemsState);
                     break;
                 case ClientActionType.MobileOpenTournament:
-                    // A tournament count above zero opens the selector; only at zero is the stored
-                    // tournament reference passed to the tournament form.
+                    // A tournament count above one opens the selector; otherwise the stored
+                    // tournament reference is passed to the tournament form.
                     int count;
                     using (var userCtx = AppModel.ReadUserOrUseCurrent())
                         count = userCtx.GlobalEvents.Tournaments.Count;
 
-                    if (count > 0) AppViewModel.Forms.Open(FormType.TournamentSelectorForm);
+                    if (count > 1) AppViewModel.Forms.Open(FormType.TournamentSelectorForm);
                     else AppViewModel.Forms.Open(FormType.TournamentForm,
                         new TournamentContext.State {TournamentUserRef = _tournamentRef});
                     break;
