@@ -149,9 +149,9 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 		private BattleQuestResultType CheckIfRobberiesSuccess(UserReadContext user)
 		{
 			QuestState questState = this.CurrentQuestState.Get(user);
-			// Only the first completion is checked, and a non-null but empty list would throw
-			// here.
-			if (questState.Completions != null && questState.Completions[0].ByBattle != null)
+			// Only the first completion is checked, and a non-null but empty list counts as
+			// non-battle.
+			if (questState.Completions != null && questState.Completions.Count > 0 && questState.Completions[0].ByBattle != null)
 			{
 				QuestCompletionByBattle questCompletion = questState.Completions[0].ByBattle;
 				int? initialRobberyCount = questCompletion.InitialRobberyCount;
@@ -210,7 +210,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 			}
 
 			// Show progress slider if quest requires more than one stats value
-			if (questCompletionConditions != null && questCompletionConditions[0].ByStats != null && questCompletionConditions[0].ByStats.ValueRequired > 1)
+			if (questCompletionConditions != null && questCompletionConditions.Count > 0 && questCompletionConditions[0].ByStats != null && questCompletionConditions[0].ByStats.ValueRequired > 1)
 			{
 				return true;
 			}

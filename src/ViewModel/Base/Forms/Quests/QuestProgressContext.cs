@@ -133,8 +133,8 @@ namespace Assets.ViewModel.Base.Forms.Quests
             var state = _questStateRef.Get(user);
 
             // Quests without completions take the final tutorial path, which needs no boost info.
-            // Returning here also keeps Completions[0] from being read on a null array.
-            if (state.Completions == null)
+            // Returning here also keeps Completions[0] from being read on a null or empty list.
+            if (state.Completions == null || state.Completions.Count == 0)
             {
                 ShowFinalTutorialQuestProgress(user, state);
                 return;
@@ -172,7 +172,7 @@ namespace Assets.ViewModel.Base.Forms.Quests
 
             UpdateProgressVisibility(user);
 
-            var questCompletion = state.Completions == null ? null : state.Completions[0];
+            var questCompletion = state.Completions == null || state.Completions.Count == 0 ? null : state.Completions[0];
 
             if (questCompletion == null)
                 return;
