@@ -68,9 +68,11 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 			}
 
 			this.RequiredObj = this.RequiredObjRef.Get(user);
-			// RequiredObj is used here without a null check, although the visibility rule below
-			// allows it to be null.
-			this.Level.Set(BuildingFormatHelper.GetBuildingPreviewLevel(this.RequiredObj.Type, questCompletion.ByBuilding.Level));
+			// RequiredObj may be null here, as the visibility rule below allows.
+			if (this.RequiredObj != null)
+			{
+				this.Level.Set(BuildingFormatHelper.GetBuildingPreviewLevel(this.RequiredObj.Type, questCompletion.ByBuilding.Level));
+			}
 			this.UpgradeContext.Set(this.CurrentQuestState);
 			this.UpgradeContext.SetRequiredObject(new UserRef<SceneObject>(user, this.RequiredObj));
 
