@@ -52,14 +52,13 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 
 		/// <summary>
 		/// Losses is the amount that would not fit. Example: limit 1000, raw 900, reward 250 gives
-		/// 1000-900-250 = -150, so 150 is lost. When the reward fits, losses stays as the positive
-		/// spare room.
+		/// 1000-900-250 = -150, so 150 is lost. When the reward fits, losses is 0.
 		/// </summary>
 		private static SceneObject CalculateLosses(UserReadContext user, out double losses, double limit, double rawValue, double rewardValue, out bool resourceCapacityEnough)
 		{
 			SceneObject checkBuilding = null;
 			losses = limit - rawValue - rewardValue;
-			if (losses < 0) losses = Math.Abs(losses);
+			losses = losses < 0 ? Math.Abs(losses) : 0;
 			resourceCapacityEnough = limit - rawValue >= rewardValue;
 			if(!resourceCapacityEnough)
 				checkBuilding =	CheckResourceStoreBuildings(user, 109);
@@ -94,23 +93,23 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 				if (rewardResources.Money > 0)
 				{
 					checkBuilding = CalculateLosses(user, out willBeLost.Money, user.Resources.ResourcesLimit.Money,
-						user.Resources.Raw.Money, rewardResources.Money, out chemicalCapacityEnough);
+						user.Resources.Raw.Money, rewardResources.Money, out chemicalCapacityEnough) ?? checkBuilding;
 					if (checkBuilding != null) building = UserRef.Make(user, checkBuilding);
 				}
 				if (rewardResources.Uranium > 0)
 				{
 					checkBuilding = CalculateLosses(user, out willBeLost.Uranium, user.Resources.ResourcesLimit.Uranium,
-						user.Resources.Raw.Uranium, rewardResources.Uranium, out allCapacityEnough);
+						user.Resources.Raw.Uranium, rewardResources.Uranium, out allCapacityEnough) ?? checkBuilding;
 					if (checkBuilding != null) building = UserRef.Make(user, checkBuilding);
 				}
 				if (rewardResources.Titanite > 0)
 				{
 					checkBuilding = CalculateLosses(user, out willBeLost.Titanite, user.Resources.ResourcesLimit.Titanite,
-						user.Resources.Raw.Titanite, rewardResources.Titanite, out metalCapacityEnough);
+						user.Resources.Raw.Titanite, rewardResources.Titanite, out metalCapacityEnough) ?? checkBuilding;
 					if (checkBuilding != null) building = UserRef.Make(user, checkBuilding);
 				}
-				// checkBuilding holds only the result of the last resource checked, so a later
-				// resource that fits can clear it even when an earlier one overflowed.
+				// checkBuilding keeps the last non-null result across the checks, so a later
+				// resource that fits does not clear it when an earlier one overflowed.
 				if (!metalCapacityEnough || !allCapacityEnough || !chemicalCapacityEnough)
 				{
 					anyRewardEnabled = false;
