@@ -108,7 +108,7 @@ namespace Assets.ViewModel.Base.Forms.Radar
 					// story location, if one was taken, is dropped.
 					if(IsCurrentStory(user.Quests.RaidStoryState, loc))
 					{
-						if(storyLoc == null)
+						if(storyLoc == null || !IsCurrentStory(user.Quests.RaidStoryState, storyLoc))
 						{
 							storyLoc = loc;
 						}
