@@ -76,9 +76,9 @@ namespace Assets.ViewModel.Base.Forms.Radar
 		{
 			// Refreshes only when a location of this node's own story step changes.
 			base.Subscriber.Enable<RaidLocation>(user.Raids.LocationChanged, (RaidLocation location) => location.StoryInfo != null && location.StoryInfo.StoryId == this.StoryId && location.StoryInfo.StepId == this.StepId);
-			// This passes quest state changes when no completion points at this node's step, which
-			// is the reverse of the location filter above.
-			base.Subscriber.Enable<QuestState>(user.Quests.QuestStateChanged, (QuestState state) => state.Completions.FirstOrDefault(completion => completion.RaidLocation != null && completion.RaidLocation.StoryId == this.StoryId && completion.RaidLocation.StepId == this.StepId) == null);
+			// This passes quest state changes when a completion points at this node's step, which
+			// matches the location filter above.
+			base.Subscriber.Enable<QuestState>(user.Quests.QuestStateChanged, (QuestState state) => state.Completions.FirstOrDefault(completion => completion.RaidLocation != null && completion.RaidLocation.StoryId == this.StoryId && completion.RaidLocation.StepId == this.StepId) != null);
 		}
 
 		protected override void Refresh(UserReadContext user)
