@@ -155,9 +155,9 @@ namespace Assets.ViewModel.Base.Forms.Ratings
                                 return context;
                             }));
 
-                        // Next page numbers continue from the shown row count; with invitations
-                        // present this count includes them.
-                        _place = RatingItems.Count + 1;
+                        // Next page numbers continue from the shown row count, not counting
+                        // invitation rows.
+                        _place = RatingItems.Count(a => !a.IsInvitation.Value) + 1;
 
                         // The list header goes on the first non-invitation row only when
                         // invitations took the first header.
@@ -217,6 +217,7 @@ namespace Assets.ViewModel.Base.Forms.Ratings
                     newCmd.Response.Dto.Tops.TryGetValue(14, out var rating);
                     if (rating != null)
                     {
+                        var place = rating.StartPosition + 1;
                         RatingItems.Set(rating.Items, ratingItem =>
                             {
                                 long? value = null;
@@ -229,8 +230,8 @@ namespace Assets.ViewModel.Base.Forms.Ratings
                                 var context = new RatingItemContext();
                                 using (var user = AppModel.ReadUser())
                                 {
-                                    // Every row gets the same place, the slice start plus one.
-                                    context.Set(user, ratingItem, rating.StartPosition + 1, false, value);
+                                    // Rows get consecutive places starting at the slice start plus one.
+                                    context.Set(user, ratingItem, place++, false, value);
                                 }
                                 context.AllianceNote.OnJoinCmdInited += () =>
                                 {
