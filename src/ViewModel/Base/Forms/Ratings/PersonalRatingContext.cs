@@ -47,6 +47,10 @@ namespace Assets.ViewModel.Base.Forms.Ratings
         /// Item count after the previous load; zero means the first page has not arrived yet.
         /// </summary>
         int _oldCollectionCount;
+        /// <summary>
+        /// Page request still awaiting its reply; cleared when it finishes or by ResetFlags.
+        /// </summary>
+        GetRatingTopCmd _pendingCmd;
         
         public PersonalRatingContext()
         {
@@ -163,7 +167,11 @@ namespace Assets.ViewModel.Base.Forms.Ratings
             if (LastScrollPosition.Value < RatingsCount && LastScrollPosition.Value != 0)
                 return;
 
+            if (_pendingCmd != null)
+                return;
+
             var cmd = new GetRatingTopCmd(_ratingType, _period, _lastIdValue, default(long), _moveStep, RatingsCount);
+            _pendingCmd = cmd;
             cmd.IfStarting(s => ShowOverlay.Set(true))
                .IfOk(okCmd => {
                    var gcmd = (GetRatingTopCmd)okCmd;
@@ -211,7 +219,7 @@ namespace Assets.ViewModel.Base.Forms.Ratings
                     }
 
                    _oldCollectionCount = RatingItems.Count;
-               }).IfFinished(e => ShowOverlay.Set(false))
+               }).IfFinished(e => { if (_pendingCmd == cmd) _pendingCmd = null; ShowOverlay.Set(false); })
                .Execute();
         }
 
@@ -223,6 +231,7 @@ namespace Assets.ViewModel.Base.Forms.Ratings
             _place = 1;
             _lastIdValue = 0;
             _moveStep = 0;
+            _pendingCmd = null;
         }
 
         #endregion
