@@ -217,27 +217,28 @@ namespace Assets.ViewModel.Base.Forms.Ratings
                 }
                 else
                 {
-                    // XOR toggles the bit rather than clearing it, so the result depends on the
-                    // state the flag had before.
-                    AwardState.Set(AwardState.Value ^ (int) ShowFlags.GoldMoney);
+                    // Clear the bit so a zero gold reward is never shown.
+                    AwardState.Set(AwardState.Value & ~(int) ShowFlags.GoldMoney);
                 }
             }
 
             if (prize.BlackMarketItems != null)
             {
+                bool hasGemChest = false;
                 foreach (var item in prize.BlackMarketItems)
                 {
                     // Item ids 405-411 are gem chests. GemChestIndex is their offset from the
                     // first id, from 0 to 6.
                     if (item.Key >= FirstGemChestItemId && item.Key <= LastGemChestItemId)
                     {
+                        hasGemChest = true;
                         AwardState.Set(AwardState.Value | (int)ShowFlags.GemChest);
                         GemChestCount.Set(item.Value);
                         GemChestIndex.Set(item.Key - FirstGemChestItemId);                        
                     }
-                    else
+                    else if (!hasGemChest)
                     {
-                        AwardState.Set(AwardState.Value ^ (int)ShowFlags.GemChest);
+                        AwardState.Set(AwardState.Value & ~(int)ShowFlags.GemChest);
                     }
                 }
                 
