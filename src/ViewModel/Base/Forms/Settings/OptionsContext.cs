@@ -423,9 +423,9 @@ namespace Assets.ViewModel.Base.Forms.Settings
                     continue;
                 foreach (var groupValue in groupData.NotificationTypes)
                 {
-                    // Add throws if two rows share a notification type, so types must be unique
-                    // across saved groups.
-                    notifSettings.Add(groupValue, (int)notifieerGroup.NotificationState);
+                    // A notification type covered by several rows takes the state of the last such
+                    // row.
+                    notifSettings[groupValue] = (int)notifieerGroup.NotificationState;
                 }
             }
 
