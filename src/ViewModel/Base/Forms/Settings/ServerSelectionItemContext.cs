@@ -65,6 +65,8 @@ namespace Assets.ViewModel.Base.Forms.Settings
                 return;
             }
 
+            _userNote = null;
+            IsLoadingFailed.Set(false);
             var socialId = AuthManager.CreateSocialId(data.DeviceUser.Credentials.Id);
             var cmd = new Model.Base.Gameplay.Users.Notes.UserGetNotesCmd(new[] { socialId }, isCurrentServer);
             // The request goes to this row's cluster and not the session one, skips the session
