@@ -132,8 +132,8 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
             // Only drawings whose type is the drawing tied to this technology trigger a refresh,
             // so collecting parts for other technologies leaves this form alone. The filter reads
             // TechId at event time, so it relies on SetCommonData having run first.
-            Subscriber.Enable(user.Drawings.OnAdded, o => o.TypeId == StaticData.GetDrawingForTechnology(TechId).Id);
-            Subscriber.Enable(user.Drawings.OnRemoved, o => o.TypeId == StaticData.GetDrawingForTechnology(TechId).Id);
+            Subscriber.Enable(user.Drawings.OnAdded, o => { var d = StaticData.GetDrawingForTechnology(TechId); return d != null && o.TypeId == d.Id; });
+            Subscriber.Enable(user.Drawings.OnRemoved, o => { var d = StaticData.GetDrawingForTechnology(TechId); return d != null && o.TypeId == d.Id; });
             Subscriber.Enable(so.ConstructionInfo.Constructable.OnLevelChanged);
         }
 
