@@ -219,6 +219,9 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
 			new GetTournamentRatingBonusesCmd(questPrototypeId).IfStarting(delegate(global::Assets.Model.Base.Network.GameServer.IGameCmd cmd)
 			{
 				this._loadingInProgress = true;
+			}).IfFinished(delegate(global::Assets.Model.Base.Network.GameServer.IGameCmd cmd)
+			{
+				this._loadingInProgress = false;
 			}).IfOk(delegate(global::Assets.Model.Base.Network.GameServer.IGameCmd cmd)
 			{
 				// The league index is passed plus one, e.g. drop-down index 0 asks for league 1.
