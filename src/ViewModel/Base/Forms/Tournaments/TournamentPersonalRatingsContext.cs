@@ -182,6 +182,9 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
 			command.IfStarting(cmd =>
 			{
 				_loadingInProgress = true;
+			}).IfFinished(cmd =>
+			{
+				_loadingInProgress = false;
 			}).IfOk(cmd =>
 			{
 				// The prize scale is looked up with a 1-based league number, one above the
