@@ -42,7 +42,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
             Quest quest = user.Quests[data.State.QuestId];
             // The icon colour comes from the first statistics weight, so a quest with no weights
             // leaves every property at its previous value.
-            if ((object)quest.StatisticsWeights == null || quest.StatisticsWeights.Count == 0)
+            if ((object)quest == null || (object)quest.StatisticsWeights == null || quest.StatisticsWeights.Count == 0)
             {
                 return;
             }
