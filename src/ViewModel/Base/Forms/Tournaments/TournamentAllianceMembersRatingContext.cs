@@ -100,7 +100,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
 			QuestState questState = this._questStateRef.Get(user);
 			// Only the first completion is read; the tab stays unchanged when it carries no
 			// tournament data.
-			if (questState.Completions == null || questState.Completions[0].Tournament == null)
+			if (questState.Completions == null || questState.Completions.Count == 0 || questState.Completions[0].Tournament == null)
 			{
 				return;
 			}

@@ -85,7 +85,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
 			QuestState questState = questStateRef.Get(user);
 			// Only the first completion is used; without tournament data or a known quest the tab
 			// keeps its previous setup.
-			if (questState.Completions == null || questState.Completions[0].Tournament == null)
+			if (questState.Completions == null || questState.Completions.Count == 0 || questState.Completions[0].Tournament == null)
 			{
 				return;
 			}
@@ -151,7 +151,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
 				return;
 			}
 			QuestState questState = this._questStateRef.Get(user);
-			if (questState.Completions == null || questState.Completions[0].Tournament == null)
+			if (questState.Completions == null || questState.Completions.Count == 0 || questState.Completions[0].Tournament == null)
 			{
 				return;
 			}
@@ -280,7 +280,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
 			using (UserReadContext userReadContext = AppModel.ReadUser())
 			{
 				QuestState questState = this._questStateRef.Get(userReadContext);
-				if (questState == null || questState.Completions == null || questState.Completions[0].Tournament == null)
+				if (questState == null || questState.Completions == null || questState.Completions.Count == 0 || questState.Completions[0].Tournament == null)
 				{
 					return;
 				}

@@ -38,9 +38,9 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
 
         public void Set(UserReadContext user, QuestState questState)
         {
-            // Only the first completion is read. An empty Completions list would throw here rather
-            // than return.
-            if (null == questState || null == questState.Completions || null == questState.Completions[0].Tournament)
+            // Only the first completion is read. An empty Completions list returns here before
+            // the index is taken.
+            if (null == questState || null == questState.Completions || 0 == questState.Completions.Count || null == questState.Completions[0].Tournament)
                 return;
 
             var quest = user.Quests[questState.QuestId];

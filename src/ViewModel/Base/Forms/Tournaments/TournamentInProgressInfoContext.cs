@@ -25,8 +25,8 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
 
         public void Set(UserReadContext user, QuestState questState)
         {
-            // Only the first completion is read. An empty Completions list would throw here.
-            if (null == questState || null == questState.Completions || null == questState.Completions[0].Tournament)
+            // Only the first completion is read. An empty Completions list returns here.
+            if (null == questState || null == questState.Completions || 0 == questState.Completions.Count || null == questState.Completions[0].Tournament)
                 return;
 
             var quest = user.Quests[questState.QuestId];

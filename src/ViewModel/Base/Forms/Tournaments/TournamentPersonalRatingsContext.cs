@@ -67,7 +67,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
 				return;
 			}
 			QuestState questState = questStateRef.Get(user);
-			if (questState.Completions == null || questState.Completions[0].Tournament == null)
+			if (questState.Completions == null || questState.Completions.Count == 0 || questState.Completions[0].Tournament == null)
 			{
 				return;
 			}
@@ -124,7 +124,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
 				return;
 			}
 			QuestState questState = _questStateRef.Get(user);
-			if (questState.Completions == null || questState.Completions[0].Tournament == null)
+			if (questState.Completions == null || questState.Completions.Count == 0 || questState.Completions[0].Tournament == null)
 			{
 				return;
 			}
@@ -243,7 +243,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
 			using (UserReadContext user = AppModel.ReadUser())
 			{
 				QuestState questState = _questStateRef.Get(user);
-				if (questState.Completions == null || questState.Completions[0].Tournament == null)
+				if (questState.Completions == null || questState.Completions.Count == 0 || questState.Completions[0].Tournament == null)
 				{
 					return;
 				}

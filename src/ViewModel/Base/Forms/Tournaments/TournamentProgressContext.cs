@@ -50,7 +50,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
 			Quest quest = user.Quests[questState.QuestId];
 			// Stops before any property is touched, so the previous values stay when the quest or
 			// tournament data is missing.
-			if (quest == null || questState.Completions == null || questState.Completions[0].Tournament == null)
+			if (quest == null || questState.Completions == null || questState.Completions.Count == 0 || questState.Completions[0].Tournament == null)
 			{
 				return;
 			}

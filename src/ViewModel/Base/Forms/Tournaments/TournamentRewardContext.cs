@@ -53,7 +53,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
 		{
 			// The quest state reference is stored before the quest lookup, so tab changes can
 			// still read it when the quest lookup fails here.
-			if (questState.Completions == null || questState.Completions[0].Tournament == null)
+			if (questState.Completions == null || questState.Completions.Count == 0 || questState.Completions[0].Tournament == null)
 			{
 				return;
 			}
@@ -131,7 +131,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
 			Description.Set(TournamentRewardHelper.GetDescription(tab));
 			QuestState questState = _questStateRef.Get(user);
 			Quest quest = user.Quests[questState.QuestId];
-			if (quest == null || questState.Completions == null || questState.Completions[0].Tournament == null)
+			if (quest == null || questState.Completions == null || questState.Completions.Count == 0 || questState.Completions[0].Tournament == null)
 			{
 				return;
 			}

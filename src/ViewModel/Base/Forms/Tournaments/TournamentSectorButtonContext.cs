@@ -34,8 +34,8 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
         public void Set(UserReadContext user, Params data)
         {
             // Only the first completion entry is read, so a state with an empty Completions list
-            // would fail on the index before this guard returns.
-            if (data.State == null || (object)data.State.Completions == null || data.State.Completions[0].Tournament == null)
+            // returns here before the index is taken.
+            if (data.State == null || (object)data.State.Completions == null || data.State.Completions.Count == 0 || data.State.Completions[0].Tournament == null)
             {
                 return;
             }

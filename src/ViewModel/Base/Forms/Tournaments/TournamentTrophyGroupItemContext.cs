@@ -30,9 +30,9 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
         public void Set(UserReadContext user, Params data)
         {
             QuestState tournamentState = data.TournamentState;
-            // Only the first completion entry is read, so an empty Completions list would fail on
-            // the index before this guard returns.
-            if (data.Reward == null || tournamentState == null || (object)tournamentState.Completions == null || tournamentState.Completions[0].Tournament == null)
+            // Only the first completion entry is read, so an empty Completions list returns here
+            // before the index is taken.
+            if (data.Reward == null || tournamentState == null || (object)tournamentState.Completions == null || tournamentState.Completions.Count == 0 || tournamentState.Completions[0].Tournament == null)
             {
                 return;
             }
