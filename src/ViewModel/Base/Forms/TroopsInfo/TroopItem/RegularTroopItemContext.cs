@@ -171,9 +171,8 @@ namespace Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem
         public void DecreaseSelectedQuantity()
         {
             var value = SliderSelectorValue.Value;
-            // Only an empty stock blocks the step down; the value is not checked against zero
-            // here.
-            if (_maxCount == 0)
+            // An empty stock or a value already at zero blocks the step down.
+            if (_maxCount == 0 || value <= 0)
                 return;
             
             SliderSelectorValue.Set(value -= 1);
