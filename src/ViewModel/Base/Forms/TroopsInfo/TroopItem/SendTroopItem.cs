@@ -130,7 +130,10 @@ namespace Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem
             SingleTroopAntigen.Set(valueStr);
 
             if(isRefresh)
+            {
+                OnDisabled();
                 OnEnabled(); // timer-ов нет, просто перселекчу
+            }
 
             Power.Set(GetPowerInfo(user, (int)SliderSelectorValue.Value));
         }
@@ -339,7 +342,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem
         {
             var value = SliderSelectorValue.Value;
 
-            if (_maxCount == 0)
+            if (_maxCount == 0 || value <= 0)
                 return;
 
             SliderSelectorValue.Set(value -= 1);
