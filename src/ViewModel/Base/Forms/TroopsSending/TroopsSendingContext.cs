@@ -627,11 +627,12 @@ namespace Assets.ViewModel.Base.Forms.TroopsSending
                 pos = TroopsInfoHelper.GetMapPos(user, CurrentState.FilterSettings.MapObjTypeId, CurrentState.FilterSettings.TargetId.Value);
             }
 
-            // This check follows the position lookup. If it fails, the method returns while
-            // _isSendingInProgress is still true, and no finished callback resets it.
+            // This check follows the position lookup. If it fails, the method clears
+            // _isSendingInProgress itself before returning, since no finished callback runs.
             if (!CurrentState.FilterSettings.OwnerId.HasValue)
             {
                 Log.Error("TroopsSendingContext.SendTroops: Unable to send troops because required data missing - CurrentState.FilterSettings.OwnerId!");
+                _isSendingInProgress = false;
                 return;
             }
 
