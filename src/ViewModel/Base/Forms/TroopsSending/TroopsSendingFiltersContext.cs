@@ -40,15 +40,16 @@ namespace Assets.ViewModel.Base.Forms.TroopsSending
 
             Filters.Set(orderId == TroopsOrderId.Intelligence ? new[] { TroopsKindId.Recon } : AllFilters);
 
-            // This is overwritten on each pass, so the form-level flag ends up reflecting only the
-            // last filter in the list. With no filters it stays false.
+            // This is combined on each pass, so the form-level flag is true if any filter in the
+            // list has troops. With no filters it stays false.
             var performersExist = false;
             foreach(var context in Filters)
             {
                 context.OnSelectTroops   = OnSelectTroops;
                 context.OnUnselectTroops = OnUnselectTroops;
-                performersExist          = TroopsKindIdFiltersHelper.CheckToopsTypeExistance(allTroops, context.KindId);
-                context.TroopsExistance.Set(performersExist);
+                var kindExists           = TroopsKindIdFiltersHelper.CheckToopsTypeExistance(allTroops, context.KindId);
+                performersExist         |= kindExists;
+                context.TroopsExistance.Set(kindExists);
             }
 
             TroopsExistance.Set(performersExist);
