@@ -105,9 +105,9 @@ namespace Assets.ViewModel.Base.Forms.UnitInfo
 
             // A zero or negative input still shows the cost of one unit, not an empty cost.
             RequiredResources.Set(Resources.Scale(FullCost, InputSelectorValue.Value <= 0 ? 1 : InputSelectorValue.Value), string.Empty, null, 0);
-            // This sets the fit flag to true after CheckAvailableQuantity has computed it, so it
-            // starts as fitting until the slider moves.
-            TrainingTimeLimitExceeded.Set(true);
+            // This sets the fit flag for the current slider value against the queued time. Quest
+            // orders skip the queue check and count as fitting.
+            TrainingTimeLimitExceeded.Set(_byQuest || TimeSpan.FromSeconds(_unitTrainingTime * (int)Math.Round(SliderSelectorValue.Value)) + user.Troops.Factory.GetGroupQueueTime(user, CurrentUnitType.TroopsInfo.GroupId) <= _trainingTimeLimitation);
         }
 
         private void SetTargetBuildingType(Model.Base.Gameplay.UserReadContext user)
