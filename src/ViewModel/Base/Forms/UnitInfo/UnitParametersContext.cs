@@ -126,7 +126,7 @@ namespace Assets.ViewModel.Base.Forms.UnitInfo
             // A defensive building level with bonus points replaces the unit's per-group defence
             // with one flat value.
             var isDefBuilding = _buildingLevelInfo != null && _buildingLevelInfo.DefenceBonusPoints.HasValue;
-            if (bonus != 0)
+            if (bonus != 0 && _troopsOwnerType == TroopsOwnerType.Own)
             {
                 _upgradeBonus = (bonus / 100.0f);
             }
@@ -143,7 +143,7 @@ namespace Assets.ViewModel.Base.Forms.UnitInfo
                 ReconAttackerBar.Set(typeInfo.KindId == TroopsKindId.Recon ? 1 : 0);
                 // Attack power is cut to an integer before use, so a fractional power below 1
                 // counts as zero and switches the attack text to the recon string below.
-                double currentAttackPower = (int)user.Troops.GetAttackPower(_mutantType ?? _type);
+                double currentAttackPower = (int)(_troopsOwnerType == TroopsOwnerType.Own ? user.Troops.GetAttackPower(_mutantType ?? _type) : user.Troops.GetPureAttackPower(_mutantType ?? _type));
                 var levelInfo = typeInfo.GetLevelInfo(1);
                 if (typeInfo.SupportParameters != null)
                 {
@@ -297,7 +297,7 @@ namespace Assets.ViewModel.Base.Forms.UnitInfo
                 // show "??" in place of the bonus.
                 return bonusValue > 0 ? string.Format("{0} ({1} + {2})", fullValue, baseValue, bonusValue) : baseValue.ToString(CultureInfo.InvariantCulture);
             }
-            return string.Format("{0} ({1} + {2})", fullValue, baseValue, "??");
+            return string.Format("{0} + ??", baseValue);
         }
 
         private string GetSpeedString(UserReadContext user, TroopsLevelInfo levelInfo, int sot)
