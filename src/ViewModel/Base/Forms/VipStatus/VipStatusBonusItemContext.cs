@@ -28,6 +28,7 @@ namespace Assets.ViewModel.Base.Forms.VipStatus
 
             // 9, 10, 11 and 14 are counts shown as "+3"; 12 and 13 hide the counter; every other
             // index is a percentage, e.g. 15 becomes "15%".
+            this.ShowBonusCounter.Set(true);
             switch (this.IconIndex.Value)
             {
                 case 9:
@@ -38,8 +39,8 @@ namespace Assets.ViewModel.Base.Forms.VipStatus
                     break;
                 case 12:
                 case 13:
-                    // ShowBonusCounter starts true and is only ever set to false, so an instance
-                    // reused for another row keeps its counter hidden.
+                    // ShowBonusCounter is reset to true on every Set, so only these rows hide it.
+                    this.BonusCounter.Set(string.Empty);
                     this.ShowBonusCounter.Set(false);
                     break;
                 default:
