@@ -89,19 +89,19 @@ namespace Assets.ViewModel.Base.Forms.VipStatus
 
         private void FillData(UserReadContext user)
         {
-            // Reads the flag from the previous fill, so the ticker is restarted only if the status
-            // was active before this refresh.
-            if (VipStatusActive.Value)
+            // Reads the current active state, so the ticker is restarted only if the status is
+            // active now.
+            if (user.Vip.ActiveState != null)
             {
                 Subscriber.EnableOnNormalized();
             }
 
-            // The level items are built before _currentLevel and _points are updated below, so on
-            // each fill they receive the values from the previous fill (-1 and 0 on the first).
-            VipStatusLevels.Set(GetVipLevelItemList());
             user.Vip.VipLevelChanged.Subscribe(this.OnVipLevelChagedHandler);
             this._currentLevel = user.Vip.VipLevel;
             this._points = user.Vip.VipPoints;
+            // The level items are built after _currentLevel and _points are updated, so on each
+            // fill they receive the values of this fill.
+            VipStatusLevels.Set(GetVipLevelItemList());
             this.MinLevel.Set(_currentLevel == 0);
             // Levels are indexed from 0, so with 5 levels the maximum is reached at level 4 (Count
             // - 1).
