@@ -101,8 +101,8 @@ namespace Assets.ViewModel.Base.Forms.Virality
         }
 
         /// <summary>
-        /// Sorts newest first. When either date is missing it returns 1 whatever the order of the
-        /// arguments, so undated entries do not get a consistent position.
+        /// Sorts newest first. Entries without a date are placed after dated ones, and entries
+        /// with equal or missing dates compare as equal.
         /// </summary>
         private static int SortMethod(SocialInvitation a, SocialInvitation b)
         {
@@ -117,9 +117,11 @@ namespace Assets.ViewModel.Base.Forms.Virality
                 {
                     return 1;
                 }
+
+                return 0;
             }
 
-            return 1;
+            return a.Date.HasValue ? -1 : (b.Date.HasValue ? 1 : 0);
         }
 
         /// <summary>
