@@ -32,9 +32,9 @@ namespace Assets.ViewModel.Base.Forms.Virality
 		{
 			this.Info.SetLocalizedValue("forms-viralityForm-fbGiftsInfo");
 			this.Items.Set(this.GetItems(user));
-			// More than one item is needed for HasItems, so a list holding a single friend counts
-			// as empty.
-			this.HasItems.Set(this.Items.Count > 1);
+			// At least one item is needed for HasItems, so a list holding a single friend counts
+			// as not empty.
+			this.HasItems.Set(this.Items.Count > 0);
 			this.CheckSelection();
 		}
 
