@@ -31,8 +31,8 @@ namespace Assets.ViewModel.Base.Forms.Virality
 		protected override void OnRefreshed(UserReadContext user)
 		{
 		    this.Items.Set(GetItems(user));
-		    // As in the other gifts tab, a single item does not count as having items.
-		    this.HasItems.Set(this.Items.Count > 1);
+		    // Any received gift counts as having items.
+		    this.HasItems.Set(this.Items.Count > 0);
             if (!this.HasItems)
 		    {
                 this.HasSelectedItems.Set(false);
