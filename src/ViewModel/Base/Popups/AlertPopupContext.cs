@@ -59,9 +59,8 @@ namespace Assets.ViewModel.Base.Popups
             // SetButtonText call.
             CurrentButtons = DialogHelper.FetchButtons(buttons);
             SetButtonText(FirstButtonText, 0, CurrentState.FirstButtonText);
-            // The second text is only filled while still null, so a value already set on the
-            // property is kept across Set calls.
-            if (SecondButtonText.Value == null) SetButtonText(SecondButtonText, 1, CurrentState.SecondButtonText);
+            // The second text is filled on every Set call from the current state.
+            SetButtonText(SecondButtonText, 1, CurrentState.SecondButtonText);
             SetButtonText(ThirdButtonText, 2);
         }
 
