@@ -54,6 +54,7 @@ public class BlueLightPopupContext : PopupContextRefreshable<BlueLightPopupConte
 			_stateId = state.EventId;
 			// Only the first obtained bonus is shown per refresh.
 			_bonusId = state.ObtainedBonusIds[0];
+			_itemId = null;
 			var userItem = user.BlackMarket.BoughtItems.FirstOrDefault(i => i.TypeId == _bonusId);
 			if (userItem != null)
 			{
