@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
@@ -12,6 +13,7 @@ using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Base.Gameplay.Units;
 using Assets.Model.Base.Gameplay.Units.Payloads;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using static Game.Tests.Sector.Server;
 
@@ -98,6 +100,23 @@ namespace Game.Tests.Sector
                     Assert.Equal(35, user.Troops.Get().CountByType[1]);
                     Assert.Equal(2, user.Units.RobberyCounter);
                 }
+            });
+        }
+
+        /// <summary>J23: the server's unit speed coefficient, written with a decimal point, is read the same on a device whose number format writes a decimal comma (German).</summary>
+        [Fact]
+        public void J23_TheUnitSpeedCoefficientIsReadAlikeOnAGermanDevice()
+        {
+            Main.Run(() =>
+            {
+                var culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    Main.SignIn(world => ((JArray)world["signIn"]["z"]).Add("unit_speed_coefficient:1.5"));
+                    Assert.Equal(1.5, AppModel.Settings.Features.UnitSpeedCoefficient);
+                }
+                finally { CultureInfo.CurrentCulture = culture; }
             });
         }
 
