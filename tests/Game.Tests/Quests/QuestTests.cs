@@ -63,6 +63,26 @@ namespace Game.Tests.Quests
             });
         }
 
+        /// <summary>J56: a quest queued in the list's batch before the batch runs, then flushed (the list closed), is still closed and rewarded.</summary>
+        [Fact]
+        public void QuestFlushedBeforeItsBatchRunsGivesItsReward()
+        {
+            AtServer(() =>
+            {
+                var money = Money();
+                var batch = new CloseQuestsCmd();
+                using (var user = AppModel.EditUser())
+                {
+                    batch.AddState(user, UserRef.Make(user, user.Quests.GetStateByPrototype(200501)));
+                    batch.Flush(user);
+                }
+                Main.Execute(batch);
+                using (var user = AppModel.ReadUser())
+                    Assert.Null(user.Quests.GetStateByPrototype(200501));
+                Assert.Equal(300, Math.Floor(Money() - money));
+            });
+        }
+
         /// <summary>Refreshes until the quest's stored state comes back completed (the running loop asks its completion).</summary>
         private static void UntilCompleted(int prototypeId)
         {
