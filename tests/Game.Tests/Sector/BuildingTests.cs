@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.AutoRefresh;
@@ -8,6 +9,7 @@ using Assets.Model.Base.Gameplay.SectorScene;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Base.Gameplay.Shop.Commands;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Base.Network.GameServer;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.BuildingInfo;
@@ -178,6 +180,24 @@ namespace Game.Tests.Sector
                     Assert.Equal(1, user.Drawings.GetDrawingForTechnology(1051).DrawingInfo.PartsCollected);
                     Assert.Equal(20, user.Resources.Raw.BlackCrystals);
                 }
+            });
+        }
+
+        /// <summary>J15: a research the server refuses is undone, as UserEditCmdQueue.UndoCommands does, and its price comes back.</summary>
+        [Fact]
+        public void J15_ARefusedResearchGivesItsPriceBack()
+        {
+            Main.Run(() =>
+            {
+                Main.SignIn();
+                UserRef<SceneObject> parade;
+                using (var user = AppModel.ReadUser()) parade = new UserRef<SceneObject>(user, user.Technologies[1051]);
+                var buy = new BuyTechnologyCmd(parade);
+                var start = typeof(UserEditCmd<BuyCmd.Input, BuyCmd.Output>).GetMethod("OnStarting", BindingFlags.Instance | BindingFlags.NonPublic);
+                using (AppModel.EditUser()) start.Invoke(buy, null);
+                using (var user = AppModel.ReadUser()) Assert.Equal(19800, user.Resources.Raw.Money);
+                using (AppModel.EditUser()) ((IUserEditCmdQueueable)buy).UndoImpl();
+                using (var user = AppModel.ReadUser()) Assert.Equal(20000, user.Resources.Raw.Money);
             });
         }
 
