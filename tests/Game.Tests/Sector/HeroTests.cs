@@ -105,6 +105,17 @@ namespace Game.Tests.Sector
             });
         }
 
+        /// <summary>J26: a skill at its last level shows as fully learned.</summary>
+        [Fact]
+        public void J26_ASkillAtItsLastLevelIsAtMaxLevel()
+        {
+            Main.Run(() =>
+            {
+                Main.SignIn(world => world["user"]["g"]["sa"]["s"][0]["c"]["l"] = 3);
+                using (var user = AppModel.ReadUser()) Assert.True(user.Skills[1].IsMaxLevel);
+            });
+        }
+
         [Fact]
         public void J27_AnItemIsEquippedInTheActiveSlot()
         {
