@@ -172,6 +172,24 @@ namespace Game.Tests.Quests
             });
         }
 
+        /// <summary>J58: a tournament with alliance prizes lists them for a full member of an alliance since before its middle (the player leads the Northern Guard).</summary>
+        [Fact]
+        public void TournamentAlliancePrizesAreListedForAFullMember()
+        {
+            AtServer(() =>
+            {
+                Main.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.HasAlliance; });
+                using (var user = AppModel.ReadUser())
+                {
+                    var state = user.Quests.GetStateByPrototype(20001);
+                    var quest = user.Quests[state.QuestId];
+                    // The running tournament offers the finished one's prize scale to alliances too.
+                    quest.TournamentAlliancePointsBonuses = user.Quests[user.Quests.GetStateByPrototype(20002).QuestId].TournamentUserPointsBonuses;
+                    Assert.NotNull(TournamentHelper.GetTournamentAlliancePointsBonuses(user, quest, state));
+                }
+            });
+        }
+
         /// <summary>The treasure box form, refreshed as its subscriptions do.</summary>
         private class Box : TreasureBoxContext
         {
