@@ -2,11 +2,13 @@ using System;
 using System.Linq;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay.Achievements;
+using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Alliances.Data;
 using Assets.Model.Base.Gameplay.Effects.Commands;
 using Assets.Model.Base.Gameplay.Inventory.Commands;
 using Assets.Model.Base.Gameplay.Ratings;
 using Assets.Model.Base.Gameplay.Users.Notes;
+using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Forms.Virality;
 using Game.Tests.Quests;
 using Xunit;
@@ -57,6 +59,22 @@ namespace Game.Tests.Social
                 {
                     Assert.False(user.Stats.Achievements.Single(a => a.TypeId == AchievementTypeId.FriendsRegistered).IsPrizeAvailable);
                     Assert.Equal(10, Math.Floor(user.Resources.Raw.GoldMoney - gold));
+                }
+            });
+        }
+
+        /// <summary>J48: the invite block's reward shows the same gold each time it is shown.</summary>
+        [Fact]
+        public void InviteRewardGoldStaysTheSameOnEachShow()
+        {
+            QuestTests.AtServer(() =>
+            {
+                using (var user = AppModel.ReadUser())
+                {
+                    var first = ViralityHelper.GetAchievementReward(user, AchievementTypeId.FriendsRegistered).Single(t => t.Resource == ResourceTypeId.GoldMoney).DoubleValue;
+                    var again = ViralityHelper.GetAchievementReward(user, AchievementTypeId.FriendsRegistered).Single(t => t.Resource == ResourceTypeId.GoldMoney).DoubleValue;
+                    Assert.Equal(10, first);
+                    Assert.Equal(first, again);
                 }
             });
         }
