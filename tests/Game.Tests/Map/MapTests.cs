@@ -83,6 +83,34 @@ namespace Game.Tests.Map
             });
         }
 
+        /// <summary>The player card, as the sector menu shows it.</summary>
+        private class Card : UserNoteContext
+        {
+            public void Show(long userId)
+            {
+                Set(userId);
+                using (var user = AppModel.ReadUser()) Refresh(user);
+            }
+        }
+
+        /// <summary>J30: another player's card while he is a favourite, then after he is taken off the favourites.</summary>
+        [Fact]
+        public void J30_CardStopsShowingARemovedFavourite()
+        {
+            Commands.AtServer(() =>
+            {
+                Assert.True(Commands.Ok(new UserGetNotesCmd(new List<long> { 2001 })));
+                var card = new Card();
+                foreach (var type in new[] { FavoriteUserTypeId.Robbery, FavoriteUserTypeId.Removed })
+                {
+                    using (var user = AppModel.EditUser())
+                        user.KnownUsers.MarkFavoriteUser(user, 2001, type, "farm");
+                    card.Show(2001);
+                    Assert.Equal(type != FavoriteUserTypeId.Removed, card.IsFavoriteUser.Value);
+                }
+            });
+        }
+
         [Fact]
         public void J31_HeldMineIsCollectedOnceItHasMined()
         {
