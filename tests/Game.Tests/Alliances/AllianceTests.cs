@@ -6,6 +6,7 @@ using Assets.Model.Base.Gameplay.Alliances.Commands;
 using Assets.Model.Base.Gameplay.Alliances.Data;
 using Assets.Model.Base.Gameplay.Chat;
 using Assets.Model.Base.Gameplay.Common;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Achievements;
 using Assets.Model.Base.Gameplay.AutoRefresh;
@@ -13,6 +14,7 @@ using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.MainScene;
 using Assets.ViewModel.Base.Forms.AllianceBroadcastMessage;
+using Assets.ViewModel.Base.Forms.AllianceStatistics;
 using Assets.ViewModel.Base.Forms.Chat;
 using Assets.Model.Base.Gameplay.Inventory.Commands;
 using Assets.ViewModel.Base.Common.Misc;
@@ -104,6 +106,27 @@ namespace Game.Tests.Alliances
                     Assert.Equal(points + 1, user.Skills.Points);
                     Assert.Null(AllianceAchievementHelper.GetActiveBonus(user, AllianceAchievementTypeId.TroopsTrained));
                 }
+            });
+        }
+
+        /// <summary>J38: on the statistics' Recon tab a member's change of the week counts his attacking scouts in both weeks.</summary>
+        [Fact]
+        public void J38_ReconChangeCountsTheAttackingScoutsInBothWeeks()
+        {
+            Main.Run(() =>
+            {
+                Dictionary<int, TroopsStats> Scouts(double power) => new Dictionary<int, TroopsStats> { { (int)TroopsGroupId.Infantry, new TroopsStats { Count = 1, Power = power } } };
+                var member = new AllianceMember
+                {
+                    RankId = AllianceMemberRankId.Recruit,
+                    UserTroopsStats = new AllianceUserTroopsStats { IntelligencePowerByGroup = Scouts(100), AttackingIntelligencePowerByGroup = Scouts(50) },
+                    UserTroopsStatsLastWeek = new AllianceUserTroopsStats { IntelligencePowerByGroup = Scouts(100), AttackingIntelligencePowerByGroup = Scouts(50) }
+                };
+                var row = new MemberStatisticsItemContext();
+                row.Set(new MemberStatisticsItemContext.State { KindId = TroopsKindId.Recon, Member = member });
+                // The same 150 both weeks: no change.
+                Assert.Equal(150, row.CurrentValue.Value);
+                Assert.Equal(0, row.Changes);
             });
         }
 
