@@ -5,6 +5,7 @@ using Assets.Model.Base;
 using Assets.Model.Base.Gameplay.Achievements;
 using Assets.Model.Base.Gameplay.Stats.Commands;
 using Assets.ViewModel.Base.Forms.Virality;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Game.Tests.Social
@@ -70,6 +71,20 @@ namespace Game.Tests.Social
                     Assert.Equal(new[] { "um1002", "um2001" }, user.Stats.FreeGifts.SentToSocialIdsToday.OrderBy(id => id));
                     Assert.Equal(200, Math.Round(user.Resources.Raw.Uranium - uranium));
                 }
+            });
+        }
+
+        /// <summary>J48: a single received gift makes a list with items, so it can be claimed.</summary>
+        [Fact]
+        public void SingleReceivedGiftCanBeClaimed()
+        {
+            Main.Run(() =>
+            {
+                Main.SignIn(world => ((JArray)world["user"]["g"]["pd"]["fg"]["g"]).RemoveAt(1));
+                var gifts = new GiftsTab();
+                gifts.Load();
+                Assert.Equal(1, gifts.Items.Count);
+                Assert.True(gifts.HasItems.Value);
             });
         }
     }
