@@ -2,6 +2,7 @@ using System.Linq;
 using Assets.Dependencies.Build;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay.Ratings;
+using Assets.ViewModel.Base.Forms.Ratings;
 using Game.Tests.Quests;
 using Xunit;
 
@@ -35,6 +36,19 @@ namespace Game.Tests.Ratings
                 var page = new FindAllianceRatingCmd(alliance, 50);
                 Main.Execute(page);
                 Assert.Contains(alliance, page.Response.Dto.Tops[14].Items.Select(i => i.EntityId));
+            });
+        }
+
+        /// <summary>J59: the own alliance's ranking page numbers its rows one after another from the page start.</summary>
+        [Fact]
+        public void OwnAlliancePageRowsHaveConsecutivePlaces()
+        {
+            QuestTests.AtServer(() =>
+            {
+                var tab = new AlliancesDataContext();
+                tab.ShowMyAllianceRating();
+                Main.Until(() => tab.RatingItems.Count > 1);
+                Assert.Equal(new[] { 0, 1 }, tab.RatingItems.Take(2).Select(i => i.PlaceIndex.Value));
             });
         }
 
