@@ -2,7 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay.Character.Commands;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Gems.Commands;
+using Assets.Model.Base.Gameplay.Inventory;
 using Assets.Model.Base.Gameplay.Inventory.Commands;
 using Assets.Model.Base.Gameplay.SectorScene;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
@@ -140,6 +142,21 @@ namespace Game.Tests.Sector
                 Exec(new MoveInventoryItemToActiveSlotCmd(7001, 2));
                 Main.SignInAt(port);
                 using (var user = AppModel.ReadUser()) Assert.Equal(7001, user.Inventory.GetInventoryItemBySlotId(2).Id);
+            });
+        }
+
+        /// <summary>J27: the item equipped in the active slot counts in the hero's bonuses as another player's view reads them.</summary>
+        [Fact]
+        public void J27_AnEquippedItemsBonusShowsToOtherPlayers()
+        {
+            Play(() =>
+            {
+                Exec(new MoveInventoryItemToActiveSlotCmd(7001, 2));
+                var visit = new GetUserGameDataCmd(AppModel.UserId);
+                Main.Execute(visit);
+                var seen = InventoryWrapperReadOnly.GetPowerBonusByGroup(TroopsGroupId.Infantry, visit.Response.Dto.GameData.InventoryData, false);
+                Assert.True(seen.AttackBonus > 0);
+                using (var user = AppModel.ReadUser()) Assert.Equal(user.Inventory.GetPowerBonusByGroup(TroopsGroupId.Infantry).AttackBonus, seen.AttackBonus);
             });
         }
 
