@@ -63,6 +63,26 @@ namespace Game.Tests.Quests
             });
         }
 
+        /// <summary>J56: a quest queued in the list's batch before the batch runs, then flushed (the list closed), is still closed and rewarded.</summary>
+        [Fact]
+        public void QuestFlushedBeforeItsBatchRunsGivesItsReward()
+        {
+            AtServer(() =>
+            {
+                var money = Money();
+                var batch = new CloseQuestsCmd();
+                using (var user = AppModel.EditUser())
+                {
+                    batch.AddState(user, UserRef.Make(user, user.Quests.GetStateByPrototype(200501)));
+                    batch.Flush(user);
+                }
+                Main.Execute(batch);
+                using (var user = AppModel.ReadUser())
+                    Assert.Null(user.Quests.GetStateByPrototype(200501));
+                Assert.Equal(300, Math.Floor(Money() - money));
+            });
+        }
+
         /// <summary>Refreshes until the quest's stored state comes back completed (the running loop asks its completion).</summary>
         private static void UntilCompleted(int prototypeId)
         {
@@ -149,6 +169,24 @@ namespace Game.Tests.Quests
                 using (var user = AppModel.ReadUser())
                     Assert.Null(user.Quests.GetStateByPrototype(20002));
                 Assert.Equal(800, Math.Floor(Money() - money));
+            });
+        }
+
+        /// <summary>J58: a tournament with alliance prizes lists them for a full member of an alliance since before its middle (the player leads the Northern Guard).</summary>
+        [Fact]
+        public void TournamentAlliancePrizesAreListedForAFullMember()
+        {
+            AtServer(() =>
+            {
+                Main.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.HasAlliance; });
+                using (var user = AppModel.ReadUser())
+                {
+                    var state = user.Quests.GetStateByPrototype(20001);
+                    var quest = user.Quests[state.QuestId];
+                    // The running tournament offers the finished one's prize scale to alliances too.
+                    quest.TournamentAlliancePointsBonuses = user.Quests[user.Quests.GetStateByPrototype(20002).QuestId].TournamentUserPointsBonuses;
+                    Assert.NotNull(TournamentHelper.GetTournamentAlliancePointsBonuses(user, quest, state));
+                }
             });
         }
 

@@ -121,11 +121,11 @@ namespace Assets.Model.Base.Gameplay.Technologies
         #region Technology requirements
         /// <summary>
         /// True when any required object of the type carries drawing info; types without technology
-        /// or saleable info never need drawings.
+        /// or saleable info, or without type-wide required objects, never need drawings.
         /// </summary>
         public bool TechnologyRequiresDrawings(SceneObjectType objectType)
         {
-            if (objectType.TechnologyInfo == null || objectType.SaleableInfo == null) return false;
+            if (objectType.TechnologyInfo == null || objectType.SaleableInfo == null || objectType.SaleableInfo.RequiredObjects == null) return false;
 
             foreach (var requiredObject in objectType.SaleableInfo.RequiredObjects)
             {
@@ -179,11 +179,11 @@ namespace Assets.Model.Base.Gameplay.Technologies
                 // The first bonus with emitter limits sets the array length; a copy is taken so
                 // the static data is not changed by the sums below.
                 if (result.EmitterLimits == null) result.EmitterLimits = armySize.EmitterLimits?.ToArray();
-                else
+                else if (armySize.EmitterLimits != null)
                     for (var index = 0; index < result.EmitterLimits.Length; index++)
                     {
-                        // Assumes every later bonus has an emitter array at least as long as the
-                        // first.
+                        // Assumes every later bonus with an emitter array has one at least as long
+                        // as the first.
                         result.EmitterLimits[index] += armySize.EmitterLimits[index];
                     }
             }
@@ -233,6 +233,7 @@ namespace Assets.Model.Base.Gameplay.Technologies
             var requiredObjects = !sceneObjectType.SaleableInfo.LevelInfos.All(li => li.RequiredObjects == null)
                 ? sceneObjectType.SaleableInfo.LevelInfos[0].RequiredObjects
                 : sceneObjectType.SaleableInfo.RequiredObjects;
+            if (requiredObjects == null) return precedingTechnologies;
             foreach (var reqObj in requiredObjects)
             {
                 var reqSot = StaticData.GetObjectType(reqObj.TypeId);
@@ -257,6 +258,7 @@ namespace Assets.Model.Base.Gameplay.Technologies
 
             var technology = this[completion.ByTechnology.SotId];
             if (technology == null || technology.Level != completion.ByTechnology.Level - 1
+                                   || technology.ConstructionInfo == null
                                    || !technology.ConstructionInfo.IsInProgress)
                 return null;
 

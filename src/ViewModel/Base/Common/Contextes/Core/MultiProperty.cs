@@ -56,9 +56,15 @@ namespace Assets.ViewModel.Base.Common.Contextes.Core
 			// A Set from inside a change handler returns false and writes nothing.
 			if( this._changing ) return false;
 			this._changing = true;
+			try
+			{
 			for( int i = 0; i < values.Length; i++ ) this._values[i] = values[i];
 			OnValueChanged();
-			this._changing = false;
+			}
+			finally
+			{
+				this._changing = false;
+			}
 			return true;
 		}
 
@@ -71,14 +77,20 @@ namespace Assets.ViewModel.Base.Common.Contextes.Core
 			if ( this._changing ) return false;
 			this._changing = true;
 			T oldVal = this._values[index];
-			if ( oldVal.Equals( value ) )
+			if ( object.Equals( oldVal, value ) )
 			{
 				this._changing = false;
 				return false;
 			}
 			this._values[index] = value;
+			try
+			{
 			OnValueChanged();
-			this._changing = false;
+			}
+			finally
+			{
+				this._changing = false;
+			}
 			return true;
 		}
 		
