@@ -32,9 +32,7 @@ namespace Zlib
             var source = BaseStream;
             if (source.CanSeek && source.Length >= 18)
             {
-                source.Position = source.Length - 4;
-                var trailer = new byte[4];
-                source.Read(trailer, 0, 4);
+                var trailer = ZlibStream.Trailer(source);
                 if (BitConverter.ToUInt32(trailer, 0) != (uint)result.Length)
                 {
                     throw new ZlibException("Gzip data is cut off", null);
@@ -73,9 +71,7 @@ namespace Zlib
             var source = _stream.BaseStream;
             if (source.CanSeek && source.Length >= 6)
             {
-                source.Position = source.Length - 4;
-                var trailer = new byte[4];
-                source.Read(trailer, 0, 4);
+                var trailer = Trailer(source);
                 uint a = 1, b = 0;
                 foreach (var x in result.GetBuffer().AsSpan(0, (int)result.Length))
                 {
@@ -89,6 +85,17 @@ namespace Zlib
             }
             result.Position = 0;
             return result;
+        }
+
+        /// <summary>
+        /// The last four bytes of a seekable compressed body: gzip's length field, zlib's Adler-32.
+        /// </summary>
+        internal static byte[] Trailer(Stream source)
+        {
+            source.Position = source.Length - 4;
+            var trailer = new byte[4];
+            source.Read(trailer, 0, 4);
+            return trailer;
         }
 
         internal static MemoryStream CopyAll(Stream decompressing, string format)
