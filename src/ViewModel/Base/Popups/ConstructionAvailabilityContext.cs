@@ -158,6 +158,10 @@ namespace Assets.ViewModel.Base.Popups
 		private void SetBoostButtonInfo(UserReadContext user, SceneObject so)
 		{
 			Resources freeBoostPrice = user.Shop.GetInstantObjectBoostPrice(so);
+			if (freeBoostPrice == null || _boostCost == null)
+			{
+				return;
+			}
 
 			// Any gold price at or below double.Epsilon counts as free; FreeBoost is then 1,
 			// otherwise 0.
