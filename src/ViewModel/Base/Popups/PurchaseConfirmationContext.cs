@@ -290,6 +290,7 @@ namespace Assets.ViewModel.Base.Popups
         /// </summary>
         private KindIds GetKindId()
         {
+            _category = (Categories)(-1);
             if (CurrentState.PopupState != State.PopupStates.MissingResources)
                 return KindIds.Unknown;
 
@@ -303,8 +304,7 @@ namespace Assets.ViewModel.Base.Popups
             else if (CurrentState.Price.ConstructionItems > 0d)
                 _category = Categories.ConstructionItems;
 
-            // _category starts at -1 for each new instance. Any earlier Set call on the same
-            // instance may have left it assigned.
+            // _category is reset to -1 at the start of each call.
             if (_category >= 0)
                 return KindIds.Resources;
             if (CurrentState.ConstructionBlocks > 0)
