@@ -106,9 +106,12 @@ namespace Assets.ViewModel.Base.Popups
         private void StartGetNotesCmd()
         {
             var clusters = Model.Base.AppModel.Auth.GetClusters();
-            // A null cluster list returns early and leaves the loading flag set.
+            // A null cluster list clears the loading flag and returns early.
             if (clusters == null)
+            {
+                IsClustersInfoLoading.Set(false);
                 return;
+            }
             var parameters = new List<ServerSelectionItemContext.Params>();
             clusters.Sort((r,l) => r.Id.CompareTo(l.Id));
 
@@ -131,10 +134,10 @@ namespace Assets.ViewModel.Base.Popups
                     ServerInfo = cluster,
                     DeviceUser = deviceUser
                 });
-                // Runs inside the loop, so the list is refreshed after each added cluster; with no
-                // matching clusters it is never called and loading stays on.
-                SetSegmentsInfo(parameters);
             }
+            // Runs once after the loop, so the list is set and loading cleared even with no
+            // matching clusters.
+            SetSegmentsInfo(parameters);
         }
 
         private void SetSegmentsInfo(IEnumerable<ServerSelectionItemContext.Params> servers)
