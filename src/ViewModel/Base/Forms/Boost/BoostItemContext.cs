@@ -63,7 +63,7 @@ namespace Assets.ViewModel.Base.Forms.Boost {
         this.BoostSendingTroopsFlag.Set(targetBoostValues != null);
         if (this.BoostSendingTroopsFlag) {
           // The coefficient is read as the share of time left, so a coefficient of 0.7 shows 30.
-          this.AccelerationValueWithoutPercent.Set((int)((1 - item.BoostData.SpeedUpCoeficient) * 100));
+          this.AccelerationValueWithoutPercent.Set((int)Math.Round((1 - item.BoostData.SpeedUpCoeficient) * 100));
         }
         this.AccelerationIconId.Set(targetBoostValues == null ? BoostsHelper.GetAccelerationBoostIconId(item) : targetBoostValues.IconId);
         this.AmountInStock.Set(state.Count);

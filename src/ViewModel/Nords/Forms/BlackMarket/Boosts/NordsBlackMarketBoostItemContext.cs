@@ -1,3 +1,4 @@
+using System;
 using Assets.Model.Base.Gameplay;
 using Assets.ViewModel.Base.Forms.BlackMarket.BoostItems;
 
@@ -12,7 +13,7 @@ namespace Assets.ViewModel.Nords.Forms.BlackMarket.Boosts
             base.SetParameters(user);
             // Only travel boosts get this value; for example a coefficient of 0.75 shows 25.
             if (IsTravelBoost)
-                AccelerationValueWithoutPercent.Set((int)((1d - BaseItem.BoostData.SpeedUpCoeficient) * 100d));
+                AccelerationValueWithoutPercent.Set((int)Math.Round((1d - BaseItem.BoostData.SpeedUpCoeficient) * 100d));
         }
     }
 }
