@@ -46,7 +46,7 @@ namespace Assets.ViewModel.NORDS.Forms.ScientificCenter
                     item.RightIn = false;
                     item.TopIn = false;
                     item.BottomIn = false;
-                    item.LeftIn = false;
+                    item.Square = false;
                     item.RightIn = false;
                     item.TopIn = false;
                     item.BottomIn = false;
@@ -342,7 +342,7 @@ namespace Assets.ViewModel.NORDS.Forms.ScientificCenter
                 // The route list is reused by the last branch taken and copied for earlier ones,
                 // so branches do not add steps to each other's paths. Example: with Top also
                 // present, Left takes a copy and Top keeps the original.
-                var left = (nextRouteItem.TopData == null ? route : route.Select(direction => direction).ToList());
+                var left = ((nextRouteItem.TopData == null && nextRouteItem.RightData == null) ? route : route.Select(direction => direction).ToList());
                 left.Add(Direction.Left);
 
                 CreateRoute(source, nextRouteItem.LeftData, left);
