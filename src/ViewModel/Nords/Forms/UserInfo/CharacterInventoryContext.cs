@@ -133,11 +133,11 @@ namespace Assets.ViewModel.Nords.Forms.UserInfo
         {
             if (_isCurrentUser)
             {
-                SetCurrentUserInfo(user);
-                
-                // Store and key state are filled first, then the shared part with the local game
-                // data.
+                // The shared part with the local game data is filled first, then store and key
+                // state.
                 SetGeneralInfo(user, user.RawGameData, AppModel.UserId);
+                
+                SetCurrentUserInfo(user);
             }
             else
             {
@@ -214,8 +214,7 @@ namespace Assets.ViewModel.Nords.Forms.UserInfo
 
             // Computed before HasItemsToUse, which reads this value.
             HasItemsToPowder.Set(MainStore.Slots.Any(s => s.CanBeSelected));
-            // Uses the equipped slots as they were from the previous refresh, since they are
-            // refilled afterwards in SetGeneralInfo.
+            // Uses the equipped slots as refilled beforehand in SetGeneralInfo.
             HasItemsToUse.Set(HasItemsToPowder || LeftSlots.Any(s => s.CanBeSelected) || RightSlots.Any(s => s.CanBeSelected));
         }
 
@@ -273,8 +272,8 @@ namespace Assets.ViewModel.Nords.Forms.UserInfo
         #region Item processing
 
         /// <summary>
-        /// Only the stores currently enabled are filtered by the predicate; every equipped slot is
-        /// deselected whatever the predicate says.
+        /// Only the stores currently enabled are filtered by the predicate; equipped slots are
+        /// deselected when the predicate holds for them.
         /// </summary>
         private void DeselectByCondition(System.Func<InventorySlotItem, bool> predicate)
         {
@@ -288,7 +287,10 @@ namespace Assets.ViewModel.Nords.Forms.UserInfo
             }
             foreach (var slot in LeftSlots.Concat(RightSlots))
             {
-                slot.Deselect();
+                if (predicate(slot))
+                {
+                    slot.Deselect();
+                }
             }
         }
 
