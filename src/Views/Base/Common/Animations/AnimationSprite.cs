@@ -213,8 +213,8 @@ namespace Assets.Views.Base.Common.Animations
 					// Apply spritesheet margin scaled according to ratio between spritesheet size vs quad size.
 					quadLeft += marginLeft * qsx;
 					quadRight -= marginRight * qsx;
-					quadBottom += marginBottom * qsy;
-					quadTop -= marginTop * qsy;
+					quadTop += marginBottom * qsy;
+					quadBottom -= marginTop * qsy;
 				}
 
 				Vector4 borderVector = _atlas != null ? (border * pixelSize) : Vector4.zero;
@@ -446,7 +446,7 @@ namespace Assets.Views.Base.Common.Animations
 			// The widget is sized from the first frame of the first sorted layer only. It assumes
 			// all layers share that source size.
 			var animation = AnimationsNames[0].ReferencedAnimation;
-			if (animation.Frames.Count == 0)
+			if (animation == null || animation.Frames.Count == 0)
 			{
 				return;
 			}

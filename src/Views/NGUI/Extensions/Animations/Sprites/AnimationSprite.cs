@@ -432,7 +432,7 @@ namespace Assets.Views.NGUI.Extensions.Animations.Sprites
 			// The first animation after sorting, and its first frame's source size, decide the
 			// widget dimensions.
 			var referenceAnimation = AnimationsNames[0].ReferencedAnimation;
-			if (referenceAnimation.Frames.Count == 0)
+			if (referenceAnimation == null || referenceAnimation.Frames.Count == 0)
 				return;
 
 			var _dimensions = referenceAnimation.Frames[0].SourceSize;
