@@ -197,9 +197,8 @@ namespace Assets.Views.Base.Common.Animations
                     continue;
                 }
 
-                // The Resources path is formatted with the raw unit id, while the bundle name uses
-                // the base prefab id.
-                var prefab = Resources.Load(string.Format(UnitsPrefabsDirectoryPath, unitId)) as GameObject;
+                // The Resources path and the bundle name both use the base prefab id.
+                var prefab = Resources.Load(string.Format(UnitsPrefabsDirectoryPath, prefabId)) as GameObject;
                 if (!prefab)
                 {
                     prefab = AppView.Bundles.
@@ -937,10 +936,11 @@ namespace Assets.Views.Base.Common.Animations
 
         private void FadeInStartingUi(Action callback)
         {
-            // Without a shade, the callback never runs, so closing the battleground does not reach
+            // Without a shade, the callback runs at once, so closing the battleground still reaches
             // ToMainScene.
             if (!UiConfig.Shade)
             {
+                callback();
                 return;
             }
 
