@@ -80,6 +80,7 @@ namespace Assets.Views.Base.Common.Animations
         }
 
         private Coroutine _lookAtEnemies;
+        private Coroutine _moveUnit;
 
         /// <summary>
         /// Unity calls Reset when the component is added in the editor. Start calls it again, so
@@ -141,6 +142,11 @@ namespace Assets.Views.Base.Common.Animations
             // Any running move is stopped before the state changes, so a new state never competes
             // with an old tween.
             PositionTweener.Stop();
+            if (_moveUnit != null)
+            {
+                StopCoroutine(_moveUnit);
+                _moveUnit = null;
+            }
             if (_lookAtEnemies != null)
             {
                 StopCoroutine(_lookAtEnemies);
@@ -154,7 +160,7 @@ namespace Assets.Views.Base.Common.Animations
 
             if (state == SubBattleController.AnimationState.Run)
             {
-                StartCoroutine(MoveUnit());
+                _moveUnit = StartCoroutine(MoveUnit());
             }
         }
 
