@@ -5,7 +5,7 @@ namespace Assets.Views.Base.Common.Animations
 {
     /// <summary>
     /// Controls slow motion and colour grading by driving a single TweenEffects. The last instance
-    /// built becomes Instance.
+    /// awakened becomes Instance.
     /// </summary>
     public class EffectsController : MonoBehaviour
     {
@@ -26,11 +26,11 @@ namespace Assets.Views.Base.Common.Animations
         public float TweenDuration = 0.15f;
 
         /// <summary>
-        /// This is true when time runs at normal speed, which is the opposite of SlowMotionEnabled.
+        /// This is true while the time scale differs from normal, as SlowMotionEnabled is.
         /// </summary>
         public bool IsActive
         {
-            get { return Mathf.Abs(Time.timeScale - 1.0f) < 0.0000001f; }
+            get { return Mathf.Abs(Time.timeScale - 1.0f) >= 0.0000001f; }
         }
 
         public static bool SlowMotionEnabled
@@ -41,10 +41,14 @@ namespace Assets.Views.Base.Common.Animations
         public static EffectsController Instance { get; private set; }
 
         /// <summary>
-        /// Instance is set in the constructor, so it is assigned whenever Unity creates or
-        /// deserializes the component.
+        /// Instance is set in Awake, so it is assigned only when the live component is
+        /// initialised in a loaded scene.
         /// </summary>
         private EffectsController()
+        {
+        }
+
+        private void Awake()
         {
             Instance = this;
         }
