@@ -190,19 +190,18 @@ namespace Assets.Views.Base.Common.Animations
 			var z = slave.localScale.z*(Math.Abs(OldScale.z) < Tolerance ? 1 : Master.localScale.z/OldScale.z);
 
 			var newScale = new Vector3(x, y, z);
-			// An unselected axis keeps the slave's own scale only when the computed value is not
-			// within Tolerance of zero.
-			if ((Scale & PositionMode.X) == 0 && Math.Abs(x) > Tolerance)
+			// An unselected axis keeps the slave's own scale.
+			if ((Scale & PositionMode.X) == 0)
 			{
 				newScale.x = slave.localScale.x;
 			}
 
-			if ((Scale & PositionMode.Y) == 0 && Math.Abs(y) > Tolerance)
+			if ((Scale & PositionMode.Y) == 0)
 			{
 				newScale.y = slave.localScale.y;
 			}
 
-			if ((Scale & PositionMode.Z) == 0 && Math.Abs(z) > Tolerance)
+			if ((Scale & PositionMode.Z) == 0)
 			{
 				newScale.z = slave.localScale.z;
 			}
