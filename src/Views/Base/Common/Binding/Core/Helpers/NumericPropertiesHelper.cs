@@ -48,11 +48,11 @@ namespace Assets.Views.Base.Common.Binding.Core.Helpers
                 _getter = () => res2();
                 return true;
             }
-            // Enums are read through the raw value and cast to int, so an enum property shows as
+            // Enums are read through the raw value and converted to double, so an enum property shows as
             // its underlying number.
             if (p.GetNestedType().IsEnum)
             {
-                _getter = () => (int)p.GetRawValue();
+                _getter = () => Convert.ToDouble(p.GetRawValue());
                 return true;
             }
             Func<bool> res3;
