@@ -336,6 +336,7 @@ namespace Assets.Views.Base.Common.Binding.Core
             if (_controllersUpdated && !CheckControllersEveryUpdate) return;
 
             _controllersUpdated = true;
+            _dataContexts.Clear();
 
             int maxDepth = 0;
 
