@@ -33,6 +33,7 @@ namespace Assets.Views.Base.Common.Binding.Geometry
             _helper = new Vector3PropertyHelper();
             if (_helper.UpdateGetter(property) && _helper.UpdateSetter(property))
             {
+                _property = property;
                 property.OnChange += OnChange;
             }
         }
