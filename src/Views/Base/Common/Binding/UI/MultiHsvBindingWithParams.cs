@@ -81,7 +81,7 @@ namespace Assets.Views.Base.Common.Binding.UI
         protected override void OnChange()
         {
             // The disabled state is checked first and shows HsvDisableValues whatever the level.
-            if (!this._enabled.Value)
+            if (this._enabled != null && !this._enabled.Value)
             {
                 SetNewHsv(HsvDisableValues);
                 return;
@@ -93,7 +93,7 @@ namespace Assets.Views.Base.Common.Binding.UI
             // In this subclass the value on Path is a level, not a direct index.
             var paramLevel = (int)this._helper.GetValue();
 
-            if (paramLevel < 0 || paramLevel >= this.HsvParams.Count)
+            if (paramLevel < 0)
                 throw new IndexOutOfRangeException(string.Format("ParamLevel is out of range! [value={0}] [count={1}]", paramLevel, this.HsvParams.Count));
 
             var paramTypeIndex = (int)this._helperTypeIndex.GetValue();
