@@ -50,14 +50,22 @@ namespace Assets.Views.Base.Common.Binding.UI
             {
                 // Hides the current instance and stores it under the previous template's index for
                 // reuse.
-                Target.Instance.gameObject.SetActive(false);
                 var valueIndex = GetValueIndex(this._last);
-                if (valueIndex != -1)
+                if (valueIndex != -1 && this._instances[valueIndex])
                 {
-                    this._instances[valueIndex] = Target.Instance;
+                    this._instances[valueIndex].SetActive(false);
+                }
+                else
+                {
+                    Target.Instance.gameObject.SetActive(false);
+                    if (valueIndex != -1)
+                    {
+                        this._instances[valueIndex] = Target.Instance;
+                    }
                 }
             }
 
+            this._last = value;
             var index = GetValueIndex(value);
             // An instance cached earlier is reactivated instead of loaded again.
             if (index != -1 && this._instances[index])
@@ -66,7 +74,6 @@ namespace Assets.Views.Base.Common.Binding.UI
                 return;
             }
 
-            this._last = value;
             // Otherwise the loader builds a fresh instance from this template.
             Target.ModuleTemplate = value;
             Target.LoadOnDemand(false);
