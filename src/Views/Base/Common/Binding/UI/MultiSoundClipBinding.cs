@@ -35,11 +35,12 @@ namespace Assets.Views.Base.Common.Binding.UI
         private void OnChanged()
         {
             // An empty or unassigned list leaves the current clip untouched.
-            if (Clips == null || Clips.Count == 0)
+            if (_index == null || Clips == null || Clips.Count == 0)
                 return;
 
-            // An index past the end of the list, or an empty slot, falls back to DefaultSound.
-            if (_index.Value >= Clips.Count || Clips[_index.Value] == null)
+            // A negative index, an index past the end of the list, or an empty slot, falls back to
+            // DefaultSound.
+            if (_index.Value < 0 || _index.Value >= Clips.Count || Clips[_index.Value] == null)
             {
                 SoundScript.audioClip = DefaultSound;
                 return;
