@@ -138,7 +138,7 @@ namespace Assets.Views.Base.Common.Binding.UI
             // Each step adds one velocity to the distance covered. Steps repeat until that
             // distance reaches _offsetY.
             _offsetYTween += _moveVelocity;
-            StartCoroutine("MoveSmoothlyStart", _moveVelocity);
+            StartCoroutine("MoveSmoothlyStart", Mathf.RoundToInt(_moveVelocity));
         }
 
         private IEnumerator MoveSmoothlyStart(int offsetY)
