@@ -37,7 +37,7 @@ namespace Assets.Views.Base.Common.Binding.UI.Text
 
 			// Values[0] is the template; each later value is formatted with its own holder and
 			// becomes an argument.
-			object[] args = new object[FormatsList.Count-1];
+			object[] args = new object[Math.Max(FormatsList.Count-1, Values.Length-1)];
 			var defaultFormat = FormatsList[0].Formats[0];
 			for (var i = 1; i < Values.Length; i++) 
 			{
