@@ -77,8 +77,10 @@ namespace Assets.Views.Base.Common.Binding.UI
 			{
 			case TroopsKindId.All:
 			case TroopsKindId.Attacking:
-				// Each qualifying change adds another WizardActiveElement to the widget's object.
-				var wizardObject = Widget.gameObject.AddComponent<WizardActiveElement>();
+				// Qualifying changes reuse a single WizardActiveElement on the widget's object.
+				var wizardObject = Widget.gameObject.GetComponent<WizardActiveElement>();
+				if (wizardObject == null)
+					wizardObject = Widget.gameObject.AddComponent<WizardActiveElement>();
 				wizardObject.Widget = Widget;
 				wizardObject.CommadBinding = OnClickBinding;
 				// All sets the select-all-troops step; Attacking the select-troops step.
