@@ -104,6 +104,7 @@ namespace Assets.Views.Base.Common.Binding.UI
 		    {
 		        this._collection.OnItemsChanged -= this.OnChange;
 		        this._collection = null;
+		        this._indexToScrollDelayed = null;
 		    }
 
 		    if (this._selectedIndexProperty != null)
@@ -142,10 +143,6 @@ namespace Assets.Views.Base.Common.Binding.UI
 
 		    this._collection.OnItemsChanged += this.OnChange;
 
-		    // Lays out the current items at once, before the optional properties below are looked
-		    // up.
-		    this.OnChange();
-
             if (!this.ScrollPositionIndexPath.Empty)
             {
                 this._selectedIndexProperty = FindProperty<int>(this.ScrollPositionIndexPath);
@@ -155,6 +152,10 @@ namespace Assets.Views.Base.Common.Binding.UI
 		    {
 		        this._selectedIndexProperty.OnChange += this.OnSelectedIndexChanged;
 		    }
+
+		    // Lays out the current items at once, before the remaining optional properties below
+		    // are looked up.
+		    this.OnChange();
 
 		    if (!this.RememberPositionPath.Empty)
             {
