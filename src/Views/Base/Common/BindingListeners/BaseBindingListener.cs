@@ -61,9 +61,9 @@ namespace Assets.Views.Base.Common.BindingListeners
 				if (!this.Binding && !this.Layout && !this.Localizer && !this.Widget && isAnyAttachedAvailable)
                 {
 					this.Localizer = GetComponent<UILocalize>();
-                    // The flag is cleared even if no UILocalize is found. With localizer
-                    // processing on and nothing assigned, layout and widget are never looked up.
-                    isAnyAttachedAvailable = false;
+                    // The flag is cleared only when a UILocalize is found, so layout and widget
+                    // are still looked up otherwise.
+                    isAnyAttachedAvailable = !this.Localizer;
                 }
                 if (this.Localizer)
                 {
@@ -76,7 +76,7 @@ namespace Assets.Views.Base.Common.BindingListeners
                 if (!this.Binding && !this.Layout && !this.Localizer && !this.Widget && isAnyAttachedAvailable)
                 {
                     this.Layout = GetComponent<BaseLayout>();
-                    isAnyAttachedAvailable = false;
+                    isAnyAttachedAvailable = !this.Layout;
                 }
                 if (this.Layout)
                 {

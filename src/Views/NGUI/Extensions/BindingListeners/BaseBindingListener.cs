@@ -57,7 +57,7 @@ namespace Assets.Views.NGUI.Extensions.BindingListeners
 				if (shouldFindComponents)
 				{
 					Localizer = GetComponent<UILocalize>();
-					shouldFindComponents = false;
+					shouldFindComponents = !Localizer;
 				}
 
 				if (Localizer)
@@ -70,7 +70,7 @@ namespace Assets.Views.NGUI.Extensions.BindingListeners
 				if (shouldFindComponents)
 				{
 					Layout = GetComponent<BaseLayout>();
-					shouldFindComponents = false;
+					shouldFindComponents = !Layout;
 				}
 
 				if (Layout)
