@@ -38,10 +38,13 @@ namespace Assets.Views.Base.Common.BindingListeners
 
         protected void OnDisable()
         {
+            this.StopAllCoroutines();
             if (this.Container != null && this.EmptyWidget != null && this.SubscibeOnContainerChanges)
             {
                 this.Container.OnSizeChanged -= this.InitCoroutine;
             }
+
+            this._coroutineInited = false;
         }
 
         /// <summary>
@@ -77,6 +80,11 @@ namespace Assets.Views.Base.Common.BindingListeners
             // Cleared before the height check, so the next size change can start a new run even
             // when the check ends early.
             this._coroutineInited = false;
+
+            if (this.Container == null || this.EmptyWidget == null)
+            {
+                yield break;
+            }
 
             var targetHeight = this.ScrollView.panel.GetViewSize();
             // With a view height of 600, a container of 450 and a filler of 2, the filler grows to
