@@ -359,13 +359,14 @@ namespace Assets.Views.Base.Common.Bindings.Core
         [ContextMenu("Notify Controllers")]
         private void NotifyControllers()
         {
-            // Contexts are collected once unless a subclass opts in; this run adds to
-            // _dataContexts without clearing it.
+            // Contexts are collected once unless a subclass opts in; this run replaces the
+            // contents of _dataContexts.
             if (_controllersUpdated && !CheckControllersEveryUpdate)
             {
                 return;
             }
             _controllersUpdated = true;
+            _dataContexts.Clear();
 
             int depth = 0;
             for (int i = 0; i < _paths.Count; i++)
