@@ -44,12 +44,19 @@ namespace Assets.Views.Base.Common.Bindings.UI
             // be reused.
             if (_last)
             {
-                Target.Instance.gameObject.SetActive(false);
-
                 var oldIndex = GetValueIndex(_last);
-                if (oldIndex != -1)
+                if (oldIndex != -1 && _instances[oldIndex])
                 {
-                    _instances[oldIndex] = Target.Instance;
+                    _instances[oldIndex].SetActive(false);
+                }
+                else
+                {
+                    Target.Instance.gameObject.SetActive(false);
+
+                    if (oldIndex != -1)
+                    {
+                        _instances[oldIndex] = Target.Instance;
+                    }
                 }
             }
 
@@ -59,6 +66,7 @@ namespace Assets.Views.Base.Common.Bindings.UI
                 if (_instances[index])
                 {
                     _instances[index].SetActive(true);
+                    _last = value;
                     return;
                 }
             }
