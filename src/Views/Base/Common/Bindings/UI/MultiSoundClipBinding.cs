@@ -44,8 +44,8 @@ namespace Assets.Views.Base.Common.Bindings.UI
             if (Clips == null || Clips.Count == 0)
                 return;
 
-            // An index past the end, or a null entry, falls back to DefaultSound.
-            if (_index.Value >= Clips.Count || Clips[_index.Value] == null)
+            // A missing or out-of-range index, or a null entry, falls back to DefaultSound.
+            if (_index == null || _index.Value < 0 || _index.Value >= Clips.Count || Clips[_index.Value] == null)
             {
                 SoundScript.audioClip = DefaultSound;
             }
