@@ -77,7 +77,7 @@ namespace Assets.Views.Base.Common.Cameras
 
 			// Both arcs give an x; the one nearer the current x is kept so the camera does not
 			// jump.
-			var x = Mathf.Abs(xw - tempPosition.x) > Mathf.Abs(xw - pos.x) ? tempPosition.x : pos.x;
+			var x = Mathf.Abs(xw - tempPosition.x) < Mathf.Abs(xw - pos.x) ? tempPosition.x : pos.x;
 			var normPos = new Vector3(x, pos.y, pos.z);
 
 			_transform.localPosition = Center + normPos;
@@ -134,7 +134,7 @@ namespace Assets.Views.Base.Common.Cameras
 			Vector3 tempPosition = ArcHorizontalMover.UpdateMomentumAndSpring(Vector3.zero, Time.deltaTime);
 			Vector3 pos = ArcVerticalMover.UpdateMomentumAndSpring(tempPosition, Time.deltaTime);
 
-			var x = Mathf.Abs(xw - tempPosition.x) > Mathf.Abs(xw - pos.x) ? tempPosition.x : pos.x;
+			var x = Mathf.Abs(xw - tempPosition.x) < Mathf.Abs(xw - pos.x) ? tempPosition.x : pos.x;
 			var normPos = new Vector3(x, pos.y, pos.z);
 
 			_transform.localPosition = Center + normPos;
