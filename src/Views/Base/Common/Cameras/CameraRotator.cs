@@ -33,6 +33,8 @@ namespace Assets.Views.Base.Common.Cameras
         public List<float> MinDecrement = new List<float>()
         {0.0005f, 0.001f, 0.0005f};
 
+        private Vector3 currentValue;
+
 
 
 
@@ -41,7 +43,7 @@ namespace Assets.Views.Base.Common.Cameras
         {
             Vector3 axisDif = new Vector3(X, Y, Z);
 
-            Vector3 currentAngle = new Vector3(transform.rotation.x, transform.rotation.y, transform.rotation.z);
+            Vector3 currentAngle = currentValue;
 
             // The axes are permuted: input Z drives x, negated input X drives y, and input Y
             // drives z.
@@ -82,7 +84,8 @@ namespace Assets.Views.Base.Common.Cameras
             float newRotationY = (currentAngle.y <= rotationAngle.y && currentAngle.y + MaxedVel.y >= rotationAngle.y || currentAngle.y >= rotationAngle.y && currentAngle.y + MaxedVel.y <= rotationAngle.y ? rotationAngle.y : currentAngle.y + MaxedVel.y);
             float newRotationZ = (currentAngle.z <= rotationAngle.z && currentAngle.z + MaxedVel.z >= rotationAngle.z || currentAngle.z >= rotationAngle.z && currentAngle.z + MaxedVel.z <= rotationAngle.z ? rotationAngle.z : currentAngle.z + MaxedVel.z);
 
-            transform.rotation = new Quaternion(newRotationX, newRotationY, newRotationZ, 1);
+            currentValue = new Vector3(newRotationX, newRotationY, newRotationZ);
+            transform.rotation = Quaternion.Euler(newRotationX * 90, newRotationY * 90, newRotationZ * 90);
 
         }
 
