@@ -23,6 +23,8 @@ namespace Assets.Views.Base.Common.Cameras
 
         private bool _moving;
 
+        private Coroutine _moveRoutine;
+
         #region Events
 
         public event System.Action OnCameraDrag;
@@ -182,7 +184,7 @@ namespace Assets.Views.Base.Common.Cameras
 
             // Start the watcher coroutine before the tween so each step of the tween gets checked
             // against the bounds.
-            StartCoroutine(Move());
+            _moveRoutine = StartCoroutine(Move());
 
             var tweener = TweenPosition.Begin(Camera.gameObject, animTime, position, CameraTweener.animationCurve);
             tweener.SetOnFinished(
@@ -237,6 +239,11 @@ namespace Assets.Views.Base.Common.Cameras
                 // Stops the inspector tweener; the tween made by TweenPosition.Begin is the one on
                 // Camera's object.
                 CameraTweener.Stop();
+                if (_moveRoutine != null)
+                {
+                    StopCoroutine(_moveRoutine);
+                    _moveRoutine = null;
+                }
                 _moving = false;
                 OnMoveFinished();
             }
@@ -272,8 +279,10 @@ namespace Assets.Views.Base.Common.Cameras
                     return;
                 }
 
+                OnDisable();
                 Camera = scrollController.Camera;
                 draggableCamera = scrollController.DraggableCamera;
+                OnEnable();
             }
         }
 
