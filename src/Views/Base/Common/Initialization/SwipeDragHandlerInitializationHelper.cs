@@ -46,6 +46,7 @@ namespace Assets.Views.Base.Common.Initialization
             swipeDrag.EnableItemDrag = this.EnableItemDrag;
             swipeDrag.MoveDragCameraAlways = this.MoveDragCameraAlways;
             swipeDrag.LongPressDelay = this.LongPressDelay;
+            swipeDrag.LongPressDisabled = this.LongPressDisabled;
             swipeDrag.SoundClipScript = this.SoundClipScript;
             swipeDrag.Widget = this.Widget;
         }

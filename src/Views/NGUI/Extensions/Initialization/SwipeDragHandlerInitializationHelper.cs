@@ -50,6 +50,7 @@ namespace Assets.Views.NGUI.Extensions.Initialization
 			swipeHandler.EnableItemDrag = EnableItemDrag;
 			swipeHandler.MoveDragCameraAlways = MoveDragCameraAlways;
 			swipeHandler.LongPressDelay = LongPressDelay;
+			swipeHandler.LongPressDisabled = LongPressDisabled;
 			swipeHandler.SoundClipScript = SoundClipScript;
 		    swipeHandler.Widget = Widget;
 		}
