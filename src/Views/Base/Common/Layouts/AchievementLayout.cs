@@ -56,6 +56,7 @@ namespace Assets.Views.Base.Common.Layouts
                 // Example: width 500, item 100, gap 10 gives 4 per line, because the loop stops
                 // once less than one item width remains.
                 this.SetMaxCountByWidth(list[0].width);
+                this.MaxPerLine = Mathf.Max(1, this.MaxPerLine);
             }
                 
             this._maxPerLine = this.MaxPerLine;
