@@ -122,6 +122,7 @@ namespace Assets.Views.Base.Common.Layouts
 
             float rowMaxWidth = 0;
             float rowNextOffset = 0;
+            float prevRowWidth = 0;
 
             var elementsToDeactivate = new List<GameObject>();
 
@@ -133,6 +134,11 @@ namespace Assets.Views.Base.Common.Layouts
 			{
 				if (widget == null || !widget.gameObject.activeSelf)
 					continue;
+				if (needLastRepostion && children != ChildrenCount)
+				{
+					elementsToDeactivate.Add(widget.gameObject);
+					continue;
+				}
 				bool isExceeded = CheckIsWidthExceeded(widget, curRowWidth);
 				if (isExceeded)
 				{
@@ -151,6 +157,7 @@ namespace Assets.Views.Base.Common.Layouts
 					// widget plus the vertical gap.
 					rowNextOffset += curRowHeight + Gap.y;
 					curRowHeight = 0;
+					prevRowWidth = curRowWidth;
 					curRowWidth = 0;
 
 					curRowNumber++;
@@ -182,12 +189,12 @@ namespace Assets.Views.Base.Common.Layouts
 					{
 						// When the final widget wrapped, the row before it is closed under the
 						// previous index with its trailing gap removed.
-						_repositionDict[widgetId -1] = rowMaxWidth - Gap.x;
+						_repositionDict[widgetId -1] = prevRowWidth - Gap.x;
 					}
 					_repositionDict[widgetId] = curRowWidth;
 					needLastRepostion = true;
 					if (children != ChildrenCount)
-						break;
+						continue;
 				}
 				else
 				{
@@ -201,11 +208,12 @@ namespace Assets.Views.Base.Common.Layouts
 						if (!isExceeded)
 						{
 							rowNextOffset += curRowHeight + Gap.y;
+							curRowHeight = 0;
 							curRowWidth = 0;
 						}
 						else
 						{
-							_repositionDict[widgetId - 1] = rowMaxWidth - Gap.x;
+							_repositionDict[widgetId - 1] = prevRowWidth - Gap.x;
 						}
 					}
 
