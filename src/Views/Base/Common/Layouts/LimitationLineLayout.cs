@@ -19,6 +19,8 @@ namespace Assets.Views.Base.Common.Layouts
         /// </summary>
         private readonly HashSet<UIWidget> _hiddenObjects = new HashSet<UIWidget>();
 
+        private readonly Dictionary<UIWidget, int> _hiddenIndices = new Dictionary<UIWidget, int>();
+
         #endregion
 
         #region Приватные методы
@@ -50,7 +52,7 @@ namespace Assets.Views.Base.Common.Layouts
             var comparer = sort != null ? new WidgetComparer(sort) : new WidgetComparer(reverse: true);
             // Hidden widgets count toward the length here only if their own object is still
             // active.
-            foreach (UIWidget widget in widgets.OrderBy(w => w, comparer))
+            foreach (UIWidget widget in widgets.OrderBy(w => HiddenOrder(w, sort)).ThenBy(w => w, comparer))
             {
                 if (widget == null || !widget.gameObject.activeSelf)
                     continue;
@@ -61,6 +63,8 @@ namespace Assets.Views.Base.Common.Layouts
                 if (gap != null)
                 {
                     targetedSideLength += vertical ? gap.Gap.y : gap.Gap.x;
+                    if (index == 0)
+                        targetedSideLength += vertical ? StartOffset.y : StartOffset.x;
                 }
                 else if (index != 0)
                 {
@@ -132,6 +136,7 @@ namespace Assets.Views.Base.Common.Layouts
             float widgetSideLengthfilled = startPivotPosition;
 
             bool first = true;
+            UIWidget previous = null;
 
             var widgets = new List<UIWidget>(GetChildren());
 
@@ -140,7 +145,7 @@ namespace Assets.Views.Base.Common.Layouts
             
             LayoutSort sort = LayoutWidget.GetComponent<LayoutSort>();
             var comparer = sort != null ? new WidgetComparer(sort) : new WidgetComparer(reverse: true);
-			foreach (UIWidget widget in widgets.OrderBy(w => w, comparer))
+			foreach (UIWidget widget in widgets.OrderBy(w => HiddenOrder(w, sort)).ThenBy(w => w, comparer))
 			{
 				if (widget == null || !widget.gameObject.activeSelf)
 					continue;
@@ -176,7 +181,10 @@ namespace Assets.Views.Base.Common.Layouts
 				else if (LimitationWidget && _hiddenObjects.Contains(widget))
 				{
 					ShowElement(widget);
+					if (previous != null && previous.transform.parent == widget.transform.parent)
+						widget.transform.SetSiblingIndex(previous.transform.GetSiblingIndex() + 1);
 				}
+				previous = widget;
 			}
             CallOnRepostion();
         }
@@ -193,6 +201,7 @@ namespace Assets.Views.Base.Common.Layouts
             float widgetSideLengthfilled = startPivotPosition;
 
             bool first = true;
+            UIWidget previous = null;
 
             var widgets = new List<UIWidget>(GetChildren());
 
@@ -201,7 +210,7 @@ namespace Assets.Views.Base.Common.Layouts
 
 			LayoutSort sort = LayoutWidget.GetComponent<LayoutSort>();
 			var comparer = sort != null ? new WidgetComparer(sort) : new WidgetComparer(reverse: true);
-			foreach (UIWidget widget in widgets.OrderBy(w => w, comparer))
+			foreach (UIWidget widget in widgets.OrderBy(w => HiddenOrder(w, sort)).ThenBy(w => w, comparer))
 			{
 				if (widget == null || !widget.gameObject.activeSelf)
 					continue;
@@ -235,7 +244,10 @@ namespace Assets.Views.Base.Common.Layouts
 				else if (LimitationWidget && _hiddenObjects.Contains(widget))
 				{
 					ShowElement(widget);
+					if (previous != null && previous.transform.parent == widget.transform.parent)
+						widget.transform.SetSiblingIndex(previous.transform.GetSiblingIndex() + 1);
 				}
+				previous = widget;
 			}
             CallOnRepostion();
         }
@@ -252,6 +264,7 @@ namespace Assets.Views.Base.Common.Layouts
             if (_hiddenObjects.Contains(widget) || _hidingObject == null)
                 return;
             _hiddenObjects.Add(widget);
+            _hiddenIndices[widget] = widget.transform.GetSiblingIndex();
             // Passing false keeps local position and scale instead of world ones.
             widget.transform.SetParent(_hidingObject.transform, false);
         }
@@ -261,8 +274,19 @@ namespace Assets.Views.Base.Common.Layouts
             if (!_hiddenObjects.Contains(widget) || _hidingObject == null)
                 return;
             _hiddenObjects.Remove(widget);
+            _hiddenIndices.Remove(widget);
             // Returns to the layout widget's object, which is not necessarily the original parent.
             widget.transform.SetParent(LayoutWidget.gameObject.transform, false);
+        }
+
+        /// <summary>
+        /// Only a sibling-index sort needs this: a hidden widget's own sibling index counts under
+        /// the holder. Names, which the other sort reads, do not change when a widget is hidden.
+        /// </summary>
+        private int HiddenOrder(UIWidget widget, LayoutSort sort)
+        {
+            int index;
+            return sort is LayoutSortBySiblingIndex && widget != null && _hiddenIndices.TryGetValue(widget, out index) ? index : -1;
         }
 
         #endregion

@@ -90,6 +90,8 @@ namespace Assets.Views.Base.Common.Layouts
 				if (gap != null)
 				{
 					targetedSideLength += vertical ? gap.Gap.y : gap.Gap.x;
+					if (index == 0)
+						targetedSideLength += vertical ? StartOffset.y : StartOffset.x;
 				}
 				else if (index != 0)
 				{
