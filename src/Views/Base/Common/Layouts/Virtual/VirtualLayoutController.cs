@@ -436,7 +436,7 @@ namespace Assets.Views.Base.Common.Layouts.Virtual
 		public UIWidget LayoutItemByDataIndex( int dataIndex )
 		{
 			// Linear search over live rows; returns null when no row shows that data index.
-			var pair = _widgetSubscribers.FirstOrDefault(k => k.Value.Context.Index == dataIndex);
+			var pair = _widgetSubscribers.FirstOrDefault(k => k.Key.gameObject.activeSelf && k.Value.Context.Index == dataIndex);
 			return pair.Key;
 		}
 
