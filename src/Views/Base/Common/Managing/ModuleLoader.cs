@@ -245,7 +245,7 @@ namespace Assets.Views.Base.Common.Managing
                         obj.transform.parent = transform.parent;
 
                         if (SetLoaderLayer)
-                            obj.gameObject.SetLayer(transform.parent.gameObject.layer);
+                            obj.gameObject.SetLayer(transform.parent != null ? transform.parent.gameObject.layer : gameObject.layer);
 
                         break;
                     }
