@@ -84,8 +84,8 @@ namespace Assets.Views.Base.Common.Managing
         }
 
         /// <summary>
-        /// Atlases are tracked by string hash code, so each path is read at most once; a repeat
-        /// request reports false.
+        /// Atlases are tracked by string hash code, so each path that gave sprites is read at most
+        /// once; a repeat request reports false.
         /// </summary>
         private bool IsAlreadyLoaded(int pathHash)
         {
@@ -148,7 +148,10 @@ namespace Assets.Views.Base.Common.Managing
                     _sprites[spriteRenderer.name] = spriteRenderer;
                 }
             }
-            _hashPathLoadedAtlases.Add(pathHash);
+            if (sprites.Length > 0)
+            {
+                _hashPathLoadedAtlases.Add(pathHash);
+            }
             return sprites.Length > 0;
         }
 
@@ -157,9 +160,9 @@ namespace Assets.Views.Base.Common.Managing
             string atlasPath;
             if (_loadingAtlases.TryGetValue(atlas.name, out atlasPath))
             {
-                // The texture name alone is passed back in, so the atlas path is derived from it
-                // again on the second call.
-                LoadBundleSpritesAtlas(atlas.name);
+                // The stored path is passed back in, so the atlas folder is derived from it again on
+                // the second call; a preloaded atlas stored its folder itself, named as the texture.
+                LoadBundleSpritesAtlas(atlasPath, Path.GetFileName(atlasPath) == atlas.name);
                 _loadingAtlases.Remove(atlas.name);
             }
             else
