@@ -76,9 +76,9 @@ namespace Assets.Views.Base.Common.Managing
             else
             {
                 DontDestroyOnLoad(gameObject);
-                // Both branches load additively; the non-additive one only keeps this object alive
-                // across loads.
-                loadingOperation = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(lvlName, UnityEngine.SceneManagement.LoadSceneMode.Additive);
+                // The non-additive branch replaces the current scene and keeps this object alive
+                // across the load.
+                loadingOperation = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(lvlName, UnityEngine.SceneManagement.LoadSceneMode.Single);
             }
             if (loadingOperation != null)
             {
