@@ -37,7 +37,7 @@ namespace Assets.Views.Base.Common.Managing
             if (UpdatePivot)
                 targetAsWidget.pivot = sourceAsWidget.pivot;
             if (UpdateSizeAndAspectRatio)
-                CopySizeAndAspect(targetAsWidget, sourceAsWidget);
+                CopySizeAndAspect(sourceAsWidget, targetAsWidget);
         }
 
         private static void PerformCopyAnchors(UIRect from, UIRect to)
