@@ -136,7 +136,7 @@ namespace Assets.Views.Base.Common.Modifiers
 						throw new ArgumentOutOfRangeException();
 				}
 			}
-			else if (_lastFixedRect != new Rect(0f, 0f, _widget.width, _widget.height))
+			else if (_lastFixedRect.width != _widget.width)
 			{
 				switch (HResizing)
 				{
@@ -159,7 +159,7 @@ namespace Assets.Views.Base.Common.Modifiers
 
 			// The rect is saved after the change is applied, so a size changed by anchors counts
 			// as changed on the next call.
-			_lastFixedRect = new Rect(0f, 0f, _widget.width, _widget.height);
+			_lastFixedRect.width = _widget.width;
 
 			// Anchors are reset and updated so the new offsets apply in this call rather than on
 			// NGUI's own schedule.
@@ -216,7 +216,7 @@ namespace Assets.Views.Base.Common.Modifiers
 						throw new ArgumentOutOfRangeException();
 				}
 			}
-			else if (_lastFixedRect != new Rect(0f, 0f, _widget.width, _widget.height))
+			else if (_lastFixedRect.height != _widget.height)
 			{
 				switch (VResizing)
 				{
@@ -237,9 +237,9 @@ namespace Assets.Views.Base.Common.Modifiers
 				}
 			}
 
-			// Vertical runs before horizontal and writes the same rect, so horizontal may see the
-			// size as unchanged and skip restoring its offsets.
-			_lastFixedRect = new Rect(0f, 0f, _widget.width, _widget.height);
+			// Vertical runs before horizontal and writes only the height of the rect, so horizontal
+			// still sees its own width change.
+			_lastFixedRect.height = _widget.height;
 
 			_widget.ResetAnchors();
 			_widget.UpdateAnchors();
