@@ -252,7 +252,7 @@ namespace UnityEngine
         public static ScreenOrientation orientation { get; set; }
     }
 
-    public enum TouchPhase { Began = 0, Ended = 3 }
+    public enum TouchPhase { Began = 0, Ended = 3, Canceled = 4 }
 
     public struct Touch
     {

@@ -46,7 +46,8 @@ namespace Assets.Views.Base.Common.Swipe
             }
             else if (_isTouched)
             {
-                if (Input.GetTouch(0).phase == TouchPhase.Ended)
+                if (Input.touchCount == 0 || Input.GetTouch(0).phase == TouchPhase.Ended
+                    || Input.GetTouch(0).phase == TouchPhase.Canceled)
                 {
                     OnPress(false);
                 }
