@@ -160,17 +160,19 @@ namespace Assets.Views.Base.Common.UI
                     RaiseOnRelativeMove(transform.localPosition);
                 }
 
+                if (_runningTween != null && !_runningTween.enabled)
+                {
+                    _moving = false;
+                    break;
+                }
+
                 yield return null;
             }
-            // After StopSmoothMove the tween is null, so the callback runs only when _moving is
-            // cleared while _runningTween is still set.
-            if (_runningTween != null)
+            // The callback runs when the tween ends and also after StopSmoothMove.
+            _runningTween = null;
+            if (callback != null)
             {
-                if (callback != null)
-                {
-                    callback();
-                }
-                _runningTween = null;
+                callback();
             }
         }
 
