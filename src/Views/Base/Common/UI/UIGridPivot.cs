@@ -126,9 +126,9 @@ namespace Assets.Views.Base.Common.UI
                     case PivotType.TopRight:
                     case PivotType.MiddleRight:
                     case PivotType.BottomRight:
-                        // This right-aligns the grid, so the last column of a full line ends one
-                        // cell left of the origin.
-                        pos.x = cellWidth * (x - 1 - numRow);
+                        // This right-aligns the grid, so the last column of a full line lands on
+                        // the origin.
+                        pos.x = cellWidth * (x - numRow);
                         break;
                 }
 
