@@ -108,7 +108,25 @@ namespace Assets.Views.Base.Common
             // In server mode the second response holds the video info. Otherwise it is the first
             // response.
             var videoInfo = CallServerToGetLink ? request.text : www.text;
-            var url = GetDirectVideoUrlFromVideoInfo(videoInfo);
+            string url;
+            try
+            {
+                url = GetDirectVideoUrlFromVideoInfo(videoInfo);
+            }
+            catch (Exception e)
+            {
+                Log.Error("Cant parse video info: " + e.Message);
+                url = null;
+            }
+
+            if (string.IsNullOrEmpty(url))
+            {
+                Log.Error("Cant play video: no stream url in video info.");
+                if (onPlayError != null)
+                    onPlayError.Invoke();
+                yield break;
+            }
+
             Log.Info("Playing video: " + url);
 
             Exception ex = null;
