@@ -27,10 +27,14 @@ namespace Assets.Views.Base.Common.VirtualInput
         private static StyleType _style;
 
         /// <summary>
-        /// Unity creates this component through AddComponent, and this constructor then configures
+        /// Unity creates this component through AddComponent, and Awake then configures
         /// the native helper.
         /// </summary>
         private AndroidInputManager() 
+        {
+        }
+
+        private void Awake()
         {
             InitDefault();
         }
