@@ -39,9 +39,10 @@ namespace Assets.Views.Base.Controls
                 yield return null;
                 Exec();
             }
-            // Subscribes here and in SetNewSettings; calling both for the same binding subscribes
-            // the handler twice.
+            // Subscribes here and in SetNewSettings; removing first keeps a single subscription
+            // when both run for the same binding.
             if (ContextListBinding) {
+                ContextListBinding.ListUpdated -= OnItemsChange;
                 ContextListBinding.ListUpdated += OnItemsChange;
             }
         }
