@@ -57,6 +57,7 @@ namespace UnityEngine
 
         public Vector3 TransformPoint(Vector3 p) { return localToWorldMatrix.MultiplyPoint3x4(p); }
         public Vector3 InverseTransformPoint(Vector3 p) { return worldToLocalMatrix.MultiplyPoint3x4(p); }
+        public Vector3 InverseTransformVector(Vector3 v) { return worldToLocalMatrix * (Vector4)v; }
 
         public void Rotate(Vector3 euler) { localRotation = _localRotation * Quaternion.Euler(euler); }
         public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }

@@ -220,8 +220,8 @@ namespace Assets.Views.Base.Controls.MainScene.Map
         private void ScrollViewOnDragFinished()
         {
             RefreshMapRect(true);
-            // Stores the padded rect; the next move is measured from its origin.
-            _lastOnDragFinishPos = _currentRect;
+            // Stores the visible rect; the next move is measured from its origin.
+            _lastOnDragFinishPos = _visibleRect;
             if (DragFinished != null)
                 DragFinished();
         }
@@ -577,7 +577,7 @@ namespace Assets.Views.Base.Controls.MainScene.Map
             }
             // With a perspective camera the gap between the view transform and its bounds is added
             // so the bounds, not the camera pivot, land on the position.
-            var offset = transform.parent.transform.InverseTransformPoint(ViewTransform.transform.position - ViewBounds.transform.position);
+            var offset = transform.parent.transform.InverseTransformVector(ViewTransform.transform.position - ViewBounds.transform.position);
             offset.z = 0;
             return realPos + offset;
         }

@@ -310,9 +310,9 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map
         private void ScrollViewOnDragFinished()
         {
             RefreshMapRect(true);
-            // Stored as the reference point for measuring the next drag in
-            // ScrollViewOnMoveFinished.
-            _lastOnDragFinishPos = _currentRect;
+            // The unpadded view rect, stored as the reference point for measuring the next drag
+            // in ScrollViewOnMoveFinished.
+            FillRect(ref _lastOnDragFinishPos, GetViewRect(), new Vector2(CellSize, CellSize));
             if (DragFinished != null)
                 DragFinished();
         }
@@ -757,7 +757,7 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map
             // z dropped. An orthographic camera needs no offset.
             if (View.Camera.orthographic)
                 return pos;
-            var viewOffset = transform.parent.transform.InverseTransformPoint(ViewTransform.transform.position - ViewBounds.transform.position);
+            var viewOffset = transform.parent.transform.InverseTransformVector(ViewTransform.transform.position - ViewBounds.transform.position);
             viewOffset.z = 0;
             return pos + viewOffset;
         }
@@ -767,7 +767,7 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map
             var pos = MapPosToRealPosReal(position) + (Vector3)CustomScrollOfffset;
             if (View.Camera.orthographic)
                 return pos;
-            var viewOffset = transform.parent.transform.InverseTransformPoint(ViewTransform.transform.position - ViewBounds.transform.position);
+            var viewOffset = transform.parent.transform.InverseTransformVector(ViewTransform.transform.position - ViewBounds.transform.position);
             viewOffset.z = 0;
             return pos + viewOffset;
         }
