@@ -189,12 +189,16 @@ namespace Assets.Views.Base.Controls.MainScene.Map
         /// <summary>
         /// Shifts an item inside its cell by a repeatable amount seeded from its coordinate. The
         /// result falls in (-delta/2, delta/2]. With CellSize 300 and dim 240, delta is 60 and the
-        /// offset lies between -29 and 30. When dim is CellSize or more, delta is not positive and
-        /// the random step fails.
+        /// offset lies between -29 and 30. When dim is CellSize the offset is zero, and when dim is
+        /// larger delta is negative.
         /// </summary>
         public static int GetOffset(int pos, int dim)
         {
             var delta = CellSize - dim;
+            if (delta == 0)
+            {
+                return 0;
+            }
             var max = GetSimplePseudoRandom((uint) pos, delta);
             var offset = delta/2 - (int) max;
             return offset;

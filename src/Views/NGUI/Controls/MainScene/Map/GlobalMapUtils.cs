@@ -213,12 +213,14 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map
         /// <summary>
         /// Centres an item of size dim in a cell, then shifts it by a pseudo-random amount seeded
         /// by the coordinate. Example: cell 300, dim 240 gives an emptiness of 60, a random value r
-        /// in 0..59, and an offset of 30 - r in -29..30. If dim is at least CellSize, emptiness is
-        /// not positive, which GetSimplePseudoRandom cannot handle.
+        /// in 0..59, and an offset of 30 - r in -29..30. If dim is CellSize the offset is zero, and
+        /// if it is larger the emptiness is negative.
         /// </summary>
         public static int GetOffset(int pos, int dim)
         {
             var emptiness = CellSize - dim;
+            if (emptiness == 0)
+                return 0;
             var randomOffset = (int)GetSimplePseudoRandom((uint)pos, emptiness);
             var resultOffset = emptiness / 2 - randomOffset;
             return resultOffset;
