@@ -195,8 +195,6 @@ namespace Assets.Views.Base.Controls.MainScene.Map
             }
 
             Context.CurrentRect.Set(Controller.CurrentRect);
-            // A normal-map rect change also refreshes the towers rect.
-            Context.CurrentTowersRect.Set(Controller.CurrentRect);
         }
 
         private void ControllerTowersOnPositionChanged()
