@@ -20,9 +20,9 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Mines
 
 		public override Vector2 ImageSize
 		{
-			// This checks only Image and then reads Image.sprite directly. The raid view checks
+			// This checks Image and its sprite before reading the sprite's rect. The raid view checks
 			// the sprite as well.
-			get { return Image ? Image.sprite.rect.size : GlobalMapUtils.DefaultSectorSizeVec2; }
+			get { return Image && Image.sprite ? Image.sprite.rect.size : GlobalMapUtils.DefaultSectorSizeVec2; }
 		}
 
 		protected override void Bind()

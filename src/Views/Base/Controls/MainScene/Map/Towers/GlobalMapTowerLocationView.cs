@@ -23,8 +23,8 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 
         public override Vector2 ImageSize
         {
-            // Uses the default sector size when no image is assigned.
-            get { return Image ? Image.sprite.rect.size : GlobalMapUtils.DefaultSectorSizeVec2; }
+            // Uses the default sector size when no image or sprite is assigned.
+            get { return Image && Image.sprite ? Image.sprite.rect.size : GlobalMapUtils.DefaultSectorSizeVec2; }
         }
 
         private bool IsTowersMode

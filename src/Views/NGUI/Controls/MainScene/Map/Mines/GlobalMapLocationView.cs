@@ -19,9 +19,9 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Mines
 
         public override SpriteRenderer ImageRenderer { get { return Image; } }
         /// <summary>
-        /// Throws if Image is set but has no sprite yet.
+        /// The default sector size while Image or its sprite is missing.
         /// </summary>
-        public override Vector2 ImageSize { get { return Image == null ? GlobalMapUtils.DefaultSectorSizeVec2 : Image.sprite.rect.size; } }
+        public override Vector2 ImageSize { get { return Image == null || Image.sprite == null ? GlobalMapUtils.DefaultSectorSizeVec2 : Image.sprite.rect.size; } }
 
         protected override void Bind()
         {

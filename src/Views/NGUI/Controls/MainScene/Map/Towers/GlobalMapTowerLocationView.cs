@@ -25,7 +25,7 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Towers
     {
       get
       {
-        return Image
+        return Image && Image.sprite
                  ? Image.sprite.rect.size
                  : GlobalMapUtils.DefaultSectorSizeVec2;
       }
