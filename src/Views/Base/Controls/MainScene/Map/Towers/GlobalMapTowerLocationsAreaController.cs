@@ -321,6 +321,7 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 			// shared.
 			lock (_lock)
 			{
+				_colorLookUptable.Clear();
 				int mapWidth;
 				int mapHeight;
 				int posX;
@@ -494,7 +495,7 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 				if (mapWidth <= _lastWith && mapHeight <= _lastHeight)
 				{
 					HexMap.UpdateGeometryColors(geometry, _ownerList, mapWidth, mapHeight);
-					_hexMapRegenerate = false;
+					_hexMapRegenerate = _resultReady && _hexMapRegenerate;
 				}
 				else
 				{
@@ -539,6 +540,10 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 		{
 			if (!_resultReady)
 				return;
+			if (!Monitor.TryEnter(_lock))
+				return;
+			try
+			{
 
 			var transform = HexMap.transform;
 			// Places the hex mesh at the grid origin in template cell units.
@@ -587,6 +592,11 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 			}
 
 			_resultReady = false;
+			}
+			finally
+			{
+				Monitor.Exit(_lock);
+			}
 		}
 
 		private Color GetTowerAreaColor(long occupantAllianceIdLong)
@@ -631,9 +641,9 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 			var readValues = diplomaticStatuses;
 			foreach (var diplomaticStatus in readValues)
 			{
-				// Only the first entry whose AllianceId equals my alliance is used; a status other
-				// than Ally or Enemy stops the search.
-				if (diplomaticStatus.AllianceId != myAllianceId)
+				// Only the first entry whose AllianceId equals the occupant alliance is used; a
+				// status other than Ally or Enemy stops the search.
+				if (diplomaticStatus.AllianceId != occupantAllianceId)
 				{
 					continue;
 				}
