@@ -102,9 +102,9 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
         public virtual void Flush()
         {
             this._mesh.Clear();
-            this._mesh.vertices = this._verts.buffer;
-            this._mesh.uv = this._uvs.buffer;
-            this._mesh.colors = this._cols.buffer;
+            this._mesh.vertices = this._verts.ToArray();
+            this._mesh.uv = this._uvs.ToArray();
+            this._mesh.colors = this._cols.ToArray();
             this._mesh.triangles = this._indices.ToArray();
             this._mesh.RecalculateBounds(); // this could be heavy! 
         }
