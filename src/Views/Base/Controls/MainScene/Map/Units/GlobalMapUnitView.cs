@@ -212,6 +212,7 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Units
                 case TroopsOrderId.Robbery:
                 case TroopsOrderId.Occupation:
                 case TroopsOrderId.Reinforcement:
+                case TroopsOrderId.Return:
                     break;
 
                 default:
@@ -423,8 +424,8 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Units
 
             // Backward movement shifts the unit by the line height; Math.Sin and Math.Cos take
             // radians here.
-            return new Vector3(middlePos.X - (forwardDirection ? 0 : (float) (this.Line.height*Math.Sin(angle))),
-                middlePos.Y - (forwardDirection ? 0 : (float) (this.Line.height*Math.Cos(angle))));
+            return new Vector3(middlePos.X - (forwardDirection ? 0 : (float) (this.Line.height*Math.Sin(angle*Math.PI/180))),
+                middlePos.Y - (forwardDirection ? 0 : (float) (this.Line.height*Math.Cos(angle*Math.PI/180))));
         }
 
         public void ShowInfo(bool left)
