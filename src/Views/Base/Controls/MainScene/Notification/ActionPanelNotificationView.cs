@@ -22,7 +22,8 @@ namespace Assets.Views.Base.Controls.MainScene.Notification
              // events when they bind.
              MainSceneView.Modules.ActionPanelNotifications = this;
             
-            SubscribeView();
+            if (!GentlyDisabled)
+                SubscribeView();
         }
 
         /// <summary>
