@@ -375,6 +375,11 @@ namespace Assets.Views.Base.Controls.MainScene.Notification
                 // Repeated closes are ignored while already closing.
                 case NotificationDisplayState.Closing:
                     return;
+                // Nothing is shown: an enabled view has no popup to reverse; a disabled one still
+                // stops its pending dequeue below.
+                case NotificationDisplayState.None:
+                    if (ViewState == NotificationViewState.Enabled) return;
+                    break;
                 case NotificationDisplayState.Opening:
                     // An opening tween is stopped and treated as displayed so Disappear can
                     // reverse it cleanly.
