@@ -68,7 +68,8 @@ namespace Assets.Views.Base.Controls.MainScene.Notification
             {
                 // Group names are expanded to ids once at start; CheckIsNotificationAllowed then
                 // only reads AllowedNotificationsId.
-                rule.AllowedNotificationsId = GetNotificationsId(rule.AllowedNotificationGroups, Groups);
+                var groupIds = GetNotificationsId(rule.AllowedNotificationGroups, Groups);
+                rule.AllowedNotificationsId = rule.AllowedNotificationsId == null ? groupIds : rule.AllowedNotificationsId.Concat(groupIds).ToList();
             }
         }
 

@@ -56,8 +56,9 @@ namespace Assets.Views.NGUI.Controls.MainScene.Notification {
                 return;
             }
             foreach (var formRule in FormRules) {
-                // Overwrites any AllowedNotificationsId set in the inspector.
-                formRule.AllowedNotificationsId = GetNotificationsId(formRule.AllowedNotificationGroups, Groups);
+                // The groups' ids are added to any AllowedNotificationsId set in the inspector.
+                var groupIds = GetNotificationsId(formRule.AllowedNotificationGroups, Groups);
+                formRule.AllowedNotificationsId = formRule.AllowedNotificationsId == null ? groupIds : formRule.AllowedNotificationsId.Concat(groupIds).ToList();
             }
         }
 
