@@ -11,10 +11,10 @@ namespace Assets.Views.Base.Controls
         public void Awake()
         {
             _scrollView = GetComponent<UIScrollView>();
-            // Falls back to ScrollView when no UIScrollView is found on the object. The ?? test
-            // skips Unity's overloaded null check, but GetComponent returns a real null when
-            // nothing is found.
-            _scrollView = _scrollView ?? GetComponent<ScrollView>();
+            // Falls back to ScrollView when no UIScrollView is found on the object. Unity's
+            // overloaded null check is used because a failed lookup may return a placeholder
+            // object in the editor.
+            if (_scrollView == null) _scrollView = GetComponent<ScrollView>();
 
             if (_scrollView == null)
             {

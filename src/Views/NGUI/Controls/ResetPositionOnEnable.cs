@@ -14,8 +14,9 @@ namespace Assets.Views.NGUI.Controls
         {
             _scrollView = GetComponent<UIScrollView>();
             // Falls back to the project's ScrollView component when no UIScrollView is found
-            // directly.
-            _scrollView = _scrollView ?? GetComponent<ScrollView>();
+            // directly. Unity's overloaded null check is used, since a failed lookup may return a
+            // placeholder object in the editor.
+            if (_scrollView == null) _scrollView = GetComponent<ScrollView>();
             if (_scrollView == null)
             {
                 // A missing scroll view fails here in Awake, so the later null checks only guard
