@@ -165,20 +165,31 @@ namespace Assets.Views.Base.Controls.SideMissions
 
         /// <summary>
         /// The do/while adds at least one part even when the count is zero. AddMapItemPrefab
-        /// returns early if a prefab is missing, and then the count never grows, so this loop does
-        /// not end.
+        /// returns early if a prefab is missing, and then the count does not grow and the loop
+        /// stops.
         /// </summary>
         private void CreateItemsAndBackground()
         {
             do
             {
+                var partsBefore = _loadedItemsParts.Count;
                 AddMapItemPrefab();
+                if (_loadedItemsParts.Count == partsBefore)
+                {
+                    break;
+                }
             } while (_loadedItemsParts.Count < _partsAmount);
             // Backgrounds are added until they cover both the main height and the items' height.
             // The loop condition uses the item count, so it can only end through the break.
             do
             {
+                var backgroundsBefore = _loadedBackgrounds.Count;
                 AddNewBackgroundPrefab();
+
+                if (_loadedBackgrounds.Count == backgroundsBefore || _loadedBackgrounds[backgroundsBefore].localSize.y <= 0)
+                {
+                    break;
+                }
 
                 if (BackgroundContainer.localSize.y >= _mainHeight &&
                     BackgroundContainer.localSize.y >= ItemsContainer.localSize.y)
@@ -214,7 +225,7 @@ namespace Assets.Views.Base.Controls.SideMissions
                 _loadedObjects = new List<GameObject>();
             }
             // check if object already was loaded
-            if (_loadedObjects.Count > index)
+            if (_loadedObjects.Count > index && _loadedObjects[index] != null)
             {
                 return _loadedObjects[index];
             }
@@ -229,7 +240,11 @@ namespace Assets.Views.Base.Controls.SideMissions
 
             if (result != null)
             {
-                _loadedObjects.Add(result);
+                while (_loadedObjects.Count <= index)
+                {
+                    _loadedObjects.Add(null);
+                }
+                _loadedObjects[index] = result;
                 return result;
             }
 
