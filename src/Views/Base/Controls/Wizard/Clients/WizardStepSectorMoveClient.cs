@@ -132,7 +132,7 @@ namespace Assets.Views.Base.Controls.Wizard.Clients
 			
 			// The target is moved into the camera parent's local space while the camera's own z is
 			// kept.
-			var position = SectorDragCamera.transform.parent.worldToLocalMatrix*TargetObject.transform.position;
+			var position = SectorDragCamera.transform.parent.worldToLocalMatrix.MultiplyPoint3x4(TargetObject.transform.position);
 			position.z = SectorDragCamera.transform.localPosition.z;
 
 			SectorDragCamera.MoveCameraWithTweener(position, () =>
