@@ -131,7 +131,7 @@ namespace Assets.Views.Base.Controls.Wizard
                 }
 
                 _conditions.Add(n);
-                if(n._innerConditions != null)
+                if(n._childrenCount > 0)
                 {
                     foreach (var child in n._innerConditions)
                     {
