@@ -166,7 +166,9 @@ namespace Assets.Views.Base.Controls.Wizard
 				AlternativeMod = State.AlternativeMod,
 				Arrow = State.Arrow,
 				ResumePoint = State.ResumePoint,
-				SounTrack = State.SounTrack
+				SounTrack = State.SounTrack,
+				ShowExtraText = State.ShowExtraText,
+				ExtraText = string.IsNullOrEmpty (State.ExtraText) == false ? Localizer.Instance.Localize (State.ExtraText) : string.Empty
 			};
 			return state;
 		}
