@@ -41,7 +41,7 @@ namespace Assets.Views.Base.Popups
 		{
 			// The target position in its parent's local space, computed on first read and cached
 			// until OnDestroy.
-			get { return (Vector4) (_worldPos ?? (_worldPos = Item.TargetWidget.transform.parent.worldToLocalMatrix*(Item.TargetWidget.transform.position+Item.CameraOffset))); }
+			get { return (Vector4) (_worldPos ?? (_worldPos = (Vector4) Item.TargetWidget.transform.parent.worldToLocalMatrix.MultiplyPoint3x4(Item.TargetWidget.transform.position+Item.CameraOffset))); }
 		}
 
 		protected virtual bool IsAvailable
