@@ -39,14 +39,20 @@ namespace Assets.Views.Base.Sound
         /// </summary>
         protected IEnumerator CurrentCoroutine;
 
+        /// <summary>
+        /// Set when OnDisable stopped a multi-track playlist, so OnEnable starts it again
+        /// </summary>
+        private bool _resumeOnEnable;
+
         protected void Awake()
         {
         }
 
         protected void OnEnable()
         {
-            if (PlayOn == (int)LifecycleSteps.OnEnable)
+            if (PlayOn == (int)LifecycleSteps.OnEnable || _resumeOnEnable)
             {
+                _resumeOnEnable = false;
                 Play();
             }
         }
@@ -87,6 +93,11 @@ namespace Assets.Views.Base.Sound
         /// </summary>
         public void Stop()
         {
+            if (CurrentCoroutine != null)
+            {
+                StopCoroutine(CurrentCoroutine);
+                CurrentCoroutine = null;
+            }
             if (_currentSoundAsset)
             {
                 _currentSoundAsset.Stop();
@@ -203,6 +214,7 @@ namespace Assets.Views.Base.Sound
 
         protected void OnDisable()
         {
+            _resumeOnEnable = CurrentCoroutine != null && Playlist.Count > 1;
             Stop();
         }
     }
