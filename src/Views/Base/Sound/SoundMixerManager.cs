@@ -379,8 +379,13 @@ namespace Assets.Views.Base.Sound
 
             if(groups.Length > 1)
             {
-                // With several matches only groups whose name equals the requested name are kept.
-                groups = groups.Where(group => group.name == clip).ToArray();
+                // With several matches only groups whose name equals the requested name are kept,
+                // if there are any.
+                var exactGroups = groups.Where(group => group.name == clip).ToArray();
+                if (exactGroups.Length > 0)
+                {
+                    groups = exactGroups;
+                }
             }
 
             if(groups.Length > 1)
