@@ -81,6 +81,8 @@ namespace Assets.Views.Base.Sound
         public static TweenMixer Begin(GameObject go, AudioMixer mixer, string paramName, float duration, float value)
         {
             TweenMixer comp = Begin<TweenMixer>(go, duration, null);
+            comp.Mixer = mixer;
+            comp.ExposedParameter = paramName;
 
             float nativValue;
             mixer.GetFloat(paramName, out nativValue);
