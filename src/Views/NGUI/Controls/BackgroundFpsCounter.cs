@@ -27,7 +27,8 @@ namespace Assets.Views.NGUI.Controls
         private void Update()
         {
             // Adds up per-frame rates scaled by timeScale; at timeScale 0 a frame adds nothing.
-            _accum += Time.timeScale / Time.deltaTime;
+            if (Time.deltaTime > 0f)
+                _accum += Time.timeScale / Time.deltaTime;
             ++_frames;
         }
 
