@@ -169,6 +169,15 @@ namespace Assets.Views.NGUI.Controls.Bindings
             long contentId = -1;
             var level = 0;
 
+            if (BindingType == BindType.ContentIdInt && ContentIdInt != null)
+            {
+                ResolveContentId(ContentIdInt.Value);
+            }
+            else if (BindingType == BindType.ContentIdLong && ContentIdLong != null)
+            {
+                ResolveContentId(ContentIdLong.Value);
+            }
+
             // This order matters: a resolved SceneObjectType or a raw id comes before a sector
             // skin. The skin id is only used when neither is present.
             if (SceneObjectType != null && SceneObjectType.Value != null)
@@ -211,6 +220,10 @@ namespace Assets.Views.NGUI.Controls.Bindings
                 {
                     CurrentContentType = ContentType.Troop;
                 }
+                else
+                {
+                    return;
+                }
             }
             else if (SectorSkinType != null && SectorSkinType.Value != null)
             {
@@ -221,8 +234,7 @@ namespace Assets.Views.NGUI.Controls.Bindings
                 return;
             }
 
-            // A sector skin without a SceneObjectType gets an empty name, because GetSpriteName
-            // returns empty for a null sot.
+            // GetSpriteName returns an empty name for a null sot, except for a sector skin.
             var spriteName = GetSpriteName(SceneObjectType, contentId, level, CurrentContentType);
 
             switch (CurrentContentType)
@@ -313,7 +325,7 @@ namespace Assets.Views.NGUI.Controls.Bindings
 
         protected virtual string GetSpriteName(SceneObjectType sot, long contentId, int level, ContentType contentType)
         {
-            if (sot == null)
+            if (sot == null && contentType != ContentType.SectorSkin)
             {
                 return string.Empty;
             }
@@ -335,6 +347,14 @@ namespace Assets.Views.NGUI.Controls.Bindings
 
 
             return string.Format(template, contentId);
+        }
+
+        private void ResolveContentId(long id)
+        {
+            var type = StaticData.Current.SceneObjectTypes.Find(t => t.Id == id);
+            SceneObjectType = type != null ? new Property<SceneObjectType>(type) : null;
+            var skinType = type == null ? StaticData.Current.SectorSkinTypes.FirstOrDefault(t => t.Id == id) : null;
+            SectorSkinType = skinType != null ? new Property<Model.Base.Gameplay.SectorScene.SectorSkinType>(skinType) : null;
         }
 
         private static void DisableComponentsByType(ContentType type, IEnumerable<DisableTarget> targets)
