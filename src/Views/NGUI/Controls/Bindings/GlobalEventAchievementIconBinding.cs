@@ -18,9 +18,9 @@ namespace Assets.Views.NGUI.Controls.Bindings
 		/// </summary>
 		protected override string GetSpriteName(int id) {
 			AchievementIconBinding.AchievementIcons? achievementIcon = null;
-			// The first range starts at 16000, not 160000, so every id from 16000 to 160003 gets
-			// the raid icon; the second clause matches 160005, 160007 and 160008.
-			if (id >= 16000 && id <= 160003 || ((id == 160005 || id >= 160007) && id <= 160008)) {
+			// The first range covers ids 160000 to 160003; the second clause matches 160005, 160007
+			// and 160008.
+			if (id >= 160000 && id <= 160003 || ((id == 160005 || id >= 160007) && id <= 160008)) {
 				achievementIcon = new AchievementIconBinding.AchievementIcons?(AchievementIconBinding.AchievementIcons.RaidAttack);
 			}
 

@@ -22,8 +22,8 @@ namespace Assets.Views.NGUI.Controls.Bindings
             {
                 achievementIcon = new AchievementIconBinding.AchievementIcons?(AchievementIconBinding.AchievementIcons.GoldLocation);
             }
-            // 16000 here also starts a broad range that covers every id up to 160003.
-            if (id >= 16000 && id <= 160003 || id == 160008)
+            // The raid range covers ids 160000 to 160003.
+            if (id >= 160000 && id <= 160003 || id == 160008)
             {
                 achievementIcon = new AchievementIconBinding.AchievementIcons?(AchievementIconBinding.AchievementIcons.RaidAttack);
             }
