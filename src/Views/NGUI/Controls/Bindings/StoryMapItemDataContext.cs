@@ -66,6 +66,8 @@ namespace Assets.Views.NGUI.Controls.Bindings
 
             ItemIndex = itemIndex.Value;
 
+            OnEnable();
+
             if (TextMeshes.Length > 0)
             {
                 foreach (var textMesh in TextMeshes)
@@ -82,8 +84,8 @@ namespace Assets.Views.NGUI.Controls.Bindings
         #region Event Handling
         /// <summary>
         /// SetContext is re-run when the view context is initialized, so items made before the data
-        /// arrives fill in later. Subscribing in OnEnable and unsubscribing in OnDisable keeps the
-        /// pair balanced.
+        /// arrives fill in later. The item stays subscribed while it hides itself, so it can show
+        /// again; the subscription is released in OnDisable or OnDestroy.
         /// </summary>
         public void OnEnable()
         {
@@ -92,12 +94,23 @@ namespace Assets.Views.NGUI.Controls.Bindings
                 return;
             }
 
+            View.Context.Initialized -= SetContext;
             View.Context.Initialized += SetContext;
+        }
+
+        private void OnDestroy()
+        {
+            if (View == null || View.Context == null)
+            {
+                return;
+            }
+
+            View.Context.Initialized -= SetContext;
         }
 
         protected void OnDisable()
         {
-            if (View == null || View.Context == null)
+            if (View == null || View.Context == null || !gameObject.activeSelf)
             {
                 return;
             }

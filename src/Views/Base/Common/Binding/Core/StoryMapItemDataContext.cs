@@ -49,6 +49,7 @@ namespace Assets.Views.Base.Common.Binding.Core
                 return;
             }
             ItemIndex = itemIndex.Value;
+            OnEnable();
             if (TextMeshes.Length > 0)
             {
                 foreach (var textMesh in TextMeshes)
@@ -62,22 +63,29 @@ namespace Assets.Views.Base.Common.Binding.Core
         }
 
         /// <summary>
-        /// Re-fills the marker whenever the context is initialized again. The subscription is made
-        /// only if the view is already set when the object is enabled.
+        /// Re-fills the marker whenever the context is initialized again. SetView subscribes too,
+        /// since the view is not yet set when the object is first enabled.
         /// </summary>
         public void OnEnable()
         {
             if (View == null || View.Context == null) return;
+            View.Context.Initialized -= SetContext;
             View.Context.Initialized += SetContext;
         }
 
+        private void OnDestroy()
+        {
+            if (View == null || View.Context == null) return;
+            View.Context.Initialized -= SetContext;
+        }
+
         /// <summary>
-        /// Removes the same handler OnEnable added, so a disabled marker does not react to
-        /// re-initialization.
+        /// Removes the handler when a parent is disabled; a marker that hides itself stays
+        /// subscribed, so a longer mission list can show it again.
         /// </summary>
         protected void OnDisable()
         {
-            if (View == null || View.Context == null) return;
+            if (View == null || View.Context == null || !gameObject.activeSelf) return;
             View.Context.Initialized -= SetContext;
         }
 
