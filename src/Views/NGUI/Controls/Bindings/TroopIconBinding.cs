@@ -51,9 +51,8 @@ namespace Assets.Views.NGUI.Controls.Bindings
                 iconTemplate = "u_{0}_p";
             }
 
-            // The mutant atlas is chosen only when a scene object type is bound; an id alone
-            // always uses the regular atlas.
-            _atlas = CheckIfIsMutant() ? AtlasesParams.MutantTroopsAtlas : AtlasesParams.RegularTroopsAtlas;
+            // The mutant atlas is chosen from the resolved type, whether bound or looked up by id.
+            _atlas = type != null && ((TroopsTypeId)type.Id).IsMutant() ? AtlasesParams.MutantTroopsAtlas : AtlasesParams.RegularTroopsAtlas;
 			SpriteReceiver.atlas = _atlas;
             SpriteReceiver.spriteName = string.Format(iconTemplate, contentId);
             SpriteReceiver.GetAtlasSprite();
