@@ -57,8 +57,8 @@ namespace Assets.Views.NGUI.Controls.Bindings {
 
         /// <summary>
         /// Exact keys read the table directly. A count of 7 gives 0.25 + 2 * (0.37 - 0.25) / 5 =
-        /// 0.298, and 30 gives 0.69 + 5 * 0.31 / 25 = 0.752. Negative counts and counts above 50
-        /// match no branch, so the slider keeps its previous value.
+        /// 0.298, and 30 gives 0.69 + 5 * 0.31 / 25 = 0.752. Counts above 50 fill the slider;
+        /// negative counts match no branch, so the slider keeps its previous value.
         /// </summary>
         protected override void OnChange() {
             base.OnChange();
@@ -92,6 +92,9 @@ namespace Assets.Views.NGUI.Controls.Bindings {
                     }
                     else if (_targetProperty.Value > 25 && _targetProperty.Value < 50) {
                         Slider.value = (_targetProperty.Value - 25) * (_controlPoints[50] - _controlPoints[25]) / 25.0f + _controlPoints[25];
+                    }
+                    else if (_targetProperty.Value > 50) {
+                        Slider.value = _controlPoints[50];
                     }
 
                     break;
