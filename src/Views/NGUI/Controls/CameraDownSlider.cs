@@ -34,7 +34,9 @@ namespace Assets.Views.NGUI.Controls {
 		public void SetNewSettings(ContextListBinding source, UIWidget widget) {
 			Slider.ConstraintWidget = widget;
 			Slider.DraggableCamera.rootForBounds = widget.transform;
-			ContextListBinding.ListUpdated -= OnItemsChange;
+			if (ContextListBinding) {
+				ContextListBinding.ListUpdated -= OnItemsChange;
+			}
 			ContextListBinding = source;
 			ContextListBinding.ListUpdated += OnItemsChange;
 		}
@@ -56,6 +58,7 @@ namespace Assets.Views.NGUI.Controls {
             }
 
             if (ContextListBinding) {
+                ContextListBinding.ListUpdated -= OnItemsChange;
                 ContextListBinding.ListUpdated += OnItemsChange;
             }
 		}
