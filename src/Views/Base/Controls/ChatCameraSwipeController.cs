@@ -220,9 +220,10 @@ namespace Assets.Views.Base.Controls
             if (Tweener && Tweener.enabled) {
                 return;
             }
-            if (Pages.Count > newIndex) {
-                RefreshContainer(Pages[newIndex], newIndex > CurrentIndex);
+            if (Pages.Count <= newIndex) {
+                return;
             }
+            RefreshContainer(Pages[newIndex], newIndex > CurrentIndex);
             CurrentIndex = newIndex;
             UpdatePosition();
         }

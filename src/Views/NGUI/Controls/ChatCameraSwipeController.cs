@@ -260,9 +260,10 @@ namespace Assets.Views.NGUI.Controls {
 			if (Tweener && Tweener.enabled) {
                 return;
             }
-            if (Pages.Count > newTabIndex) {
-                RefreshContainer(Pages[newTabIndex], newTabIndex > CurrentIndex);
+            if (Pages.Count <= newTabIndex) {
+                return;
             }
+            RefreshContainer(Pages[newTabIndex], newTabIndex > CurrentIndex);
 
             CurrentIndex = newTabIndex;
 			UpdatePosition();
