@@ -186,7 +186,10 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Controls
               Activator.PostponeTargetActivation(view);
             }
             else
+            {
               CreateView(cx);
+              Activator.PostponeTargetActivation(_views[_views.Count - 1]);
+            }
           }
         }
       }

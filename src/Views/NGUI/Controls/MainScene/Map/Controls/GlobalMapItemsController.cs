@@ -227,6 +227,16 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Controls
                         else
                         {
                             CreateView(addedCx);
+                            newView = _views[_views.Count - 1];
+
+                            if (smooth)
+                            {
+                                Activator.PostponeTargetActivation(newView);
+                            }
+                            else
+                            {
+                                ActivateView(newView);
+                            }
                         }
                     }
                 }
