@@ -214,9 +214,7 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map
             if (Context == null)
                 return;
 
-            // Normal-mode rect changes also overwrite the towers rect.
             Context.CurrentRect.Set(Controller.CurrentRect);
-            Context.CurrentTowersRect.Set(Controller.CurrentRect);
         }
 
         private void ControllerTowersOnPositionChanged()
