@@ -245,11 +245,12 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
         {
             _mesh.Clear();
 
-            _mesh.vertices = geometry.Verts.buffer;
-            _mesh.uv = geometry.Uvs.buffer;
-            _mesh.colors = geometry.Colors.buffer;
-            // The index buffer is trimmed with ToArray, while the vertex buffers are passed whole
-            // and so may hold unused slack.
+            // Every list is trimmed to size by ToArray, and colours are assigned only when they match
+            // the vertex count.
+            _mesh.vertices = geometry.Verts.ToArray();
+            _mesh.uv = geometry.Uvs.ToArray();
+            if (geometry.Colors.size == geometry.Verts.size)
+                _mesh.colors = geometry.Colors.ToArray();
             _mesh.triangles = geometry.Indices.ToArray();
 
             _mesh.RecalculateBounds();

@@ -6,7 +6,7 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Towers
 {
   /// <summary>
   /// Builds quad-line meshes along the edges between hex cells that hold different ids, on an
-  /// offset grid where odd rows are shifted by half a hex.
+  /// offset grid where even rows are shifted right by half a hex, as in the hex map.
   /// </summary>
   public class BorderRender : LinesRenderer
   {
@@ -210,14 +210,14 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Towers
                 continue;
 
               //Calculate start point.
-              worldPos.Set(x*_hexWidth + (isEven ? 0 : _hexHalfWidth), y*_hexHeight);
+              worldPos.Set(x*_hexWidth + (isEven ? _hexHalfWidth : 0), y*_hexHeight);
 
               AddBorderGeometry(geomToFill, _bordersUniting[i], worldPos, color);
             }
             else
             {
               //Calculate start point.
-              worldPos.Set(x*_hexWidth + (isEven ? 0 : _hexHalfWidth), y*_hexHeight);
+              worldPos.Set(x*_hexWidth + (isEven ? _hexHalfWidth : 0), y*_hexHeight);
              
               AddBorderGeometry(geomToFill, _borders[i], worldPos, color);
             }
@@ -229,11 +229,12 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Towers
     public void Flush(Geometry geometry)
     {
       _mesh.Clear();
-      // The whole buffers are assigned, so their lengths and any slack capacity are passed on to
-      // the mesh, while the triangles are trimmed to size by ToArray.
-      _mesh.vertices = geometry.Verts.buffer;
-      _mesh.uv = geometry.Uvs.buffer;
-      _mesh.colors = geometry.Colors.buffer;
+      // Every list is trimmed to size by ToArray, and colors are assigned only when they match the
+      // vertex count.
+      _mesh.vertices = geometry.Verts.ToArray();
+      _mesh.uv = geometry.Uvs.ToArray();
+      if (geometry.Colors.size == geometry.Verts.size)
+        _mesh.colors = geometry.Colors.ToArray();
       _mesh.triangles = geometry.Indices.ToArray();
       _mesh.RecalculateBounds();
       _mesh.UploadMeshData(false);
