@@ -90,6 +90,7 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Towers
             // buffers at once.
             lock (_lock)
             {
+                _colorLookUptable.Clear();
                 int mapHeight;
                 int mapWidth;
                 int posX;
@@ -213,17 +214,15 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Towers
         /// </summary>
         private static T SetGeometryRef<T>(ref T geometry0, ref T geometry1, ref bool first) where T : class
         {
-            if (geometry0 != null)
+            var geometry = Interlocked.Exchange(ref geometry0, null);
+            if (geometry != null)
             {
-                var geometry = geometry0;
-                geometry0 = null;
                 first = true;
                 return geometry;
             }
-            if (geometry1 != null)
+            geometry = Interlocked.Exchange(ref geometry1, null);
+            if (geometry != null)
             {
-                var geometry = geometry1;
-                geometry1 = null;
                 first = false;
                 return geometry;
             }
@@ -243,7 +242,7 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Towers
                 {
                     // Обновляем только цвета при условии что текущая геометрия достаточно большая.
                     HexMap.UpdateGeometryColors(geometry, _ownerList, mapWidth, mapHeight);
-                    _hexMapRegenerate = false;
+                    if (!_resultReady) _hexMapRegenerate = false;
                 }
                 else
                 {
@@ -276,6 +275,10 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Towers
         protected void Update()
         {
             if (!_resultReady) return;
+            // Skips the frame while a worker holds the buffers; the result is taken next frame.
+            if (!Monitor.TryEnter(_lock)) return;
+            try
+            {
 
             var hexMapTransform = HexMap.transform;
             // Moves the mesh to the grid origin so the rebuilt cells sit at their world position.
@@ -301,6 +304,11 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Towers
             }
 
             _resultReady = false;
+            }
+            finally
+            {
+                Monitor.Exit(_lock);
+            }
         }
         #endregion
 
@@ -316,8 +324,8 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Towers
             var intAllianceID = (int)occupantAllianceIdLong;
             var myAllianceDiplomaticStatus = _currentDiplomaticStatuses;
 
-            // The cache is keyed only by alliance id; a colour stored under one diplomacy state is
-            // still returned after diplomacy changes.
+            // The cache is keyed only by alliance id and is cleared before each map generation, so
+            // diplomacy changes are picked up on the next update.
             if (_colorLookUptable.TryGetValue(intAllianceID, out result))
                 return result;
 
@@ -339,7 +347,7 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Towers
 
             foreach (var diplomaticStatus in myAllianceDiplomaticStatus)
             {
-                if (diplomaticStatus.AllianceId != allianceId)
+                if (diplomaticStatus.AllianceId != intAllianceID)
                     continue;
 
                 if (diplomaticStatus.TypeId == DiplomaticStatusTypeId.Ally)
