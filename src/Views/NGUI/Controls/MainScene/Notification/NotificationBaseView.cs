@@ -360,6 +360,14 @@ namespace Assets.Views.NGUI.Controls.MainScene.Notification
             {
                 case NotificationDisplayState.Closing:
                     return;
+                // Nothing is shown: an enabled view has no popup to reverse; a disabled one still
+                // stops its pending dequeue below.
+                case NotificationDisplayState.None:
+                    if (ViewState == NotificationViewState.Enabled)
+                    {
+                        return;
+                    }
+                    break;
                 // An interrupted opening is treated as Display so Disappear reverses from the
                 // current height.
                 case NotificationDisplayState.Opening:
