@@ -81,9 +81,9 @@ namespace Assets.Views.Base.Controls.MainScene.Sector
 
 		private void CheckCameraScale()
 		{
-			// Scale grows linearly with zoom: MaxScale 2, MaxZoom 3, Zoom 3 gives (1/2)*3+1 = 2.5;
-			// MaxZoom 1 divides by zero.
-			_currentScale = ((MaxScale - 1) / (_targetZoom.MaxZoom - 1)) * _targetZoom.Zoom + 1;
+			// Scale grows linearly with zoom from 1 at zoom 1 to MaxScale at MaxZoom: MaxScale 2,
+			// MaxZoom 3, Zoom 3 gives (1/2)*2+1 = 2; MaxZoom 1 divides by zero.
+			_currentScale = ((MaxScale - 1) / (_targetZoom.MaxZoom - 1)) * (_targetZoom.Zoom - 1) + 1;
 			_gameObjectTransform.localScale = new Vector3(_currentScale, _currentScale, _currentScale);
 		}
 

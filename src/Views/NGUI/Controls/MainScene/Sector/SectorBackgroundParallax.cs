@@ -72,7 +72,7 @@ public class SectorBackgroundParallax : MonoBehaviour {
     {
         // Linear map from zoom to scale: zoom 1 gives 1, MaxZoom gives MaxScale; e.g. MaxScale 2,
         // MaxZoom 3, zoom 2 gives 1.5. MaxZoom must not be 1.
-        _currentScale = (MaxScale - 1f) / (_targetZoom.MaxZoom - 1f) * (_targetZoom.Zoom) + 1f;
+        _currentScale = (MaxScale - 1f) / (_targetZoom.MaxZoom - 1f) * (_targetZoom.Zoom - 1f) + 1f;
         _gameObjectTransform.localScale = new Vector3(_currentScale, _currentScale, _currentScale);
     }
 }
