@@ -36,6 +36,8 @@ namespace Assets.Views.NGUI.Controls
 
         private UIWidget _container;
 
+        private bool _started;
+
         private UIWidget Container
         {
             // Looked up lazily, because under ExecuteInEditMode callbacks can arrive before a
@@ -45,14 +47,17 @@ namespace Assets.Views.NGUI.Controls
 
         public virtual void Start()
         {
-            // Handlers are attached only in Start. OnDisable removes them, and OnEnable does not
-            // attach them again.
+            // Handlers are first attached in Start. OnDisable removes them, and OnEnable attaches
+            // them again once Start has run.
             Subscribe();
+            _started = true;
             Refresh();
         }
 
         public void OnEnable()
         {
+            if (_started)
+                Subscribe();
             Refresh();
         }
 
