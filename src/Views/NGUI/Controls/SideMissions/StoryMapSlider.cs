@@ -181,22 +181,33 @@ namespace Assets.Views.NGUI.Controls.SideMissions
 
         /// <summary>
         /// The do-while adds at least one part even when the count is zero; AddMapItemPrefab
-        /// returns early once the count is reached. If a prefab is missing the count never grows
-        /// and this loop does not end.
+        /// returns early once the count is reached. If a prefab is missing the count does not grow
+        /// and the loop stops.
         /// </summary>
         private void CreateItemsAndBackground()
         {
             do
             {
+                var partsBefore = _loadedItemsParts.Count;
                 AddMapItemPrefab();
+                if (_loadedItemsParts.Count == partsBefore)
+                {
+                    break;
+                }
             } while (_loadedItemsParts.Count < _partsAmount);
 
             // Backgrounds are stacked until they are at least as tall as both the main container
-            // and the items column. The loop condition never changes here, so only the break or a
-            // missing background prefab ends it.
+            // and the items column. The loop condition never changes here, so only a break ends
+            // it: a missing or flat background stops it too.
             do
             {
+                var backgroundsBefore = _loadedBackgrounds.Count;
                 AddNewBackgroundPrefab();
+                if (_loadedBackgrounds.Count == backgroundsBefore || _loadedBackgrounds[backgroundsBefore].localSize.y <= 0)
+                {
+                    break;
+                }
+
                 if (BackgroundContainer.localSize.y >= _mainHeight &&
                     BackgroundContainer.localSize.y >= ItemsContainer.localSize.y)
                 {
@@ -226,8 +237,7 @@ namespace Assets.Views.NGUI.Controls.SideMissions
         }
 
         /// <summary>
-        /// Caches prefabs by index; the cache is filled in call order, so a cached entry at an
-        /// index is whatever was added at that position.
+        /// Caches prefabs by index; each cached entry is stored at its own prefab index.
         /// </summary>
         private GameObject GetItemGameObject(int index)
         {
@@ -237,7 +247,7 @@ namespace Assets.Views.NGUI.Controls.SideMissions
                 _loadedObjects = new List<GameObject>();
             }
 
-            if (_loadedObjects.Count > index)
+            if (_loadedObjects.Count > index && _loadedObjects[index] != null)
                 return _loadedObjects[index];
 
             //загзрузили. если не нашли подходящую.
@@ -253,7 +263,9 @@ namespace Assets.Views.NGUI.Controls.SideMissions
             
             if (prefab != null)
             {
-                _loadedObjects.Add(prefab);
+                while (_loadedObjects.Count <= index)
+                    _loadedObjects.Add(null);
+                _loadedObjects[index] = prefab;
                 return prefab;
             }
 
