@@ -18,9 +18,8 @@ namespace Assets.Views.Base.Common.Animations
 		public Material SpriteMaterial
 		{
 			get { return _material; }
-			// Clearing the material resets all loaded atlas data. Setting a first material assumes
-			// a non-premultiplied shader without checking it. Replacing a material makes the next
-			// read of PremultipliedAlpha check the shader again.
+			// Clearing the material resets all loaded atlas data. Setting a first or a new material
+			// makes the next read of PremultipliedAlpha check the shader.
 			set
 			{
 				if (value == null && _material != null)
@@ -34,7 +33,7 @@ namespace Assets.Views.Base.Common.Animations
 				}
 				else if(_material == null)
 				{
-					_pma = 0;
+					_pma = -1;
 					_material = value;
 				}
 				else

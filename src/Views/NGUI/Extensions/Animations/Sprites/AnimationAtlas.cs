@@ -48,11 +48,11 @@ namespace Assets.Views.NGUI.Extensions.Animations.Sprites
                     return;
                 }
 
-                // The first material assigned is taken to be non-premultiplied without checking
-                // its shader.
+                // The first material assigned is stored without marking the atlas as changed;
+                // its premultiplied state is detected on demand.
                 if (_material == null)
                 {
-                    _pma = 0;
+                    _pma = -1;
                     _material = value;
                 }
                 else
