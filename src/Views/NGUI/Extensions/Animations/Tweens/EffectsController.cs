@@ -38,14 +38,17 @@ namespace Assets.Views.NGUI.Extensions.Animations.Tweens
 
         private EffectsController()
         {
-            // Set from the constructor, so the most recently constructed controller becomes
-            // Instance.
+        }
+
+        private void Awake()
+        {
+            // Set in Awake, so the most recently awakened live controller becomes Instance.
             Instance = this;
         }
 
         public bool IsActive
         {
-            get { return Mathf.Abs(Time.timeScale - 1.0f) < 1e-07f; }
+            get { return Mathf.Abs(Time.timeScale - 1.0f) >= 1e-07f; }
         }
 
         public static bool SlowMotionEnabled
