@@ -45,9 +45,8 @@ namespace Assets.Views.Base.Common.Animations.Tweens
             set
             {
                 if (!mCached) Cache();
-                // The size is only written when the ZoomScript field is set in the inspector.
-                // Otherwise the tween runs without any visible effect.
-                if ((mCamera != null) && (ZoomScript != null))
+                // The size is written whenever a Camera is present.
+                if (mCamera != null)
                 {
                     mCamera.orthographicSize = value;
                 }

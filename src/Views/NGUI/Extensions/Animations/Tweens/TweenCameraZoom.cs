@@ -51,8 +51,8 @@ namespace Assets.Views.NGUI.Extensions.Animations.Tweens
                     Cache();
                 }
 
-                // Writes the size only when ZoomScript is assigned in the inspector.
-                if (mCamera != null && this.ZoomScript != null)
+                // Writes the size whenever a Camera is present.
+                if (mCamera != null)
                 {
                     mCamera.orthographicSize = value;
                 }
