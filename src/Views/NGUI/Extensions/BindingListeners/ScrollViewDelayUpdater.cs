@@ -32,6 +32,8 @@ namespace Assets.Views.NGUI.Extensions.BindingListeners {
         }
 
         protected void OnDisable() {
+            StopAllCoroutines();
+            _coroutineInited = false;
             if (Container != null && EmptyWidget != null && SubscibeOnContainerChanges) {
                 Container.OnSizeChanged -= InitCoroutine;
             }
@@ -59,6 +61,9 @@ namespace Assets.Views.NGUI.Extensions.BindingListeners {
             // The flag is cleared before the height check, so a later resize can schedule a new
             // update even when no padding is added.
             _coroutineInited = false;
+
+            if (Container == null || EmptyWidget == null)
+                yield break;
 
             var targetHeight = ScrollView.panel.GetViewSize();
             // For example, a view 600 high with a container 450 high gives a difference of 150, so
