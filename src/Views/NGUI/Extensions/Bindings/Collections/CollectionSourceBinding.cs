@@ -155,20 +155,21 @@ namespace Assets.Views.NGUI.Extensions.Bindings.Collections
 		}
 
 		/// <summary>
-		/// Shifts existing names once by one position, whatever the number of inserted items, then
+		/// Shifts existing names by the number of inserted items, then
 		/// inserts each item at consecutive indices starting at position.
 		/// </summary>
 		protected virtual void OnItemsRangeInsert(int position, IEnumerable<IContext> insertedItems)
 		{
+			var items = insertedItems.ToList();
 			for (var i = 0; i < _currentGameObjects.Count; i++)
 			{
 				var gameObject = _currentGameObjects[i];
 				int id;
 				if (int.TryParse(gameObject.name, out id) && id >= position)
-					gameObject.name = string.Format("{0}", id + 1);
+					gameObject.name = string.Format("{0}", id + items.Count);
 			}
 
-			foreach (var item in insertedItems)
+			foreach (var item in items)
 				InstantiateAndInsert(item, position++);
 
 			if (OnCollectionChange != null)
