@@ -94,6 +94,7 @@ namespace Assets.Views.NGUI.Extensions.Bindings.UI
                 else
                 {
                     UiSliderReceiver.value = TargetValue;
+                    yield break;
                 }
             }
         }
