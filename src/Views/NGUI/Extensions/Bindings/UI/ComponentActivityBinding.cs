@@ -46,8 +46,9 @@ namespace Assets.Views.NGUI.Extensions.Bindings.UI
             {
                 return;
             }
-            StartCoroutine(ApplyNewValueCoroutine(_newValue.Value));
+            var value = _newValue.Value;
             _newValue = null;
+            StartCoroutine(ApplyNewValueCoroutine(value));
         }
 
         #endregion
@@ -71,8 +72,13 @@ namespace Assets.Views.NGUI.Extensions.Bindings.UI
 
         protected IEnumerator ApplyNewValueCoroutine(bool newValue)
         {
+            // Kept until applied, so a deactivation before the next frame still re-applies it.
+            _newValue = newValue;
+
             // The change is applied one frame later, not immediately.
             yield return null;
+
+            _newValue = null;
 
             // A collider takes priority; only one of the two cached references is ever set by
             // FetchComponent.
