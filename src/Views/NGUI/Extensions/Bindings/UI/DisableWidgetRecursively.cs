@@ -61,8 +61,9 @@ namespace Assets.Views.NGUI.Extensions.Bindings.UI
                 return;
             }
 
-            StartCoroutine(UpdateParams(_newValue.Value));
+            var value = _newValue.Value;
             _newValue = null;
+            StartCoroutine(UpdateParams(value));
         }
 
         protected override void ApplyNewValue(bool newValue)
@@ -86,9 +87,14 @@ namespace Assets.Views.NGUI.Extensions.Bindings.UI
 
         private IEnumerator UpdateParams(bool isDisabled)
         {
+            // Kept until applied, so a deactivation before the frame end still re-applies it.
+            _newValue = isDisabled;
+
             // Waiting for the frame end lets widgets created or changed this frame be found and
             // have their current colours recorded.
             yield return new WaitForEndOfFrame();
+
+            _newValue = null;
 
             var widgets = new List<UIWidget>();
             widgets.AddRange(Object.GetComponentsInChildren<UIWidget>());
@@ -160,9 +166,9 @@ namespace Assets.Views.NGUI.Extensions.Bindings.UI
                 return;
             }
 
-            // Black labels are left untouched in both directions, which also means a
-            // DisabledLableColor of black is never undone by this check.
-            if (label.color == Color.black)
+            // Black labels are left untouched when disabling; restoring always applies the
+            // saved colour.
+            if (isDisabled && label.color == Color.black)
             {
                 return;
             }
