@@ -79,9 +79,9 @@ namespace Assets.Views.NGUI.Extensions.Bindings.UI
         {
             base.OnEnabled();
             // The scale is read on enable and used to place MainWidget; drawing at zero makes the
-            // fill start empty.
+            // fill start empty, unless a bound value is shown without animation.
             _scale = MainWidget.transform.localScale;
-            ApplyNewProgress(0);
+            ApplyNewProgress(ProgressProperty != null && !Animate ? ProgressProperty.Value : 0);
         }
         
         protected override void Bind()
