@@ -105,11 +105,11 @@ namespace Assets.Views.Base.Common.Binding.UI
                 return;
 
             // Mapping of the Vector4 components: x is left, y is right, w is top and z is bottom.
-            // Each value is used for all three offsets.
-            this.WidgetReceiver.leftAnchor.SetToNearest(0f, 0f, 1f, anchors.x, anchors.x, anchors.x);
-            this.WidgetReceiver.rightAnchor.SetToNearest(0f, 0f, 1f, anchors.y, anchors.y, anchors.y);
-            this.WidgetReceiver.topAnchor.SetToNearest(0f, 0f, 1f, anchors.w, anchors.w, anchors.w);
-            this.WidgetReceiver.bottomAnchor.SetToNearest(0f, 0f, 1f, anchors.z, anchors.z, anchors.z);
+            // Each value is used as the relative position, with no pixel offset.
+            this.WidgetReceiver.leftAnchor.SetToNearest(anchors.x, anchors.x, anchors.x, 0f, 0f, 0f);
+            this.WidgetReceiver.rightAnchor.SetToNearest(anchors.y, anchors.y, anchors.y, 0f, 0f, 0f);
+            this.WidgetReceiver.topAnchor.SetToNearest(anchors.w, anchors.w, anchors.w, 0f, 0f, 0f);
+            this.WidgetReceiver.bottomAnchor.SetToNearest(anchors.z, anchors.z, anchors.z, 0f, 0f, 0f);
 
             // Applies the new anchors now rather than waiting for the widget's next anchor update.
             this.WidgetReceiver.UpdateAnchors();

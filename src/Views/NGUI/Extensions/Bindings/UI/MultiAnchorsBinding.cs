@@ -109,10 +109,10 @@ namespace Assets.Views.NGUI.Extensions.Bindings.UI
 
             // Each side is anchored by relative position only, so anchors.x of 0.25 pins the left
             // edge a quarter across the target; Z is bottom and W is top.
-            WidgetReceiver.leftAnchor.SetToNearest(0, 0, 1, anchors.x, anchors.x, anchors.x);
-            WidgetReceiver.rightAnchor.SetToNearest(0, 0, 1, anchors.y, anchors.y, anchors.y);
-            WidgetReceiver.topAnchor.SetToNearest(0, 0, 1, anchors.w, anchors.w, anchors.w);
-            WidgetReceiver.bottomAnchor.SetToNearest(0, 0, 1, anchors.z, anchors.z, anchors.z);
+            WidgetReceiver.leftAnchor.SetToNearest(anchors.x, anchors.x, anchors.x, 0, 0, 0);
+            WidgetReceiver.rightAnchor.SetToNearest(anchors.y, anchors.y, anchors.y, 0, 0, 0);
+            WidgetReceiver.topAnchor.SetToNearest(anchors.w, anchors.w, anchors.w, 0, 0, 0);
+            WidgetReceiver.bottomAnchor.SetToNearest(anchors.z, anchors.z, anchors.z, 0, 0, 0);
             // Forces the new anchors to take effect immediately instead of waiting for NGUI's next
             // anchor update.
             WidgetReceiver.UpdateAnchors();
