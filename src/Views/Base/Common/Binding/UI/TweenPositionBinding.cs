@@ -39,7 +39,7 @@ namespace Assets.Views.Base.Common.Binding.UI
                 throw new Exception("UIWidget wasn't found (TweenPositionBinding)");
             }
 
-	        this._tweenPosition = this.gameObject.GetComponent<TweenPosition>();
+	        this._tweenPosition = this.TweenObject.GetComponent<TweenPosition>();
 
 	        if (!this.TweenObject)
 	        {
@@ -51,14 +51,14 @@ namespace Assets.Views.Base.Common.Binding.UI
 
 	    private void Cache()
 	    {
-	        this._rect = this.GetComponent<UIRect>();
-	        this._sprite = this.GetComponent<SpriteRenderer>();
+	        this._rect = this.TweenObject.GetComponent<UIRect>();
+	        this._sprite = this.TweenObject.GetComponent<SpriteRenderer>();
 
 	        // Falls back to a renderer material only when there is neither a sprite nor a cached
 	        // material. If no material is found either, the first UIRect in the children is used.
 	        if (this._mat == null && this._sprite == null)
 	        {
-	            var renderer = this.GetComponent<Renderer>();
+	            var renderer = this.TweenObject.GetComponent<Renderer>();
 
 	            // Reading Renderer.material gives this object its own material instance, so alpha
 	            // changes here do not touch other users of the shared material.
@@ -66,7 +66,7 @@ namespace Assets.Views.Base.Common.Binding.UI
 	                this._mat = renderer.material;
 
 	            if (this._mat == null)
-	                this._rect = this.GetComponentInChildren<UIRect>();
+	                this._rect = this.TweenObject.GetComponentInChildren<UIRect>();
 	        }
 	    }
 
@@ -115,7 +115,7 @@ namespace Assets.Views.Base.Common.Binding.UI
 	        }
 
 	        // Fades from the alpha just set to TargetAlpha over Duration seconds.
-	        TweenAlpha.Begin(this.gameObject, this.Duration, this.TargetAlpha);
+	        TweenAlpha.Begin(this.TweenObject, this.Duration, this.TargetAlpha);
 	    }
 
 	    private void SetStartValues()
@@ -131,7 +131,7 @@ namespace Assets.Views.Base.Common.Binding.UI
 	        // 50, 0). The Vector2 drops z to 0.
 	        var pos = new Vector2(this.StartPosition.x, this.LookAtObject == null ? this.StartPosition.y : this.LookAtObject.transform.localPosition.y);
 
-	        this.transform.localPosition = pos;
+	        this.TweenObject.transform.localPosition = pos;
 	    }
 	}
 }

@@ -37,7 +37,7 @@ namespace Assets.Views.NGUI.Extensions.Bindings.UI
                 throw new Exception("UIWidget wasn't found (TweenPositionBinding)");
             }
 
-            _tweenPosition = gameObject.GetComponent<TweenPosition>();
+            _tweenPosition = TweenObject.GetComponent<TweenPosition>();
 
             if (!TweenObject)
             {
@@ -49,14 +49,14 @@ namespace Assets.Views.NGUI.Extensions.Bindings.UI
 
         private void Cache()
         {
-            _rect = GetComponent<UIRect>();
+            _rect = TweenObject.GetComponent<UIRect>();
 
-            _sprite = GetComponent<SpriteRenderer>();
+            _sprite = TweenObject.GetComponent<SpriteRenderer>();
 
             // With no sprite and no material the search falls back to a UIRect on a child.
             if (_mat == null && _sprite == null)
             {
-                var rend = GetComponent<Renderer>();
+                var rend = TweenObject.GetComponent<Renderer>();
 
                 if (rend != null)
                 {
@@ -67,7 +67,7 @@ namespace Assets.Views.NGUI.Extensions.Bindings.UI
 
                 if (_mat == null)
                 {
-                    _rect = GetComponentInChildren<UIRect>();
+                    _rect = TweenObject.GetComponentInChildren<UIRect>();
                 }
             }
         }
@@ -109,7 +109,7 @@ namespace Assets.Views.NGUI.Extensions.Bindings.UI
                 _tweenPosition.PlayForward();
             }
 
-            TweenAlpha.Begin(gameObject, Duration, TargetAlpha);
+            TweenAlpha.Begin(TweenObject, Duration, TargetAlpha);
         }
 
         private void SetStartValues()
@@ -127,7 +127,7 @@ namespace Assets.Views.NGUI.Extensions.Bindings.UI
                 StartPosition.x,
                 LookAtObject == null ? StartPosition.y : LookAtObject.transform.localPosition.y);
 
-            transform.localPosition = vec2;
+            TweenObject.transform.localPosition = vec2;
         }
     }
 }
