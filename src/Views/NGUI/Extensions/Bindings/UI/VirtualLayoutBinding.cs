@@ -112,6 +112,7 @@ namespace Assets.Views.NGUI.Extensions.Bindings.UI
             }
 
             _lastIndexProperty = null;
+            _indexToScrollDelayed = null;
         }
         
         private IContextCollection _collection;
@@ -125,10 +126,7 @@ namespace Assets.Views.NGUI.Extensions.Bindings.UI
                 return;
             }
 
-            // OnChange is called at once, so the layout reflects the current items without waiting
-            // for the first change event.
             _collection.OnItemsChanged += OnChange;
-            OnChange();
 
             if (!ScrollPositionIndexPath.Empty)
             {
@@ -139,6 +137,10 @@ namespace Assets.Views.NGUI.Extensions.Bindings.UI
             {
                 _selectedIndexProperty.OnChange += OnSelectedIndexChanged;
             }
+
+            // OnChange is called at once, so the layout reflects the current items without waiting
+            // for the first change event.
+            OnChange();
 
             if (!RememberPositionPath.Empty)
             {
