@@ -98,8 +98,8 @@ namespace Assets.Views.NGUI.Extensions.Bindings.UI
         }
 
         /// <summary>
-        /// Nothing triggers this on bind, so the list is first built on the first items-changed
-        /// event.
+        /// UpdateContext runs this right after Bind, so the list is first built from the items
+        /// already in the collection.
         /// </summary>
         protected override void OnChange()
         {
