@@ -34,12 +34,14 @@ namespace Assets.Views.NGUI.Extensions.Buttons
                 return;
 
             var pos = TargetRectToDrag.transform.localPosition;
-            // Only applies the drag when no TargetView is set.
+            // Applies the drag whether or not a TargetView is set.
             if (TargetView == null)
             {
                 TargetRectToDrag.transform.localPosition = pos + new Vector3(drag.x, drag.y, 0f);
                 return;
             }
+
+            TargetRectToDrag.transform.localPosition = pos + new Vector3(drag.x, drag.y, 0f);
         }
     }
 }
