@@ -33,6 +33,7 @@ namespace Assets.Views.NGUI.Extensions.Cameras
 
         private bool _multiTouchEnabled;
         private bool _moving;
+        private Coroutine _moveRoutine;
 
 
         /// <summary>
@@ -160,7 +161,7 @@ namespace Assets.Views.NGUI.Extensions.Cameras
 
             if (OnCameraDrag != null) OnCameraDrag();
 
-            StartCoroutine(Move());
+            _moveRoutine = StartCoroutine(Move());
 
             TweenPosition.Begin(Camera.gameObject, time, position, CameraTweener.animationCurve).SetOnFinished(() =>
             {
@@ -203,9 +204,14 @@ namespace Assets.Views.NGUI.Extensions.Cameras
         {
             if (_moving && CameraTweener != null)
             {
-                // Stops the running tween. Clearing _moving makes the coroutine raise its own
-                // finish event as well, so this path reports completion twice.
+                // Stops the running tween and the Move coroutine, so completion is reported once,
+                // here.
                 CameraTweener.Stop();
+                if (_moveRoutine != null)
+                {
+                    StopCoroutine(_moveRoutine);
+                    _moveRoutine = null;
+                }
                 _moving = false;
                 OnMoveFinished();
                 return;
@@ -236,7 +242,15 @@ namespace Assets.Views.NGUI.Extensions.Cameras
                 if (!camCtr) return;
 
                 Camera = camCtr.Camera;
+                var hadDraggable = draggableCamera;
                 draggableCamera = camCtr.DraggableCamera;
+
+                // OnEnable ran before this assignment, so subscribe here when it had nothing to subscribe to.
+                if (!hadDraggable && draggableCamera)
+                {
+                    draggableCamera.onMoveFinished += OnMoveFinished;
+                    draggableCamera.onDragFinished += OnDragFinished;
+                }
             }
         }
     }
