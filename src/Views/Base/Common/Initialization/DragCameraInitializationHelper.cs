@@ -21,9 +21,11 @@ namespace Assets.Views.Base.Common.Initialization
         protected override void InitItem(GameObject go)
         {
             var dragCamera = go.GetComponent<DragCamera>();
+            var added = false;
             if (!dragCamera)
             {
                 dragCamera = go.AddComponent<DragCamera>();
+                added = true;
             }
 
             dragCamera.CameraTweener = this.CameraTweener;
@@ -31,6 +33,13 @@ namespace Assets.Views.Base.Common.Initialization
             dragCamera.EnableY = this.EnableY;
             dragCamera.draggableCamera = this.DraggableCamera;
             dragCamera.Camera = this.Camera;
+
+            if (added && dragCamera.enabled)
+            {
+                // OnEnable already ran during AddComponent; rerun it now that the fields are set.
+                dragCamera.enabled = false;
+                dragCamera.enabled = true;
+            }
         }
     }
 }

@@ -20,9 +20,11 @@ namespace Assets.Views.NGUI.Extensions.Cameras
         {
             var dragCamera = go.GetComponent<DragCamera>();
 
+            var added = false;
             if (!dragCamera)
             {
                 dragCamera = go.AddComponent<DragCamera>();
+                added = true;
             }
 
             dragCamera.CameraTweener = CameraTweener;
@@ -30,6 +32,13 @@ namespace Assets.Views.NGUI.Extensions.Cameras
             dragCamera.EnableY = EnableY;
             dragCamera.draggableCamera = DraggableCamera;
             dragCamera.Camera = Camera;
+
+            if (added && dragCamera.enabled)
+            {
+                // OnEnable already ran during AddComponent; rerun it now that the fields are set.
+                dragCamera.enabled = false;
+                dragCamera.enabled = true;
+            }
         }
     }
 }
