@@ -51,6 +51,7 @@ namespace Assets.Views.NGUI.Extensions.Layouts
             {
                 MaxPerLine = _initialMaxPerLine;
                 SetMaxCountByWidth(children[0].width);
+                MaxPerLine = Mathf.Max(MaxPerLine, 1);
             }
 
             _maxPerLine = MaxPerLine;
