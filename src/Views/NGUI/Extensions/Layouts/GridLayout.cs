@@ -129,6 +129,7 @@ namespace Assets.Views.NGUI.Extensions.Layouts
             float currentRowWidth = 0;
             float currentRowHeight = 0;
             float currentMaxRowWidth = 0;
+            float previousRowWidth = 0;
             float sumRowsHeight = 0;
             List<UIWidget> hideWidgets = new List<UIWidget>();
             bool isRepositioned = false;
@@ -170,6 +171,7 @@ namespace Assets.Views.NGUI.Extensions.Layouts
                             }
                         }
 
+                        previousRowWidth = currentRowWidth - Gap.x;
                         currentMaxRowWidth = Mathf.Max(currentMaxRowWidth, currentRowWidth);
                         sumRowsHeight += currentRowHeight + Gap.y;
                         currentRowHeight = 0;
@@ -222,7 +224,7 @@ namespace Assets.Views.NGUI.Extensions.Layouts
                     {
                         // A width break on the final item also records the width of the row before
                         // it.
-                        _repositionDict[index - 1] = currentMaxRowWidth - Gap.x;
+                        _repositionDict[index - 1] = previousRowWidth;
                     }
                     _repositionDict[index] = currentRowWidth;
 
@@ -262,10 +264,12 @@ namespace Assets.Views.NGUI.Extensions.Layouts
                     {
                         sumRowsHeight += currentRowHeight + Gap.y;
                         currentRowWidth = 0;
+                        currentRowHeight = 0;
+                        lineId++;
                     }
                     else
                     {
-                        _repositionDict[index - 1] = currentMaxRowWidth - Gap.x;
+                        _repositionDict[index - 1] = previousRowWidth;
                     }
                 }
 
