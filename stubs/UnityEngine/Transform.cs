@@ -88,6 +88,12 @@ namespace UnityEngine
             Host.ApplyActivation(this, before);
         }
         public int GetSiblingIndex() { return _parent != null ? _parent._children.IndexOf(this) : 0; }
+        public void SetSiblingIndex(int index)
+        {
+            if (_parent == null) return;
+            _parent._children.Remove(this);
+            _parent._children.Insert(Mathf.Clamp(index, 0, _parent._children.Count), this);
+        }
 
         /// <summary>Finds a child by name or by a path of names separated by '/'.</summary>
         public Transform Find(string name)

@@ -34,6 +34,8 @@ namespace Assets.Views.NGUI.Extensions.Layouts
         /// </summary>
         private readonly HashSet<UIWidget> _hiddenObjects = new HashSet<UIWidget>();
 
+        private readonly Dictionary<UIWidget, int> _hiddenIndices = new Dictionary<UIWidget, int>();
+
         private GameObject _hidingObject;
 
 
@@ -81,7 +83,7 @@ namespace Assets.Views.NGUI.Extensions.Layouts
 
 
 
-            var ordered2 = children.OrderBy(w => w, comparer);
+            var ordered2 = children.OrderBy(w => HiddenOrder(w, sort)).ThenBy(w => w, comparer);
 
 
 
@@ -100,12 +102,16 @@ namespace Assets.Views.NGUI.Extensions.Layouts
                 sizableSideLength += (isVerticalAlignment) ? widget.localSize.y : widget.localSize.x;
 
                 // A LayoutGap on a widget replaces the normal gap before it; on the first widget
-                // it also replaces StartOffset.
+                // it comes on top of StartOffset.
                 if (widget.GetComponent<LayoutGap>() != null)
 
                 {
 
                     sizableSideLength += (isVerticalAlignment) ? widget.GetComponent<LayoutGap>().Gap.y : widget.GetComponent<LayoutGap>().Gap.x;
+
+                    if (childIndex == 0)
+
+                        sizableSideLength += (isVerticalAlignment) ? StartOffset.y : StartOffset.x;
 
                 }
 
@@ -240,6 +246,8 @@ namespace Assets.Views.NGUI.Extensions.Layouts
 
             var isNotFirst = false;
 
+            UIWidget previous = null;
+
             var children = new List<UIWidget>(GetChildren());
 
             if (_hiddenObjects.Count > 0)
@@ -258,7 +266,7 @@ namespace Assets.Views.NGUI.Extensions.Layouts
 
 
 
-            var ordered2 = children.OrderBy(w => w, comparer);
+            var ordered2 = children.OrderBy(w => HiddenOrder(w, sort)).ThenBy(w => w, comparer);
 
 
 
@@ -333,9 +341,19 @@ namespace Assets.Views.NGUI.Extensions.Layouts
                     // Widgets that fit again are put back under the layout widget.
                     if (LimitationWidget && _hiddenObjects.Contains(widget))
 
+                    {
+
                         ShowElement(widget);
 
+                        if (previous != null && previous.transform.parent == widget.transform.parent)
+
+                            widget.transform.SetSiblingIndex(previous.transform.GetSiblingIndex() + 1);
+
+                    }
+
                 }
+
+                previous = widget;
 
             }
 
@@ -360,6 +378,8 @@ namespace Assets.Views.NGUI.Extensions.Layouts
 
             var isNotFirst = false;
 
+            UIWidget previous = null;
+
             var children = new List<UIWidget>(GetChildren());
 
             if (_hiddenObjects.Count > 0)
@@ -378,7 +398,7 @@ namespace Assets.Views.NGUI.Extensions.Layouts
 
 
 
-            var ordered2 = children.OrderBy(w => w, comparer);
+            var ordered2 = children.OrderBy(w => HiddenOrder(w, sort)).ThenBy(w => w, comparer);
 
 
 
@@ -450,9 +470,19 @@ namespace Assets.Views.NGUI.Extensions.Layouts
 
                     if (LimitationWidget && _hiddenObjects.Contains(widget))
 
+                    {
+
                         ShowElement(widget);
 
+                        if (previous != null && previous.transform.parent == widget.transform.parent)
+
+                            widget.transform.SetSiblingIndex(previous.transform.GetSiblingIndex() + 1);
+
+                    }
+
                 }
+
+                previous = widget;
 
             }
 
@@ -509,6 +539,8 @@ namespace Assets.Views.NGUI.Extensions.Layouts
 
             _hiddenObjects.Add(widget);
 
+            _hiddenIndices[widget] = widget.transform.GetSiblingIndex();
+
             widget.transform.SetParent(_hidingObject.transform, false);
 
         }
@@ -527,9 +559,27 @@ namespace Assets.Views.NGUI.Extensions.Layouts
 
             _hiddenObjects.Remove(widget);
 
+            _hiddenIndices.Remove(widget);
+
             // Returns the widget under the layout widget's transform, which may not be the object
             // it was originally under.
             widget.transform.SetParent(LayoutWidget.gameObject.transform, false);
+
+        }
+
+
+
+        /// <summary>
+        /// Only a sibling-index sort needs this: a hidden widget's own sibling index counts under
+        /// the holder. Names, which the other sort reads, do not change when a widget is hidden.
+        /// </summary>
+        private int HiddenOrder(UIWidget widget, LayoutSort sort)
+
+        {
+
+            int index;
+
+            return sort is LayoutSortBySiblingIndex && widget != null && _hiddenIndices.TryGetValue(widget, out index) ? index : -1;
 
         }
 
