@@ -64,9 +64,13 @@ namespace Assets.Views.NGUI.Extensions.Layouts
                 sumOfSide += (isVertical ? w.localSize.y : w.localSize.x);
                 var gap = w.GetComponent<LayoutGap>();
                 // A LayoutGap on a child replaces the default gap before it, even on the first
-                // child, where it also replaces StartOffset in this sum.
+                // child, where it comes on top of StartOffset, as in the positioning passes.
                 if (gap != null)
+                {
                     sumOfSide += isVertical ? gap.Gap.y : gap.Gap.x;
+                    if (counter == 0)
+                        sumOfSide += isVertical ? StartOffset.y : StartOffset.x;
+                }
                 else if (counter != 0)
                     sumOfSide += (isVertical ? Gap.y : Gap.x);
                 else
@@ -103,22 +107,22 @@ namespace Assets.Views.NGUI.Extensions.Layouts
             if (isVertical)
             {
                 DoVerticalRepositon(sumOfSide);
-                if (ScrollView == null ||
-                    !FitToScrollViewHeight ||
-                    ChildrenCount == 0)
-                    return;
+                if (ScrollView != null &&
+                    FitToScrollViewHeight &&
+                    ChildrenCount != 0)
+                {
                 // Only grows the widget to the panel height, never shrinks it, and only after
                 // children are placed, so positions stay based on the fitted height.
                 var diff = ScrollView.panel.height - LayoutWidget.height;
                 if (diff > 0.0f)
                     LayoutWidget.SetDimensions(LayoutWidget.width, LayoutWidget.height + (int) diff);
+                }
             }
             else
             {
                 DoHorizontalRepositon(sumOfSide);
             }
-            // In vertical mode with FitToScrollViewHeight set this is never reached unless the
-            // early return above is skipped.
+            // Reached in both layouts once the children are placed.
             if (UseGapBounds)
             {
                 ValidateGapValue(isVertical, sumOfSide);
