@@ -67,7 +67,7 @@ namespace Assets.Views.Base.Common.Layouts
                 // Shift by the child's own pivot so its left edge, not its pivot point, lands on
                 // the running edge.
                 float x = newWidth*pivotOffset.x + bPos;
-                float y = newHeight*(pivotOffset.y - 1) - newHeight*(BasePivotOffset.y - 1);
+                float y = newHeight*(pivotOffset.y - 1) - LayoutWidget.height*(BasePivotOffset.y - 1);
                 SetPosition(w, x, y);
                 SetSize(w, newWidth, newHeight);
                 // Advance past this child and one gap; no gap follows the last child because only

@@ -61,7 +61,7 @@ namespace Assets.Views.NGUI.Extensions.Layouts
                 Vector2 pivotOffset = NGUIMath.GetPivotOffset(child.pivot);
                 float posX = width*pivotOffset.x + positionX;
                 // Aligns the child's top to the layout's top regardless of either pivot.
-                float posY = height * (pivotOffset.y - 1f) - height * (pivot.y - 1f);
+                float posY = height * (pivotOffset.y - 1f) - LayoutWidget.height * (pivot.y - 1f);
                 SetPosition(child, posX, posY);
                 SetSize(child, width, height);
                 positionX += width + Gap.x;
