@@ -351,7 +351,7 @@ namespace Assets.Views.NGUI.Extensions.Layouts.Virtual
         public UIWidget LayoutItemByDataIndex(int dataIndex)
         {
             // Scans only live cached widgets; returns null when that index is not currently shown.
-            var p = _widgetSubscribers.FirstOrDefault(k => k.Value.Context.Index == dataIndex);
+            var p = _widgetSubscribers.FirstOrDefault(k => k.Key.gameObject.activeSelf && k.Value.Context.Index == dataIndex);
             return p.Key;
         }
         #endregion
