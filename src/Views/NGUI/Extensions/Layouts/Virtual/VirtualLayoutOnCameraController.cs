@@ -330,7 +330,7 @@ namespace Assets.Views.NGUI.Extensions.Layouts.Virtual
             var size = ExtraItemsValue;
             // The list runs from top to bottom, so walking it backwards keeps the ExtraItemsValue
             // items nearest the view and pools the higher ones. _itemPositionStart moves by each
-            // item's height, which leaves out Gap.y.
+            // item's height plus Gap.y.
             for (var i = max; i >= 0; i--)
             {
                 if (size > 0)
@@ -341,7 +341,7 @@ namespace Assets.Views.NGUI.Extensions.Layouts.Virtual
                 var widget = extraItems[i].Widget.gameObject;
                 MoveToPoolItem(widget);
                 _itemIndexStart++;
-                _itemPositionStart -= extraItems[i].Height;
+                _itemPositionStart -= extraItems[i].Height + Gap.y;
                 counter++;
             }
             return counter > 0;
@@ -426,7 +426,7 @@ namespace Assets.Views.NGUI.Extensions.Layouts.Virtual
         private void MoveToPoolItem(GameObject go)
         {
             ItemData data;
-            if (!_instancesMap.TryGetValue(go, out data))
+            if (!_instancesMap.TryGetValue(go, out data) || data.Index < 0)
             {
                 return;
             }
@@ -442,8 +442,8 @@ namespace Assets.Views.NGUI.Extensions.Layouts.Virtual
                 go.SetActive(false);
             }
             go.name = "pool";
-            // An index of -1 marks the item as pooled. SortWidgets treats such items as equal to
-            // any other.
+            // An index of -1 marks the item as pooled. SortWidgets places such items after the
+            // live ones.
             data.Index = -1;
             data.Position = Vector3.zero;
             _pool.Add(go);
@@ -544,7 +544,8 @@ namespace Assets.Views.NGUI.Extensions.Layouts.Virtual
             if (_instancesMap.TryGetValue(w2.gameObject, out data))
                 index2 = data.Index;
             // Untracked widgets are treated as index 0.
-            if (index1 < 0 || index2 < 0) return 0;
+            if (index1 < 0) index1 = int.MaxValue;
+            if (index2 < 0) index2 = int.MaxValue;
             return index1.CompareTo(index2);
         }
 
