@@ -128,7 +128,7 @@ namespace Assets.Views.NGUI.Extensions.Modifiers
             {
                 // The baseline is restored only on the frame the size changes, so edits made to
                 // the anchors while in range survive.
-                if (_lastFixedRect != new Rect(0, 0, _widget.width, _widget.height))
+                if (_lastFixedRect.width != _widget.width)
                 {
                     switch (HResizing)
                     {
@@ -149,10 +149,9 @@ namespace Assets.Views.NGUI.Extensions.Modifiers
                     }
                 }
             }
-            // The stored rect covers both axes and is shared with CalculateVertical. That method
-            // runs first in ResetAnchors, so by the time this runs, any in-range size change on
-            // either axis has already been recorded and this restore is skipped.
-            _lastFixedRect = new Rect(0, 0, _widget.width, _widget.height);
+            // The stored rect is shared with CalculateVertical, and each method records and checks
+            // only its own axis, so a width change is still seen here.
+            _lastFixedRect.width = _widget.width;
             _widget.ResetAnchors();
             _widget.UpdateAnchors();
         }
@@ -206,7 +205,7 @@ namespace Assets.Views.NGUI.Extensions.Modifiers
             }
             else
             {
-                if (_lastFixedRect != new Rect(0, 0, _widget.width, _widget.height))
+                if (_lastFixedRect.height != _widget.height)
                 {
                     switch (VResizing)
                     {
@@ -227,7 +226,7 @@ namespace Assets.Views.NGUI.Extensions.Modifiers
                     }
                 }
             }
-            _lastFixedRect = new Rect(0, 0, _widget.width, _widget.height);
+            _lastFixedRect.height = _widget.height;
             _widget.ResetAnchors();
             _widget.UpdateAnchors();
         }
