@@ -40,7 +40,7 @@ namespace Assets.Views.Base.Common.Modifiers
 			{
 				// Any running spring is snapped to its target and stopped so it does not fight the
 				// manual move.
-				Transform.position = new Vector3(Transform.position.x, Spring.target.y);
+				Transform.localPosition = new Vector3(Transform.localPosition.x, Spring.target.y, Transform.localPosition.z);
 				Spring.enabled = false;
 			}
 			if (DraggableCamera)

@@ -33,7 +33,7 @@ namespace Assets.Views.NGUI.Extensions.Modifiers {
             // A running spring is snapped to its target and stopped first, so the shift below
             // starts from the settled position rather than fighting the spring.
             if (Spring && Spring.enabled) {
-                Transform.position = new Vector3(Transform.position.x, Spring.target.y);
+                Transform.localPosition = new Vector3(Transform.localPosition.x, Spring.target.y, Transform.localPosition.z);
                 Spring.enabled = false;
             }
             if (DraggableCamera) {
