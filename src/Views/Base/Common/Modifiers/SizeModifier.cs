@@ -41,8 +41,7 @@ namespace Assets.Views.Base.Common.Modifiers
         protected void Start()
         {
              // Must be assigned before any reset, since ResetWidget bails out while _widget is
-             // null. An OnEnable-mode reset on first enable therefore does nothing, because
-             // OnEnable runs before Start.
+             // null. OnEnable runs before Start, so it looks the widget up itself.
              _widget = GetComponent<UIWidget>(); 
             if (AnchorUpdate == UIRect.AnchorUpdate.OnStart)
             {
@@ -60,6 +59,7 @@ namespace Assets.Views.Base.Common.Modifiers
 
         protected void OnEnable()
         {
+            if (!_widget) _widget = GetComponent<UIWidget>();
             if (AnchorUpdate == UIRect.AnchorUpdate.OnEnable)
             {
                 ResetWidget();

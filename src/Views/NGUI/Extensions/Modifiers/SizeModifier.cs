@@ -45,6 +45,7 @@ namespace Assets.Views.NGUI.Extensions.Modifiers {
 		}
 
 	    protected void OnEnable() {
+            if (!_widget) _widget = GetComponent<UIWidget>();
             if (AnchorUpdate == UIRect.AnchorUpdate.OnEnable) ResetWidget();
 	    }
 
