@@ -68,7 +68,8 @@ namespace Assets.Views.NGUI.Extensions.Navigation {
                 root.SetLayer(layer);
             }
 
-            var panel = root.GetComponent<UIPanel>() ?? root.AddComponent<UIPanel>();
+            var panel = root.GetComponent<UIPanel>();
+            if (panel == null) panel = root.AddComponent<UIPanel>();
             panel.HasGlobalDedth = true;
             panel.GlobalDepth = depth;
 

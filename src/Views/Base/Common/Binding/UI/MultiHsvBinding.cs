@@ -37,7 +37,8 @@ namespace Assets.Views.Base.Common.Binding.UI
         {
             // A sprite on this GameObject is preferred. The Sprite assigned in the inspector is
             // the fallback.
-            this.SpriteReceiver = gameObject.GetComponent<UIBasicSprite>() ?? Sprite;
+            this.SpriteReceiver = gameObject.GetComponent<UIBasicSprite>();
+            if (this.SpriteReceiver == null) this.SpriteReceiver = Sprite;
             // Used only when no sprite was found. At least one of the two targets is required.
             this.HsvChangeable = gameObject.GetComponent(typeof(IHsvChangeable)) as IHsvChangeable;
             if (this.SpriteReceiver == null && this.HsvChangeable == null)

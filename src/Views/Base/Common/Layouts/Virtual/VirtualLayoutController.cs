@@ -537,7 +537,8 @@ namespace Assets.Views.Base.Common.Layouts.Virtual
                             item = go.GetComponent<UIWidget>();
                             // A data context is added when the template lacks one, so every pooled
                             // row can take data.
-                            var ctx = go.GetComponent<ItemDataContext>() ?? go.AddComponent<ItemDataContext>();
+                            var ctx = go.GetComponent<ItemDataContext>();
+                            if (ctx == null) ctx = go.AddComponent<ItemDataContext>();
 
                             if (item != null)
                             {

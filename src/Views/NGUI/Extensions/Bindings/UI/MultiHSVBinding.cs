@@ -28,7 +28,8 @@ namespace Assets.Views.NGUI.Extensions.Bindings.UI
         {
             // A sprite on this object takes precedence over the assigned Sprite field;
             // IHsvChangeable is used only when neither sprite is available.
-            SpriteReceiver = gameObject.GetComponent<UIBasicSprite>() ?? Sprite;
+            SpriteReceiver = gameObject.GetComponent<UIBasicSprite>();
+            if (SpriteReceiver == null) SpriteReceiver = Sprite;
             HsvChangeable = (gameObject.GetComponent(typeof(IHsvChangeable))) as IHsvChangeable;
             // At least one receiver must exist, otherwise every value change would have nowhere to
             // go.

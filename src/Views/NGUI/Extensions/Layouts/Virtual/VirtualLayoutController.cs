@@ -463,7 +463,8 @@ namespace Assets.Views.NGUI.Extensions.Layouts.Virtual
                 {
                     widget = go.GetComponent<UIWidget>();
 
-                    var itemContext = go.GetComponent<ItemDataContext>() ?? go.AddComponent<ItemDataContext>();
+                    var itemContext = go.GetComponent<ItemDataContext>();
+                    if (itemContext == null) itemContext = go.AddComponent<ItemDataContext>();
 
                     if (widget != null)
                     {
