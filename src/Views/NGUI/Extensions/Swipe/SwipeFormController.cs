@@ -54,7 +54,7 @@ namespace Assets.Views.NGUI.Extensions.Swipe
 					return;
 				}
 			}
-			if (_isTouched && Input.GetTouch(0).phase == TouchPhase.Ended)
+			if (_isTouched && (Input.touchCount == 0 || Input.GetTouch(0).phase == TouchPhase.Ended || Input.GetTouch(0).phase == TouchPhase.Canceled))
 			{
 				OnPress(false);
 			}
