@@ -189,13 +189,15 @@ namespace Assets.Views.NGUI.Extensions.UI
 					// Listeners get the absolute position here, while MoveRelative passes a delta.
 					RaiseOnRelativeMove(base.transform.localPosition);
 				}
+				if (_runningTween != null && !_runningTween.enabled)
+				{
+					break;
+				}
 				yield return null;
 			}
-			if (!(_runningTween == null))
-			{
-				callback?.Invoke();
-				_runningTween = null;
-			}
+			_moving = false;
+			_runningTween = null;
+			callback?.Invoke();
 		}
 
 		private float GetDuration(Vector3 delta)
