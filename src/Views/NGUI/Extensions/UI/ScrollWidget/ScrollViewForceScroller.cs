@@ -48,7 +48,7 @@ namespace Assets.Views.NGUI.Extensions.UI.ScrollWidget
 		{
 			// Integer division; height 250 over 100 steps moves 2 units per frame, and 0 steps
 			// counts as 1.
-			int scrollDelta = HeightProvider.height / ((StepsQuantity != 0) ? StepsQuantity : 1);
+			int scrollDelta = Mathf.Max(1, HeightProvider.height / ((StepsQuantity != 0) ? StepsQuantity : 1));
 			float totalDelta = 0f;
 			while (totalDelta < (float)HeightProvider.height)
 			{
