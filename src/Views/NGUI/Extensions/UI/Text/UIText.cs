@@ -502,7 +502,7 @@ namespace Assets.Views.NGUI.Extensions.UI.Text
 
                     CharacterInfo charInfo;
 
-                    if (targetFont.GetCharacterInfo(ch, out charInfo, label._fittedFontSize))
+                    if (label.GetCharacterInfo(ch, out charInfo))
                     {
                         var meshesPerChar = label.IText.MeshesPerChar(index, false);
 
