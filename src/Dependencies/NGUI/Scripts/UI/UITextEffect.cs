@@ -286,7 +286,7 @@ namespace Assets.Dependencies.NGUI.Scripts.UI {
 		public int MeshesPerChar(int index, bool findCloses) {
 			// With findCloses set, this walks back past unprinted characters to the nearest
 			// printed one, and returns 0 if it reaches index -1.
-			if (findCloses && index > -1 && _styls[index] == null) {
+			if (findCloses && index > -1 && index < _styls.Length && _styls[index] == null) {
 				return MeshesPerChar(--index, true);
 			} else if (index < 0 || index >= _styls.Length || _styls[index] == null) {
 				return 0;

@@ -121,7 +121,7 @@ namespace Assets.Views.NGUI.Extensions.UI.Text {
     private static readonly List<Color32> _shadowColors = new List<Color32>();
     private static readonly List<Vector2> _outlineOffsets = new List<Vector2>();
     private static readonly List<Vector2> _shadowOffsets = new List<Vector2>();
-    private static readonly Style _initStyle = new Style();
+    private readonly Style _initStyle = new Style();
 
 #region monobehaviour
     /// <summary>
@@ -314,7 +314,7 @@ namespace Assets.Views.NGUI.Extensions.UI.Text {
     /// with a style at 3 returns the count for 3; an index at or past the array length returns 0.
     /// </summary>
     public int MeshesPerChar(int index, bool findCloses) {
-      if (findCloses && index > -1 && _styls[index] == null) {
+      if (findCloses && index > -1 && index < _styls.Length && _styls[index] == null) {
         return MeshesPerChar(--index, true);
       }
       if (index < 0 || index >= _styls.Length || _styls[index] == null) {
