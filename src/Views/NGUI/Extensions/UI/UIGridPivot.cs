@@ -62,9 +62,9 @@ namespace Assets.Views.NGUI.Extensions.UI {
       // index, e.g. 3 children give 2.
       var childrenPerRow = list.Count - 1;
       if (maxPerLine > 0) {
-        // With a limit, this becomes maxPerLine itself rather than maxPerLine minus 1, so centred
-        // and right layouts shift by an extra cell once the children fill more than one row.
-        childrenPerRow = list.Count <= maxPerLine ? list.Count - 1 : maxPerLine;
+        // With a limit, this becomes the last column index of a full row, maxPerLine minus 1, once
+        // the children fill more than one row.
+        childrenPerRow = list.Count <= maxPerLine ? list.Count - 1 : maxPerLine - 1;
       }
 
       int rowsCount = 1;
@@ -121,7 +121,7 @@ namespace Assets.Views.NGUI.Extensions.UI {
           case PivotType.TopRight:
           case PivotType.MiddleRight:
           case PivotType.BottomRight:
-            pos.x = cellWidth * (cols - 1 - childrenPerRow);
+            pos.x = cellWidth * (cols - childrenPerRow);
             break;
         }
 
