@@ -66,7 +66,7 @@ namespace Assets.Views.Nords.Controls.Bindings {
 
         int currentDistance = currentIndex - levelTarget.Level;
         int targetDistance = currentIndex - closestLevelTarget.Level;
-        if (currentDistance >= targetDistance) {
+        if (targetDistance >= 0 && currentDistance >= targetDistance) {
           continue;
         }
 
