@@ -3,19 +3,25 @@ using UnityEngine;
 
 namespace Assets.Views.Nords.Controls.Bindings {
   public class MultiAngleBinding : MultiValueBinding<Vector3> {
+    private Vector3? _startAngles;
+
     /// <summary>
-    /// Each new value is added to the current rotation components and passed to Quaternion.Euler as
-    /// degrees.
+    /// Each new value is added to the Euler angles the object had before the first value and passed
+    /// to Quaternion.Euler as degrees.
     /// </summary>
     protected override void SetNewValue(Vector3 value) {
       if (Values.Count == 0) {
         return;
       }
 
+      if (_startAngles == null) {
+        _startAngles = transform.eulerAngles;
+      }
+
       transform.rotation = Quaternion.Euler(
-        transform.rotation.x + value.x,
-        transform.rotation.y + value.y,
-        transform.rotation.z + value.z);
+        _startAngles.Value.x + value.x,
+        _startAngles.Value.y + value.y,
+        _startAngles.Value.z + value.z);
     }
   }
 }
