@@ -132,7 +132,7 @@ namespace Assets.Views.Nords.Controls.MainScene.Map.Units
                 _currentAnimator = _currentItem.Object.GetComponentInChildren<Animator>();
                 SetupAndPlayAnim();
             }
-            StubAlpha = 0f;
+            if (_currentItem != null && _currentItem.Object) StubAlpha = 0f;
         }
 
         protected override void OnDynamicStateChange()
