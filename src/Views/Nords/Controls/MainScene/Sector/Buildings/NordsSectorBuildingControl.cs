@@ -112,9 +112,9 @@ namespace Assets.Views.Nords.Controls.MainScene.Sector.Buildings
                 max = LevelStates[i];
                 targetIndex = i;
             }
-            // Index 0 is treated like no match, so the first entry never comes back and the
+            // A negative index means no match, so null comes back and the
             // default is used instead.
-            return targetIndex <= 0 ? null : GameObjects[targetIndex];
+            return targetIndex < 0 ? null : GameObjects[targetIndex];
         }
 
         public void SetDragCamera(DragCamera dragCamera)
