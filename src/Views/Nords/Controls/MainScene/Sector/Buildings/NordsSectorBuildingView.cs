@@ -255,7 +255,7 @@ namespace Assets.Views.Nords.Controls.MainScene.Sector.Buildings
 		private void BuildingChanged()
 		{
 			// Also runs on race changes, so it returns when the slot is empty.
-			if (Context.Building.Value == null) return;
+			if (Context.Building.Value == null || !_building) return;
 
 			_building.Set(Context.Building.Value.Level, 
 						Context.Building.Value.InitState,
