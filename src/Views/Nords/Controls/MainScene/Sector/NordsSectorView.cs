@@ -162,7 +162,7 @@ namespace Assets.Views.Nords.Controls.MainScene.Sector
 
 				// The target's world position is converted into the camera parent's space, keeping
 				// the camera's own depth.
-				Vector4 targetPosition = DragCamera.transform.parent.worldToLocalMatrix * target.transform.position;
+				Vector4 targetPosition = DragCamera.transform.parent.worldToLocalMatrix.MultiplyPoint(target.transform.position);
 				targetPosition.z = DragCamera.transform.localPosition.z;
 
 				DragCamera.MoveCameraWithTweener(targetPosition,
