@@ -30,8 +30,8 @@ namespace Assets.Views.Nords.Controls.Wizard
 		private static NordsWizardPopup _instance;
 		private static GameObject _target;
 
-		private Vector3 _position;
-		private float _scale;
+		private static Vector3 _position;
+		private static float _scale;
 
 		public override PopupType Type
 		{
@@ -41,10 +41,10 @@ namespace Assets.Views.Nords.Controls.Wizard
 		public static void SetTarget(GameObject target, Vector3 position, float scale = 1.0f)
 		{
 			_target = target;
+			_position = position;
+			_scale = scale;
 			if (_instance != null)
 			{
-				_instance._position = position;
-				_instance._scale = scale;
 				_instance.HandleTarget();
 			}
 		}
@@ -85,8 +85,9 @@ namespace Assets.Views.Nords.Controls.Wizard
 			else
 			{
 				// Position is divided by scale; with position 400 and scale 2 the pointer goes to
-				// 200.
-				Pointer.transform.position = _instance._position / _instance._scale;
+				// 200. Anchors to an earlier widget target are cleared first.
+				Pointer.SetAnchor((GameObject)null);
+				Pointer.transform.position = _position / _scale;
 			}
 
 			Pointer.SetDimensions(wP, hP);
