@@ -175,7 +175,7 @@ namespace Assets.Views.Nords.Controls.Wizard2.Clients
         {
             // Converts the target's world position into the camera parent's local space. The
             // camera keeps its own z, so only x and y change.
-            var position = SectorView.DragCamera.transform.parent.worldToLocalMatrix * TargetObject.transform.position;
+            var position = SectorView.DragCamera.transform.parent.worldToLocalMatrix.MultiplyPoint3x4(TargetObject.transform.position);
             position.z = SectorView.DragCamera.transform.localPosition.z;
 
             SectorView.DragCamera.MoveCameraWithTweener(position, () =>
