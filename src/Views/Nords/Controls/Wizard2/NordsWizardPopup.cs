@@ -32,17 +32,22 @@ namespace Assets.Views.Nords.Controls.Wizard2
         private Vector3 _position;
         private float _scale;
 
+        private static Vector3 _pendingPosition;
+        private static float _pendingScale = 1;
+
         public override PopupType Type
         {
             get { return PopupType.WizardPopup; }
         }
 
         /// <summary>
-        /// While the popup is closed, only the target is kept; position and scale are dropped.
+        /// While the popup is closed, target, position and scale are kept until it opens.
         /// </summary>
         public static void SetTarget(GameObject target, Vector3 position, float scale=1)
         {
             _target = target;
+            _pendingPosition = position;
+            _pendingScale = scale;
             if(_instance != null)
             {
                 _instance._position = position;
@@ -56,13 +61,15 @@ namespace Assets.Views.Nords.Controls.Wizard2
         protected override void OnOpened()
         {
             _instance = this;
+            _position = _pendingPosition;
+            _scale = _pendingScale;
             HandleTarget();
             base.OnOpened();
         }
 
         protected override void OnClosed()
         {
-            // Clears both statics so a later open does not point at an old target.
+            // Clears the target and instance statics so a later open does not point at an old target.
             _target = null;
             _instance = null;
 
@@ -88,6 +95,7 @@ namespace Assets.Views.Nords.Controls.Wizard2
             {
                 // Non-widget targets use the camera offset divided by the scale. For example,
                 // (6,3,10) at scale 2 gives (3,1.5,5).
+                Pointer.SetAnchor((GameObject)null);
                 Pointer.transform.position = _instance._position/_instance._scale;
             }
             
