@@ -155,6 +155,7 @@ namespace Assets.Views.Base.Controls.Wizard
 
             // Looks the step up by Id, not by position. If no step has that Id, nothing stays
             // active while Running remains true.
+            CurrentActiveStep.Deactivate();
             CurrentActiveStep = Steps.Find(ws => ws.Id == nextStepId);
             if(CurrentActiveStep == null)
             {

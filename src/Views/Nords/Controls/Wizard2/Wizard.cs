@@ -195,6 +195,7 @@ namespace Assets.Views.Nords.Controls.Wizard2
             // The next step is found by Id, not by position. If the Id is not found,
             // CurrentActiveStep becomes null and later TryFinish and CheckSteps calls return
             // false.
+            CurrentActiveStep.Deactivate();
             CurrentActiveStep = Steps.Find(ws => ws.Id == nextStepId);
             if (CurrentActiveStep == null)
             {
@@ -488,7 +489,7 @@ namespace Assets.Views.Nords.Controls.Wizard2
                 // The parent must be added before its children for the pre-order layout to hold.
                 _conditions.Add(n);
 
-                if (n._innerConditions != null)
+                if (n._childrenCount > 0)
                 {
                     foreach (var child in n._innerConditions)
                         AddNodeToSerializedNodes(child);
