@@ -158,5 +158,18 @@ namespace Game.Tests.Shop
                 Assert.Equal(gold, Gold());
             });
         }
+
+        /// <summary>J52: the missing-resources popup, opened again while open for gold alone, sends to the bank, not to the money kits it showed first.</summary>
+        [Fact]
+        public void MissingGoldAfterMissingMoneyOffersTheBank()
+        {
+            QuestTests.AtServer(() =>
+            {
+                var popup = new PurchaseConfirmationContext();
+                popup.SetState(PurchaseConfirmationContext.State.MakeMissingResources(Assets.Model.Base.Gameplay.Common.Resources.FromMoney(100)));
+                popup.SetState(PurchaseConfirmationContext.State.MakeMissingResources(Assets.Model.Base.Gameplay.Common.Resources.FromGoldMoney(50)));
+                Assert.Equal("Not enough gold.", (string)popup.Text);
+            });
+        }
     }
 }
