@@ -1,5 +1,11 @@
+using System.Collections.Generic;
+using System.Linq;
 using Assets.ViewModel.Base.Forms.Embassy.EmbassyItems;
+using Assets.ViewModel.Base.Popups.RemoveGemsPopup;
+using Assets.Views.Base.Common.BindingListeners;
 using Assets.Views.Base.Common.Bindings.Core;
+using Assets.Views.Base.Common.Bindings.UI;
+using Assets.Views.Base.Common.Managing;
 using Assets.Views.NGUI.Extensions.Bindings.UI.Text;
 using UnityEngine;
 using Xunit;
@@ -31,6 +37,51 @@ namespace Game.Tests.Views
                 context.Place.Set("1st");
                 Host.Step(0.02f);
                 Assert.Equal("1st", label.text);
+            });
+        }
+
+        [Fact]
+        public void WidgetListenerWithNothingAssignedReanchorsItsWidgetWhenTheWidgetResizes()
+        {
+            Main.Run(() =>
+            {
+                var go = new GameObject("panel");
+                var widget = go.AddComponent<UIWidget>();
+                go.AddComponent<WidgetResetListener>();
+                Host.Step(0.02f);
+
+                widget.leftAnchor.rect = null;
+                widget.width = 120;
+                Assert.Same(widget, widget.leftAnchor.rect);
+            });
+        }
+
+        [Fact]
+        public void LoaderBindingShowsOnlyTheModuleOfTheCurrentIndexAfterSwitchingBack()
+        {
+            Main.Run(() =>
+            {
+                var view = new GameObject("item").AddComponent<VariableDataContext>();
+                var modules = new GameObject("modules");
+                modules.SetActive(false);
+                modules.transform.parent = view.transform;
+                var loader = modules.AddComponent<ModuleLoader>();
+                loader.LoadType = ModuleLoader.LoadTypes.OnDemand;
+                var binding = modules.AddComponent<MultiLoaderBinding>();
+                binding.Path = new BindingPath("Count");
+                binding.Target = loader;
+                binding.Values = new List<GameObject> { new GameObject("a"), new GameObject("b") };
+                modules.SetActive(true);
+
+                var context = new ExtractGemItemContext();
+                view.SetContext(context);
+                Host.Step(0.02f);
+                context.Count.Set(1);
+                context.Count.Set(0);
+                context.Count.Set(1);
+
+                var shown = modules.GetComponentsInChildren<Transform>().Where(t => t.gameObject != modules).Select(t => t.name);
+                Assert.Equal(new[] { "b(Clone)" }, shown);
             });
         }
     }
