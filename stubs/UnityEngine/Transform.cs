@@ -57,6 +57,7 @@ namespace UnityEngine
 
         public Vector3 TransformPoint(Vector3 p) { return localToWorldMatrix.MultiplyPoint3x4(p); }
         public Vector3 InverseTransformPoint(Vector3 p) { return worldToLocalMatrix.MultiplyPoint3x4(p); }
+        public Vector3 InverseTransformVector(Vector3 v) { return worldToLocalMatrix * (Vector4)v; }
 
         public void Rotate(Vector3 euler) { localRotation = _localRotation * Quaternion.Euler(euler); }
         public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
@@ -87,6 +88,12 @@ namespace UnityEngine
             Host.ApplyActivation(this, before);
         }
         public int GetSiblingIndex() { return _parent != null ? _parent._children.IndexOf(this) : 0; }
+        public void SetSiblingIndex(int index)
+        {
+            if (_parent == null) return;
+            _parent._children.Remove(this);
+            _parent._children.Insert(Mathf.Clamp(index, 0, _parent._children.Count), this);
+        }
 
         /// <summary>Finds a child by name or by a path of names separated by '/'.</summary>
         public Transform Find(string name)

@@ -436,7 +436,7 @@ namespace Assets.Views.Base.Common.Layouts.Virtual
 		public UIWidget LayoutItemByDataIndex( int dataIndex )
 		{
 			// Linear search over live rows; returns null when no row shows that data index.
-			var pair = _widgetSubscribers.FirstOrDefault(k => k.Value.Context.Index == dataIndex);
+			var pair = _widgetSubscribers.FirstOrDefault(k => k.Key.gameObject.activeSelf && k.Value.Context.Index == dataIndex);
 			return pair.Key;
 		}
 
@@ -537,7 +537,8 @@ namespace Assets.Views.Base.Common.Layouts.Virtual
                             item = go.GetComponent<UIWidget>();
                             // A data context is added when the template lacks one, so every pooled
                             // row can take data.
-                            var ctx = go.GetComponent<ItemDataContext>() ?? go.AddComponent<ItemDataContext>();
+                            var ctx = go.GetComponent<ItemDataContext>();
+                            if (ctx == null) ctx = go.AddComponent<ItemDataContext>();
 
                             if (item != null)
                             {
