@@ -39,12 +39,6 @@ namespace Assets.Views.Base.Common.Buttons
       var newPosition = TargetRectToDrag.transform.localPosition;
 
       // The rect follows the finger whether or not a TargetView is set.
-      if (TargetView == null)
-      {
-        TargetRectToDrag.transform.localPosition = newPosition + new Vector3(currentTouchDelta.x, currentTouchDelta.y, 0);
-        return;
-      }
-
       TargetRectToDrag.transform.localPosition = newPosition + new Vector3(currentTouchDelta.x, currentTouchDelta.y, 0);
     }
   }

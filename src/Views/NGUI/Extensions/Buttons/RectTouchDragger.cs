@@ -35,12 +35,6 @@ namespace Assets.Views.NGUI.Extensions.Buttons
 
             var pos = TargetRectToDrag.transform.localPosition;
             // Applies the drag whether or not a TargetView is set.
-            if (TargetView == null)
-            {
-                TargetRectToDrag.transform.localPosition = pos + new Vector3(drag.x, drag.y, 0f);
-                return;
-            }
-
             TargetRectToDrag.transform.localPosition = pos + new Vector3(drag.x, drag.y, 0f);
         }
     }
