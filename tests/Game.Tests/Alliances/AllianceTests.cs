@@ -25,7 +25,7 @@ using Xunit;
 
 namespace Game.Tests.Alliances
 {
-    /// <summary>J36-J42 and J44 against the server stand-in: alliances found, joined, created, viewed and run (issues 24, 25).</summary>
+    /// <summary>J36-J42 and J44 against the server stand-in: alliances found, joined, created, viewed and run.</summary>
     public class AllianceTests
     {
         /// <summary>The player's alliance, once the model has loaded it (the player starts as the Northern Guard's leader).</summary>

@@ -22,7 +22,7 @@ using SetFacebookInviterCmd = Assets.Model.Base.Common.SocialInteraction.Faceboo
 namespace Game.Tests.Login
 {
     /// <summary>
-    /// The sign-in jobs against the auth stand-in, each from a device without sign-in state (issue 22).
+    /// The sign-in jobs against the auth stand-in, each from a device without sign-in state.
     /// </summary>
     public class AccountTests
     {

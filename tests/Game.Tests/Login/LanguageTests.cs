@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Game.Tests.Login
 {
-    /// <summary>J02 and J65: the intro's texts and languages, and a change of the game's language (issue 19).</summary>
+    /// <summary>J02 and J65: the intro's texts and languages, and a change of the game's language.</summary>
     public class LanguageTests
     {
         /// <summary>J02: the intro fills its texts from the string table and the welcome data; it offers the languages that have a table.</summary>

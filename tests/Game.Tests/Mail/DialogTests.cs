@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests.Mail
 {
-    /// <summary>J46: a private message sent from the dialog form comes back in the conversation (issue 14).</summary>
+    /// <summary>J46: a private message sent from the dialog form comes back in the conversation.</summary>
     public class DialogTests
     {
         /// <summary>"Write" on a member of the player's alliance (J39) opens the dialog form with him, where the message is sent.</summary>

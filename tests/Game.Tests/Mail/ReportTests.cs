@@ -9,7 +9,7 @@ namespace Game.Tests.Mail
 {
     /// <summary>
     /// J45: the reports of the user's message data, which read as the other players sent them, marked read or
-    /// deleted, reach the server in the next request (issues 14, 35).
+    /// deleted, reach the server in the next request.
     /// </summary>
     public class ReportTests
     {

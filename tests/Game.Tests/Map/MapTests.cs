@@ -28,7 +28,7 @@ using Resources = Assets.Model.Base.Gameplay.Common.Resources;
 
 namespace Game.Tests.Map
 {
-    /// <summary>J29-J34 against the server stand-in: the map, another player's sector, mines, raids, teleport, towers (issue 24).</summary>
+    /// <summary>J29-J34 against the server stand-in: the map, another player's sector, mines, raids, teleport, towers.</summary>
     public class MapTests
     {
         [Fact]

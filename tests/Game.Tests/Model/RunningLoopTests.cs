@@ -17,7 +17,7 @@ using Xunit;
 namespace Game.Tests.Model
 {
     /// <summary>
-    /// Issue 20: the model's running loop (normalization and the refresh; the daily quests' refresh, issue 44), the chat rooms it fills,
+    /// The model's running loop (normalization and the refresh; the daily quests' refresh), the chat rooms it fills,
     /// and the first commit's callers that open a user context inside another.
     /// </summary>
     public class RunningLoopTests

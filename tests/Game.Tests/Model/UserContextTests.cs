@@ -17,7 +17,7 @@ using Xunit;
 namespace Game.Tests.Model
 {
     /// <summary>
-    /// The user of a sign-in reply, read and edited through the contexts (issue 10).
+    /// The user of a sign-in reply, read and edited through the contexts.
     /// </summary>
     public class UserContextTests
     {

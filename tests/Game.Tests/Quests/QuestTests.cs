@@ -22,7 +22,7 @@ using Xunit;
 
 namespace Game.Tests.Quests
 {
-    /// <summary>J55-J58: quest, daily quest, tournament and event prizes taken at the server stand-in (issues 25, 44).</summary>
+    /// <summary>J55-J58: quest, daily quest, tournament and event prizes taken at the server stand-in.</summary>
     public class QuestTests
     {
         /// <summary>Runs the body as Main.AtServer does.</summary>

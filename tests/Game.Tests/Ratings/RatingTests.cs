@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests.Ratings
 {
-    /// <summary>J59 and J61: leaderboards from the stand-in's players and alliances, and the rate settings (issue 25).</summary>
+    /// <summary>J59 and J61: leaderboards from the stand-in's players and alliances, and the rate settings.</summary>
     public class RatingTests
     {
         /// <summary>J59: the top lists the rated players best first, the player's own place follows it, and the alliance search finds by name and the player's own alliance by its id.</summary>

@@ -18,7 +18,7 @@ using static Game.Tests.Sector.Server;
 
 namespace Game.Tests.Sector
 {
-    /// <summary>J11-J16: the sector's buildings and what is built, repaired, sped up, researched and converted there, as the server stores it (issues 23, 34, 35).</summary>
+    /// <summary>J11-J16: the sector's buildings and what is built, repaired, sped up, researched and converted there, as the server stores it.</summary>
     public class BuildingTests
     {
         private static UserRef<SceneObject> Building(int typeId)

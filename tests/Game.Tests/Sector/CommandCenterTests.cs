@@ -15,7 +15,7 @@ using static Game.Tests.Sector.Server;
 
 namespace Game.Tests.Sector
 {
-    /// <summary>J25: the contacts (the mail friends form) list the player marked a favourite in the notes popup; the command center's mines tab lists the player's own mine (issues 23, 32).</summary>
+    /// <summary>J25: the contacts (the mail friends form) list the player marked a favourite in the notes popup; the command center's mines tab lists the player's own mine.</summary>
     public class CommandCenterTests
     {
         [Fact]

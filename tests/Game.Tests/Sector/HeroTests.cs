@@ -17,7 +17,7 @@ using static Game.Tests.Sector.Server;
 
 namespace Game.Tests.Sector
 {
-    /// <summary>J17, J18, J26-J28: the sector renamed, avatar and hero chosen, skills learned and reset, an item equipped, upgraded and powdered (issue 43), a gem inserted (issue 23) and extracted (issue 43).</summary>
+    /// <summary>J17, J18, J26-J28: the sector renamed, avatar and hero chosen, skills learned and reset, an item equipped, upgraded and powdered, a gem inserted and extracted.</summary>
     public class HeroTests
     {
         [Fact]

@@ -19,7 +19,7 @@ using static Game.Tests.Sector.Server;
 
 namespace Game.Tests.Sector
 {
-    /// <summary>J20-J24: troops trained, bought, healed, sent to the bunker and back and to a target, and a march sped up and cancelled (issue 23).</summary>
+    /// <summary>J20-J24: troops trained, bought, healed, sent to the bunker and back and to a target, and a march sped up and cancelled.</summary>
     public class TroopsTests
     {
         private static void Send(long target, TroopsOrderId order, int count)
@@ -120,7 +120,7 @@ namespace Game.Tests.Sector
             });
         }
 
-        /// <summary>J23: a caravan sent to an alliance member takes its resources at the server: a new sign-in brings the caravan and the resources left (issue 47).</summary>
+        /// <summary>J23: a caravan sent to an alliance member takes its resources at the server: a new sign-in brings the caravan and the resources left.</summary>
         [Fact]
         public void J23_ASentCaravanStaysAfterANewSignIn()
         {
@@ -137,7 +137,7 @@ namespace Game.Tests.Sector
             });
         }
 
-        /// <summary>J22, J23: a robbery, troops sent to the bunker and some back are stored at the server: a new sign-in brings the march, the troops where they went and one robbery fewer (issue 50).</summary>
+        /// <summary>J22, J23: a robbery, troops sent to the bunker and some back are stored at the server: a new sign-in brings the march, the troops where they went and one robbery fewer.</summary>
         [Fact]
         public void J23_ASentMarchAndTheBunkerTroopsStayAfterANewSignIn()
         {

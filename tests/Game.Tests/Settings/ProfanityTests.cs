@@ -7,7 +7,7 @@ namespace Game.Tests.Settings
 {
     /// <summary>
     /// J71: with the word lists AppModel.Init reads from the resources, a rude name is refused and the rude
-    /// words of incoming mail are starred out (issue 26).
+    /// words of incoming mail are starred out.
     /// </summary>
     public class ProfanityTests
     {

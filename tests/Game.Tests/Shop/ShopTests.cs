@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Game.Tests.Shop
 {
-    /// <summary>J51-J54: the black market, my items, VIP and blue light and the special offer packs at the server stand-in (issue 25).</summary>
+    /// <summary>J51-J54: the black market, my items, VIP and blue light and the special offer packs at the server stand-in.</summary>
     public class ShopTests
     {
         private static double Gold()

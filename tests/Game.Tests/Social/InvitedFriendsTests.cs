@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Game.Tests.Social
 {
-    /// <summary>J48 for a player who leads an alliance: the invited friends and their invitation to it (issue 25).</summary>
+    /// <summary>J48 for a player who leads an alliance: the invited friends and their invitation to it.</summary>
     public class InvitedFriendsTests
     {
         /// <summary>The invited friends tab, refreshed as the virality form shows it.</summary>

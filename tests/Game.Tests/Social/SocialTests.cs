@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Game.Tests.Social
 {
-    /// <summary>J47-J49: news, virality and another player's profile at the server stand-in (issue 25).</summary>
+    /// <summary>J47-J49: news, virality and another player's profile at the server stand-in.</summary>
     public class SocialTests
     {
         /// <summary>J47: the sign-in brings the news unread; one read rides on the next request and stays read.</summary>

@@ -10,7 +10,7 @@ namespace Game.Tests.Support
 {
     /// <summary>
     /// J62 and J63 against the support store the build ships: BuildSettings.json's KayakoUrl names it, its FAQ
-    /// and ticket types load, and a ticket goes under the player's data folder, not into the shipped folder (issue 26).
+    /// and ticket types load, and a ticket goes under the player's data folder, not into the shipped folder.
     /// </summary>
     public class ShippedStoreTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace Game.Tests.Support
 {
     /// <summary>
-    /// J62 and J63 through the program's KayakoSupportManager over a support store the test writes (issue 7).
+    /// J62 and J63 through the program's KayakoSupportManager over a support store the test writes.
     /// </summary>
     public class SupportTests
     {

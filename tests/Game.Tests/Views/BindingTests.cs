@@ -13,7 +13,7 @@ using Xunit;
 namespace Game.Tests.Views
 {
     /// <summary>
-    /// A view bound to a context shows the context's values on the NGUI widgets (issue 13).
+    /// A view bound to a context shows the context's values on the NGUI widgets.
     /// </summary>
     public class BindingTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 namespace Game.Tests.Views
 {
     /// <summary>
-    /// Issue 21: the scene objects and prefab parts the jobs need, from the whole start (first launch, New Game,
+    /// The scene objects and prefab parts the jobs need, from the whole start (first launch, New Game,
     /// sign-in against the server stand-in): the toast (J69), the developer popup's opener (J72), the map (J29), the quest info form (J56), the
     /// emblem lists (J37), the Facebook confirmation (J07), the FAQ article (J62) and the battle scene (J35).
     /// </summary>

@@ -5,7 +5,7 @@ using Xunit;
 namespace Game.Tests.Views
 {
     /// <summary>
-    /// Issue 12: forms and popups open through AppViewModel.Forms / AppViewModel.Popups from the main scene,
+    /// Forms and popups open through AppViewModel.Forms / AppViewModel.Popups from the main scene,
     /// their views bound to a context filled from the signed-in model. The start example runs the whole
     /// start chain against the server stand-in and opens them as the game does.
     /// </summary>
