@@ -88,9 +88,9 @@ namespace Assets.Dependencies.Kayako
             if (_isInited)
                 return;
 
-            var js = new GameObject(ObjectName);
-            DontDestroyOnLoad( js );
-            js.AddComponent<SupportNativeManager>();
+            var receiverObject = new GameObject(ObjectName);
+            DontDestroyOnLoad( receiverObject );
+            receiverObject.AddComponent<SupportNativeManager>();
 
             // Native code is told the receiver name only after the object exists, so no message
             // can target a missing object.

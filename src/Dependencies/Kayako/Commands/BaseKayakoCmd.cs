@@ -28,7 +28,7 @@ namespace Assets.Dependencies.Kayako.Commands
         /// Both paths end with OnFinished; on failure FaultDto is set and OnError runs before
         /// Notifier.OnError.
         /// </summary>
-        private void Start(object o)
+        private void Start(object state)
         {
             try
             {

@@ -61,11 +61,11 @@ namespace Assets.Dependencies.Kayako.Commands
                     category.ParentKnowledgebaseCategory = parentCategory;
                     category.Subcategories = GetSubcategoriesWithArticles(categorySet, articleSet, category);
                     category.Articles = new List<KnowledgebaseArticle>();
-                    foreach (var a in articleSet)
+                    foreach (var article in articleSet)
                     {
-                        if (Array.IndexOf(a.Categories, category.Id) != -1)
+                        if (Array.IndexOf(article.Categories, category.Id) != -1)
                         {
-                            category.Articles.Add(a);
+                            category.Articles.Add(article);
                         }
                     }
                     subcategories.Add(category);

@@ -18,17 +18,17 @@ namespace Assets.Dependencies.Kayako.Commands
         /// </summary>
         public LoadUserCmd(ISupport support, string appId, string lang, string guid, string userId = null) : base("LoadUser")
         {
-            DeviceData d = AppModel.Settings.Device;
+            DeviceData device = AppModel.Settings.Device;
 
-            DeviceOSId deviceType = d == null ? DeviceOSId.None : d.DeviceType;
+            DeviceOSId deviceType = device == null ? DeviceOSId.None : device.DeviceType;
             string nickname = null;
 
             // The nickname stays null unless the app model is active.
             if (AppModel.IsActive)
             {
-                using (UserReadContext uRd = AppModel.ReadUser())
+                using (UserReadContext user = AppModel.ReadUser())
                 {
-                    nickname = uRd.Sector.Name;
+                    nickname = user.Sector.Name;
                 }
             }
 
@@ -39,7 +39,7 @@ namespace Assets.Dependencies.Kayako.Commands
             {
                 Guid = guid,
                 UserId = userId,
-                Token = d == null ? null : d.PushNotificationsToken,
+                Token = device == null ? null : device.PushNotificationsToken,
                 DeviceType = deviceType == DeviceOSId.None ? null : (int?) deviceType,
                 Nickname = nickname,
                 AppId = appId,
