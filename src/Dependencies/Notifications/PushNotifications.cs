@@ -77,10 +77,10 @@ namespace Assets.Dependencies.Notifications
         /// </summary>
         private static void InitReceicer()
         {
-            var js = new GameObject(PushNotificationsPluginReceiverName);
-            UnityEngine.Object.DontDestroyOnLoad( js );
+            var receiverObject = new GameObject(PushNotificationsPluginReceiverName);
+            UnityEngine.Object.DontDestroyOnLoad( receiverObject );
 
-            var receiver = js.AddComponent<NotificationsReceiver>();
+            var receiver = receiverObject.AddComponent<NotificationsReceiver>();
             if (receiver == null)
                 return;
             receiver.OnTokenReceived += s => {

@@ -32,11 +32,11 @@ namespace Assets.Dependencies.Advertising.Crittercism
             CrittercismAndroid.SetUsername(username);
         }
         
-        public static void LeaveBreadcrumb(string l)
+        public static void LeaveBreadcrumb(string breadcrumb)
         {
             if (!_enabled)
                 return;
-            CrittercismAndroid.LeaveBreadcrumb(l);
+            CrittercismAndroid.LeaveBreadcrumb(breadcrumb);
         }
 
         private static bool IsEnabledCrittercism(string model)
