@@ -108,9 +108,7 @@ namespace Assets.Dependencies.Config
 
 		protected static T CreateInstance()
 		{
-			var result = CreateInstance<T>();
-
-			return result;
+			return CreateInstance<T>();
 		}
 
 		private static string GetAssetFolderPath()
