@@ -764,8 +764,7 @@ namespace Assets.Dependencies.NGUI.Scripts.UI {
 			for (int i = _styls.Length - 1; i > -1; i--) {
 				if (_styls[i] != null) { return _styls[i]; }
 			}
-			var style = new Style();
-			return style;
+			return new Style();
 		}
 
 		private void SetRange(Style[] list, Style value, int start, int end) {
