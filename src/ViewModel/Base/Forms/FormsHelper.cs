@@ -1,6 +1,7 @@
 using Assets.Model.Base;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Forms.BuildingShop;
 using Assets.ViewModel.Base.Popups;
@@ -16,7 +17,7 @@ namespace Assets.ViewModel.Base.Forms
         /// </summary>
         public static bool RadarValidateOpend(UserReadContext user)
         {
-            var shop = user.Sector.GetBuildingByType(138);
+            var shop = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdIndustrialRadar);
             if (shop == null)
             {
                 AppViewModel.Alerts.Open(PopupType.AlertPopup, new AlertPopupContext.State
@@ -34,7 +35,7 @@ namespace Assets.ViewModel.Base.Forms
                             // closes later, after the caller's context is gone.
                             using (var userContext = AppModel.ReadUser())
                             {
-                                targetSlot = userContext.Sector.GetTargetSlot(138);
+                                targetSlot = userContext.Sector.GetTargetSlot(BuildingTypeId.BuildingIdIndustrialRadar);
                             }
                             AppViewModel.Forms.Open(FormType.BuildingShopForm, new BuildingShopContext.State
                             {

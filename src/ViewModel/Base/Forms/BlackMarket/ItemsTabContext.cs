@@ -3,6 +3,7 @@ using System.Linq;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Contextes.Tabs;
 using Assets.ViewModel.Base.Forms.BlackMarket.BoostItems;
@@ -86,7 +87,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
             CancelUnitItemsCollection.Set(BlackMarketItemsProvider.GetCancelUnitItems(user, BlackMarketItemsProvider.State.BuyableItems));
             // Gem removals are listed only while building type 151 exists; otherwise the list is
             // left untouched, not cleared.
-            if (user.Sector.GetBuildingByType(151) != null)
+            if (user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdGemsLab) != null)
             {
                 GemRemovals.Set(BlackMarketItemsProvider.GetGemRemovalItems(user, BlackMarketItemsProvider.State.BuyableItems, SlotKeyEnabled));
             }
@@ -99,7 +100,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
             IncreasePowerItems.Set(GetIncreasePowerItems(user));
             // Without building type 151 the slot key flag is forced off, which the next LoadData
             // passes to the gem removal query.
-            if (user.Sector.GetBuildingByType(151) == null)
+            if (user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdGemsLab) == null)
             {
                 SlotKeyEnabled = false;
             }

@@ -5,6 +5,7 @@ using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Quests;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Users;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
@@ -46,7 +47,7 @@ namespace Assets.ViewModel.Base.Forms.BuildingInfo
             
             // The resource block appears only for type 850 once built and while it can still be
             // upgraded; at max level it stays hidden.
-            ShowAdditionalInfo.Set(sceneObject.TypeId == 850 && sceneObject.IsBuilt && sceneObject.Level != sceneObject.MaxLevel);
+            ShowAdditionalInfo.Set(sceneObject.TypeId == BuildingTypeId.BuildingIdLogisticsCenter && sceneObject.IsBuilt && sceneObject.Level != sceneObject.MaxLevel);
             if (ShowAdditionalInfo.Value)
             {
                 AdditionalInfoText.Set(Localizer.Instance.Localize("forms-buildingInfo-additionalInfoSpecialResourceAvailableQuantity"));

@@ -3,6 +3,7 @@ using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Alliances.Data;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Contextes.Tabs;
@@ -50,7 +51,7 @@ namespace Assets.ViewModel.Base.Forms.Embassy
 			HelpText.Set("helperWizard-descriptions-embassyForm");
 
 			// Building type 101 is looked up as the embassy; the form cannot open without it.
-			var embassy = user.Sector.GetBuildingByType(101);
+			var embassy = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdConsulate);
 			if (embassy == null)
 			{
 				throw new Exception("SceneObject not found");

@@ -5,6 +5,7 @@ using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.BlackMarket;
@@ -54,7 +55,7 @@ namespace Assets.ViewModel.Base.Forms.Gems
         {
             // 151 is the gem lab building type id; this same id is also used in
             // GemsStorageControlContext and OnGemSeleted.
-            SceneObject gemLab = user.Sector.GetBuildingByType(151, 0);
+            SceneObject gemLab = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdGemsLab, 0);
             // Without a gem lab the form cannot open, so it fails early.
             if (gemLab == null)
                 throw new Exception("SceneObject not found");
@@ -193,7 +194,7 @@ namespace Assets.ViewModel.Base.Forms.Gems
                     {
                         // Assumes a gem lab exists, which Initialize already required; otherwise
                         // gemLab would be null.
-                        var gemLab = user.Sector.Buildings.FirstOrDefault(so => so.TypeId == 151);
+                        var gemLab = user.Sector.Buildings.FirstOrDefault(so => so.TypeId == BuildingTypeId.BuildingIdGemsLab);
                         gemLabLevel = gemLab.Level;
                     }
                     // The lab allows results up to one level above its own. Example: lab level 3

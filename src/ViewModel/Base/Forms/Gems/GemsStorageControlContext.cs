@@ -10,6 +10,7 @@ using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
@@ -102,7 +103,7 @@ namespace Assets.ViewModel.Base.Forms.Gems
             if (StorageSate.Value == (int)State.None)
                 return;
             
-            var gemLab = user.Sector.GetBuildingByType(151, 0);
+            var gemLab = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdGemsLab, 0);
             if(gemLab == null)
                 return;
             

@@ -30,7 +30,7 @@ namespace Assets.ViewModel.Base.Forms.HospitalForm
         {
             // The hospital is looked up by a fixed building type; the form cannot work without one
             // and throws if it is absent.
-            SceneObject hospital = user.Sector.GetBuildingByType(152, 0);
+            SceneObject hospital = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdHospital, 0);
             if (hospital == null) throw new NullReferenceException("Hospital so not found");
 
             HelpText.Set("controls-wizardPopup-hospital");

@@ -7,6 +7,7 @@ using Assets.Model.Base.Gameplay.Login.Commands;
 using GetActionLinkCmd = Assets.Model.Base.Gameplay.Login.Commands.GetActionLinkCmd;
 using SendConfirmationEmailCmd = Assets.Model.Base.Gameplay.Login.Commands.SendConfirmationEmailCmd;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Navigation;
@@ -111,12 +112,12 @@ namespace Assets.ViewModel.Base.Forms.Settings
 
             using (var user = AppModel.ReadUser())
             {
-                var build1 = user.Sector.GetBuildingByType(850);
+                var build1 = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdLogisticsCenter);
                 found = build1 != null;
                 if (!found)
-                    build1 = user.Buying.GetBuyingObject(StaticData.GetObjectType(850));
+                    build1 = user.Buying.GetBuyingObject(StaticData.GetObjectType(BuildingTypeId.BuildingIdLogisticsCenter));
                 build = UserRef.Make(user, build1);
-                slotId = user.Sector.GetTargetSlot(850);
+                slotId = user.Sector.GetTargetSlot(BuildingTypeId.BuildingIdLogisticsCenter);
             }
             if (found)
                 AppViewModel.Forms.Open(FormType.ViralityForm, new ViralityContext.State(ViralityContext.Tab.ViralityInfo));

@@ -13,6 +13,7 @@ using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Base.Gameplay.Units;
 using Assets.Model.Base.Gameplay.Vip;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
@@ -351,9 +352,9 @@ namespace Assets.ViewModel.Base.Forms.UserInfo
 			}
 			TotalMoneySpeed.SetLocalizedValue(PerHour, Math.Round(user.Resources.ResourcesPerHour.Money));
 
-            var preparationFactory = user.Sector.GetBuildingByType(103, 1);
-            var bigRig = user.Sector.GetBuildingByType(800, 1);
-            var metallurgicalComplex = user.Sector.GetBuildingByType(105, 1);
+            var preparationFactory = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdUraniumPreparationFactory, 1);
+            var bigRig = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdExtractorRig, 1);
+            var metallurgicalComplex = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdMetallurgicalComplex, 1);
 			
 			// Acceleration values from the level info are fractions, and multiplying by 100 turns
 			// them into the percents used in the text and in the formula below. A missing building
@@ -529,7 +530,7 @@ namespace Assets.ViewModel.Base.Forms.UserInfo
 		private static Resources GetLogisctiCenterResourcesBonus(Model.Base.Gameplay.UserReadContext user)
 		{
             var resourcesMiningPercents = new Resources();
-            var logisticCenter = user.Sector.Buildings.FirstOrDefault(b => b.TypeId == 850);
+            var logisticCenter = user.Sector.Buildings.FirstOrDefault(b => b.TypeId == BuildingTypeId.BuildingIdLogisticsCenter);
 			if (logisticCenter == null)
                 return resourcesMiningPercents;
 						

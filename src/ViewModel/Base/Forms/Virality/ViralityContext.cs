@@ -8,6 +8,7 @@ namespace Assets.ViewModel.Base.Forms.Virality
     using Assets.Model.Base.Gameplay.Achievements;
     using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
     using Assets.Model.Base.Gameplay.Common.SceneObjects;
+    using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
     using Assets.ViewModel.Base.Common.Contextes;
     using Assets.ViewModel.Base.Common.Contextes.Core;
     using Assets.ViewModel.Base.Common.Contextes.Tabs;
@@ -40,7 +41,7 @@ namespace Assets.ViewModel.Base.Forms.Virality
             this.CheckEmptyState();
             // 850 is the building type this form belongs to. Without that building the form stays
             // on its default tab and the Facebook flag is not set.
-            var objectRef = user.Sector.GetBuildingByType(850);
+            var objectRef = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdLogisticsCenter);
             if (objectRef == null)
             {
                 return;

@@ -5,6 +5,7 @@ using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Popups;
@@ -91,7 +92,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems
         {
             // Building type 850 is checked for the level cap. When that building is missing the
             // cap is never reached.
-            var constructionBlock = user.Sector.Buildings.FirstOrDefault(b => b.TypeId == 850);
+            var constructionBlock = user.Sector.Buildings.FirstOrDefault(b => b.TypeId == BuildingTypeId.BuildingIdLogisticsCenter);
 
             if (constructionBlock == null)
                 return false;

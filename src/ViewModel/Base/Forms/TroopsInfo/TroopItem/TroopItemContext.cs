@@ -199,7 +199,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem
                 // from it is kept.
                 using (var context = AppModel.ReadUser())
                 {
-                   buildingWithMaxLevel = UserRef.Make(context, context.Sector.GetBuildingWithMaxLevel(800));
+                   buildingWithMaxLevel = UserRef.Make(context, context.Sector.GetBuildingWithMaxLevel(BuildingTypeId.BuildingIdExtractorRig));
                 }
                 // No form opens when no such building exists.
                 if (!buildingWithMaxLevel.IsNull)
