@@ -17,8 +17,8 @@ namespace Assets.ViewModel.Base.Forms
         /// </summary>
         public static bool RadarValidateOpend(UserReadContext user)
         {
-            var shop = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdIndustrialRadar);
-            if (shop == null)
+            var radar = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdIndustrialRadar);
+            if (radar == null)
             {
                 AppViewModel.Alerts.Open(PopupType.AlertPopup, new AlertPopupContext.State
                 {
@@ -46,7 +46,7 @@ namespace Assets.ViewModel.Base.Forms
                 });
             }
 
-            return shop != null;
+            return radar != null;
         }
 
         /// <summary>

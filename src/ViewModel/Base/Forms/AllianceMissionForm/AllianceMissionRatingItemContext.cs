@@ -65,8 +65,8 @@ namespace Assets.ViewModel.Base.Forms.AllianceMissionForm
       double num = points;
       // Thousands are rounded to one decimal, e.g. 12345 gives 12.3 plus the localized thousand
       // suffix, while 1049 rounds to 1.0 and is still shown in full.
-      double points1 = System.Math.Round(num / 1000.0, 1);
-      string obj = points1 <= 1.0 ? string.Format("{0}", (object) points) : string.Format("{0}{1}", (object) points1, (object) Assets.Model.Base.Common.Localization.Localizer.Instance.Localize("command-shortening-thousand"));
+      double thousands = System.Math.Round(num / 1000.0, 1);
+      string obj = thousands <= 1.0 ? string.Format("{0}", (object) points) : string.Format("{0}{1}", (object) thousands, (object) Assets.Model.Base.Common.Localization.Localizer.Instance.Localize("command-shortening-thousand"));
       this.Points.Set(obj);
       Assets.Model.Base.Gameplay.Users.Notes.UserNote userNote = Assets.Model.Base.AppModel.UserNotes[userId];
       // Without a note the row keeps level 0 and an empty name, which affects level and name

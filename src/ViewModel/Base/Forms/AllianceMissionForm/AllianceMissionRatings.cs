@@ -95,8 +95,8 @@ namespace Assets.ViewModel.Base.Forms.AllianceMissionForm
         }
         this._lastSorting = new SortType?( index );
         // Indexes are assigned after sorting so they reflect displayed position.
-        for (int index1 = 0; index1 < list.Count; ++index1)
-          list[index1].SetIndex( index1 );
+        for (int i = 0; i < list.Count; ++i)
+          list[i].SetIndex( i );
         this.Members.Set( (IEnumerable<AllianceMissionRatingItemContext>) list );
         this.NoRatingsYet.Set( list.Count == 0 );
         // The show-me button only makes sense with ratings and more than one member.

@@ -78,17 +78,17 @@ namespace Assets.ViewModel.Base.Forms.AllianceSettings
       this.MembersCurrentCount.Set( user.Alliance.Membership.Members.Where<AllianceMember>( m => m.RankId != AllianceMemberRankId.Trainee ).ToList<AllianceMember>().Count );
       // The required level shown is never below the static minimum; an unset or lower stored value
       // falls back to it.
-      int num1 = StaticData.Current.AllianceData.MinimumMemberLevel;
-      int? nullable = user.Alliance.Membership.RequiredMemberLevel;
-      if (nullable.HasValue)
+      int requiredLevel = StaticData.Current.AllianceData.MinimumMemberLevel;
+      int? storedRequiredLevel = user.Alliance.Membership.RequiredMemberLevel;
+      if (storedRequiredLevel.HasValue)
       {
-        nullable = user.Alliance.Membership.RequiredMemberLevel;
-        int num2 = nullable.Value;
+        storedRequiredLevel = user.Alliance.Membership.RequiredMemberLevel;
+        int storedLevel = storedRequiredLevel.Value;
         int minimumMemberLevel = StaticData.Current.AllianceData.MinimumMemberLevel;
-        if (num2 > minimumMemberLevel)
-          num1 = user.Alliance.Membership.RequiredMemberLevel.Value;
+        if (storedLevel > minimumMemberLevel)
+          requiredLevel = user.Alliance.Membership.RequiredMemberLevel.Value;
       }
-      this.RequiredLevel.Set( num1 );
+      this.RequiredLevel.Set( requiredLevel );
       // Without academy data the available places show as 0.
       this.AcademyPlacesAvailable.Set( user.Alliance.Academy == null ? 0 : user.Alliance.Academy.CurrentCapacity );
       this._allianceAcademyData = user.Alliance.Academy;

@@ -76,11 +76,11 @@ namespace Assets.ViewModel.Base.Forms.AllianceSettings
 
     public void Set( LanguageListItemContext.State state )
     {
-      string str;
+      string languageName;
       // A language with no entry shows an empty label instead of failing.
-      if (!this.Languages.TryGetValue( (int) state.Language, out str ))
-        str = string.Empty;
-      this.Language.Set( str );
+      if (!this.Languages.TryGetValue( (int) state.Language, out languageName ))
+        languageName = string.Empty;
+      this.Language.Set( languageName );
       this.ItemSelected.Set( state.Selected );
       this.LanguageIndex.Set( (int) state.Language );
       this.LanguageValue = state.Language;

@@ -124,16 +124,16 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 
 		private IEnumerable<ProtoCrystallsParameters> GetDrawings(UserReadContext user)
 		{
-			foreach (SceneObject obj in user.Drawings.Collection)
+			foreach (SceneObject drawing in user.Drawings.Collection)
 			{
 				// Only drawings with no parts collected yet can be boosted.
-				if (obj.DrawingInfo.PartsCollected == 0)
+				if (drawing.DrawingInfo.PartsCollected == 0)
 					yield return new ProtoCrystallsParameters
 					{
 						Type = BlackMarketProtoCrystalsItemContext.ItemType.Drawing,
-						Price = (int) (double) Specifications.Calc(IntProperty.ProtoCrystalsDrawingsPrice, obj.Type, Enumerable.Empty<Modifier>(), 0.0),
+						Price = (int) (double) Specifications.Calc(IntProperty.ProtoCrystalsDrawingsPrice, drawing.Type, Enumerable.Empty<Modifier>(), 0.0),
 						TechId = StaticData.GetInfo<Technology>(StaticDataType.Technologies, TableStringConstants.ProtoCrystalsDrawings.ToId(), new object[0]).Id,
-						CmdOkCallback = (Action) (() => user.Drawings.BoostedDrawing = obj)
+						CmdOkCallback = (Action) (() => user.Drawings.BoostedDrawing = drawing)
 					};
 			}
 		}

@@ -69,10 +69,10 @@ namespace Assets.ViewModel.Base.Forms.MyItems
             {
                 // The enumerator is not disposed when the loop ends. It restarts for each chest
                 // type, so the cost is types times owned items.
-                IEnumerator<UserBlackMarketItem> enumerator2 = user.BlackMarket.Items.GetEnumerator();
-                while (enumerator2.MoveNext())
+                IEnumerator<UserBlackMarketItem> ownedItems = user.BlackMarket.Items.GetEnumerator();
+                while (ownedItems.MoveNext())
                 {
-                    UserBlackMarketItem marketItem = enumerator2.Current;
+                    UserBlackMarketItem marketItem = ownedItems.Current;
                     // Compares the user's item type id, cast to int, against the catalogue item's
                     // id. An item whose type matches no listed chest is skipped.
                     if ((int) marketItem.TypeId == item.Id)
@@ -95,10 +95,10 @@ namespace Assets.ViewModel.Base.Forms.MyItems
         {
             foreach (BlackMarketItem item in BlackMarketItemsProvider.rechargeableItems)
             {
-                IEnumerator<UserBlackMarketItem> enumerator2 = user.BlackMarket.Items.GetEnumerator();
-                while (enumerator2.MoveNext())
+                IEnumerator<UserBlackMarketItem> ownedItems = user.BlackMarket.Items.GetEnumerator();
+                while (ownedItems.MoveNext())
                 {
-                    UserBlackMarketItem marketItem = enumerator2.Current;
+                    UserBlackMarketItem marketItem = ownedItems.Current;
                     if ((int) marketItem.TypeId == item.Id)
                     {
                         BlackMarketItemBaseContext.Parameters newItem = GetNewItem(marketItem, item);

@@ -42,16 +42,16 @@ namespace Assets.ViewModel.Base.Forms.MyItems
             {
                 // Example: lists holding items with amounts 2 and 3, plus an empty list, give
                 // ItemsCount 5.
-                int num = 0;
+                int itemsCount = 0;
                 for (int i = 0; i < this._lists.Count; i++)
                 {
                     ContextList<BlackMarketItemBaseContext> list = this._lists[i];
                     foreach (BlackMarketItemBaseContext context in list)
                     {
-                        num += context.Amount.Value;
+                        itemsCount += context.Amount.Value;
                     }
                 }
-                this.ItemsCount.Set(num);
+                this.ItemsCount.Set(itemsCount);
             }
         }
 

@@ -112,11 +112,11 @@ namespace Assets.ViewModel.Base.Forms.Settings
 
             using (var user = AppModel.ReadUser())
             {
-                var build1 = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdLogisticsCenter);
-                found = build1 != null;
+                var logisticsCenter = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdLogisticsCenter);
+                found = logisticsCenter != null;
                 if (!found)
-                    build1 = user.Buying.GetBuyingObject(StaticData.GetObjectType(BuildingTypeId.BuildingIdLogisticsCenter));
-                build = UserRef.Make(user, build1);
+                    logisticsCenter = user.Buying.GetBuyingObject(StaticData.GetObjectType(BuildingTypeId.BuildingIdLogisticsCenter));
+                build = UserRef.Make(user, logisticsCenter);
                 slotId = user.Sector.GetTargetSlot(BuildingTypeId.BuildingIdLogisticsCenter);
             }
             if (found)

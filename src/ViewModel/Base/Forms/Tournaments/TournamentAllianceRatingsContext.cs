@@ -193,9 +193,9 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
 			{
 				return;
 			}
-			bool flag = !string.IsNullOrEmpty(this.SearchText.Value);
+			bool isSearching = !string.IsNullOrEmpty(this.SearchText.Value);
 			// A non-empty search text filters the list.
-			RatingItemContext[] array = TournamentHelper.GetTournamentAllianceRatingList(user, selectedLeagueRating, this._leagueBonuses, this.SearchText.Value).ToArray<RatingItemContext>();
+			RatingItemContext[] ratingItems = TournamentHelper.GetTournamentAllianceRatingList(user, selectedLeagueRating, this._leagueBonuses, this.SearchText.Value).ToArray<RatingItemContext>();
 			this.ShowMyAllianceButton.Set(user.Alliance.HasAlliance);
 			// Selects the alliance's rating position when the jump was requested, otherwise the
 			// first row; the request is cleared either way.
@@ -203,14 +203,14 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
 			this._findMyLeagueRequested = false;
 			// A search with no matches shows a message and clears the search text without
 			// replacing the list.
-			if (flag && array.Length == 0)
+			if (isSearching && ratingItems.Length == 0)
 			{
 				AppViewModel.Dialogs.OpenMessageBox(Model.Base.Common.Localization.Localizer.SafeLocalize("popups-requestReturnNothingPopup-requestIsEmpty"), DialogResult.Ok, true, null, null, null);
 				this.SearchText.Set(string.Empty);
 			}
 			else
 			{
-				this.RatingList.Set(array);
+				this.RatingList.Set(ratingItems);
 			}
 		}
 

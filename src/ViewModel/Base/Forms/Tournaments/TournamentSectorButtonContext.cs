@@ -57,10 +57,10 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
                     TypeId.Set(TournamentHelper.GetTournamentType(quest));
                     DeadlineTimeText.Set(TournamentHelper.GetTimeDeadlineText(data.State.StateId == QuestStateId.Completed));
                     Name.Set(quest.Name);
-                    int num = TournamentHelper.GetUserPoints(quest, completion);
-                    CollectedPoints.Set(num);
+                    int userPoints = TournamentHelper.GetUserPoints(quest, completion);
+                    CollectedPoints.Set(userPoints);
                     TournamentStateId.Set((int)data.State.StateId);
-                    TournamentRewardExistance.Set(TournamentRewardHelper.CheckRewardExistance(user, quest, data.State, num));
+                    TournamentRewardExistance.Set(TournamentRewardHelper.CheckRewardExistance(user, quest, data.State, userPoints));
                     break;
                 case TournamentButtonState.SelectorOnSector:
                     {

@@ -46,11 +46,11 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
             // A group without steps leaves every property at its default.
             if (data.TournamentRewardItem == null || data.TournamentRewardItem.Steps.Count == 0)
                 return;
-            int num;
+            int stepIndex;
             QuestBonuses result;
-            // result is the bonus reached at the collected points and may be null; num is the
+            // result is the bonus reached at the collected points and may be null; stepIndex is the
             // index of the step being worked towards.
-            TournamentRewardHelper.GetCurrentRewardItem(data.TournamentRewardItem, data.CollectedPoints, out result, out num);
+            TournamentRewardHelper.GetCurrentRewardItem(data.TournamentRewardItem, data.CollectedPoints, out result, out stepIndex);
             TrophyItemRegularContext itemRegularContext = new TrophyItemRegularContext();
             Parameters recentTrophyItemContext;
             if (data.IsEarnedTrophy)
@@ -78,12 +78,12 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
                 // Type 0 marks a boosted scale (coefficient above 1), type 1 the normal one.
                 this.TrophyScaleTypeId.Set(data.BonusScaleCoef > 1.0 ? 0 : 1);
                 bool checkAllStepsComplated = TournamentRewardHelper.CheckAllStepsComplated(data.TournamentRewardItem, data.CollectedPoints);
-                // The step text uses num - 1, for example num 2 shows step 1 of the total.
-                int num1 = num - 1;
+                // The step text uses stepIndex - 1, for example stepIndex 2 shows step 1 of the total.
+                int num1 = stepIndex - 1;
                 this.StepsText.Set(TournamentRewardHelper.GetStepText(num1, data.TournamentRewardItem.Steps.Count, checkAllStepsComplated));
                 // Once all steps are completed no step list is shown; otherwise at most three
                 // upcoming steps are listed, matching MaxBonusStepsAmount.
-                var source = !checkAllStepsComplated ? TournamentRewardHelper.GetTrophyStepsParams(data.TournamentRewardItem, data.CollectedPoints, num, data.BonusScaleCoef).Take(3) : null;
+                var source = !checkAllStepsComplated ? TournamentRewardHelper.GetTrophyStepsParams(data.TournamentRewardItem, data.CollectedPoints, stepIndex, data.BonusScaleCoef).Take(3) : null;
                 this.TrophyStepsList.Set(user, source);
                 this.BonusCoefficient.Set(data.BonusScaleCoef);
             }

@@ -280,11 +280,11 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems
 				var sceneObject = user.Technologies[this.TechId];
 				var requiredObjects = sceneObject.RequiredObjects;
 
-				foreach (var obj in requiredObjects)
+				foreach (var requiredObject in requiredObjects)
 				{
-					if (user.Technologies[obj.TypeId] != null && user.Technologies[obj.TypeId].IsTechnology)
+					if (user.Technologies[requiredObject.TypeId] != null && user.Technologies[requiredObject.TypeId].IsTechnology)
 					{
-						technology = user.Technologies[obj.TypeId];
+						technology = user.Technologies[requiredObject.TypeId];
 					}
 				}
 			}

@@ -74,33 +74,33 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
       this.SlotId = new int?(data.UnitsSlot.SlotId);
       // A slot counts as free exactly when its static info has no price; this flag picks the
       // warning, title and counts below.
-      bool flag = unitSlotById.Price == null;
+      bool isFreeSlot = unitSlotById.Price == null;
       this.Text.Set(EmitterUnitsSlotItem.GetSlotInfoText(data.UnitsSlot, this._hasLowRang));
-      this.WarrningMessage.Set(!flag ? Localizer.Instance.Localize("forms-emitterInfo-unitstab-paidUnitSlot-warrning") : string.Empty);
+      this.WarrningMessage.Set(!isFreeSlot ? Localizer.Instance.Localize("forms-emitterInfo-unitstab-paidUnitSlot-warrning") : string.Empty);
       // Only the first row of each group sets the group header, so the title and amount are
       // written once per group.
       if (data.IsFirstInList)
       {
-        if (flag)
+        if (isFreeSlot)
         {
-          List<TowerUnitSlot> list = data.Location.GameData.TowerData.UnitSlots.Where<TowerUnitSlot>((Func<TowerUnitSlot, bool>) (s => UnitHelper.CheckIfIsFreeUnitSlot(s.SlotId))).ToList<TowerUnitSlot>();
-          IEnumerable<TowerUnitSlot> source = list.Where<TowerUnitSlot>((Func<TowerUnitSlot, bool>) (s => s.UserId.HasValue));
+          List<TowerUnitSlot> groupSlots = data.Location.GameData.TowerData.UnitSlots.Where<TowerUnitSlot>((Func<TowerUnitSlot, bool>) (s => UnitHelper.CheckIfIsFreeUnitSlot(s.SlotId))).ToList<TowerUnitSlot>();
+          IEnumerable<TowerUnitSlot> filledSlots = groupSlots.Where<TowerUnitSlot>((Func<TowerUnitSlot, bool>) (s => s.UserId.HasValue));
           this.Title.SetLocalizedValue("forms-emitterInfo-unitstab-title-reinforcementFromPlayers");
           // Shows taken free slots over all free slots, e.g. 3 occupied of 5 gives "3/5".
-          this.UnitSlotsAmount.Set(string.Format("{0}/{1}", (object) source.Count<TowerUnitSlot>(), (object) list.Count<TowerUnitSlot>()));
+          this.UnitSlotsAmount.Set(string.Format("{0}/{1}", (object) filledSlots.Count<TowerUnitSlot>(), (object) groupSlots.Count<TowerUnitSlot>()));
         }
         else
         {
-          List<TowerUnitSlot> list = data.Location.GameData.TowerData.UnitSlots.Where<TowerUnitSlot>((Func<TowerUnitSlot, bool>) (s => !UnitHelper.CheckIfIsFreeUnitSlot(s.SlotId))).ToList<TowerUnitSlot>();
-          IEnumerable<TowerUnitSlot> source = list.Where<TowerUnitSlot>((Func<TowerUnitSlot, bool>) (s => s.Bought));
+          List<TowerUnitSlot> groupSlots = data.Location.GameData.TowerData.UnitSlots.Where<TowerUnitSlot>((Func<TowerUnitSlot, bool>) (s => !UnitHelper.CheckIfIsFreeUnitSlot(s.SlotId))).ToList<TowerUnitSlot>();
+          IEnumerable<TowerUnitSlot> filledSlots = groupSlots.Where<TowerUnitSlot>((Func<TowerUnitSlot, bool>) (s => s.Bought));
           this.Title.SetLocalizedValue("forms-emitterInfo-unitstab-title-additionalSlotsForReinforcement");
           // Shows bought paid slots over all paid slots, e.g. 1 bought of 4 gives "1/4".
-          this.UnitSlotsAmount.Set(string.Format("{0}/{1}", (object) source.Count<TowerUnitSlot>(), (object) list.Count<TowerUnitSlot>()));
+          this.UnitSlotsAmount.Set(string.Format("{0}/{1}", (object) filledSlots.Count<TowerUnitSlot>(), (object) groupSlots.Count<TowerUnitSlot>()));
         }
       }
       // Free or already bought slots leave _price null, which is what makes BuyUnitSlot do nothing
       // for them.
-      if (flag || data.UnitsSlot.Bought)
+      if (isFreeSlot || data.UnitsSlot.Bought)
         return;
       this._price = unitSlotById.Price;
       this.Price.Set((int) unitSlotById.Price.GoldMoney);
