@@ -62,12 +62,10 @@ namespace Assets.ViewModel.Base.Forms.AllianceMissionForm
       this.RankImage.Set(rank.ToString());
       this._rank = (int) rank;
       this._points = points;
-      double num = points;
       // Thousands are rounded to one decimal, e.g. 12345 gives 12.3 plus the localized thousand
       // suffix, while 1049 rounds to 1.0 and is still shown in full.
-      double thousands = System.Math.Round(num / 1000.0, 1);
-      string obj = thousands <= 1.0 ? string.Format("{0}", (object) points) : string.Format("{0}{1}", (object) thousands, (object) Assets.Model.Base.Common.Localization.Localizer.Instance.Localize("command-shortening-thousand"));
-      this.Points.Set(obj);
+      double thousands = System.Math.Round(points / 1000.0, 1);
+      this.Points.Set(thousands <= 1.0 ? string.Format("{0}", (object) points) : string.Format("{0}{1}", (object) thousands, (object) Assets.Model.Base.Common.Localization.Localizer.Instance.Localize("command-shortening-thousand")));
       Assets.Model.Base.Gameplay.Users.Notes.UserNote userNote = Assets.Model.Base.AppModel.UserNotes[userId];
       // Without a note the row keeps level 0 and an empty name, which affects level and name
       // sorting.

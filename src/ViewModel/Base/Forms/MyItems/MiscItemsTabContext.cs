@@ -101,8 +101,7 @@ namespace Assets.ViewModel.Base.Forms.MyItems
                     UserBlackMarketItem marketItem = ownedItems.Current;
                     if ((int) marketItem.TypeId == item.Id)
                     {
-                        BlackMarketItemBaseContext.Parameters newItem = GetNewItem(marketItem, item);
-                        yield return newItem;
+                        yield return GetNewItem(marketItem, item);
                     }
                 }
             }

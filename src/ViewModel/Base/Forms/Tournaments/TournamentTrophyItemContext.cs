@@ -79,12 +79,10 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
                 this.TrophyScaleTypeId.Set(data.BonusScaleCoef > 1.0 ? 0 : 1);
                 bool checkAllStepsComplated = TournamentRewardHelper.CheckAllStepsComplated(data.TournamentRewardItem, data.CollectedPoints);
                 // The step text uses stepIndex - 1, for example stepIndex 2 shows step 1 of the total.
-                int num1 = stepIndex - 1;
-                this.StepsText.Set(TournamentRewardHelper.GetStepText(num1, data.TournamentRewardItem.Steps.Count, checkAllStepsComplated));
+                this.StepsText.Set(TournamentRewardHelper.GetStepText(stepIndex - 1, data.TournamentRewardItem.Steps.Count, checkAllStepsComplated));
                 // Once all steps are completed no step list is shown; otherwise at most three
                 // upcoming steps are listed, matching MaxBonusStepsAmount.
-                var source = !checkAllStepsComplated ? TournamentRewardHelper.GetTrophyStepsParams(data.TournamentRewardItem, data.CollectedPoints, stepIndex, data.BonusScaleCoef).Take(3) : null;
-                this.TrophyStepsList.Set(user, source);
+                this.TrophyStepsList.Set(user, !checkAllStepsComplated ? TournamentRewardHelper.GetTrophyStepsParams(data.TournamentRewardItem, data.CollectedPoints, stepIndex, data.BonusScaleCoef).Take(3) : null);
                 this.BonusCoefficient.Set(data.BonusScaleCoef);
             }
             this.Trophy.SetValue(itemRegularContext);

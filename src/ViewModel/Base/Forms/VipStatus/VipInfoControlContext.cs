@@ -118,10 +118,9 @@ namespace Assets.ViewModel.Base.Forms.VipStatus
                 return;
             }
 
-            string str = FormatHelper.GetDateTimeString(
+            this.StatusActivationTime.Set(FormatHelper.GetDateTimeString(
                 timeLeft,
-                DateFormatModes.ThreeValues);
-            this.StatusActivationTime.Set(str);
+                DateFormatModes.ThreeValues));
         }
 
         /// <summary>

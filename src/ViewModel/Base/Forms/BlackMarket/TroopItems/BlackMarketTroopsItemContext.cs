@@ -137,8 +137,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.TroopItems
 
                     // Technology bonus arrives as a percentage; 15 becomes 0.15 so it can be added
                     // to the other fractional bonuses.
-                    var deftechcost = deftech == 0 ? 0f : deftech / 100;
-                    deftech = deftechcost;
+                    deftech = deftech == 0 ? 0f : deftech / 100;
                     
                     var allianceDefence =
                         (double)user.Troops.GetAllianceAchievementDefenceBonus() / 100 +
