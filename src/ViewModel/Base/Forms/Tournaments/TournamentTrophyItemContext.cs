@@ -82,7 +82,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
                 this.StepsText.Set(TournamentRewardHelper.GetStepText(stepIndex - 1, data.TournamentRewardItem.Steps.Count, checkAllStepsComplated));
                 // Once all steps are completed no step list is shown; otherwise at most three
                 // upcoming steps are listed, matching MaxBonusStepsAmount.
-                this.TrophyStepsList.Set(user, !checkAllStepsComplated ? TournamentRewardHelper.GetTrophyStepsParams(data.TournamentRewardItem, data.CollectedPoints, stepIndex, data.BonusScaleCoef).Take(3) : null);
+                this.TrophyStepsList.Set(user, !checkAllStepsComplated ? TournamentRewardHelper.GetTrophyStepsParams(data.TournamentRewardItem, data.CollectedPoints, stepIndex, data.BonusScaleCoef).Take(MaxBonusStepsAmount) : null);
                 this.BonusCoefficient.Set(data.BonusScaleCoef);
             }
             this.Trophy.SetValue(itemRegularContext);
