@@ -65,7 +65,7 @@ namespace Assets.ViewModel.Base.Forms.AllianceMissionForm
       // Thousands are rounded to one decimal, e.g. 12345 gives 12.3 plus the localized thousand
       // suffix, while 1049 rounds to 1.0 and is still shown in full.
       double thousands = System.Math.Round(points / 1000.0, 1);
-      this.Points.Set(thousands <= 1.0 ? string.Format("{0}", (object) points) : string.Format("{0}{1}", (object) thousands, (object) Assets.Model.Base.Common.Localization.Localizer.Instance.Localize("command-shortening-thousand")));
+      this.Points.Set(thousands <= 1.0 ? string.Format("{0}", points) : string.Format("{0}{1}", thousands, Assets.Model.Base.Common.Localization.Localizer.Instance.Localize("command-shortening-thousand")));
       Assets.Model.Base.Gameplay.Users.Notes.UserNote userNote = Assets.Model.Base.AppModel.UserNotes[userId];
       // Without a note the row keeps level 0 and an empty name, which affects level and name
       // sorting.
@@ -74,7 +74,7 @@ namespace Assets.ViewModel.Base.Forms.AllianceMissionForm
       this._level = userNote.Level;
       this.Name.Set(userNote.SectorName);
       // A missing map position shows placeholders instead of coordinates.
-      this.Coords.Set(userNote.MapPos == null ? "x:?; y:?" : string.Format("x:{0}; y:{1}", (object) userNote.MapPos.X, (object) userNote.MapPos.Y));
+      this.Coords.Set(userNote.MapPos == null ? "x:?; y:?" : string.Format("x:{0}; y:{1}", userNote.MapPos.X, userNote.MapPos.Y));
       this.AvatarContext.Set(userNote);
     }
 

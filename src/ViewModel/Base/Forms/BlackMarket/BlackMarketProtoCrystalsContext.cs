@@ -131,9 +131,9 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 					yield return new ProtoCrystallsParameters
 					{
 						Type = BlackMarketProtoCrystalsItemContext.ItemType.Drawing,
-						Price = (int) (double) Specifications.Calc(IntProperty.ProtoCrystalsDrawingsPrice, drawing.Type, Enumerable.Empty<Modifier>(), 0.0),
+						Price = (int) Specifications.Calc(IntProperty.ProtoCrystalsDrawingsPrice, drawing.Type, Enumerable.Empty<Modifier>(), 0.0),
 						TechId = StaticData.GetInfo<Technology>(StaticDataType.Technologies, TableStringConstants.ProtoCrystalsDrawings.ToId(), new object[0]).Id,
-						CmdOkCallback = (Action) (() => user.Drawings.BoostedDrawing = drawing)
+						CmdOkCallback = () => user.Drawings.BoostedDrawing = drawing
 					};
 			}
 		}
@@ -142,7 +142,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 		{
 			// Flips the current value; OnEnabled resets it to false each time the screen is
 			// enabled.
-			ShowHelp.Set(!(bool) (ReadProperty<bool>) ShowHelp);
+			ShowHelp.Set(!(bool) ShowHelp);
 		}
 
 		#endregion Private & Protected methods

@@ -90,7 +90,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters
 				FullUpdatePriceDescription.SetLocalizedValue("forms-emitterInfo-fullUpgradeCost", 100);
 				// One contribution is one percent of the next level's price. A price of 5000 money
 				// gives a step of 50.
-				_upgradeCost = Resources.Scale(staticTowerData.UpgradePrice[(int) ((ReadProperty<int>) ImageIndex)].Clone(), 1/100d);
+				_upgradeCost = Resources.Scale(staticTowerData.UpgradePrice[(int) ImageIndex].Clone(), 1/100d);
 				// Gold is paid only through the full-upgrade path, so it is removed from the
 				// per-step cost.
 				_upgradeCost.GoldMoney = 0;

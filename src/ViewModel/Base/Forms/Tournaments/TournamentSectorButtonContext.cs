@@ -35,14 +35,14 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
         {
             // Only the first completion entry is read, so a state with an empty Completions list
             // returns here before the index is taken.
-            if (data.State == null || (object)data.State.Completions == null || data.State.Completions.Count == 0 || data.State.Completions[0].Tournament == null)
+            if (data.State == null || data.State.Completions == null || data.State.Completions.Count == 0 || data.State.Completions[0].Tournament == null)
             {
                 return;
             }
             Quest quest = user.Quests[data.State.QuestId];
             // The icon colour comes from the first statistics weight, so a quest with no weights
             // leaves every property at its previous value.
-            if ((object)quest == null || (object)quest.StatisticsWeights == null || quest.StatisticsWeights.Count == 0)
+            if (quest == null || quest.StatisticsWeights == null || quest.StatisticsWeights.Count == 0)
             {
                 return;
             }

@@ -32,7 +32,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
             QuestState tournamentState = data.TournamentState;
             // Only the first completion entry is read, so an empty Completions list returns here
             // before the index is taken.
-            if (data.Reward == null || tournamentState == null || (object)tournamentState.Completions == null || tournamentState.Completions.Count == 0 || tournamentState.Completions[0].Tournament == null)
+            if (data.Reward == null || tournamentState == null || tournamentState.Completions == null || tournamentState.Completions.Count == 0 || tournamentState.Completions[0].Tournament == null)
             {
                 return;
             }

@@ -58,7 +58,7 @@ namespace Assets.ViewModel.Base.Forms.VipStatus
                 return;
             }
 
-            foreach (var item in this.VipStatusLevels.Where(item => (int)(ReadProperty<int>)item.Level == this._currentLevel))
+            foreach (var item in this.VipStatusLevels.Where(item => (int)item.Level == this._currentLevel))
             {
                 item.ShowBonuses.Set(true);
             }
@@ -143,7 +143,7 @@ namespace Assets.ViewModel.Base.Forms.VipStatus
         {
             // Collapses every other open level, keeping the clicked one as the item itself set it.
             foreach (var item in
-                this.VipStatusLevels.Where(item => (int)(ReadProperty<int>)item.Level != level && item.ShowBonuses.Value))
+                this.VipStatusLevels.Where(item => (int)item.Level != level && item.ShowBonuses.Value))
             {
                 item.ShowBonuses.Set(false);
             }
@@ -161,7 +161,7 @@ namespace Assets.ViewModel.Base.Forms.VipStatus
 
         public void ActivateStatusHandler()
         {
-            VipItemsHelper.ActivateStatusHandler((bool)(ReadProperty<bool>)this.VipStatusActive);
+            VipItemsHelper.ActivateStatusHandler((bool)this.VipStatusActive);
         }
 
         public class State

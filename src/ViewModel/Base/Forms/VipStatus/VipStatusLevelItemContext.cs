@@ -78,7 +78,7 @@ namespace Assets.ViewModel.Base.Forms.VipStatus
         {
             // Toggle first, then notify the parent, which collapses the other levels and scrolls
             // to this one.
-            this.ShowBonuses.Set(!(bool)(ReadProperty<bool>)this.ShowBonuses);
+            this.ShowBonuses.Set(!(bool)this.ShowBonuses);
             this.CallbackHandler(this.LevelInfo.Value.Level);
         }
 

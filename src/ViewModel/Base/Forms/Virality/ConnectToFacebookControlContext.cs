@@ -51,7 +51,7 @@ namespace Assets.ViewModel.Base.Forms.Virality
         public void OnFBCLick()
         {
             // Branches on the last refreshed flag, not a fresh connection check.
-            if ((bool)(ReadProperty<bool>)this.FacebookIsAuthenticated)
+            if ((bool)this.FacebookIsAuthenticated)
             {
                 AppModel.Social.Facebook.SendInvites();
             }
@@ -63,7 +63,7 @@ namespace Assets.ViewModel.Base.Forms.Virality
 
         public void OnViberClick()
         {
-            if ((bool)(ReadProperty<bool>)this.ViberIsAuthenticated)
+            if ((bool)this.ViberIsAuthenticated)
             {
                 // The Viber friends popup opens only through the callback, after TryInviteFriends
                 // decides to call it.

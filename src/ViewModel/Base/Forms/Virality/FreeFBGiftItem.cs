@@ -166,7 +166,7 @@ namespace Assets.ViewModel.Base.Forms.Virality
         protected override void RefreshOnNormalized(UserReadContext user)
         {
             this.CheckBonus(user);
-            if ((bool)(ReadProperty<bool>)this.HasBonus)
+            if ((bool)this.HasBonus)
             {
                 // Remaining bonus time is the gift creation time plus the bonus period, minus the
                 // normalized user time.

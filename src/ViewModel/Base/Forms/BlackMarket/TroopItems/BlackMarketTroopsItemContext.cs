@@ -160,16 +160,16 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.TroopItems
                     // bonus), rounded to 2 places. Example: base 100 with 0.15 + 0.10 + 0.05 gives
                     // 130.
                     var infantrufgValue = Math.Round(
-                        (double) (baseInfantry + (deftech + allianceDefence + quenchBonus) * baseInfantry), 2);
+                        baseInfantry + (deftech + allianceDefence + quenchBonus) * baseInfantry, 2);
 
                     var armouredValue = Math.Round(
-                        (double) (baseArmoured + (deftech + allianceDefence + kepplingBonus) * baseArmoured), 2);
+                        baseArmoured + (deftech + allianceDefence + kepplingBonus) * baseArmoured, 2);
 
                     var artilleryValue = Math.Round(
-                        (double) (baseArtillery + (deftech + allianceDefence + kilnBonus) * baseArtillery), 2);
+                        baseArtillery + (deftech + allianceDefence + kilnBonus) * baseArtillery, 2);
 
                     var aerospaceValue = Math.Round(
-                        (double) (baseAerospace + (deftech + allianceDefence + quarryBonus) * baseAerospace), 2);
+                        baseAerospace + (deftech + allianceDefence + quarryBonus) * baseAerospace, 2);
 
                     // The range runs from the weakest group's defence to the strongest group's
                     // defence plus MaxDefence, then is truncated to whole numbers.

@@ -83,19 +83,19 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
       {
         if (isFreeSlot)
         {
-          List<TowerUnitSlot> groupSlots = data.Location.GameData.TowerData.UnitSlots.Where<TowerUnitSlot>((Func<TowerUnitSlot, bool>) (s => UnitHelper.CheckIfIsFreeUnitSlot(s.SlotId))).ToList<TowerUnitSlot>();
-          IEnumerable<TowerUnitSlot> filledSlots = groupSlots.Where<TowerUnitSlot>((Func<TowerUnitSlot, bool>) (s => s.UserId.HasValue));
+          List<TowerUnitSlot> groupSlots = data.Location.GameData.TowerData.UnitSlots.Where<TowerUnitSlot>(s => UnitHelper.CheckIfIsFreeUnitSlot(s.SlotId)).ToList<TowerUnitSlot>();
+          IEnumerable<TowerUnitSlot> filledSlots = groupSlots.Where<TowerUnitSlot>(s => s.UserId.HasValue);
           this.Title.SetLocalizedValue("forms-emitterInfo-unitstab-title-reinforcementFromPlayers");
           // Shows taken free slots over all free slots, e.g. 3 occupied of 5 gives "3/5".
-          this.UnitSlotsAmount.Set(string.Format("{0}/{1}", (object) filledSlots.Count<TowerUnitSlot>(), (object) groupSlots.Count<TowerUnitSlot>()));
+          this.UnitSlotsAmount.Set(string.Format("{0}/{1}", filledSlots.Count<TowerUnitSlot>(), groupSlots.Count<TowerUnitSlot>()));
         }
         else
         {
-          List<TowerUnitSlot> groupSlots = data.Location.GameData.TowerData.UnitSlots.Where<TowerUnitSlot>((Func<TowerUnitSlot, bool>) (s => !UnitHelper.CheckIfIsFreeUnitSlot(s.SlotId))).ToList<TowerUnitSlot>();
-          IEnumerable<TowerUnitSlot> filledSlots = groupSlots.Where<TowerUnitSlot>((Func<TowerUnitSlot, bool>) (s => s.Bought));
+          List<TowerUnitSlot> groupSlots = data.Location.GameData.TowerData.UnitSlots.Where<TowerUnitSlot>(s => !UnitHelper.CheckIfIsFreeUnitSlot(s.SlotId)).ToList<TowerUnitSlot>();
+          IEnumerable<TowerUnitSlot> filledSlots = groupSlots.Where<TowerUnitSlot>(s => s.Bought);
           this.Title.SetLocalizedValue("forms-emitterInfo-unitstab-title-additionalSlotsForReinforcement");
           // Shows bought paid slots over all paid slots, e.g. 1 bought of 4 gives "1/4".
-          this.UnitSlotsAmount.Set(string.Format("{0}/{1}", (object) filledSlots.Count<TowerUnitSlot>(), (object) groupSlots.Count<TowerUnitSlot>()));
+          this.UnitSlotsAmount.Set(string.Format("{0}/{1}", filledSlots.Count<TowerUnitSlot>(), groupSlots.Count<TowerUnitSlot>()));
         }
       }
       // Free or already bought slots leave _price null, which is what makes BuyUnitSlot do nothing
@@ -157,7 +157,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
         return;
       // The confirmation only runs the command; the waiting view blocks input while the command
       // runs and unblocks when it finishes.
-      AppViewModel.Popups.Open(PopupType.PurchaseConfirmationPopup, PurchaseConfirmationContext.State.MakePurchaseConfirmation(this._price, new Action(new BuyTowerUnitSlotCmd(this._locationRef, this.SlotId.Value).IfStarting((Action<IGameCmd>) (cmd => AppViewModel.WaitingView.SetWaitingView(UserEditState.Blocked))).IfFinished((Action<IGameCmd>) (cmd => AppViewModel.WaitingView.SetWaitingView(UserEditState.Unblocked))).Execute), new DateTime?()).ApplyText(Localizer.Instance.Localize("popup-purchaseConformation-emitterUnitSlot"), Localizer.Instance.Localize("popups-purchaseConformationPopup-button-confirm")));
+      AppViewModel.Popups.Open(PopupType.PurchaseConfirmationPopup, PurchaseConfirmationContext.State.MakePurchaseConfirmation(this._price, new Action(new BuyTowerUnitSlotCmd(this._locationRef, this.SlotId.Value).IfStarting(cmd => AppViewModel.WaitingView.SetWaitingView(UserEditState.Blocked)).IfFinished(cmd => AppViewModel.WaitingView.SetWaitingView(UserEditState.Unblocked)).Execute), new DateTime?()).ApplyText(Localizer.Instance.Localize("popup-purchaseConformation-emitterUnitSlot"), Localizer.Instance.Localize("popups-purchaseConformationPopup-button-confirm")));
     }
 
     /// <summary>

@@ -78,7 +78,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
       this.CanBeReturned.Set(user.Units.GetAllyTroopsInEmitterAmount(location, true) != 0L);
       this.IsAllianceHead.Set(user.Alliance.IsAllianceLead);
       // A unit in the sector with no troop payload hides the return rights control.
-      Unit unit = location.GameData.WorldData.Units.FirstOrDefault<Unit>((Func<Unit, bool>) (u => u.StateInTargetSector != null && u.TroopsPayload.Troops == null));
+      Unit unit = location.GameData.WorldData.Units.FirstOrDefault<Unit>(u => u.StateInTargetSector != null && u.TroopsPayload.Troops == null);
       ReadOnlyCollection<long> permittedMembers = user.Alliance.Towers.MembersPermittedToReturnTowerTroops;
       // Rights exist for listed members or the alliance lead; a null permission list leaves only
       // the lead.
@@ -100,23 +100,23 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
     {
       if (this._atackUnitsReturnInProcess)
         return;
-      AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-emitterInfo-unitsTab-returnAttackingConfirmation"), DialogResult.Ok | DialogResult.Cancel, true, (Action<DialogResult>) (result =>
+      AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-emitterInfo-unitsTab-returnAttackingConfirmation"), DialogResult.Ok | DialogResult.Cancel, true, result =>
       {
         if (result != DialogResult.Ok)
           return;
         this.ReturnTowerAttackingUnits();
-      }), null, null);
+      }, null, null);
     }
 
     /// <summary>
     /// The flag is set and cleared by the command itself; on success the location is reloaded so
     /// the tab shows the recalled troops.
     /// </summary>
-    private void ReturnTowerAttackingUnits() => new ReturnTowerAttackingUnitsCmd(Math.Abs(this.LocationId)).IfStarting((Action<IGameCmd>) (cmd => this._atackUnitsReturnInProcess = true)).IfFinished((Action<IGameCmd>) (cmd => this._atackUnitsReturnInProcess = false)).IfOk((Action<IGameCmd>) (cmd =>
+    private void ReturnTowerAttackingUnits() => new ReturnTowerAttackingUnitsCmd(Math.Abs(this.LocationId)).IfStarting(cmd => this._atackUnitsReturnInProcess = true).IfFinished(cmd => this._atackUnitsReturnInProcess = false).IfOk(cmd =>
     {
       AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-emitterInfo-unitsTab-attackingTroopsReturned"), DialogResult.Ok, true, null, null, null);
       this.LoadLocations();
-    })).Execute();
+    }).Execute();
 
     /// <summary>
     /// Reloads only this tower; the first load after opening marks the context dirty once so
@@ -176,7 +176,7 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
         Location location = this.LocationRef.Get(userReadContext);
         // A unit counts only when it is in the target sector, has troops and at least one troop
         // type of Attacking kind.
-        if (location.GameData.WorldData.Units.Where<Unit>((Func<Unit, bool>) (u => u.StateInTargetSector != null && u.TroopsPayload.Troops != null && u.TroopsPayload.Troops.CountByType.Any<KeyValuePair<int, long>>((Func<KeyValuePair<int, long>, bool>) (p => StaticData.GetObjectType(p.Key).TroopsInfo.KindId == TroopsKindId.Attacking)))).ToList<Unit>().Count == 0)
+        if (location.GameData.WorldData.Units.Where<Unit>(u => u.StateInTargetSector != null && u.TroopsPayload.Troops != null && u.TroopsPayload.Troops.CountByType.Any<KeyValuePair<int, long>>(p => StaticData.GetObjectType(p.Key).TroopsInfo.KindId == TroopsKindId.Attacking)).ToList<Unit>().Count == 0)
         {
           AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-emitter-unitsTab-noAttackTroopsInEmitter"), DialogResult.Ok, true, null, null, null);
           return;
