@@ -71,7 +71,7 @@ namespace Assets.ViewModel.Base.Forms.BuildingInfo
             List<SceneObjectType> defensiveBuildingList;
             SceneObjectType lastDefBuildingType = null;
 
-            if (user.Buying.ShopTabs.TryGetValue(2, out defensiveBuildingList))
+            if (user.Buying.ShopTabs.TryGetValue((int) BuildingShopContext.Tabs.DefensiveBuildings, out defensiveBuildingList))
             {
                 if (defensiveBuildingList.Count == 0)
                 {

@@ -213,8 +213,8 @@ namespace Assets.ViewModel.Base.Forms.Ratings
                 .IfOk(cmd =>
                 {
                     var newCmd = (FindAllianceRatingCmd)cmd;
-                    newCmd.Response.Dto.Tops.TryGetValue(15, out var ratingTopPureTerritory);
-                    newCmd.Response.Dto.Tops.TryGetValue(14, out var rating);
+                    newCmd.Response.Dto.Tops.TryGetValue((long)RatingType.AlliancePureTerritory, out var ratingTopPureTerritory);
+                    newCmd.Response.Dto.Tops.TryGetValue((long)RatingType.AllianceInfluence, out var rating);
                     if (rating != null)
                     {
                         var place = rating.StartPosition + 1;
@@ -302,8 +302,8 @@ namespace Assets.ViewModel.Base.Forms.Ratings
                 .IfOk(cmd =>
                 {
                     var newCmd = (FindAlliancesRatingCmd) cmd;
-                    newCmd.Response.Dto.Tops.TryGetValue(15, out var ratingTopPureTerritory);
-                    newCmd.Response.Dto.Tops.TryGetValue(14, out var top);
+                    newCmd.Response.Dto.Tops.TryGetValue((long)RatingType.AlliancePureTerritory, out var ratingTopPureTerritory);
+                    newCmd.Response.Dto.Tops.TryGetValue((long)RatingType.AllianceInfluence, out var top);
 
                     if (top == null || top.Items.Count == 0)
                     {

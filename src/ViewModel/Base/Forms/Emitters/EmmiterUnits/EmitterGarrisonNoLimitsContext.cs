@@ -56,10 +56,10 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
 
             // A row with usage type 3 means your own troops are listed, so rows of type 2 are then
             // dropped from the result.
-            var mine = list.FirstOrDefault(context => (int) context.UsageTypeId == 3);
+            var mine = list.FirstOrDefault(context => (int) context.UsageTypeId == (int) TroopInSectorItemContext.UsageType.WarningMessage);
 
             UnitsList.Set(mine != null
-                ? list.Where(context => !((int) context.UsageTypeId == 2))
+                ? list.Where(context => !((int) context.UsageTypeId == (int) TroopInSectorItemContext.UsageType.EmptyUnitInfo))
                 : list);
         }
 

@@ -42,10 +42,10 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
             var unitsList = list.ToList();
             // If any entry has usage type 3, every entry with usage type 2 is dropped; with no
             // type 3 entry the list passes through unfiltered.
-            var maintainUnits = unitsList.FirstOrDefault(context => (int)context.UsageTypeId == 3);
+            var maintainUnits = unitsList.FirstOrDefault(context => (int)context.UsageTypeId == (int)TroopInSectorItemContext.UsageType.WarningMessage);
             var filteredUnitsList = maintainUnits == null
                 ? unitsList
-                : unitsList.Where(context => (int)context.UsageTypeId != 2);
+                : unitsList.Where(context => (int)context.UsageTypeId != (int)TroopInSectorItemContext.UsageType.EmptyUnitInfo);
             UnitsList.Set(filteredUnitsList);
 
         }
