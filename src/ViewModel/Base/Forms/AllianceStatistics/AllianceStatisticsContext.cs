@@ -144,14 +144,14 @@ namespace Assets.ViewModel.Base.Forms.AllianceStatistics
 
 			while (userEnumerator.MoveNext())
 			{
-				AllianceMember u = userEnumerator.Current;
+				AllianceMember member = userEnumerator.Current;
 
 				yield return new MemberStatisticsItemContext.State
 				{
 					KindId = (TroopsKindId)TabIndex.Value,
-					Member = u,
+					Member = member,
 					GroupId = TroopsGroup,
-					TowerDefence = towerDefence.Select(tower => tower.Value.Where(stat => stat.Key == u.UserId)).Sum(stats => stats.Sum(t =>
+					TowerDefence = towerDefence.Select(tower => tower.Value.Where(stat => stat.Key == member.UserId)).Sum(stats => stats.Sum(t =>
 					{
 						if (TroopsGroup != null)
 						{
@@ -159,7 +159,7 @@ namespace Assets.ViewModel.Base.Forms.AllianceStatistics
 						}
 						return t.Value.DefensivePowerByGroup.Sum(f => f.Value.Power);
 					})),
-					Note = AppModel.UserNotes[u.UserId] ?? new Model.Base.Gameplay.Users.Notes.UserNote(u.GameDataSummary, u.GeoLocation.ClusterCount)
+					Note = AppModel.UserNotes[member.UserId] ?? new Model.Base.Gameplay.Users.Notes.UserNote(member.GameDataSummary, member.GeoLocation.ClusterCount)
 				};
 			}
 		}

@@ -136,8 +136,8 @@ namespace Assets.ViewModel.Base.Forms.Bank
                 ShowTotalSapphiresValues.Set(AppModel.Settings.Features.AggressivePacks.ShowInTotal);
             }
             ShowContent.Set(Items.Count > 0);
-            string hsv = string.Empty;
-            string hsv2 = string.Empty;
+            string borderHsv = string.Empty;
+            string backgroundHsv = string.Empty;
             if (StaticData.Current.QuestData.AggressivePacksColors != null)
             {
                 var selectedIndex = state.ColorIndex >= StaticData.Current.QuestData.AggressivePacksColors.Count ? 0 : state.ColorIndex;
@@ -148,19 +148,19 @@ namespace Assets.ViewModel.Base.Forms.Bank
                 }
                 if (colorData.Hsv != null)
                 {
-                    hsv = colorData.Hsv[0].H + " " + colorData.Hsv[0].S + " " + colorData.Hsv[0].V;
+                    borderHsv = colorData.Hsv[0].H + " " + colorData.Hsv[0].S + " " + colorData.Hsv[0].V;
                     if (colorData.Hsv.Count > 1)
                     {
-                        hsv2 = colorData.Hsv[1].H + " " + colorData.Hsv[1].S + " " + colorData.Hsv[1].V;
+                        backgroundHsv = colorData.Hsv[1].H + " " + colorData.Hsv[1].S + " " + colorData.Hsv[1].V;
                     }
                     else
                     {
-                        hsv2 = hsv;
+                        backgroundHsv = borderHsv;
                     }
                 }
             }
-            RandomHsvBorderIndex.Set(hsv);
-            RandomHsvBackgroundIndex.Set(hsv2);
+            RandomHsvBorderIndex.Set(borderHsv);
+            RandomHsvBackgroundIndex.Set(backgroundHsv);
 
             Price.Set(string.IsNullOrEmpty(_currentProduct.Price) ? string.Format(UsdFormat, _currentProduct.Amount) : _currentProduct.Price);
 
@@ -178,8 +178,8 @@ namespace Assets.ViewModel.Base.Forms.Bank
             double goldForme;
             if (_discount != null)
             {
-                var discount1 = discount.GoldMoney * discPercent / 100;
-                goldForme = Math.Round(discount1 + discount1 * quest.BonusPercents / 100);
+                var discountedGold = discount.GoldMoney * discPercent / 100;
+                goldForme = Math.Round(discountedGold + discountedGold * quest.BonusPercents / 100);
             }
             else
             {

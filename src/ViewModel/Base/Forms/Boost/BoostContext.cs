@@ -557,19 +557,19 @@ namespace Assets.ViewModel.Base.Forms.Boost {
 
 			var constructionInfo = CurrentState.GetConstructionInfo(user);
 
-			var leftTimeConstraction = constructionInfo.GetProgress(user);
+			var constructionProgress = constructionInfo.GetProgress(user);
 
-			if ((constructionInfo.GetLeftTime(user) != null) && (leftTimeConstraction != null)) {
-				StartValue.Set(leftTimeConstraction.Value / 100f);
+			if ((constructionInfo.GetLeftTime(user) != null) && (constructionProgress != null)) {
+				StartValue.Set(constructionProgress.Value / 100f);
 
 				if (constructionInfo.GetLeftTime(user) == null) {
 					return;
 				}
 
-				var leftTimeConstraction1 = constructionInfo.GetLeftTime(user);
+				var leftTime = constructionInfo.GetLeftTime(user);
 
-				if (leftTimeConstraction1 != null) {
-					LeftTime.Set((float)leftTimeConstraction1.Value.TotalSeconds);
+				if (leftTime != null) {
+					LeftTime.Set((float)leftTime.Value.TotalSeconds);
 				}
 			} else {
 				// With no known time, the bar starts empty and the remaining time is infinite.

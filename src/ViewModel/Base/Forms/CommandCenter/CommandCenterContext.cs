@@ -170,20 +170,20 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter
 		{
 			// Garrisons at occupied locations, excluding alliance towers; with no alliance or no
 			// tower list, every occupied location counts.
-			var unitsCount1 = user.Units.FindInOccupatedLocationUnits();
-			var unitsCount = unitsCount1.Select(loc => loc.Key);
+			var occupiedLocationUnits = user.Units.FindInOccupatedLocationUnits();
+			var locationIds = occupiedLocationUnits.Select(loc => loc.Key);
 
 			if (user.Alliance.HasAlliance)
 			{
 				var towerIds = user.Alliance.Towers.OccupiedTowerIds;
 				if (towerIds != null)
 				{
-					unitsCount = unitsCount.Where(location => !towerIds.Contains(location));
+					locationIds = locationIds.Where(location => !towerIds.Contains(location));
 				}
 			}
 			// Each remaining location id is looked up in FindInLocationUnits, which is called
 			// again for every id, so each occupied id must also be a key there.
-			long LocationsGarrisonCountSum = unitsCount.Sum(locId => user.Units.FindInLocationUnits()[locId].TroopsPayload.Troops.Capacity());
+			long LocationsGarrisonCountSum = locationIds.Sum(locId => user.Units.FindInLocationUnits()[locId].TroopsPayload.Troops.Capacity());
 			LocationsGarrisonCount.Set(LocationsGarrisonCountSum);
 			FrontGarrisonCount.Set(GetGarrisonCount(user, UnitFilterStateId.InOtherSector));
 			// Home total adds own sector troops, allied troops in the sector and troops in the

@@ -286,10 +286,10 @@ namespace Assets.ViewModel.Base.Forms.DailyQuests
 
                 // create a handler for Buy Confirmation
                 Action onBuyConfirm = buyCmd.Execute;
-                var s = PurchaseConfirmationContext.State
+                var state = PurchaseConfirmationContext.State
                     .MakePurchaseConfirmation(_boostCost, onBuyConfirm);
 
-                AppViewModel.Popups.Open(PopupType.PurchaseConfirmationPopup, s);
+                AppViewModel.Popups.Open(PopupType.PurchaseConfirmationPopup, state);
             }
         }
         public enum CurrentStateEnum

@@ -449,10 +449,10 @@ namespace Assets.ViewModel.Base.Forms.DailyQuests
 			// and the fourth shows the limit message.
 			if (countUsedItems < AppModel.Settings.Features.BlackMarket.UsedBlackMarketItemResetDailyLimit)
 			{
-				int dailyQuestsCount2 = QuestsHelper.GetMaxDailyQuestsByKindAndVip(CurrentState.Type, vipLevel);
+				int maxDailyQuests = QuestsHelper.GetMaxDailyQuestsByKindAndVip(CurrentState.Type, vipLevel);
 				// A reset is offered only when fewer quests are shown than the maximum for this
 				// kind and level. Items.Count includes in-progress and completed quests.
-				if (dailyQuestsCount2 > Items.Count)
+				if (maxDailyQuests > Items.Count)
 				{
 					AppViewModel.Popups.Open(PopupType.UnlockDailyQuestsPopup, new UnlockDailyQuestsContext.State { BlackMarketItemId = _blackMarketItem.Id });
 				}

@@ -107,10 +107,10 @@ namespace Assets.ViewModel.Base.Forms.Emitters
                 yield break;
             foreach (var antigenTransfer in list)
             {
-                var a = new EmitterHistoryItemContext.State();
-                a.AntigenTransfer = antigenTransfer;
-                a.TowerId = id;
-                yield return a;
+                var itemState = new EmitterHistoryItemContext.State();
+                itemState.AntigenTransfer = antigenTransfer;
+                itemState.TowerId = id;
+                yield return itemState;
             }
         }
     }

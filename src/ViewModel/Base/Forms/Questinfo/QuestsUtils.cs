@@ -334,8 +334,8 @@ namespace Assets.ViewModel.Base.Forms.Questinfo {
 				case NordsBuildQuestPrototypes.Barracks:
 					return SetSlotForWizard(user, (int)NordsBuildingTargetSlots.Barracks, sotId);
 				case NordsBuildQuestPrototypes.Brewery2:
-					var brew2 = user.Sector.GetBuildingOnSlot((int) NordsBuildingTargetSlots.Brewery2);
-					return brew2 != null && brew2.Level == 1 ? (int) NordsBuildingTargetSlots.Brewery2 : SetSlotForWizard(user, (int)NordsBuildingTargetSlots.Brewery2, sotId);
+					var brewery = user.Sector.GetBuildingOnSlot((int) NordsBuildingTargetSlots.Brewery2);
+					return brewery != null && brewery.Level == 1 ? (int) NordsBuildingTargetSlots.Brewery2 : SetSlotForWizard(user, (int)NordsBuildingTargetSlots.Brewery2, sotId);
 				case NordsBuildQuestPrototypes.BuyTurretPromo:
 				case NordsBuildQuestPrototypes.BuyTurret:
 					return SetSlotForWizard(user, (int)NordsBuildingTargetSlots.Turret, sotId);

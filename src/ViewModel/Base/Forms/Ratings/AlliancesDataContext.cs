@@ -223,8 +223,8 @@ namespace Assets.ViewModel.Base.Forms.Ratings
                                 long? value = null;
                                 if (ratingTopPureTerritory != null)
                                 {
-                                    var ratingItem1 = ratingTopPureTerritory.Items.FirstOrDefault(r => r.EntityId == ratingItem.EntityId);
-                                    value = ratingItem1 != null ? ratingItem1.Points : 0;
+                                    var territoryItem = ratingTopPureTerritory.Items.FirstOrDefault(r => r.EntityId == ratingItem.EntityId);
+                                    value = territoryItem != null ? territoryItem.Points : 0;
                                 }
 
                                 var context = new RatingItemContext();

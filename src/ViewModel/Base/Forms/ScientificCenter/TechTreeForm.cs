@@ -196,9 +196,9 @@ namespace Assets.ViewModel.Base.Forms.ScientificCenter
 
 			// The search looks up by TypeId and should return this same context; the first
 			// matching cell is the one updated.
-			TechTreeElementContext t = FindTechTreeElementContext(so.TypeId);
-			if (t != null)
-				t.SetValues(user);
+			TechTreeElementContext element = FindTechTreeElementContext(so.TypeId);
+			if (element != null)
+				element.SetValues(user);
 		}
 
 		public void OpenBonusInfo()

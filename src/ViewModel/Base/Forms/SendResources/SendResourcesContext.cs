@@ -155,11 +155,11 @@ namespace Assets.ViewModel.Base.Forms.SendResources
 						{
 							MarkAsDirty();
 
-							var s = new CommandCenterContext.State
+							var state = new CommandCenterContext.State
 								{
 									TabToOpen = CommandCenterContext.Tab.MovingUnits
 								};
-							AppViewModel.Forms.Open(FormType.CommandCenter, s);
+							AppViewModel.Forms.Open(FormType.CommandCenter, state);
 
 							using (var user = AppModel.EditUserOrUseCurrent())
 							{
@@ -284,11 +284,11 @@ namespace Assets.ViewModel.Base.Forms.SendResources
 			{
 				if (user.Technologies.HasActiveTechnology((int)Assets.Model.Base.Gameplay.Common.SceneObjectTypes.TechnologyTypeId.TradeGate))
 				{
-					var s = new State
+					var state = new State
 						{
 							TargetUserId = id
 						};
-					AppViewModel.Forms.Open(FormType.SendResourcesForm, s);
+					AppViewModel.Forms.Open(FormType.SendResourcesForm, state);
 				}
 				else
 				{

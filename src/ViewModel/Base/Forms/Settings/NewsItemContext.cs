@@ -61,13 +61,13 @@ namespace Assets.ViewModel.Base.Forms.Settings
 
 			using (var user = AppModel.ReadUser())
 			{
-				var s = new NewsContext.State
+				var state = new NewsContext.State
 					{
 						Message = _message,
 						Index = user.Messages.GlobalMessages.IndexOf(_message)
 					};
 
-				AppViewModel.Forms.Open(FormType.NewsForm, s);
+				AppViewModel.Forms.Open(FormType.NewsForm, state);
 			}
 		}
 

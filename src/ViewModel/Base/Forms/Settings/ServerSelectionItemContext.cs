@@ -75,8 +75,8 @@ namespace Assets.ViewModel.Base.Forms.Settings
                 .IfFinished(() => IsInLoading.Set(false))
                 .IfOk(gameCmd =>
                 {
-                    var c = (Model.Base.Gameplay.Users.Notes.UserGetNotesCmd) gameCmd;
-                    var result = c.Response.Dto;
+                    var notesCmd = (Model.Base.Gameplay.Users.Notes.UserGetNotesCmd) gameCmd;
+                    var result = notesCmd.Response.Dto;
                     if (result == null || result.Notes == null)
                     {
                         OnError();

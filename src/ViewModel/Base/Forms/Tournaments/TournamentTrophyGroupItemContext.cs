@@ -68,7 +68,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
                 {
                     continue;
                 }
-                var p = new TournamentTrophyItemContext.Params
+                var trophyParams = new TournamentTrophyItemContext.Params
                 {
                     TournamentRewardItem = item,
                     CollectedPoints = collectedPoints,
@@ -78,7 +78,7 @@ namespace Assets.ViewModel.Base.Forms.Tournaments
                     IsSelected = (i == 1),
                     IsFirstInOptionalGroup = (i > 1 && j < i - 1)
                 };
-                var context = new TournamentTrophyItemContext(user, p);
+                var context = new TournamentTrophyItemContext(user, trophyParams);
                 context.AddOnSelectBonusHandler(OnSelectBonusGroup);
                 context.AddOnHighlightHandler(OnHighlightBonusGroup);
                 list.Add(context);

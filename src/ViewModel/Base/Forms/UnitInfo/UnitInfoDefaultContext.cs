@@ -59,16 +59,16 @@ namespace Assets.ViewModel.Base.Forms.UnitInfo
             var time = (long)(CurrentUnitType.SaleableInfo != null ? CurrentUnitType.SaleableInfo.GetLevelInfo(1).ConstructionSeconds : 0);
             _unitTrainingTime = Common.Misc.TroopsHelper.GetTrainingTimeWithBonuses(user, CurrentUnitType.Id, time, _troopsOwnerType);
 
-            double h = 0;
+            double hoursLimit = 0;
             if (user.ConstructionData.TroopsQueueHoursLimit != null)
             {
                 // GroupId is read here without checking IsTroop, so TroopsInfo must be set for
                 // every type shown on this form.
-                user.ConstructionData.TroopsQueueHoursLimit.TryGetValue((int)CurrentUnitType.TroopsInfo.GroupId, out h);
+                user.ConstructionData.TroopsQueueHoursLimit.TryGetValue((int)CurrentUnitType.TroopsInfo.GroupId, out hoursLimit);
             }
-            // If there is no limit table or no entry for this group, h stays 0. Then any positive
+            // If there is no limit table or no entry for this group, hoursLimit stays 0. Then any positive
             // training time exceeds the limit.
-            _trainingTimeLimitation = TimeSpan.FromHours(h);
+            _trainingTimeLimitation = TimeSpan.FromHours(hoursLimit);
 
             // Robots and non-player owners skip cost, time and building setup. The target building
             // type then stays null, and BuyUnits returns early for them.
@@ -167,10 +167,10 @@ namespace Assets.ViewModel.Base.Forms.UnitInfo
             QueueTrainingTime.Set(FormatHelper.GetDateTimeString(_trainingTimeLimitation-qTime, DateFormatModes.Full, false, true, false, false));
 
             var val = (int)Math.Round(SliderSelectorValue.Value);
-            var t = TimeSpan.FromSeconds(_unitTrainingTime * val);
+            var selectedTime = TimeSpan.FromSeconds(_unitTrainingTime * val);
             // Despite its name, this flag is true when the order fits, meaning selected time plus
             // queued time is within the limit. BuyUnits relies on that sense.
-            TrainingTimeLimitExceeded.Set(t + qTime <= _trainingTimeLimitation);
+            TrainingTimeLimitExceeded.Set(selectedTime + qTime <= _trainingTimeLimitation);
         }
 
         protected override void ChangeSelectedValue()

@@ -108,8 +108,8 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.MiscItems
                     cmd.Execute();
                     break;
                 default:
-                    var cmd2 = new SelectSectorSkinCmd(-1);
-                    cmd2.Execute();
+                    var clearSkinCmd = new SelectSectorSkinCmd(-1);
+                    clearSkinCmd.Execute();
                     break;
             }
         }
@@ -129,8 +129,8 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.MiscItems
             // The skin is applied only after the purchase succeeds.
             cmd.IfOk(x =>
                          {
-                             var cmd2 = new SelectSectorSkinCmd(Type.Value.Id);
-                             cmd2.Execute();
+                             var selectCmd = new SelectSectorSkinCmd(Type.Value.Id);
+                             selectCmd.Execute();
                          });
             cmd.Execute();
         }

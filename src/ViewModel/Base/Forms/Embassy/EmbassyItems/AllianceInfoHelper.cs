@@ -16,9 +16,9 @@ namespace Assets.ViewModel.Base.Forms.Embassy.EmbassyItems
 		public static string GetAllianceOccupiedTerritoryString(double val)
 		{
 			var terr = Math.Ceiling(Math.Round(val, 2));
-			var r = Math.Round(terr/1000, 1);
-			var res = r > 1
-				? string.Format("{0} {1}", r, Localizer.Instance.Localize("controls-allianceRatingItem-towersAreaOverThousandSquare"))
+			var thousands = Math.Round(terr/1000, 1);
+			var res = thousands > 1
+				? string.Format("{0} {1}", thousands, Localizer.Instance.Localize("controls-allianceRatingItem-towersAreaOverThousandSquare"))
 				: string.Format("{0} {1}", terr, Localizer.Instance.Localize("controls-allianceRatingItem-towersAreaLessThousandSquare"));
 			return res;
 		}

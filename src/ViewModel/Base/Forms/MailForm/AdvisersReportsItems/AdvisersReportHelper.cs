@@ -369,11 +369,11 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 					{
 						// When the user neither defended their own sector nor attacked someone
 						// else's, the attacker is shown; otherwise the sector owner.
-						var u = !isDefense && !isAttack ? message.Body.BattleResult.AttackerUserId : message.Body.BattleResult.SectorUserId;
-						if (u < 0)
-							res.LocationNote = AppModel.LocationNotes[-u];
+						var shownId = !isDefense && !isAttack ? message.Body.BattleResult.AttackerUserId : message.Body.BattleResult.SectorUserId;
+						if (shownId < 0)
+							res.LocationNote = AppModel.LocationNotes[-shownId];
 						else
-							res.UserNote = AppModel.UserNotes[u];
+							res.UserNote = AppModel.UserNotes[shownId];
 					}
 				}
 			}
@@ -405,10 +405,10 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 			}
 			else if (br.SectorTypeId == MapObjectTypeId.RaidLocation)
 			{
-				var l = user.Raids.Locations.FirstOrDefault(l1 => l1.Id == br.SectorUserId);
+				var raidLocation = user.Raids.Locations.FirstOrDefault(l => l.Id == br.SectorUserId);
 				// In non-defensive raid locations the user was the attacker, so the user's own
 				// note is shown; defensive ones leave this side empty.
-				if (l != null && l.Type.KindId != RaidLocationKindId.Defensive)
+				if (raidLocation != null && raidLocation.Type.KindId != RaidLocationKindId.Defensive)
 					res.UserNote = AppModel.UserNotes[user.Id];
 			}
 			else
@@ -458,8 +458,8 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 				}
 				else if (br.SectorTypeId == MapObjectTypeId.RaidLocation)
 				{
-					var l = user.Raids.Locations.FirstOrDefault(l1 => l1.Id == br.SectorUserId);
-					if (l != null && l.Type.KindId == RaidLocationKindId.Defensive)
+					var raidLocation = user.Raids.Locations.FirstOrDefault(l => l.Id == br.SectorUserId);
+					if (raidLocation != null && raidLocation.Type.KindId == RaidLocationKindId.Defensive)
 						res.UserNote = AppModel.UserNotes[user.Id];
 				}
 				else
@@ -775,8 +775,8 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 			{
 				return Localizer.Instance.Localize("common-morgana");
 			}
-			var u = AppModel.UserNotes[br.AttackerUserId];
-			return u == null ? "[attacker]" : u.SectorName;
+			var attackerNote = AppModel.UserNotes[br.AttackerUserId];
+			return attackerNote == null ? "[attacker]" : attackerNote.SectorName;
 		}
 
 		private static string GetDefenderName(Message message)
@@ -787,8 +787,8 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 			{
 				return Localizer.Instance.Localize("common-morgana");
 			}
-			var u = AppModel.UserNotes[br.DefenderUserId];
-			return u == null ? "[defender]" : u.SectorName;
+			var defenderNote = AppModel.UserNotes[br.DefenderUserId];
+			return defenderNote == null ? "[defender]" : defenderNote.SectorName;
 		}
 
 		private static string GetSectorOwnerName(Message message)
@@ -801,9 +801,9 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 			// Only a defender different from the sector owner counts as an occupier.
 			if (message.Body.BattleResult.DefenderUserId != message.Body.BattleResult.SectorUserId)
 			{
-				var u = AppModel.UserNotes[message.Body.BattleResult.DefenderUserId];
-				if (u != null)
-					return u.SectorName;
+				var occupierNote = AppModel.UserNotes[message.Body.BattleResult.DefenderUserId];
+				if (occupierNote != null)
+					return occupierNote.SectorName;
 			}
 			return "[sectorOccupier]";
 		}
@@ -817,9 +817,9 @@ namespace Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 			{
 				if (br.SectorUserId >= 0)
 				{
-					var u = AppModel.UserNotes[message.Body.BattleResult.SectorUserId];
-					if (u != null)
-						return Localizer.Instance.Localize("tools-adviserReports-user_sector", u.SectorName);
+					var ownerNote = AppModel.UserNotes[message.Body.BattleResult.SectorUserId];
+					if (ownerNote != null)
+						return Localizer.Instance.Localize("tools-adviserReports-user_sector", ownerNote.SectorName);
 					return "[sectorOwnerOrSectorName]";
 				}
 			}
