@@ -144,12 +144,9 @@ namespace Assets.ViewModel.Base.Forms.AllianceSettings
       AllianceExtension allianceExtension = StaticData.Current.AllianceData.AllianceExtensions.FirstOrDefault<AllianceExtension>( e => e.MembersLimit == this._currentMembersLimit + 10 );
       if (allianceExtension == null)
         return;
-      PopupManager popups = AppViewModel.Popups;
-      int purchaseConfirmation = (int) PopupType.PurchaseConfirmationPopup;
       // The extend command runs only when the purchase is confirmed, and a message box follows
       // success.
-      PurchaseConfirmationContext.State state = PurchaseConfirmationContext.State.MakePurchaseConfirmation( allianceExtension.Price, new System.Action( new AllianceExtendCmd( this.CurrentState.AllianceId, allianceExtension ).IfOk(  ( System.Action<Model.Base.Network.GameServer.IGameCmd>) ( cmd => AppViewModel.Dialogs.OpenMessageBox( Assets.Model.Base.Common.Localization.Localizer.Instance.Localize( "popup-messageBox-allianceMemenbersCapacityIncreased" ), DialogResult.Ok, true, null, null, null ) ) ).Execute ), new System.DateTime?() ).ApplyText( Assets.Model.Base.Common.Localization.Localizer.Instance.Localize( "popup-purchaseConformation-increaseMembersCapacityInfoText" ,  allianceExtension.MembersLimit), null);
-      popups.Open((PopupType) purchaseConfirmation, state);
+      AppViewModel.Popups.Open(PopupType.PurchaseConfirmationPopup, PurchaseConfirmationContext.State.MakePurchaseConfirmation( allianceExtension.Price, new System.Action( new AllianceExtendCmd( this.CurrentState.AllianceId, allianceExtension ).IfOk(  ( System.Action<Model.Base.Network.GameServer.IGameCmd>) ( cmd => AppViewModel.Dialogs.OpenMessageBox( Assets.Model.Base.Common.Localization.Localizer.Instance.Localize( "popup-messageBox-allianceMemenbersCapacityIncreased" ), DialogResult.Ok, true, null, null, null ) ) ).Execute ), new System.DateTime?() ).ApplyText( Assets.Model.Base.Common.Localization.Localizer.Instance.Localize( "popup-purchaseConformation-increaseMembersCapacityInfoText" ,  allianceExtension.MembersLimit), null));
     }
 
     public class State

@@ -310,8 +310,7 @@ namespace Assets.ViewModel.Base.Forms.Bank
             double discPercent = Math.Round((discount.AmountOld - discount.AmountNew) / discount.AmountOld * 100);
             var calculatedSaleDiscount = Math.Round(discPercent / 5) * 5;            
             var oldValue = parsedAmount / ( 1 - (calculatedSaleDiscount / 100));
-            var result = string.Format("{0:F2} {1}", oldValue, currencyCode);
-            return result;
+            return string.Format("{0:F2} {1}", oldValue, currencyCode);
         }
 
         public void OnGetPack()

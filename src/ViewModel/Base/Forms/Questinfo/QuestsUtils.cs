@@ -357,8 +357,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo {
 			var building = user.Sector.GetBuildingOnSlot (targetSlot);
 			if (building != null) {
 				if (building.InProgress == false || building.TypeId != sotId) {
-					var slot = user.Sector.GetTargetSlot(sotId);
-					return slot;
+					return user.Sector.GetTargetSlot(sotId);
 				}
 			}
 			return targetSlot;

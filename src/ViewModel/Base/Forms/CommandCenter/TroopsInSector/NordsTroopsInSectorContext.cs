@@ -87,8 +87,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.TroopsInSector
 		/// </summary>
 		private void Send(TroopsFilterCategories filterCategory, TroopsOrderId orderId)
 		{
-			FormManager form = AppViewModel.Forms;
-			form.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
+			AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
 			{
 				FilterSettings = new TroopsFilterHelper.FilterSettings
 				{
@@ -120,8 +119,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.TroopsInSector
 
 		public void OpenBunker()
 		{
-			FormManager form = AppViewModel.Forms;
-			form.Open(FormType.BunkerForm, new BunkerContext.State
+			AppViewModel.Forms.Open(FormType.BunkerForm, new BunkerContext.State
 			{
 				TabToOpen = BunkerContext.Tab.TroopsInfo
 			});

@@ -246,8 +246,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.TroopsInSector
 
 	    private void OpenTroopsInfoForm()
 	    {
-			FormManager form = AppViewModel.Forms;
-			form.Open(FormType.TroopsInfo, new TroopsInfoContext.State
+			AppViewModel.Forms.Open(FormType.TroopsInfo, new TroopsInfoContext.State
 			{
 				FilterSettings = new TroopsFilterHelper.FilterSettings
 				{
@@ -284,8 +283,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.TroopsInSector
 
 		protected virtual void OpenTroopsSendingFormCallback(long userId, long targetUserId, long unitId, TroopsOrderId orderId)
 	    {
-			FormManager form = AppViewModel.Forms;
-			form.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
+			AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
 			{
 				FilterSettings = new TroopsFilterHelper.FilterSettings
                 {

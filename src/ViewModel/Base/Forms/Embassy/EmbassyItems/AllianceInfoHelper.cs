@@ -17,10 +17,9 @@ namespace Assets.ViewModel.Base.Forms.Embassy.EmbassyItems
 		{
 			var terr = Math.Ceiling(Math.Round(val, 2));
 			var thousands = Math.Round(terr/1000, 1);
-			var res = thousands > 1
+			return thousands > 1
 				? string.Format("{0} {1}", thousands, Localizer.Instance.Localize("controls-allianceRatingItem-towersAreaOverThousandSquare"))
 				: string.Format("{0} {1}", terr, Localizer.Instance.Localize("controls-allianceRatingItem-towersAreaLessThousandSquare"));
-			return res;
 		}
 
 		public static string GetUserPointsForTerrytoryString(UserReadContext user)
