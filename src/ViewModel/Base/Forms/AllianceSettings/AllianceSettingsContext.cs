@@ -134,7 +134,7 @@ namespace Assets.ViewModel.Base.Forms.AllianceSettings
           AcademyWasEverEnabled = new bool?( true )
         };
       // The form returns to the previous one only after the server accepts the command.
-      new UpdateAllianceSettingsCmd( string.Empty, descriptionText, this.RequiredLevel.Value, false, this._language, this._allianceAcademyData ).IfOk( ( System.Action<Model.Base.Network.GameServer.IGameCmd>) ( cmd => AppViewModel.Forms.OpenPrevious() ) ).Execute();
+      new UpdateAllianceSettingsCmd( string.Empty, descriptionText, this.RequiredLevel.Value, false, this._language, this._allianceAcademyData ).IfOk( cmd => AppViewModel.Forms.OpenPrevious() ).Execute();
     }
 
     public void IncreaseMembersCapacity()
@@ -146,7 +146,7 @@ namespace Assets.ViewModel.Base.Forms.AllianceSettings
         return;
       // The extend command runs only when the purchase is confirmed, and a message box follows
       // success.
-      AppViewModel.Popups.Open(PopupType.PurchaseConfirmationPopup, PurchaseConfirmationContext.State.MakePurchaseConfirmation( allianceExtension.Price, new System.Action( new AllianceExtendCmd( this.CurrentState.AllianceId, allianceExtension ).IfOk(  ( System.Action<Model.Base.Network.GameServer.IGameCmd>) ( cmd => AppViewModel.Dialogs.OpenMessageBox( Assets.Model.Base.Common.Localization.Localizer.Instance.Localize( "popup-messageBox-allianceMemenbersCapacityIncreased" ), DialogResult.Ok, true, null, null, null ) ) ).Execute ), new System.DateTime?() ).ApplyText( Assets.Model.Base.Common.Localization.Localizer.Instance.Localize( "popup-purchaseConformation-increaseMembersCapacityInfoText" ,  allianceExtension.MembersLimit), null));
+      AppViewModel.Popups.Open(PopupType.PurchaseConfirmationPopup, PurchaseConfirmationContext.State.MakePurchaseConfirmation( allianceExtension.Price, new System.Action( new AllianceExtendCmd( this.CurrentState.AllianceId, allianceExtension ).IfOk( cmd => AppViewModel.Dialogs.OpenMessageBox( Assets.Model.Base.Common.Localization.Localizer.Instance.Localize( "popup-messageBox-allianceMemenbersCapacityIncreased" ), DialogResult.Ok, true, null, null, null ) ).Execute ), new System.DateTime?() ).ApplyText( Assets.Model.Base.Common.Localization.Localizer.Instance.Localize( "popup-purchaseConformation-increaseMembersCapacityInfoText" ,  allianceExtension.MembersLimit), null));
     }
 
     public class State

@@ -70,9 +70,9 @@ namespace Assets.ViewModel.Base.Forms.Virality
                             SocialId = item.FromSocialId,
                             SocialIdType = item.FromSocialIdType,
                             PortraitUrl = portraitUrl,
-                            Name = note == null ? (string)null : note.Name,
-                            ShortPortraitUrl = note == null ? (string)null : note.SmallPortraitUrl,
-                            ShortPortraitId = note == null ? (string)null : note.SmallPortraitId,
+                            Name = note == null ? null : note.Name,
+                            ShortPortraitUrl = note == null ? null : note.SmallPortraitUrl,
+                            ShortPortraitId = note == null ? null : note.SmallPortraitId,
                             FacebookSigned = note == null ? false : note.FacebookSigned,
                             GiftResources = item.Resources
                         }.Set(user, item);
