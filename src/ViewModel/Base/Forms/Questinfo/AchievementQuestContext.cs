@@ -7,6 +7,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 	using Assets.Model.Base.Gameplay.Quests.Completions;
 	using Assets.Model.Base.Gameplay.Quests.Data;
 	using Assets.Model.Base.Gameplay.Troops;
+	using Assets.Model.Base.Gameplay.Quests;
 	using Assets.ViewModel.Base.Common.Contextes.Core;
 	using Assets.ViewModel.Base.Common.Misc;
 	using Assets.ViewModel.Base.Common.Navigation;
@@ -216,7 +217,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 			}
 
 			// Quest 200161 always shows the progress slider
-			if (state.PrototypeId == 200161)
+			if (state.PrototypeId == FluentQuestId.FinishAllTutorial)
 			{
 				return true;
 			}

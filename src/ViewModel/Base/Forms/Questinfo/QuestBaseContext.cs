@@ -568,7 +568,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
 
         public void OnInitQuest()
         {
-            if (!CurrentQuestState.IsNull && (_prototypeId == 200161))
+            if (!CurrentQuestState.IsNull && (_prototypeId == FluentQuestId.FinishAllTutorial))
                 AppViewModel.Forms.OpenPrevious();
             else
                 AppViewModel.Forms.Close();

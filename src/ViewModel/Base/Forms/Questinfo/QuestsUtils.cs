@@ -9,6 +9,7 @@ using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Troops;
+using Assets.Model.Base.Gameplay.Quests;
 
 namespace Assets.ViewModel.Base.Forms.Questinfo {
 	using Localization = Assets.Model.Base.Common.Localization;
@@ -162,7 +163,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo {
 			if (quest.PrototypeId == 200121) {
 				return QuestTargetType.Embassy;
 			}
-			if (quest.PrototypeId == 200161) {
+			if (quest.PrototypeId == FluentQuestId.FinishAllTutorial) {
 				return QuestTargetType.TutorialQuests;
 			}
 			if (quest.PrototypeId == 200181) {

@@ -13,6 +13,7 @@ namespace Assets.ViewModel.Base.Forms.Quests
     using System.Collections.Generic;
     using System.Linq;
     using UnityEngine;
+    using Assets.Model.Base.Gameplay.Quests;
 
     /// <summary>
     /// Screen context for the quest list: a recommended quest shown apart, then the grouped list of
@@ -102,7 +103,7 @@ namespace Assets.ViewModel.Base.Forms.Quests
                                             && staticQuestData.TutotialQuestMaxPrototypeId != null  && questPrototypeId <= staticQuestData.TutotialQuestMaxPrototypeId);
             // Prototype 200161 is the quest whose completion marks the tutorial as done; it is
             // also pinned first in the tutorial group while open.
-            var questState = user.Quests.GetStateByPrototype(200161);
+            var questState = user.Quests.GetStateByPrototype(FluentQuestId.FinishAllTutorial);
             TutorialCompleted.Set(questState != null && questState.StateId == QuestStateId.Completed);
         }
 
@@ -218,7 +219,7 @@ namespace Assets.ViewModel.Base.Forms.Quests
             // At most 4 tutorial entries. When quest 200161 is open it takes one slot and goes
             // first, and the rest are cut to 3.
             var questTutorialCout = 4;
-            var state = user.Quests.GetStateByPrototype(200161);
+            var state = user.Quests.GetStateByPrototype(FluentQuestId.FinishAllTutorial);
             if (state != null && state.StateId != QuestStateId.Completed)
             {
                 --questTutorialCout;
@@ -227,7 +228,7 @@ namespace Assets.ViewModel.Base.Forms.Quests
 
             // 200161 is dropped here so it never appears twice when it was added above.
             var tutorialQuests = user.Quests.GetTutorialQuests()
-                                                  .Where(qs => !IsRecommended(qs, recommendedQuestId) && qs.PrototypeId != 200161)
+                                                  .Where(qs => !IsRecommended(qs, recommendedQuestId) && qs.PrototypeId != FluentQuestId.FinishAllTutorial)
                                                   .Take(questTutorialCout)
                                                   .Select(qs => CreateContext(user, qs, closeQuestContext));
 

@@ -187,7 +187,7 @@ namespace Assets.ViewModel.Base.Forms.Quests
             }
 
             // Prototype 200161 and raid story quests are both flagged as the final tutorial quest.
-            IsFinalTutorialQuest.Set(questState.PrototypeId == 200161 ||
+            IsFinalTutorialQuest.Set(questState.PrototypeId == FluentQuestId.FinishAllTutorial ||
                                      quest.CategoryId == QuestCategoryId.RaidStory);
             QuestProgress.Set(_data.State);
 

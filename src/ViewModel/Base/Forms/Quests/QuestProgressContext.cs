@@ -21,6 +21,7 @@ using Assets.ViewModel.Base.Forms.Boost;
 using Assets.ViewModel.Base.Forms.Questinfo;
 using Assets.ViewModel.Base.Popups;
 using Assets.Model.Base.Common.Localization;
+using Assets.Model.Base.Gameplay.Quests;
 
 #endregion
 
@@ -115,7 +116,7 @@ namespace Assets.ViewModel.Base.Forms.Quests
             // A quest with no completions is subscribed only for the prototype id that
             // ShowFinalTutorialQuestProgress handles. Any other quest without completions gets no
             // updates.
-            if (state.Completions == null && state.PrototypeId != 200161) 
+            if (state.Completions == null && state.PrototypeId != FluentQuestId.FinishAllTutorial) 
                 return;
 
             Subscriber.Enable(user.Quests.QuestStateChanged, state);
@@ -165,7 +166,7 @@ namespace Assets.ViewModel.Base.Forms.Quests
 
             // This prototype id is routed to ShowFinalTutorialQuestProgress, which measures
             // completed tutorial quests rather than completions.
-            if (state.PrototypeId == 200161)
+            if (state.PrototypeId == FluentQuestId.FinishAllTutorial)
                 ShowFinalTutorialQuestProgress(user, state);
             else
                 UpdateProgress(user, state);
@@ -195,7 +196,7 @@ namespace Assets.ViewModel.Base.Forms.Quests
             {
                 var state = _questStateRef.Get(user);
                 var sceneObject = _requiredUserRef.Get(user);
-                var isFinalTutorialQuest = state.PrototypeId == 200161;
+                var isFinalTutorialQuest = state.PrototypeId == FluentQuestId.FinishAllTutorial;
                 var isCompleted = state.StateId == QuestStateId.Completed;
                 var isOnConstruction = sceneObject != null && sceneObject.ConstructionInfo.IsInProgress;
                 // A goal counts as multi-step only when both counts are known and more than one
@@ -407,7 +408,7 @@ namespace Assets.ViewModel.Base.Forms.Quests
 
         void ShowFinalTutorialQuestProgress(UserReadContext user, QuestState questState)
         {
-            if (questState.PrototypeId != 200161)
+            if (questState.PrototypeId != FluentQuestId.FinishAllTutorial)
                 return;
 
             var progressTitle = user.Quests.GetCompletedTutorialQuestsAmount();
