@@ -218,9 +218,8 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
                 return Enumerable.Empty<BlackMarketItemBaseContext.Parameters>();
             }
 
-            // In BuyableItems the upper id bound is narrower than in the other states. Both bounds
-            // are raw ids cast to BlackMarketItemId.
-            var maxId = (BlackMarketItemId)(state == State.BuyableItems ? 404 : 411);
+            // In BuyableItems the upper id bound is narrower than in the other states.
+            var maxId = state == State.BuyableItems ? BlackMarketItemId.Gem2ChestsLvl3To5 : BlackMarketItemId.Gem2ChestsLvl3To5Bonus;
 
             return GetMergedItems(user, 
                 state,

@@ -6,6 +6,7 @@ using Assets.ViewModel.Base.Common.Misc;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 
 namespace Assets.ViewModel.Base.Forms.BuildingInfo {
   /// <summary>
@@ -35,19 +36,19 @@ namespace Assets.ViewModel.Base.Forms.BuildingInfo {
       var hasNextLevelData = sceneObject.IsUpgradeable && sceneObject.IsBuilt;
 
       switch (sceneObject.TypeId) {
-        case 107:
+        case BuildingTypeId.BuildingIdFinancialCorporation:
           this.CurrLevelBonus.SetFunctionalBonus(bonus);
           if (hasNextLevelData) {
             this.NextLevelBonus.SetFunctionalBonus(BuildingBonus.GetBonus(sceneObject.Type, sceneObject.NextLevel));
           }
           break;
-        case 800:
+        case BuildingTypeId.BuildingIdExtractorRig:
           this.CurrLevelBonus.SetExtractorRigBonus(bonus);
           if (hasNextLevelData) {
             this.NextLevelBonus.SetExtractorRigBonus(BuildingBonus.GetBonus(sceneObject.Type, sceneObject.NextLevel));
           }
           break;
-        case 151:
+        case BuildingTypeId.BuildingIdGemsLab:
           // Math.Max keeps an object at level 0 reading level 1 data.
           var level = sceneObject.Type.BuildingInfo.GetLevelInfo(Math.Max(1, sceneObject.Level)).GemCraftLevelLimit;
           // When the level has no gem craft limit, the row is left unchanged.

@@ -65,7 +65,7 @@ namespace Assets.ViewModel.Base.Forms.BuildingInfo
         {
             switch (so.TypeId)
             {
-                case 152:
+                case BuildingTypeId.BuildingIdHospital:
                     var discount = user.GlobalEvents.StaticDiscounts.Get(StaticDiscountTypeId.Resurrection);
                     // The resurrection text takes one format argument: the static discount from
                     // StaticData below level 5 or when no active discount exists, else the event

@@ -67,7 +67,7 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
 
             // This single part of this one technology cannot be bought, so only a message is
             // shown.
-            if (Type.Value.Id == 1076 && PartNumber.Value == 2)
+            if (Type.Value.Id == (int)TechnologyTypeId.Airbase && PartNumber.Value == 2)
             {
                 AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-techInfo-drawings-questDrawing"), DialogResult.Ok);
                 return;

@@ -574,7 +574,7 @@ namespace Assets.ViewModel.Base.Forms.TechInfo
                 return;
 
             // For technology type 1050 only the first dependent object is listed.
-            if (so.TypeId == 1050)
+            if (so.TypeId == (int)TechnologyTypeId.CommandCenter)
             {
                 dependedObjectsRequired = new List<RequiredObject> { dependedObjectsRequired[0] };
             }

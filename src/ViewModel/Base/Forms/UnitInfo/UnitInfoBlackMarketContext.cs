@@ -13,6 +13,7 @@ using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Common.Navigation;
 using Assets.ViewModel.Base.Popups;
 using Assets.Model.Base.Common.Localization;
+using Assets.Model.Base.Gameplay.Troops;
 
 namespace Assets.ViewModel.Base.Forms.UnitInfo
 {
@@ -37,7 +38,7 @@ namespace Assets.ViewModel.Base.Forms.UnitInfo
         {
             // Unit type 9032 gets a minimum of 3, overriding the static minimum. For other types
             // the minimum set in Refresh stays.
-            if(CurrentUnitType.Id == 9032)
+            if(CurrentUnitType.Id == (int)TroopsTypeId.SpecialForcesInfantryUnit5)
             {
                 MinUnitQuantity.Set(3);
                 MinUnitQuantityLabel.Set(3);

@@ -128,15 +128,15 @@ namespace Assets.ViewModel.Base.Forms.UnitInfo
             switch (CurrentUnitType.TroopsInfo.GroupId)
             {
                 case TroopsGroupId.Infantry:
-                    return 112;
+                    return BuildingTypeId.BuildingIdBarracks;
                 case TroopsGroupId.Armoured:
-                    return 114;
+                    return BuildingTypeId.BuildingIdMotorizedInfantryFactory;
                 case TroopsGroupId.Artillery:
-                    return 116;
+                    return BuildingTypeId.BuildingIdArtillerySystemsCenter;
                 case TroopsGroupId.Aerospace:
-                    return 118;
+                    return BuildingTypeId.BuildingIdAirbase;
                 default:
-                    return 112;
+                    return BuildingTypeId.BuildingIdBarracks;
             }
         }
 

@@ -7,6 +7,7 @@ using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Effects;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
@@ -139,7 +140,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.ResourceItems
                     
                     // Money consumption reduce gives 1 only when its power equals the money value
                     // of shop item 8050. If that item is missing it gives 0.
-                    var blackMarketItem = StaticData.Current.BlackMarketData.GetType(8050);
+                    var blackMarketItem = StaticData.Current.BlackMarketData.GetType((int)BlackMarketItemId.Boost1DayMoneyConsumption50);
 
                     if (blackMarketItem == null)
                         return 0;
