@@ -72,7 +72,7 @@ namespace Assets.ViewModel.Base.Forms.BuildingInfo
                     // discount value.
                     return string.Format(so.Type.DescriptionExteneded, (discount == null || user.Experience.Level < 5) ? StaticData.Current.ResurrectionData.StaticDiscount : discount.Value);
 
-                case 850:
+                case BuildingTypeId.BuildingIdLogisticsCenter:
                     // Without Facebook use, type 850 gets a separate localized text instead of the
                     // type's own description.
                     return AppViewModel.Facebook.CanUse ? so.Type.DescriptionExteneded : Localizer.Instance.Localize("building-description-id850-china");

@@ -374,15 +374,15 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
                     break;
 
                 case QuestsUtils.QuestTargetType.BunkerSendTroops:
-                    _transferAction = (() => MoveTotargetBuilding(150));
+                    _transferAction = (() => MoveTotargetBuilding(BuildingTypeId.BuildingIdBunker));
                     break;
 
                 case QuestsUtils.QuestTargetType.UpgradeKeep:
-                    _transferAction = (() => MoveTotargetBuilding(110));
+                    _transferAction = (() => MoveTotargetBuilding(BuildingTypeId.BuildingIdCommandCenter));
                     break;
 
                 case QuestsUtils.QuestTargetType.BunkerUpgrade:
-                    _transferAction = (() => MoveTotargetBuilding(150));
+                    _transferAction = (() => MoveTotargetBuilding(BuildingTypeId.BuildingIdBunker));
                     break;
 
                 case QuestsUtils.QuestTargetType.RadarMines:
@@ -402,7 +402,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
                     break;
 
                 case QuestsUtils.QuestTargetType.Hospital:
-                    _transferAction = (() => MoveTotargetBuilding(152));
+                    _transferAction = (() => MoveTotargetBuilding(BuildingTypeId.BuildingIdHospital));
                     break;
 
                 case QuestsUtils.QuestTargetType.BlackMarket:

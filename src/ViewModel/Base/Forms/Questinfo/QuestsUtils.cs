@@ -190,7 +190,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo {
 				if ( type.IsBuilding ) {
 					// Building type id 150 leads to the bunker upgrade instead of the generic
 					// building target.
-					if (type.Id == 150)
+					if (type.Id == BuildingTypeId.BuildingIdBunker)
 						return QuestTargetType.BunkerUpgrade;
 					return QuestTargetType.Building;
 				}

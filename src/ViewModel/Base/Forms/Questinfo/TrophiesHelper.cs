@@ -1012,7 +1012,7 @@ namespace Assets.ViewModel.Base.Forms.Questinfo
         private static bool UserHasAllKeys(UserReadContext user)
         {
             var activeKeysCount = 3 - user.Gem.ActiveGemsCount;
-            var alreadyHaveKeysInWarehouse = user.BlackMarket.GetItemsCount(800);
+            var alreadyHaveKeysInWarehouse = user.BlackMarket.GetItemsCount((int)BlackMarketItemId.SlotActivator);
             return activeKeysCount - alreadyHaveKeysInWarehouse == 0;
         }
 

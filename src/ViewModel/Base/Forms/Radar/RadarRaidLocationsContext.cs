@@ -6,6 +6,7 @@ using Assets.Model.Base.Gameplay.Quests.Completions;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Raids.Data;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
+using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
@@ -186,10 +187,10 @@ namespace Assets.ViewModel.Base.Forms.Radar
 
 			AppViewModel.Popups.Open(PopupType.UseItemConfirmationPopup, new UseItemConfirmationContext.State
 			{
-				BlackMarketItemId = 10020,
+				BlackMarketItemId = (int)BlackMarketItemId.AdditionalRaidLocation5A5D,
 				Header = Localizer.Instance.Localize("popups-useItemConfirmationPopup-additionalRobberyItem-title"),
 				Description = string.Format("{0} \n {1}", Localizer.Instance.Localize("popups-useItemConfirmationPopup-additionalRobberyItem-description"), Localizer.Instance.Localize("forms-blackMarket-additionalRoberyItem-availableAmountInfo",availableAmount)),
-				UseItemAction = () => new ActivateBlackMarketItemCmd(10020).Execute()
+				UseItemAction = () => new ActivateBlackMarketItemCmd((int)BlackMarketItemId.AdditionalRaidLocation5A5D).Execute()
 			});
 		}
 	}

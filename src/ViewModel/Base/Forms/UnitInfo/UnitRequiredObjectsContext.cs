@@ -4,6 +4,7 @@ using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Static;
+using Assets.Model.Base.Gameplay.Troops;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls;
@@ -47,7 +48,7 @@ namespace Assets.ViewModel.Base.Forms.UnitInfo
 							RequiredItems.Set(RequiredObjectsContext.GetRequiredObjList(missing, false));
 							_mode = UnitInfoContext.UnitInfoFormMode.SomeMissing;
 						}
-				        else if (type.Id == 45 || type.Id == 46 || type.Id == 47 || type.Id == 48)
+				        else if (type.Id == (int)TroopsTypeId.SpecialForcesInfantryUnit1 || type.Id == (int)TroopsTypeId.SpecialForcesInfantryUnit2 || type.Id == (int)TroopsTypeId.SpecialForcesInfantryUnit3 || type.Id == (int)TroopsTypeId.SpecialForcesInfantryUnit4)
 				        {
 				            var levelInfo = type.SaleableInfo.LevelInfos[0];
 				            // A missing level info or unset required level counts as 0, which

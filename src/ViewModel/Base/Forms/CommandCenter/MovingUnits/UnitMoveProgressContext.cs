@@ -11,6 +11,7 @@ using Assets.ViewModel.Base.Forms.Boost;
 using Assets.ViewModel.Base.Forms.BlackMarket;
 using Assets.ViewModel.Base.Popups;
 using Assets.Model.Base.Gameplay.Common;
+using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 
 namespace Assets.ViewModel.Base.Forms.CommandCenter.MovingUnits
 {
@@ -324,7 +325,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.MovingUnits
             AppViewModel.Popups.Open(PopupType.UseItemConfirmationPopup, new UseItemConfirmationContext.State
                                                                              {
                                                                                  Deadline = inMovingUnitEndTime - _safeEndTime,
-                                                                                 BlackMarketItemId = 10000,
+                                                                                 BlackMarketItemId = (int)BlackMarketItemId.CancelUnit,
                                                                                  Header =
                                                                                      Localizer.Instance.Localize(confirmationPopupLocString),
                                                                                  Description =
@@ -333,7 +334,7 @@ namespace Assets.ViewModel.Base.Forms.CommandCenter.MovingUnits
                                                                                          "popups-useItemConfirmationPopup-cancelUnitItemDescription"),
                                                                                  UseItemAction =
                                                                                      () =>
-                                                                                     CancelUnit(10000)
+                                                                                     CancelUnit((int)BlackMarketItemId.CancelUnit)
                                                                              });
         }
 

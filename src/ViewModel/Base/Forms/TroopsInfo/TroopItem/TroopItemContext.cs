@@ -8,6 +8,7 @@ using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Model.Base.Gameplay.Troops;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
@@ -191,7 +192,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsInfo.TroopItem
         {
             // This type id opens the highest-level building found for the 800 argument instead of
             // a unit form, and never for Foreigh troops.
-            if (SceneObjType.Id == 9006)
+            if (SceneObjType.Id == (int)TroopsTypeId.RobotExtractorRig)
             {
                 if (_troopsOwnerType == TroopsOwnerType.Foreigh) return;
                 UserRef<SceneObject> buildingWithMaxLevel;
