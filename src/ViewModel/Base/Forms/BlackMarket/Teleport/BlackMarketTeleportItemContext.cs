@@ -22,15 +22,15 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.Teleport
 
             // The helper returns a nullable flag; with no value the icon and description keep
             // their previous contents, while the name is still updated.
-            var nullable = BlackMarketItemHelper.GetTeleportType(BaseItem.SectorTeleportData);
-            if(!nullable.HasValue)
+            var isDirectedTeleport = BlackMarketItemHelper.GetTeleportType(BaseItem.SectorTeleportData);
+            if(!isDirectedTeleport.HasValue)
             {
                 return;
             }
 
             // Icon index 1 is used when the flag is true and 0 otherwise.
-            IconIndex.Set(!nullable.Value ? 0 : 1);
-            DescriptionText.Set(TeleportHelper.GetTeleportItemDescriptionText(nullable.Value));
+            IconIndex.Set(!isDirectedTeleport.Value ? 0 : 1);
+            DescriptionText.Set(TeleportHelper.GetTeleportItemDescriptionText(isDirectedTeleport.Value));
         }
 
         protected override void Refresh(UserReadContext user)
