@@ -67,21 +67,21 @@ namespace Assets.Model.Base.Common.Settings
 		{
 			// This is a prefix match, so the first parameter that starts with the name wins. The
 			// names passed in end with ':' so that a longer name does not also match.
-			string text = dto.SignInParameters.Find((string p) => p != null && p.StartsWith(name));
-			if (text == null)
+			string parameter = dto.SignInParameters.Find((string p) => p != null && p.StartsWith(name));
+			if (parameter == null)
 			{
 				return null;
 			}
-			string[] array = text.Split(new char[]
+			string[] parts = parameter.Split(new char[]
 			{
 				':'
 			});
-			if (array.Length <= 1)
+			if (parts.Length <= 1)
 			{
 				return null;
 			}
 			// Only the part after the first ':' is kept. For example, "a:1:2" yields "1".
-			return array[1];
+			return parts[1];
 		}
 	}
 }

@@ -22,15 +22,15 @@ public class ShareSettings {
 
   public ShareSettings() {}
   public static ShareSettings Create(SignInResultDto dto) {
-    var st = dto.SignInParameters.Find(p => p != null && p.StartsWith("swe:"));
-    if (st == null)
+    var parameter = dto.SignInParameters.Find(p => p != null && p.StartsWith("swe:"));
+    if (parameter == null)
       return new ShareSettings();
 
-    var i = st.IndexOf(':');
-    var str = st.Substring(i + 1);
-    var obj = Json.JsonMain.FromJsonStr<ShareSettings>(str);
-    obj._referralData = dto.ReferralData;
-    return obj;
+    var colonIndex = parameter.IndexOf(':');
+    var json = parameter.Substring(colonIndex + 1);
+    var settings = Json.JsonMain.FromJsonStr<ShareSettings>(json);
+    settings._referralData = dto.ReferralData;
+    return settings;
   }
 
   [Json.JsonSkip]
