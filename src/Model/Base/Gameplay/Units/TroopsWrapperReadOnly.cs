@@ -185,15 +185,15 @@ namespace Assets.Model.Base.Gameplay.Units
     {
       int result = 0;
 
-      foreach (SceneObject obj in this.TechnologyCenter.ReasearchedTechnologies)
+      foreach (SceneObject technology in this.TechnologyCenter.ReasearchedTechnologies)
       {
-        int level = obj.Level;
+        int level = technology.Level;
         // Technologies at level 0, or whose level is beyond their defined levels, add nothing
         // instead of failing on the lookup.
-        if (level == 0 || obj.Type.TechnologyInfo.LevelInfos.Length < level)
+        if (level == 0 || technology.Type.TechnologyInfo.LevelInfos.Length < level)
           continue;
 
-        TechnologyLevelInfo techInfo = obj.Type.TechnologyInfo.GetLevelInfo(level);
+        TechnologyLevelInfo techInfo = technology.Type.TechnologyInfo.GetLevelInfo(level);
         int bonus;
         // Bonuses are whole percentage points summed over all researched technologies that list
         // this troop type.
@@ -215,10 +215,10 @@ namespace Assets.Model.Base.Gameplay.Units
       foreach (System.Collections.Generic.KeyValuePair<int, long> pair in buyObjects)
       {
         int objectId = pair.Key;
-        long num = pair.Value;
+        long count = pair.Value;
         // Money cost is taken as negative upkeep, so this sum subtracts from income; the operation
         // passes only if the remaining hourly money stays above 10.
-        result += (-1.0 * StaticData.GetObjectType(objectId).TroopsInfo.GetLevelInfo(1).Resources.Money * (double)num);
+        result += (-1.0 * StaticData.GetObjectType(objectId).TroopsInfo.GetLevelInfo(1).Resources.Money * (double)count);
       }
 
       return (double)resourcePerHour - result > 10.0;
@@ -496,12 +496,12 @@ namespace Assets.Model.Base.Gameplay.Units
 
         // Unlike the two separate methods, this picks the attack or defence percentage by flag; a
         // missing value counts as 0.
-        var val = (!forAttack)
+        var resurrectionPercent = (!forAttack)
             ? levelInfo.FreeLossesResurrectionPercentDefence
             : levelInfo.FreeLossesResurrectionPercentAttack;
-        return (!val.HasValue)
+        return (!resurrectionPercent.HasValue)
             ? 0
-            : val.Value;
+            : resurrectionPercent.Value;
     }
 
     public int GetRequiredLevelForMutation(TroopsGroupId groupId)

@@ -323,8 +323,8 @@ namespace Assets.Model.Base.Gameplay.Units
         public bool CanRobResources(long userId)
         {
             UserResourceFlow flow = GetOrAddResourcesFlow(userId);
-            double num = StaticData.Current.KnownUsersData.UserResourcesFlowLimit;
-            return flow.GetResources(User.Normalization.Time) < num;
+            double resourcesFlowLimit = StaticData.Current.KnownUsersData.UserResourcesFlowLimit;
+            return flow.GetResources(User.Normalization.Time) < resourcesFlowLimit;
         }
 
         protected UserResourceFlow GetOrAddResourcesFlow(long userId)
@@ -358,10 +358,10 @@ namespace Assets.Model.Base.Gameplay.Units
 
         private void ShrinkResourcesFlowIfNeeded()
         {
-            int num = StaticData.Current.KnownUsersData.ResourcesFlowItemsLimit;
-            while (WorldData.ResourcesFlow.Count > num)
+            int itemsLimit = StaticData.Current.KnownUsersData.ResourcesFlowItemsLimit;
+            while (WorldData.ResourcesFlow.Count > itemsLimit)
             {
-                WorldData.ResourcesFlow.RemoveAt(num);
+                WorldData.ResourcesFlow.RemoveAt(itemsLimit);
             }
         }
 
@@ -405,19 +405,19 @@ namespace Assets.Model.Base.Gameplay.Units
         public double ChangeResourcesFlow(UserResourceFlow flow, double resources, bool safe)
         {
             DateTime currentTime = User.Normalization.Time;
-            double num = StaticData.Current.KnownUsersData.UserResourcesFlowLimit;
-            double resources2 = flow.GetResources(currentTime);
-            double num2 = num - Math.Abs(resources2 + resources);
-            if (!safe && num2 < 0f)
+            double resourcesFlowLimit = StaticData.Current.KnownUsersData.UserResourcesFlowLimit;
+            double currentResources = flow.GetResources(currentTime);
+            double limitLeft = resourcesFlowLimit - Math.Abs(currentResources + resources);
+            if (!safe && limitLeft < 0f)
             {
                 throw new ClientLogicException(ErrorCode.UserResourceFlow_LimitReached, "User resource flow limit reached");
             }
             flow.AddResources(currentTime, resources);
-            if (num2 < 0f)
+            if (limitLeft < 0f)
             {
-                flow.AddResources(currentTime, resources2 + resources >= 0f ? num2 : (0f - num2));
+                flow.AddResources(currentTime, currentResources + resources >= 0f ? limitLeft : (0f - limitLeft));
             }
-            return num2;
+            return limitLeft;
         }
 
         /// <summary>
@@ -427,9 +427,9 @@ namespace Assets.Model.Base.Gameplay.Units
         public static double TruncateResources(Resources res, double limitLeft)
         {
             double resCapacity = res.Capacity();
-            double num = (resCapacity + limitLeft) / resCapacity;
-            res.Scale(num >= 0 ? num : 0);
-            return num;
+            double scale = (resCapacity + limitLeft) / resCapacity;
+            res.Scale(scale >= 0 ? scale : 0);
+            return scale;
         }
 
         public void IncIncomingResourcesCounter(Resources resources)
