@@ -208,7 +208,7 @@ namespace Assets.Model.Base.Gameplay.Units
     {
       double resourcePerHour = this.User.Resources.ResourcesPerHour.Money;
       // An income under 10 per hour is never treated as safe, whatever is bought.
-      if ((double)resourcePerHour < 10.0)
+      if (resourcePerHour < 10.0)
         return false;
 
       double result = 0.0;
@@ -221,7 +221,7 @@ namespace Assets.Model.Base.Gameplay.Units
         result += (-1.0 * StaticData.GetObjectType(objectId).TroopsInfo.GetLevelInfo(1).Resources.Money * (double)count);
       }
 
-      return (double)resourcePerHour - result > 10.0;
+      return resourcePerHour - result > 10.0;
     }
 
     #region strategy support
@@ -256,7 +256,7 @@ namespace Assets.Model.Base.Gameplay.Units
 
       // Support items whose type id has no static object type are dropped instead of returning
       // null entries.
-      return items.Select(a => (SceneObjectType)StaticData.GetObjectType((int)a.TroopsTypeId))
+      return items.Select(a => StaticData.GetObjectType((int)a.TroopsTypeId))
         .Where(o => o != null).ToList();
     }
 

@@ -114,16 +114,16 @@ namespace Assets.Model.Base.Gameplay.Units
             hash = (hash * 397) ^ OwnerUserId.GetHashCode();
             hash = (hash * 397) ^ TargetUserId.GetHashCode();
             hash = (hash * 397) ^ ((int)TargetTypeId);
-            hash = (hash * 397) ^ (StateMovingForward == null ? 0 : (int)StateMovingForward.GetHashCode());
-            hash = (hash * 397) ^ (StateMovingBack == null ? 0 : (int)StateMovingBack.GetHashCode());
-            hash = (hash * 397) ^ (StateInTargetSector == null ? 0 : (int)StateInTargetSector.GetHashCode());
-            hash = (hash * 397) ^ (StatePendingArrival == null ? 0 : (int)StatePendingArrival.GetHashCode());
-            hash = (hash * 397) ^ (StatePendingDepartureBack == null ? 0 : (int)StatePendingDepartureBack.GetHashCode());
-            hash = (hash * 397) ^ (StateCanceling == null ? 0 : (int)StateCanceling.GetHashCode());
-            hash = (hash * 397) ^ (StateCancelationFailed == null ? 0 : (int)StateCancelationFailed.GetHashCode());
-            hash = (hash * 397) ^ (TradingPayload == null ? 0 : (int)TradingPayload.GetHashCode());
-            hash = (hash * 397) ^ (TradingOfferPayload == null ? 0 : (int)TradingOfferPayload.GetHashCode());
-            hash = (hash * 397) ^ (TroopsPayload == null ? 0 : (int)TroopsPayload.GetHashCode());
+            hash = (hash * 397) ^ (StateMovingForward == null ? 0 : StateMovingForward.GetHashCode());
+            hash = (hash * 397) ^ (StateMovingBack == null ? 0 : StateMovingBack.GetHashCode());
+            hash = (hash * 397) ^ (StateInTargetSector == null ? 0 : StateInTargetSector.GetHashCode());
+            hash = (hash * 397) ^ (StatePendingArrival == null ? 0 : StatePendingArrival.GetHashCode());
+            hash = (hash * 397) ^ (StatePendingDepartureBack == null ? 0 : StatePendingDepartureBack.GetHashCode());
+            hash = (hash * 397) ^ (StateCanceling == null ? 0 : StateCanceling.GetHashCode());
+            hash = (hash * 397) ^ (StateCancelationFailed == null ? 0 : StateCancelationFailed.GetHashCode());
+            hash = (hash * 397) ^ (TradingPayload == null ? 0 : TradingPayload.GetHashCode());
+            hash = (hash * 397) ^ (TradingOfferPayload == null ? 0 : TradingOfferPayload.GetHashCode());
+            hash = (hash * 397) ^ (TroopsPayload == null ? 0 : TroopsPayload.GetHashCode());
             return hash;
         }
 

@@ -581,7 +581,7 @@ namespace Assets.Model.Base.Gameplay.Units
             double any = res.GetAny();
             // The count is rounded up, so a part-filled caravan still counts as one. With a
             // capacity of 1000, a load of 2500 needs 3 caravans and a load of 0 needs none.
-            return Math.Abs(any) < double.Epsilon ? 0 : (int)Math.Ceiling((double)(any / ConstructionData.CaravanCapacity));
+            return Math.Abs(any) < double.Epsilon ? 0 : (int)Math.Ceiling(any / ConstructionData.CaravanCapacity);
         }
 
         public void IncRobberyCounter(bool needRefresh= false)
