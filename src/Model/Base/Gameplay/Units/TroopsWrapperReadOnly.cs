@@ -405,9 +405,7 @@ namespace Assets.Model.Base.Gameplay.Units
       // The VIP capacity bonus is a percentage of the summed capacity, e.g. 1000 capacity with 20%
       // gives 1200.
       var vipBonus = this.User.Vip.GetCapacityBonus() / 100.0 * result;
-      var result1 = result + vipBonus;
-
-      return result1;
+      return result + vipBonus;
     }
 
     public double GetTroopSpeed(SceneObjectType sot, bool needRaidBonus)
