@@ -14,6 +14,7 @@ using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Misc;
 using Assets.Model.Base.Gameplay.Normalization;
 using Assets.Model.Base.Gameplay.Raids.Data;
+using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Base.Gameplay.Units.Payloads;
@@ -571,7 +572,7 @@ namespace Assets.Model.Base.Gameplay.Units
             // The cancel item counts as available only when the feature flag is on and black
             // market type 10000 exists.
             bool isItemEnabled = AppModel.Settings.Features.CancelUnitEnabled &&
-                                 StaticData.Current.BlackMarketData.GetType(10000) != null;
+                                 StaticData.Current.BlackMarketData.GetType((int)BlackMarketItemId.CancelUnit) != null;
             TimeSpan timeSpan = AppModel.Settings.Features.Unit.CancelationPeriod;
             if (time - unit.StateMovingForward.DepartureTime >= timeSpan && !isItemEnabled)
                 return false;

@@ -67,7 +67,7 @@ namespace Assets.Model.Base.Common.Errors.Handlers
 
         public override ErrorDialogResult GetButtons(FaultDto faultDto, ErrorSource source)
         {
-            return (ErrorDialogResult)((source == ErrorSource.Auth || source == ErrorSource.SignIn) ? 0x190 : 8);
+            return (source == ErrorSource.Auth || source == ErrorSource.SignIn) ? ErrorDialogResult.Retry | ErrorDialogResult.LogOut | ErrorDialogResult.Support : ErrorDialogResult.Continue;
         }
 
         public override void Clear()

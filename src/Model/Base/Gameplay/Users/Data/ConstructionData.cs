@@ -679,7 +679,7 @@ namespace Assets.Model.Base.Gameplay.Users.Data
                     accOpp = GetAccelerationCoeff(c);
                 }
 
-                return (long)(timeToConstructionSeconds * 10000000 * accOpp);
+                return (long)(timeToConstructionSeconds * TimeSpan.TicksPerSecond * accOpp);
             }
 
             return 0;
@@ -707,7 +707,7 @@ namespace Assets.Model.Base.Gameplay.Users.Data
             var saleableTypeInfo = c.Type.SaleableInfo;
             var curLevel = c.ConstructionInfo.Level;
             var destructionSeconds = fixedSeconds ?? saleableTypeInfo.GetLevelInfo(curLevel + 1).DestructionSeconds;
-            double? accSecInTicks = destructionSeconds * 10000000;
+            double? accSecInTicks = destructionSeconds * TimeSpan.TicksPerSecond;
             double? accSecWithAcceleration = accSecInTicks * GetAccelerationCoeff(c);
 
             return (long)accSecWithAcceleration.Value;
