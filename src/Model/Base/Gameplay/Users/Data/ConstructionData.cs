@@ -417,8 +417,7 @@ namespace Assets.Model.Base.Gameplay.Users.Data
 
         private double GetCaravanCapacity(UserReadContext user)
         {
-            var result = StaticData.Current.CaravanCapacity + SumAccelerationTechnologies(user, ti => ti.CaravanCapacityPercent);
-            return result;
+            return StaticData.Current.CaravanCapacity + SumAccelerationTechnologies(user, ti => ti.CaravanCapacityPercent);
         }
 
         /// <summary>
@@ -437,14 +436,12 @@ namespace Assets.Model.Base.Gameplay.Users.Data
 
         private static int GetCaravanSpeedPercent(UserReadContext user)
         {
-            var result = SumAccelerationBuildings(user, bi => bi.CaravanSpeed) + SumAccelerationTechnologies(user, ti => ti.CaravanSpeed);
-            return result;
+            return SumAccelerationBuildings(user, bi => bi.CaravanSpeed) + SumAccelerationTechnologies(user, ti => ti.CaravanSpeed);
         }
 
         private static double GetConsumptionBonusPercent(UserReadContext user)
         {
-            var result = SumAccelerationBuildings(user, bi => bi.ConsumptionBonusPercent);
-            return result;
+            return SumAccelerationBuildings(user, bi => bi.ConsumptionBonusPercent);
         }
 
         /// <summary>

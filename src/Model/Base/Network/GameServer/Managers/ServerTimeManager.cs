@@ -28,8 +28,7 @@ namespace Assets.Model.Base.Network.GameServer.Managers
                     int diff = now < _lastTickCount
                         ? (now - int.MinValue) + (int.MaxValue - _lastTickCount)
                         : now - _lastTickCount;
-                    DateTime value = _lastServerTime + TimeSpan.FromMilliseconds(diff);
-                    return value;
+                    return _lastServerTime + TimeSpan.FromMilliseconds(diff);
                 }
             }
             set

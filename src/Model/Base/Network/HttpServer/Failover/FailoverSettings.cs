@@ -24,8 +24,7 @@ namespace Assets.Model.Base.Network.HttpServer.Failover
 
 			var parameterValueIndex = settingsParameter.IndexOf(':');
 			var settingsData = settingsParameter.Substring(parameterValueIndex + 1);
-			var result = JsonMain.FromJsonStr<FailoverSettings>(settingsData, false);
-			return result;
+			return JsonMain.FromJsonStr<FailoverSettings>(settingsData, false);
 		}
 	}
 }

@@ -48,7 +48,7 @@ namespace Assets.Model.Base.Network.HttpServer.Failover
 
 		public FailoverStatisticsDto GetDelta(FailoverStatistics original)
 		{
-			var result = new FailoverStatisticsDto()
+			return new FailoverStatisticsDto()
 			{
 				RetryRequestsSent = DiffOrNull(original, stats => stats.RetryRequestsSent),
 				Timeouts = DiffOrNull(original, stats => stats.Timeouts),
@@ -58,7 +58,6 @@ namespace Assets.Model.Base.Network.HttpServer.Failover
 				RequestsRestored = DiffOrNull(original, stats => stats.RequestsRestored),
 				RequestsResponsesNotFound = DiffOrNull(original, stats => stats.RequestsResponsesNotFound),
 			};
-			return result;
 		}
 
 		private int? DiffOrNull(FailoverStatistics other, System.Func<FailoverStatistics, int> valueFunc)
