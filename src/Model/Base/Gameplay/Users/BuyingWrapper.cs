@@ -219,7 +219,7 @@ namespace Assets.Model.Base.Gameplay.Users
 
 				// Blocks and resources must be computed before GetBuyStatus, which reads them from
 				// Buyable.
-				obj.Buyable.MissingConstructionBlocks = GetMissionConstructionBlocks(obj);
+				obj.Buyable.MissingConstructionBlocks = GetMissingConstructionBlocks(obj);
 				obj.Buyable.MissingResources = GetMissingResources(obj);
 
 				var newBuyStatus = GetBuyStatus(obj);
@@ -406,7 +406,7 @@ namespace Assets.Model.Base.Gameplay.Users
 			return saleableInfo.Substract(_user.Resources.Raw);
 		}
 
-		private int GetMissionConstructionBlocks(SceneObject so)
+		private int GetMissingConstructionBlocks(SceneObject so)
 		{
 			// Now we identify construction blocks by got from free missions total sum. 
 			// We not take it equals to SectorConstructionBlock.GetTotalSum()
