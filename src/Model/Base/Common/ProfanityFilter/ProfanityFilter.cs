@@ -6,18 +6,18 @@ namespace Assets.Model.Base.Common.ProfanityFilter
 	public class ProfanityFilter
 	{
 		/// <summary>
-		/// Half-open span [Index, Index2) in the text. For example, index 4 and length 3 cover
+		/// Half-open span [Index, EndIndex) in the text. For example, index 4 and length 3 cover
 		/// characters 4 to 6.
 		/// </summary>
 		private class Result
 		{
 			public readonly int Index;
-			public readonly int Index2;
+			public readonly int EndIndex;
 
 			public Result(int index, int length)
 			{
 				this.Index = index;
-				this.Index2 = index + length;
+				this.EndIndex = index + length;
 			}
 		}
 
@@ -201,7 +201,7 @@ namespace Assets.Model.Base.Common.ProfanityFilter
 			for (int i = 0; i < results.Count; i++)
 			{
 				var result = results[i];
-				for (int j = result.Index; j < result.Index2; j++)
+				for (int j = result.Index; j < result.EndIndex; j++)
 				{
 					text[j] = stubChar;
 				}
