@@ -384,14 +384,14 @@ namespace Assets.Model.Base.Gameplay.Static
 			// over every level of type 850, e.g. levels costing 2, 3 and 5 give 10.
 			if (AppModel.Settings.Features.ViralityEnabled)
 			{
-				SceneObjectType gold;
-				_scneneObjectTypeById.TryGetValue(850, out gold);
-				if (gold != null)
+				SceneObjectType logisticsCenterType;
+				_scneneObjectTypeById.TryGetValue(850, out logisticsCenterType);
+				if (logisticsCenterType != null)
 				{
 					MaxConstructionBlocks = 0;
-					for (int i = 0; i < gold.SaleableInfo.LevelInfos.Length; i++)
+					for (int i = 0; i < logisticsCenterType.SaleableInfo.LevelInfos.Length; i++)
 					{
-						MaxConstructionBlocks += gold.SaleableInfo.LevelInfos[i].ConstructionBlockPrice;
+						MaxConstructionBlocks += logisticsCenterType.SaleableInfo.LevelInfos[i].ConstructionBlockPrice;
 					}
 				}
 			}
@@ -764,12 +764,12 @@ namespace Assets.Model.Base.Gameplay.Static
 			{
 				return 0;
 			}
-			int q = 0;
+			int quantity = 0;
 			foreach (var level in fort.SaleableInfo.LevelInfos)
 			{
-				q += level.ConstructionBlockPrice;
+				quantity += level.ConstructionBlockPrice;
 			}
-			return q;
+			return quantity;
 		}
 
 		public bool CheckCurrentConstructionBlocksQuantity(UserReadContext user)
@@ -795,7 +795,7 @@ namespace Assets.Model.Base.Gameplay.Static
 			var fort = user.Sector.Buildings.FirstOrDefault(b => b.TypeId == 850);
 			// Blocks gained from invitations are added to those already spent on the building's
 			// levels.
-			int q = user.Invitation.ConstructionBlocks;
+			int quantity = user.Invitation.ConstructionBlocks;
 			if (fort == null)
 			{
 				return -1;
@@ -806,9 +806,9 @@ namespace Assets.Model.Base.Gameplay.Static
 			int level = fort.InProgress ? fort.Level + 1 : fort.Level;
 			for (int i = 0; i < level; i++)
 			{
-				q += fort.Type.SaleableInfo.LevelInfos[i].ConstructionBlockPrice;
+				quantity += fort.Type.SaleableInfo.LevelInfos[i].ConstructionBlockPrice;
 			}
-			return q;
+			return quantity;
 		}
 
 		public NotificationSettingsGroupData GetNotificationGroupData(NotificationSettingsGroup group)

@@ -83,7 +83,7 @@ namespace Assets.Model.Base.Gameplay.Troops
 
 			foreach (var item in troopsList)
 			{
-				var tmp = new TroopsCount();
+				var troopsCount = new TroopsCount();
 				var looseCount = 0L;
 
 				if (looses != null)
@@ -91,14 +91,14 @@ namespace Assets.Model.Base.Gameplay.Troops
 
 				// Losses are copied only for battle reports, so other callers see no LooseCount.
 				if (usedInBattleReport)
-					tmp.LooseCount = looseCount;
+					troopsCount.LooseCount = looseCount;
 
 				long totalCount;
 				if (troops != null && troops.TryGetValue(item.Key, out totalCount))
-					tmp.TotalCount = totalCount;
+					troopsCount.TotalCount = totalCount;
 
 				// Add throws if two type ids map to the same SceneObjectType.
-				newList.Add(StaticData.GetObjectType(item.Key), tmp);
+				newList.Add(StaticData.GetObjectType(item.Key), troopsCount);
 			}
 
 			// Null rather than empty when there was nothing to convert.

@@ -225,7 +225,7 @@ namespace Assets.Model.Base.Network.HttpServer
 			}
 		}
 
-		private void BeginGetRequestStream(object obj)
+		private void BeginGetRequestStream(object state)
 		{
 			try
 			{
