@@ -385,7 +385,7 @@ namespace Assets.Model.Base.Gameplay.Static
 			if (AppModel.Settings.Features.ViralityEnabled)
 			{
 				SceneObjectType logisticsCenterType;
-				_scneneObjectTypeById.TryGetValue(850, out logisticsCenterType);
+				_scneneObjectTypeById.TryGetValue(BuildingTypeId.BuildingIdLogisticsCenter, out logisticsCenterType);
 				if (logisticsCenterType != null)
 				{
 					MaxConstructionBlocks = 0;
@@ -759,7 +759,7 @@ namespace Assets.Model.Base.Gameplay.Static
 		/// </summary>
 		public int GetMaxConstructionBlocksQuantity()
 		{
-			var fort = GetObjectType(850);
+			var fort = GetObjectType(BuildingTypeId.BuildingIdLogisticsCenter);
 			if (fort == null)
 			{
 				return 0;
@@ -792,7 +792,7 @@ namespace Assets.Model.Base.Gameplay.Static
 
 		private int GetCurrentConstructionBlocksQuantity(UserReadContext user)
 		{
-			var fort = user.Sector.Buildings.FirstOrDefault(b => b.TypeId == 850);
+			var fort = user.Sector.Buildings.FirstOrDefault(b => b.TypeId == BuildingTypeId.BuildingIdLogisticsCenter);
 			// Blocks gained from invitations are added to those already spent on the building's
 			// levels.
 			int quantity = user.Invitation.ConstructionBlocks;

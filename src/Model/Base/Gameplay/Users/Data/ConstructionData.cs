@@ -5,6 +5,7 @@ using Assets.Model.Base.Common.Errors;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
 using Assets.Model.Base.Gameplay.Common.SceneObjects.Info;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Normalization;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
@@ -657,7 +658,7 @@ namespace Assets.Model.Base.Gameplay.Users.Data
 
                 // The coefficient is cast to long before it multiplies, so any fraction in it is
                 // dropped.
-                if (c.Type.Id == 109 || c.Type.Id == 108)
+                if (c.Type.Id == BuildingTypeId.BuildingIdBank || c.Type.Id == BuildingTypeId.BuildingIdWarehouse)
                 {
                     if (buildingsCount > 1)
                         timeToConstructionSeconds *= (long)StaticData.Current.BankAndWarehousePriceAndTimeCoef;
