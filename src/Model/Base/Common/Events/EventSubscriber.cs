@@ -64,16 +64,16 @@ namespace Assets.Model.Base.Common.Events
 
         public void Subscribe(UserEvent e, Action<UserReadContext> action)
         {
-            var ee = e.Subscribe(action, null);
+            var innerEvent = e.Subscribe(action, null);
             // Unsubscribes through the inner event returned by Subscribe rather than through the
             // UserEvent wrapper.
-            _unsubscriber += () => ee.Unsubscribe(action);
+            _unsubscriber += () => innerEvent.Unsubscribe(action);
         }
 
         public void Subscribe<TArg>(UserEvent<TArg> e, Action<UserReadContext, TArg> action)
         {
-            var ee = e.Subscribe(action, null);
-            _unsubscriber += () => ee.Unsubscribe(action);
+            var innerEvent = e.Subscribe(action, null);
+            _unsubscriber += () => innerEvent.Unsubscribe(action);
         }
     }
 }

@@ -46,7 +46,7 @@ namespace Assets.Model.Base.Common.ProfanityFilter
         /// </summary>
         private static void FindFailures(AcTreeNode root)
         {
-            var q = new List<AcTreeNode>();
+            var currentLevel = new List<AcTreeNode>();
             if (root.HasTransitions)
             {
                 foreach (var node in root.Transitions)
@@ -54,14 +54,14 @@ namespace Assets.Model.Base.Common.ProfanityFilter
                     node.Failure = root;
                     if (node.HasTransitions)
                         foreach (var subNode in node.Transitions)
-                            q.Add(subNode);
+                            currentLevel.Add(subNode);
                 }
             }
 
-            while (q.Count != 0)
+            while (currentLevel.Count != 0)
             {
-                var qq = new List<AcTreeNode>();
-                foreach (var node in q)
+                var nextLevel = new List<AcTreeNode>();
+                foreach (var node in currentLevel)
                 {
                     var failure = node.Parent.Failure;
                     var c = node.Char;
@@ -79,10 +79,10 @@ namespace Assets.Model.Base.Common.ProfanityFilter
 
                     if (node.HasTransitions)
                         foreach (var subNode in node.Transitions)
-                            qq.Add(subNode);
+                            nextLevel.Add(subNode);
                 }
 
-                q = qq;
+                currentLevel = nextLevel;
             }
 
             // The root fails to itself only after the pass, so the inner loop ends on null instead

@@ -13,11 +13,11 @@ public class LocalStorageSettings {
 
   public LocalStorageSettings(SignInResultDto dto) {
     Enabled = false;
-    string p = dto.SignInParameters.Find(x => x != null && x.StartsWith("local_storage"));
-    if (p == null)
+    string parameter = dto.SignInParameters.Find(x => x != null && x.StartsWith("local_storage"));
+    if (parameter == null)
       return;
     // A parameter without a colon or a semicolon throws here rather than leaving the feature off.
-    var segments = p.Split(':')[1].Split(';');
+    var segments = parameter.Split(':')[1].Split(';');
     // Parsed with invariant culture so a dot separator works on every device locale.
     LocalStorageFactor = float.Parse(segments[0], CultureInfo.InvariantCulture);
     MinimumCollectionIntervalMinutes = int.Parse(segments[1], CultureInfo.InvariantCulture);

@@ -11,12 +11,12 @@ public class RateSettings {
 
   public RateSettings(SignInResultDto dto) {
     Enabled = false;
-    string p = dto.SignInParameters.Find(x => x != null && x.StartsWith("min_rate_level"));
-    if (p == null)
+    string parameter = dto.SignInParameters.Find(x => x != null && x.StartsWith("min_rate_level"));
+    if (parameter == null)
       return;
 
     Enabled = true;
-    var tokens = p.Split(':');
+    var tokens = parameter.Split(':');
     // A bare "min_rate_level" with no value stays enabled with level 0.
     if (tokens.Length > 1) {
       if (!int.TryParse(tokens[1], out RateLevel))
