@@ -257,19 +257,19 @@ namespace Assets.Model.Base.Gameplay.Units
             List<Unit> inSectorUnits = isPendingReturn ? FindInSectorUnits() : new List<Unit>();
             // Only the first in-sector unit with the same owner and target is reduced, because of
             // the break. It is dropped once its troops are empty.
-            foreach (Unit unit2 in inSectorUnits)
+            foreach (Unit inSectorUnit in inSectorUnits)
             {
-                if (unit2.TargetUserId != unit.TargetUserId || unit2.OwnerUserId != unit.OwnerUserId)
+                if (inSectorUnit.TargetUserId != unit.TargetUserId || inSectorUnit.OwnerUserId != unit.OwnerUserId)
                 {
                     continue;
                 }
-                if (!unit2.TroopsPayload.Troops.IsEmpty)
+                if (!inSectorUnit.TroopsPayload.Troops.IsEmpty)
                 {
-                    unit2.TroopsPayload.Troops.RemoveTroops(unit.TroopsPayload.Troops);
-                    if (unit2.TroopsPayload.Troops.IsEmpty)
+                    inSectorUnit.TroopsPayload.Troops.RemoveTroops(unit.TroopsPayload.Troops);
+                    if (inSectorUnit.TroopsPayload.Troops.IsEmpty)
                     {
-                        WorldData.Units.Remove(unit2);
-                        OnUnitRemoved.Enqueue(unit2);
+                        WorldData.Units.Remove(inSectorUnit);
+                        OnUnitRemoved.Enqueue(inSectorUnit);
                     }
                 }
                 break;

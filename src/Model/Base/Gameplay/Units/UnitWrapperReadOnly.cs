@@ -714,8 +714,8 @@ namespace Assets.Model.Base.Gameplay.Units
         /// </summary>
         public bool CanOccupyDynamicMine(long targetLocationId)
         {
-            int m = User.Experience.GetAdditionalOccupiedLocationsBonus();
-            int limit = User.Locations.GetOccupiedMinesDefaultLimit() + m;
+            int additionalLocations = User.Experience.GetAdditionalOccupiedLocationsBonus();
+            int limit = User.Locations.GetOccupiedMinesDefaultLimit() + additionalLocations;
             int mining = GetOccupationMineTargetsCount(targetLocationId, true);
             return mining >= limit;
         }

@@ -56,10 +56,10 @@ namespace Assets.Model.Base.Gameplay.Users
 				User.GlobalEvents.ExperienceGained(amount);
 			}
 			int levelUp = 0;
-			int n = StaticData.Current.UserLevelData.PointsForLevel.Length;
+			int levelsCount = StaticData.Current.UserLevelData.PointsForLevel.Length;
 			// Threshold for level i is PointsForLevel[i - 1]. The loop stops at the first
 			// threshold not reached, so several levels can be gained at once.
-			for (int i = Level + 1; i <= n; i++)
+			for (int i = Level + 1; i <= levelsCount; i++)
 			{
 				if (StaticData.Current.UserLevelData.PointsForLevel[i - 1] <= Experience)
 					levelUp++;

@@ -560,7 +560,7 @@ namespace Assets.Model.Base.Gameplay.Users.Data
         /// </summary>
         public void Update(UserEditContext user, UserGameData other)
         {
-            var m = Stopwatch.StartNew();
+            var stopwatch = Stopwatch.StartNew();
 
 
             Revision = other.Revision;
@@ -638,7 +638,7 @@ namespace Assets.Model.Base.Gameplay.Users.Data
             user.Buying.UpdateOnFullUserRefresh();
 
 
-            var msElapsed = m.ElapsedMilliseconds;
+            var msElapsed = stopwatch.ElapsedMilliseconds;
             // Only logs when the update exceeds 100 ms. The update is not interrupted.
             if (msElapsed > 100) Log.WarnFormat("FULL USER UPDATE (too slow): {0} ms", msElapsed);
         }
