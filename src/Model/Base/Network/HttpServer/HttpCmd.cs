@@ -364,15 +364,15 @@ namespace Assets.Model.Base.Network.HttpServer
 								var buffer = new byte[BufferSize];
 								while (true)
 								{
-									var r_ = stream.Read(buffer, 0, BufferSize);
-									if (r_ == 0)
+									var bytesRead = stream.Read(buffer, 0, BufferSize);
+									if (bytesRead == 0)
 									{
 										break;
 									}
 									// Read before a timeout fires, _bytesRead tells HandleTimeout
 									// the server had started answering.
-									_bytesRead += r_;
-									data.Write(buffer, 0, r_);
+									_bytesRead += bytesRead;
+									data.Write(buffer, 0, bytesRead);
 								}
 							}
 						}

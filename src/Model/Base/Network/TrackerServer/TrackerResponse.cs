@@ -55,8 +55,8 @@ namespace Assets.Model.Base.Network.TrackerServer
 				json = json != null && json.Length >= 64 ? json.Substring(0, 64) + "..." : json;
 				var msg = string.Format("Failed to parse Response JSON to {0}: {1}", typeof(T).FullName, json);
 				Log.Warn(msg, e);
-				var msg2 = string.Format("Failed to parse Response JSON to {0}", typeof(T).FullName);
-				throw new JsonException(msg2, e);
+				var exceptionMessage = string.Format("Failed to parse Response JSON to {0}", typeof(T).FullName);
+				throw new JsonException(exceptionMessage, e);
 			}
 		}
 

@@ -24,8 +24,8 @@ namespace Assets.Model.Base.Network.ViberServer
 				json = json != null && json.Length >= 64 ? json.Substring(0, 64) + "..." : json;
 				var msg = string.Format("Failed to parse Response JSON to {0}: {1}", typeof(TDto).FullName, json);
 				Log.Warn(msg, e);
-				var msg2 = string.Format("Failed to parse Response JSON to {0}", typeof(TDto).FullName);
-				throw new System.Exception(msg2, e);
+				var exceptionMessage = string.Format("Failed to parse Response JSON to {0}", typeof(TDto).FullName);
+				throw new System.Exception(exceptionMessage, e);
 			}
 		}
 

@@ -34,9 +34,9 @@ namespace Assets.Model.Base.Network.HttpServer.Failover
 			{
 				// Snapshot first so increments landing during GetDelta are counted in the next
 				// report, not lost.
-				var s = Statistics.Copy();
-				var dto = s.GetDelta(_lastSentStatistics ?? new FailoverStatistics());
-				_lastSentStatistics = s;
+				var snapshot = Statistics.Copy();
+				var dto = snapshot.GetDelta(_lastSentStatistics ?? new FailoverStatistics());
+				_lastSentStatistics = snapshot;
 				return dto;
 			}
 
