@@ -19,12 +19,12 @@ namespace Assets.Model.Base.Gameplay.Static.Data
     public static class PartUtils
     {
         /// <summary>
-        /// Returns true only when every bit set in t is also set in e; an empty t always gives
-        /// true.
+        /// Returns true only when every bit set in part is also set in elements; an empty part
+        /// always gives true.
         /// </summary>
-        public static bool IsExists(this Part e, Part t)
+        public static bool IsExists(this Part elements, Part part)
         {
-            return (e & t) == t;
+            return (elements & part) == part;
         }
     }
 }
