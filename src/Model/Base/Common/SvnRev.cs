@@ -46,25 +46,25 @@ namespace Assets.Model.Base.Common
             }
             else
             {
-                var s = string.Format("Code SVN rev.: {0}\r\nRev. time: {1}\r\nBuild time: {2}\r\n",
+                var fullText = string.Format("Code SVN rev.: {0}\r\nRev. time: {1}\r\nBuild time: {2}\r\n",
                     Current.Revision, Current.RevisionTime, Current.BuildTime
                     );
-                var ss = string.Format("{0}", Current.Revision);
+                var shortText = string.Format("{0}", Current.Revision);
 
                 if (Current.LocalModifications)
                 {
-                    s += "LOCAL CODE MODIFICATIONS WERE FOUND!\r\n";
-                    ss += "m";
+                    fullText += "LOCAL CODE MODIFICATIONS WERE FOUND!\r\n";
+                    shortText += "m";
                 }
 
                 if (Current.MixedUpdateRevFound)
                 {
-                    s += string.Format("MIXED UPDATE REVISIONS FOUND {0}\r\n", Current.UpdateRevRange);
-                    ss += "u";
+                    fullText += string.Format("MIXED UPDATE REVISIONS FOUND {0}\r\n", Current.UpdateRevRange);
+                    shortText += "u";
                 }
 
-                String = s;
-                ShortString = ss;
+                String = fullText;
+                ShortString = shortText;
                 Log.Info(String);
             }
         }
