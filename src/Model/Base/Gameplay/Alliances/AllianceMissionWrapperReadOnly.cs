@@ -157,8 +157,7 @@ namespace Assets.Model.Base.Gameplay.Alliances
 		{
 			var userProgress	= GetUserProgress		( type );
 			var allianceProgress= GetAllianceProgress	( type );
-			var diff			= userProgress - allianceProgress;
-			return diff;
+			return userProgress - allianceProgress;
 		}
 
 		private double																		GetUserProgress				( AllianceMissionStatsType type )

@@ -115,8 +115,7 @@ namespace Assets.Model.Base.Gameplay.Bluelight
             // entry in the static table.
             var rate = StaticData.Current.BluelightCurrencies2[AppModel.Payments.GetDepositType()];
             // Rounded to whole points, e.g. a price of 4.99 at a rate of 10 gives 50.
-            var points = Math.Round(price * rate);
-            return points;
+            return Math.Round(price * rate);
         }
     }
 }

@@ -58,8 +58,7 @@ namespace Assets.Model.Base.Gameplay.Gems
             InitializeIfNeeded();
             // Post-increment returns the current id and then advances the counter. For example,
             // with NextObjectId 7 this returns 7 and leaves 8.
-            var result = GameData.GemData.NextObjectId++;
-            return result;
+            return GameData.GemData.NextObjectId++;
         }
 
         /// <summary>

@@ -111,8 +111,7 @@ namespace Assets.Model.Base.Gameplay.Inventory
 
 		public SceneObject UpgradingInventoryItem {
 			get {
-				SceneObject upgradingItem = GetUpgradingInventoryItem ();
-				return upgradingItem;
+				return GetUpgradingInventoryItem ();
 			}
 		}
 

@@ -87,8 +87,7 @@ public abstract class LocationWrapperReadOnly
         // For example, 10 hours left at 50 per hour leaves 500 resources.
         double totalHours = (stopTime - now).TotalHours;
         double resourcePerHour = GetMineResourcePerHour(location);
-        double ret = totalHours * resourcePerHour;
-        return ret;
+        return totalHours * resourcePerHour;
     }
 
     public double GetMineRemainingResources(LocationNote location)
@@ -99,8 +98,7 @@ public abstract class LocationWrapperReadOnly
             return 0;
         double totalHours = (stopTime - now).TotalHours;
         double resourcePerHour = GetMineResourcePerHour(location);
-        double ret = totalHours * resourcePerHour;
-        return ret;
+        return totalHours * resourcePerHour;
     }
     /// <summary>
     /// Заполненность буфера.
@@ -147,14 +145,12 @@ public abstract class LocationWrapperReadOnly
         // Output is spread evenly over the mine lifetime: 1200 total over 2 days gives 25 per
         // hour. A zero lifetime divides by zero.
         double totalHours = gameData.MineData.TimeToLiveDays * 24;
-        double resourcePerHour = gameData.MineData.ResourceTotal / totalHours;
-        return resourcePerHour;
+        return gameData.MineData.ResourceTotal / totalHours;
     }
     public double GetMineResourcePerHour(LocationNote location)
     {
         double totalHours = location.MineInfo.TimeToLiveDays * 24;
-        double resourcePerHour = location.MineInfo.ResourceTotal / totalHours;
-        return resourcePerHour;
+        return location.MineInfo.ResourceTotal / totalHours;
     }
 
     public double GetMineHoursAfterLastCollection(Location location)
@@ -162,8 +158,7 @@ public abstract class LocationWrapperReadOnly
         // Time is capped at the stop time, so hours after an expired mine stops are not counted.
         var currentTime = GetMineCurrentCollectionTime(location);
         var collectionTime = GetMineLastCollectionTime(location);
-        double totalHours = (currentTime - collectionTime).TotalHours;
-        return totalHours;
+        return (currentTime - collectionTime).TotalHours;
     }
 
     /// <summary>
@@ -198,8 +193,7 @@ public abstract class LocationWrapperReadOnly
         LocationGameData gameData = location.GameData;
 
         DateTime lastCollectionTime = GetMineLastCollectionTime(location);
-        DateTime nextCollectionTime = lastCollectionTime + TimeSpan.FromHours(gameData.MineData.CollectionTimeDelayHours);
-        return nextCollectionTime;
+        return lastCollectionTime + TimeSpan.FromHours(gameData.MineData.CollectionTimeDelayHours);
     }
 
     /// <summary>
@@ -228,14 +222,12 @@ public abstract class LocationWrapperReadOnly
     public DateTime GetMineStopTime(Location location)
     {
         LocationGameData gameData = location.GameData;
-        DateTime stopTime = gameData.MineData.TimeFound + TimeSpan.FromDays(gameData.MineData.TimeToLiveDays);
-        return stopTime;
+        return gameData.MineData.TimeFound + TimeSpan.FromDays(gameData.MineData.TimeToLiveDays);
     }
 
     public DateTime GetMineStopTime(LocationNote location)
     {
-        DateTime stopTime = location.MineInfo.TimeFound + TimeSpan.FromDays(location.MineInfo.TimeToLiveDays);
-        return stopTime;
+        return location.MineInfo.TimeFound + TimeSpan.FromDays(location.MineInfo.TimeToLiveDays);
     }
 
     /// <summary>
@@ -318,8 +310,7 @@ public abstract class LocationWrapperReadOnly
             ? (destLevel - sourceLevel) * staticTowerData.AntigenTransferPenaltyPerTowerLevel
             : 0;
 
-        double totalBonus = bonus + socketBonus;
-        return totalBonus;
+        return bonus + socketBonus;
     }
 
     #endregion
@@ -429,8 +420,7 @@ public abstract class LocationWrapperReadOnly
 
     public double GetFreeMineInactivityTimeoutHours()
     {
-        double inactivityTimeoutHours = AppModel.DynamicMines.GetFreeMineInactivityTimeoutHours();
-        return inactivityTimeoutHours;
+        return AppModel.DynamicMines.GetFreeMineInactivityTimeoutHours();
     }
 
     public Unit GetOccupiedDynamicMineUnit(Location location)

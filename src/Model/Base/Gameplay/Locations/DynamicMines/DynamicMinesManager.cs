@@ -40,8 +40,7 @@ namespace Assets.Model.Base.Gameplay.Locations.DynamicMines
                 return null;
 
             // Returns a clone so callers cannot change the stored coefficients.
-            var result = _dynamicMinesResourcesCoeffs.Clone();
-            return result;
+            return _dynamicMinesResourcesCoeffs.Clone();
         }
 
         public int GetOccupiedMinesLimit()
