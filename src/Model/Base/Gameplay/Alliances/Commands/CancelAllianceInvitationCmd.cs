@@ -18,9 +18,9 @@ namespace Assets.Model.Base.Gameplay.Alliances.Commands
 
         protected override void OnOkPartial()
         {
-            using (UserEditContext e = AppModel.EditUser())
+            using (UserEditContext user = AppModel.EditUser())
             {
-                e.Alliance.Membership.RemoveInvitation(_invitation);
+                user.Alliance.Membership.RemoveInvitation(_invitation);
             }
         }
     }

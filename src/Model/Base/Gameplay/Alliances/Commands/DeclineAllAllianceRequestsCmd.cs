@@ -14,9 +14,9 @@ namespace Assets.Model.Base.Gameplay.Alliances.Commands
 
         protected override void OnOkPartial()
         {
-            using (UserEditContext a = AppModel.EditUser())
+            using (UserEditContext user = AppModel.EditUser())
             {
-                a.Alliance.Membership.RemoveAllRequestReceived();
+                user.Alliance.Membership.RemoveAllRequestReceived();
             }
         }
     }

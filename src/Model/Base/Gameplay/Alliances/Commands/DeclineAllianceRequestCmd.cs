@@ -21,9 +21,9 @@ namespace Assets.Model.Base.Gameplay.Alliances.Commands
 
         protected override void OnOkPartial()
         {
-            using (UserEditContext e = AppModel.EditUser())
+            using (UserEditContext user = AppModel.EditUser())
             {
-                e.Alliance.Membership.RemoveRequestReceived(_allianceRequest);
+                user.Alliance.Membership.RemoveRequestReceived(_allianceRequest);
             }
         }
     }

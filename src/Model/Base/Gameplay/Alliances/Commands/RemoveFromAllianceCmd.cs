@@ -18,9 +18,9 @@ namespace Assets.Model.Base.Gameplay.Alliances.Commands
 
         protected override void OnOkPartial()
         {
-            using (UserEditContext a = AppModel.EditUser())
+            using (UserEditContext user = AppModel.EditUser())
             {
-                a.Alliance.Membership.RemoveMember(_member);
+                user.Alliance.Membership.RemoveMember(_member);
             }
         }
     }

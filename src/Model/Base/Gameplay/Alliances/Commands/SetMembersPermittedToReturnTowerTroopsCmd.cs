@@ -23,11 +23,11 @@ namespace Assets.Model.Base.Gameplay.Alliances.Commands
 
         protected override void OnOkPartial()
         {
-            using (UserEditContext e = AppModel.EditUser())
+            using (UserEditContext user = AppModel.EditUser())
             {
                 // The caller's list is stored as-is, so changing it later also changes the cached
                 // permissions.
-                e.Alliance.Towers.MembersPermittedToReturnTowerTroops = _membersIds;
+                user.Alliance.Towers.MembersPermittedToReturnTowerTroops = _membersIds;
             }
         }
     }

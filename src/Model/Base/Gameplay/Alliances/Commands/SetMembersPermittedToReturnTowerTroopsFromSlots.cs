@@ -23,10 +23,10 @@ namespace Assets.Model.Base.Gameplay.Alliances.Commands
 
         protected override void OnOkPartial()
         {
-            using (UserEditContext e = AppModel.EditUser())
+            using (UserEditContext user = AppModel.EditUser())
             {
                 // Stores the caller's list by reference, with no copy.
-                e.Alliance.Towers.MembersPermittedToReturnTowerTroopsFromSlots = _membersIds;
+                user.Alliance.Towers.MembersPermittedToReturnTowerTroopsFromSlots = _membersIds;
             }
         }
     }

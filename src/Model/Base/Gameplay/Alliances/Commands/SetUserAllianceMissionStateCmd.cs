@@ -23,9 +23,9 @@ namespace Assets.Model.Base.Gameplay.Alliances.Commands
 
         protected override void OnOk()
         {
-            using (UserEditContext e = AppModel.EditUser())
+            using (UserEditContext user = AppModel.EditUser())
             {
-                AllianceMissionForUser userAllianceMission = e.Alliance.Missions.GetUserAllianceMission(_allianceId, _missionId);
+                AllianceMissionForUser userAllianceMission = user.Alliance.Missions.GetUserAllianceMission(_allianceId, _missionId);
 
                 // A mission that is not cached locally is skipped, since the server state was
                 // already updated.
@@ -36,7 +36,7 @@ namespace Assets.Model.Base.Gameplay.Alliances.Commands
 
                 userAllianceMission.State = AllianceMissionState.OutroShown;
                 // The change event is queued only when the state actually changed locally.
-                e.Alliance.Missions.OnChanged.Enqueue();
+                user.Alliance.Missions.OnChanged.Enqueue();
             }
         }
 
