@@ -32,8 +32,8 @@ namespace Assets.Model.Base.Gameplay.Facebook
 				.SwitchNotifierToSyncMode()
 				.IfOk(cmd =>
 				{
-					var c = (SetFacebookInviterCmd) cmd;
-					long? inviterUserId = c.Response.Dto.InviterUserId;
+					var setInviterCmd = (SetFacebookInviterCmd) cmd;
+					long? inviterUserId = setInviterCmd.Response.Dto.InviterUserId;
 					if (inviterUserId == null)
 					{
 						// No inviter is reported as an error with a null FaultDto.

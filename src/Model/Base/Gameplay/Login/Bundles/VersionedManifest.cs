@@ -224,9 +224,9 @@ namespace Assets.Model.Base.Gameplay.Login.Bundles
             if (Diffs == null || Diffs.Count == 0) return false;
             var latest = OrderedDiffVersions.LastOrDefault();
             if (latest == null) return false;
-            var flag = Diffs.Remove(latest);
-            if (flag) ResetOrderedKeys();
-            return flag;
+            var removed = Diffs.Remove(latest);
+            if (removed) ResetOrderedKeys();
+            return removed;
         }
 
         /// <summary>

@@ -48,9 +48,9 @@ namespace Assets.Model.Base.Gameplay.Login.Commands
                     {
                         _steps[_i++](Handle);
                     }
-                    catch (Exception ex1)
+                    catch (Exception e)
                     {
-                        OnError(ex1);
+                        OnError(e);
                     }
                 }
                 else
@@ -58,9 +58,9 @@ namespace Assets.Model.Base.Gameplay.Login.Commands
                     OnOk();
                 }
             }
-            catch (Exception ex1)
+            catch (Exception e)
             {
-                OnError(ex1);
+                OnError(e);
             }
         }
 
