@@ -41,7 +41,7 @@ namespace Assets.Model.Base.Gameplay.Gems.Commands
       {
         // The hard cap of 3 applies even when the user has an unlocked-slot count, and that count
         // can only lower the cap.
-        if (user.Gem.ActiveGems.Count >= 3 || (user.Gem.ActiveGemsCount != null && user.Gem.ActiveGems.Count >= user.Gem.ActiveGemsCount))
+        if (user.Gem.ActiveGems.Count >= GemWrapperReadOnly.ActiveGemsCountLimit || (user.Gem.ActiveGemsCount != null && user.Gem.ActiveGems.Count >= user.Gem.ActiveGemsCount))
         {
           throw new ClientLogicException(ErrorCode.Gem_NoFreeGemSlots, "There is no free slot for active gems");
         }

@@ -24,7 +24,7 @@ namespace Assets.Model.Base.Gameplay.Gems.Commands
       if (user.Gem.ActiveGemsCount != null)
       {
         // Three is the same cap as ActiveGemsCountLimit. A null count skips this check.
-        if (user.Gem.ActiveGemsCount.Value >= 3)
+        if (user.Gem.ActiveGemsCount.Value >= GemWrapperReadOnly.ActiveGemsCountLimit)
         {
           throw new ClientLogicException(ErrorCode.Gem_AllSlotsAreAlreadyActive, "All slots are already active");
         }
@@ -33,7 +33,7 @@ namespace Assets.Model.Base.Gameplay.Gems.Commands
       {
         throw new ClientLogicException("This slot already activated");
       }
-      if (!user.BlackMarket.HasItems(800))
+      if (!user.BlackMarket.HasItems((int)BlackMarketItemId.SlotActivator))
       {
         throw new ClientLogicException(ErrorCode.Gem_UserDoesNotHaveItemForGemSlotActivation, "User has no item for gem slot activation");
       }
@@ -43,7 +43,7 @@ namespace Assets.Model.Base.Gameplay.Gems.Commands
     {
       // RemoveItem may advance LastItemId, so the value is saved first for Undo to restore.
       _lastItemId = user.BlackMarket.LastItemId;
-      _removedItem = user.BlackMarket.RemoveItem(800);
+      _removedItem = user.BlackMarket.RemoveItem((int)BlackMarketItemId.SlotActivator);
       user.Gem.AddSlot(input.SlotId);
       user.Gem.OnChanged.Enqueue();
     }

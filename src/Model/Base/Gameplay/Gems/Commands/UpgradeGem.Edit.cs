@@ -32,7 +32,7 @@ namespace Assets.Model.Base.Gameplay.Gems.Commands
     protected override void Validate(UserReadContext user, Input input)
     {
       // Exactly two ids are required, matching GemsCountToUpgrade.
-      if (input.GemIds == null || input.GemIds.Length != 2)
+      if (input.GemIds == null || input.GemIds.Length != GemWrapperReadOnly.GemsCountToUpgrade)
       {
         throw new ClientLogicException(ErrorCode.Gem_IncorrectGemsCountForUpgrade, "Gems count to upgrade is incorrect");
       }
