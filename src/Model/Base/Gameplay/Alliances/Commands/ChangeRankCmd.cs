@@ -38,7 +38,7 @@ namespace Assets.Model.Base.Gameplay.Alliances.Commands
                 user.RankId = _input.RankId;
                 // Compares the rank's numeric value: any rank value of 20 or less grants antigen
                 // use. The flag is never cleared here when a member is demoted.
-                if ((int)_input.RankId <= 20)
+                if (_input.RankId <= AllianceMemberRankId.Deputy)
                 {
                     user.CanUseAntigen = true;
                 }

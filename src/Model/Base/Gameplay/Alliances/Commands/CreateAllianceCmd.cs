@@ -3,6 +3,7 @@ using Assets.Model.Base.Common.Errors;
 using Assets.Model.Base.Gameplay.Alliances.Data;
 using Assets.Model.Base.Gameplay.Alliances.Notes;
 using Assets.Model.Base.Gameplay.Common;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Network.GameServer;
 using Json;
@@ -50,7 +51,7 @@ namespace Assets.Model.Base.Gameplay.Alliances.Commands
 
             // The player must own the required active building; the error message calls it the
             // consulate.
-            if (!user.Sector.HasActiveBuilding(101, 1, 1))
+            if (!user.Sector.HasActiveBuilding(BuildingTypeId.BuildingIdConsulate, 1, 1))
             {
                 throw new ClientLogicException(ErrorCode.Generic_ObjectNotFound, "User should have consulate to create alliance");
             }
