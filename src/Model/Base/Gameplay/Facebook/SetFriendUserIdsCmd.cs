@@ -27,7 +27,7 @@ namespace Assets.Model.Base.Gameplay.Facebook
 			if (!ExplicitlyAborted)
 			{
 				// The warning includes the request tag, the fault and the raw error counter.
-				Log.WarnFormat("{0}: ERROR, FaultDto - {1}\n{2}/{3}", Request.Tag, Response.FaultDto.ToString(), GameServerConnectionStatus.ErrorsInRaw, 3);
+				Log.WarnFormat("{0}: ERROR, FaultDto - {1}\n{2}/{3}", Request.Tag, Response.FaultDto.ToString(), GameServerConnectionStatus.ErrorsInRaw, GameServerConnectionStatus.MaxErrorsInRow);
 			}
 		}
 	}

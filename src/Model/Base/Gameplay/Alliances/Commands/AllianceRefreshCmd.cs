@@ -29,7 +29,7 @@ namespace Assets.Model.Base.Gameplay.Alliances.Commands
             if (!ExplicitlyAborted)
             {
                 Log.WarnFormat("{0}: ERROR, FaultDto - {1}\n{2}/{3}", Request.Tag, Response.FaultDto.ToString(),
-                               GameServerConnectionStatus.ErrorsInRaw, 3);
+                               GameServerConnectionStatus.ErrorsInRaw, GameServerConnectionStatus.MaxErrorsInRow);
             }
         }
     }

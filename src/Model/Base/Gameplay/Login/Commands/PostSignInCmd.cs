@@ -60,7 +60,7 @@ namespace Assets.Model.Base.Gameplay.Login.Commands
             // Aborted commands log nothing; the trailing 3 is printed as a fixed divisor beside
             // ErrorsInRaw.
             if(!ExplicitlyAborted)
-                Log.WarnFormat("{0}: ERROR, FaultDto - {1}\n{2}/{3}", Request.Tag, Response.FaultDto.ToString(), GameServerConnectionStatus.ErrorsInRaw, 3);
+                Log.WarnFormat("{0}: ERROR, FaultDto - {1}\n{2}/{3}", Request.Tag, Response.FaultDto.ToString(), GameServerConnectionStatus.ErrorsInRaw, GameServerConnectionStatus.MaxErrorsInRow);
         }
         public class Output
         {

@@ -78,7 +78,7 @@ namespace Assets.Model.Base.Gameplay.Login.Commands
         protected override void OnError(FaultDto faultDto)
         {
             if(!ExplicitlyAborted)
-                Log.WarnFormat("{0}: ERROR, FaultDto - {1}\n{2}/{3}", Request.Tag, Response.FaultDto.ToString(), GameServerConnectionStatus.ErrorsInRaw, 3);
+                Log.WarnFormat("{0}: ERROR, FaultDto - {1}\n{2}/{3}", Request.Tag, Response.FaultDto.ToString(), GameServerConnectionStatus.ErrorsInRaw, GameServerConnectionStatus.MaxErrorsInRow);
         }
     }
 }
