@@ -303,7 +303,7 @@ namespace Assets.Model.Base.Gameplay.Alliances
 
             // IfFinished clears _cmd on any outcome, so a failed refresh does not block later
             // ones.
-            var cmd = new AllianceRefreshCmd().IfFinished(cmd2 => _cmd = null);
+            var cmd = new AllianceRefreshCmd().IfFinished(finishedCmd => _cmd = null);
             _cmd = cmd;
             // The stamp is set before Execute, so a call made during execution sees the timeout.
             _allianceRefreshTimeMs = Environment.TickCount;
@@ -321,9 +321,9 @@ namespace Assets.Model.Base.Gameplay.Alliances
             if(note == null)
                 return;
 
-            var cmd = new GetAllianceCmd(note).IfOk(cmd2 =>
+            var cmd = new GetAllianceCmd(note).IfOk(getAllianceCmd =>
                                      {
-                                         var response = ((GetAllianceCmd)cmd2).Response;
+                                         var response = ((GetAllianceCmd)getAllianceCmd).Response;
                                          var dto = response.Dto;
                                          if (dto == null)
                                          {
@@ -337,7 +337,7 @@ namespace Assets.Model.Base.Gameplay.Alliances
                                                                    Name = dto.Name,
                                                                    RatingValue = dto.RatingValue,
                                                                    RatingLevelPos = dto.RatingLevelPos,
-                                                                   SegmentId = ((GetAllianceCmd)cmd2).Note.SegmentId,
+                                                                   SegmentId = ((GetAllianceCmd)getAllianceCmd).Note.SegmentId,
                                                                    GameData = dto.AllianceData,
                                                                };
 
@@ -378,7 +378,7 @@ namespace Assets.Model.Base.Gameplay.Alliances
                                              LoadNotes();
                                          }
                                          AppModel.Chat.UpdateAllianceRoomIds();
-                                     }).IfFinished(cmd2 => _cmd = null);
+                                     }).IfFinished(finishedCmd => _cmd = null);
             // As with refresh, the init stamp and _cmd are set before Execute.
             _allianceInitTimeMs = Environment.TickCount;
             _cmd = cmd;

@@ -67,19 +67,19 @@ namespace Assets.Model.Base.Gameplay.Locations
 			foreach (var kvp in idsBySegment) {
 				var cmd = new GetOwnLocationsFromSegmentCmd (kvp.Value, kvp.Key)
 					.SwitchNotifierToSyncMode ()
-					.IfOk (cmd1 => {
+					.IfOk (segmentCmd => {
 				// Callbacks from different segments may run concurrently, so the shared list and
 				// FaultDto are guarded by this lock.
 				lock (locations) {
-							var output = ((GetOwnLocationsFromSegmentCmd)cmd1).Response.Dto;
+							var output = ((GetOwnLocationsFromSegmentCmd)segmentCmd).Response.Dto;
 							locations.AddRange (output.Locations);
 						}		
 					})
-					.IfError (cmd2 => {
+					.IfError (segmentCmd => {
 				lock (locations) {
 							// Only the first error is kept. Later faults are ignored.
 							if (FaultDto == null)
-								FaultDto = cmd2.Response.FaultDto;
+								FaultDto = segmentCmd.Response.FaultDto;
 						}
 					})
 					.IfFinished (c => {
