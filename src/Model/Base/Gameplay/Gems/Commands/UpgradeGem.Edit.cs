@@ -42,18 +42,18 @@ namespace Assets.Model.Base.Gameplay.Gems.Commands
         throw new ClientLogicException(ErrorCode.Gem_UserDoesntHaveGems, "User doesn't have gems");
       }
 
-      SceneObject gem0 = user.Gem.Get(input.GemIds[0]);
-      if (gem0 == null)
+      SceneObject firstGem = user.Gem.Get(input.GemIds[0]);
+      if (firstGem == null)
       {
         throw new ClientLogicException(ErrorCode.Gem_GemNotFound, "Can't find gem");
       }
 
-      SceneObjectType sceneObjectType = StaticData.GetObjectType(gem0.TypeId);
+      SceneObjectType sceneObjectType = StaticData.GetObjectType(firstGem.TypeId);
       _oldGems = new SceneObject[input.GemIds.Length];
-      _oldGems[0] = gem0;
+      _oldGems[0] = firstGem;
       // LevelInfos is indexed by Level - 1, so the maximum level equals the array length. For
       // example, with 5 entries a level-5 gem cannot be upgraded.
-      if (gem0.Level >= sceneObjectType.GemInfo.LevelInfos.Length)
+      if (firstGem.Level >= sceneObjectType.GemInfo.LevelInfos.Length)
       {
         throw new ClientLogicException(ErrorCode.Gem_GemIsAlreadyOfMaxLevel, "Gem is already of max level");
       }
@@ -72,7 +72,7 @@ namespace Assets.Model.Base.Gameplay.Gems.Commands
           throw new ClientLogicException(ErrorCode.Gem_IncorrectGemsCountForUpgrade, "Gems count to upgrade is incorrect");
         }
 
-        if (gem.TypeId != gem0.TypeId || gem.ConstructionInfo.Level != gem0.ConstructionInfo.Level)
+        if (gem.TypeId != firstGem.TypeId || gem.ConstructionInfo.Level != firstGem.ConstructionInfo.Level)
         {
           throw new ClientLogicException(ErrorCode.Gem_IncostintentGemsTypeOrLevel, "Gems to upgrade are of different types or levels");
         }
@@ -89,7 +89,7 @@ namespace Assets.Model.Base.Gameplay.Gems.Commands
       var maxGemLabLevel = gemLab.Type.BuildingInfo.GetLevelInfo(gemLab.Level).GemCraftLevelLimit;
       // The check uses the resulting level. For example, a lab limit of 3 allows merging two
       // level-2 gems, but not two level-3 gems.
-      if (maxGemLabLevel.HasValue && gem0.Level + 1 > maxGemLabLevel.Value)
+      if (maxGemLabLevel.HasValue && firstGem.Level + 1 > maxGemLabLevel.Value)
       {
         throw new ClientLogicException(ErrorCode.Gem_GemLabIsNotAppropriateLevel, "Gem lab is not appropriate level for crafting such gem");
       }
