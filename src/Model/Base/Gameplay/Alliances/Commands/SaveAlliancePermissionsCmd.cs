@@ -17,10 +17,10 @@ namespace Assets.Model.Base.Gameplay.Alliances.Commands
 
         protected override void OnOkPartial()
         {
-            using (var e = AppModel.EditUser())
+            using (var user = AppModel.EditUser())
             {
                 // The permissions are applied only after the server accepts them.
-                e.Alliance.Permissions.SetPermissions(_input.PermissionByRank);
+                user.Alliance.Permissions.SetPermissions(_input.PermissionByRank);
             }
         }
 

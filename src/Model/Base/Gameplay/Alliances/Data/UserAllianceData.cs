@@ -148,43 +148,43 @@ namespace Assets.Model.Base.Gameplay.Alliances.Data
 
 		/// <summary>
 		/// Combines the fields by multiplying by 397 and xoring. In the default unchecked context,
-		/// int overflow wraps around. Example: s = 1 gives 1 * 397 ^ 0 = 397.
+		/// int overflow wraps around. Example: hash = 1 gives 1 * 397 ^ 0 = 397.
 		/// </summary>
 		public int CalcHash()
 		{
-			int s = AllianceId.GetHashCode();
-			s = s * 397 ^ RankId.GetHashCode();
-			s = s * 397 ^ CanUseAntigen.GetHashCode();
-			s = s * 397 ^ CanMakeDiplomaticDecisions.GetHashCode();
+			int hash = AllianceId.GetHashCode();
+			hash = hash * 397 ^ RankId.GetHashCode();
+			hash = hash * 397 ^ CanUseAntigen.GetHashCode();
+			hash = hash * 397 ^ CanMakeDiplomaticDecisions.GetHashCode();
 			// Int fields are mixed in directly, without GetHashCode.
-			s = s * 397 ^ MobilizersCount;
-			s = s * 397 ^ MobilizersWasGiven.GetHashCode();
-			s = s * 397 ^ JoinDate.GetHashCode();
-			s = s * 397 ^ AchievementsWereGranted.GetHashCode();
-			s = s * 397 ^ TowerUpdatesToday;
-			s = s * 397 ^ LeavingDate.GetHashCode();
-			s = s * 397 ^ IsTrial.GetHashCode();
+			hash = hash * 397 ^ MobilizersCount;
+			hash = hash * 397 ^ MobilizersWasGiven.GetHashCode();
+			hash = hash * 397 ^ JoinDate.GetHashCode();
+			hash = hash * 397 ^ AchievementsWereGranted.GetHashCode();
+			hash = hash * 397 ^ TowerUpdatesToday;
+			hash = hash * 397 ^ LeavingDate.GetHashCode();
+			hash = hash * 397 ^ IsTrial.GetHashCode();
 
 			// Null lists contribute 0. Non-null lists are hashed element by element through
 			// UpdatableUtils.
-			s = s * 397 ^ (Requests == null ? 0 : UpdatableUtils.CalcHash(Requests));
-			s = s * 397 ^ (Invitations == null ? 0 : UpdatableUtils.CalcHash(Invitations));
+			hash = hash * 397 ^ (Requests == null ? 0 : UpdatableUtils.CalcHash(Requests));
+			hash = hash * 397 ^ (Invitations == null ? 0 : UpdatableUtils.CalcHash(Invitations));
 
-			s = s * 397 ^ (BoughtExtensions == null ? 0 : UpdatableUtils.CalcHash(BoughtExtensions));
+			hash = hash * 397 ^ (BoughtExtensions == null ? 0 : UpdatableUtils.CalcHash(BoughtExtensions));
 
-			s = s * 397 ^ (LastAllianceId == null ? 0 : LastAllianceId.GetHashCode());
+			hash = hash * 397 ^ (LastAllianceId == null ? 0 : LastAllianceId.GetHashCode());
 
-			s = s * 397 ^ TroopsTrainedPowerPoints.GetHashCode();
-			s = s * 397 ^ RaidLocationsCompleted.GetHashCode();
-			s = s * 397 ^ ResourcesRobbed.GetHashCode();
-			s = s * 397 ^ DailyQuestsCompleted.GetHashCode();
-			s = s * 397 ^ OpponentLossesPowerPoints.GetHashCode();
+			hash = hash * 397 ^ TroopsTrainedPowerPoints.GetHashCode();
+			hash = hash * 397 ^ RaidLocationsCompleted.GetHashCode();
+			hash = hash * 397 ^ ResourcesRobbed.GetHashCode();
+			hash = hash * 397 ^ DailyQuestsCompleted.GetHashCode();
+			hash = hash * 397 ^ OpponentLossesPowerPoints.GetHashCode();
 			// List and Dictionary use the reference hash. Replacing the collection changes the
 			// result, but editing its contents in place does not.
-			s = s * 397 ^ (AllianceMissions == null ? 0 : AllianceMissions.GetHashCode());
-			s = s * 397 ^ (AllianceChatRooms == null ? 0 : AllianceChatRooms.GetHashCode());
+			hash = hash * 397 ^ (AllianceMissions == null ? 0 : AllianceMissions.GetHashCode());
+			hash = hash * 397 ^ (AllianceChatRooms == null ? 0 : AllianceChatRooms.GetHashCode());
 
-			return s;
+			return hash;
 		}
 	}
 }
