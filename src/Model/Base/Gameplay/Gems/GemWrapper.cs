@@ -83,13 +83,13 @@ namespace Assets.Model.Base.Gameplay.Gems
             // NextObjectId ends one past the largest id among the added gems and the last id
             // already issued, so later ids never reuse an added one. For example, counter 5 with
             // gems 3 and 9 gives 10. An empty list leaves the counter unchanged.
-            long tmpIncObjId = GameData.GemData.NextObjectId - 1;
-            foreach (var g in gems)
+            long lastObjectId = GameData.GemData.NextObjectId - 1;
+            foreach (var gem in gems)
             {
-                if (tmpIncObjId < g.Id)
-                    tmpIncObjId = g.Id;
+                if (lastObjectId < gem.Id)
+                    lastObjectId = gem.Id;
             } 
-            GameData.GemData.NextObjectId = tmpIncObjId + 1;
+            GameData.GemData.NextObjectId = lastObjectId + 1;
 
             GameData.GemData.Gems.AddRange(gems);
 

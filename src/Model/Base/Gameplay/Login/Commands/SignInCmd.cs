@@ -36,13 +36,13 @@ namespace Assets.Model.Base.Gameplay.Login.Commands
 
             // Without an advertising id, UrlParams stays null and ClientInfo gets a null hardware
             // id.
-            string aid = DeviceManager.RequestGoogleAdvertisingId();
-            if (!string.IsNullOrEmpty(aid))
+            string advertisingId = DeviceManager.RequestGoogleAdvertisingId();
+            if (!string.IsNullOrEmpty(advertisingId))
             {
                 // Tracking form drops dashes and uppercases, e.g. "ab-12" becomes "AID=AB12"; the
                 // hardware id keeps the dashes.
-                signInDto.UrlParams = "AID=" + aid.Replace("-", null).ToUpper();
-                hwIdString = aid.ToUpper();
+                signInDto.UrlParams = "AID=" + advertisingId.Replace("-", null).ToUpper();
+                hwIdString = advertisingId.ToUpper();
             }         
 
             signInDto.ClientInfo = new ClientInfo(AppModel.Settings.Device, hwIdString);
