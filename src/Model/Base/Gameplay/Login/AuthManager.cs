@@ -207,18 +207,18 @@ namespace Assets.Model.Base.Gameplay.Login
         /// </summary>
         private static ClientData LoadClientData()
         {
-            var isFroodLogin = false;
+            var restoredFromCloud = false;
             var data = AppModel.Settings.Local.Get<ClientData>(ClientDataKey, true);
             if (data == null)
             {
                 data = AppModel.Settings.Cloud.Get<ClientData>(ClientDataKey, true);
                 if (data != null)
-                    isFroodLogin = true;
+                    restoredFromCloud = true;
             }
             if (data == null)
                 data = new ClientData();
             MigrateClientData(data);
-            if (string.IsNullOrEmpty(data.ClientGuid) || isFroodLogin)
+            if (string.IsNullOrEmpty(data.ClientGuid) || restoredFromCloud)
                 data.ClientGuid = Guid.NewGuid().ToString();
             return data;
         }
