@@ -49,8 +49,8 @@ public abstract class MultiPropertiesBinding<T> : MultiBinding {
 			if (helper != null) {
 				Values[i] = helper.GetValue();
 			} else {
-				var property2 = _properties[i] as Property<T>;
-				Values[i] = property2 == null ? default(T) : property2.Value;
+				var typedProperty = _properties[i] as Property<T>;
+				Values[i] = typedProperty == null ? default(T) : typedProperty.Value;
 			}
 		}
 		BaseOnChange();

@@ -36,16 +36,16 @@ namespace Assets.Views.Base.Common.Binding.Core.Helpers
             {
                 return true;
             }
-            Func<float> res;
-            if (TryCreateGetter(p, out res))
+            Func<float> floatGetter;
+            if (TryCreateGetter(p, out floatGetter))
             {
-                _getter = () => res();
+                _getter = () => floatGetter();
                 return true;
             }
-            Func<int> res2;
-            if (TryCreateGetter(p, out res2))
+            Func<int> intGetter;
+            if (TryCreateGetter(p, out intGetter))
             {
-                _getter = () => res2();
+                _getter = () => intGetter();
                 return true;
             }
             // Enums are read through the raw value and converted to double, so an enum property shows as
@@ -55,53 +55,53 @@ namespace Assets.Views.Base.Common.Binding.Core.Helpers
                 _getter = () => Convert.ToDouble(p.GetRawValue());
                 return true;
             }
-            Func<bool> res3;
-            if (TryCreateGetter(p, out res3))
+            Func<bool> boolGetter;
+            if (TryCreateGetter(p, out boolGetter))
             {
                 // A bool reads as 1 for true and 0 for false.
-                _getter = () => res3() ? 1 : 0;
+                _getter = () => boolGetter() ? 1 : 0;
                 return true;
             }
-            Func<long> res4;
-            if (TryCreateGetter(p, out res4))
+            Func<long> longGetter;
+            if (TryCreateGetter(p, out longGetter))
             {
-                _getter = () => res4();
+                _getter = () => longGetter();
                 return true;
             }
-            Func<ulong> res5;
-            if (TryCreateGetter(p, out res5))
+            Func<ulong> ulongGetter;
+            if (TryCreateGetter(p, out ulongGetter))
             {
-                _getter = () => res5();
+                _getter = () => ulongGetter();
                 return true;
             }
-            Func<uint> res6;
-            if (TryCreateGetter(p, out res6))
+            Func<uint> uintGetter;
+            if (TryCreateGetter(p, out uintGetter))
             {
-                _getter = () => res6();
+                _getter = () => uintGetter();
                 return true;
             }
-            Func<short> res7;
-            if (TryCreateGetter(p, out res7))
+            Func<short> shortGetter;
+            if (TryCreateGetter(p, out shortGetter))
             {
-                _getter = () => res7();
+                _getter = () => shortGetter();
                 return true;
             }
-            Func<ushort> res8;
-            if (TryCreateGetter(p, out res8))
+            Func<ushort> ushortGetter;
+            if (TryCreateGetter(p, out ushortGetter))
             {
-                _getter = () => res8();
+                _getter = () => ushortGetter();
                 return true;
             }
-            Func<sbyte> res9;
-            if (TryCreateGetter(p, out res9))
+            Func<sbyte> sbyteGetter;
+            if (TryCreateGetter(p, out sbyteGetter))
             {
-                _getter = () => res9();
+                _getter = () => sbyteGetter();
                 return true;
             }
-            Func<byte> res10;
-            if (TryCreateGetter(p, out res10))
+            Func<byte> byteGetter;
+            if (TryCreateGetter(p, out byteGetter))
             {
-                _getter = () => res10();
+                _getter = () => byteGetter();
                 return true;
             }
             return false;
@@ -122,17 +122,17 @@ namespace Assets.Views.Base.Common.Binding.Core.Helpers
             {
                 return true;
             }
-            Action<int> res;
-            if (TryCreateSetter(p, out res))
+            Action<int> intSetter;
+            if (TryCreateSetter(p, out intSetter))
             {
                 // The cast truncates toward zero, so 2.9 is stored as 2 and -2.9 as -2.
-                _setter = d => res((int)d);
+                _setter = d => intSetter((int)d);
                 return true;
             }
-            Action<float> res2;
-            if (TryCreateSetter(p, out res2))
+            Action<float> floatSetter;
+            if (TryCreateSetter(p, out floatSetter))
             {
-                _setter = d => res2((float)d);
+                _setter = d => floatSetter((float)d);
                 return true;
             }
             _setter = null;

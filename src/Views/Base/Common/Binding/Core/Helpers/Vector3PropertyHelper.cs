@@ -32,53 +32,53 @@ namespace Assets.Views.Base.Common.Binding.Core.Helpers
             {
                 return true;
             }
-            Func<Vector2> res;
-            if (TryCreateGetter(p, out res))
+            Func<Vector2> vector2Getter;
+            if (TryCreateGetter(p, out vector2Getter))
             {
                 // Vector2 widens implicitly, with z set to 0.
-                _getter = () => res();
+                _getter = () => vector2Getter();
                 return true;
             }
             // Transform is tried before Component, so a Transform property takes this branch only
             // on an exact nested type match.
-            Func<Transform> res2;
-            if (TryCreateGetter(p, out res2))
+            Func<Transform> transformGetter;
+            if (TryCreateGetter(p, out transformGetter))
             {
                 _getter = () =>
                 {
-                    Transform go = res2();
-                    return go != null ? go.position : Vector3.zero;
+                    Transform target = transformGetter();
+                    return target != null ? target.position : Vector3.zero;
                 };
                 return true;
             }
-            Func<Texture2D> res3;
-            if (TryCreateGetter(p, out res3))
+            Func<Texture2D> textureGetter;
+            if (TryCreateGetter(p, out textureGetter))
             {
                 _getter = () =>
                 {
-                    Texture2D texture = res3();
+                    Texture2D texture = textureGetter();
                     // A texture reads as its size in pixels, e.g. a 256x128 texture gives (256,
                     // 128, 0).
                     return texture != null ? new Vector3(texture.width, texture.height, 0) : Vector3.zero;
                 };
                 return true;
             }
-            Func<Component> res4;
-            if (TryCreateGetter(p, out res4))
+            Func<Component> componentGetter;
+            if (TryCreateGetter(p, out componentGetter))
             {
                 _getter = () =>
                 {
-                    Component component = res4();
+                    Component component = componentGetter();
                     return component != null ? component.transform.position : Vector3.zero;
                 };
                 return true;
             }
-            Func<GameObject> res5;
-            if (TryCreateGetter(p, out res5))
+            Func<GameObject> gameObjectGetter;
+            if (TryCreateGetter(p, out gameObjectGetter))
             {
                 _getter = () =>
                 {
-                    GameObject go = res5();
+                    GameObject go = gameObjectGetter();
                     return go != null ? go.transform.position : Vector3.zero;
                 };
                 return true;
@@ -92,35 +92,35 @@ namespace Assets.Views.Base.Common.Binding.Core.Helpers
             {
                 return true;
             }
-            Action<Vector2> res;
-            if (TryCreateSetter(p, out res))
+            Action<Vector2> vector2Setter;
+            if (TryCreateSetter(p, out vector2Setter))
             {
                 // The implicit Vector3 to Vector2 conversion drops z.
-                _setter = v => res(v);
+                _setter = v => vector2Setter(v);
                 return true;
             }
             // For object types the property itself is never set; the referenced object is moved
             // instead, so these branches build a getter.
-            Func<Transform> res2;
-            if (TryCreateGetter(p, out res2))
+            Func<Transform> transformGetter;
+            if (TryCreateGetter(p, out transformGetter))
             {
                 _setter = v =>
                 {
-                    Transform go = res2();
+                    Transform target = transformGetter();
                     // A null target makes the write a silent no-op.
-                    if (go != null)
+                    if (target != null)
                     {
-                        go.position = v;
+                        target.position = v;
                     }
                 };
                 return true;
             }
-            Func<Component> res3;
-            if (TryCreateGetter(p, out res3))
+            Func<Component> componentGetter;
+            if (TryCreateGetter(p, out componentGetter))
             {
                 _setter = v =>
                 {
-                    Component component = res3();
+                    Component component = componentGetter();
                     if (component != null)
                     {
                         component.transform.position = v;
@@ -128,12 +128,12 @@ namespace Assets.Views.Base.Common.Binding.Core.Helpers
                 };
                 return true;
             }
-            Func<GameObject> res4;
-            if (TryCreateGetter(p, out res4))
+            Func<GameObject> gameObjectGetter;
+            if (TryCreateGetter(p, out gameObjectGetter))
             {
                 _setter = v =>
                 {
-                    GameObject go = res4();
+                    GameObject go = gameObjectGetter();
                     if (go != null)
                     {
                         go.transform.position = v;

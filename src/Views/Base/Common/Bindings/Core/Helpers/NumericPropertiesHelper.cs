@@ -30,15 +30,15 @@ public class NumericPropertiesHelper : PropertiesHelper<double> {
 		if (TryCreateGetter(p, out _getter))
 			return true;
 
-		Func<float> res;
-		if (TryCreateGetter(p, out res)) {
-			_getter = () => res();
+		Func<float> floatGetter;
+		if (TryCreateGetter(p, out floatGetter)) {
+			_getter = () => floatGetter();
 			return true;
 		}
 
-		Func<int> res2;
-		if (TryCreateGetter(p, out res2)) {
-			_getter = () => res2();
+		Func<int> intGetter;
+		if (TryCreateGetter(p, out intGetter)) {
+			_getter = () => intGetter();
 			return true;
 		}
 
@@ -47,51 +47,51 @@ public class NumericPropertiesHelper : PropertiesHelper<double> {
 			return true;
 		}
 
-		Func<bool> res3;
-		if (TryCreateGetter(p, out res3)) {
-			_getter = () => res3() ? 1 : 0;
+		Func<bool> boolGetter;
+		if (TryCreateGetter(p, out boolGetter)) {
+			_getter = () => boolGetter() ? 1 : 0;
 			return true;
 		}
 
-		Func<long> res4;
-		if (TryCreateGetter(p, out res4)) {
-			_getter = () => res4();
+		Func<long> longGetter;
+		if (TryCreateGetter(p, out longGetter)) {
+			_getter = () => longGetter();
 			return true;
 		}
 
-		Func<ulong> res5;
-		if (TryCreateGetter(p, out res5)) {
-			_getter = () => res5();
+		Func<ulong> ulongGetter;
+		if (TryCreateGetter(p, out ulongGetter)) {
+			_getter = () => ulongGetter();
 			return true;
 		}
 
-		Func<uint> res6;
-		if (TryCreateGetter(p, out res6)) {
-			_getter = () => res6();
+		Func<uint> uintGetter;
+		if (TryCreateGetter(p, out uintGetter)) {
+			_getter = () => uintGetter();
 			return true;
 		}
 
-		Func<short> res7;
-		if (TryCreateGetter(p, out res7)) {
-			_getter = () => res7();
+		Func<short> shortGetter;
+		if (TryCreateGetter(p, out shortGetter)) {
+			_getter = () => shortGetter();
 			return true;
 		}
 
-		Func<ushort> res8;
-		if (TryCreateGetter(p, out res8)) {
-			_getter = () => res8();
+		Func<ushort> ushortGetter;
+		if (TryCreateGetter(p, out ushortGetter)) {
+			_getter = () => ushortGetter();
 			return true;
 		}
 
-		Func<sbyte> res9;
-		if (TryCreateGetter(p, out res9)) {
-			_getter = () => res9();
+		Func<sbyte> sbyteGetter;
+		if (TryCreateGetter(p, out sbyteGetter)) {
+			_getter = () => sbyteGetter();
 			return true;
 		}
 
-		Func<byte> res10;
-		if (TryCreateGetter(p, out res10)) {
-			_getter = () => res10();
+		Func<byte> byteGetter;
+		if (TryCreateGetter(p, out byteGetter)) {
+			_getter = () => byteGetter();
 			return true;
 		}
 
@@ -113,18 +113,18 @@ public class NumericPropertiesHelper : PropertiesHelper<double> {
 		}
 
 		{
-			Action<int> res;
-			if (TryCreateSetter(p, out res)) {
+			Action<int> intSetter;
+			if (TryCreateSetter(p, out intSetter)) {
 				// The cast truncates toward zero, so 2.9 writes 2 and -2.9 writes -2.
-				_setter = d => res((int)d);
+				_setter = d => intSetter((int)d);
 				return true;
 			}
 		}
 
 		{
-			Action<float> res;
-			if (TryCreateSetter(p, out res)) {
-				_setter = d => res((float)d);
+			Action<float> floatSetter;
+			if (TryCreateSetter(p, out floatSetter)) {
+				_setter = d => floatSetter((float)d);
 				return true;
 			}
 		}

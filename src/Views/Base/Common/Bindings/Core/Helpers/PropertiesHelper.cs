@@ -38,9 +38,9 @@ public abstract class PropertiesHelper<T> : PropertiesHelper {
 	protected static bool TryCreateGetter<TParam>(Property p, out Func<TParam> getter) {
 		if (p.GetNestedType() == typeof (TParam)) {
 			var property = p as NotFoundProperty;
-			var property2 = property != null ? property.Convert<TParam>() : p as Property<TParam>;
-			if (property2 != null) {
-				getter = () => property2.Value;
+			var typedProperty = property != null ? property.Convert<TParam>() : p as Property<TParam>;
+			if (typedProperty != null) {
+				getter = () => typedProperty.Value;
 				return true;
 			}
 		}

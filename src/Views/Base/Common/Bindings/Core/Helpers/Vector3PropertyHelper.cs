@@ -26,28 +26,28 @@ public class Vector3PropertyHelper : PropertiesHelper<Vector3> {
 		if (TryCreateGetter(p, out _getter))
 			return true;
 		{
-			Func<Vector2> res;
-			if(TryCreateGetter(p, out res)) {
+			Func<Vector2> vector2Getter;
+			if(TryCreateGetter(p, out vector2Getter)) {
 				// A Vector2 widens with z = 0.
-				_getter = () => res();
+				_getter = () => vector2Getter();
 				return true;
 			}
 		}
 		{
-			Func<Transform> res;
-			if(TryCreateGetter(p, out res)) {
+			Func<Transform> transformGetter;
+			if(TryCreateGetter(p, out transformGetter)) {
 				_getter = () => {
-					var tr = res();
+					var tr = transformGetter();
 					return tr == null ? Vector3.zero : tr.position;
 				};
 				return true;
 			}
 		}
 		{
-			Func<Texture2D> res;
-			if(TryCreateGetter(p, out res)) {
+			Func<Texture2D> textureGetter;
+			if(TryCreateGetter(p, out textureGetter)) {
 				_getter = () => {
-					var tr = res();
+					var tr = textureGetter();
 					// A texture reads as its size, so 256x128 gives (256, 128, 0). There is no
 					// matching setter branch, so writes to a Texture2D property are dropped.
 					return tr == null ? Vector3.zero : new Vector3(tr.width, tr.height, 0);
@@ -56,20 +56,20 @@ public class Vector3PropertyHelper : PropertiesHelper<Vector3> {
 			}
 		}
 		{
-			Func<Component> res;
-			if(TryCreateGetter(p, out res)) {
+			Func<Component> componentGetter;
+			if(TryCreateGetter(p, out componentGetter)) {
 				_getter = () => {
-					var tr = res();
+					var tr = componentGetter();
 					return tr == null ? Vector3.zero : tr.transform.position;
 				};
 				return true;
 			}
 		}
 		{
-			Func<GameObject> res;
-			if(TryCreateGetter(p, out res)) {
+			Func<GameObject> gameObjectGetter;
+			if(TryCreateGetter(p, out gameObjectGetter)) {
 				_getter = () => {
-					var tr = res();
+					var tr = gameObjectGetter();
 					return tr == null ? Vector3.zero : tr.transform.position;
 				};
 				return true;
@@ -83,20 +83,20 @@ public class Vector3PropertyHelper : PropertiesHelper<Vector3> {
 			return true;
 		}
 		{
-			Action<Vector2> res;
-			if(TryCreateSetter(p, out res)) {
+			Action<Vector2> vector2Setter;
+			if(TryCreateSetter(p, out vector2Setter)) {
 				// Narrowing to Vector2 drops z.
-				_setter = v => res(v);
+				_setter = v => vector2Setter(v);
 				return true;
 			}
 		}
 		{
 			// For object-typed properties the value itself is never replaced. The referenced
 			// object is moved in world space, and nothing happens when it is null.
-			Func<Transform> res;
-			if(TryCreateGetter(p, out res)) {
+			Func<Transform> transformGetter;
+			if(TryCreateGetter(p, out transformGetter)) {
 				_setter = v => {
-					var tr = res();
+					var tr = transformGetter();
 					if(tr != null) {
 						tr.position = v;
 					}
@@ -105,10 +105,10 @@ public class Vector3PropertyHelper : PropertiesHelper<Vector3> {
 			}
 		}
 		{
-			Func<Component> res;
-			if(TryCreateGetter(p, out res)) {
+			Func<Component> componentGetter;
+			if(TryCreateGetter(p, out componentGetter)) {
 				_setter = v => {
-					var tr = res();
+					var tr = componentGetter();
 					if(tr != null) {
 						tr.transform.position = v;
 					}
@@ -117,10 +117,10 @@ public class Vector3PropertyHelper : PropertiesHelper<Vector3> {
 			}
 		}
 		{
-			Func<GameObject> res;
-			if(TryCreateGetter(p, out res)) {
+			Func<GameObject> gameObjectGetter;
+			if(TryCreateGetter(p, out gameObjectGetter)) {
 				_setter = v => {
-					var tr = res();
+					var tr = gameObjectGetter();
 					if(tr != null) {
 						tr.transform.position = v;
 					}
