@@ -188,8 +188,8 @@ namespace Assets.Views.Base.Common
             var formats = urlEncodedFmtStreamMap.Split(',');
             foreach (var format in formats)
             {
-                var parsedUrl1 = ParseUrl(format);
-                var url = UrlUtils.UrlDecode(parsedUrl1["url"]);
+                var parsedFormat = ParseUrl(format);
+                var url = UrlUtils.UrlDecode(parsedFormat["url"]);
                 list.Add(url);
             }
 

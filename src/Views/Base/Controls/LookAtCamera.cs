@@ -13,7 +13,7 @@ namespace Assets.Views.Base.Controls
         {
             // Finds the camera by name once at start; when none matches, Target is null and Update
             // does nothing.
-            Target = System.Linq.Enumerable.FirstOrDefault(Camera.allCameras, camera1 => camera1.name == WorldCameraName);
+            Target = System.Linq.Enumerable.FirstOrDefault(Camera.allCameras, camera => camera.name == WorldCameraName);
         }
 
         protected void Update()

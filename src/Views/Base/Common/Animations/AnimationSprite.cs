@@ -136,15 +136,15 @@ namespace Assets.Views.Base.Common.Animations
 			{
 				if (type == Type.Sliced || type == Type.Advanced)
 				{
-					Vector4 vector4_1 = border * pixelSize;
-					int num = Mathf.RoundToInt(vector4_1.x + vector4_1.z);
+					Vector4 scaledBorder = border * pixelSize;
+					int min = Mathf.RoundToInt(scaledBorder.x + scaledBorder.z);
 					if (CanPlay && _currentDrawingFrame != null)
 					{
-						num += _currentDrawingFrame.PaddingLeft + _currentDrawingFrame.PaddingRight;
+						min += _currentDrawingFrame.PaddingLeft + _currentDrawingFrame.PaddingRight;
 					}
 					// The minimum is rounded up to an even number, so a 5-pixel border becomes 6
 					// and the quad can be centred on whole pixels.
-					return Mathf.Max(base.minWidth, (num & 1) == 1 ? num + 1 : num);
+					return Mathf.Max(base.minWidth, (min & 1) == 1 ? min + 1 : min);
 				}
 				return base.minWidth;
 			}
@@ -159,13 +159,13 @@ namespace Assets.Views.Base.Common.Animations
 			{
 				if (type == Type.Sliced || type == Type.Advanced)
 				{
-					Vector4 vector4_1 = border * pixelSize;
-					int num = Mathf.RoundToInt(vector4_1.y + vector4_1.w);
+					Vector4 scaledBorder = border * pixelSize;
+					int min = Mathf.RoundToInt(scaledBorder.y + scaledBorder.w);
 					if (CanPlay && _currentDrawingFrame != null)
 					{
-						num += _currentDrawingFrame.PaddingBottom + _currentDrawingFrame.PaddingTop;
+						min += _currentDrawingFrame.PaddingBottom + _currentDrawingFrame.PaddingTop;
 					}
-					return Mathf.Max(base.minHeight, (num & 1) == 1 ? num + 1 : num);
+					return Mathf.Max(base.minHeight, (min & 1) == 1 ? min + 1 : min);
 				}
 				return base.minHeight;
 			}

@@ -57,9 +57,9 @@ namespace Assets.Views.Base.Common.Animations {
 		/// Plays only the first entry matching the state; no match does nothing.
 		/// </summary>
 		public virtual void SetState( T state ) {
-			foreach ( var state1 in AvailableStates ) {
-				if ( state1.State.Equals( state ) ) {
-					SetState( state1.Name );
+			foreach ( var stateKey in AvailableStates ) {
+				if ( stateKey.State.Equals( state ) ) {
+					SetState( stateKey.Name );
 					return;
 				}
 			}
@@ -70,8 +70,8 @@ namespace Assets.Views.Base.Common.Animations {
 		/// animator's own logic.
 		/// </summary>
 		public virtual void SetStateDeferred( T state ) {
-			foreach ( var state1 in AvailableStateParams ) {
-				SetStateParameter( state1.Name, state1.State.Equals( state ) );
+			foreach ( var stateKey in AvailableStateParams ) {
+				SetStateParameter( stateKey.Name, stateKey.State.Equals( state ) );
 			}
 		}
 	}

@@ -107,7 +107,7 @@ namespace Assets.Views.Base.Common.Animations
 			}
 
 			// Null or destroyed slaves are skipped.
-			foreach (var slave in Slaves.Where(transform1 => transform1))
+			foreach (var slave in Slaves.Where(slaveTransform => slaveTransform))
 			{
 				SetTransformAction(slave);
 			}

@@ -15,13 +15,13 @@ namespace Assets.Views.Base.Common.Animations
 			// 0.5, 1, 1.5).
 			time %= MaxPeriod;
 
-			var vector4 = new Vector4(time/20, time, time*2, time*3);
+			var timeVector = new Vector4(time/20, time, time*2, time*3);
 			foreach (var renderer in RendererToSetTime)
 			{
 				// Reading materials gives this renderer its own material instances.
 				foreach (var material in renderer.materials)
 				{
-					material.SetVector(ShaderTimeName, vector4);
+					material.SetVector(ShaderTimeName, timeVector);
 				}
 			}
 		}

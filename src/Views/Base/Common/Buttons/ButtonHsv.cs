@@ -120,13 +120,13 @@ namespace Assets.Views.Base.Common.Buttons
 				}
 				// The button counts as enabled only with an enabled 3D or 2D collider; a behaviour
 				// with no collider always reads as disabled.
-				var component = GetComponent<Collider>();
-				if ( component && component.enabled )
+				var collider = GetComponent<Collider>();
+				if ( collider && collider.enabled )
 				{
 					return true;
 				}
-				var component2 = GetComponent<Collider2D>();
-				return component2 && component2.enabled;
+				var collider2D = GetComponent<Collider2D>();
+				return collider2D && collider2D.enabled;
 			}
 			set
 			{

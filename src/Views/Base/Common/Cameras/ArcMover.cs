@@ -107,8 +107,8 @@ namespace Assets.Views.Base.Common.Cameras
 
 		public void DrawArcGizmos()
 		{
-			Vector2 tang2 = 0.5f * Size;
-			Vector3 centerPos = GetPosition(Vector3.zero, tang2, Mathf.Lerp(MinAngle, MaxAngle, 0.5f));
+			Vector2 tang = 0.5f * Size;
+			Vector3 centerPos = GetPosition(Vector3.zero, tang, Mathf.Lerp(MinAngle, MaxAngle, 0.5f));
 
 			Gizmos.DrawCube(Center, Vector3.one * 0.3f);
 			Gizmos.DrawCube(Center + centerPos, Vector3.one * 0.3f);
@@ -117,8 +117,8 @@ namespace Assets.Views.Base.Common.Cameras
 			for (float f = MinAngle; f < MaxAngle; f += 0.017453292f)
 			{
 				float nextF = f + 0.017453292f;
-				Vector3 current = GetPosition(Vector3.zero, tang2, f);
-				Vector3 next = GetPosition(Vector3.zero, tang2, nextF);
+				Vector3 current = GetPosition(Vector3.zero, tang, f);
+				Vector3 next = GetPosition(Vector3.zero, tang, nextF);
 
 				if (f < MinAngleSpring || f > MaxAngleSpring)
 					Gizmos.color = Color.red;
@@ -222,9 +222,9 @@ namespace Assets.Views.Base.Common.Cameras
 		{
 			if (deltaTime > 1f)
 				deltaTime = 1f;
-			int num = Mathf.RoundToInt(deltaTime * 1000f);
+			int ms = Mathf.RoundToInt(deltaTime * 1000f);
 			deltaTime = 0.001f * strength;
-			for (int i = 0; i < num; ++i)
+			for (int i = 0; i < ms; ++i)
 				from = Mathf.Lerp(from, to, deltaTime);
 
 			return from;

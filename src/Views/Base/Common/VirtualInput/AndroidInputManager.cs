@@ -116,9 +116,9 @@ namespace Assets.Views.Base.Common.VirtualInput
             {
                 using (var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
                 using (var activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
-                using (var helper1 = activity.Call<AndroidJavaObject>("GetKeyboardHelper"))
+                using (var freshHelper = activity.Call<AndroidJavaObject>("GetKeyboardHelper"))
                 {
-                    helper1.Call("SetButtonParams", (int)button, buttonString, callbackMethodName);
+                    freshHelper.Call("SetButtonParams", (int)button, buttonString, callbackMethodName);
                 }
             }
             else
@@ -133,9 +133,9 @@ namespace Assets.Views.Base.Common.VirtualInput
             {
                 using (var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
                 using (var activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
-                using (var helper1 = activity.Call<AndroidJavaObject>("GetKeyboardHelper"))
+                using (var freshHelper = activity.Call<AndroidJavaObject>("GetKeyboardHelper"))
                 {
-                    helper1.Call("SetScreenClickCallback", callbackMethodName);
+                    freshHelper.Call("SetScreenClickCallback", callbackMethodName);
                 }
             }
             else
@@ -150,9 +150,9 @@ namespace Assets.Views.Base.Common.VirtualInput
             {
                 using (var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
                 using (var activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
-                using (var helper1 = activity.Call<AndroidJavaObject>("GetKeyboardHelper"))
+                using (var freshHelper = activity.Call<AndroidJavaObject>("GetKeyboardHelper"))
                 {
-                    helper1.Call("SetCloseKeyboardCallback", callbackMethodName);
+                    freshHelper.Call("SetCloseKeyboardCallback", callbackMethodName);
                 }
             }
             else
@@ -167,9 +167,9 @@ namespace Assets.Views.Base.Common.VirtualInput
             {
                 using (var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
                 using (var activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
-                using (var helper1 = activity.Call<AndroidJavaObject>("GetKeyboardHelper"))
+                using (var freshHelper = activity.Call<AndroidJavaObject>("GetKeyboardHelper"))
                 {
-                    helper1.Call("SetReceiver", recieverGameObjectNames);
+                    freshHelper.Call("SetReceiver", recieverGameObjectNames);
                 }
             }
             else
@@ -184,9 +184,9 @@ namespace Assets.Views.Base.Common.VirtualInput
             {
                 using (var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
                 using (var activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
-                using (var helper1 = activity.Call<AndroidJavaObject>("GetKeyboardHelper"))
+                using (var freshHelper = activity.Call<AndroidJavaObject>("GetKeyboardHelper"))
                 {
-                    helper1.Call("SetMaxLines", maxLines);
+                    freshHelper.Call("SetMaxLines", maxLines);
                 }
             }
             else
@@ -201,9 +201,9 @@ namespace Assets.Views.Base.Common.VirtualInput
             {
                 using (var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
                 using (var activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
-                using (var helper1 = activity.Call<AndroidJavaObject>("GetKeyboardHelper"))
+                using (var freshHelper = activity.Call<AndroidJavaObject>("GetKeyboardHelper"))
                 {
-                    helper1.Call("SetMaxLength", maxLenght);
+                    freshHelper.Call("SetMaxLength", maxLenght);
                 }
             }
             else
@@ -218,9 +218,9 @@ namespace Assets.Views.Base.Common.VirtualInput
             {
                 using (var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
                 using (var activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
-                using (var helper1 = activity.Call<AndroidJavaObject>("GetKeyboardHelper"))
+                using (var freshHelper = activity.Call<AndroidJavaObject>("GetKeyboardHelper"))
                 {
-                    helper1.Call("SetStyle", (int)style);
+                    freshHelper.Call("SetStyle", (int)style);
                 }
             }
             else
@@ -236,9 +236,9 @@ namespace Assets.Views.Base.Common.VirtualInput
             {
                 using (var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
                 using (var activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
-                using (var helper1 = activity.Call<AndroidJavaObject>("GetKeyboardHelper"))
+                using (var freshHelper = activity.Call<AndroidJavaObject>("GetKeyboardHelper"))
                 {
-                    helper1.Call("SetOnSizeChangeCallback", callbackName);
+                    freshHelper.Call("SetOnSizeChangeCallback", callbackName);
                 }
             }
             else

@@ -23,21 +23,21 @@ namespace Assets.Views.Base.Common.Binding.Collections
             {
                 return null;
             }
-            var instance = gameObject.AddChildWithInit(Template, instance1 =>
+            var instance = gameObject.AddChildWithInit(Template, row =>
             {
                 // A nested template whose Template refers to this new instance is pointed back at
                 // the source Template, so later rows are built from it and not from this row.
-                var templateTemplates = instance1.GetComponentsInChildren<NguiListItemTemplate>();
+                var templateTemplates = row.GetComponentsInChildren<NguiListItemTemplate>();
                 foreach (var templateTemplate in templateTemplates)
                 {
-                    if (templateTemplate.Template == instance1)
+                    if (templateTemplate.Template == row)
                     {
                         templateTemplate.Template = Template;
                     }
                 }
                 if (DraggableCamera != null)
                 {
-                    var dragCameras = instance1.GetComponentsInChildren<UIDragCamera>();
+                    var dragCameras = row.GetComponentsInChildren<UIDragCamera>();
                     foreach (var dragCamera in dragCameras)
                     {
                         // Only drag cameras with no camera of their own get DraggableCamera; ones
@@ -48,12 +48,12 @@ namespace Assets.Views.Base.Common.Binding.Collections
                         }
                     }
                 }
-                var dataContext = instance1.AddComponent<Core.NguiItemDataContext>();
+                var dataContext = row.AddComponent<Core.NguiItemDataContext>();
                 // The row sits under this transform only while SetContext runs, and is detached
                 // again before its index is set.
-                instance1.transform.parent = transform;
+                row.transform.parent = transform;
                 dataContext.SetContext(itemContext);
-                instance1.transform.parent = null;
+                row.transform.parent = null;
                 dataContext.SetIndex(index);
             }, false);
             return instance;

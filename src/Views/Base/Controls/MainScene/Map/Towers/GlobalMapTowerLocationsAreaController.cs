@@ -199,21 +199,21 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 
 			public int Next()
 			{
-				var divisor = 0;
-				int num;
+				var attempts = 0;
+				int candidate;
 				do
 				{
 					// After 100 rejected draws the seed is doubled to leave a short cycle that may
 					// never hit the accepted window.
-					if (divisor == 100)
+					if (attempts == 100)
 					{
 						_random.SeedSet(_random.SeedGet() << 1);
-						divisor = 0;
+						attempts = 0;
 					}
-					num = _random.Next();
-					divisor++;
-				} while ((num < (_min + _minEx)) || (num >= (_max + _minEx)));
-				var res = (num - _minEx) - _minParam;
+					candidate = _random.Next();
+					attempts++;
+				} while ((candidate < (_min + _minEx)) || (candidate >= (_max + _minEx)));
+				var res = (candidate - _minEx) - _minParam;
 				return res;
 			}
 		}
