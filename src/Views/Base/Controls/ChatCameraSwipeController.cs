@@ -354,13 +354,13 @@ namespace Assets.Views.Base.Controls
         /// Vertical mode enables the camera drag; horizontal disables it and limits its spring to
         /// vertical motion.
         /// </summary>
-        private void SetVerticalMode (bool flag) {
+        private void SetVerticalMode (bool vertical) {
             if (!DraggableCamera) {
                 return;
             }
 
-            DraggableCamera.enabled = flag;
-            if (flag) {
+            DraggableCamera.enabled = vertical;
+            if (vertical) {
                 return;
             }
             if (!_spring) {

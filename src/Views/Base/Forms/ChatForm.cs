@@ -72,17 +72,17 @@ namespace Assets.Views.Base.Forms
         /// Null entries are skipped. Alpha is set along with the active state so a widget shown
         /// again is not left invisible.
         /// </summary>
-        protected void SetActivity(bool flag)
+        protected void SetActivity(bool active)
         {
             foreach (var gObject in Targets.Where(t => t != null))
             {
-                gObject.SetActive(flag);
+                gObject.SetActive(active);
 
                 var gWidget = gObject.GetComponent<UIWidget>();
                 
                 if (gWidget)
                 {
-                    gWidget.alpha = flag == false ? 0 : 1;
+                    gWidget.alpha = active == false ? 0 : 1;
                 }
             }
         }

@@ -339,9 +339,9 @@ namespace Assets.Views.Base.Common.Animations
         /// Unit and additional-object failures abort the battle and go back to the main scene,
         /// unlike hero failures, which are skipped.
         /// </summary>
-        private void OnError(string obj)
+        private void OnError(string prefabName)
         {
-            Log.Error(string.Format("Unit's prefab loading error: {0}", obj));
+            Log.Error(string.Format("Unit's prefab loading error: {0}", prefabName));
             Context.OnBackToMainScene();
         }
 

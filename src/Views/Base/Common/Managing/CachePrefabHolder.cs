@@ -102,65 +102,65 @@ namespace Assets.Views.Base.Common.Managing {
             return item.Prefab;
         }
 
-        public bool IsHaveInstance(GameObject obj) {
+        public bool IsHaveInstance(GameObject instance) {
             PrefabItem dummy;
-            return IsHaveInstance(obj, out dummy);
+            return IsHaveInstance(instance, out dummy);
         }
 
         /// <summary>
         /// Matches only pre-instantiated copies, by reference.
         /// </summary>
-        public bool IsHaveInstance(GameObject obj, out PrefabItem item) {
+        public bool IsHaveInstance(GameObject instance, out PrefabItem item) {
             item = null;
 
-            if (!obj)
+            if (!instance)
                 return false;
 
-            foreach (var itemm in Prefabs) {
-                if (itemm.PreInstantiatedPrefab != obj)
+            foreach (var prefabItem in Prefabs) {
+                if (prefabItem.PreInstantiatedPrefab != instance)
                     continue;
-                item = itemm;
+                item = prefabItem;
                 return true;
             }
 
             return false;
         }
 
-        public void ActivateInstance(GameObject obj) {
-            var disabler = obj.GetComponent(typeof(IGentlyDisabler)) as IGentlyDisabler;
+        public void ActivateInstance(GameObject instance) {
+            var disabler = instance.GetComponent(typeof(IGentlyDisabler)) as IGentlyDisabler;
             if (disabler != null) {
                 disabler.EnableGently();
                 // EnableGently alone may leave the object inactive.
-                if (!obj.activeSelf)
-                    obj.SetActive(true);
+                if (!instance.activeSelf)
+                    instance.SetActive(true);
                 return;
             }
 
-            obj.SetActive(true);
+            instance.SetActive(true);
         }
 
-        public void DiactivateInstance(GameObject obj) {
-            var disabler = obj.GetComponent(typeof(IGentlyDisabler)) as IGentlyDisabler;
+        public void DiactivateInstance(GameObject instance) {
+            var disabler = instance.GetComponent(typeof(IGentlyDisabler)) as IGentlyDisabler;
             if (disabler != null) {
                 disabler.DisableGently();
                 return;
             }
 
-            obj.SetActive(false);
+            instance.SetActive(false);
         }
 
         /// <summary>
         /// Nothing is destroyed: a copy owned by this holder is deactivated and marked free; other
         /// objects return false.
         /// </summary>
-        public bool DerstoyInstance(GameObject obj) {
+        public bool DerstoyInstance(GameObject instance) {
             PrefabItem item;
-            var found = IsHaveInstance(obj, out item);
+            var found = IsHaveInstance(instance, out item);
 
             if (!found)
                 return false;
 
-            DiactivateInstance(obj);
+            DiactivateInstance(instance);
             item.PreInstantiatedUsedNow = false;
             return true;
         }

@@ -62,7 +62,7 @@ namespace Assets.Views.Base.Common.Binding.UI
             DragCommand = null;
         }
 
-        public void DoDragAction(Vector2 vector2)
+        public void DoDragAction(Vector2 delta)
         {
             // The drag vector is not passed on, and the command is invoked with no arguments.
             if (DragCommand != null)
