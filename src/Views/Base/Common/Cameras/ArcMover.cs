@@ -181,17 +181,14 @@ namespace Assets.Views.Base.Common.Cameras
 			float x = tang.x * Mathf.Sin(angle);
 			float y = tang.y * Mathf.Cos(angle);
 
-			var res = new Vector3(x, IsHorizontal ? curPosition.y : y, IsHorizontal ? y : curPosition.z);
-
-			return res;
+			return new Vector3(x, IsHorizontal ? curPosition.y : y, IsHorizontal ? y : curPosition.z);
 		}
 
 		static float GetAngleOffsetPart(float angle, float minAngle, float maxAngle, Vector2 size)
 		{
 			// Offset is scaled by size.y, so an offset equal to size.y gives MaxAngle; Lerp clamps
 			// larger offsets to that.
-			float res = Mathf.Sign(angle) * Mathf.Lerp(0f, maxAngle, Mathf.Abs(angle / size.y));
-			return res;
+			return Mathf.Sign(angle) * Mathf.Lerp(0f, maxAngle, Mathf.Abs(angle / size.y));
 		}
 
 		private float CalculateAngle(float curAngle, float offset, Vector2 size)

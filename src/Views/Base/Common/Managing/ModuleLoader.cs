@@ -207,9 +207,7 @@ namespace Assets.Views.Base.Common.Managing
 
         protected virtual GameObject InstantiateModule(GameObject go)
         {
-            var obj = Object.Instantiate(go);
-
-            return obj;
+            return Object.Instantiate(go);
         }
 
         protected void AddModule(GameObject go)

@@ -267,12 +267,10 @@ namespace Assets.Views.Base.Common.Bindings.Core
             var npr = prop as NotFoundProperty;
             if (npr != null)
             {
-                Property<T> res = npr.Convert<T>();
-                return res;
+                return npr.Convert<T>();
             }
 
-            Property<T> genericRes = prop as Property<T>;
-            return genericRes;
+            return prop as Property<T>;
         }
 
         protected virtual void OnEnabled()

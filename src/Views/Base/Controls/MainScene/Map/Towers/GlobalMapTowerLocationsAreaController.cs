@@ -213,8 +213,7 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 					candidate = _random.Next();
 					attempts++;
 				} while ((candidate < (_min + _minEx)) || (candidate >= (_max + _minEx)));
-				var res = (candidate - _minEx) - _minParam;
-				return res;
+				return (candidate - _minEx) - _minParam;
 			}
 		}
 

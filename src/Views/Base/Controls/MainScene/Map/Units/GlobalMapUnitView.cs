@@ -313,10 +313,8 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Units
 
             // Cell coordinates map to the cell centre; for example with cell size 100, X=3 gives
             // 350 before offset, and Y is negated when the map axis is inverted.
-            var result = new MapPosStruct((int) ((pos.X + 0.5f) * cellSize + offset.x),
+            return new MapPosStruct((int) ((pos.X + 0.5f) * cellSize + offset.x),
                 (int) ((pos.Y + 0.5f) * mapAxisY + offset.y));
-
-            return result;
         }
 
         protected double GetLineWidth(MapPosStruct first, MapPosStruct second)
