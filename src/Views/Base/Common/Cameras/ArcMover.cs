@@ -114,9 +114,9 @@ namespace Assets.Views.Base.Common.Cameras
 			Gizmos.DrawCube(Center + centerPos, Vector3.one * 0.3f);
 
 			// Draws 1-degree steps, red beyond the spring range, green inside.
-			for (float f = MinAngle; f < MaxAngle; f += 0.017453292f)
+			for (float f = MinAngle; f < MaxAngle; f += Mathf.Deg2Rad)
 			{
-				float nextF = f + 0.017453292f;
+				float nextF = f + Mathf.Deg2Rad;
 				Vector3 current = GetPosition(Vector3.zero, tang, f);
 				Vector3 next = GetPosition(Vector3.zero, tang, nextF);
 
