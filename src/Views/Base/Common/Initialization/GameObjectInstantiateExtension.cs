@@ -46,7 +46,7 @@ namespace Assets.Views.Base.Common.Initialization
             }
 
             // This Unity truth test also treats a destroyed prefab as missing.
-            var instance = (GameObject)UnityEngine.Object.Instantiate(prefab);
+            var instance = UnityEngine.Object.Instantiate(prefab);
             if (!instance)
             {
                 throw new NullReferenceException("AddChildWithInit: Can't Instantiate!");
