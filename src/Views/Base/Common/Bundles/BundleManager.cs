@@ -465,8 +465,8 @@ namespace Assets.Views.Base.Common.Bundles
             if (!_cachedAssetBundles.TryGetValue(processingItem, out assetBundle) || !assetBundle)
                 return null;
 
-            int c;
-            if (!Process(processingItem, assetBundle, out c, true))
+            int count;
+            if (!Process(processingItem, assetBundle, out count, true))
                 return null;
 
             // Once processed, the AssetBundle leaves the cache and is kept only for the final
@@ -1080,10 +1080,10 @@ namespace Assets.Views.Base.Common.Bundles
 
                 processing.SetLoaded();
 
-                int c;
+                int count;
                 // A waiting bundle always has a cached AssetBundle, because Process stored it when
                 // setting the wait. Callbacks fire only when objects were really taken out.
-                if (Process(processing, _cachedAssetBundles[processing], out c))
+                if (Process(processing, _cachedAssetBundles[processing], out count))
                     processing.TryRaiseReferencesCallbacks();
             }
         }

@@ -178,23 +178,23 @@ namespace Assets.Views.Base.Common.UI
 
         private float GetDuration(Vector3 delta)
         {
-            var temp = 0.1f;
+            var duration = 0.1f;
             var distance = Math.Sqrt(Math.Pow(delta.x, 2) + Math.Pow(delta.y, 2));
             // Tiers: under 50 takes 0.1 s, 50 to 200 takes 0.4 s, over 200 takes 0.8 s. Exactly 50
             // or 200 keeps 0.1 s.
             if (distance < 50)
             {
-                temp = 0.1f;
+                duration = 0.1f;
             }
             if (distance > 50 && distance < 200)
             {
-                temp = 0.4f;
+                duration = 0.4f;
             }
             if (distance > 200)
             {
-                temp = 0.8f;
+                duration = 0.8f;
             }
-            return temp;
+            return duration;
         }
         private void RaiseOnRelativeMove(Vector3 offset)
         {

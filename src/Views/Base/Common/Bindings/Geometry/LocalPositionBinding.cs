@@ -11,20 +11,20 @@ public class LocalPositionBinding : PollingVector3Binding {
 	/// 7, which reads back as (7 - 1) / 2 = 3. A near-zero mul skips the division.
 	/// </summary>
 	protected override Vector3 GetValue() {
-		Vector3 com = gameObject.transform.localPosition;
-		com.x -= add.x;
-		com.y -= add.y;
-		com.z -= add.z;
+		Vector3 val = gameObject.transform.localPosition;
+		val.x -= add.x;
+		val.y -= add.y;
+		val.z -= add.z;
 		if (Mathf.Abs(mul.x) > float.Epsilon) {
-			com.x /= mul.x;
+			val.x /= mul.x;
 		}
 		if (Mathf.Abs(mul.y) > float.Epsilon) {
-			com.y /= mul.y;
+			val.y /= mul.y;
 		}
 		if (Mathf.Abs(mul.z) > float.Epsilon) {
-			com.z /= mul.z;
+			val.z /= mul.z;
 		}
-		return com;
+		return val;
 	}
 
 	protected override void SetValue(Vector3 value) {

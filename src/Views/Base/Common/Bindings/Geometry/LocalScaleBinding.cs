@@ -11,20 +11,20 @@ public class LocalScaleBinding : PollingVector3Binding {
 	/// = 0.5 and add.x = 1, scale 2 reads as 2.
 	/// </summary>
 	protected override Vector3 GetValue() {
-		Vector3 com = gameObject.transform.localScale;
-		com.x -= add.x;
-		com.y -= add.y;
-		com.z -= add.z;
+		Vector3 val = gameObject.transform.localScale;
+		val.x -= add.x;
+		val.y -= add.y;
+		val.z -= add.z;
 		if (Mathf.Abs(mul.x) > float.Epsilon) {
-			com.x /= mul.x;
+			val.x /= mul.x;
 		}
 		if (Mathf.Abs(mul.y) > float.Epsilon) {
-			com.y /= mul.y;
+			val.y /= mul.y;
 		}
 		if (Mathf.Abs(mul.z) > float.Epsilon) {
-			com.z /= mul.z;
+			val.z /= mul.z;
 		}
-		return com;
+		return val;
 	}
 
 	protected override void SetValue(Vector3 value) {
