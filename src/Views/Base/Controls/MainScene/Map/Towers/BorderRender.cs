@@ -33,11 +33,11 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 
         private void CacheBordersLines(Hexagon template)
         {
-            var _hexCorners = new Vector3[6];
+            var hexCorners = new Vector3[Hexagon.CornersAmount];
 
-            for (var neighb = 0; neighb < 6; neighb++)
+            for (var neighb = 0; neighb < Hexagon.CornersAmount; neighb++)
             {
-                _hexCorners[neighb] = Hexagon.Corner(template.Center, template.Size * SizeScale, neighb);
+                hexCorners[neighb] = Hexagon.Corner(template.Center, template.Size * SizeScale, neighb);
             }
 
             var shift = new Vector3();
@@ -57,10 +57,10 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
 
                 // Joining segment from this hex's corner to the matching corner of the neighbour,
                 // used where same-id borders meet.
-                _bordersUniting[neighb] = CalculateLineGeometry(_hexCorners[neighb], _hexCorners[neighbBack] + shift);
+                _bordersUniting[neighb] = CalculateLineGeometry(hexCorners[neighb], hexCorners[neighbBack] + shift);
 
                 // Edge between corner n and n+1, the side facing neighbour n.
-                _borders[neighb] = CalculateLineGeometry(_hexCorners[neighb], _hexCorners[(neighb + 1) % 6]);
+                _borders[neighb] = CalculateLineGeometry(hexCorners[neighb], hexCorners[(neighb + 1) % 6]);
             }
         }
 
