@@ -14,13 +14,13 @@ public class DiscountBinding : Core.Binding {
 
 	protected override void Bind() {
 		// May be null. In that case OnChange writes nothing.
-		_indext = FindProperty<int>(Path);
+		_discountTypeProperty = FindProperty<int>(Path);
 		if (TabManager != null)
 			TabManager.OnSelectedIndexChanged += OnChange;
 	}
 
 	protected override void Unbind() {
-		_indext = null;
+		_discountTypeProperty = null;
 		if (TabManager != null)
 			TabManager.OnSelectedIndexChanged -= OnChange;
 	}
@@ -30,16 +30,16 @@ public class DiscountBinding : Core.Binding {
 	/// gives -1. A negative index writes nothing.
 	/// </summary>
 	protected override void OnChange() {
-		if (_indext == null || TabManager.SelectedIndex < 0) {
+		if (_discountTypeProperty == null || TabManager.SelectedIndex < 0) {
 			return;
 		}
 		if (TabManager.SelectedIndex >= DiscountType.Count) {
-			_indext.Set(-1);
+			_discountTypeProperty.Set(-1);
 			return;
 		}
-		_indext.Set((int)DiscountType[TabManager.SelectedIndex]);
+		_discountTypeProperty.Set((int)DiscountType[TabManager.SelectedIndex]);
 	}
 
-	private Property<int> _indext;
+	private Property<int> _discountTypeProperty;
 }
 }

@@ -74,22 +74,22 @@ namespace Assets.Views.Base.Controls.Wizard
         #region Working with local data
         protected bool TryLoadWizardLocalData()
         {
-            string at = AppModel.Settings.Local.GetString(StoredWizardKey);
-            if (string.IsNullOrEmpty(at))
+            string storedData = AppModel.Settings.Local.GetString(StoredWizardKey);
+            if (string.IsNullOrEmpty(storedData))
             {
                 return false;
             }
             // The stored value has the form wizardId#stepId#userId, as written by
             // SaveWizardLocalData, e.g. "3#7#12345".
-            string[] sarr = at.Split('#');
+            string[] parts = storedData.Split('#');
 
-            if (sarr.Length == 0) return false;
+            if (parts.Length == 0) return false;
             int wId, sId;
             long userId;
 
-            int.TryParse(sarr[0], out wId);
-            int.TryParse(sarr[1], out sId);
-            long.TryParse(sarr[2], out userId);
+            int.TryParse(parts[0], out wId);
+            int.TryParse(parts[1], out sId);
+            long.TryParse(parts[2], out userId);
 
             // A stored resume point is used only when it belongs to the current user and both ids
             // parsed to non-negative values.

@@ -104,20 +104,20 @@ namespace Assets.Views.Base.Common.Binding.UI
             if (this.KeysValuableLevels == null)
                 throw new IndexOutOfRangeException("KeysValuableLevels is not set!");
 
-            var klevel = 0;
+            var levelRow = 0;
 
             // Levels below KeysValuableLevels[0] also fall through to row 2.
             if (paramLevel >= this.KeysValuableLevels[0] && paramLevel < this.KeysValuableLevels[1])
-                klevel = 0;
+                levelRow = 0;
 
             else if (paramLevel >= this.KeysValuableLevels[1] && paramLevel < this.KeysValuableLevels[2])
-                klevel = 1;
+                levelRow = 1;
 
             else
-                klevel = 2;
+                levelRow = 2;
 
             // For example, row 2, width 3 and type 1 give entry 7.
-            var paramIndex = klevel * this._count + paramTypeIndex;
+            var paramIndex = levelRow * this._count + paramTypeIndex;
 
             SetNewHsv(this.HsvParams[paramIndex]);
         }

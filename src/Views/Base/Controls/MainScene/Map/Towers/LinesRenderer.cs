@@ -15,8 +15,8 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
         private MeshRenderer _meshRender;
         protected Vector2 _pixelMetrSize;
         protected float _halfSize;
-        private Vector3 _n;
-        private Vector3 _l;
+        private Vector3 _normal;
+        private Vector3 _side;
 
         public float PixelPerMetr = 1;
         public float LineWidth = 1;
@@ -28,7 +28,7 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
         protected readonly BetterList<Vector2> _uvs = new BetterList<Vector2>();
         protected readonly BetterList<Color> _cols = new BetterList<Color>();
         protected readonly BetterList<int> _indices = new BetterList<int>();
-        private readonly Vector3[] _q = new Vector3[4];
+        private readonly Vector3[] _quad = new Vector3[4];
 
         protected virtual void Awake()
         {
@@ -136,20 +136,20 @@ namespace Assets.Views.Base.Controls.MainScene.Map.Towers
             // The side direction is cross(cross(s,e), e-s), so it lies in the plane through the
             // origin, s and e; when s and e are collinear with the origin it is zero and the quad
             // collapses to a line.
-            CrossFast(s, e, ref this._n);
-            CrossFast(this._n, e - s, ref this._l);
-            NormalizeFast(ref this._l);
+            CrossFast(s, e, ref this._normal);
+            CrossFast(this._normal, e - s, ref this._side);
+            NormalizeFast(ref this._side);
 
-            var negW = this._l*-w;
-            var posW = this._l*w;
+            var negW = this._side*-w;
+            var posW = this._side*w;
 
-            this._q[0].Set(s.x + posW.x, s.y + posW.y, s.z + posW.z);
-            this._q[1].Set(s.x + negW.x, s.y + negW.y, s.z + negW.z);
-            this._q[2].Set(e.x + posW.x, e.y + posW.y, e.z + posW.z);
-            this._q[3].Set(e.x + negW.x, e.y + negW.y, e.z + negW.z);
+            this._quad[0].Set(s.x + posW.x, s.y + posW.y, s.z + posW.z);
+            this._quad[1].Set(s.x + negW.x, s.y + negW.y, s.z + negW.z);
+            this._quad[2].Set(e.x + posW.x, e.y + posW.y, e.z + posW.z);
+            this._quad[3].Set(e.x + negW.x, e.y + negW.y, e.z + negW.z);
             // Returns a shared array that the next call overwrites, so it must be consumed before
             // MakeQuad is called again.
-            return this._q;
+            return this._quad;
         }
 
         protected void AddLine(Vector3[] quad)
