@@ -365,14 +365,14 @@ namespace Assets.Views.Base.Common.Animations
             }
         }
 
-        private void OnResourcesLoaded(GameObject o)
+        private void OnResourcesLoaded(GameObject prefab)
         {
-            if (o)
+            if (prefab)
             {
-                _loadedUnitsPrefabs.Add(o);
+                _loadedUnitsPrefabs.Add(prefab);
                 // Loaded assets are matched by lower-cased object name, so prefab names passed in
                 // must be lower-cased the same way, as the Check methods do.
-                _loadingPrefabsList.Remove(o.name.ToLower());
+                _loadingPrefabsList.Remove(prefab.name.ToLower());
             }
 
             // Several callbacks can arrive; only the one that empties the loading list starts the

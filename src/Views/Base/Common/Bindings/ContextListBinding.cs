@@ -209,11 +209,11 @@ namespace Assets.Views.Base.Common.Bindings
             }
         }
 
-        protected void ProcessCreatedItem(GameObject obj)
+        protected void ProcessCreatedItem(GameObject item)
         {
             if (ItemPostInit != null)
             {
-                ItemPostInit(obj);
+                ItemPostInit(item);
             }
         }
 

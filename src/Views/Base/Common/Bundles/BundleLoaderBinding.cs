@@ -95,11 +95,11 @@ namespace Assets.Views.Base.Common.Bundles
                 // A GameObject is preferred when both kinds can be loaded.
                 if (!DisableObjectLoading && canLoadGameObject)
                 {
-                    GameObject obj = AppView.Bundles.GetOrWaitGameObject(_objectInBundleName, rise: true, onLoaded: OnLoadObject);
+                    GameObject prefab = AppView.Bundles.GetOrWaitGameObject(_objectInBundleName, rise: true, onLoaded: OnLoadObject);
                     // An asset that is already loaded is applied now. Otherwise the subscribed
                     // callback applies it when it arrives.
-                    if (obj)
-                        OnLoadObject(obj);
+                    if (prefab)
+                        OnLoadObject(prefab);
                 }
                 else if (!DisableTextureLoading && canLoadTexture)
                 {
@@ -129,7 +129,7 @@ namespace Assets.Views.Base.Common.Bundles
             AppView.Bundles.UnsubscribeLoadingTexture(_objectInBundleName, OnLoadTexture);
         }
 
-        private void OnLoadObject(GameObject obj)
+        private void OnLoadObject(GameObject prefab)
         {
             if (!Container)
                 return;
@@ -142,11 +142,11 @@ namespace Assets.Views.Base.Common.Bundles
             }
 
             // The container is reactivated here, after ApplyNewValue hid it.
-            var instance = Container.AddChildWithInit(obj);
+            var instance = Container.AddChildWithInit(prefab);
             Container.SetActive(true);
 
             // The loader is hidden only when a real object arrived.
-            if (Loader != null && obj != null)
+            if (Loader != null && prefab != null)
                 Loader.SetActive(false);
 
             if (instance && (HorizontalAnchors || VerticalAnchors))

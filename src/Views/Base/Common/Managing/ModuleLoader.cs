@@ -337,13 +337,13 @@ namespace Assets.Views.Base.Common.Managing
             return AppView.Bundles.GetOrWaitGameObject(BundleObjectName, RiseLoadPriority, OnObjectLoaded);
         }
 
-        protected virtual void OnObjectLoaded(GameObject obj)
+        protected virtual void OnObjectLoaded(GameObject loadedObject)
         {
             // Clears the waiting state before adding, so IsLoading is false both on success and on
             // failure.
             _waitingBundleObject = null;
 
-            ModuleTemplate = obj;
+            ModuleTemplate = loadedObject;
             if (ModuleTemplate)
                 AddModule(ModuleTemplate);
             else
