@@ -61,10 +61,10 @@ namespace Assets.Views.Base.Controls
             // height 0.5 gives size 0.4.
             if (CompensateScale) {
                 var r = Camera.rect;
-                var un = r.y < 0;
+                var below = r.y < 0;
                 var above = r.y + r.height > 1;
                 var add = 0f;
-                if (un) {
+                if (below) {
                     add = Mathf.Abs(r.y);
                 }
                 else if (above) {

@@ -135,18 +135,18 @@ namespace Assets.Views.Base.Common.Animations
 
 			var animationsDict = new Dictionary<string, Animation>();
 
-			foreach (var keyValuePair in fullAtlasData.Frames)
+			foreach (var frameEntry in fullAtlasData.Frames)
 			{
 				// Keys take the form "anim/index" or "prefix/anim/index". For example,
 				// "units/run/3" gives animation "run" and frame 3. Any parts beyond the third are
 				// ignored.
-				var strs = keyValuePair.Key.Split('/');
+				var parts = frameEntry.Key.Split('/');
 				
-				if(strs.Length < 2)
+				if(parts.Length < 2)
 					throw new Exception("Wrong atlas frame naming");
 
-				var animationName = strs.Length == 2? strs[0] : strs[1];
-				var frameIndex = int.Parse(strs.Length == 2? strs[1] : strs[2]);
+				var animationName = parts.Length == 2? parts[0] : parts[1];
+				var frameIndex = int.Parse(parts.Length == 2? parts[1] : parts[2]);
 
 				Animation animation;
 				if(!animationsDict.TryGetValue(animationName, out animation))
@@ -157,8 +157,8 @@ namespace Assets.Views.Base.Common.Animations
 
 				// This writes into the deserialized frame, which is then shared with the
 				// animation.
-				keyValuePair.Value.FrameIndex = frameIndex;
-				animation.Frames.Add(keyValuePair.Value);
+				frameEntry.Value.FrameIndex = frameIndex;
+				animation.Frames.Add(frameEntry.Value);
 			}
 
 			// The existing list is reused so the serialized field keeps its reference.
@@ -170,12 +170,12 @@ namespace Assets.Views.Base.Common.Animations
 				_allAnimations.Capacity = animationsDict.Count;
 			}
 
-			foreach (var keyValuePair in animationsDict)
+			foreach (var animationEntry in animationsDict)
 			{
 				// Frames are sorted by their numeric index, not by key order. Duplicate indices
 				// keep no defined order.
-				keyValuePair.Value.Frames.Sort((a, b) => a.FrameIndex.CompareTo(b.FrameIndex));
-				_allAnimations.Add(keyValuePair.Value);
+				animationEntry.Value.Frames.Sort((a, b) => a.FrameIndex.CompareTo(b.FrameIndex));
+				_allAnimations.Add(animationEntry.Value);
 			}
 		}
 	}

@@ -352,11 +352,11 @@ namespace Assets.Views.Base.Common.Buttons
 				// Snaps back to normal and freezes any running tween at the default hsv so the
 				// button reappears unhighlighted.
 				SetState( State.Normal, true );
-				var component = tweenTarget.GetComponent<TweenHsv>();
-				if ( component != null )
+				var tween = tweenTarget.GetComponent<TweenHsv>();
+				if ( tween != null )
 				{
-					component.value = mDefaultHsv;
-					component.enabled = false;
+					tween.value = mDefaultHsv;
+					tween.enabled = false;
 				}
 			}
 		}

@@ -192,20 +192,20 @@ namespace Assets.Views.Base.Common.Binding.Core
             {
                 return string.Empty;
             }
-            var str = new StringBuilder();
+            var sb = new StringBuilder();
             // The depth prefix is left out when masters exist. Depth 2 with parts a, b prints
             // "#2.a.b", and with master m it prints "m.a.b".
             var showDepth = _depth >= 0 && !HasMasters;
             if (showDepth)
             {
-                str.Append('#');
+                sb.Append('#');
                 if (_depth == MaxDepth)
                 {
-                    str.Append('#');
+                    sb.Append('#');
                 }
                 else
                 {
-                    str.Append(_depth);
+                    sb.Append(_depth);
                 }
             }
             var enumerator = GetEnumerator();
@@ -213,16 +213,16 @@ namespace Assets.Views.Base.Common.Binding.Core
             {
                 if (showDepth)
                 {
-                    str.Append(".");
+                    sb.Append(".");
                 }
-                str.Append(enumerator.Current);
+                sb.Append(enumerator.Current);
                 while (enumerator.MoveNext())
                 {
-                    str.Append(".");
-                    str.Append(enumerator.Current);
+                    sb.Append(".");
+                    sb.Append(enumerator.Current);
                 }
             }
-            return str.ToString();
+            return sb.ToString();
         }
 
         private struct Enumerator : IPathEnumerator

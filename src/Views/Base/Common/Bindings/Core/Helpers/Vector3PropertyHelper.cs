@@ -37,8 +37,8 @@ public class Vector3PropertyHelper : PropertiesHelper<Vector3> {
 			Func<Transform> transformGetter;
 			if(TryCreateGetter(p, out transformGetter)) {
 				_getter = () => {
-					var tr = transformGetter();
-					return tr == null ? Vector3.zero : tr.position;
+					var target = transformGetter();
+					return target == null ? Vector3.zero : target.position;
 				};
 				return true;
 			}
@@ -47,10 +47,10 @@ public class Vector3PropertyHelper : PropertiesHelper<Vector3> {
 			Func<Texture2D> textureGetter;
 			if(TryCreateGetter(p, out textureGetter)) {
 				_getter = () => {
-					var tr = textureGetter();
+					var texture = textureGetter();
 					// A texture reads as its size, so 256x128 gives (256, 128, 0). There is no
 					// matching setter branch, so writes to a Texture2D property are dropped.
-					return tr == null ? Vector3.zero : new Vector3(tr.width, tr.height, 0);
+					return texture == null ? Vector3.zero : new Vector3(texture.width, texture.height, 0);
 				};
 				return true;
 			}
@@ -59,8 +59,8 @@ public class Vector3PropertyHelper : PropertiesHelper<Vector3> {
 			Func<Component> componentGetter;
 			if(TryCreateGetter(p, out componentGetter)) {
 				_getter = () => {
-					var tr = componentGetter();
-					return tr == null ? Vector3.zero : tr.transform.position;
+					var component = componentGetter();
+					return component == null ? Vector3.zero : component.transform.position;
 				};
 				return true;
 			}
@@ -69,8 +69,8 @@ public class Vector3PropertyHelper : PropertiesHelper<Vector3> {
 			Func<GameObject> gameObjectGetter;
 			if(TryCreateGetter(p, out gameObjectGetter)) {
 				_getter = () => {
-					var tr = gameObjectGetter();
-					return tr == null ? Vector3.zero : tr.transform.position;
+					var go = gameObjectGetter();
+					return go == null ? Vector3.zero : go.transform.position;
 				};
 				return true;
 			}
@@ -96,9 +96,9 @@ public class Vector3PropertyHelper : PropertiesHelper<Vector3> {
 			Func<Transform> transformGetter;
 			if(TryCreateGetter(p, out transformGetter)) {
 				_setter = v => {
-					var tr = transformGetter();
-					if(tr != null) {
-						tr.position = v;
+					var target = transformGetter();
+					if(target != null) {
+						target.position = v;
 					}
 				};
 				return true;
@@ -108,9 +108,9 @@ public class Vector3PropertyHelper : PropertiesHelper<Vector3> {
 			Func<Component> componentGetter;
 			if(TryCreateGetter(p, out componentGetter)) {
 				_setter = v => {
-					var tr = componentGetter();
-					if(tr != null) {
-						tr.transform.position = v;
+					var component = componentGetter();
+					if(component != null) {
+						component.transform.position = v;
 					}
 				};
 				return true;
@@ -120,9 +120,9 @@ public class Vector3PropertyHelper : PropertiesHelper<Vector3> {
 			Func<GameObject> gameObjectGetter;
 			if(TryCreateGetter(p, out gameObjectGetter)) {
 				_setter = v => {
-					var tr = gameObjectGetter();
-					if(tr != null) {
-						tr.transform.position = v;
+					var go = gameObjectGetter();
+					if(go != null) {
+						go.transform.position = v;
 					}
 				};
 				return true;
