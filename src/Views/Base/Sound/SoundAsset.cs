@@ -31,10 +31,10 @@ namespace Assets.Views.Base.Sound
             {
                 if(!_instance)
                 {
-                    GameObject obj = Instantiate(gameObject);
-                    if(obj)
+                    GameObject copy = Instantiate(gameObject);
+                    if(copy)
                     {
-                        _instance = obj.GetComponent<SoundAsset>();
+                        _instance = copy.GetComponent<SoundAsset>();
                         Place();
                     }
                 }

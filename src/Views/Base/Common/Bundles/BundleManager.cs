@@ -380,9 +380,9 @@ namespace Assets.Views.Base.Common.Bundles
                 return default(T);
             }
 
-            var obj = GetLoadedObject(bundleItem);
-            if (obj)
-                return obj;
+            var loadedObject = GetLoadedObject(bundleItem);
+            if (loadedObject)
+                return loadedObject;
 
             // Failed bundles are also kept in _loadedBundles, so the failure check must come
             // before subscribing.
@@ -1028,8 +1028,8 @@ namespace Assets.Views.Base.Common.Bundles
 
                 Type type = asset.Type.ToType();
                 // Load by lower-cased name, matching the lower-cased keys used by lookups.
-                Object obj = assetBundle.LoadAsset(asset.Name.ToLowerInvariant(), type);
-                if (!obj)
+                Object loadedAsset = assetBundle.LoadAsset(asset.Name.ToLowerInvariant(), type);
+                if (!loadedAsset)
                 {
                     Log.ErrorFormat(
                         "[BM]: Failed to load asset '{0}' in bundle '{1}' (v{2}) for type '{3}'",
@@ -1041,7 +1041,7 @@ namespace Assets.Views.Base.Common.Bundles
                     continue;
                 }
 
-                item.SetLoadedAsset(obj);
+                item.SetLoadedAsset(loadedAsset);
             }
 
             // The AssetBundle is unloaded, keeping its loaded objects, only when no bundle lists

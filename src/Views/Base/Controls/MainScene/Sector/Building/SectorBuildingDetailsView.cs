@@ -138,15 +138,15 @@ namespace Assets.Views.Base.Controls.MainScene.Sector.Building
 
             var template = ParentView.BuildingDetailsTemplates[id];
 
-            var obj = NGUITools.AddChild(gameObject, template);
+            var detailsObject = NGUITools.AddChild(gameObject, template);
 
-            if (obj == null)
+            if (detailsObject == null)
             {
                 Debug.LogError("SBV: Failed to instantiate details component");
                 return;
             }
 
-            Details = obj.GetComponent<SectorBuildingDetailsComponent>();
+            Details = detailsObject.GetComponent<SectorBuildingDetailsComponent>();
             UpdateDetailsDragCamera();
 
             ResetBindingsCache();
