@@ -89,11 +89,11 @@ namespace Assets.Views.Base.Controls.Wizard
         /// Marks the wizard running even when it was already running. The previously active step is
         /// not deactivated here.
         /// </summary>
-        internal void TryForceStart(WizardManager.Event wizardEvent, int steId, bool checkIfStartPossible)
+        internal void TryForceStart(WizardManager.Event wizardEvent, int stepId, bool checkIfStartPossible)
         {
             if (checkIfStartPossible && !wizardEvent.AppliesTo(StartCondition)) return;
             Running = true;
-            WizardStep step = Steps[steId];
+            WizardStep step = Steps[stepId];
             step.Activate();
             CurrentActiveStep = step;
         }

@@ -570,27 +570,27 @@ namespace Assets.Views.Base.Common.Layouts.Virtual
             return item;
         }
 
-        private void FreeGameObject(UIWidget o)
+        private void FreeGameObject(UIWidget row)
 	    {
 	        // Rows already inactive are treated as already pooled, so freeing twice does not add a
 	        // row to the pool twice.
-	        if (o != null && o.gameObject.activeSelf)
+	        if (row != null && row.gameObject.activeSelf)
 	        {
-	            var ctx = o.GetComponent<NguiItemDataContext>();
+	            var ctx = row.GetComponent<NguiItemDataContext>();
 	            if (ctx != null)
 	            {
 	                ctx.SetContext(null);
 	            }
 
-	            o.name = "unused";
-	            NGUITools.SetActiveSelf(o.gameObject, false);
+	            row.name = "unused";
+	            NGUITools.SetActiveSelf(row.gameObject, false);
 
 	            // Pooled before its size handler is removed; a row without a cache entry still
 	            // goes into the pool.
-	            _controlsPool.Add(o);
+	            _controlsPool.Add(row);
 
 	            LaoyutItemCache subscribers;
-	            if (!_widgetSubscribers.TryGetValue(o, out subscribers))
+	            if (!_widgetSubscribers.TryGetValue(row, out subscribers))
 	                return;
 
 	            subscribers.Disable();
