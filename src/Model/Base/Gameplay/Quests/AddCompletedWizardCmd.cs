@@ -30,7 +30,7 @@ namespace Assets.Model.Base.Gameplay.Quests
 		/// </summary>
 		protected override bool OnStarting()
 		{
-			var b = true;
+			var allCompleted = true;
 			using (var u = AppModel.EditUser())
 			{
 				foreach (var wizardId in _wizards)
@@ -39,11 +39,11 @@ namespace Assets.Model.Base.Gameplay.Quests
 					{
 						u.Quests.AddCompletedWizard(wizardId);
 						_addedWizards.Add(wizardId);
-						b = false;
+						allCompleted = false;
 					}	
 				}
 			}
-			return b;
+			return allCompleted;
 		}
 
 		protected override void OnOk()

@@ -142,11 +142,11 @@ namespace Assets.Model.Base.Gameplay.Quests
 
             // Keys are copied first because entries are removed from the dictionary during the
             // loop.
-            List<int> stateId = QuestData.OpenedStateById.Keys.ToList();
+            List<int> questIds = QuestData.OpenedStateById.Keys.ToList();
 
-            foreach (int state in stateId)
+            foreach (int questId in questIds)
             {
-                QuestState questState = QuestData.OpenedStateById[state];
+                QuestState questState = QuestData.OpenedStateById[questId];
 
                 if (!FilterQuest(questState))
                     continue;
@@ -154,7 +154,7 @@ namespace Assets.Model.Base.Gameplay.Quests
                 // Removal uses QuestId while RemovedStates records the dictionary key; the two
                 // agree only if states are keyed by QuestId, which AddState does.
                 QuestData.OpenedStateById.Remove(questState.QuestId);
-                RemovedStates.Add(state);
+                RemovedStates.Add(questId);
             }
         }
 

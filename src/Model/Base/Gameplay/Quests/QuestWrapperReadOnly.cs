@@ -919,7 +919,7 @@ namespace Assets.Model.Base.Gameplay.Quests
 
         public bool CheckCompletedDailyQuestsAmount()
         {
-            var okToTmp = OpenedStates.Where(item =>
+            var completedDailyCount = OpenedStates.Where(item =>
                 {
                     Quest quest;
                     return item.StateId == QuestStateId.Completed && Quests.TryGetValue(item.QuestId, out quest)
@@ -927,7 +927,7 @@ namespace Assets.Model.Base.Gameplay.Quests
                 }).Count();
 
             // True once at least 10 completed daily states are open.
-            return okToTmp >= 10;
+            return completedDailyCount >= 10;
         }
 
         /// <param name="category">the category to filter by</param>

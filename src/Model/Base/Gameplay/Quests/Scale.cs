@@ -98,9 +98,9 @@ namespace Assets.Model.Base.Gameplay.Quests
             if (Items.Count == 0)
                 return false;
 
-            int count = Items.Count - 1;
+            int lastIndex = Items.Count - 1;
 
-            if (point.CompareTo(Items.Keys[count]) > 0)
+            if (point.CompareTo(Items.Keys[lastIndex]) > 0)
                 return false;
             else
             {

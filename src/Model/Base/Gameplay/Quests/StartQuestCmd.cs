@@ -20,11 +20,11 @@ namespace Assets.Model.Base.Gameplay.Quests
 
             using (var user = AppModel.ReadUserOrUseCurrent())
             {
-                var questStateA = user.Quests.GetStateById(questId);
-                if (questStateA != null && questStateA.Completions != null && questStateA.Completions.Count > 0 && questStateA.Completions[0].Daily != null)
+                var questState = user.Quests.GetStateById(questId);
+                if (questState != null && questState.Completions != null && questState.Completions.Count > 0 && questState.Completions[0].Daily != null)
                 {
-                    TimeSpan duration = TimeSpan.FromMinutes(questStateA.Completions[0].Daily.DurationMinutes);
-                    AppModel.LocalNotifications.ScheduleDailyQuest(questStateA.QuestId, user.Normalization.Time.Add(duration));
+                    TimeSpan duration = TimeSpan.FromMinutes(questState.Completions[0].Daily.DurationMinutes);
+                    AppModel.LocalNotifications.ScheduleDailyQuest(questState.QuestId, user.Normalization.Time.Add(duration));
                 }
             }
         }

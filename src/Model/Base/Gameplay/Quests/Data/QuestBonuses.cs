@@ -167,19 +167,19 @@ namespace Assets.Model.Base.Gameplay.Quests.Data
             double maxBonusValue = result.GetMaxBonusValue();
             // Example: max value 1000, MinBonusValue 100, counts 10..40 gives a slope of 900/30 =
             // 30 per item; a count of 25 gives 15*30+100 = 550.
-            double num = (maxBonusValue - result.MinBonusValue) / (double)(result.MaxUserCollectedCount - result.MinUserCollectedCount);
-            var val = (int)((userCollectedCount - result.MinUserCollectedCount) * num + result.MinBonusValue);
+            double valuePerItem = (maxBonusValue - result.MinBonusValue) / (double)(result.MaxUserCollectedCount - result.MinUserCollectedCount);
+            var bonusValue = (int)((userCollectedCount - result.MinUserCollectedCount) * valuePerItem + result.MinBonusValue);
             if (BonusValueStep > 0)
             {
                 // Integer division rounds down to a multiple of the step: 550 with step 100
                 // becomes 500.
-                val = val / BonusValueStep * BonusValueStep;
+                bonusValue = bonusValue / BonusValueStep * BonusValueStep;
             }
-            if (val < result.FloorBonusValue)
+            if (bonusValue < result.FloorBonusValue)
             {
-                val = result.FloorBonusValue;
+                bonusValue = result.FloorBonusValue;
             }
-            result = ScaleByCount(val);
+            result = ScaleByCount(bonusValue);
             return result;
         }
 
@@ -336,10 +336,10 @@ namespace Assets.Model.Base.Gameplay.Quests.Data
             }
             if (BlackMarketItems != null)
             {
-                int num = BlackMarketItems.Values.Sum();
-                if (num > 0)
+                int itemCount = BlackMarketItems.Values.Sum();
+                if (itemCount > 0)
                 {
-                    return num;
+                    return itemCount;
                 }
             }
             if (InventoryItems != null && InventoryItems.Count > 0)
@@ -381,18 +381,18 @@ namespace Assets.Model.Base.Gameplay.Quests.Data
             }
             if (result.BlackMarketItems != null)
             {
-                var dictionary = new Dictionary<int, int>();
+                var scaledItems = new Dictionary<int, int>();
                 foreach (KeyValuePair<int, int> k in result.BlackMarketItems)
                 {
                     // Black market entries that round to zero are removed instead of being kept
                     // with a count of 0.
-                    var num = (int)Math.Round(k.Value * coef, MidpointRounding.AwayFromZero);
-                    if (num > 0)
+                    var scaledCount = (int)Math.Round(k.Value * coef, MidpointRounding.AwayFromZero);
+                    if (scaledCount > 0)
                     {
-                        dictionary.Add(k.Key, num);
+                        scaledItems.Add(k.Key, scaledCount);
                     }
                 }
-                result.BlackMarketItems = dictionary;
+                result.BlackMarketItems = scaledItems;
             }
             if (result.InventoryItems != null)
             {
@@ -437,21 +437,21 @@ namespace Assets.Model.Base.Gameplay.Quests.Data
             }
             if (cloned.BlackMarketItems != null && bonus.BlackMarketItems != null)
             {
-                var dictionary = new Dictionary<int, int>();
+                var remainingItems = new Dictionary<int, int>();
                 foreach (KeyValuePair<int, int> k in cloned.BlackMarketItems)
                 {
-                    var val = k.Value;
+                    var remaining = k.Value;
                     if (bonus.BlackMarketItems.ContainsKey(k.Key))
                     {
-                        var num = bonus.BlackMarketItems[k.Key];
-                        val = ((num <= k.Value) ? (k.Value - num) : 0);
+                        var subtracted = bonus.BlackMarketItems[k.Key];
+                        remaining = ((subtracted <= k.Value) ? (k.Value - subtracted) : 0);
                     }
-                    if (val > 0)
+                    if (remaining > 0)
                     {
-                        dictionary.Add(k.Key, val);
+                        remainingItems.Add(k.Key, remaining);
                     }
                 }
-                cloned.BlackMarketItems = dictionary;
+                cloned.BlackMarketItems = remainingItems;
             }
             if (cloned.InventoryItems != null && bonus.InventoryItems != null)
             {

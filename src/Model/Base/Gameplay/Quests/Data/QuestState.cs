@@ -47,7 +47,7 @@ namespace Assets.Model.Base.Gameplay.Quests.Data
 			}
 			// Only the StateId change is tracked; the copies that follow never raise notifications
 			// by themselves.
-			bool flag = UpdatableUtils.Update(ref this.StateId, other.StateId);
+			bool stateChanged = UpdatableUtils.Update(ref this.StateId, other.StateId);
 			this.TimeOpened = other.TimeOpened;
 			this.TimeWindowOpened = other.TimeWindowOpened;
 			this.TimeStarted = other.TimeStarted;
@@ -59,7 +59,7 @@ namespace Assets.Model.Base.Gameplay.Quests.Data
 			this.DiscountItems = other.DiscountItems;
 			this.SelectableBonuses = other.SelectableBonuses;
 			this.HideUntil = other.HideUntil;
-			if (flag)
+			if (stateChanged)
 			{
 				// The completion notification fires once, on the transition into Completed, and
 				// only if the quest list also reports the quest as completed.
@@ -92,19 +92,19 @@ namespace Assets.Model.Base.Gameplay.Quests.Data
 		/// </summary>
 		public int CalcHash()
 		{
-			int num = this.QuestId;
-			num = (num * 397 ^ this.PrototypeId);
-			num = (num * 397 ^ (int)this.StateId);
-			num = (num * 397 ^ this.TimeOpened.GetHashCode());
-			num = (num * 397 ^ this.TimeWindowOpened.GetHashCode());
-			num = (num * 397 ^ this.TimeStarted.GetHashCode());
-			num = (num * 397 ^ this.TimeDeadline.GetHashCode());
-			num = (num * 397 ^ ((this.Bonuses != null) ? this.Bonuses.GetHashCode() : 0));
-			num = (num * 397 ^ ((this.AllianceBonuses != null) ? this.AllianceBonuses.GetHashCode() : 0));
-			num = (num * 397 ^ this.IsWindowOpened.GetHashCode());
-			num = (num * 397 ^ ((this.Completions != null) ? UpdatableUtils.CalcHash<QuestCompletion>(this.Completions, null) : 0));
-			num = (num * 397 ^ ((this.DiscountItems != null) ? UpdatableUtils.CalcHash<QuestDepositDiscount>(this.DiscountItems, null) : 0));
-			return num * 397 ^ ((this.SelectableBonuses != null) ? UpdatableUtils.CalcHash<SelectableBonusSlot>(this.SelectableBonuses, null) : 0);
+			int hash = this.QuestId;
+			hash = (hash * 397 ^ this.PrototypeId);
+			hash = (hash * 397 ^ (int)this.StateId);
+			hash = (hash * 397 ^ this.TimeOpened.GetHashCode());
+			hash = (hash * 397 ^ this.TimeWindowOpened.GetHashCode());
+			hash = (hash * 397 ^ this.TimeStarted.GetHashCode());
+			hash = (hash * 397 ^ this.TimeDeadline.GetHashCode());
+			hash = (hash * 397 ^ ((this.Bonuses != null) ? this.Bonuses.GetHashCode() : 0));
+			hash = (hash * 397 ^ ((this.AllianceBonuses != null) ? this.AllianceBonuses.GetHashCode() : 0));
+			hash = (hash * 397 ^ this.IsWindowOpened.GetHashCode());
+			hash = (hash * 397 ^ ((this.Completions != null) ? UpdatableUtils.CalcHash<QuestCompletion>(this.Completions, null) : 0));
+			hash = (hash * 397 ^ ((this.DiscountItems != null) ? UpdatableUtils.CalcHash<QuestDepositDiscount>(this.DiscountItems, null) : 0));
+			return hash * 397 ^ ((this.SelectableBonuses != null) ? UpdatableUtils.CalcHash<SelectableBonusSlot>(this.SelectableBonuses, null) : 0);
 		}
 
 		[Json.Json("l")]
