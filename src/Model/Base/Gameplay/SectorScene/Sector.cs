@@ -31,22 +31,22 @@ namespace Assets.Model.Base.Gameplay.SectorScene
 
 		public void Update(UserEditContext user, Sector sector)
 		{
-			var b1 = UpdatableUtils.Update(ref Name, sector.Name);
-			var b2 = UpdatableUtils.Update(ref Avatar, sector.Avatar);
+			var nameChanged = UpdatableUtils.Update(ref Name, sector.Name);
+			var avatarChanged = UpdatableUtils.Update(ref Avatar, sector.Avatar);
 
-			if (b1)
+			if (nameChanged)
 			{
 				user.Notifications.NickChanged();
 			}
 
-			if (b2)
+			if (avatarChanged)
 			{
 				user.Notifications.AvatarChanged();
 			}
 
 			// Stored notes and listeners are refreshed only when the name or avatar actually
 			// changed.
-			if (b1 || b2)
+			if (nameChanged || avatarChanged)
 			{
 				AppModel.UserNotes.Update(user.Id, Name, Avatar);
 				user.Sector.OnUserInfoChanged.Enqueue();

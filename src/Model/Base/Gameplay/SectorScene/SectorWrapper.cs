@@ -163,7 +163,7 @@ namespace Assets.Model.Base.Gameplay.SectorScene
 
         /// <summary>
         /// Moves resources from the building's storage into the player's, capped by free room under
-        /// the limit. Example: limit 100, held 80, storage 50 gives th 20 and output 20.
+        /// the limit. Example: limit 100, held 80, storage 50 gives freeRoom 20 and output 20.
         /// </summary>
         Resources ChangeLocalStorage(SceneObject so)
         {
@@ -172,11 +172,11 @@ namespace Assets.Model.Base.Gameplay.SectorScene
             if (so.BuildingInfo.LocalStorage == null)
                 return null;
 
-            var th = User.Resources.ResourcesLimit.Clone();
-            th.Substract(User.Resources.Raw);
+            var freeRoom = User.Resources.ResourcesLimit.Clone();
+            freeRoom.Substract(User.Resources.Raw);
 
             var output = so.BuildingInfo.LocalStorage.Clone();
-            output.ThresholdMax(th);
+            output.ThresholdMax(freeRoom);
 
             // Nothing is moved when the player is at the limit or the storage holds nothing
             // collectable.

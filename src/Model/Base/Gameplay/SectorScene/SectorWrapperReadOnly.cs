@@ -306,11 +306,11 @@ namespace Assets.Model.Base.Gameplay.SectorScene
             LastClickedBuildingsTime.TryGetValue(building.Id, out lastClickDate);
             // While quest 200151 is open one unit of stock is enough; otherwise at least five are
             // needed.
-            var quest = User.Quests.HasOpenStateByPrototype(200151) ? ClickerMinResourcesAmountWithQuest : ClickerMinResourcesAmount;
+            var minResourcesAmount = User.Quests.HasOpenStateByPrototype(200151) ? ClickerMinResourcesAmountWithQuest : ClickerMinResourcesAmount;
             // The stored amount is cast to int, so fractional stock is rounded toward zero before
             // the limit check, e.g. 4.9 fails the limit of 5. The time comparison is strict, so a
             // click exactly five minutes later is still refused.
-            return building.BuildingInfo.LocalStorage != null && (int)building.BuildingInfo.LocalStorage.GetAny() >= quest &&
+            return building.BuildingInfo.LocalStorage != null && (int)building.BuildingInfo.LocalStorage.GetAny() >= minResourcesAmount &&
                    lastClickDate.AddMinutes(ClickerCollectMinutesDelay) < User.Normalization.Time;
         }
 

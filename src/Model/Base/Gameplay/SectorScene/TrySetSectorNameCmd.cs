@@ -24,11 +24,11 @@ namespace Assets.Model.Base.Gameplay.SectorScene
             // otherwise from the rename command.
             Notifier.OnStarting();
 
-            var cmd1 = new CheckUserNameNotTakenCmd(_requestedName);
-            cmd1.IfOk(c =>
+            var checkNameCmd = new CheckUserNameNotTakenCmd(_requestedName);
+            checkNameCmd.IfOk(c =>
             {
-                var c1 = (CheckUserNameNotTakenCmd)c;
-                Dto = c1.Response.Dto;
+                var checkedCmd = (CheckUserNameNotTakenCmd)c;
+                Dto = checkedCmd.Response.Dto;
 
                 if (Dto.InvalidName || Dto.Taken)
                 {
@@ -37,8 +37,8 @@ namespace Assets.Model.Base.Gameplay.SectorScene
                 }
                 else
                 {
-                    var cmd2 = new SetSectorNameCmd(_requestedName, _buyItem);
-                    cmd2
+                    var setNameCmd = new SetSectorNameCmd(_requestedName, _buyItem);
+                    setNameCmd
                         .IfOk(cc =>
                             {
                                 Notifier.OnOk();
