@@ -281,9 +281,9 @@ namespace Assets.Model.Base.Gameplay.Messages
 		/// </summary>
 		public void ApplyReadMessages()
 		{
-			foreach (var read in ReadMessageIds)
+			foreach (var messageId in ReadMessageIds)
 			{
-				var message = Repository.GetMessage(read);
+				var message = Repository.GetMessage(messageId);
 				MarkMessageAsRead(message);
 			}
 		}
@@ -294,9 +294,9 @@ namespace Assets.Model.Base.Gameplay.Messages
 		/// </summary>
 		public void ApplyDeletedMessages()
 		{
-			foreach (var read in RemovedMessageIds)
+			foreach (var messageId in RemovedMessageIds)
 			{
-				RemoveMessageInternal(read);
+				RemoveMessageInternal(messageId);
 			}
 		}
 

@@ -90,9 +90,9 @@ namespace Assets.Model.Base.Gameplay.Misc
             }
             // The copy is taken before Clear, so the returned array keeps its items after the list
             // is emptied.
-            FavoriteUser[] array = ChangedFavoriteUsers.ToArray();
+            FavoriteUser[] changedUsers = ChangedFavoriteUsers.ToArray();
             ChangedFavoriteUsers.Clear();
-            return array;
+            return changedUsers;
         }
 
         /// <summary>

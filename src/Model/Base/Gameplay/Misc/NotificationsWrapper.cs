@@ -134,8 +134,8 @@ namespace Assets.Model.Base.Gameplay.Misc {
 			if(expiredItemsId == null || expiredItemsId.Count == 0) {
 				return;
 			}
-			foreach(var x in expiredItemsId) {
-				var expirationItem = StaticData.Current.BlackMarketData.GetType((int)x.TypeId);
+			foreach(var expiredItem in expiredItemsId) {
+				var expirationItem = StaticData.Current.BlackMarketData.GetType((int)expiredItem.TypeId);
 				if(expirationItem == null) {
 					continue;
 				}
@@ -386,11 +386,11 @@ namespace Assets.Model.Base.Gameplay.Misc {
 		/// </summary>
 		public void ResourcesSentOnTower(long towerId, Resources resources) {
 			if(resources != null && resources.GoldMoney > 0) {
-				var notification1 = new Notification(towerId, UiNotificationTypeId.GoldMoneySentOnTower) { Resources = resources };
-				EnqueueNotification(notification1, "ui-notification-CrystalsSentOnTower");
+				var notification = new Notification(towerId, UiNotificationTypeId.GoldMoneySentOnTower) { Resources = resources };
+				EnqueueNotification(notification, "ui-notification-CrystalsSentOnTower");
 			} else {
-				var notification2 = new Notification(towerId, UiNotificationTypeId.ResourcesSentOnTower) { Resources = resources };
-				EnqueueNotification(notification2, "ui-notification-ResourcesSentOnTower");
+				var notification = new Notification(towerId, UiNotificationTypeId.ResourcesSentOnTower) { Resources = resources };
+				EnqueueNotification(notification, "ui-notification-ResourcesSentOnTower");
 			}
 		}
 

@@ -79,23 +79,23 @@ namespace Assets.Model.Base.Gameplay.Misc
             var groupData = StaticData.Current.GetNotificationGroupData(group);
             if (groupData == null || groupData.NotificationTypes == null)
                 return NotificationState.Enabled;
-            NotificationState row = NotificationState.Enabled;
-            foreach (NotificationTypeId opt in groupData.NotificationTypes)
+            NotificationState groupState = NotificationState.Enabled;
+            foreach (NotificationTypeId typeId in groupData.NotificationTypes)
             {
                 // Reads states through the given user's context, not this wrapper's own GameData.
-                NotificationState state = user.Notifications.GetNotificationState(opt);
+                NotificationState state = user.Notifications.GetNotificationState(typeId);
                 if (state == NotificationState.EnabledWithoutSound)
                 {
-                    row = NotificationState.EnabledWithoutSound;
+                    groupState = NotificationState.EnabledWithoutSound;
                     continue;
                 }
                 if (state == NotificationState.Disabled)
                 {
-                    row = NotificationState.Disabled;
+                    groupState = NotificationState.Disabled;
                     break;
                 }
             }
-            return row;
+            return groupState;
         }
 
         /// <summary>
