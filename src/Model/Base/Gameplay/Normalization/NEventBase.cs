@@ -314,17 +314,17 @@ namespace Assets.Model.Base.Gameplay.Normalization {
         private static Resources GetAdditionalAcceleration(UserReadContext user) {
             Resources resourceMiningBoost = user.ConstructionData.GetResourceMiningBoost();
             if (user.ArtifactData != null) {
-                var b = user.ArtifactData.GetResourceMiningBonus();
+                var artifactBonus = user.ArtifactData.GetResourceMiningBonus();
                 // Bonuses are stored as percentages; this turns them into fractions, so 20 becomes
                 // 0.2.
-                b.Scale(0.01);
-                resourceMiningBoost = resourceMiningBoost.Add(b);
+                artifactBonus.Scale(0.01);
+                resourceMiningBoost = resourceMiningBoost.Add(artifactBonus);
             }
 
             if (user.Vip.HasData && user.Vip.ActiveState != null) {
-                var b = user.Vip.GetResourcesMiningBonus();
-                b.Scale(0.01);
-                resourceMiningBoost = resourceMiningBoost.Add(b);
+                var vipBonus = user.Vip.GetResourcesMiningBonus();
+                vipBonus.Scale(0.01);
+                resourceMiningBoost = resourceMiningBoost.Add(vipBonus);
             }
 
             return resourceMiningBoost;

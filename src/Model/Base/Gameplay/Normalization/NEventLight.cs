@@ -17,21 +17,21 @@ namespace Assets.Model.Base.Gameplay.Normalization {
 
             // Zero or negative spans add nothing, but the threshold and cache below still run.
             var hours = (toTime - fromTime).TotalHours;
-            var loss = new Resources();
+            var minedResources = new Resources();
 
             if (hours > 0) {
-                UpdateLocalStorages(sectorResources, hours, loss);
+                UpdateLocalStorages(sectorResources, hours, minedResources);
                 var sum = Resources.Scale(sectorResources.RealPerHour, hours);
                 user.Resources.Add(sum);
                 // Negative money is clamped after it has already been added to the account, so
-                // only the value passed to loss is affected.
+                // only the value passed to minedResources is affected.
                 if (sum.Money < 0) {
                     sum.Money = 0;
                 }
-                loss.Add(sum);
+                minedResources.Add(sum);
             }
 
-            ApplyThreshold(user.Resources, sectorResources, loss);
+            ApplyThreshold(user.Resources, sectorResources, minedResources);
 
             // The per-hour rates are cached for later reads.
             user.Resources.Cache(sectorResources, troopsResources);
