@@ -326,18 +326,18 @@ namespace Assets.Model.Base.Gameplay.Ratings
             {
                 // Each lookup is a linear scan, so merging n items into m costs about n times m
                 // comparisons.
-                RatingItem i = @this.Items.Find(delegate(RatingItem item) { return item.EntityId == otherItem.EntityId; });
+                RatingItem existingItem = @this.Items.Find(delegate(RatingItem item) { return item.EntityId == otherItem.EntityId; });
                 
-                if (i == null)
+                if (existingItem == null)
                 {
                     @this.Items.Add(otherItem);
                 }
                 else
                 {
-                    i.ObjId = otherItem.ObjId;
+                    existingItem.ObjId = otherItem.ObjId;
                     // Only the object id and points are copied; the stored item keeps its own
                     // time.
-                    i.Points = otherItem.Points;
+                    existingItem.Points = otherItem.Points;
                 }
 
             }

@@ -19,8 +19,8 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Appliers
         {
             // A VIP level of 0 means the item cannot be activated. The method returns without
             // setting VipState.
-            int currentPoints = User.Vip.VipLevel;
-            if (currentPoints == 0)
+            int vipLevel = User.Vip.VipLevel;
+            if (vipLevel == 0)
             {
                 Log.Warn("Cannot activate item.");
                 return;
