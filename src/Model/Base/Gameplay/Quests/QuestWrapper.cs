@@ -80,12 +80,12 @@ namespace Assets.Model.Base.Gameplay.Quests
 
                 if (state.TimeDeadline != null) StatesWithDeadline.Add(state);
 
-                if (state.PrototypeId == 215000) BraredexIdState = state;
+                if (state.PrototypeId == FluentQuestId.CreateBraredexId) BraredexIdState = state;
                 // если доступна фейсбучная версия игры, проставляем проверки
-                if (state.PrototypeId == 215001 && AppModel.Social.Facebook.CanUse) FacebookIdState = state;
+                if (state.PrototypeId == FluentQuestId.CreateFacebookId && AppModel.Social.Facebook.CanUse) FacebookIdState = state;
 
-                if (state.PrototypeId == 80394) EnterWebVersionState = state;
-                if (state.PrototypeId == 70759) BindAccountState = state;
+                if (state.PrototypeId == FeatureQuestId.EnterWebVersionPrototypeId) EnterWebVersionState = state;
+                if (state.PrototypeId == FeatureQuestId.BindAccount) BindAccountState = state;
 
                 if (quest.CategoryId == QuestCategoryId.RaidStory && state.Completions != null)
                 {
@@ -167,10 +167,10 @@ namespace Assets.Model.Base.Gameplay.Quests
             // удаляем квест о том, что юзер играет на фейсбучном домене, если нас сейчас не запустили со страницы фейсбука
             if (!AppModel.Social.Facebook.CanUse)
             {
-                if (state.PrototypeId == 215001 ||
-                    state.PrototypeId == 70756 ||
-                    state.PrototypeId == 70759 ||
-                    state.PrototypeId == 70502)
+                if (state.PrototypeId == FluentQuestId.CreateFacebookId ||
+                    state.PrototypeId == FeatureQuestId.ViralityAchievement ||
+                    state.PrototypeId == FeatureQuestId.BindAccount ||
+                    state.PrototypeId == FeatureQuestId.FbInviteFriendPrototypeId)
                 {
                     return true;
                 }

@@ -7,6 +7,7 @@ namespace Assets.Model.Base.Gameplay.Quests
     using Assets.Dependencies.Utility;
     using Assets.Model.Base.Common.Events;
     using Assets.Model.Base.Common.Settings;
+    using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
     using Assets.Model.Base.Gameplay.Static;
     using Assets.Model.Base.Gameplay.Quests.Completions;
     using Assets.Model.Base.Gameplay.Quests.Data;
@@ -29,12 +30,12 @@ namespace Assets.Model.Base.Gameplay.Quests
         /// </summary>
         private static readonly int[] NotRecommendedPrototypes = new[]
         {
-            215001,
-            215000,
-            200161,
-            80393,
-            80394,
-            70756,
+            FluentQuestId.CreateFacebookId,
+            FluentQuestId.CreateBraredexId,
+            FluentQuestId.FinishAllTutorial,
+            FeatureQuestId.EnterMobileVersionPrototypeId,
+            FeatureQuestId.EnterWebVersionPrototypeId,
+            FeatureQuestId.ViralityAchievement,
         };
 
         /// <summary>
@@ -43,14 +44,14 @@ namespace Assets.Model.Base.Gameplay.Quests
         /// </summary>
         private static readonly int[] VariaQuestsPrototypes = new[]
         {
-            215001,
-            215000,
-            215002,
-            80393,
-            80394,
-            70756,
-            220001,
-            220000,
+            FluentQuestId.CreateFacebookId,
+            FluentQuestId.CreateBraredexId,
+            FluentQuestId.OpenTowersMapId,
+            FeatureQuestId.EnterMobileVersionPrototypeId,
+            FeatureQuestId.EnterWebVersionPrototypeId,
+            FeatureQuestId.ViralityAchievement,
+            BlackMarketQuestId.GemCraftQuestPrototypeId,
+            BlackMarketQuestId.OpenChestQuestPrototypeId,
         };
 
         /// <summary>
@@ -77,10 +78,10 @@ namespace Assets.Model.Base.Gameplay.Quests
         /// </summary>
         private static readonly int[] SocialClientQuests = new[]
         {
-            200101,
-            33800,
-            80393,
-            80394,
+            FluentQuestId.FullScreen,
+            FluentQuestId.FacebookLike,
+            FeatureQuestId.EnterMobileVersionPrototypeId,
+            FeatureQuestId.EnterWebVersionPrototypeId,
         };
 
         protected UserQuestData QuestData;
@@ -650,7 +651,7 @@ namespace Assets.Model.Base.Gameplay.Quests
                     : null;
 
                 // A building completion for SotId 138 at level 3 or above is never recommended.
-                if (completion != null && completion.ByBuilding != null && completion.ByBuilding.SotId == 138 && completion.ByBuilding.Level >= 3)
+                if (completion != null && completion.ByBuilding != null && completion.ByBuilding.SotId == BuildingTypeId.BuildingIdIndustrialRadar && completion.ByBuilding.Level >= 3)
                 {
                     continue;
                 }
@@ -927,7 +928,7 @@ namespace Assets.Model.Base.Gameplay.Quests
                 }).Count();
 
             // True once at least 10 completed daily states are open.
-            return completedDailyCount >= 10;
+            return completedDailyCount >= StaticData.MaxCompletedDailyQuests;
         }
 
         /// <param name="category">the category to filter by</param>

@@ -70,7 +70,7 @@ namespace Assets.Model.Base.Gameplay.Quests.Data
 						user.Notifications.QuestCompleted(this);
 					}
 					int prototypeId = this.PrototypeId;
-					if (prototypeId == 200161)
+					if (prototypeId == FluentQuestId.FinishAllTutorial)
 					{
 						// Dispatched through the main thread because the advertising and tracking
 						// calls run there.
