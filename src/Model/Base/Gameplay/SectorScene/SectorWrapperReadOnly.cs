@@ -174,7 +174,7 @@ namespace Assets.Model.Base.Gameplay.SectorScene
         public int GetRadarLevel()
         {
             // Only the first building of type 138 is read; the level is 0 when none exists.
-            var radar = GetBuildingsByType(138).FirstOrDefault();
+            var radar = GetBuildingsByType(BuildingTypeId.BuildingIdIndustrialRadar).FirstOrDefault();
             return radar != null ? radar.Level : 0;
         }
 
@@ -222,11 +222,11 @@ namespace Assets.Model.Base.Gameplay.SectorScene
             // Non-buildings, non-functional buildings and type 800 are excluded both as the asked
             // type and as candidates; the result is the functional building finishing soonest, not
             // one of the same type.
-            if (!sot.IsBuilding || (sot.BuildingInfo != null && !sot.BuildingInfo.IsFunctional) || sot.Id == 800)
+            if (!sot.IsBuilding || (sot.BuildingInfo != null && !sot.BuildingInfo.IsFunctional) || sot.Id == BuildingTypeId.BuildingIdExtractorRig)
             {
                 return null;
             }
-            return Scene.SceneObjects.Where(so => so.ConstructionInfo.IsInProgress && so.ConstructionInfo.LeftTime.HasValue && so.Type.BuildingInfo.IsFunctional && so.Type.Id != 800).OrderBy(so => so.ConstructionInfo.LeftTime).FirstOrDefault();
+            return Scene.SceneObjects.Where(so => so.ConstructionInfo.IsInProgress && so.ConstructionInfo.LeftTime.HasValue && so.Type.BuildingInfo.IsFunctional && so.Type.Id != BuildingTypeId.BuildingIdExtractorRig).OrderBy(so => so.ConstructionInfo.LeftTime).FirstOrDefault();
         }
 
         public int GetSectorDefence(SlotKindId? slotKind = null)
@@ -306,7 +306,7 @@ namespace Assets.Model.Base.Gameplay.SectorScene
             LastClickedBuildingsTime.TryGetValue(building.Id, out lastClickDate);
             // While quest 200151 is open one unit of stock is enough; otherwise at least five are
             // needed.
-            var minResourcesAmount = User.Quests.HasOpenStateByPrototype(200151) ? ClickerMinResourcesAmountWithQuest : ClickerMinResourcesAmount;
+            var minResourcesAmount = User.Quests.HasOpenStateByPrototype(FluentQuestId.ResourceClickers) ? ClickerMinResourcesAmountWithQuest : ClickerMinResourcesAmount;
             // The stored amount is cast to int, so fractional stock is rounded toward zero before
             // the limit check, e.g. 4.9 fails the limit of 5. The time comparison is strict, so a
             // click exactly five minutes later is still refused.
