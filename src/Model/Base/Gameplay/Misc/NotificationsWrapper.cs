@@ -155,7 +155,7 @@ namespace Assets.Model.Base.Gameplay.Misc {
 		/// personal daily type.
 		/// </summary>
 		private UiNotificationTypeId GetDailyQuestNotificationType(QuestState state) {
-			var foundDQ = StaticData.Current.DailyQuestData.QuestDescriptions.SingleOrDefault(q => q.QuestId == state.PrototypeId - 180000);
+			var foundDQ = StaticData.Current.DailyQuestData.QuestDescriptions.SingleOrDefault(q => q.QuestId == state.PrototypeId - StaticData.DailyQuestsMinPrototypeId);
 			if (foundDQ == null)
 			{
 				return UiNotificationTypeId.PersonalDailyQuestCompleted;
@@ -667,7 +667,7 @@ namespace Assets.Model.Base.Gameplay.Misc {
 			var data = GameData.UnityNotificationData;
 			if(data != null && data.InternalNotificationSettings != null) {
 				bool show;
-				if(data.InternalNotificationSettings.TryGetValue(-1, out show)) {
+				if(data.InternalNotificationSettings.TryGetValue((int)UiNotificationTypeId.AllDisabled, out show)) {
 					return !show;
 				}
 				if(data.InternalNotificationSettings.TryGetValue((int)notification.TypeId, out show) && !show) {

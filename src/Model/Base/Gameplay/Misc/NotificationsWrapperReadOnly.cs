@@ -120,7 +120,7 @@ namespace Assets.Model.Base.Gameplay.Misc
             if (userData != null && userData.InternalNotificationSettings != null)
             {
                 // Key -1 holds the global internal switch; a missing entry counts as not disabled.
-                if (userData.InternalNotificationSettings.TryGetValue(-1, out disabled))
+                if (userData.InternalNotificationSettings.TryGetValue((int)UiNotificationTypeId.AllDisabled, out disabled))
                 {
                     if (disabled)
                         return true;
