@@ -129,7 +129,7 @@ namespace Assets.Model.Base.Gameplay.Normalization {
         /// </summary>
         private static List<SceneObjectType> GetTroopsTypes(UserReadContext user) {
             var sorted = user.Troops.Get().CountByType.Keys
-                                  .Where(sotId => sotId != 33)
+                                  .Where(sotId => sotId != (int)TroopsTypeId.CyborgUnit1)
                                   .Select(StaticData.GetObjectType)
                                   .OrderBy(sot => sot.TroopsInfo.DiePriority)
                                   .ToList();
