@@ -17,7 +17,7 @@ namespace Assets.Model.Base.Gameplay.Normalization {
 
     [SuppressMessage("Microsoft.Maintainability", "CA1506:AvoidExcessiveClassCoupling", Justification = "Reviewed.")]
     public abstract class NEventBase : INEvent {
-        protected static readonly ILog Log = LogManager.GetLogger(((MemberInfo)MethodBase.GetCurrentMethod()).DeclaringType);
+        protected static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         public DateTime Time { get; private set; }
 
         protected abstract void NormalizeResources(UserEditContext user, DateTime fromTime, DateTime toTime);
