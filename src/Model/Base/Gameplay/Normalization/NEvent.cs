@@ -128,12 +128,11 @@ namespace Assets.Model.Base.Gameplay.Normalization {
         /// Troop types in the order they die of starvation; type 33 is never removed.
         /// </summary>
         private static List<SceneObjectType> GetTroopsTypes(UserReadContext user) {
-            var sorted = user.Troops.Get().CountByType.Keys
+            return user.Troops.Get().CountByType.Keys
                                   .Where(sotId => sotId != (int)TroopsTypeId.CyborgUnit1)
                                   .Select(StaticData.GetObjectType)
                                   .OrderBy(sot => sot.TroopsInfo.DiePriority)
                                   .ToList();
-            return sorted;
         }
 
         /// <summary>

@@ -860,7 +860,7 @@ namespace Assets.Model.Base.Gameplay.Quests
 
         public IEnumerable<QuestState> GetDailyQuests()
         {
-            var enumerable = OpenedStates.Where(state =>
+            return OpenedStates.Where(state =>
                                                     {
                                                         // Completed states of every category pass here, not
                                                         // only daily ones. They are also kept even when
@@ -888,8 +888,6 @@ namespace Assets.Model.Base.Gameplay.Quests
                                                                    ? 1
                                                                    : ((int)state.StateId) == 0 ? 2 : 3;
                                                     });
-
-            return enumerable;
         }
 
         public bool DailyQuestsInProgres()
