@@ -274,7 +274,7 @@ namespace Assets.Model.Base.Gameplay.SectorScene
         public int GetCitySkinDefencePower()
         {
             // CurrentSkinTypeId of -1 means no skin is applied.
-            if (GameData.CitySkinsData == null || GameData.CitySkinsData.CurrentSkinTypeId == -1)
+            if (GameData.CitySkinsData == null || GameData.CitySkinsData.CurrentSkinTypeId == SectorSkinType.DefaultId)
             {
                 return 0;
             }
@@ -285,7 +285,7 @@ namespace Assets.Model.Base.Gameplay.SectorScene
         /// <summary> Get CitySkin intelligence points </summary>
         public int GetCitySkinIntelligenceDefencePower()
         {
-            if (GameData.CitySkinsData == null || GameData.CitySkinsData.CurrentSkinTypeId == -1)
+            if (GameData.CitySkinsData == null || GameData.CitySkinsData.CurrentSkinTypeId == SectorSkinType.DefaultId)
             {
                 return 0;
             }
