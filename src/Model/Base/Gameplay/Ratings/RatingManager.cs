@@ -368,14 +368,14 @@ namespace Assets.Model.Base.Gameplay.Ratings
 
         public RatingType[] GetPvpRatingIds(int prototypeId)
         {
-            var ratingType = new RatingType[LeaguesCount];
+            var ratingTypes = new RatingType[LeaguesCount];
             // PvP leagues start at 0 here, so prototype 7 gives ids 700 to 705.
             for (int i = 0; i < LeaguesCount; i++)
             {
-                ratingType[i] = GetPvpRatingId(prototypeId, i);
+                ratingTypes[i] = GetPvpRatingId(prototypeId, i);
             }
 
-            return ratingType;
+            return ratingTypes;
         }
 
         public long GetAllianceUsersRatingId(int prototypeId, long allianceId)
@@ -395,15 +395,15 @@ namespace Assets.Model.Base.Gameplay.Ratings
 
         public RatingType[] GetTournamentsAllianceRatingIds(int prototypeId)
         {
-            var ratingType = new RatingType[LeaguesCount];
+            var ratingTypes = new RatingType[LeaguesCount];
             for (int i = 0; i < LeaguesCount; i++)
             {
                 // Alliance leagues start at 1 here, giving six ids; the long id is cast to the
                 // enum.
-                ratingType[i] = (RatingType)GetAllianceLeagueRatingId(prototypeId, i + 1);
+                ratingTypes[i] = (RatingType)GetAllianceLeagueRatingId(prototypeId, i + 1);
             }
 
-            return ratingType;
+            return ratingTypes;
         }
 
         public RatingType GetGlobalMissionRatingId(int prototypeId, int leagueId)
@@ -415,14 +415,14 @@ namespace Assets.Model.Base.Gameplay.Ratings
 
         public RatingType[] GetGlobalMissionRatingIds(int prototypeId)
         {
-            var ratingType = new RatingType[LeaguesCount];
+            var ratingTypes = new RatingType[LeaguesCount];
             for (int i = 0; i < LeaguesCount; i++)
             {
                 // Global-mission leagues start at 1, so prototype 7 gives ids 701 to 706.
-                ratingType[i] = GetGlobalMissionRatingId(prototypeId, i + 1);
+                ratingTypes[i] = GetGlobalMissionRatingId(prototypeId, i + 1);
             }
 
-            return ratingType;
+            return ratingTypes;
         }
     }
 }
