@@ -157,7 +157,7 @@ namespace Assets.Model.Base.Gameplay.Quests
 
             // Achievement type ids are offset by 200000 from the fluent quest id, so type 200161
             // looks up quest 161.
-            var questId = typeId - 200000;
+            var questId = typeId - StaticData.QuestsPrototypeIdCorrectionValue;
 
             return completedQuestIds.Contains(questId);
         }
