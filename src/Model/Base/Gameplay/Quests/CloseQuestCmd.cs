@@ -61,7 +61,7 @@ namespace Assets.Model.Base.Gameplay.Quests
                 // delays sending the batch.
                 if (_cmd != null)
                 {
-                    _timer.Change(AutoFlushTimeoutMs, -1);
+                    _timer.Change(AutoFlushTimeoutMs, System.Threading.Timeout.Infinite);
                 }
                 else
                 {            
@@ -71,7 +71,7 @@ namespace Assets.Model.Base.Gameplay.Quests
                     cmd.Execute();
                     _cmd = cmd;
                     // The timer callback runs on a thread-pool thread and calls Flush from there.
-                    _timer = new System.Threading.Timer(o => Flush(), null, AutoFlushTimeoutMs, -1);
+                    _timer = new System.Threading.Timer(o => Flush(), null, AutoFlushTimeoutMs, System.Threading.Timeout.Infinite);
                 }
 
                 _cmd.AddState(user, stateRef, selectableBonusIds);
