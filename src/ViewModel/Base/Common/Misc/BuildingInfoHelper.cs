@@ -231,29 +231,29 @@ namespace Assets.ViewModel.Base.Common.Misc
         public static string GetExtraDescription(SceneObject so)
         {
             var localizer = Localizer.Instance;
-            var str = string.Empty;
+            var format = string.Empty;
             var resourceBuildingDesc = GetResourceBuildingDescription(so);
             var hasResourceBuildingDesc = !string.IsNullOrEmpty(resourceBuildingDesc);
             
             if (hasResourceBuildingDesc)
             {
-                str = "{0}";
+                format = "{0}";
             }
 
             var showConstructionItemsReq = so.SaleableInfo != null && so.SaleableInfo.Price.ConstructionItems > 0;
             
             if (showConstructionItemsReq)
             {
-                str += (!hasResourceBuildingDesc) ? "{1}" : "\n\n{1}";
+                format += (!hasResourceBuildingDesc) ? "{1}" : "\n\n{1}";
             }
             
             var troopsMovingToBunkerDesc = GetTroopsMovingToBunkerDescription(so.Type);
             if (!string.IsNullOrEmpty(troopsMovingToBunkerDesc))
             {
-                str += (!hasResourceBuildingDesc && !showConstructionItemsReq) ? "{2}" : "\n\n{2}";
+                format += (!hasResourceBuildingDesc && !showConstructionItemsReq) ? "{2}" : "\n\n{2}";
             }
 
-            return string.Format(str,
+            return string.Format(format,
                                     resourceBuildingDesc,
                                     (!showConstructionItemsReq) ? string.Empty : localizer.Localize("forms-buildingInfo-constructionItemsRequirment"),
                                     troopsMovingToBunkerDesc);

@@ -60,15 +60,15 @@ namespace Assets.ViewModel.Base.Common.Misc
 			return GetGemVoDic(chests).Union(GetGemVoDic(removals)).Union(GetGemVoDic(null, gems));
 		}
 
-		private static IEnumerable<GemVo> GetGemVoDic(IEnumerable<UserBlackMarketItem> list = null, IEnumerable<SceneObject> gems = null)
+		private static IEnumerable<GemVo> GetGemVoDic(IEnumerable<UserBlackMarketItem> blackMarketItems = null, IEnumerable<SceneObject> gems = null)
 		{
-			Dictionary<int, GemVo> dictionary = new Dictionary<int, GemVo>();
-			if (list != null)
+			Dictionary<int, GemVo> gemVosByKey = new Dictionary<int, GemVo>();
+			if (blackMarketItems != null)
 			{
-				foreach (UserBlackMarketItem item in list)
+				foreach (UserBlackMarketItem item in blackMarketItems)
 				{
-					int num = (int)item.TypeId;
-					if (!dictionary.TryGetValue(num, out GemVo value))
+					int key = (int)item.TypeId;
+					if (!gemVosByKey.TryGetValue(key, out GemVo gemVo))
 					{
 						// Any type id outside 400..404 and 450..455 is still grouped as a gem
 						// chest.
@@ -81,18 +81,18 @@ namespace Assets.ViewModel.Base.Common.Misc
 						{
 							type = Types.GemRemoval;
 						}
-						value = new GemVo
+						gemVo = new GemVo
 						{
 							Id = item.Id,
 							Level = 0,
 							TypeId = (int)item.TypeId,
 							Type = type
 						};
-						dictionary[num] = value;
+						gemVosByKey[key] = gemVo;
 					}
 					// Count starts at zero on a new entry and is raised for every item, so the
 					// first item of a type counts as one and later ones only add to it.
-					value.Count++;
+					gemVo.Count++;
 				}
 			}
 			if (gems != null)
@@ -101,22 +101,22 @@ namespace Assets.ViewModel.Base.Common.Misc
 				{
 					// Gem keys combine type and level as TypeId * 100 + Level, so type 12 at level
 					// 3 becomes 1203; this stays distinct per level only while Level is below 100.
-					int num2 = gem.TypeId * 100 + gem.Level;
-					if (!dictionary.TryGetValue(num2, out GemVo value2))
+					int key = gem.TypeId * 100 + gem.Level;
+					if (!gemVosByKey.TryGetValue(key, out GemVo gemVo))
 					{
-						value2 = new GemVo
+						gemVo = new GemVo
 						{
 							Id = gem.Id,
 							TypeId = gem.TypeId,
 							Level = gem.Level,
 							Type = Types.Gem
 						};
-						dictionary[num2] = value2;
+						gemVosByKey[key] = gemVo;
 					}
-					value2.Count++;
+					gemVo.Count++;
 				}
 			}
-			return dictionary.Values;
+			return gemVosByKey.Values;
 		}
 
 		public static int GetChestIconIndex(int typeId)
@@ -131,26 +131,26 @@ namespace Assets.ViewModel.Base.Common.Misc
 
 		public static List<SceneObject> GetGemIdsForCrafting(int typeId, int level)
 		{
-			int num = 0;
-			List<SceneObject> list = new List<SceneObject>();
+			int matchCount = 0;
+			List<SceneObject> gemsForCrafting = new List<SceneObject>();
 			using (UserReadContext userReadContext = AppModel.ReadUser())
 			{
 				foreach (SceneObject gem in userReadContext.Gem.Gems)
 				{
 					// At most two matching gems are returned, stopping early once two are found.
 					// Fewer than two, or none, come back when the user owns fewer.
-					if (num >= 2)
+					if (matchCount >= 2)
 					{
 						break;
 					}
 					if (gem.TypeId == typeId && gem.Level == level)
 					{
-						list.Add(gem);
-						num++;
+						gemsForCrafting.Add(gem);
+						matchCount++;
 					}
 				}
 			}
-			return list;
+			return gemsForCrafting;
 		}
 
 		public static int SortGemChestsRemovalsByTypeId(UserBlackMarketItem chest1, UserBlackMarketItem chest2)
@@ -171,13 +171,13 @@ namespace Assets.ViewModel.Base.Common.Misc
 		public static int SortGemsByInfluenceType(SceneObject gem1, SceneObject gem2, int gemLevelHighest)
 		{
 			// The ordering follows the computed score, so lower scores sort first.
-			int num = CalculateSValue(gem1, gemLevelHighest);
-			int num2 = CalculateSValue(gem2, gemLevelHighest);
-			if (num > num2)
+			int score1 = CalculateSValue(gem1, gemLevelHighest);
+			int score2 = CalculateSValue(gem2, gemLevelHighest);
+			if (score1 > score2)
 			{
 				return 1;
 			}
-			if (num < num2)
+			if (score1 < score2)
 			{
 				return -1;
 			}
@@ -186,7 +186,7 @@ namespace Assets.ViewModel.Base.Common.Misc
 
 		private static int CalculateSValue(SceneObject gem, int gemLevelHighest)
 		{
-			int num = 0;
+			int score = 0;
 			int typeId = gem.Type.GemInfo.AffectedTypes.First();
 			TroopsGroupId groupId = StaticData.GetObjectType(typeId).TroopsInfo.GroupId;
 			// LevelInfos is indexed from zero while gem levels start at 1, so a gem at level 0
@@ -197,40 +197,40 @@ namespace Assets.ViewModel.Base.Common.Misc
 			{
 				// Attack gems get 1000 and others 2000, so every attack gem sorts before any
 				// defence gem.
-				num += 1000;
+				score += 1000;
 			}
 			else
 			{
-				num += 2000;
+				score += 2000;
 			}
 			// Aerospace, artillery, armoured and infantry add 200, 300, 400 and 500, ordering
 			// groups inside each bonus kind; any other group adds nothing.
 			if (groupId == TroopsGroupId.Aerospace)
 			{
-				num += 200;
+				score += 200;
 			}
 			else if (groupId == TroopsGroupId.Artillery)
 			{
-				num += 300;
+				score += 300;
 			}
 			else if (groupId == TroopsGroupId.Armoured)
 			{
-				num += 400;
+				score += 400;
 			}
 			else if (groupId == TroopsGroupId.Infantry)
 			{
-				num += 500;
+				score += 500;
 			}
 			// Gems above the highest level get 5000, which outweighs the other parts and moves
 			// them to the end.
 			if (gem.Level > gemLevelHighest)
 			{
-				num += 5000;
+				score += 5000;
 			}
 			// Higher levels give a smaller remainder and so sort first within a group. For
 			// example, an attack infantry gem at level 3 scores 1000 + 500 + 17 = 1517.
-			num += 20 - gem.Level;
-			return num;
+			score += 20 - gem.Level;
+			return score;
 		}
 
 		public static string GetRemovalTitle(int typeId)
@@ -277,10 +277,10 @@ namespace Assets.ViewModel.Base.Common.Misc
 		public static int GetRequiredGemLabLevel(int gemLabLevel, int gemLevel)
 		{
 			SceneObjectType objectType = StaticData.GetObjectType(151);
-			int num = objectType.BuildingInfo.LevelInfos.Length;
+			int levelCount = objectType.BuildingInfo.LevelInfos.Length;
 			// The loop runs through LevelInfos.Length inclusive, so GetLevelInfo is taken to use
 			// level numbers that start at 1.
-			for (int i = gemLabLevel; i <= num; i++)
+			for (int i = gemLabLevel; i <= levelCount; i++)
 			{
 				BuildingLevelInfo levelInfo = objectType.BuildingInfo.GetLevelInfo(i);
 				int? gemCraftLevelLimit = levelInfo.GemCraftLevelLimit;
@@ -395,18 +395,18 @@ namespace Assets.ViewModel.Base.Common.Misc
 			{
 				return null;
 			}
-			List<int> list = new List<int>();
+			List<int> troopGroups = new List<int>();
 			foreach (int affectedType in affectedTypes)
 			{
 				SceneObjectType objectType = StaticData.GetObjectType(affectedType);
 				// Each troop group is added once, in the order first seen. Types without static
 				// data or troop info are skipped.
-				if (objectType != null && objectType.TroopsInfo != null && !list.Contains((int)objectType.TroopsInfo.GroupId))
+				if (objectType != null && objectType.TroopsInfo != null && !troopGroups.Contains((int)objectType.TroopsInfo.GroupId))
 				{
-					list.Add((int)objectType.TroopsInfo.GroupId);
+					troopGroups.Add((int)objectType.TroopsInfo.GroupId);
 				}
 			}
-			return list;
+			return troopGroups;
 		}
 
 		public static string GetAffectedTypesString(IEnumerable<int> affectedGroups)
@@ -438,14 +438,14 @@ namespace Assets.ViewModel.Base.Common.Misc
 			foreach (GemBonusType group in GetGemBonusTypes())
 			{
 				string bonusValue;
-				string text2;
-				if (GetGemBonusText(bonus, group, out bonusValue, out text2))
+				string text;
+				if (GetGemBonusText(bonus, group, out bonusValue, out text))
 				{
 					yield return new GemBonusItemContext.State
 					{
 						BonusType = group,
 						Value = bonusValue,
-						Text = ((!showText) ? string.Empty : text2),
+						Text = ((!showText) ? string.Empty : text),
 						Bonuses = bonus
 					};
 				}

@@ -434,7 +434,7 @@ namespace Assets.ViewModel.Base.Common.Misc
 				return string.Empty;
 			}
 
-			var text = string.Empty;
+			var patternKey = string.Empty;
 			var tournamentInfo = message.Body.TournamentInfo;
 
 			long userPointsCollected;
@@ -446,13 +446,13 @@ namespace Assets.ViewModel.Base.Common.Misc
 				switch (tournamentInfo.AllianceMessageSubType)
 				{
 					case TournamentAllianceMessageSubType.MaxAward:
-						text = "tools-adviserReports-tournament-alliance-totalSuccess";
+						patternKey = "tools-adviserReports-tournament-alliance-totalSuccess";
 						break;
 					case TournamentAllianceMessageSubType.NotMaxAward:
-						text = "tools-adviserReports-tournament-alliance-partialSuccess";
+						patternKey = "tools-adviserReports-tournament-alliance-partialSuccess";
 						break;
 					case TournamentAllianceMessageSubType.WithoutAward:
-						text = "tools-adviserReports-tournament-alliance-noReward";
+						patternKey = "tools-adviserReports-tournament-alliance-noReward";
 						break;
 				}
 
@@ -468,7 +468,7 @@ namespace Assets.ViewModel.Base.Common.Misc
 				// NotMaxAward and WithoutAward.
 				if (tournamentInfo.TrialFinishExpectedDate != null && tournamentInfo.TrialFinishExpectedDate != null && tournamentInfo.TrialFinishExpectedDate.Value > tournamentMiddle)
 				{
-					text = "tools-adviserReports-tournament-alliance-joinedAllianceAfterTournamentsMiddle";
+					patternKey = "tools-adviserReports-tournament-alliance-joinedAllianceAfterTournamentsMiddle";
 				}
 
 				// The alliance branch casts the gathered alliance user points to long. The user
@@ -481,20 +481,20 @@ namespace Assets.ViewModel.Base.Common.Misc
 				switch (tournamentInfo.UserMessageSubType)
 				{
 					case TournamentUserMessageSubType.MaxAward:
-						text = "tools-adviserReports-tournament-totalSuccess";
+						patternKey = "tools-adviserReports-tournament-totalSuccess";
 						break;
 					case TournamentUserMessageSubType.NotMaxAward:
-						text = "tools-adviserReports-tournament-partialSuccess";
+						patternKey = "tools-adviserReports-tournament-partialSuccess";
 						break;
 					case TournamentUserMessageSubType.WithoutAward:
-						text = "tools-adviserReports-tournament-noReward";
+						patternKey = "tools-adviserReports-tournament-noReward";
 						break;
 				}
 
 				userPointsCollected = TournamentHelper.GetTotalCollectedUserPoints(tournamentInfo.UserPointsGathered);
 			}
 
-			var localizedPattern = !string.IsNullOrEmpty(text) ? Localizer.Instance.Localize(text) : null;
+			var localizedPattern = !string.IsNullOrEmpty(patternKey) ? Localizer.Instance.Localize(patternKey) : null;
 
 			// Localized patterns receive {0} as the tournament name, {1} as the user's collected
 			// points and {2} as the alliance points. An unmatched sub-type leaves the key empty,
