@@ -371,19 +371,19 @@ namespace Assets.ViewModel.Base.Common.Navigation
 
         private void DestroyForm(FormState form)
         {
-            var obj = form.Instance;
+            var instance = form.Instance;
             // Unity's overloaded truth test also skips instances already destroyed by the engine.
-            if (!obj)
+            if (!instance)
             {
                 return;
             }
             // A prefab manager that takes the instance back handles it; otherwise the object is
             // destroyed.
-            if (PrefabManager != null && PrefabManager.DerstoyInstance(obj))
+            if (PrefabManager != null && PrefabManager.DerstoyInstance(instance))
             {
                 return;
             }
-            Object.Destroy(obj);
+            Object.Destroy(instance);
         }
 
         private void ResetFormsChain()

@@ -58,17 +58,17 @@ namespace Assets.ViewModel.Base.Common.Navigation
 
             // _listeners is a HashSet, so a listener that subscribes twice is bound only once per
             // change.
-            foreach (ILayerStateListener z in _listeners)
+            foreach (ILayerStateListener listener in _listeners)
             {
-                if (z.IsOnLayer(layerId))
+                if (listener.IsOnLayer(layerId))
                 {
                     if (state)
                     {
-                        z.Bind();
+                        listener.Bind();
                     }
                     else
                     {
-                        z.Unbind();
+                        listener.Unbind();
                     }
                 }
             }
@@ -338,12 +338,12 @@ namespace Assets.ViewModel.Base.Common.Navigation
 
                 Camera cam = View.InitLayer(layer, id.ToString(), ToDepth(id));
 
-                var h = layer.GetComponent<ILayerStateHandler>();
+                var handler = layer.GetComponent<ILayerStateHandler>();
 
-                _layerRoots[index] = new LayerState { Layer = layer, Handler = h, Camera = cam };
+                _layerRoots[index] = new LayerState { Layer = layer, Handler = handler, Camera = cam };
                 // A handler that starts out active counts as one element, so the layer reads as
                 // active from the start.
-                if (h != null && h.Active)
+                if (handler != null && handler.Active)
                 {
                     _layerRoots[index].IncrementActiveElements();
                 }

@@ -240,10 +240,10 @@ namespace Assets.ViewModel.Base.Common.Navigation
         {
             _modalMode = false;
 
-            var q = new List<PopupQueueState>(_modalQueue);
+            var queuedStates = new List<PopupQueueState>(_modalQueue);
             _modalQueue.Clear();
 
-            foreach (PopupQueueState state in q)
+            foreach (PopupQueueState state in queuedStates)
             {
                 OpenSync(state.Type, state.State);
             }

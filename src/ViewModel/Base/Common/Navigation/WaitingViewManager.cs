@@ -79,15 +79,15 @@ namespace Assets.ViewModel.Base.Common.Navigation
 
         #region Private Methods
 
-        private void OnCustomStateChanged(UserEditState obj)
+        private void OnCustomStateChanged(UserEditState state)
         {
-            _customState = obj;
+            _customState = state;
             OnStateChanged();
         }
 
-        private void OnUserEditCmdQueueStateChanged(UserEditState obj)
+        private void OnUserEditCmdQueueStateChanged(UserEditState state)
         {
-            _queueState = obj;
+            _queueState = state;
             OnStateChanged();
         }
 
