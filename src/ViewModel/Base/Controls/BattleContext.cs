@@ -146,9 +146,9 @@ namespace Assets.ViewModel.Base.Controls
 			if (!AppModel.IsActive)
 				return;
 
-			using (var m = AppModel.ReadUserOrUseCurrent())
+			using (var user = AppModel.ReadUserOrUseCurrent())
 			{
-				var message = m.Messages.Repository.GetMessage(MessageId);
+				var message = user.Messages.Repository.GetMessage(MessageId);
 
 				if (message == null)
 				    return;
@@ -158,11 +158,11 @@ namespace Assets.ViewModel.Base.Controls
                 // A negated user id in the attacker slot marks this player's first battle.
                 IsFirstBattle = (br.AttackerUserId == -AppModel.UserId);
 
-                YouIsAttacker = (br.AttackerUserId == m.Id);
+                YouIsAttacker = (br.AttackerUserId == user.Id);
                 IsVictory.Set(br.AttackerWon == YouIsAttacker);
 
-                var attackerNotes = AdvisersReportHelper.GetAttackerNotes(m, message);
-                var defenderNotes = AdvisersReportHelper.GetDefenderNotes(m, message);
+                var attackerNotes = AdvisersReportHelper.GetAttackerNotes(user, message);
+                var defenderNotes = AdvisersReportHelper.GetDefenderNotes(user, message);
 
                 BattleResultContext.UpdateNote(LeftUser, YouIsAttacker ? attackerNotes : defenderNotes);
                 BattleResultContext.UpdateNote(RightUser, YouIsAttacker ? defenderNotes : attackerNotes);
@@ -505,16 +505,16 @@ namespace Assets.ViewModel.Base.Controls
 				var subBattle = new SubBattleConfig();
 				subBattles.Add(subBattle);
 
-				var list0 = invert ? subBattle.AttackerConfigs : subBattle.DefenderConfigs;
-				var list1 = invert ? subBattle.DefenderConfigs : subBattle.AttackerConfigs;
+				var bigOneConfigs = invert ? subBattle.AttackerConfigs : subBattle.DefenderConfigs;
+				var smallOneConfigs = invert ? subBattle.DefenderConfigs : subBattle.AttackerConfigs;
 
 				for (var j = 0; j < countsList[i]; j++)
 				{
-					list0.Add(bigOne[unit]);
+					bigOneConfigs.Add(bigOne[unit]);
 					unit++;
 				}
 
-				list1.Add(smallOne[i]);
+				smallOneConfigs.Add(smallOne[i]);
 			}
 
 			return subBattles;

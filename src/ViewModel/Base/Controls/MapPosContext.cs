@@ -126,12 +126,12 @@ namespace Assets.ViewModel.Base.Controls
 				{
 					this.RememberMinusX = false;
 				}
-				bool flag = this._x < 0 || this.RememberMinusX;
+				bool wasNegative = this._x < 0 || this.RememberMinusX;
 				this._x /= 10;
 				this.X.Set(this._x);
 				// Deleting the last digit of a negative value shows "-" again, so the sign stays
 				// pending. Example: -5 becomes "-".
-				if (flag && this._x == 0)
+				if (wasNegative && this._x == 0)
 				{
 					this.OnClickMinus();
 				}
@@ -143,10 +143,10 @@ namespace Assets.ViewModel.Base.Controls
 				{
 					this.RememberMinusY = false;
 				}
-				bool flag = this._y < 0 || this.RememberMinusY;
+				bool wasNegative = this._y < 0 || this.RememberMinusY;
 				this._y /= 10;
 				this.Y.Set(this._y);
-				if (flag && this._y == 0)
+				if (wasNegative && this._y == 0)
 				{
 					this.OnClickMinus();
 				}
@@ -167,25 +167,25 @@ namespace Assets.ViewModel.Base.Controls
 			case 0:
 			{
 				this._x = -this._x;
-				string text2 = this._x.ToString();
+				string text = this._x.ToString();
 				if (this._x == 0)
 				{
-					text2 = "-";
+					text = "-";
 					this.RememberMinusX = true;
 				}
-				this.X.Set(text2);
+				this.X.Set(text);
 				break;
 			}
 			case 1:
 			{
 				this._y = -this._y;
-				string text2 = this._y.ToString();
+				string text = this._y.ToString();
 				if (this._y == 0)
 				{
-					text2 = "-";
+					text = "-";
 					this.RememberMinusY = true;
 				}
-				this.Y.Set(text2);
+				this.Y.Set(text);
 				break;
 			}
 			}
@@ -239,12 +239,12 @@ namespace Assets.ViewModel.Base.Controls
 			// A nonzero tower number takes precedence over the X/Y coordinates.
 			if (this.Tower.Value != "0")
 			{
-				int num ;
-				if(int.TryParse(this.Tower.Value, out num))
+				int towerNumber ;
+				if(int.TryParse(this.Tower.Value, out towerNumber))
 				{
 					// The position is looked up on the server. The keypad hides only after the
 					// reply, whether or not the tower was found.
-					new GetLocationPositionCmd(num).IfOk(delegate(IGameCmd cmd)
+					new GetLocationPositionCmd(towerNumber).IfOk(delegate(IGameCmd cmd)
 					{
 						GetLocationPositionCmd getLocationPositionCmd = cmd as GetLocationPositionCmd;
 						if (getLocationPositionCmd != null && getLocationPositionCmd.Response.Dto != null)

@@ -53,9 +53,9 @@ namespace Assets.ViewModel.Base.Controls
 				this._noteId = note.Id;
 				// Coordinates are shown only for map state Active or ActiveMoving. Any other state
 				// shows "?" even if MapPos is set.
-				bool flag = note.MapStateId == MapStateId.Active || note.MapStateId == MapStateId.ActiveMoving;
-				this.MapPosX.Set((note.MapPos != null && flag) ? note.MapPos.X.ToString() : "?");
-				this.MapPosY.Set((note.MapPos != null && flag) ? note.MapPos.Y.ToString() : "?");
+				bool isActive = note.MapStateId == MapStateId.Active || note.MapStateId == MapStateId.ActiveMoving;
+				this.MapPosX.Set((note.MapPos != null && isActive) ? note.MapPos.X.ToString() : "?");
+				this.MapPosY.Set((note.MapPos != null && isActive) ? note.MapPos.Y.ToString() : "?");
 				this.AvatarContext.Set(note);
 			}
 			else

@@ -346,11 +346,11 @@ namespace Assets.ViewModel.Base.Controls.MainScene
             // Tracks the InProgress quest that has the earliest deadline for the countdown. Quests
             // with a null deadline never replace the current pick, but they can stay as the pick
             // if they come first.
-            var quests2 = quests.Where(q => q.StateId == QuestStateId.InProgress).ToList();
-            if (quests2.Count > 1)
+            var inProgressQuests = quests.Where(q => q.StateId == QuestStateId.InProgress).ToList();
+            if (inProgressQuests.Count > 1)
             {
-                var currentQuest = quests2[0];
-                foreach (var q in quests2)
+                var currentQuest = inProgressQuests[0];
+                foreach (var q in inProgressQuests)
                 {
                     if ((q.TimeDeadline != null) && (currentQuest.TimeDeadline != null) && (q.TimeDeadline.Value < currentQuest.TimeDeadline.Value))
                     {
@@ -361,7 +361,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene
             }
             else
             {
-                _currentQuestState = new UserRef<QuestState>(user, quests2.FirstOrDefault());
+                _currentQuestState = new UserRef<QuestState>(user, inProgressQuests.FirstOrDefault());
             }
         }
 

@@ -101,14 +101,14 @@ namespace Assets.ViewModel.Base.Controls.MainScene
 
 		public void OnVipButtonClick()
 		{
-			bool flag;
+			bool vipFeatureEnabled;
 			using (UserReadContext userReadContext = AppModel.ReadUser())
 			{
-				flag = VipWrapper.VipFeatureEnabled(userReadContext);
+				vipFeatureEnabled = VipWrapper.VipFeatureEnabled(userReadContext);
 			}
 			// The feature is checked again at click time, since it may have changed after
 			// Initialize ran.
-			if (flag)
+			if (vipFeatureEnabled)
 			{
 				AppViewModel.Forms.Open(FormType.VipStatusForm, new VipStatusContext.State());
 			}

@@ -129,13 +129,13 @@ namespace Assets.ViewModel.Base.Controls.NotificationPopup
 
 		private static IEnumerable<Trophies.Parameters> GetTournamentReward(UserReadContext user, Notification notification)
 		{
-			Notification<QuestState> obj = (Notification<QuestState>)notification;
+			Notification<QuestState> questNotification = (Notification<QuestState>)notification;
 			// Returns null for an empty quest reference; QuestRewardsList then receives null.
-			if (obj == null || obj.Object.IsNull)
+			if (questNotification == null || questNotification.Object.IsNull)
 			{
 				return null;
 			}
-			QuestState questState = obj.Object.Get(user);
+			QuestState questState = questNotification.Object.Get(user);
 			IEnumerable<BonusScale> tournamentBonusScale = TournamentRewardHelper.GetTournamentBonusScale(user, questState);
 			QuestBonuses selectedTournamentBonuses = TournamentRewardHelper.GetSelectedTournamentBonuses(tournamentBonusScale, notification.SelectedBonuses);
 			TrophiesHelper.MakerParams args = default(TrophiesHelper.MakerParams);
@@ -169,10 +169,10 @@ namespace Assets.ViewModel.Base.Controls.NotificationPopup
 			{
 				return null;
 			}
-			int num = 0;
+			int bestLevel = 0;
 			AlianceAchievementBonusInfo alianceAchievementBonusInfo = null;
 			// Picks the highest applied level that grants a user bonus; for applied levels 1, 3
-			// and 2 with bonuses, level 3 wins. Level 0 or below never qualifies because num
+			// and 2 with bonuses, level 3 wins. Level 0 or below never qualifies because bestLevel
 			// starts at 0.
 			foreach (KeyValuePair<int, AllianceAchievementUserLevelInfo> levelsInfo in allianceAchievementUserInfo.LevelsInfo)
 			{
@@ -187,11 +187,11 @@ namespace Assets.ViewModel.Base.Controls.NotificationPopup
 				{
 					continue;
 				}
-				if (key <= num)
+				if (key <= bestLevel)
 				{
 					continue;
 				}
-				num = key;
+				bestLevel = key;
 				alianceAchievementBonusInfo = levelInfo.BonusInfo;
 			}
 			TrophiesHelper.MakerParams args = default(TrophiesHelper.MakerParams);

@@ -313,13 +313,13 @@ namespace Assets.ViewModel.Base.Controls.Wizard {
 				WizardCallback = () => {
 					Step = WizardStep.OpenedBuildingInfo;
 
-					UserRef<SceneObject> obj;
+					UserRef<SceneObject> buildingRef;
 					using (var user = AppModel.ReadUser()){
 						var building = user.Sector.GetBuilding(_buildingId);
-						obj = UserRef.Make(user, building);
+						buildingRef = UserRef.Make(user, building);
 
 					}
-					AppViewModel.Forms.Open(FormType.BuildingInfoForm, new BuildingInfoContext.State(obj));
+					AppViewModel.Forms.Open(FormType.BuildingInfoForm, new BuildingInfoContext.State(buildingRef));
 				},
 				LockUi = true,
 				ShadeUi = true,
@@ -397,13 +397,13 @@ namespace Assets.ViewModel.Base.Controls.Wizard {
 			// Building info opens only if no form has been recorded as opened. This reads
 			// underConstruction[0], which requires at least one building under construction.
 			if (LastOpenedForm == FormType.None){
-				UserRef<SceneObject> obj;
+				UserRef<SceneObject> buildingRef;
 				using (var user = AppModel.ReadUser()){
 					SceneObject[] underConstruction = user.Sector.GetBuildingInConstructionProgress(true);
 
-					obj = UserRef.Make(user, underConstruction[0]);
+					buildingRef = UserRef.Make(user, underConstruction[0]);
 				}
-				AppViewModel.Forms.Open(FormType.BuildingInfoForm, new BuildingInfoContext.State(obj));
+				AppViewModel.Forms.Open(FormType.BuildingInfoForm, new BuildingInfoContext.State(buildingRef));
 			}
 		}
 		private void SetActionPanelStep(){
@@ -416,17 +416,17 @@ namespace Assets.ViewModel.Base.Controls.Wizard {
 				WizardCallback = () => {
 					Step = WizardStep.SectorNavigationQuests;
 
-					UserRef<SceneObject> obj;
+					UserRef<SceneObject> buildingRef;
 					using (var user = AppModel.ReadUser()){
 						// This uses the first worker's building as the one to boost. The callback
 						// needs at least one worker.
 						WorkerInfo worker = user.Workers.Workers[0];
-						obj = new UserRef<SceneObject>(user, worker.BuildingObject);
+						buildingRef = new UserRef<SceneObject>(user, worker.BuildingObject);
 					}
 
 					// The guide moves to the quests step only if the boost purchase succeeds. If
 					// it fails, Step is already set but nothing is scheduled.
-					new BuyBuildingBoostCmd(obj).IfOk(cmd => {
+					new BuyBuildingBoostCmd(buildingRef).IfOk(cmd => {
 						RefreshPoup();
 
 						Parameters.WizardCallback = null;

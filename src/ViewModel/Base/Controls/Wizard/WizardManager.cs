@@ -550,9 +550,9 @@ namespace Assets.ViewModel.Base.Controls.Wizard
 		/// <summary>
 		/// True moves to the coordinate picker step. False moves to the map pin view step.
 		/// </summary>
-		public void ProcessPickerStep(bool flag)
+		public void ProcessPickerStep(bool showCoordPicker)
 		{
-			Wizards.Current.SetWizardStep(flag ? WizardStep.CoordPicker : WizardStep.MapPinView);
+			Wizards.Current.SetWizardStep(showCoordPicker ? WizardStep.CoordPicker : WizardStep.MapPinView);
 		}
 
 		public void DisableByCoordsPickerHiding()
