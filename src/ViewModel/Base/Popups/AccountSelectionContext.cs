@@ -116,9 +116,9 @@ namespace Assets.ViewModel.Base.Popups
                 .DisableErrorPopup()
                 .IfOk(cmd1 =>
                 {
-                    var c = (UserGetNotesCmd) cmd1;
+                    var notesCmd = (UserGetNotesCmd) cmd1;
 
-                    var response = c.Response.Dto;
+                    var response = notesCmd.Response.Dto;
 
                     IsLoading.Set(false);
                     // A null response still fills the list, with no notes for any account.

@@ -64,16 +64,16 @@ namespace Assets.ViewModel.Base.Popups
             SetButtonText(ThirdButtonText, 2);
         }
 
-        protected virtual void SetButtonText(Common.Contextes.Core.StringProperty property, int num, string text = null)
+        protected virtual void SetButtonText(Common.Contextes.Core.StringProperty property, int buttonIndex, string text = null)
         {
             // A position with no button gets an empty string so the view can hide it.
-            if (CurrentButtons.Length <= num)
+            if (CurrentButtons.Length <= buttonIndex)
             {
                 property.Set(String.Empty);
                 return;
             }
             // Custom text wins; otherwise the default text for that result is used.
-            var buttonText = text ?? DialogHelper.FetchButtonTextByResult(CurrentButtons[num]);
+            var buttonText = text ?? DialogHelper.FetchButtonTextByResult(CurrentButtons[buttonIndex]);
             property.Set(buttonText);
         }
 

@@ -22,16 +22,16 @@ namespace Assets.ViewModel.Base.Popups
 
         protected override void Set()
         {
-            var num = 0;
-            var list = new List<RankCheckerItemContext>();
+            var index = 0;
+            var rankCheckers = new List<RankCheckerItemContext>();
 
             foreach (var rank in Enum.GetValues(typeof(AllianceMemberRankId)).Cast<AllianceMemberRankId>().Where(r => r != AllianceMemberRankId.Leader && r != AllianceMemberRankId.Invited).ToList())
             {
-                list.Add(new RankCheckerItemContext().Set(rank.ToString(), num, rank));
-                num++;
+                rankCheckers.Add(new RankCheckerItemContext().Set(rank.ToString(), index, rank));
+                index++;
             }
 
-            Ranks.Set(list);
+            Ranks.Set(rankCheckers);
         }
 
         #endregion

@@ -85,11 +85,11 @@ namespace Assets.ViewModel.Base.Popups
             ExternalCallback = callback;
         }
 
-        private void RiseAssistentActiveChanged(bool flag)
+        private void RiseAssistentActiveChanged(bool active)
         {
             // Raised only while a wizard is current, since the track comes from the current state.
             if (OnAssistentActiveChanged != null && WizardManager.Wizards.Current != null)
-                OnAssistentActiveChanged(CurrentState.Track, flag);
+                OnAssistentActiveChanged(CurrentState.Track, active);
         }
 
         public void SetSkipButtonVisibility()
