@@ -47,8 +47,7 @@ namespace Assets.ViewModel.Base.Popups
             // of polling.
             if (timeSpanLeft.TotalSeconds > 0)
             {
-                var text = FormatHelper.GetDateTimeString(timeSpanLeft, DateFormatModes.ThreeValues, false, false, false, false);
-                TimeForPresent.Set(text);
+                TimeForPresent.Set(FormatHelper.GetDateTimeString(timeSpanLeft, DateFormatModes.ThreeValues, false, false, false, false));
                 Subscriber.EnableOnNormalized(user);
                 StateProperty.Set((int)State.Waiting);
             }

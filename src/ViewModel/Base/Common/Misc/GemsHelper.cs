@@ -192,8 +192,7 @@ namespace Assets.ViewModel.Base.Common.Misc
 			// LevelInfos is indexed from zero while gem levels start at 1, so a gem at level 0
 			// would index out of range.
 			GemBonus bonuses = gem.Type.GemInfo.LevelInfos[gem.Level - 1].Bonus;
-			bool flag = bonuses.AttackBonus > 0.0;
-			if (flag)
+			if (bonuses.AttackBonus > 0.0)
 			{
 				// Attack gems get 1000 and others 2000, so every attack gem sorts before any
 				// defence gem.

@@ -363,10 +363,9 @@ namespace Assets.ViewModel.Base.Common.Misc
 
 		public static bool CheckUserSquadAmountInEmitter(UserReadContext user, long emitterId)
 		{
-			var list = user.Locations.CachedLocations;
 			// Math.Abs accepts the emitter id either plain or negated, as used in the emitter
 			// TargetId. Only cached locations that have tower data count as emitters.
-			var emitter = list.FirstOrDefault(l => l.GameData.TowerData != null && l.Id == Math.Abs(emitterId));
+			var emitter = user.Locations.CachedLocations.FirstOrDefault(l => l.GameData.TowerData != null && l.Id == Math.Abs(emitterId));
 			if (emitter == null)
 			{
 				return false;

@@ -43,8 +43,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene
 
 		protected override void Refresh(UserReadContext user)
 		{
-			var list = GetMessages(Tab);
-			Messages.Set(user, list);
+			Messages.Set(user, GetMessages(Tab));
 
 			// The placeholder text appears only when there are no messages. It is blank otherwise.
 			Text.Set(Messages.Count == 0 ? GetTextForEmptyItem() : string.Empty);

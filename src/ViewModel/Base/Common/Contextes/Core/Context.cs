@@ -302,16 +302,12 @@ namespace Assets.ViewModel.Base.Common.Contextes.Core
 				return null;
 			}
 
-			object result = field.GetValue(node);
-
-			return result;
+			return field.GetValue(node);
 		}
 		
 		public static IContext FindInnerContext(this IContext node, IBindingPath path, IBinding binding)
 		{
-			IPathEnumerator enumerator = path.GetEnumerator();
-
-			return FindInnerContext(node, enumerator, binding);
+			return FindInnerContext(node, path.GetEnumerator(), binding);
 		}
 
 		static IContext FindInnerContext(object node, IPathEnumerator path, IBinding binding)
