@@ -266,7 +266,7 @@ namespace Assets.ViewModel.Base.Controls
 			// Built robots get no action button, apart from type 800.
 			ActionButtonVisibility.Set(!state && 
 				(sceneObject.Type.BuildingInfo.DefensiveKind != DefensiveKind.Robot
-			        || sceneObject.TypeId == 800
+			        || sceneObject.TypeId == BuildingTypeId.BuildingIdExtractorRig
 					|| !sceneObject.IsBuilt
 				));
 
@@ -291,7 +291,7 @@ namespace Assets.ViewModel.Base.Controls
 				{
 					ActionButtonText.SetLocalizedValue("forms-buildingInfo-construction-replace");
 				}
-				else if (sceneObject.TypeId == 800)
+				else if (sceneObject.TypeId == BuildingTypeId.BuildingIdExtractorRig)
 				{
 					ActionButtonText.SetLocalizedValue("forms-buildingInfo-construction-build");
 					InstantActionButtonText.SetLocalizedValue("forms-buildingInfo-construction-instantBuild");

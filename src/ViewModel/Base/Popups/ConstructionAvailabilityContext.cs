@@ -176,7 +176,7 @@ namespace Assets.ViewModel.Base.Popups
 		private WorkerInfo GetDisabledWorker(UserReadContext user, SceneObjectType sot)
 		{
 			// Non-buildings, non-functional buildings and type 800 never offer a worker.
-			if (!sot.IsBuilding || (sot.BuildingInfo != null && !sot.BuildingInfo.IsFunctional) || sot.Id == 800)
+			if (!sot.IsBuilding || (sot.BuildingInfo != null && !sot.BuildingInfo.IsFunctional) || sot.Id == BuildingTypeId.BuildingIdExtractorRig)
 			{
 				return null;
 			}

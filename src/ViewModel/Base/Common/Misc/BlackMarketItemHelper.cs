@@ -539,7 +539,7 @@ namespace Assets.ViewModel.Base.Common.Misc {
 						var storeCapacity = (int)(item.ResourcesData.Resources.Money + user.Resources.Raw.Money - user.Resources.ResourcesLimit.Money);
 						if ( storeCapacity > 0 )
 						{
-							res.BuildingName = (string)StaticData.GetObjectType(109).Name;
+							res.BuildingName = (string)StaticData.GetObjectType(BuildingTypeId.BuildingIdBank).Name;
 							res.Res.Money = storeCapacity;
 							// With formatString set, the localized string is used as the format
 							// and gets the amount and the resource name as {0} and {1}. Otherwise
@@ -553,7 +553,7 @@ namespace Assets.ViewModel.Base.Common.Misc {
 						var storeCapacity = (int)(item.ResourcesData.Resources.Titanite + user.Resources.Raw.Titanite - user.Resources.ResourcesLimit.Titanite);
 						if ( storeCapacity > 0 )
 						{
-							res.BuildingName = (string)StaticData.GetObjectType(108).Name;
+							res.BuildingName = (string)StaticData.GetObjectType(BuildingTypeId.BuildingIdWarehouse).Name;
 							res.Res.Titanite = storeCapacity;
 							res.Message = string.Format(formatString ? Localizer.Instance.Localize("controls-resourceItem-steelColorCode_2") : "{0} {1}", storeCapacity, Localizer.Instance.Localize("forms-blackMarket-resourceKit-steel"));
 						}
@@ -564,7 +564,7 @@ namespace Assets.ViewModel.Base.Common.Misc {
 						var storeCapacity = (int)(item.ResourcesData.Resources.Uranium + user.Resources.Raw.Uranium - user.Resources.ResourcesLimit.Uranium);
 						if ( storeCapacity > 0 )
 						{
-							res.BuildingName = (string)StaticData.GetObjectType(108).Name;
+							res.BuildingName = (string)StaticData.GetObjectType(BuildingTypeId.BuildingIdWarehouse).Name;
 							res.Res.Uranium = storeCapacity;
 							res.Message = string.Format(formatString ? Localizer.Instance.Localize("controls-resourceItem-goldColorCode_2") : "{0} {1}", storeCapacity, Localizer.Instance.Localize("forms-blackMarket-resourceKit-gold"));
 						}
@@ -575,7 +575,7 @@ namespace Assets.ViewModel.Base.Common.Misc {
 						var storeCapacity = (int)(item.ResourcesData.Resources.Biochips + user.Resources.Raw.Biochips - user.Resources.ResourcesLimit.Biochips);
 						if ( storeCapacity > 0 )
 						{
-							res.BuildingName = (string)StaticData.GetObjectType(108).Name;
+							res.BuildingName = (string)StaticData.GetObjectType(BuildingTypeId.BuildingIdWarehouse).Name;
 							res.Res.Biochips = storeCapacity;
 							res.Message = string.Format(formatString ? Localizer.Instance.Localize("controls-resourceItem-biochipsColorCode_2") : "{0} {1}", storeCapacity, Localizer.Instance.Localize("forms-blackMarket-resourceKit-biochips"));
 						}
@@ -676,7 +676,7 @@ namespace Assets.ViewModel.Base.Common.Misc {
 				return false;
 			}
 
-			if (!user.Sector.Buildings.Any(b => b.TypeId == 127)) {
+			if (!user.Sector.Buildings.Any(b => b.TypeId == BuildingTypeId.BuildingIdResearchCenter)) {
 				AppViewModel.Dialogs.OpenMessageBox( Localizer.Instance.Localize( "forms-radar-addExtraLocationsItem-researchCenterNotBuild" ), DialogResult.Ok, true );
 				return false;
 			}

@@ -105,7 +105,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                 return BuildingDescriptionType.BonusWithDependences;
 
             if ((!dependentObjExistance && bonusType != BuildingBonusType.None) || 
-                sceneObject.TypeId == 151)
+                sceneObject.TypeId == BuildingTypeId.BuildingIdGemsLab)
                 return BuildingDescriptionType.BonusWithoutDependences;
 
             return BuildingDescriptionType.None;
@@ -146,7 +146,7 @@ namespace Assets.ViewModel.Base.Common.Misc
         {
             // Type 151 skips the empty-bonus check, so it always gets a level-based bonus type,
             // even when bonus is null.
-            if (sceneObject.TypeId == 151)
+            if (sceneObject.TypeId == BuildingTypeId.BuildingIdGemsLab)
             {
             }
             else if (bonus == null || (bonus.Name == null && string.IsNullOrEmpty(bonus.Value) && (bonus.Resources == null || Math.Abs(bonus.Resources.GetAny()) <= double.Epsilon)))

@@ -267,7 +267,7 @@ namespace Assets.ViewModel.Base.Common.Misc
 
 		private static bool CheckActivationAvailability(int gemLabLevel, int level)
 		{
-			BuildingLevelInfo levelInfo = StaticData.GetObjectType(151).BuildingInfo.GetLevelInfo(gemLabLevel);
+			BuildingLevelInfo levelInfo = StaticData.GetObjectType(BuildingTypeId.BuildingIdGemsLab).BuildingInfo.GetLevelInfo(gemLabLevel);
 			int? gemCraftLevelLimit = levelInfo.GemCraftLevelLimit;
 			// A lab level with no craft limit set allows no activation at all.
 			return gemCraftLevelLimit.HasValue && level <= gemCraftLevelLimit.Value;
@@ -275,7 +275,7 @@ namespace Assets.ViewModel.Base.Common.Misc
 
 		public static int GetRequiredGemLabLevel(int gemLabLevel, int gemLevel)
 		{
-			SceneObjectType objectType = StaticData.GetObjectType(151);
+			SceneObjectType objectType = StaticData.GetObjectType(BuildingTypeId.BuildingIdGemsLab);
 			int levelCount = objectType.BuildingInfo.LevelInfos.Length;
 			// The loop runs through LevelInfos.Length inclusive, so GetLevelInfo is taken to use
 			// level numbers that start at 1.

@@ -137,7 +137,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Map
 
             // This label reads the name of static object type 138. If that type is missing, the
             // label keeps its previous value.
-            var type = StaticData.GetObjectType(138);
+            var type = StaticData.GetObjectType(BuildingTypeId.BuildingIdIndustrialRadar);
             if (type != null)
                 RadarLabel.Set(type.Name);
         }

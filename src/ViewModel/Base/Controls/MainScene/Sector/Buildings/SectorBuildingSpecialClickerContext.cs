@@ -177,7 +177,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings
 
         private void SetAltarClicker(UserReadContext user)
         {
-            var bio = user.Sector.GetBuildingByType(149);
+            var bio = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdBioreactor);
 
             // Shown only when no conversion job has a finish time running and the building of type
             // 149 exists and is not under construction.
@@ -189,7 +189,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings
 
         private void SetSkillsClicker(UserReadContext user)
         {
-            var obelisk = user.Sector.GetBuildingByType(144);
+            var obelisk = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdSkillPointCenter);
 
             // All four must hold: no skill in research, at least one point, something left to
             // research, and an idle building of type 144.

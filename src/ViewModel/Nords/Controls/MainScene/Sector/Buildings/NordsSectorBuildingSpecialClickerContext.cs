@@ -1,5 +1,6 @@
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
@@ -106,7 +107,7 @@ namespace Assets.ViewModel.Nords.Controls.MainScene.Sector.Buildings
 			var minesCount = LocationsHelper.GetMineCount(user);
 			// Only building type 138 shows the indicator, and only with raid locations or mines
 			// present.
-			var showIndicator = so.TypeId == 138 && (user.Raids.Locations != null || minesCount != 0);
+			var showIndicator = so.TypeId == BuildingTypeId.BuildingIdIndustrialRadar && (user.Raids.Locations != null || minesCount != 0);
 			if (showIndicator)
 				raidLocationsCount = LocationsHelper.GetRaidLocationsCount(user);
 			ClickerVisibility.Set(false);

@@ -1,3 +1,4 @@
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.ViewModel.Base;
@@ -19,11 +20,11 @@ namespace Assets.ViewModel.Nords.Controls.MainScene.Sector.Buildings
 			switch (_slot.KindId)
 			{
 				case SlotKindId.DragonHatchery:
-					var hatcheryType = StaticData.GetObjectType(118);
+					var hatcheryType = StaticData.GetObjectType(BuildingTypeId.BuildingIdAirbase);
 					AppViewModel.Forms.Open(FormType.BuildingInfoForm, new BuildingInfoContext.State(hatcheryType, _slot.Id));
 					return;
 				case SlotKindId.UraniumPreparationFactory:
-					var factoryType = StaticData.GetObjectType(103);
+					var factoryType = StaticData.GetObjectType(BuildingTypeId.BuildingIdUraniumPreparationFactory);
 					AppViewModel.Forms.Open(FormType.BuildingInfoForm, new BuildingInfoContext.State(factoryType, _slot.Id));
 					return;
 				default:
