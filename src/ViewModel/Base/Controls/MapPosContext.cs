@@ -62,7 +62,7 @@ namespace Assets.ViewModel.Base.Controls
 
 		protected override void OnEnabled()
 		{
-			this.SelectedInput.Set(0);
+			this.SelectedInput.Set((int)Inputs.X);
 			this.IsShowMapPosInput.Set(false);
 		}
 
@@ -164,7 +164,7 @@ namespace Assets.ViewModel.Base.Controls
 			// Only the coordinate fields take a sign. The tower number ignores the minus key.
 			switch (this.SelectedInput.Value)
 			{
-			case 0:
+			case (int)Inputs.X:
 			{
 				this._x = -this._x;
 				string text = this._x.ToString();
@@ -176,7 +176,7 @@ namespace Assets.ViewModel.Base.Controls
 				this.X.Set(text);
 				break;
 			}
-			case 1:
+			case (int)Inputs.Y:
 			{
 				this._y = -this._y;
 				string text = this._y.ToString();
@@ -200,13 +200,13 @@ namespace Assets.ViewModel.Base.Controls
 		{
 			switch (this.SelectedInput.Value)
 			{
-			case 0:
+			case (int)Inputs.X:
 				this.X.Set(this._x = 0);
 				break;
-			case 1:
+			case (int)Inputs.Y:
 				this.Y.Set(this._y = 0);
 				break;
-			case 2:
+			case (int)Inputs.Tower:
 				this.Tower.Set(this._tower = 0);
 				break;
 			}
@@ -221,17 +221,17 @@ namespace Assets.ViewModel.Base.Controls
 
 		public void OnEnterX()
 		{
-			this.SelectedInput.Set(0);
+			this.SelectedInput.Set((int)Inputs.X);
 		}
 
 		public void OnEnterTowerIndex()
 		{
-			this.SelectedInput.Set(2);
+			this.SelectedInput.Set((int)Inputs.Tower);
 		}
 
 		public void OnEnterY()
 		{
-			this.SelectedInput.Set(1);
+			this.SelectedInput.Set((int)Inputs.Y);
 		}
 
 		public void OnApply()
@@ -284,7 +284,7 @@ namespace Assets.ViewModel.Base.Controls
 			// Each time the keypad opens, X is selected and all fields are reset to 0.
 			if (this.IsShowMapPosInput)
 			{
-				this.SelectedInput.Set(0);
+				this.SelectedInput.Set((int)Inputs.X);
 				this.OnClearAll();
 			}
 		}
