@@ -114,10 +114,10 @@ namespace Assets.ViewModel.Base.Controls
 			// before.
 			if (sceneObjectType == null)
 			{
-				Type.Set((SceneObjectType)null);
+				Type.Set(null);
 				TypeId.Set(0);
-				Name.Set((string)null);
-				SimpleName.Set((string)null);
+				Name.Set(null);
+				SimpleName.Set(null);
 				LevelVisibility.Set(false);
 				GroupBonus.Set(0);
 				return;

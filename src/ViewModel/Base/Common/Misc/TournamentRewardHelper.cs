@@ -319,7 +319,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                 // Example: thresholds 100 and 250 with 180 points give the second step collected
                 // 80 of 150 required. Steps below the current index are skipped, and collected can
                 // go negative for steps above the current one.
-                var collectedPoints = userCollectedPoints - (long)prevPoints;
+                var collectedPoints = userCollectedPoints - prevPoints;
                 var requiredPoints = step.Points - prevPoints;
                 // A reward that equals the one before it leaves an empty difference, so that step
                 // is not shown.

@@ -44,7 +44,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             // Loss first, total second, e.g. 5 lost of 200 reads "5/200"; an unknown total shows
             // "??".
             var countString = string.Format("{0}/{1}",
-                                            FormatHelper.FormatNumber(((TroopsCount)count).LooseCount.Value, 1000),
+                                            FormatHelper.FormatNumber(count.LooseCount.Value, 1000),
                                             count.TotalCount == null
                                                 ? "??"
                                                 : FormatHelper.FormatNumber(count.TotalCount.Value, 1000));
@@ -92,7 +92,7 @@ namespace Assets.ViewModel.Base.Common.Misc
 
             // Alive equals total minus lost, e.g. total 200 and lost 50 gives "150/200".
             var countString = string.Format("{0}/{1}",
-                                            FormatHelper.FormatNumber(((TroopsCount)count).TotalCount.Value - ((TroopsCount)count).LooseCount.Value, 1000),
+                                            FormatHelper.FormatNumber(count.TotalCount.Value - count.LooseCount.Value, 1000),
                                             FormatHelper.FormatNumber(count.TotalCount.Value, 1000));
             return countString;
         }

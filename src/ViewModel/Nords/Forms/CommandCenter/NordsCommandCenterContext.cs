@@ -1,4 +1,3 @@
-using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Contextes.Tabs;
 using Assets.ViewModel.Base.Forms.CommandCenter;
 using Assets.ViewModel.Base.Forms.CommandCenter.TroopsInSector;
@@ -18,7 +17,7 @@ namespace Assets.ViewModel.Nords.Forms.CommandCenter
         /// </summary>
         protected override TabItem GetTroopsInSectorTab()
         {
-            return new TabItem((IContext) new NordsTroopsInSectorContext());
+            return new TabItem(new NordsTroopsInSectorContext());
         }
     }
 }

@@ -1,7 +1,6 @@
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Quests.Completions;
-using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Contextes.Tabs;
 using Assets.ViewModel.Base.Forms.MailForm;
 
@@ -22,7 +21,7 @@ namespace Assets.ViewModel.Nords.Forms.Mail
         /// </summary>
         protected override TabItem GetMailTab()
         {
-            return new TabItem((IContext) new DialogsMailContext(),
+            return new TabItem(new DialogsMailContext(),
                 () =>
                 {
                     // Reuses the current user context if one is already open, instead of requiring
@@ -39,17 +38,17 @@ namespace Assets.ViewModel.Nords.Forms.Mail
         /// </summary>
         protected override TabItem GetMilitaryReportsTab()
         {
-            return new TabItem((IContext) new NordsMilitaryMailContext());
+            return new TabItem(new NordsMilitaryMailContext());
         }
 
         protected override TabItem GetSocialReportsTab()
         {
-            return new TabItem((IContext) new NordsSocialMailContext());
+            return new TabItem(new NordsSocialMailContext());
         }
 
         protected override TabItem GetScientificReportsTab()
         {
-            return new TabItem((IContext) new NordsScientificMailContext());
+            return new TabItem(new NordsScientificMailContext());
         }
     }
 }

@@ -243,7 +243,7 @@ namespace Assets.ViewModel.Nords.Forms.UserInfo
                 // black-market stack with the same type id.
                 int itemCount = gameData.ChestsData == null ? 0 : InventoryWrapper.GetInventoryItemCount(item.ItemTypeId, gameData.ChestsData);
                 foreach (UserBlackMarketItem uItem in userBlackMarket.Where(i => (int)i.TypeId == item.TypeId))
-                    itemCount += (int)uItem.Count;
+                    itemCount += uItem.Count;
 
                 InventoryKeyItemContext keyItem = new InventoryKeyItemContext();
                 keyItem.Set(ratity, itemCount, type);

@@ -56,7 +56,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Sector
             if (lCount > 0)
                 HospitalValue.Set(lCount);
             else
-                HospitalValue.Set((string) null);
+                HospitalValue.Set(null);
 
             var enabled = user.Troops.FreeLosses != null;
             HospitalIndicator.Set(enabled);
