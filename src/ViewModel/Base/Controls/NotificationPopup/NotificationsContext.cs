@@ -45,24 +45,24 @@ namespace Assets.ViewModel.Base.Controls.NotificationPopup
 			add
 			{
 				Action<bool> action = _onClose;
-				Action<bool> action2;
+				Action<bool> previous;
 				do
 				{
-					action2 = action;
-					action = Interlocked.CompareExchange(ref _onClose, (Action<bool>)Delegate.Combine(action2, value), action);
+					previous = action;
+					action = Interlocked.CompareExchange(ref _onClose, (Action<bool>)Delegate.Combine(previous, value), action);
 				}
-				while (action != action2);
+				while (action != previous);
 			}
 			remove
 			{
 				Action<bool> action = _onClose;
-				Action<bool> action2;
+				Action<bool> previous;
 				do
 				{
-					action2 = action;
-					action = Interlocked.CompareExchange(ref _onClose, (Action<bool>)Delegate.Remove(action2, value), action);
+					previous = action;
+					action = Interlocked.CompareExchange(ref _onClose, (Action<bool>)Delegate.Remove(previous, value), action);
 				}
-				while (action != action2);
+				while (action != previous);
 			}
 		}
 
@@ -71,24 +71,24 @@ namespace Assets.ViewModel.Base.Controls.NotificationPopup
 			add
 			{
 				Action action = _onNotificationAdded;
-				Action action2;
+				Action previous;
 				do
 				{
-					action2 = action;
-					action = Interlocked.CompareExchange(ref _onNotificationAdded, (Action)Delegate.Combine(action2, value), action);
+					previous = action;
+					action = Interlocked.CompareExchange(ref _onNotificationAdded, (Action)Delegate.Combine(previous, value), action);
 				}
-				while (action != action2);
+				while (action != previous);
 			}
 			remove
 			{
 				Action action = _onNotificationAdded;
-				Action action2;
+				Action previous;
 				do
 				{
-					action2 = action;
-					action = Interlocked.CompareExchange(ref _onNotificationAdded, (Action)Delegate.Remove(action2, value), action);
+					previous = action;
+					action = Interlocked.CompareExchange(ref _onNotificationAdded, (Action)Delegate.Remove(previous, value), action);
 				}
-				while (action != action2);
+				while (action != previous);
 			}
 		}
 

@@ -40,14 +40,14 @@ namespace Assets.ViewModel.Base.Controls.NotificationPopup
 			{
 			case UiNotificationTypeId.SessionChestReceived:
 			{
-				TrophiesHelper.MakerParams args3 = default(TrophiesHelper.MakerParams);
-				QuestRewardsList.Set(user, TrophiesHelper.GetTrophyItemContexts(user, notification.Prize, args3));
+				TrophiesHelper.MakerParams args = default(TrophiesHelper.MakerParams);
+				QuestRewardsList.Set(user, TrophiesHelper.GetTrophyItemContexts(user, notification.Prize, args));
 				break;
 			}
 			case UiNotificationTypeId.LoyalityPrizeObtained:
 			{
-				TrophiesHelper.MakerParams args2 = default(TrophiesHelper.MakerParams);
-				QuestRewardsList.Set(user, TrophiesHelper.GetTrophyItemContexts(user, DailyLoyaltyHelper.GetCurrentLoyaltyProgramPrize(user), args2));
+				TrophiesHelper.MakerParams args = default(TrophiesHelper.MakerParams);
+				QuestRewardsList.Set(user, TrophiesHelper.GetTrophyItemContexts(user, DailyLoyaltyHelper.GetCurrentLoyaltyProgramPrize(user), args));
 				// A custom message overrides the default localized text; either one is formatted
 				// with the current loyalty day.
 				string messageString = string.IsNullOrEmpty(notification.Message) ? Localizer.Instance.Localize("ui-notification-dailyLoyaltyProgramRewardReceived") : notification.Message;
@@ -80,9 +80,9 @@ namespace Assets.ViewModel.Base.Controls.NotificationPopup
 			{
 				// Any other type is assumed to carry a QuestState; a notification of another
 				// generic type would make this cast throw.
-				Notification<QuestState> notification2 = (Notification<QuestState>)notification;
-				UserRef<QuestState> @object = notification2.Object;
-				QuestState questState = @object.Get(user);
+				Notification<QuestState> questNotification = (Notification<QuestState>)notification;
+				UserRef<QuestState> questRef = questNotification.Object;
+				QuestState questState = questRef.Get(user);
 				SetQuestRewardInfo(user, questState, notification.SelectedBonuses);
 				break;
 			}

@@ -258,30 +258,30 @@ namespace Assets.ViewModel.Base.Popups.GlobalMap
             // an empty string.
             if (_reason != Reasons.None)
             {
-                string temp;
+                string messageKey;
                 switch (_reason)
                 {
                     case Reasons.AllianceIsFull:
-                        temp = "popups-inviteUser-allianceFull";
+                        messageKey = "popups-inviteUser-allianceFull";
                         break;
                     case Reasons.CantInvite:
-                        temp = "popups-inviteUser-cantInvite";
+                        messageKey = "popups-inviteUser-cantInvite";
                         break;
                     case Reasons.NotInAlliance:
-                        temp = "popups-inviteUser-userWithoutAlliance";
+                        messageKey = "popups-inviteUser-userWithoutAlliance";
                         break;
                     case Reasons.UserHasInvitation:
-                        temp = "popups-inviteUser-hasInvite";
+                        messageKey = "popups-inviteUser-hasInvite";
                         break;
                     case Reasons.UsersLavelIsntSuitable:
-                        temp = "popups-inviteUser-lowLevel";
+                        messageKey = "popups-inviteUser-lowLevel";
                         break;
                     default:
-                        temp = string.Empty;
+                        messageKey = string.Empty;
                         break;
                 }
 
-                var message = Localizer.Instance.Localize(temp);
+                var message = Localizer.Instance.Localize(messageKey);
                 AppViewModel.Alerts.Open(PopupType.AlertPopup, new AlertPopupContext.State()
                 {
                     Buttons = DialogResult.Ok,
