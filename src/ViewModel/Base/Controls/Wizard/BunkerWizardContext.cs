@@ -229,8 +229,8 @@ namespace Assets.ViewModel.Base.Controls.Wizard
             AppViewModel.Wizard.RefreshPopup();
 
             SceneObject building;
-            using (UserReadContext c = AppModel.ReadUser())
-                building = c.Sector.GetBuildings(150).FirstOrDefault();
+            using (UserReadContext user = AppModel.ReadUser())
+                building = user.Sector.GetBuildings(150).FirstOrDefault();
             if (building != null)
                 AppViewModel.MainScene.Context.Sector.MoveToBuilding(building.Id);
         }

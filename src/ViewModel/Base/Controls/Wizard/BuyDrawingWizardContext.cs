@@ -126,14 +126,14 @@ namespace Assets.ViewModel.Base.Controls.Wizard
                         _formState = state.CurrentContextState as TechInfoContext.State;
                         if (_formState != null)
                         {
-                            SceneObject sender;
-                            using (UserReadContext c = AppModel.ReadUser())
-                                sender = _formState.SceneObjectRef.Get(c);
+                            SceneObject technology;
+                            using (UserReadContext user = AppModel.ReadUser())
+                                technology = _formState.SceneObjectRef.Get(user);
                             // The opened technology must match the drawing id minus 100; any other
                             // technology ends the guide, as does a first completion that names no
                             // drawing.
                             var drawing = (GetQuestState(RefState)).Completions[0].ByDrawingOrTechnology;
-                            if (drawing == null || sender.TypeId != drawing.DrawingId - 100)
+                            if (drawing == null || technology.TypeId != drawing.DrawingId - 100)
                                 DisableWizard();
                             else
                                 SetWizardStep(WizardStep.Drawing);
@@ -243,8 +243,8 @@ namespace Assets.ViewModel.Base.Controls.Wizard
             AppViewModel.Wizard.RefreshPopup();
 
             SceneObject research;
-            using (UserReadContext c = AppModel.ReadUser())
-                research = c.Sector.GetBuildings(127).FirstOrDefault();
+            using (UserReadContext user = AppModel.ReadUser())
+                research = user.Sector.GetBuildings(127).FirstOrDefault();
             if (research != null)
                 AppViewModel.MainScene.Context.Sector.MoveToBuilding(research.Id);
         }
