@@ -3,6 +3,7 @@ using Assets.Model.Base;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.ViewModel.Base.Common.Navigation;
@@ -230,7 +231,7 @@ namespace Assets.ViewModel.Base.Controls.Wizard
 
             SceneObject building;
             using (UserReadContext user = AppModel.ReadUser())
-                building = user.Sector.GetBuildings(150).FirstOrDefault();
+                building = user.Sector.GetBuildings(BuildingTypeId.BuildingIdBunker).FirstOrDefault();
             if (building != null)
                 AppViewModel.MainScene.Context.Sector.MoveToBuilding(building.Id);
         }

@@ -2,6 +2,7 @@ using System.Linq;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Navigation;
@@ -244,7 +245,7 @@ namespace Assets.ViewModel.Base.Controls.Wizard
 
             SceneObject research;
             using (UserReadContext user = AppModel.ReadUser())
-                research = user.Sector.GetBuildings(127).FirstOrDefault();
+                research = user.Sector.GetBuildings(BuildingTypeId.BuildingIdResearchCenter).FirstOrDefault();
             if (research != null)
                 AppViewModel.MainScene.Context.Sector.MoveToBuilding(research.Id);
         }

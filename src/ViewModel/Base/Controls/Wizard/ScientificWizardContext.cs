@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Quests.Data;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.ViewModel.Base.Common.Navigation;
@@ -325,7 +326,7 @@ namespace Assets.ViewModel.Base.Controls.Wizard
             {
                 // The first building found by these arguments is taken as the research building;
                 // if none exists the camera stays where it is.
-                scientificCenter = user.Sector.GetBuildings(127, 0).FirstOrDefault();
+                scientificCenter = user.Sector.GetBuildings(BuildingTypeId.BuildingIdResearchCenter, 0).FirstOrDefault();
             }
             if (scientificCenter != null)
                 AppViewModel.MainScene.Context.Sector.MoveToBuilding(scientificCenter.Id);

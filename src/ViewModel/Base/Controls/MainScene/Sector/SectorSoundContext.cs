@@ -1,6 +1,7 @@
 using System.Linq;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 
@@ -31,7 +32,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Sector
 
         protected override void Refresh(UserReadContext user)
         {
-            FarmSoundEnabled.Set(user.Sector.GetBuildings(106, 2).FirstOrDefault() != null);
+            FarmSoundEnabled.Set(user.Sector.GetBuildings(BuildingTypeId.BuildingIdHousingEstate, 2).FirstOrDefault() != null);
         }
 
         #endregion
