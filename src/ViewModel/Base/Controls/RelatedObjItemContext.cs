@@ -265,32 +265,32 @@ namespace Assets.ViewModel.Base.Controls
 			// infoMode and the required level.
 			switch (Type.Value.Id)
 			{
-			case 150:
+			case BuildingTypeId.BuildingIdBunker:
 				AppViewModel.Forms.Open(FormType.BunkerForm, new BunkerContext.State
 				{
 					TabToOpen = BunkerContext.Tab.BuildingInfo
 				});
 				break;
-			case 138:
+			case BuildingTypeId.BuildingIdIndustrialRadar:
 				AppViewModel.Forms.Open(FormType.RadarForm, new RadarContext.State
 				{
 					TabToOpen = RadarContext.Tab.BuildingInfo
 				});
 				break;
-			case 101:
+			case BuildingTypeId.BuildingIdConsulate:
 				AppViewModel.Forms.Open(FormType.EmbassyForm, new EmbassyContext.State
 				{
 					TabToOpen = EmbassyContext.Tab.BuildingInfo
 				});
 				break;
-			case 127:
+			case BuildingTypeId.BuildingIdResearchCenter:
 				AppViewModel.Forms.Open(FormType.ScientificCenterForm, new ScientificCenterContext.State
 				{
 					ScrollTop = true,
 					TabToOpen = ScientificCenterContext.Tab.Info
 				});
 				break;
-			case 110:
+			case BuildingTypeId.BuildingIdCommandCenter:
 				AppViewModel.Forms.Open(FormType.CommandCenter, new CommandCenterContext.State());
 				break;
 			default:

@@ -278,7 +278,7 @@ namespace Assets.ViewModel.Base.Controls
 				{
 					ActionButtonText.SetLocalizedValue("forms-buildingInfo-upgradeControl-repair");
 				}
-				else if ((sceneObject.Level != 0 && !hasEnough) || (sceneObject.Level > 1 && hasEnough) || sceneObject.TypeId == 110)
+				else if ((sceneObject.Level != 0 && !hasEnough) || (sceneObject.Level > 1 && hasEnough) || sceneObject.TypeId == BuildingTypeId.BuildingIdCommandCenter)
 				{
 					ActionButtonText.SetLocalizedValue("forms-buildingInfo-construction-upgrade");
 					InstantActionButtonText.SetLocalizedValue("forms-buildingInfo-construction-instantUpgrade");
@@ -553,7 +553,7 @@ namespace Assets.ViewModel.Base.Controls
 			{
 				var currentBuilding = _sceneObjectRef.Get(user);
 				// The worker popup only follows the upgrade of building type 110 at level 2.
-				var isResearchLaboratoryBuilding = currentBuilding.IsBuilding && currentBuilding.TypeId == 110 && currentBuilding.Level == 2;
+				var isResearchLaboratoryBuilding = currentBuilding.IsBuilding && currentBuilding.TypeId == BuildingTypeId.BuildingIdCommandCenter && currentBuilding.Level == 2;
 
 				if (!isResearchLaboratoryBuilding) return;
 				

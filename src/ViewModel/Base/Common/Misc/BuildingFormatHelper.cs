@@ -40,7 +40,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             {
                 if (defensiveKind == DefensiveKind.Tower || defensiveKind == DefensiveKind.Robot)
                 { 
-                    if (type.Id != 800)
+                    if (type.Id != BuildingTypeId.BuildingIdExtractorRig)
                         formatStr = "forms-buildingInfo-defenceBuilding";
                 }
             }

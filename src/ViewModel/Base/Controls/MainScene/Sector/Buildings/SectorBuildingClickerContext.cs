@@ -2,6 +2,7 @@ using Assets.Model.Base;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Shop.Commands;
 using Assets.ViewModel.Base.Common.Contextes.Core;
@@ -90,11 +91,11 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings
             // SectorBuildingContext that pick the clicker context.
             switch (so.TypeId)
             {
-                case 102: return ClickerType.ResourceUranium;
-                case 104: return ClickerType.ResourceTitanimum;
-                case 122:
-                case 123:
-                case 800:
+                case BuildingTypeId.BuildingIdUraniumMine: return ClickerType.ResourceUranium;
+                case BuildingTypeId.BuildingIdTitaniumShaft: return ClickerType.ResourceTitanimum;
+                case BuildingTypeId.BuildingIdGunTurrets:
+                case BuildingTypeId.BuildingIdMissileTurrets:
+                case BuildingTypeId.BuildingIdExtractorRig:
                     return ClickerType.RepairTurrel;
                 default:
                     // Any other building that can break gets the robot repair icon; buildings that

@@ -1,5 +1,6 @@
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.ViewModel.Base.Common.Contextes;
@@ -110,12 +111,12 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings
                     // clicker type ids in SectorBuildingClickerContext.
                     switch (building.TypeId)
                     {
-                        case 800: return SectorBuildingContextType.WithClicker;
-                        case 127:
-                        case 138:
-                        case 144:
-                        case 149:
-                        case 850:
+                        case BuildingTypeId.BuildingIdExtractorRig: return SectorBuildingContextType.WithClicker;
+                        case BuildingTypeId.BuildingIdResearchCenter:
+                        case BuildingTypeId.BuildingIdIndustrialRadar:
+                        case BuildingTypeId.BuildingIdSkillPointCenter:
+                        case BuildingTypeId.BuildingIdBioreactor:
+                        case BuildingTypeId.BuildingIdLogisticsCenter:
                             return SectorBuildingContextType.WithSpecialClicker;
                     }
                     return SectorBuildingContextType.Upgradeable;

@@ -1,5 +1,6 @@
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Users;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 
@@ -55,7 +56,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings
         {
             // Single-level types hide the badge, except type ids 101, 152 and 144, which always
             // show their level.
-            if (so.Type.SaleableInfo.LevelsCount == 1 && so.TypeId != 101 && so.TypeId != 152 && so.TypeId != 144)
+            if (so.Type.SaleableInfo.LevelsCount == 1 && so.TypeId != BuildingTypeId.BuildingIdConsulate && so.TypeId != BuildingTypeId.BuildingIdHospital && so.TypeId != BuildingTypeId.BuildingIdSkillPointCenter)
                 return Level.Set(null);
             return Level.Set(so.Level);
         }

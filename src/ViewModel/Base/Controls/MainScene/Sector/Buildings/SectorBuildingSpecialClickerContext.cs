@@ -50,16 +50,16 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings
             base.SubscribeBuilding(user, so);
             switch (so.TypeId)
             {
-                case 127:
+                case BuildingTypeId.BuildingIdResearchCenter:
                     Subscriber.Enable(user.Technologies.OnChanged);
                     break;
-                case 138:
+                case BuildingTypeId.BuildingIdIndustrialRadar:
                     Subscriber.Enable(user.Raids.LocationsChanged);
                     break;
-                case 144:
+                case BuildingTypeId.BuildingIdSkillPointCenter:
                     Subscriber.Enable(user.Skills.OnChanged);
                     break;
-                case 850:
+                case BuildingTypeId.BuildingIdLogisticsCenter:
                     Subscriber.Enable(user.Stats.OnFreeGiftsChanged);
                     Subscriber.Enable(AppViewModel.Facebook.LoggedInEvent);
                     break;
@@ -123,28 +123,28 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings
 
             switch (so.TypeId)
             {
-                case 144:
+                case BuildingTypeId.BuildingIdSkillPointCenter:
                     type = SpecialClickerType.SkillPointCenter;
                     break;
-                case 850:
+                case BuildingTypeId.BuildingIdLogisticsCenter:
                     type = SpecialClickerType.LogisticCenter;
                     break;
-                case 127:
+                case BuildingTypeId.BuildingIdResearchCenter:
                     type = SpecialClickerType.ResearchCenter;
                     break;
-                case 110:
+                case BuildingTypeId.BuildingIdCommandCenter:
                     type = SpecialClickerType.CommandCenter;
                     break;
-                case 149:
+                case BuildingTypeId.BuildingIdBioreactor:
                     type = SpecialClickerType.Altar;
                     break;
-                case 152:
+                case BuildingTypeId.BuildingIdHospital:
                     type = SpecialClickerType.Hospital;
                     break;
-                case 138:
+                case BuildingTypeId.BuildingIdIndustrialRadar:
                     type = SpecialClickerType.Radar;
                     break;
-                case 150:
+                case BuildingTypeId.BuildingIdBunker:
                     type = SpecialClickerType.Bunker;
                     break;
             }

@@ -1,5 +1,6 @@
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
 using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Static.Data;
 using Assets.ViewModel.Base.Controls.MainScene.Sector.Buildings;
@@ -35,13 +36,13 @@ namespace Assets.ViewModel.Nords.Controls.MainScene.Sector.Buildings
 				if (building != null)
 				{
 					// Type ids 506 to 512 inclusive get the plain clicker.
-					if (building.TypeId >= 506 && building.TypeId <= 512)
+					if (building.TypeId >= BuildingTypeId.BuildingIdRobot1 && building.TypeId <= BuildingTypeId.BuildingIdRobot23)
 						return SectorBuildingContextType.WithClicker;
 					switch (building.TypeId)
 					{
-						case 152:
+						case BuildingTypeId.BuildingIdHospital:
 							return SectorBuildingContextType.WithSpecialClicker;
-						case 150:
+						case BuildingTypeId.BuildingIdBunker:
 							return SectorBuildingContextType.WithSpecialClicker;
 					}
 				}
