@@ -3,6 +3,7 @@ using System;
 using Assets.Model.Base.Common.Localization;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.Bluelight.Data;
+using Assets.Model.Base.Gameplay.Shop.BlackMarket.Data;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Forms.Tournaments;
@@ -63,7 +64,7 @@ namespace Assets.ViewModel.Base.Controls
             Value.Set(Localizer.Instance.Localize("controls-bluelight-coins", user.Bluelight.GetPointsToNextStep(bluelightState)));
             // ChestType is the bonus id offset by 12000, so a bonus id of 12003 gives chest type
             // 3.
-            ChestType.Set((int)bluelightState.BonusId - 12000);
+            ChestType.Set((int)bluelightState.BonusId - (int)BlackMarketItemId.BluelightBonusPack1);
             BonusId.Set((int)bluelightState.BonusId);
             SecondString.Set(Localizer.Instance.Localize("controls-bluelight-receive"));
         }

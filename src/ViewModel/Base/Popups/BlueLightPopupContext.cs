@@ -81,7 +81,7 @@ public class BlueLightPopupContext : PopupContextRefreshable<BlueLightPopupConte
 			return;
 		}
 		// Chest type is the item id offset by 12000, e.g. item 12003 gives type 3.
-		ChestType.Set(item.Id - 12000);
+		ChestType.Set(item.Id - (int)BlackMarketItemId.BluelightBonusPack1);
 		Name.Set(item.Name);
 		Content.Set(user, TrophiesHelper.GetTrophyItemContexts(user, item.BluelightBonusData.Prize));
 	}

@@ -48,7 +48,7 @@ namespace Assets.ViewModel.Base.Popups {
 				case TeleportInfoType.ItemInfo:
 					// Black market item 1700 is the teleport item; it is also bought in BuyAndUse,
 					// so both ids must match.
-					BlackMarketItem product = StaticData.Current.BlackMarketData.GetType(1700);
+					BlackMarketItem product = StaticData.Current.BlackMarketData.GetType((int)BlackMarketItemId.SectorTeleport);
 					if (product == null) {
 						AvailablePurchasing.Set(false);
 						// If the item is missing from static data, purchasing is disabled and the
@@ -127,7 +127,7 @@ namespace Assets.ViewModel.Base.Popups {
 
 			ClosePopup();
 
-			var cmd = new BuyBlackMarketItemCmd(1700, false, 1);
+			var cmd = new BuyBlackMarketItemCmd((int)BlackMarketItemId.SectorTeleport, false, 1);
 			// Price is read from the displayed Resources, and the teleport runs only if the
 			// purchase succeeds.
 			AppViewModel.Alerts.Open(PopupType.PurchaseConfirmationPopup, PurchaseConfirmationContext.State.MakePurchaseConfirmation(Resources.Resources, cmd.IfOk(UseTeleport).Execute));

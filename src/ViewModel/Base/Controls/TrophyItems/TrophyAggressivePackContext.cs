@@ -72,7 +72,7 @@ namespace Assets.ViewModel.Base.Controls.TrophyItems
 					Info.SetLocalizedValue("controls-trophyItem-constructionBlocks");
 					break;
 				case Types.TemporalWorker:
-					var temporalWorkerItem = Model.Base.Gameplay.Static.StaticData.Current.BlackMarketData.GetType(7000);
+					var temporalWorkerItem = Model.Base.Gameplay.Static.StaticData.Current.BlackMarketData.GetType((int)Model.Base.Gameplay.Shop.BlackMarket.Data.BlackMarketItemId.AdditionalConstructionWorker);
 
 					// No info text is set when the black market lookup returns null.
 					if (temporalWorkerItem != null)

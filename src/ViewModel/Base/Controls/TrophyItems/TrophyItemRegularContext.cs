@@ -456,7 +456,7 @@ namespace Assets.ViewModel.Base.Controls.TrophyItems
                 case Types.TemporalWorker:
                     // Looks up a fixed black-market type id for the name; when it is missing, Info
                     // keeps its previous text.
-                    var type = StaticData.Current.BlackMarketData.GetType(7000);
+                    var type = StaticData.Current.BlackMarketData.GetType((int)BlackMarketItemId.AdditionalConstructionWorker);
                     if (type != null)
                         Info.Set(type.Name);
                     break;
@@ -588,7 +588,7 @@ namespace Assets.ViewModel.Base.Controls.TrophyItems
             TitleVisibility.Set(true);
             ItemsQuantity.Set(Params.Count);
             Value.Set(Params.Count);
-            var type = StaticData.Current.BlackMarketData.GetType(10020);
+            var type = StaticData.Current.BlackMarketData.GetType((int)BlackMarketItemId.AdditionalRaidLocation5A5D);
             if (type != null)
             {
                 Info.Set(type.Name);
