@@ -47,7 +47,7 @@ namespace Assets.ViewModel.Base.Controls
 		{
 			if (note != null)
 			{
-				this.NoteType.Set(0);
+				this.NoteType.Set((int)Type.UserNote);
 				this.Name.Set(note.SectorName);
 				this._noteMapPos = note.MapPos;
 				this._noteId = note.Id;
@@ -68,7 +68,7 @@ namespace Assets.ViewModel.Base.Controls
 		{
 			if (note != null)
 			{
-				this.NoteType.Set(1);
+				this.NoteType.Set((int)Type.LocationNote);
 				this.Name.Set(note.Name);
 				this._noteMapPos = note.MapPos;
 				this._noteId = note.Id;
@@ -86,7 +86,7 @@ namespace Assets.ViewModel.Base.Controls
 		{
 			if (note != null)
 			{
-				this.NoteType.Set(2);
+				this.NoteType.Set((int)Type.RaidLocationNote);
 				this.Name.Set(note.Type.Name);
 				this._noteMapPos = note.MapPos;
 				this.MapPosX.Set((note.MapPos == null) ? "?" : note.MapPos.X.ToString());
@@ -105,7 +105,7 @@ namespace Assets.ViewModel.Base.Controls
 		/// </summary>
 		public void SetMorgana()
 		{
-			this.NoteType.Set(0);
+			this.NoteType.Set((int)Type.UserNote);
 			this.Name.Set(Localizer.Instance.Localize("common-morgana"));
 			this.MapPosX.Set("??");
 			this.MapPosY.Set("??");
@@ -117,7 +117,7 @@ namespace Assets.ViewModel.Base.Controls
 		/// </summary>
 		public void SetFake()
 		{
-			this.NoteType.Set(0);
+			this.NoteType.Set((int)Type.UserNote);
 			this.Name.Set("Логово пожирателей мозга");
 			this.MapPosX.Set("123");
 			this.MapPosY.Set("321");
@@ -132,7 +132,7 @@ namespace Assets.ViewModel.Base.Controls
 				// Non-user notes open by position. User notes are looked up again by id so the map
 				// opens with the note itself, falling back to the stored position if the note no
 				// longer exists.
-				if (this.NoteType != 0)
+				if (this.NoteType != (int)Type.UserNote)
 				{
 					AppViewModel.MainScene.OpenMap(this._noteMapPos, GlobalMapContext.GlobalMapStates.Normal);
 				}

@@ -123,7 +123,7 @@ namespace Assets.ViewModel.Base.Controls.ActionPanel.Items
 
         protected override void RefreshFake()
         {
-            ActionType.Set(0);
+            ActionType.Set((int)ActionTypes.None);
             Name.Set("Worker 1");
             MainBadgeText.Set(string.Empty);
             IntelligenceBadgeText.Set(string.Empty);
