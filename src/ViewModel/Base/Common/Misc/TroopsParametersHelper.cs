@@ -140,7 +140,7 @@ namespace Assets.ViewModel.Base.Common.Misc
                 intelligence += (float)(double)troop.SendTroop.TroopIntelligence;
                 // Only items whose type index is 2 add the strategy bonus, and the bonus goes to
                 // the one stat matching the unit's kind.
-                if (troop.TroopTypeIndex.Value == 2)
+                if (troop.TroopTypeIndex.Value == (int)TroopsItemHelper.TroopType.Strategy)
                 {
                     float attackBonus;
                     float deffenseBonus;
