@@ -603,8 +603,7 @@ namespace Assets.ViewModel.Base.Common.Misc
 
             var deadlineTime = GetTournamentDeadlineTime(user, questState);
             // Past or zero remaining time yields an empty string instead of a negative duration.
-            var result = deadlineTime.HasValue && deadlineTime.Value.TotalSeconds > 0 ? FormatHelper.GetDateTimeString(deadlineTime.Value, DateFormatModes.ThreeValues, false, false, false, true) : string.Empty;
-            return result;
+            return deadlineTime.HasValue && deadlineTime.Value.TotalSeconds > 0 ? FormatHelper.GetDateTimeString(deadlineTime.Value, DateFormatModes.ThreeValues, false, false, false, true) : string.Empty;
         }
 
         public static IEnumerable<QuestState> GetOrderedTournaments(Model.Base.Gameplay.UserReadContext user)

@@ -244,8 +244,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             // Both times are seconds; the string shows the reduced time and the saving when they
             // differ.
             double trainingTimeWithBonuses = GetTrainingTimeWithBonuses(user, sot, unitTainingTime, troopsOwnerType);
-            string result = GetTrainingTimeString(TimeSpan.FromSeconds(unitTainingTime), TimeSpan.FromSeconds(trainingTimeWithBonuses));
-            return result;
+            return GetTrainingTimeString(TimeSpan.FromSeconds(unitTainingTime), TimeSpan.FromSeconds(trainingTimeWithBonuses));
         }
 
         /// <summary>

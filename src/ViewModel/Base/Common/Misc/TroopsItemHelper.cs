@@ -107,8 +107,7 @@ namespace Assets.ViewModel.Base.Common.Misc
         public static double GetStrategyBonus(UserReadContext user, Dictionary<int, long> realSupportGroup, SceneObjectType sot, double maxBonus)
         {
             // A max bonus within double.Epsilon of zero skips the lookup and yields 0.
-            var res = Math.Abs(maxBonus) < double.Epsilon ? 0 : user.Troops.GetStrategyCurrentBonus(sot, realSupportGroup);
-            return res;
+            return Math.Abs(maxBonus) < double.Epsilon ? 0 : user.Troops.GetStrategyCurrentBonus(sot, realSupportGroup);
         }
    } 
 }

@@ -116,9 +116,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             if (troopsKindId == TroopsKindId.All)
                 return true;
 
-            var res = troops.Any(t => t.Key.GetObjectType().TroopsInfo.KindId == troopsKindId);
-
-            return res;
+            return troops.Any(t => t.Key.GetObjectType().TroopsInfo.KindId == troopsKindId);
         }
 
         public static bool CheckSelectedTroopsKind(this Dictionary<int, long> troops, TroopsKindId kindId)
@@ -126,9 +124,7 @@ namespace Assets.ViewModel.Base.Common.Misc
             if (troops == null || troops.Count == 0)
                 return false;
 
-            var res = troops.Any(t => t.Key.GetObjectType().TroopsInfo.KindId == kindId);
-
-            return res;
+            return troops.Any(t => t.Key.GetObjectType().TroopsInfo.KindId == kindId);
         }
 
         public static bool CheckSelectedTroopsKindForRecon(Dictionary<int, long> troops)
@@ -403,8 +399,7 @@ Localizer.Instance.Localize("forms-troopsSending-warningMessage-reconTroopsToAtt
                 return 0;
 
             var kindIdFilteredTroops = new Troops {CountByType = GetKindIdFilteredTroops(troops, kindId)};
-            var res = kindIdFilteredTroops.GetConsumptionDouble();
-            return res;
+            return kindIdFilteredTroops.GetConsumptionDouble();
         }
 
         private static Dictionary<int, long> GetKindIdFilteredTroops(Troops troops, TroopsKindId kindId)

@@ -194,8 +194,7 @@ namespace Assets.ViewModel.Base.Common.Navigation
         
         private IAnimationFormController FetchFAC()
         {
-            var result = Layers.GetChildComponent(LayerId.Forms, typeof (IAnimationFormController)) as IAnimationFormController;
-            return result;
+            return Layers.GetChildComponent(LayerId.Forms, typeof (IAnimationFormController)) as IAnimationFormController;
         }
     }
 }

@@ -239,8 +239,7 @@ namespace Assets.ViewModel.Base.Common.Contextes.Core
 					break;
 			}
 
-			var command = System.Delegate.CreateDelegate(delegateType, node, method);
-			return command;
+			return System.Delegate.CreateDelegate(delegateType, node, method);
 		}
 				
 		internal static Property NodeToProperty(object node, string path)
@@ -264,9 +263,7 @@ namespace Assets.ViewModel.Base.Common.Contextes.Core
 					return new NotFoundProperty(field, node);
 				}
 
-				Property property = field.GetValue(node) as Property;
-					
-				return property;
+				return field.GetValue(node) as Property;
 			}
 			
 			return null;
