@@ -59,8 +59,8 @@ namespace Assets.ViewModel.Base.Popups
 				var cmd = new UserGetNotesCmd(new List<string> { CurrentState.SocialUserId }, true);
 				cmd.IfOk(cmdInner =>
 							{
-								var res = ((UserGetNotesCmd)cmdInner).Response;
-								UserGetNotesCmd.Output dto = res.Dto;
+								var response = ((UserGetNotesCmd)cmdInner).Response;
+								UserGetNotesCmd.Output dto = response.Dto;
 								UserNote newNote = null;
 
 								if (dto != null && dto.Notes != null)
@@ -121,8 +121,8 @@ namespace Assets.ViewModel.Base.Popups
 			var cmd = new ConnectFacebookCmd(CurrentState.KnownSocialId, CurrentState.AllowShowProfile);
 			cmd.IfOk(cmdInner =>
 						{
-							var res = (ConnectFacebookCmd)cmdInner;
-							ConnectFacebookCmd.ConnectFbAccountError error = res.Dto.Error;
+							var connectCmd = (ConnectFacebookCmd)cmdInner;
+							ConnectFacebookCmd.ConnectFbAccountError error = connectCmd.Dto.Error;
 							// Only a response without an error counts as linked; an error or a
 							// failed command both log out.
 							if (error == null)

@@ -176,22 +176,22 @@ namespace Assets.ViewModel.Base.Controls.NotificationPopup
 			// starts at 0.
 			foreach (KeyValuePair<int, AllianceAchievementUserLevelInfo> levelsInfo in allianceAchievementUserInfo.LevelsInfo)
 			{
-				int key = levelsInfo.Key;
-				AllianceAchievementUserLevelInfo value = levelsInfo.Value;
-				if (value.BonusState != AllianceAchievementBonusState.Applied)
+				int level = levelsInfo.Key;
+				AllianceAchievementUserLevelInfo userLevelInfo = levelsInfo.Value;
+				if (userLevelInfo.BonusState != AllianceAchievementBonusState.Applied)
 				{
 					continue;
 				}
-				AllianceAchievementLevelInfo levelInfo = achievementType.GetLevelInfo<AllianceAchievementLevelInfo>(key);
+				AllianceAchievementLevelInfo levelInfo = achievementType.GetLevelInfo<AllianceAchievementLevelInfo>(level);
 				if (!levelInfo.BonusInfo.HasUserBonus())
 				{
 					continue;
 				}
-				if (key <= bestLevel)
+				if (level <= bestLevel)
 				{
 					continue;
 				}
-				bestLevel = key;
+				bestLevel = level;
 				alianceAchievementBonusInfo = levelInfo.BonusInfo;
 			}
 			TrophiesHelper.MakerParams args = default(TrophiesHelper.MakerParams);
