@@ -305,10 +305,10 @@ namespace Assets.ViewModel.Base.Common.Misc {
 			}
 
 			// Ids other than 8000, 8001, 8050 and 8051 fall back to icon 0, the same icon as 8000.
-			return ( item.Id == 8000 ) ? 0
-				: ( item.Id == 8001 ) ? 1
-				: ( item.Id == 8050 ) ? 2
-				: ( item.Id == 8051 ) ? 3
+			return ( item.Id == (int)BlackMarketItemId.Boost1DayMoneyConsumption25 ) ? 0
+				: ( item.Id == (int)BlackMarketItemId.Boost3DayMoneyConsumption25 ) ? 1
+				: ( item.Id == (int)BlackMarketItemId.Boost1DayMoneyConsumption50 ) ? 2
+				: ( item.Id == (int)BlackMarketItemId.Boost3DayMoneyConsumption50 ) ? 3
 				: 0;
 		}
 
