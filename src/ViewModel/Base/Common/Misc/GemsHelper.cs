@@ -49,7 +49,7 @@ namespace Assets.ViewModel.Base.Common.Misc
 
 		public static bool IsGemChestBonus(int typeId)
 		{
-			return typeId >= 405 && typeId <= 411;
+			return typeId >= (int)BlackMarketItemId.Gem1ChestLvl1Bonus && typeId <= (int)BlackMarketItemId.Gem2ChestsLvl3To5Bonus;
 		}
 
 		public static IEnumerable<GemVo> GetGemsVoList(IEnumerable<SceneObject> gems, IEnumerable<UserBlackMarketItem> chests, IEnumerable<UserBlackMarketItem> removals = null)
@@ -73,11 +73,11 @@ namespace Assets.ViewModel.Base.Common.Misc
 						// Any type id outside 400..404 and 450..455 is still grouped as a gem
 						// chest.
 						Types type = Types.GemChest;
-						if ((int)item.TypeId >= 400 && (int)item.TypeId <= 404)
+						if ((int)item.TypeId >= (int)BlackMarketItemId.Gem2ChestsLvl1 && (int)item.TypeId <= (int)BlackMarketItemId.Gem2ChestsLvl3To5)
 						{
 							type = Types.GemChest;
 						}
-						else if ((int)item.TypeId >= 450 && (int)item.TypeId <= 455)
+						else if ((int)item.TypeId >= (int)BlackMarketItemId.GemExtractorLvl1To4 && (int)item.TypeId <= (int)BlackMarketItemId.GemExtractorLvl1To12Bonus)
 						{
 							type = Types.GemRemoval;
 						}
@@ -121,12 +121,12 @@ namespace Assets.ViewModel.Base.Common.Misc
 
 		public static int GetChestIconIndex(int typeId)
 		{
-			return typeId - 400;
+			return typeId - (int)BlackMarketItemId.Gem2ChestsLvl1;
 		}
 
 		public static int GetRemovalIconIndex(int typeId)
 		{
-			return typeId - 450;
+			return typeId - (int)BlackMarketItemId.GemExtractorLvl1To4;
 		}
 
 		public static List<SceneObject> GetGemIdsForCrafting(int typeId, int level)
