@@ -14,7 +14,7 @@ namespace Assets.Views.NGUI.Extensions.Swipe
 		public override void OnDrag(Vector2 delta)
 		{
 			base.OnDrag(delta);
-			if (!((Object)Container == (Object)null))
+			if (!(Container == null))
 			{
 				Vector3 localPosition = Container.localPosition;
 				// Only the axis matching Movement takes the drag delta, and z is always reset to
@@ -27,9 +27,9 @@ namespace Assets.Views.NGUI.Extensions.Swipe
 
 		public virtual void UpdatePosition()
 		{
-			if ((Object)Container != (Object)null && (Object)Tweener != (Object)null && MustUpdate())
+			if (Container != null && Tweener != null && MustUpdate())
 			{
-				TweenPosition.Begin(((Component)Container).gameObject, Tweener.duration, DestinationPosition, Tweener.animationCurve).AddOnFinished(OnFinishUpdatePosition);
+				TweenPosition.Begin(Container.gameObject, Tweener.duration, DestinationPosition, Tweener.animationCurve).AddOnFinished(OnFinishUpdatePosition);
 			}
 			else
 			{

@@ -82,7 +82,7 @@ namespace Assets.Views.NGUI.Extensions.UI
 			set
 			{
 				_text = value;
-				if ((bool)(UnityEngine.Object)Label)
+				if ((bool)Label)
 				{
 					Label.text = value;
 				}
@@ -95,7 +95,7 @@ namespace Assets.Views.NGUI.Extensions.UI
 		/// </summary>
 		protected void Reset()
 		{
-			if (!(UnityEngine.Object)Label)
+			if (!Label)
 			{
 				Label = GetComponent<UIText>();
 			}
@@ -108,7 +108,7 @@ namespace Assets.Views.NGUI.Extensions.UI
 
 		public void Open()
 		{
-			if ((bool)(UnityEngine.Object)Label)
+			if ((bool)Label)
 			{
 				// The label's current text wins over the cached value, so edits made directly on
 				// the label are what the keyboard opens with.

@@ -38,7 +38,7 @@ namespace Assets.Views.NGUI.Extensions.UI
 
 		public void OnEnable()
 		{
-			if ((UnityEngine.Object)LimitedText == (UnityEngine.Object)null)
+			if (LimitedText == null)
 			{
 				// With ExecuteInEditMode this also throws in the editor whenever LimitedText is
 				// unassigned.
@@ -57,7 +57,7 @@ namespace Assets.Views.NGUI.Extensions.UI
 
 		public void OnDisable()
 		{
-			if (!((UnityEngine.Object)LimitedText == (UnityEngine.Object)null))
+			if (!(LimitedText == null))
 			{
 				LimitedText.OnSizeChanged -= Process;
 				if (Optional != null)
@@ -72,7 +72,7 @@ namespace Assets.Views.NGUI.Extensions.UI
 
 		private void Process()
 		{
-			if (!((UnityEngine.Object)LimitedText == (UnityEngine.Object)null))
+			if (!(LimitedText == null))
 			{
 				int num = (LayoutType == ControlLayoutType.Horizontal) ? LimitedText.width : LimitedText.height;
 				if (Optional != null)
@@ -131,18 +131,18 @@ namespace Assets.Views.NGUI.Extensions.UI
 		private void HorizontalReposition()
 		{
 			Vector2 pivotOffset = NGUIMath.GetPivotOffset(Widget.pivot);
-			if (!((UnityEngine.Object)LimitedText == (UnityEngine.Object)null))
+			if (!(LimitedText == null))
 			{
 				// Starts at the container's near edge derived from its pivot; width 200 with a
 				// centred pivot gives -100.
 				float num = (0f - Widget.width) * pivotOffset.x;
-				((Component)LimitedText).transform.localPosition = new Vector3(Mathf.Floor(num), Mathf.Floor(0f));
+				LimitedText.transform.localPosition = new Vector3(Mathf.Floor(num), Mathf.Floor(0f));
 				if (Optional != null)
 				{
 					num += (float)LimitedText.width + Gap;
 					foreach (UIWidget item in Optional)
 					{
-						((Component)item).transform.localPosition = new Vector3(Mathf.Floor(num), Mathf.Floor(0f));
+						item.transform.localPosition = new Vector3(Mathf.Floor(num), Mathf.Floor(0f));
 						num += (float)item.width + Gap;
 					}
 				}
@@ -152,7 +152,7 @@ namespace Assets.Views.NGUI.Extensions.UI
 		private void VerticalReposition()
 		{
 			Vector2 pivotOffset = NGUIMath.GetPivotOffset(Widget.pivot);
-			if (!((UnityEngine.Object)LimitedText == (UnityEngine.Object)null))
+			if (!(LimitedText == null))
 			{
 				// With a centred pivot and height 100 this starts at 50, and each item steps down
 				// by its own height plus Gap.
@@ -163,7 +163,7 @@ namespace Assets.Views.NGUI.Extensions.UI
 				// 0.5, container pivot 0 gives 40.
 				float num2 = localSize.x * pivotOffset2.x - localSize.x * pivotOffset.x;
 				float num3 = (0f - localSize.y) * pivotOffset2.y + num;
-				((Component)LimitedText).transform.localPosition = new Vector3(Mathf.Floor(num2), Mathf.Floor(num3));
+				LimitedText.transform.localPosition = new Vector3(Mathf.Floor(num2), Mathf.Floor(num3));
 				if (Optional != null)
 				{
 					num -= (float)LimitedText.height + Gap;
@@ -173,7 +173,7 @@ namespace Assets.Views.NGUI.Extensions.UI
 						Vector2 localSize2 = item.localSize;
 						float num4 = localSize2.x * pivotOffset3.x - localSize2.x * pivotOffset.x;
 						float num5 = (0f - localSize2.y) * pivotOffset3.y + num;
-						((Component)item).transform.localPosition = new Vector3(Mathf.Floor(num4), Mathf.Floor(num5));
+						item.transform.localPosition = new Vector3(Mathf.Floor(num4), Mathf.Floor(num5));
 						num -= (float)item.height + Gap;
 					}
 				}

@@ -73,7 +73,7 @@ namespace Assets.Views.NGUI.Extensions.UI
 			}
 		}
 
-		public bool IsSpringing => (UnityEngine.Object)GetComponent<SpringPanel>() != (UnityEngine.Object)null;
+		public bool IsSpringing => GetComponent<SpringPanel>() != null;
 
 		public bool IsConstraintDrag
 		{
@@ -97,7 +97,7 @@ namespace Assets.Views.NGUI.Extensions.UI
 		/// With Bounds set, scroll limits come from that widget's size centred on the origin
 		/// instead of the content.
 		/// </summary>
-		public override Bounds bounds => (!((UnityEngine.Object)Bounds == (UnityEngine.Object)null)) ? new Bounds(new Vector3(0f, 0f), new Vector3(Bounds.width, Bounds.height)) : base.bounds;
+		public override Bounds bounds => (!(Bounds == null)) ? new Bounds(new Vector3(0f, 0f), new Vector3(Bounds.width, Bounds.height)) : base.bounds;
 
 		public bool OnMomentumAfterConstraintDrag
 		{
@@ -170,7 +170,7 @@ namespace Assets.Views.NGUI.Extensions.UI
 
 		public void StopSmoothMove()
 		{
-			if (_moving && !((UnityEngine.Object)_runningTween == (UnityEngine.Object)null))
+			if (_moving && !(_runningTween == null))
 			{
 				_runningTween.Stop();
 				_runningTween = null;

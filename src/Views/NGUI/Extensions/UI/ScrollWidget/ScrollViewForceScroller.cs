@@ -25,7 +25,7 @@ namespace Assets.Views.NGUI.Extensions.UI.ScrollWidget
 				float y = NGUITools.screenSize.y;
 				// With the threshold on, only screens shorter than ThresholdScreenHeight get the
 				// forced scroll.
-				flag = (y < (float)ThresholdScreenHeight);
+				flag = (y < ThresholdScreenHeight);
 			}
 			if ((UseThresholdScreenHeight && flag) || !UseThresholdScreenHeight)
 			{
@@ -38,7 +38,7 @@ namespace Assets.Views.NGUI.Extensions.UI.ScrollWidget
 			yield return new WaitForSeconds(0.5f);
 			// When the check is on, the scroll only runs if HeightProvider is active after the
 			// half-second wait.
-			if ((CheckHeightProviderActivity && ((Component)HeightProvider).gameObject.activeSelf) || !CheckHeightProviderActivity)
+			if ((CheckHeightProviderActivity && HeightProvider.gameObject.activeSelf) || !CheckHeightProviderActivity)
 			{
 				StartCoroutine(Scroll());
 			}
@@ -50,10 +50,10 @@ namespace Assets.Views.NGUI.Extensions.UI.ScrollWidget
 			// counts as 1.
 			int scrollDelta = Mathf.Max(1, HeightProvider.height / ((StepsQuantity != 0) ? StepsQuantity : 1));
 			float totalDelta = 0f;
-			while (totalDelta < (float)HeightProvider.height)
+			while (totalDelta < HeightProvider.height)
 			{
 				ScrollView.MoveRelative(new Vector3(0f, scrollDelta, 0f));
-				totalDelta += (float)scrollDelta;
+				totalDelta += scrollDelta;
 				yield return null;
 			}
 		}
