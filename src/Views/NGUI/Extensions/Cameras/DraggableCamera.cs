@@ -119,9 +119,9 @@ namespace Assets.Views.NGUI.Extensions.Cameras
 				_springPressing.y = SpringPressingScale.y > 0.0001f ? 1f - Mathf.Abs(_springPressing.y / SpringPressingScale.y) : 0;
 			}
 
-			Vector2 vector = RoundToPixel(new Vector2(delta.x * -scale.x * _springPressing.x, delta.y * -scale.y * _springPressing.y) * mCam.orthographicSize);
-			mTrans.localPosition += (Vector3)vector;
-			mMomentum = Vector2.Lerp(mMomentum, mMomentum + vector * (0.01f * momentumAmount), 0.67f);
+			Vector2 offset = RoundToPixel(new Vector2(delta.x * -scale.x * _springPressing.x, delta.y * -scale.y * _springPressing.y) * mCam.orthographicSize);
+			mTrans.localPosition += (Vector3)offset;
+			mMomentum = Vector2.Lerp(mMomentum, mMomentum + offset * (0.01f * momentumAmount), 0.67f);
 
 			// Without spring momentum, hitting the bounds ends the move at once, so no momentum
 			// pushes past the edge.

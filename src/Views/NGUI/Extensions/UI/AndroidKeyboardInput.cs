@@ -118,19 +118,19 @@ namespace Assets.Views.NGUI.Extensions.UI
 			OnOpen(AndroidInputManager.KeyboardSize);
 		}
 
-		public void OnRecieve(AndroidInputButton button, string str)
+		public void OnRecieve(AndroidInputButton button, string text)
 		{
 			Locked = false;
 			// Taken before Text is assigned below, since afterwards it would always be false for
 			// Ok and Cancel.
-			bool flag = Text != str;
+			bool textChanged = Text != text;
 			switch (button)
 			{
 			case AndroidInputButton.Copy:
 				break;
 			case AndroidInputButton.Ok:
 			case AndroidInputButton.Cancel:
-				Text = str;
+				Text = text;
 				IsShow = false;
 				// IsShow is already false, so OffsetY keeps its last shown value and listeners
 				// receive that.
@@ -140,7 +140,7 @@ namespace Assets.Views.NGUI.Extensions.UI
 				// Any other button throws after Locked is cleared and before either event fires.
 				throw new ArgumentOutOfRangeException("button");
 			}
-			if (_change != null && flag)
+			if (_change != null && textChanged)
 			{
 				_change();
 			}

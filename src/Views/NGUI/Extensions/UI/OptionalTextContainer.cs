@@ -74,30 +74,30 @@ namespace Assets.Views.NGUI.Extensions.UI
 		{
 			if (!(LimitedText == null))
 			{
-				int num = (LayoutType == ControlLayoutType.Horizontal) ? LimitedText.width : LimitedText.height;
+				int textSize = (LayoutType == ControlLayoutType.Horizontal) ? LimitedText.width : LimitedText.height;
 				if (Optional != null)
 				{
-					int num2 = 0;
+					int optionalSize = 0;
 					foreach (UIWidget current in Optional)
 					{
 						// Each optional widget adds its size plus one Gap; widths 40 and 60 with
 						// Gap 10 give 120.
-						num2 += ((LayoutType != ControlLayoutType.Horizontal) ? current.height : current.width) + Gap;
+						optionalSize += ((LayoutType != ControlLayoutType.Horizontal) ? current.height : current.width) + Gap;
 					}
 					UIText.Overflow overflowMethod;
 					bool isEllipsis;
 					int available = (LayoutType == ControlLayoutType.Horizontal) ? Widget.width : Widget.height;
 					// Text 300 wide plus 120 over a 360-wide container cuts the text to 240 and
 					// clamps it with an ellipsis.
-					if (num + num2 > available)
+					if (textSize + optionalSize > available)
 					{
 						if (LayoutType == ControlLayoutType.Horizontal)
 						{
-							LimitedText.width = Widget.width - num2;
+							LimitedText.width = Widget.width - optionalSize;
 						}
 						else
 						{
-							LimitedText.height = Widget.height - num2;
+							LimitedText.height = Widget.height - optionalSize;
 						}
 						overflowMethod = UIText.Overflow.ClampContent;
 						isEllipsis = true;
@@ -135,15 +135,15 @@ namespace Assets.Views.NGUI.Extensions.UI
 			{
 				// Starts at the container's near edge derived from its pivot; width 200 with a
 				// centred pivot gives -100.
-				float num = (0f - Widget.width) * pivotOffset.x;
-				LimitedText.transform.localPosition = new Vector3(Mathf.Floor(num), Mathf.Floor(0f));
+				float x = (0f - Widget.width) * pivotOffset.x;
+				LimitedText.transform.localPosition = new Vector3(Mathf.Floor(x), Mathf.Floor(0f));
 				if (Optional != null)
 				{
-					num += (float)LimitedText.width + Gap;
+					x += (float)LimitedText.width + Gap;
 					foreach (UIWidget item in Optional)
 					{
-						item.transform.localPosition = new Vector3(Mathf.Floor(num), Mathf.Floor(0f));
-						num += (float)item.width + Gap;
+						item.transform.localPosition = new Vector3(Mathf.Floor(x), Mathf.Floor(0f));
+						x += (float)item.width + Gap;
 					}
 				}
 			}
@@ -156,25 +156,25 @@ namespace Assets.Views.NGUI.Extensions.UI
 			{
 				// With a centred pivot and height 100 this starts at 50, and each item steps down
 				// by its own height plus Gap.
-				float num = Widget.height * pivotOffset.y;
-				Vector2 pivotOffset2 = NGUIMath.GetPivotOffset(LimitedText.pivot);
-				Vector2 localSize = LimitedText.localSize;
+				float y = Widget.height * pivotOffset.y;
+				Vector2 textPivotOffset = NGUIMath.GetPivotOffset(LimitedText.pivot);
+				Vector2 textSize = LimitedText.localSize;
 				// Shifts x by the child's pivot against the container's; width 80, child pivot
 				// 0.5, container pivot 0 gives 40.
-				float num2 = localSize.x * pivotOffset2.x - localSize.x * pivotOffset.x;
-				float num3 = (0f - localSize.y) * pivotOffset2.y + num;
-				LimitedText.transform.localPosition = new Vector3(Mathf.Floor(num2), Mathf.Floor(num3));
+				float textX = textSize.x * textPivotOffset.x - textSize.x * pivotOffset.x;
+				float textY = (0f - textSize.y) * textPivotOffset.y + y;
+				LimitedText.transform.localPosition = new Vector3(Mathf.Floor(textX), Mathf.Floor(textY));
 				if (Optional != null)
 				{
-					num -= (float)LimitedText.height + Gap;
+					y -= (float)LimitedText.height + Gap;
 					foreach (UIWidget item in Optional)
 					{
-						Vector2 pivotOffset3 = NGUIMath.GetPivotOffset(item.pivot);
-						Vector2 localSize2 = item.localSize;
-						float num4 = localSize2.x * pivotOffset3.x - localSize2.x * pivotOffset.x;
-						float num5 = (0f - localSize2.y) * pivotOffset3.y + num;
-						item.transform.localPosition = new Vector3(Mathf.Floor(num4), Mathf.Floor(num5));
-						num -= (float)item.height + Gap;
+						Vector2 itemPivotOffset = NGUIMath.GetPivotOffset(item.pivot);
+						Vector2 itemSize = item.localSize;
+						float itemX = itemSize.x * itemPivotOffset.x - itemSize.x * pivotOffset.x;
+						float itemY = (0f - itemSize.y) * itemPivotOffset.y + y;
+						item.transform.localPosition = new Vector3(Mathf.Floor(itemX), Mathf.Floor(itemY));
+						y -= (float)item.height + Gap;
 					}
 				}
 			}

@@ -203,16 +203,16 @@ namespace Assets.Views.NGUI.Extensions.UI
 		private float GetDuration(Vector3 delta)
 		{
 			float result = 0.1f;
-			double num = Math.Sqrt(Math.Pow(delta.x, 2.0) + Math.Pow(delta.y, 2.0));
-			if (num < 50.0)
+			double distance = Math.Sqrt(Math.Pow(delta.x, 2.0) + Math.Pow(delta.y, 2.0));
+			if (distance < 50.0)
 			{
 				result = 0.1f;
 			}
-			if (num > 50.0 && num < 200.0)
+			if (distance > 50.0 && distance < 200.0)
 			{
 				result = 0.4f;
 			}
-			if (num > 200.0)
+			if (distance > 200.0)
 			{
 				result = 0.8f;
 			}

@@ -67,7 +67,7 @@ namespace Assets.Views.NGUI.Extensions.Bindings.UI
             DragCommand = null;
         }
 
-        public void DoDragAction(Vector2 vector2)
+        public void DoDragAction(Vector2 delta)
         {
             if (DragCommand != null)
             {

@@ -19,15 +19,15 @@ namespace Assets.Views.NGUI.Extensions.UI.ScrollWidget
 
 		protected void OnEnable()
 		{
-			bool flag = false;
+			bool isShortScreen = false;
 			if (UseThresholdScreenHeight)
 			{
 				float y = NGUITools.screenSize.y;
 				// With the threshold on, only screens shorter than ThresholdScreenHeight get the
 				// forced scroll.
-				flag = (y < ThresholdScreenHeight);
+				isShortScreen = (y < ThresholdScreenHeight);
 			}
-			if ((UseThresholdScreenHeight && flag) || !UseThresholdScreenHeight)
+			if ((UseThresholdScreenHeight && isShortScreen) || !UseThresholdScreenHeight)
 			{
 				StartCoroutine(MoveScrollViewWithDelay());
 			}
