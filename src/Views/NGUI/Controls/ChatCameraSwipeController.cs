@@ -403,14 +403,14 @@ namespace Assets.Views.NGUI.Controls {
             }
         }
 
-        private void SetVerticalMode(bool flag) {
+        private void SetVerticalMode(bool isVertical) {
             if (!DraggableCamera) {
                 return;
             }
             // The draggable camera works only in vertical mode. In horizontal mode, the spring is
             // restricted to vertical motion.
-            DraggableCamera.enabled = flag;
-            if (flag) {
+            DraggableCamera.enabled = isVertical;
+            if (isVertical) {
                 return;
             }
             if (!_spring) {

@@ -458,13 +458,13 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map
             // slot i.
             for (var i = 0; i < _showingObjects.Count;)
             {
-                var obj = _showingObjects[i];
-                var pos = obj.CurrentMapPos;
+                var tile = _showingObjects[i];
+                var pos = tile.CurrentMapPos;
                 var cs = new MapRectStruct { X1 = pos.X, Y1 = pos.Y, X2 = pos.X + 1, Y2 = pos.Y + 1 };
                 if (!rect.Contains(cs))
                 {
-                    _cache.Add(obj);
-                    obj.gameObject.SetActive(false);
+                    _cache.Add(tile);
+                    tile.gameObject.SetActive(false);
                     _showingObjects.RemoveAt(i);
                 }
                 else
@@ -545,8 +545,8 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map
             var cachedIndex = _emptiesCache.FindLastIndex(v => { return v.EmptinessId == id; });
             if (cachedIndex == -1)
             {
-                var obj = NGUITools.AddChild(Container.gameObject, EmptinessTemplate);
-                view = obj.GetComponent<GlobalMapEmptySpaceView>();
+                var go = NGUITools.AddChild(Container.gameObject, EmptinessTemplate);
+                view = go.GetComponent<GlobalMapEmptySpaceView>();
                 view.Init(id);
             }
             else
@@ -568,13 +568,13 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map
             var otherHalf = GlobalMapUtils.EmptySpaceSize / 2 + GlobalMapUtils.EmptySpaceSize % 2;
             for (var i = 0; i < _showingEmpties.Count;)
             {
-                var obj = _showingEmpties[i];
-                var pos = obj.CurrentPosition;
+                var view = _showingEmpties[i];
+                var pos = view.CurrentPosition;
                 var cs = new MapRectStruct { X1 = pos.X - half, X2 = pos.X + otherHalf, Y1 = pos.Y - half, Y2 = pos.Y + otherHalf };
                 if (!rect.Intersects(cs))
                 {
-                    _emptiesCache.Add(obj);
-                    obj.gameObject.SetActive(false);
+                    _emptiesCache.Add(view);
+                    view.gameObject.SetActive(false);
                     _showingEmpties.RemoveAt(i);
                 }
                 else i++;
@@ -604,34 +604,34 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map
 
         private void PositionObj(MapPosStruct pos)
         {
-            var view = GetFreeeGameObject(GetTileIndex(pos));
+            var view = GetFreeTile(GetTileIndex(pos));
             view.Set(pos);
         }
 
-        private GlobalMapTileView GetFreeeGameObject(int tileIndex)
+        private GlobalMapTileView GetFreeTile(int tileIndex)
         {
             // Guards against an index outside the sprite list before it is used in Init.
             if (tileIndex < 0 || tileIndex >= TileSprites.Count) {
                 throw new InvalidOperationException("Wrong tile index counted");
             }
 
-            var obj = GetFreeFromCache(tileIndex);
-            if (obj == null)
+            var tile = GetFreeFromCache(tileIndex);
+            if (tile == null)
             {
                 var go = Instantiate(Template);
                 // Returns null if the template cannot be instantiated or has no tile view. The
                 // caller PositionObj uses the result without a check.
                 if (go == null)
                     return null;
-                obj = go.GetComponent<GlobalMapTileView>();
-                if (obj == null)
+                tile = go.GetComponent<GlobalMapTileView>();
+                if (tile == null)
                     return null;
-                obj.Init(Container.transform, TileSprites[tileIndex], tileIndex, TileSize);
+                tile.Init(Container.transform, TileSprites[tileIndex], tileIndex, TileSize);
             }
             else
-                obj.gameObject.SetActive(true);
-            _showingObjects.Add(obj);
-            return obj;
+                tile.gameObject.SetActive(true);
+            _showingObjects.Add(tile);
+            return tile;
         }
 
         private GlobalMapTileView GetFreeFromCache(int tileIndex)

@@ -270,18 +270,18 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Controls
         {
             // Angle from home to the current position in degrees. Adding 22.5 centres each 45
             // degree sector on its direction, so 0 degrees falls in Left.
-            var val = 180 * Math.Atan2(currentPosition.y - usersPosition.y, currentPosition.x - usersPosition.x) / Math.PI;
-            val += 22.5;
+            var angle = 180 * Math.Atan2(currentPosition.y - usersPosition.y, currentPosition.x - usersPosition.x) / Math.PI;
+            angle += 22.5;
 
-            if (val < 0)
-                val += 360;
+            if (angle < 0)
+                angle += 360;
 
-            // After this val is in 0..360, so the side index is 0..7.
-            val %= 360;
+            // After this angle is in 0..360, so the side index is 0..7.
+            angle %= 360;
 
-            var num3 = val / SectorAngle;
-            offset = (float)(val % SectorAngle);
-            arrowSide = (CurrentArrowState)((int)num3);
+            var sector = angle / SectorAngle;
+            offset = (float)(angle % SectorAngle);
+            arrowSide = (CurrentArrowState)((int)sector);
         }
 
         public void Show()
@@ -323,17 +323,17 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Controls
         /// </summary>
         private static CurrentArrowState InverseArrowState(CurrentArrowState state)
         {
-            var num = (int)state;
+            var index = (int)state;
 
-            if (num < 4)
+            if (index < 4)
             {
-                num += 4;
+                index += 4;
             }
             else
             {
-                num -= 4;
+                index -= 4;
             }
-            return (CurrentArrowState)num;
+            return (CurrentArrowState)index;
         }
 
 

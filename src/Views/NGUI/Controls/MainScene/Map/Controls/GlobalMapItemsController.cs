@@ -297,15 +297,15 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Controls
         private void CreateView(TContext cx)
         {
             // New views are built at once rather than queued to Creator.
-            var obj = NGUITools.AddChild(gameObject, Template);
-            var newView = obj.GetComponent<TView>();
+            var go = NGUITools.AddChild(gameObject, Template);
+            var newView = go.GetComponent<TView>();
 
             newView.Initialize(this);
 
             if (UseTemplateTransform)
             {
-                obj.transform.localRotation = Template.transform.localRotation;
-                obj.transform.localScale = Template.transform.localScale;
+                go.transform.localRotation = Template.transform.localRotation;
+                go.transform.localScale = Template.transform.localScale;
             }
 
             _views.Add(newView);

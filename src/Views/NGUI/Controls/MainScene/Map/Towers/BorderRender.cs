@@ -43,20 +43,20 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Towers
         corners[i] = Hexagon.Corner(template.Center, template.Size*SizeScale, i);
       }
 
-      var vector00 = new Vector3();
+      var neighbourOffset = new Vector3();
       for (int i = 0; i < 6; i++)
       {
         int xMul = CheckXeven[i];
-        int yMal = CheckYeven[i];
+        int yMul = CheckYeven[i];
         // The corner two steps back, wrapped into the range 0..5. For example, i=0 gives 4 and i=1
         // gives 5.
         int cornerId = ((i - 2)%6 + 6)%6;
         // Offset from this hex to its neighbour in direction i, so the connecting line reaches
         // into the neighbour's corner.
-        vector00.Set(xMul*_hexWidth + (yMal%2 != 0 ? 0 : _hexHalfWidth) - _hexHalfWidth, yMal*_hexHeight, 0);
+        neighbourOffset.Set(xMul*_hexWidth + (yMul%2 != 0 ? 0 : _hexHalfWidth) - _hexHalfWidth, yMul*_hexHeight, 0);
         // Connects this hex's corner to the matching corner of the same-id neighbour, which closes
         // the gap left by the shrunken hexes.
-        _bordersUniting[i] = CalculateLineGeometry(corners[i], corners[cornerId] + vector00);
+        _bordersUniting[i] = CalculateLineGeometry(corners[i], corners[cornerId] + neighbourOffset);
         _borders[i] = CalculateLineGeometry(corners[i], corners[(i + 1)%6]);
       }
     }
