@@ -700,8 +700,7 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map
                 rect.X2 += dx;
                 rect.Y2 += dy;
             }
-            var ret = rect.X1 != oldX1 || rect.X2 != oldX2 || rect.Y1 != oldY1 || rect.Y2 != oldY2;
-            return ret;
+            return rect.X1 != oldX1 || rect.X2 != oldX2 || rect.Y1 != oldY1 || rect.Y2 != oldY2;
         }
 
         private static void FillRect(ref MapRectStruct rect, Rect pixelRect, Vector2 cellSize)

@@ -182,9 +182,7 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map
             if(spriteData == null)
                 return Vector2.zero;
 
-            var temp = new Vector2(spriteData.width, spriteData.height);
-
-            return temp;
+            return new Vector2(spriteData.width, spriteData.height);
         }
 
         public static string GetMineLocationSpriteName(MineKindId kindId, int level)
@@ -222,20 +220,17 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map
             if (emptiness == 0)
                 return 0;
             var randomOffset = (int)GetSimplePseudoRandom((uint)pos, emptiness);
-            var resultOffset = emptiness / 2 - randomOffset;
-            return resultOffset;
+            return emptiness / 2 - randomOffset;
         }
 
         public static Vector2 GetOffset(MapPosStruct mapPos, Vector2 size)
         {
-            var result = new Vector2(GetOffset(mapPos.X, (int)size.x), GetOffset(mapPos.Y, (int)size.y));
-            return result;
+            return new Vector2(GetOffset(mapPos.X, (int)size.x), GetOffset(mapPos.Y, (int)size.y));
         }
 
         public static Vector2 GetSectorOffset(MapPosStruct mapPos)
         {
-            var result = new Vector2(GetOffset(mapPos.X, DefaultSectorSize), GetOffset(mapPos.Y, DefaultSectorSize));
-            return result;
+            return new Vector2(GetOffset(mapPos.X, DefaultSectorSize), GetOffset(mapPos.Y, DefaultSectorSize));
         }
 
         /// <summary>
@@ -244,8 +239,7 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map
         /// </summary>
         public static Vector2 GetRaidLocationOffset(MapPosStruct mapPos, bool isDestroyed, int typeId, bool isStory = false, bool isAttacking = false)
         {
-            var result = new Vector2(GetOffset(mapPos.X, DefaultSectorSize), GetOffset(mapPos.Y, DefaultSectorSize));
-            return result;
+            return new Vector2(GetOffset(mapPos.X, DefaultSectorSize), GetOffset(mapPos.Y, DefaultSectorSize));
         }
 
         /// <summary>
@@ -259,8 +253,7 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map
                 return default(Vector2);
 
             var spriteSize = GetSpriteSize(spriteName);
-            var result = new Vector2(GetOffset(mapPos.X, (int)spriteSize.x), GetOffset(mapPos.Y, (int)spriteSize.y));
-            return result;
+            return new Vector2(GetOffset(mapPos.X, (int)spriteSize.x), GetOffset(mapPos.Y, (int)spriteSize.y));
         }
 
         public static Vector2 GetTowerOffset(MapPosStruct mapPost, int level)
