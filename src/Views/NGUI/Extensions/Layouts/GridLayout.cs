@@ -289,7 +289,7 @@ namespace Assets.Views.NGUI.Extensions.Layouts
             if (LayoutWidget.topAnchor.target == null || LayoutWidget.bottomAnchor.target == null)
                 LayoutWidget.SetDimensions(LayoutWidget.width, (int)sumRowsHeight);
 
-            Vector2 pivotOffset2 = NGUIMath.GetPivotOffset(LayoutWidget.pivot);
+            Vector2 layoutPivotOffset = NGUIMath.GetPivotOffset(LayoutWidget.pivot);
 
             if (EllipsisObject != null)
             {
@@ -300,12 +300,12 @@ namespace Assets.Views.NGUI.Extensions.Layouts
             // top-left follow the widget's pivot. With UseCenterAlign each row is offset by its
             // own width.
             index = 0;
-            foreach (UIWidget widget2 in GetChildren())
+            foreach (UIWidget child in GetChildren())
             {
                 float offset = UseCenterAlign ? GetRowWidth(index) : currentMaxRowWidth;
-                var pivot = new Vector2(-offset * pivotOffset2.x, -sumRowsHeight * pivotOffset2.y);
-                var localPosition = widget2.transform.localPosition;
-                SetPosition(widget2,
+                var pivot = new Vector2(-offset * layoutPivotOffset.x, -sumRowsHeight * layoutPivotOffset.y);
+                var localPosition = child.transform.localPosition;
+                SetPosition(child,
                     pivot.x + localPosition.x,
                     pivot.y + localPosition.y + sumRowsHeight);
                 index++;

@@ -83,11 +83,11 @@ namespace Assets.Views.NGUI.Extensions.Layouts
 
 
 
-            var ordered2 = children.OrderBy(w => HiddenOrder(w, sort)).ThenBy(w => w, comparer);
+            var ordered = children.OrderBy(w => HiddenOrder(w, sort)).ThenBy(w => w, comparer);
 
 
 
-            foreach (UIWidget widget in ordered2)
+            foreach (UIWidget widget in ordered)
 
             {
 
@@ -266,11 +266,11 @@ namespace Assets.Views.NGUI.Extensions.Layouts
 
 
 
-            var ordered2 = children.OrderBy(w => HiddenOrder(w, sort)).ThenBy(w => w, comparer);
+            var ordered = children.OrderBy(w => HiddenOrder(w, sort)).ThenBy(w => w, comparer);
 
 
 
-            foreach (UIWidget widget in ordered2)
+            foreach (UIWidget widget in ordered)
 
             {
 
@@ -398,11 +398,11 @@ namespace Assets.Views.NGUI.Extensions.Layouts
 
 
 
-            var ordered2 = children.OrderBy(w => HiddenOrder(w, sort)).ThenBy(w => w, comparer);
+            var ordered = children.OrderBy(w => HiddenOrder(w, sort)).ThenBy(w => w, comparer);
 
 
 
-            foreach (UIWidget widget in ordered2)
+            foreach (UIWidget widget in ordered)
 
             {
 

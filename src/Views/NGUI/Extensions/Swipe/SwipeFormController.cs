@@ -104,11 +104,11 @@ namespace Assets.Views.NGUI.Extensions.Swipe
 			while (_isTouched)
 			{
 				Vector2 position = Input.GetTouch(0).position;
-				Vector2 position2 = position;
+				Vector2 currentPosition = position;
 				// Per-frame delta; the stored position then moves to this frame so the next delta
 				// starts here.
 				position -= _touchPosition;
-				_touchPosition = position2;
+				_touchPosition = currentPosition;
 				OnDrag(position);
 				yield return new WaitForEndOfFrame();
 			}

@@ -142,12 +142,12 @@ namespace Assets.Views.NGUI.Extensions.Animations.Sprites
 					return base.minWidth;
 
 				Vector4 b = border * pixelSize;
-				int val1 = Mathf.RoundToInt(b.x + b.z);
+				int min = Mathf.RoundToInt(b.x + b.z);
 				if (CanPlay && _currentDrawingFrame != null)
-					val1 += _currentDrawingFrame.PaddingLeft + _currentDrawingFrame.PaddingRight;
+					min += _currentDrawingFrame.PaddingLeft + _currentDrawingFrame.PaddingRight;
 				// Rounds an odd minimum up to the next even number, e.g. 7 becomes 8, so the width
 				// splits evenly around the pivot.
-				return Mathf.Max(base.minWidth, (val1 & 1) != 1 ? val1 : val1 + 1);
+				return Mathf.Max(base.minWidth, (min & 1) != 1 ? min : min + 1);
 				// make sure the width is even if it's an odd number
 			}
 		}
@@ -160,11 +160,11 @@ namespace Assets.Views.NGUI.Extensions.Animations.Sprites
 					return base.minHeight;
 
 				Vector4 b = border * pixelSize;
-				int val1 = Mathf.RoundToInt(b.y + b.w);
+				int min = Mathf.RoundToInt(b.y + b.w);
 				if (CanPlay && _currentDrawingFrame != null)
-					val1 += _currentDrawingFrame.PaddingBottom + _currentDrawingFrame.PaddingTop;
+					min += _currentDrawingFrame.PaddingBottom + _currentDrawingFrame.PaddingTop;
 				// Same even rounding as minWidth, applied to the vertical border and padding.
-				return Mathf.Max(base.minHeight, (val1 & 1) != 1 ? val1 : val1 + 1);
+				return Mathf.Max(base.minHeight, (min & 1) != 1 ? min : min + 1);
 				// make sure the height is even if it's an odd number
 			}
 		}
