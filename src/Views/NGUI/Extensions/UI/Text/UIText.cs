@@ -1350,7 +1350,7 @@ namespace Assets.Views.NGUI.Extensions.UI.Text
                     // printed characters. chars starts at -1 so it counts gaps, not characters; a
                     // line with one character is left alone.
                     var segment = (mWidth - (verts[endVert - 1].x)) / chars;
-                    var offset25 = mWidth >> 1;
+                    var halfWidth = mWidth >> 1;
                     var pos = 0;
 
                     for (; startVert < endVert; ++startChar)
@@ -1365,7 +1365,7 @@ namespace Assets.Views.NGUI.Extensions.UI.Text
                         if (meshes < 1)
                             continue;
 
-                        offset.x = -offset25 + segment * pos++;
+                        offset.x = -halfWidth + segment * pos++;
 
                         for (var i = 0; i < meshes; ++i)
                         {

@@ -73,8 +73,8 @@ namespace Assets.Views.Nords.Controls.Wizard2.Clients
 		/// </summary>
 		private static void Do(List<int> values)
 		{
-			var i0 = values[0];
-			switch (i0) {
+			var actionType = values[0];
+			switch (actionType) {
 				case (int)WizardPopupActionTypes.OpenForm: {
 					FormType formType;
 					if (!TryGetFormType(values, 1, out formType))
