@@ -77,7 +77,7 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Towers
             // The 30-degree offset gives pointy-top hexes; Size.x and Size.y scale the corners
             // separately, so the hex can be stretched.
             var angleDeg = 60 * i + 30;
-            var angleRad = 0.0174532925f * angleDeg;
+            var angleRad = Mathf.Deg2Rad * angleDeg;
 
             return new Vector2(
                 center.x + size.x * Mathf.Cos(angleRad),
