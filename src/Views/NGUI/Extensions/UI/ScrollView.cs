@@ -278,8 +278,7 @@ namespace Assets.Views.NGUI.Extensions.UI
 		public override void ResetPosition()
 		{
 			// Child layouts are validated first so the base reset measures their final positions.
-			BaseLayout[] componentsInChildren = GetComponentsInChildren<BaseLayout>();
-			foreach (BaseLayout baseLayout in componentsInChildren)
+			foreach (BaseLayout baseLayout in GetComponentsInChildren<BaseLayout>())
 			{
 				baseLayout.Validate();
 			}
