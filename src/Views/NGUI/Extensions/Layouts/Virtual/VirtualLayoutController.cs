@@ -61,8 +61,8 @@ namespace Assets.Views.NGUI.Extensions.Layouts.Virtual
         private readonly List<UIWidget> _controlsPool = 
             new List<UIWidget>();
 
-        private readonly Dictionary<UIWidget, LaoyutItemCache> _widgetSubscribers = 
-            new Dictionary<UIWidget, LaoyutItemCache>();
+        private readonly Dictionary<UIWidget, LayoutItemCache> _widgetSubscribers = 
+            new Dictionary<UIWidget, LayoutItemCache>();
 
         private ScrollView _scrollView;
         private UIWidget _container;
@@ -371,7 +371,7 @@ namespace Assets.Views.NGUI.Extensions.Layouts.Virtual
                 return;
             }
 
-            LaoyutItemCache subscriber;
+            LayoutItemCache subscriber;
             // Throws if the widget was not created through GetFreeGameObject, as only that
             // registers it.
             subscriber = _widgetSubscribers[instance];
@@ -469,7 +469,7 @@ namespace Assets.Views.NGUI.Extensions.Layouts.Virtual
                     if (widget != null)
                     {
                         SetControlAnchors(widget);
-                        _widgetSubscribers[widget] = new LaoyutItemCache(widget, Layout)
+                        _widgetSubscribers[widget] = new LayoutItemCache(widget, Layout)
                         {
                             Context = itemContext,
                             Controller = this
@@ -486,7 +486,7 @@ namespace Assets.Views.NGUI.Extensions.Layouts.Virtual
 
                 NGUITools.SetActiveSelf(widget.gameObject, true);
 
-                LaoyutItemCache subscriber;
+                LayoutItemCache subscriber;
                 if (_widgetSubscribers.TryGetValue(widget, out subscriber))
                 {
                     subscriber.Enable();
@@ -495,12 +495,12 @@ namespace Assets.Views.NGUI.Extensions.Layouts.Virtual
             return widget;
         }
 
-        private void FreeGameObject(UIWidget o)
+        private void FreeGameObject(UIWidget widget)
         {
             // Inactive widgets are skipped, so a control freed twice is pooled only once.
-            if(o != null && o.gameObject.activeSelf)
+            if(widget != null && widget.gameObject.activeSelf)
             {
-                var ctx = o.GetComponent<ItemDataContext>();
+                var ctx = widget.GetComponent<ItemDataContext>();
                 if (ctx != null)
                 {
                     // The data context is detached before pooling so a reused widget shows no
@@ -508,12 +508,12 @@ namespace Assets.Views.NGUI.Extensions.Layouts.Virtual
                     ctx.SetContext(null);
                 }
 
-                o.name = "unused";
-                NGUITools.SetActiveSelf(o.gameObject, false);
-                _controlsPool.Add(o);
+                widget.name = "unused";
+                NGUITools.SetActiveSelf(widget.gameObject, false);
+                _controlsPool.Add(widget);
                 
-                LaoyutItemCache subscriber;
-                if (!_widgetSubscribers.TryGetValue(o, out subscriber))
+                LayoutItemCache subscriber;
+                if (!_widgetSubscribers.TryGetValue(widget, out subscriber))
                     return;
 
                 subscriber.Disable();
@@ -630,7 +630,7 @@ namespace Assets.Views.NGUI.Extensions.Layouts.Virtual
         /// <summary>
         /// Tracks one widget's size and tells the layout about changes while the widget is in use.
         /// </summary>
-        public class LaoyutItemCache
+        public class LayoutItemCache
         {
             private readonly LayoutBase<UIWidget> _layout;
             private readonly UIWidget _widget;
@@ -642,7 +642,7 @@ namespace Assets.Views.NGUI.Extensions.Layouts.Virtual
             private Vector2 _prevSize;
             private bool _enabled;
 
-            public LaoyutItemCache(UIWidget target, LayoutBase<UIWidget> layout)
+            public LayoutItemCache(UIWidget target, LayoutBase<UIWidget> layout)
             {
                 _layout = layout;
                 _widget = target;

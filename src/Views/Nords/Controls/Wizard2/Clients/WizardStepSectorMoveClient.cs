@@ -84,15 +84,15 @@ namespace Assets.Views.Nords.Controls.Wizard2.Clients
         /// Depth-first search that checks direct children before descending, so the first match
         /// wins.
         /// </summary>
-        private Transform GetChildByName(Transform tr, string n)
+        private Transform GetChildByName(Transform tr, string childName)
         {
-            var child = tr.FindChild(n);
+            var child = tr.FindChild(childName);
             if (child != null)
                 return child;
 
             foreach (Transform trChild in tr)
             {
-                child = GetChildByName(trChild.transform, n);
+                child = GetChildByName(trChild.transform, childName);
                 if (child != null)
                     return child;
             }
