@@ -681,7 +681,7 @@ namespace Assets.Views.NGUI.Extensions.Layouts.Virtual
             {
                 var newsize = _widget.localSize;
                 // Passes only the size change, e.g. 40 to 55 high gives a y delta of 15.
-                var totalOffset = _layout.OnItemSizeChanged(_widget, (Vector3)(newsize - _prevSize));
+                var totalOffset = _layout.OnItemSizeChanged(_widget, newsize - _prevSize);
                 _prevSize = newsize;
 
                 if (null == Controller)
