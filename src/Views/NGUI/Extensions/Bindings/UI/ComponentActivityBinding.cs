@@ -18,8 +18,8 @@ namespace Assets.Views.NGUI.Extensions.Bindings.UI
 
         public Component Target;
 
-        private Collider _c;
-        private Behaviour _b;
+        private Collider _collider;
+        private Behaviour _behaviour;
         private bool? _newValue;
 
         #endregion
@@ -82,15 +82,15 @@ namespace Assets.Views.NGUI.Extensions.Bindings.UI
 
             // A collider takes priority; only one of the two cached references is ever set by
             // FetchComponent.
-            if (_c != null)
+            if (_collider != null)
             {
-                _c.enabled = newValue;
+                _collider.enabled = newValue;
                 yield break;
             }
 
-            if (_b != null)
+            if (_behaviour != null)
             {
-                _b.enabled = newValue;
+                _behaviour.enabled = newValue;
             }
         }
 
@@ -103,14 +103,14 @@ namespace Assets.Views.NGUI.Extensions.Bindings.UI
             var col = Target as Collider;
             if (col != null)
             {
-                _c = col;
+                _collider = col;
                 return true;
             }
 
             var beh = Target as Behaviour;
             if (beh != null)
             {
-                _b = beh;
+                _behaviour = beh;
                 return true;
             }
 
