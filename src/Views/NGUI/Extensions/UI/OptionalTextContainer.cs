@@ -48,9 +48,9 @@ namespace Assets.Views.NGUI.Extensions.UI
 			LimitedText.OnSizeChanged += Process;
 			if (Optional != null)
 			{
-				foreach (UIWidget current in Optional)
+				foreach (UIWidget item in Optional)
 				{
-					current.OnSizeChanged += Process;
+					item.OnSizeChanged += Process;
 				}
 			}
 		}
@@ -62,9 +62,9 @@ namespace Assets.Views.NGUI.Extensions.UI
 				LimitedText.OnSizeChanged -= Process;
 				if (Optional != null)
 				{
-					foreach (UIWidget current in Optional)
+					foreach (UIWidget item in Optional)
 					{
-						current.OnSizeChanged -= Process;
+						item.OnSizeChanged -= Process;
 					}
 				}
 			}
@@ -78,11 +78,11 @@ namespace Assets.Views.NGUI.Extensions.UI
 				if (Optional != null)
 				{
 					int optionalSize = 0;
-					foreach (UIWidget current in Optional)
+					foreach (UIWidget item in Optional)
 					{
 						// Each optional widget adds its size plus one Gap; widths 40 and 60 with
 						// Gap 10 give 120.
-						optionalSize += ((LayoutType != ControlLayoutType.Horizontal) ? current.height : current.width) + Gap;
+						optionalSize += ((LayoutType != ControlLayoutType.Horizontal) ? item.height : item.width) + Gap;
 					}
 					UIText.Overflow overflowMethod;
 					bool isEllipsis;
