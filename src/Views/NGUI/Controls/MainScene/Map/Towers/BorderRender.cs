@@ -36,15 +36,15 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Towers
 
     private void CacheBordersLines(Hexagon template)
     {
-      var corners = new Vector3[6];
-      for (int i = 0; i < 6; i++)
+      var corners = new Vector3[Hexagon.CornersAmount];
+      for (int i = 0; i < Hexagon.CornersAmount; i++)
       {
         // Corners are shrunk by SizeScale, so each hex's lines sit inside its own cell.
         corners[i] = Hexagon.Corner(template.Center, template.Size*SizeScale, i);
       }
 
       var neighbourOffset = new Vector3();
-      for (int i = 0; i < 6; i++)
+      for (int i = 0; i < Hexagon.CornersAmount; i++)
       {
         int xMul = CheckXeven[i];
         int yMul = CheckYeven[i];
