@@ -202,21 +202,21 @@ namespace Assets.Views.NGUI.Extensions.UI
 
 		private float GetDuration(Vector3 delta)
 		{
-			float result = 0.1f;
+			float duration = 0.1f;
 			double distance = Math.Sqrt(Math.Pow(delta.x, 2.0) + Math.Pow(delta.y, 2.0));
 			if (distance < 50.0)
 			{
-				result = 0.1f;
+				duration = 0.1f;
 			}
 			if (distance > 50.0 && distance < 200.0)
 			{
-				result = 0.4f;
+				duration = 0.4f;
 			}
 			if (distance > 200.0)
 			{
-				result = 0.8f;
+				duration = 0.8f;
 			}
-			return result;
+			return duration;
 		}
 
 		private void RaiseOnRelativeMove(Vector3 offset)

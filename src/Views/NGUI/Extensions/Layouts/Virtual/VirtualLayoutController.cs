@@ -495,12 +495,12 @@ namespace Assets.Views.NGUI.Extensions.Layouts.Virtual
             return widget;
         }
 
-        private void FreeGameObject(UIWidget widget)
+        private void FreeGameObject(UIWidget row)
         {
             // Inactive widgets are skipped, so a control freed twice is pooled only once.
-            if(widget != null && widget.gameObject.activeSelf)
+            if(row != null && row.gameObject.activeSelf)
             {
-                var ctx = widget.GetComponent<ItemDataContext>();
+                var ctx = row.GetComponent<ItemDataContext>();
                 if (ctx != null)
                 {
                     // The data context is detached before pooling so a reused widget shows no
@@ -508,12 +508,12 @@ namespace Assets.Views.NGUI.Extensions.Layouts.Virtual
                     ctx.SetContext(null);
                 }
 
-                widget.name = "unused";
-                NGUITools.SetActiveSelf(widget.gameObject, false);
-                _controlsPool.Add(widget);
+                row.name = "unused";
+                NGUITools.SetActiveSelf(row.gameObject, false);
+                _controlsPool.Add(row);
                 
                 LayoutItemCache subscriber;
-                if (!_widgetSubscribers.TryGetValue(widget, out subscriber))
+                if (!_widgetSubscribers.TryGetValue(row, out subscriber))
                     return;
 
                 subscriber.Disable();
