@@ -35,7 +35,7 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Towers
         //Заполнение геометрии
         public void FillGeometry(List<Vector3> verts, List<Color> cols, List<int> indices)
         {
-            for (var i = 0; i < 6; ++i)//Для каждого угла
+            for (var i = 0; i < CornersAmount; ++i)//Для каждого угла
             {
                 var cur = Corner(Center, Size, i);
 
@@ -69,7 +69,7 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map.Towers
 
         public Vector2 Corner(int i)
         {
-            return Corner(Center, Size, i%6);
+            return Corner(Center, Size, i%CornersAmount);
         }
 
         public static Vector2 Corner(Vector2 center, Vector2 size, int i)
