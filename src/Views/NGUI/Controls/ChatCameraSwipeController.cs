@@ -403,14 +403,14 @@ namespace Assets.Views.NGUI.Controls {
             }
         }
 
-        private void SetVerticalMode(bool isVertical) {
+        private void SetVerticalMode(bool vertical) {
             if (!DraggableCamera) {
                 return;
             }
             // The draggable camera works only in vertical mode. In horizontal mode, the spring is
             // restricted to vertical motion.
-            DraggableCamera.enabled = isVertical;
-            if (isVertical) {
+            DraggableCamera.enabled = vertical;
+            if (vertical) {
                 return;
             }
             if (!_spring) {
