@@ -17,7 +17,7 @@ namespace Assets.Views.NGUI.Controls
         {
             // Looked up once in Start; a camera created later or renamed is not found, and Target
             // stays null.
-            Target = Camera.allCameras.FirstOrDefault(camera1 => camera1.name == WorldCameraName);
+            Target = Camera.allCameras.FirstOrDefault(camera => camera.name == WorldCameraName);
         }
 
         protected void Update()

@@ -100,7 +100,7 @@ namespace Assets.Views.Nords.Controls.Wizard2
 
         internal void TryForceStart(
             WizardManager2.Event wizardEvent, 
-            int steId, 
+            int stepId, 
             bool checkIfStartPossible)
         {
             // With checkIfStartPossible false, the guide starts regardless of StartCondition, for
@@ -111,7 +111,7 @@ namespace Assets.Views.Nords.Controls.Wizard2
             Running = true;
 
             // Indexes Steps by position, unlike CheckSteps, which searches by step Id.
-            var step = Steps[steId];
+            var step = Steps[stepId];
             step.Activate();
             CurrentActiveStep = step;
         }

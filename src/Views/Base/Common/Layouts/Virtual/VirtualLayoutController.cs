@@ -21,7 +21,7 @@ namespace Assets.Views.Base.Common.Layouts.Virtual
 	public class VirtualLayoutController : MonoBehaviour, IControlProvider<UIWidget>
 	{
 		#region Nested
-		public class LaoyutItemCache
+		public class LayoutItemCache
 		{
 			private readonly LayoutBase<UIWidget> _layout;
 			private readonly UIWidget _widget;
@@ -36,7 +36,7 @@ namespace Assets.Views.Base.Common.Layouts.Virtual
             /// Subscribes at once, so a new cache starts enabled; the starting size is the baseline
             /// for the first delta.
             /// </summary>
-            public LaoyutItemCache(UIWidget target, LayoutBase<UIWidget> layout)
+            public LayoutItemCache(UIWidget target, LayoutBase<UIWidget> layout)
 			{
 				_layout = layout;
 				_widget = target;
@@ -149,7 +149,7 @@ namespace Assets.Views.Base.Common.Layouts.Virtual
 		public Vector2 Gap;
 
 		private readonly List<UIWidget> _controlsPool = new List<UIWidget>();
-		private readonly Dictionary<UIWidget, LaoyutItemCache> _widgetSubscribers = new Dictionary<UIWidget, LaoyutItemCache>();
+		private readonly Dictionary<UIWidget, LayoutItemCache> _widgetSubscribers = new Dictionary<UIWidget, LayoutItemCache>();
 
 		private ScrollView _scrollView;
 		private UIWidget _container;
@@ -543,7 +543,7 @@ namespace Assets.Views.Base.Common.Layouts.Virtual
                             if (item != null)
                             {
                                 this.SetControlAnchors(item);
-                                _widgetSubscribers[item] = new LaoyutItemCache(item, Layout)
+                                _widgetSubscribers[item] = new LayoutItemCache(item, Layout)
                                     {
                                         Context = ctx,
                                         Controller = this
@@ -560,7 +560,7 @@ namespace Assets.Views.Base.Common.Layouts.Virtual
 				_controlsPool.RemoveAt(lastIndex);
 
 				NGUITools.SetActiveSelf(item.gameObject, true);
-                LaoyutItemCache cache;
+                LayoutItemCache cache;
                 if (_widgetSubscribers.TryGetValue(item, out cache))
                 {
                     cache.Enable();
@@ -589,7 +589,7 @@ namespace Assets.Views.Base.Common.Layouts.Virtual
 	            // goes into the pool.
 	            _controlsPool.Add(row);
 
-	            LaoyutItemCache subscribers;
+	            LayoutItemCache subscribers;
 	            if (!_widgetSubscribers.TryGetValue(row, out subscribers))
 	                return;
 

@@ -461,11 +461,11 @@ namespace Assets.Views.Base.Controls.MainScene.Map
         private void PositionObj(MapPosStruct pos)
         {
             var tileIndex = GetTileIndex(pos);
-            var obj = GetFreeeGameObject(tileIndex);
+            var obj = GetFreeTile(tileIndex);
             obj.Set(pos);
         }
 
-        private GlobalMapTileView GetFreeeGameObject(int tileIndex)
+        private GlobalMapTileView GetFreeTile(int tileIndex)
         {
             // Pool lookups are keyed by sprite index, so an index outside the sprite list is
             // rejected.

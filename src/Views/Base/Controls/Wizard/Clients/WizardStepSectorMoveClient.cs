@@ -89,15 +89,15 @@ namespace Assets.Views.Base.Controls.Wizard.Clients
 		/// <summary>
 		/// Depth-first search: direct children are checked before going into grandchildren.
 		/// </summary>
-		protected Transform GetChildByName(Transform tr, string n)
+		protected Transform GetChildByName(Transform tr, string childName)
 		{
-			var child = tr.FindChild(n);
+			var child = tr.FindChild(childName);
 			if (child != null)
 				return child;
 			
 			foreach (Transform item in tr)
 			{
-				child = GetChildByName(item.transform, n);
+				child = GetChildByName(item.transform, childName);
 				if (child != null)
 					return child;
 			}

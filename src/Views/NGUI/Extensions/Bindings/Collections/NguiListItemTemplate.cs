@@ -15,29 +15,29 @@ namespace Assets.Views.NGUI.Extensions.Bindings.Collections
 			// Returns null when no Template is set, so callers must handle a null instance.
 			if (Template == null) return null;
 
-			var instance = gameObject.AddChildWithInit(Template, instance1 =>
+			var instance = gameObject.AddChildWithInit(Template, row =>
 				{
-					var items = instance1.GetComponentsInChildren<NguiListItemTemplate>();
+					var items = row.GetComponentsInChildren<NguiListItemTemplate>();
 					foreach (var listItemTemplate in items)
 					{
 						// A nested template that refers to this new copy is pointed back at
 						// Template, so it keeps cloning from the source.
-						if (listItemTemplate.Template == instance1)
+						if (listItemTemplate.Template == row)
 							listItemTemplate.Template = Template;
 					}
 					if (DraggableCamera != null)
 					{
-						foreach (var item in instance1.GetComponentsInChildren<UIDragCamera>())
+						foreach (var item in row.GetComponentsInChildren<UIDragCamera>())
 						{
 							if (item.draggableCamera == null) item.draggableCamera = DraggableCamera;
 						}
 					}
-					var itemContextItem = instance1.AddComponent<ItemDataContext>();
+					var itemContextItem = row.AddComponent<ItemDataContext>();
 					// The instance is parented here only while SetContext runs, then detached
 					// again before it is returned.
-					instance1.transform.parent = transform;
+					row.transform.parent = transform;
 					itemContextItem.SetContext(itemContext);
-					instance1.transform.parent = null;
+					row.transform.parent = null;
 					itemContextItem.Index = index;
 
 				}, false);

@@ -265,11 +265,11 @@ namespace Assets.Views.Base.Common.Layouts.Virtual.LayoutEngines
             return height;
         }
 
-        private void ShiftControlPos(T control, Vector2 p)
+        private void ShiftControlPos(T control, Vector2 offset)
         {
             Vector3 pos = Provider.GetControlPosition(control);
-            pos.x += p.x;
-            pos.y += p.y;
+            pos.x += offset.x;
+            pos.y += offset.y;
             Provider.SetControlPosition(control, pos);
         }
 
