@@ -300,7 +300,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene
             {
                 // Description IDs are offset from prototype IDs by 180000, so prototype 180005
                 // maps to description 5. SingleOrDefault throws if two descriptions share that ID.
-                var dailyQuestDescription = Model.Base.Gameplay.Static.StaticData.Current.DailyQuestData.QuestDescriptions.SingleOrDefault(q => q.QuestId == (quest.PrototypeId - 180000));
+                var dailyQuestDescription = Model.Base.Gameplay.Static.StaticData.Current.DailyQuestData.QuestDescriptions.SingleOrDefault(q => q.QuestId == (quest.PrototypeId - Model.Base.Gameplay.Static.StaticData.DailyQuestsMinPrototypeId));
                 if (dailyQuestDescription == null)
                 {
                     continue;

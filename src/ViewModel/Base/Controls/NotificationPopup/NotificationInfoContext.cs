@@ -491,7 +491,7 @@ namespace Assets.ViewModel.Base.Controls.NotificationPopup
             // prototype 180007 maps to description QuestId 7. SingleOrDefault throws if two
             // descriptions share that id.
             var dailyQuest = StaticData.Current.DailyQuestData.QuestDescriptions
-                .SingleOrDefault(q => q.QuestId == questState.PrototypeId - 180000);
+                .SingleOrDefault(q => q.QuestId == questState.PrototypeId - StaticData.DailyQuestsMinPrototypeId);
 
             if (dailyQuest == null) return;
 

@@ -389,7 +389,7 @@ namespace Assets.ViewModel.Base.Forms.Settings
                             // Key -1 targets the global switch; sending the old state means a true
                             // value requests disabling, e.g. true before means notifications
                             // become disabled. On success the baseline flips to match the switch.
-                            var notifSettings = new Dictionary<int, bool> { { -1, _currentNotificationsState } };
+                            var notifSettings = new Dictionary<int, bool> { { (int)UiNotificationTypeId.AllDisabled, _currentNotificationsState } };
                             var cmd = new SetNotificationSettingsCmd(notifSettings);
                             cmd.IfOk(_ =>
                             {

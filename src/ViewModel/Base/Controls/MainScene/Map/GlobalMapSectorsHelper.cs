@@ -117,7 +117,7 @@ namespace Assets.ViewModel.Base.Controls.MainScene.Map
 
 		public static int GetMySectorSkin(UserReadContext user)
 		{
-			if (user.Sector.SkinData != null && user.Sector.SkinData.CurrentSkinTypeId != -1)
+			if (user.Sector.SkinData != null && user.Sector.SkinData.CurrentSkinTypeId != Model.Base.Gameplay.SectorScene.SectorSkinType.DefaultId)
 				return user.Sector.SkinData.CurrentSkinTypeId;
 
 			return GetSectorSkin(user.Experience.Level);
