@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay.Achievements;
+using Assets.Model.Base.Gameplay.Invitation;
 using Assets.Model.Base.Gameplay.Stats.Commands;
 using Assets.ViewModel.Base.Forms.Virality;
 using Newtonsoft.Json.Linq;
@@ -72,6 +73,15 @@ namespace Game.Tests.Social
                     Assert.Equal(200, Math.Round(user.Resources.Raw.Uranium - uranium));
                 }
             });
+        }
+
+        /// <summary>J48: the invitations the server sends again unchanged give the same state hash.</summary>
+        [Fact]
+        public void SameInvitationsGiveTheSameHash()
+        {
+            const string invitations = "{\"a\":[{\"i\":\"um2001\",\"u\":2001,\"n\":\"Outpost\",\"d\":\"2026-11-20T12:00:00Z\",\"c\":1}],\"r\":[],\"i\":1}";
+            Assert.Equal(Json.JsonMain.FromJsonStr<UserInvitationData>(invitations).CalcHash(),
+                Json.JsonMain.FromJsonStr<UserInvitationData>(invitations).CalcHash());
         }
 
         /// <summary>J48: a single received gift makes a list with items, so it can be claimed.</summary>

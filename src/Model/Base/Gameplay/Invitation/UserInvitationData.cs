@@ -56,11 +56,22 @@ namespace Assets.Model.Base.Gameplay.Invitation
             var hash = InvitedUserCount;
             hash = hash*397 ^ InvitedByLink.GetHashCode();
             hash = hash*397 ^ EligibleForInvitationBonus.GetHashCode();
-            // Per-invitation hashes come from GetHashCode on SocialInvitation. That class does not
-            // override it, so these are reference hashes.
-            hash = hash*397 ^ AcceptedInvitations.CalcHash(c => c.GetHashCode());
-            hash = hash*397 ^ ReachedLevelInvitations.CalcHash(c => c.GetHashCode());
+            // Invitations are hashed by their fields, so identical copies give the same hash.
+            hash = hash*397 ^ AcceptedInvitations.CalcHash(CalcInvitationHash);
+            hash = hash*397 ^ ReachedLevelInvitations.CalcHash(CalcInvitationHash);
             hash = hash*397 ^ ConstructionBlockCount.GetHashCode();
+            return hash;
+        }
+
+        private static int CalcInvitationHash(SocialInvitation invitation)
+        {
+            if (invitation == null) return 0;
+            var hash = invitation.UserSocialId == null ? 0 : invitation.UserSocialId.GetHashCode();
+            hash = hash*397 ^ invitation.UserId.GetHashCode();
+            hash = hash*397 ^ (invitation.Name == null ? 0 : invitation.Name.GetHashCode());
+            hash = hash*397 ^ invitation.Date.GetHashCode();
+            hash = hash*397 ^ (invitation.AvatarUrl == null ? 0 : invitation.AvatarUrl.GetHashCode());
+            hash = hash*397 ^ (int)invitation.SocialInvitationNetworkId;
             return hash;
         }
 
