@@ -151,6 +151,14 @@ namespace Game.Tests.Map
             });
         }
 
+        /// <summary>J32: a story raid location the server sends again unchanged gives the same state hash.</summary>
+        [Fact]
+        public void J32_SameStoryRaidLocationGivesTheSameHash()
+        {
+            const string location = "{\"i\":2,\"t\":101,\"a\":\"2026-01-01T00:00:00Z\",\"f\":false,\"m\":{\"x\":117,\"y\":81},\"l\":1,\"s\":1,\"o\":0,\"c\":0,\"r\":{\"i\":1,\"s\":1}}";
+            Assert.Equal(Json.JsonMain.FromJsonStr<RaidLocation>(location).CalcHash(), Json.JsonMain.FromJsonStr<RaidLocation>(location).CalcHash());
+        }
+
         [Fact]
         public void J33_TeleportToAFreeSector()
         {

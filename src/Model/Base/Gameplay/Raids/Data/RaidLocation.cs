@@ -86,7 +86,7 @@ namespace Assets.Model.Base.Gameplay.Raids.Data
             hash = unchecked((hash * 397) ^ Closed.GetHashCode());
             hash = unchecked((hash * 397) ^ TimeAdded.GetHashCode());
             hash = unchecked((hash * 397) ^ (MapPos != null ? MapPos.GetHashCode() : 0));
-            hash = unchecked((hash * 397) ^ (StoryInfo != null ? StoryInfo.GetHashCode() : 0));
+            hash = unchecked((hash * 397) ^ (StoryInfo != null ? StoryInfo.StoryId * 397 ^ StoryInfo.StepId : 0));
             return hash;
         }
     }
