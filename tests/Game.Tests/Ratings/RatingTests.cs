@@ -52,6 +52,20 @@ namespace Game.Tests.Ratings
             });
         }
 
+        /// <summary>J59: prizes asked for again come from those kept, for each rating type asked.</summary>
+        [Fact]
+        public void PrizesAskedAgainComeFromThoseKept()
+        {
+            QuestTests.AtServer(() =>
+            {
+                Main.Execute(new GetRatingsPrizesCmd(RatingType.UserAttacker, RatingType.UserDefender));
+                var again = new GetRatingsPrizesCmd(RatingType.UserAttacker, RatingType.UserDefender);
+                Main.Execute(again);
+                Assert.Equal(new[] { RatingType.UserAttacker, RatingType.UserDefender }, again.Response.Dto.Select(o => o.RatingType));
+                Assert.All(again.Response.Dto, o => Assert.Equal(3, o.Prizes.Count));
+            });
+        }
+
         /// <summary>J61: the sign-in turns the rate settings on (below 4 stars goes to support) and the store link is set.</summary>
         [Fact]
         public void RateSettingsSendLowRatingsToSupport()

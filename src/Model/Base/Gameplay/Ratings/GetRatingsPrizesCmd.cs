@@ -24,16 +24,19 @@ namespace Assets.Model.Base.Gameplay.Ratings
 
         /// <summary>
         /// The cache counts as a hit only when every requested type already has prizes; one missing
-        /// type sends the whole request.
+        /// type sends the whole request. A hit answers with the cached prizes.
         /// </summary>
         protected override bool OnStarting()
         {
+            var cached = new List<Output>();
             foreach (var ratingType in _ratingTypes)
             {
                 var prizes = AppModel.Ratings.GetPrizes(ratingType);
                 if (prizes == null) return false; 
+                cached.Add(new Output { RatingType = ratingType, Prizes = prizes });
             }
 
+            Response.InitFromCache(cached);
             return true;
         }
 
