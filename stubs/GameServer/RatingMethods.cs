@@ -23,6 +23,8 @@
 //   league, with their notes (a).
 // - Rating.GetAllianceUsersTournamentRating {i, a alliance, c}: the players of the alliance as the top
 //   prototype * 1000000 + alliance, with their notes.
+// - Rating.GetAllianceInTournamentRating {i, a alliance}: the alliance alone at its place in the league's alliances, as
+//   the top 2000000000 + prototype * 100 + league (p and i its place), with its note (a); empty for an alliance not rated.
 // - Rating.GetTournamentRatingBonuses (prototype): {lrb, larb} the quest's prizes by place per league (lrb, arb).
 using System;
 using System.Collections.Generic;
@@ -68,6 +70,9 @@ namespace GameServer
                 case "Rating.GetAlliancesTournamentRating":
                 case "Rating.GetAllianceUsersTournamentRating":
                     value = TournamentTop(world, method, input);
+                    break;
+                case "Rating.GetAllianceInTournamentRating":
+                    value = AllianceInTournament(world, input);
                     break;
                 case "Rating.GetTournamentRatingBonuses":
                     var quest = (world.Get("signIn")["q"] as JsonArray).First(q => (int)q["i"] == (int)input);
@@ -194,6 +199,30 @@ namespace GameServer
                 ["t"] = new JsonObject { [top.ToString()] = new JsonObject { ["t"] = ranked, ["p"] = 0 } },
                 ["u"] = notes,
                 ["a"] = alliances
+            };
+        }
+
+        /// <summary>One alliance at its place among the tournament league's alliances, best first.</summary>
+        private static JsonObject AllianceInTournament(World world, JsonNode input)
+        {
+            var prototype = (int)Long(input, "i");
+            var alliance = Long(input, "a");
+            var tournament = world.Get("ratings")["tournaments"][prototype.ToString()];
+            var ranked = (tournament["a"] as JsonArray).OrderByDescending(a => (long)a["p"]).ToList();
+            var place = ranked.FindIndex(a => (long)a["i"] == alliance);
+            var top = new JsonObject { ["t"] = new JsonArray(), ["p"] = Math.Max(0, place), ["i"] = new JsonArray() };
+            var notes = new JsonArray();
+            if (place >= 0)
+            {
+                ((JsonArray)top["t"]).Add(new JsonObject { ["u"] = alliance, ["p"] = ranked[place]["p"].DeepClone() });
+                ((JsonArray)top["i"]).Add(place);
+                notes.Add(Alliances(world).First(x => (long)x["n"]["i"] == alliance)["n"].DeepClone());
+            }
+            return new JsonObject
+            {
+                ["t"] = new JsonObject { [(2000000000L + prototype * 100 + (long)tournament["l"]).ToString()] = top },
+                ["u"] = new JsonArray(),
+                ["a"] = notes
             };
         }
 

@@ -2,6 +2,7 @@ using System.Linq;
 using Assets.Dependencies.Build;
 using Assets.Model.Base;
 using Assets.Model.Base.Gameplay.Ratings;
+using Assets.Model.Base.Gameplay.Ratings.Tournaments;
 using Assets.ViewModel.Base.Forms.Ratings;
 using Game.Tests.Quests;
 using Xunit;
@@ -63,6 +64,18 @@ namespace Game.Tests.Ratings
                 Main.Execute(again);
                 Assert.Equal(new[] { RatingType.UserAttacker, RatingType.UserDefender }, again.Response.Dto.Select(o => o.RatingType));
                 Assert.All(again.Response.Dto, o => Assert.Equal(3, o.Prizes.Count));
+            });
+        }
+
+        /// <summary>J58: one alliance's standing in a tournament is asked for that alliance and comes back at its place.</summary>
+        [Fact]
+        public void AllianceStandingInATournamentIsItsOwn()
+        {
+            QuestTests.AtServer(() =>
+            {
+                var standing = new GetAllianceInTournamentRating(4001, 20001);
+                Main.Execute(standing);
+                Assert.Equal(new long[] { 4001 }, standing.Response.Dto.Tops.Values.Single().Items.Select(i => i.EntityId));
             });
         }
 

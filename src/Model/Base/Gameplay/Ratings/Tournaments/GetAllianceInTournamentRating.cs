@@ -11,7 +11,7 @@ namespace Assets.Model.Base.Gameplay.Ratings.Tournaments
     {
         public GetAllianceInTournamentRating(long allianceId, int prototypeId)
         {
-            const string cmd = "Rating.GetAlliancesTournamentRating";
+            const string cmd = "Rating.GetAllianceInTournamentRating";
 
             var inp = new Input
                 {
