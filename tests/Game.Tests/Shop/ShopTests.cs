@@ -171,5 +171,27 @@ namespace Game.Tests.Shop
                 Assert.Equal("Not enough gold.", (string)popup.Text);
             });
         }
+
+        /// <summary>J19: a level is not bought with less gold than its price: the gold and the level stay.</summary>
+        [Fact]
+        public void LevelIsNotBoughtWithoutEnoughGold()
+        {
+            QuestTests.AtServer(() =>
+            {
+                Main.WithoutAutoRefresh();
+                int level;
+                using (var user = AppModel.EditUser())
+                {
+                    user.Resources.Substract(Assets.Model.Base.Gameplay.Common.Resources.FromGoldMoney(user.Resources.Raw.GoldMoney - 10));
+                    level = user.Experience.Level;
+                }
+                Main.Execute(new BuyExperienceCmd());
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Equal(level, user.Experience.Level);
+                    Assert.Equal(10, user.Resources.Raw.GoldMoney);
+                }
+            });
+        }
     }
 }

@@ -42,6 +42,8 @@ namespace Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands
                 _experience = blackMarketSettings.SaleableExperienceMaxCount;
 
             _price = user.Shop.GetExperiencePrice();
+            if (!user.Resources.IsEnough(_price))
+                throw new ClientLogicException(ErrorCode.Generic_NotEnoughResources, "Not enough resources to buy experience");
 
             // A max level of 0 or less turns the level check off. Otherwise buying stops once the
             // level reaches that value.
