@@ -1,5 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Model.Base.Common.Settings;
+using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Base.Forms.AllianceSettings;
 using Assets.ViewModel.Base.Forms.Embassy.EmbassyItems;
 using Assets.ViewModel.Base.Popups.RemoveGemsPopup;
 using Assets.Views.Base.Common.BindingListeners;
@@ -37,6 +40,28 @@ namespace Game.Tests.Views
                 context.Place.Set("1st");
                 Host.Step(0.02f);
                 Assert.Equal("1st", label.text);
+            });
+        }
+
+        [Fact]
+        public void LabelBoundToAListIndexShowsTheItemAddedThereLater()
+        {
+            Main.Run(() =>
+            {
+                var view = new GameObject("list").AddComponent<VariableDataContext>();
+                var labelObject = new GameObject("second");
+                labelObject.transform.parent = view.transform;
+                var label = labelObject.AddComponent<UILabel>();
+                labelObject.AddComponent<NguiTextBinding>().Path = new BindingPath("[1].Language");
+
+                var list = new ContextList<LanguageListItemContext>();
+                list.Set(new[] { new LanguageListItemContext.State { Language = Language.English } });
+                view.SetContext(list);
+                Host.Step(0.02f);
+
+                list.Set(new[] { new LanguageListItemContext.State { Language = Language.English }, new LanguageListItemContext.State { Language = Language.German } });
+                Host.Step(0.02f);
+                Assert.Equal("Deutsch", label.text);
             });
         }
 

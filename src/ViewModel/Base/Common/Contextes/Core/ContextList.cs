@@ -104,7 +104,8 @@ namespace Assets.ViewModel.Base.Common.Contextes.Core
 
 		/// <summary>
 		/// The first request for an index reads this[index] at that moment, so the indexer must
-		/// accept the index then. Later calls return the cached holder.
+		/// accept the index then. Later calls return the cached holder, which each items change
+		/// moves to the item then at that index.
 		/// </summary>
 		public VariableContext GetItemPlaceholder(int index)
 		{
@@ -160,6 +161,10 @@ namespace Assets.ViewModel.Base.Common.Contextes.Core
 
 		protected void RaiseItemsChanged()
 		{
+			if (_placeHolders != null)
+				foreach (var pair in _placeHolders.ToList())
+					pair.Value.SetValue(this[pair.Key]);
+
 			if (OnItemsChanged != null)
 			{
 				OnItemsChanged();
