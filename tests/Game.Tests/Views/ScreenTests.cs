@@ -1,5 +1,9 @@
+using System;
 using System.Diagnostics;
 using System.IO;
+using Assets.ViewModel.Base;
+using Assets.ViewModel.Base.Common.Navigation;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests.Views
@@ -22,6 +26,52 @@ namespace Game.Tests.Views
             start.WaitForExit();
             foreach (var screen in screens)
                 Assert.Matches("\\[Start\\] " + screen + " opened with \\w+Context", output);
+        }
+
+        /// <summary>An animation controller that ends each transition inside the call.</summary>
+        private class InstantAnimation : MonoBehaviour, IAnimationFormController
+        {
+            public void AnimateOpenForm(IAnimatedForm form, FormOpenMethod method, Action onOpened) { onOpened(); }
+            public void AnimateCloseForm(IAnimatedForm form, FormOpenMethod method, Action onClosed) { onClosed(); }
+            public void SetClickActive(bool active) { }
+        }
+
+        private class AnimatedForm : IAnimatedForm
+        {
+            public FormType Type { get { return FormType.MailForm; } }
+            public bool IsOpened { get; private set; }
+            public object CurrentContextState { get { return null; } }
+            public bool UseAnimation { get { return true; } }
+            public FormAnimationStates AnimatingState { get; set; }
+            public void Open(object state) { IsOpened = true; }
+            public void Close() { IsOpened = false; }
+        }
+
+        [Fact]
+        public void FormWhoseAnimationEndsAtOnceIsLeftIdleAfterOpening()
+        {
+            Main.Run(() => Screens.InMainScene(() =>
+            {
+                AppViewModel.Layers.Show(LayerId.Forms);
+                var animation = new GameObject("animation");
+                animation.transform.parent = AppViewModel.Layers.GetLayerRoot(LayerId.Forms).transform;
+                animation.AddComponent<InstantAnimation>();
+                var enabled = FormsController.EnableFormAnimation;
+                FormsController.EnableFormAnimation = true;
+                try
+                {
+                    var controller = new FormControllerImpl(AppViewModel.Layers);
+                    var form = new AnimatedForm();
+                    controller.OpenForm(form, FormOpenMethod.Clean, null);
+                    Assert.Equal(FormAnimationStates.None, form.AnimatingState);
+                    Assert.False(controller.Animating.Value);
+                }
+                finally
+                {
+                    FormsController.EnableFormAnimation = enabled;
+                    UnityEngine.Object.DestroyImmediate(animation);
+                }
+            }));
         }
     }
 }

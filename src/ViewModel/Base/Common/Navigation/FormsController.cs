@@ -165,11 +165,10 @@ namespace Assets.ViewModel.Base.Common.Navigation
                 var ownAnim = form as IAnimatedForm;
                 if (ownAnim != null && ownAnim.UseAnimation)
                 {
-                    // The start handler runs after the animation is requested; if the controller
-                    // finishes synchronously the finished handler runs first and Animating is left
-                    // true.
-                    Controller.AnimateOpenForm(ownAnim, method, () => OnAnimOpenFinished(onOpened, ownAnim));
+                    // The start handler runs before the animation is requested, so a controller
+                    // that finishes synchronously still ends with Animating cleared.
                     OnAnimOpenStarted(ownAnim);
+                    Controller.AnimateOpenForm(ownAnim, method, () => OnAnimOpenFinished(onOpened, ownAnim));
                     return;
                 }
             }
