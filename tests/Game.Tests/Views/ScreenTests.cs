@@ -48,7 +48,7 @@ namespace Game.Tests.Views
         }
 
         [Fact]
-        public void FormWhoseAnimationEndsAtOnceIsLeftIdleAfterOpening()
+        public void FormWhoseAnimationEndsAtOnceIsLeftIdleAfterOpeningAndClosing()
         {
             Main.Run(() => Screens.InMainScene(() =>
             {
@@ -63,6 +63,9 @@ namespace Game.Tests.Views
                     var controller = new FormControllerImpl(AppViewModel.Layers);
                     var form = new AnimatedForm();
                     controller.OpenForm(form, FormOpenMethod.Clean, null);
+                    Assert.Equal(FormAnimationStates.None, form.AnimatingState);
+                    Assert.False(controller.Animating.Value);
+                    controller.CloseForm(form, FormOpenMethod.Clean);
                     Assert.Equal(FormAnimationStates.None, form.AnimatingState);
                     Assert.False(controller.Animating.Value);
                 }

@@ -183,8 +183,8 @@ namespace Assets.ViewModel.Base.Common.Navigation
                 var ownAnim = form as IAnimatedForm;
                 if (ownAnim != null && ownAnim.UseAnimation)
                 {
-                    Controller.AnimateCloseForm(ownAnim, method, () => OnAnimCloseFinished(ownAnim, onClosed));
                     OnAnimCloseStart(ownAnim);
+                    Controller.AnimateCloseForm(ownAnim, method, () => OnAnimCloseFinished(ownAnim, onClosed));
                     return;
                 }
             }
