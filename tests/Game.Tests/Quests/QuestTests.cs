@@ -16,6 +16,7 @@ using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base;
 using Assets.ViewModel.Base.Common.Misc;
+using Assets.ViewModel.Base.Controls.Wizard;
 using Assets.ViewModel.Base.Forms.DailyLoyalty;
 using Assets.ViewModel.Base.Forms.TreasureBox;
 using Xunit;
@@ -80,6 +81,28 @@ namespace Game.Tests.Quests
                 using (var user = AppModel.ReadUser())
                     Assert.Null(user.Quests.GetStateByPrototype(200501));
                 Assert.Equal(300, Math.Floor(Money() - money));
+            });
+        }
+
+        /// <summary>J68: the collect-resources wizard opened on a quest while no building has resources to collect finishes with no step left.</summary>
+        [Fact]
+        public void CollectResourcesWizardWithNothingToCollectEndsWithNoStep()
+        {
+            Main.Run(() =>
+            {
+                Main.SignIn();
+                using (var user = AppModel.EditUser())
+                    foreach (var building in user.Sector.Buildings) building.BuildingInfo.LocalStorage = null;
+                var wizard = new CollectResourcesWizardContext();
+                var finished = false;
+                wizard.OnFinished += () => finished = true;
+                using (var user = AppModel.ReadUser())
+                {
+                    Assert.Null(WizardManager.GetTargetResourceBuilding(user));
+                    wizard.SetQuestState(user, UserRef.Make(user, user.Quests.GetStateByPrototype(200500)));
+                }
+                Assert.True(finished);
+                Assert.Equal(WizardStep.None, wizard.Step);
             });
         }
 

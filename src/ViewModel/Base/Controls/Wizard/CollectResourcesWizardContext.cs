@@ -38,9 +38,9 @@ namespace Assets.ViewModel.Base.Controls.Wizard
             }
             else {
                 DisableWizard();
+                return;
             }
-            // The step is forced to QuestInfo on both branches, even after DisableWizard has reset
-            // it.
+            // Only a found building keeps the wizard going, at the quest info step.
             Step = WizardStep.QuestInfo;
         }
         protected override void Subscribe(UserReadContext user)
