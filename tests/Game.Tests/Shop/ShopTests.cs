@@ -193,5 +193,19 @@ namespace Game.Tests.Shop
                 }
             });
         }
+
+        /// <summary>J52: a drawing offer whose drawing type has no parts info is shown disabled, without parts.</summary>
+        [Fact]
+        public void DrawingWithoutPartsInfoIsShownDisabled()
+        {
+            QuestTests.AtServer(() =>
+            {
+                StaticData.GetDrawingForTechnology(1051).DrawingInfo = null;
+                var drawing = new Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals.BlackMarketDrawingContext();
+                using (var user = AppModel.ReadUser()) drawing.Set(user, 1051);
+                Assert.False(drawing.IsEnabled.Value);
+                Assert.Equal("", (string)drawing.AdditionalDesctiption);
+            });
+        }
     }
 }

@@ -44,9 +44,9 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.BlackCrystals
             if (drawingType != null)
             {
                 _drawingTypeId = drawingType.Id;
-                partsCount = drawingType.DrawingInfo.PartsCount;
                 if (drawingType.DrawingInfo != null)
                 {
+                    partsCount = drawingType.DrawingInfo.PartsCount;
                     ItemPrice.Set(drawingType.DrawingInfo.PricePerPart);
                 }
             }
