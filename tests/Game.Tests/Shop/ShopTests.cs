@@ -207,5 +207,29 @@ namespace Game.Tests.Shop
                 Assert.Equal("", (string)drawing.AdditionalDesctiption);
             });
         }
+
+        /// <summary>The shop's items tab, refreshed as when the black market opens on it.</summary>
+        private class ItemsTab : Assets.ViewModel.Nords.Forms.BlackMarket.NordsItemsTabContext
+        {
+            public void Load()
+            {
+                using (var user = AppModel.ReadUser()) Refresh(user);
+            }
+        }
+
+        /// <summary>J52: with auto-hide off, the army group shows at the first opening for the recall orders on offer.</summary>
+        [Fact]
+        public void ArmyGroupShowsRecallOrdersAtFirstOpening()
+        {
+            Main.Run(() =>
+            {
+                Main.SignIn(world => ((Newtonsoft.Json.Linq.JArray)world["signIn"]["z"]).First(f => (string)f == "unit_autohide_enabled").Remove());
+                var tab = new ItemsTab();
+                tab.Load();
+                Assert.Empty(tab.AutoHideItems);
+                Assert.NotEmpty(tab.CancelUnitItemsCollection);
+                Assert.True(tab.ForArmyGroupVisibility.Value);
+            });
+        }
     }
 }

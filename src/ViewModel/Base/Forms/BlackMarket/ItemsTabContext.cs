@@ -58,9 +58,6 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
 		protected virtual void LoadData(UserReadContext user)
 		{
             AutoHideItems.Set(BlackMarketItemsProvider.GetAutoHideItems(user, BlackMarketItemsProvider.State.BuyableItems, ResourceTypeId.GoldMoney));
-            // Reads CancelUnitItemsCollection before it is reloaded further down, so the group
-            // visibility reflects the previous refresh for cancel-unit items.
-            ForArmyGroupVisibility.Set(CancelUnitItemsCollection.Count > 0 || AutoHideItems.Count > 0);
             ResetDailyItemsCollection.GetSetter<BlackMarketResetDailyItemContext, BlackMarketItemBaseContext.Parameters>(BlackMarketItemsProvider.GetResetDailyItems(user, BlackMarketItemsProvider.State.BuyableItems, ResourceTypeId.GoldMoney))
                 .Set<BlackMarketResetDailyItemContext>();
             GemChests.Set(BlackMarketItemsProvider.GetGemChestItems(user, BlackMarketItemsProvider.State.BuyableItems));
@@ -85,6 +82,7 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket
                 ? Enumerable.Empty<BlackMarketItemBaseContext.Parameters>()
                 : BlackMarketItemsProvider.GetTeleportItems(user, BlackMarketItemsProvider.State.BuyableItems));
             CancelUnitItemsCollection.Set(BlackMarketItemsProvider.GetCancelUnitItems(user, BlackMarketItemsProvider.State.BuyableItems));
+            ForArmyGroupVisibility.Set(CancelUnitItemsCollection.Count > 0 || AutoHideItems.Count > 0);
             // Gem removals are listed only while building type 151 exists; otherwise the list is
             // left untouched, not cleared.
             if (user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdGemsLab) != null)
