@@ -231,5 +231,34 @@ namespace Game.Tests.Shop
                 Assert.True(tab.ForArmyGroupVisibility.Value);
             });
         }
+
+        /// <summary>A troop offer row of the black market, refreshed as its queue does.</summary>
+        private class TroopOffer : Assets.ViewModel.Base.Forms.BlackMarket.TroopItems.BlackMarketTroopsItemContext
+        {
+            public void Load()
+            {
+                using (var user = AppModel.ReadUser()) Refresh(user);
+            }
+        }
+
+        /// <summary>J52: a troop offer locked below its level opens when the player reaches that level, gold unchanged.</summary>
+        [Fact]
+        public void TroopOfferOpensAtTheRequiredLevel()
+        {
+            Main.Run(() =>
+            {
+                Main.SignIn();
+                int level;
+                using (var user = AppModel.ReadUser()) level = user.Experience.Level;
+                StaticData.Current.BlackMarketData.TroopsMinimalUserLevel = level + 1;
+                var offer = new TroopOffer();
+                offer.Set(new Assets.ViewModel.Base.Forms.BlackMarket.BlackMarketItemBaseContext.Parameters(1) { Type = StaticData.GetObjectType(1) });
+                offer.Load();
+                Assert.False(offer.IsAvailable.Value);
+                using (var user = AppModel.EditUser()) user.RawGameData.Account.Level = level + 1;
+                offer.Load();
+                Assert.True(offer.IsAvailable.Value);
+            });
+        }
     }
 }

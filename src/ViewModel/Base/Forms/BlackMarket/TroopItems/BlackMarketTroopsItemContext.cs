@@ -35,10 +35,10 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.TroopItems
         protected long PriceInGoldMoney;
         
         /// <summary>
-        /// Starts at negative infinity so the first Refresh always differs by more than 0.01 and
-        /// evaluates the level gate once.
+        /// Starts below any player level so the first Refresh always differs and evaluates the
+        /// level gate once.
         /// </summary>
-        private double _tempGoldMoney = Double.NegativeInfinity;
+        private int _tempLevel = int.MinValue;
         public readonly IntProperty TypeId = new IntProperty();
         public readonly Property<SceneObjectType> Type = new Property<SceneObjectType>();
 
@@ -53,8 +53,8 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.TroopItems
         }
 
         /// <summary>
-        /// Only experience changes are subscribed here; gold changes are caught by the delta check
-        /// in Refresh.
+        /// Only experience changes are subscribed here; a level change among them re-evaluates the
+        /// level gate in Refresh.
         /// </summary>
         protected override void Subscribe(UserReadContext user)
         {
@@ -71,12 +71,11 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.TroopItems
 
             SetCommonUnitInfo(user, price);
 
-            var tempGoldMoney = user.Resources.Raw.GoldMoney;
-            // The level gate is re-evaluated only when gold moves by more than 0.01, so a level
-            // change with unchanged gold leaves IsAvailable as it was.
-            if (Math.Abs(_tempGoldMoney - tempGoldMoney) > 0.01)
+            var tempLevel = user.Experience.Level;
+            // The level gate is re-evaluated only when the player's level changes.
+            if (_tempLevel != tempLevel)
             {
-                _tempGoldMoney = user.Resources.Raw.GoldMoney;
+                _tempLevel = tempLevel;
                 RefreshRequirmentsStatus(user);
             }
         }
