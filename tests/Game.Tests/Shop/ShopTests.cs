@@ -260,5 +260,34 @@ namespace Game.Tests.Shop
                 Assert.True(offer.IsAvailable.Value);
             });
         }
+
+        /// <summary>A strategy troop offer row of the black market, refreshed as its queue does.</summary>
+        private class StrategyTroopOffer : Assets.ViewModel.Base.Forms.BlackMarket.TroopItems.BlackMarketStrategyTroopsItemContext
+        {
+            public void Load()
+            {
+                using (var user = AppModel.ReadUser()) Refresh(user);
+            }
+        }
+
+        /// <summary>J52: a strategy troop offer locked below its level opens when the player reaches that level, gold unchanged.</summary>
+        [Fact]
+        public void StrategyTroopOfferOpensAtTheRequiredLevel()
+        {
+            Main.Run(() =>
+            {
+                Main.SignIn();
+                int level;
+                using (var user = AppModel.ReadUser()) level = user.Experience.Level;
+                StaticData.Current.BlackMarketData.StrategyTroopsMinimalUserLevel = level + 1;
+                var offer = new StrategyTroopOffer();
+                offer.Set(StaticData.GetObjectType(1));
+                offer.Load();
+                Assert.False(offer.IsAvailable.Value);
+                using (var user = AppModel.EditUser()) user.RawGameData.Account.Level = level + 1;
+                offer.Load();
+                Assert.True(offer.IsAvailable.Value);
+            });
+        }
     }
 }

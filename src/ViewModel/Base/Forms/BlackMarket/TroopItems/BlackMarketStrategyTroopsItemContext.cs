@@ -32,10 +32,10 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.TroopItems {
         public readonly StringProperty RequiredLevel = new StringProperty();
 
         /// <summary>
-        /// Starts at negative infinity so that the first Refresh always sees a change and computes
-        /// the requirements.
+        /// Starts below any player level so that the first Refresh always sees a change and
+        /// computes the requirements.
         /// </summary>
-        private double _tempGoldMoney = double.NegativeInfinity;
+        private int _tempLevel = int.MinValue;
 
         public readonly IntProperty TypeId = new IntProperty();
         public readonly Property<SceneObjectType> Type = new Property<SceneObjectType>();
@@ -59,11 +59,10 @@ namespace Assets.ViewModel.Base.Forms.BlackMarket.TroopItems {
         protected override void Refresh(UserReadContext user) {
             Name.Set(TroopsHelper.GetTroopNameString(user, Type.Value));
 
-            var goldMoney = user.Resources.Raw.GoldMoney;
-            // Requirements are recomputed only when gold changes by more than 0.01. This means a
-            // level-up alone, with gold unchanged, does not update IsAvailable.
-            if(Math.Abs(_tempGoldMoney - goldMoney) > 0.01) {
-                _tempGoldMoney = user.Resources.Raw.GoldMoney;
+            var level = user.Experience.Level;
+            // Requirements are recomputed only when the player's level changes.
+            if(_tempLevel != level) {
+                _tempLevel = level;
                 RefreshRequirmentsStatus(user);
             }
         }
