@@ -299,5 +299,22 @@ namespace Game.Tests.Map
                 }
             });
         }
+
+        [Fact]
+        public void J34_GarrisonTabLoadsTheTowerItShows()
+        {
+            Commands.AtServer(() =>
+            {
+                Main.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.HasAlliance; });
+                Assert.True(Commands.Ok(new GetOwnLocationsCmd(new List<long> { 9001 })));
+                // The tower is known without its slots; opening its garrison tab loads them.
+                using (var user = AppModel.EditUser()) user.Locations[9001].GameData.TowerData.UnitSlots = null;
+                var garrison = new NordsEmitterUnitsTabContext();
+                using (var user = AppModel.ReadUser()) garrison.Set(new UserRef<Location>(user, user.Locations[9001]));
+                ((IContext)garrison).Enable();
+                Main.Until(() => AppViewModel.RefreshQueue.TryRefresh() && garrison.UnitsSlotsList.Count > 0);
+                Assert.Equal(5, garrison.UnitsSlotsList.Count);
+            });
+        }
     }
 }

@@ -47,7 +47,12 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
 			if (this._isDirty)
 			{
 				this._isDirty = false;
+				// The shown tower is loaded; the id of the tower shown before is kept for the scroll
+				// check below.
+				var shownLocationId = this.LocationId;
+				this.LocationId = -this.LocationRef.Get(user).Id;
 				this.LoadLocations();
+				this.LocationId = shownLocationId;
 				return;
 			}
 
