@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Assets.Model.Base;
@@ -6,6 +7,8 @@ using Assets.Model.Base.Gameplay;
 using Assets.Model.Base.Gameplay.AutoRefresh;
 using Assets.Model.Base.Gameplay.Common;
 using Assets.Model.Base.Gameplay.Common.SceneObjects;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes;
+using Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Model.Base.Gameplay.Map;
 using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Base.Gameplay.Shop.Commands;
@@ -13,6 +16,8 @@ using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay.Troops;
 using Assets.Model.Base.Gameplay.Units;
 using Assets.Model.Base.Gameplay.Units.Payloads;
+using Assets.ViewModel.Base.Controls;
+using Assets.ViewModel.Base.Forms.TroopsInfo.TroopsClassification;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static Game.Tests.Sector.Server;
@@ -82,6 +87,28 @@ namespace Game.Tests.Sector
                 Send(AppModel.UserId, TroopsOrderId.Return, 2);
                 using (var user = AppModel.ReadUser()) Assert.Equal(3, user.Units.GetTroopsInBunkerAmount());
                 Main.Until(() => { using (var user = AppModel.ReadUser()) return user.Troops.Get().CountByType[1] == 37; });
+            });
+        }
+
+        /// <summary>J22: a strategy troop's bunker share is shown with the support room of the troops in the bunker.</summary>
+        [Fact]
+        public void J22_TheBunkerShareOfAStrategyTroopHasItsOwnSupportRoom()
+        {
+            Main.Run(() =>
+            {
+                // The armoured unit (5) as a strategy troop: room for 10 infantry per unit.
+                Main.SignIn(world => ((JArray)world["staticData"]["sot"]).Single(t => (int)t["i"] == 5)["ti"]["s"] = JObject.Parse("{\"c\":10,\"a\":[{\"t\":1,\"b\":0.5}],\"d\":[],\"i\":[]}"));
+                var kind = new TroopsKindIdContext();
+                using (var user = AppModel.ReadUser())
+                    kind.Set(user, new TroopsKindIdContext.Params
+                    {
+                        Troops = new Dictionary<SceneObjectType, TroopsCount> { { StaticData.GetObjectType(5), new TroopsCount { TotalCount = 10 } } },
+                        KindId = TroopsKindId.Attacking,
+                        TroopsUsageType = TroopsUsageType.Info,
+                        BunkerTroops = new Dictionary<int, long> { { 5, 4 } }
+                    });
+                // 4 in the bunker, 6 outside it.
+                Assert.Equal(new long[] { 40, 60 }, kind.StrategyTroopsList.Select(t => t.StrategyTroop.MaxCapacity.Value));
             });
         }
 

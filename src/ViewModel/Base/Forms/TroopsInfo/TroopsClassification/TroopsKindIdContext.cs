@@ -217,7 +217,7 @@ namespace Assets.ViewModel.Base.Forms.TroopsInfo.TroopsClassification
 					var bunkerTroopsCount = new TroopsCount { TotalCount = bunkerCount };
 					var bunkerTroop = CreateTroopItem(user, sot, bunkerTroopsCount, TroopsItemHelper.TroopType.Strategy);
 					var currentStrategyTroopsCount = _troopsUsageType == TroopsUsageType.Info
-						? troopsCount
+						? bunkerTroopsCount
 						: new TroopsCount { LooseCount = null, TotalCount = (int)bunkerTroop.SendTroop.InputSelectorValue };
 
 					var currentSgTroops = user.Troops.GetStrategyExistingSupportGroup(pair.Key, selectedTroops,
