@@ -12,6 +12,7 @@ using Assets.Model.Base.Gameplay.Skills.Commands;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Nords.Forms.UserInfo;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using static Game.Tests.Sector.Server;
 
@@ -131,6 +132,30 @@ namespace Game.Tests.Sector
                 info.Set(7001, null, null);
                 Main.Until(() => AppViewModel.RefreshQueue.TryRefresh() && info.Bonuses.Count > 0);
                 Assert.Equal(new[] { "Infantry", "+1%", "+6%" }, new[] { info.Bonuses[0].Title.Value, info.Bonuses[0].Value.Value, info.Bonuses[0].NewValue.Value });
+            });
+        }
+
+        /// <summary>J27: a sealed chest names the troop groups its item will affect.</summary>
+        [Fact]
+        public void J27_ASealedChestNamesItsArmouredAndArtilleryGroups()
+        {
+            Main.Run(() =>
+            {
+                Main.SignIn(world =>
+                {
+                    world["signIn"]["auto"] = false;
+                    world["user"]["g"]["vn"]["s"]["7002"]["g"] = new JArray(4, 2);
+                });
+                AppModel.Start();
+                try
+                {
+                    var chest = new InventoryChestInfoContext();
+                    ((IContext)chest).Enable();
+                    chest.Set(7002, null);
+                    Main.Until(() => AppViewModel.RefreshQueue.TryRefresh() && chest.ContainedItems.Value != null);
+                    Assert.EndsWith("Armoured, Artillery", chest.ContainedItems.Value);
+                }
+                finally { AppModel.Stop(); }
             });
         }
 
