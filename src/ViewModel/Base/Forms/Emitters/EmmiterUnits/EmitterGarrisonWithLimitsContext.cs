@@ -56,7 +56,12 @@ namespace Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits
             if(_isDirty)
             {
                 _isDirty = false;
+                // The shown tower is loaded; the id of the tower shown before is kept for the
+                // scroll check below.
+                var shownLocationId = LocationId;
+                LocationId = -LocationRef.Get(user).Id;
                 LoadLocations();
+                LocationId = shownLocationId;
                 return;
             }
 
