@@ -30,10 +30,10 @@ namespace Assets.Views.Base.Common.Animations {
 
 		[ContextMenu( "Pause" )]
 		public void Pause() {
+			SaveAnimState();
 			foreach ( var animator in Animators ) {
 				animator.enabled = false;
 			}
-			SaveAnimState();
 		}
 
 		public virtual void SaveAnimState() {
