@@ -1,15 +1,25 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Model.Base.Common.Settings;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.AllianceSettings;
+            });
+        }
+
+using System.Reflection;
+using Assets.ViewModel.Base.Common.Contextes;
+using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Forms.Embassy.EmbassyItems;
 using Assets.ViewModel.Base.Popups.RemoveGemsPopup;
 using Assets.Views.Base.Common.BindingListeners;
 using Assets.Views.Base.Common.Bindings.Core;
 using Assets.Views.Base.Common.Bindings.UI;
 using Assets.Views.Base.Common.Managing;
+using Assets.Views.NGUI.Extensions.Bindings.UI;
 using Assets.Views.NGUI.Extensions.Bindings.UI.Text;
+using Assets.Views.NGUI.Extensions.Layouts.Virtual;
+using Assets.Views.NGUI.Extensions.UI;
 using UnityEngine;
 using Xunit;
 
@@ -107,6 +117,47 @@ namespace Game.Tests.Views
 
                 var shown = modules.GetComponentsInChildren<Transform>().Where(t => t.gameObject != modules).Select(t => t.name);
                 Assert.Equal(new[] { "b(Clone)" }, shown);
+            });
+        }
+
+        /// <summary>A paged list whose view binds only the last-index path (no scroll index).</summary>
+        private class PagedList : SimpleContext
+        {
+            public readonly Collection<AllianceSimpleListItem> Items = new Collection<AllianceSimpleListItem>();
+            public readonly IntProperty LastScrollPosition = new IntProperty();
+        }
+
+        [Fact]
+        public void VirtualListWithOnlyALastIndexPathWritesTheCountWhenItsLastRowIsReached()
+        {
+            Main.Run(() =>
+            {
+                var view = new GameObject("item").AddComponent<VariableDataContext>();
+                var scroll = new GameObject("scroll");
+                scroll.transform.parent = view.transform;
+                scroll.AddComponent<UIPanel>();
+                scroll.AddComponent<ScrollView>();
+                var list = new GameObject("list");
+                list.transform.parent = scroll.transform;
+                list.AddComponent<UIWidget>();
+                var controller = list.AddComponent<VirtualLayoutController>();
+                controller.Template = new GameObject("row");
+                controller.Template.AddComponent<UIWidget>().height = 40;
+                var binding = list.AddComponent<VirtualLayoutBinding>();
+                binding.Path = new BindingPath("Items");
+                binding.LastIndex = new BindingPath("LastScrollPosition");
+                binding.ScrollPositionIndexPath = new BindingPath("");
+                binding.RememberPositionPath = new BindingPath("");
+
+                var context = new PagedList();
+                context.Items.Set(new[] { new AllianceSimpleListItem(), new AllianceSimpleListItem(), new AllianceSimpleListItem() });
+                view.SetContext(context);
+                Host.Step(0.02f);
+
+                // The list is scrolled to its last row (index 2 of 3).
+                var reached = (Action<int>)typeof(VirtualLayoutController).GetField("OnLastIndexReached", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller);
+                reached(2);
+                Assert.Equal(3, context.LastScrollPosition.Value);
             });
         }
     }

@@ -259,7 +259,7 @@ namespace Assets.Views.Base.Common.Binding.UI
 
 		/// <summary>
 		/// Reacts only to the last item. It then writes Count, one past the last index, into the
-		/// LastIndex property, and only while a scroll index property is bound.
+		/// LastIndex property, and only while that property is bound.
 		/// </summary>
 		private void SetReachedIndex(int index)
 		{
@@ -268,7 +268,7 @@ namespace Assets.Views.Base.Common.Binding.UI
                 return;
             }
 
-		    if (this._selectedIndexProperty != null)
+		    if (this._lastIndexProperty != null)
 		    {
 		        this._lastIndexProperty.Set(this._collection.Count);
 		    }

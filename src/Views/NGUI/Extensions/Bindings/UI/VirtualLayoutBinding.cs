@@ -216,8 +216,8 @@ namespace Assets.Views.NGUI.Extensions.Bindings.UI
                 return;
             }
 
-            // The write happens only when a scroll index property is also bound.
-            if (_selectedIndexProperty != null)
+            // The write happens only while the LastIndex property is bound.
+            if (_lastIndexProperty != null)
             {
                 _lastIndexProperty.Set(_collection.Count);
             }
