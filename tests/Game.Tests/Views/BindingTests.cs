@@ -8,14 +8,18 @@ using Assets.ViewModel.Base.Forms.AllianceSettings;
         }
 
 using System.Reflection;
+using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
+using Assets.ViewModel.Base.Controls.MainScene;
 using Assets.ViewModel.Base.Forms.Embassy.EmbassyItems;
 using Assets.ViewModel.Base.Popups.RemoveGemsPopup;
 using Assets.Views.Base.Common.BindingListeners;
+using Assets.Views.Base.Common.Bindings;
 using Assets.Views.Base.Common.Bindings.Core;
 using Assets.Views.Base.Common.Bindings.UI;
 using Assets.Views.Base.Common.Managing;
+using Assets.Views.Base.Controls;
 using Assets.Views.NGUI.Extensions.Bindings.UI;
 using Assets.Views.NGUI.Extensions.Bindings.UI.Text;
 using Assets.Views.NGUI.Extensions.Layouts.Virtual;
@@ -159,6 +163,29 @@ namespace Game.Tests.Views
                 reached(2);
                 Assert.Equal(3, context.LastScrollPosition.Value);
             });
+        }
+
+        /// <summary>J43: the chat form's pages opened on a tab past the pages set up (here two) stay on a page.</summary>
+        [Fact]
+        public void ChatPagesOpenedOnATabWithoutAPageStayOnTheirPage()
+        {
+            Main.Run(() => Screens.InMainScene(() =>
+            {
+                AppViewModel.MainScene.Context.Chat.CurrentTab.Set(ChatTab.AllianceTrusted);
+                var chat = new GameObject("chat");
+                chat.SetActive(false);
+                var pages = chat.AddComponent<ChatCameraSwipeController>();
+                pages.Pages = new List<ChatCameraSwipeController.ChatPage>();
+                for (var i = 0; i < 2; i++)
+                {
+                    var messages = new GameObject("messages");
+                    messages.SetActive(false);
+                    pages.Pages.Add(new ChatCameraSwipeController.ChatPage { Widget = new GameObject("page").AddComponent<UIWidget>(), ContextListBinding = messages.AddComponent<ContextListBinding>() });
+                }
+                chat.SetActive(true);
+                // The page shown gets its message list switched on.
+                Assert.True(pages.Pages[0].ContextListBinding.gameObject.activeSelf);
+            }));
         }
     }
 }

@@ -78,8 +78,12 @@ namespace Assets.Views.Base.Controls
             Movement = Movements.Horizontal;
             InitContainers();
             var tabId = AppViewModel.MainScene.Context.Chat.CurrentTab.Value;
-            // Unknown tabs fall back to the Alliance tab's page.
-            CurrentIndex = ChatTabs.IndexOf((int)(ChatTabs.Contains((int)tabId) ? tabId : ChatTab.Alliance));
+            // Unknown tabs fall back to the Alliance tab's page; a tab past the configured pages
+            // keeps the current page.
+            var tabIndex = ChatTabs.IndexOf((int)(ChatTabs.Contains((int)tabId) ? tabId : ChatTab.Alliance));
+            if (Pages.Count > tabIndex) {
+                CurrentIndex = tabIndex;
+            }
             if (Pages[0] != null) {
                 // Clears the first page's saved scroll offset so it is reset on its next
                 // placement.

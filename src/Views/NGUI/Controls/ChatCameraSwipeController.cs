@@ -115,8 +115,12 @@ namespace Assets.Views.NGUI.Controls {
             InitContainers();
 
             var tab = (int)AppViewModel.MainScene.Context.Chat.CurrentTab.Value;
-            // Tabs without a page fall back to Alliance.
-            CurrentIndex = ChatTabs.IndexOf(ChatTabs.Contains(tab) ? tab : (int)ChatTab.Alliance);
+            // Tabs not in the list fall back to Alliance; a tab past the configured pages keeps the
+            // current page.
+            var tabIndex = ChatTabs.IndexOf(ChatTabs.Contains(tab) ? tab : (int)ChatTab.Alliance);
+            if (Pages.Count > tabIndex) {
+                CurrentIndex = tabIndex;
+            }
             if (Pages[0] != null) {
                 // Clearing the saved offset makes the next RefreshContainer place the first page
                 // at its default top.
