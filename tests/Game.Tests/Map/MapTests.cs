@@ -23,6 +23,10 @@ using Assets.ViewModel.Base.Controls;
 using Assets.ViewModel.Base.Controls.MainScene.Map;
 using Assets.ViewModel.Base.Forms.Emitters.EmmiterUnits;
 using Assets.ViewModel.Base.Forms.SideMissions;
+using Assets.Views.NGUI.Controls.MainScene.Map;
+using Assets.Views.NGUI.Controls.MainScene.Map.Controls;
+using Assets.Views.NGUI.Extensions.Cameras;
+using UnityEngine;
 using Xunit;
 using Resources = Assets.Model.Base.Gameplay.Common.Resources;
 
@@ -314,6 +318,41 @@ namespace Game.Tests.Map
                 ((IContext)garrison).Enable();
                 Main.Until(() => AppViewModel.RefreshQueue.TryRefresh() && garrison.UnitsSlotsList.Count > 0);
                 Assert.Equal(5, garrison.UnitsSlotsList.Count);
+            });
+        }
+
+        /// <summary>J29: the map scrolled past its first block keeps its position when its screen is switched off and on.</summary>
+        [Fact]
+        public void J29_MapPastItsFirstBlockKeepsItsPositionWhenSwitchedOffAndOn()
+        {
+            Main.Run(() =>
+            {
+                var map = new GameObject("GlobalMap");
+                map.SetActive(false);
+                map.AddComponent<GlobalMapUtils>();
+                var scroll = new GameObject("Controller");
+                scroll.transform.parent = map.transform;
+                var controller = scroll.AddComponent<GlobalMapScrollViewController>();
+                var view = new GameObject("View");
+                view.transform.parent = scroll.transform;
+                controller.View = view.AddComponent<DragCamera>();
+                controller.View.Camera = view.AddComponent<Camera>();
+                controller.View.draggableCamera = view.AddComponent<UIDraggableCamera>();
+                controller.ViewBounds = new GameObject("ViewBounds").AddComponent<UIWidget>();
+                controller.ViewBounds.transform.parent = view.transform;
+                controller.Container = new GameObject("Container").AddComponent<UIWidget>();
+                controller.Container.transform.parent = map.transform;
+                controller.Template = new GameObject("Tile");
+                controller.Template.AddComponent<GlobalMapTileView>();
+                controller.TileSize = new Vector2(256, 256);
+                controller.TileSprites = new List<Sprite> { new Sprite() };
+                controller.ForceUpdateBlockX = controller.ForceUpdateBlockY = 100;
+                map.SetActive(true);
+
+                controller.CurrentPosition = new MapPosStruct(250, 40);
+                scroll.SetActive(false);
+                scroll.SetActive(true);
+                Assert.Equal(new MapPosStruct(250, 40), controller.CurrentPosition);
             });
         }
     }

@@ -152,6 +152,8 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map
             View.OnCameraMoveFinished += ScrollViewOnMoveFinished;
             View.OnCameraDragFinished += ScrollViewOnDragFinished;
             View.OnEnabled += OnViewEnaOnViewEnabled;
+            // Splits the blocks that OnDisable folded into the position off again.
+            SetMapPosition(_currentPos);
             // An immediate update, then a second one after DelayTime, once the layout and anchors
             // have settled.
             UpdateMap(false);
@@ -164,8 +166,9 @@ namespace Assets.Views.NGUI.Controls.MainScene.Map
             View.OnCameraMoveFinished -= ScrollViewOnMoveFinished;
             View.OnCameraDragFinished -= ScrollViewOnDragFinished;
             View.OnEnabled -= OnViewEnaOnViewEnabled;
-            // Virtual blocks are dropped when disabled. After that, CurrentPosition reports only
-            // the in-block part until a position is set again.
+            // Virtual blocks are dropped when disabled, folded into the position, so that
+            // CurrentPosition still reports the absolute position.
+            _currentPos = CurrentPosition;
             VirtualCoordX = 0;
             VirtualCoordY = 0;
         }
