@@ -1,17 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Model.Base.Common.Settings;
-using Assets.ViewModel.Base.Common.Contextes.Core;
-using Assets.ViewModel.Base.Forms.AllianceSettings;
-            });
-        }
-
 using System.Reflection;
+using Assets.Model.Base.Common.Settings;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes;
 using Assets.ViewModel.Base.Common.Contextes.Core;
 using Assets.ViewModel.Base.Controls.MainScene;
+using Assets.ViewModel.Base.Forms.AllianceSettings;
 using Assets.ViewModel.Base.Forms.Embassy.EmbassyItems;
 using Assets.ViewModel.Base.Popups.RemoveGemsPopup;
 using Assets.Views.Base.Common.BindingListeners;
