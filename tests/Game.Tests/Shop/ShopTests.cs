@@ -241,26 +241,6 @@ namespace Game.Tests.Shop
             }
         }
 
-        /// <summary>J52: a troop offer locked below its level opens when the player reaches that level, gold unchanged.</summary>
-        [Fact]
-        public void TroopOfferOpensAtTheRequiredLevel()
-        {
-            Main.Run(() =>
-            {
-                Main.SignIn();
-                int level;
-                using (var user = AppModel.ReadUser()) level = user.Experience.Level;
-                StaticData.Current.BlackMarketData.TroopsMinimalUserLevel = level + 1;
-                var offer = new TroopOffer();
-                offer.Set(new Assets.ViewModel.Base.Forms.BlackMarket.BlackMarketItemBaseContext.Parameters(1) { Type = StaticData.GetObjectType(1) });
-                offer.Load();
-                Assert.False(offer.IsAvailable.Value);
-                using (var user = AppModel.EditUser()) user.RawGameData.Account.Level = level + 1;
-                offer.Load();
-                Assert.True(offer.IsAvailable.Value);
-            });
-        }
-
         /// <summary>A strategy troop offer row of the black market, refreshed as its queue does.</summary>
         private class StrategyTroopOffer : Assets.ViewModel.Base.Forms.BlackMarket.TroopItems.BlackMarketStrategyTroopsItemContext
         {
@@ -270,23 +250,30 @@ namespace Game.Tests.Shop
             }
         }
 
-        /// <summary>J52: a strategy troop offer locked below its level opens when the player reaches that level, gold unchanged.</summary>
+        /// <summary>J52: troop and strategy troop offers locked below their level open when the player reaches it, gold unchanged.</summary>
         [Fact]
-        public void StrategyTroopOfferOpensAtTheRequiredLevel()
+        public void TroopOffersOpenAtTheRequiredLevel()
         {
             Main.Run(() =>
             {
                 Main.SignIn();
                 int level;
                 using (var user = AppModel.ReadUser()) level = user.Experience.Level;
+                StaticData.Current.BlackMarketData.TroopsMinimalUserLevel = level + 1;
                 StaticData.Current.BlackMarketData.StrategyTroopsMinimalUserLevel = level + 1;
-                var offer = new StrategyTroopOffer();
-                offer.Set(StaticData.GetObjectType(1));
+                var offer = new TroopOffer();
+                offer.Set(new Assets.ViewModel.Base.Forms.BlackMarket.BlackMarketItemBaseContext.Parameters(1) { Type = StaticData.GetObjectType(1) });
+                var strategyOffer = new StrategyTroopOffer();
+                strategyOffer.Set(StaticData.GetObjectType(1));
                 offer.Load();
+                strategyOffer.Load();
                 Assert.False(offer.IsAvailable.Value);
+                Assert.False(strategyOffer.IsAvailable.Value);
                 using (var user = AppModel.EditUser()) user.RawGameData.Account.Level = level + 1;
                 offer.Load();
+                strategyOffer.Load();
                 Assert.True(offer.IsAvailable.Value);
+                Assert.True(strategyOffer.IsAvailable.Value);
             });
         }
     }
