@@ -265,5 +265,24 @@ namespace Game.Tests.Quests
                 Assert.Equal(1000, Math.Floor(Money() - money));
             });
         }
+
+        /// <summary>J68: the collect-resources wizard that finds a building to collect from goes on to quest info and leaves the caller's user context open.</summary>
+        [Fact]
+        public void CollectResourcesWizardLeavesTheCallersContextOpen()
+        {
+            Main.Run(() =>
+            {
+                Main.SignIn();
+                using (var user = AppModel.EditUser())
+                    user.Sector.Buildings.First().BuildingInfo.LocalStorage = new Assets.Model.Base.Gameplay.Common.Resources { Uranium = 5, Titanite = 5 };
+                var wizard = new CollectResourcesWizardContext();
+                using (var user = AppModel.ReadUser())
+                {
+                    wizard.SetQuestState(user, UserRef.Make(user, user.Quests.GetStateByPrototype(200500)));
+                    Assert.Same(user, UserReadContext.Current);
+                }
+                Assert.Equal(WizardStep.QuestInfo, wizard.Step);
+            });
+        }
     }
 }

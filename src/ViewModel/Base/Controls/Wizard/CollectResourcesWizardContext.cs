@@ -32,8 +32,7 @@ namespace Assets.ViewModel.Base.Controls.Wizard
             _targetBuildingId = WizardManager.GetTargetResourceBuilding(user);
             if (_targetBuildingId.HasValue)
             {
-                // The user context is released here before the step is set.
-                user.Dispose();
+                // The user context belongs to the caller, which disposes it.
                 SetWizardStep(WizardStep.QuestInfo);
             }
             else {
