@@ -5,8 +5,8 @@ namespace Assets.Model.Base.Common.Analytics {
     public static class EventAnalytics
     {
         /// <summary>
-        /// Logs a game command as an analytics event named after its class; Noop commands are
-        /// skipped.
+        /// Logs a game command as an analytics event named after its class; commands of category
+        /// None are skipped.
         /// </summary>
         public static void LogEvent(this AnalyticsManager manager, IGameCmd cmd) {
             if(cmd.Category == EventCategory.None) {

@@ -45,7 +45,7 @@ namespace Assets.Model.Base.Gameplay.Common.SceneObjectTypes.Info
         public BuildingLevelInfo[] LevelInfos { get; set; }
 
        /// <summary>
-       /// Common, Military, Resource and BlackMarket count as functional. Administrative, Defensive
+       /// Administrative, Military, Resource and BlackMarket count as functional. Defensive, Hidden
        /// and every decor group do not.
        /// </summary>
        public bool IsFunctional
