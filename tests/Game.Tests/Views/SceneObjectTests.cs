@@ -1,5 +1,15 @@
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
+using Assets.Model.Base;
+using Assets.Model.Base.Gameplay.Locations.Notes;
+using Assets.Model.Base.Gameplay.Static.Data;
+using Assets.Model.Base.Gameplay.Users.Notes;
+using Assets.ViewModel.Base.Forms.MailForm.AdvisersReportsItems;
+using Assets.Views.Base.Common.Animations;
+using Json;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests.Views
@@ -59,6 +69,30 @@ namespace Game.Tests.Views
             Assert.Matches(@"\[Start\] play battle:5: scene BattleGround, battle view for report 5: left [1-9]\d* troops, right (\d+|\?\?); result: left \d+ alive, right (\d+|\?\?), (victory|defeat); back: main scene", output);
             Assert.Contains("ProcessBattleReportOpening", calls);
             Assert.Contains("ProcessBattleReportFinish", calls);
+        }
+
+        /// <summary>J35: the replay of a battle at a location another player holds shows that player's hero on the right.</summary>
+        [Fact]
+        public void BattleAtAnOccupiedLocationShowsTheOccupantsHero()
+        {
+            Main.Run(() =>
+            {
+                Main.SignIn();
+                // Outpost's hero is the elf commander (type 3).
+                AppModel.UserNotes.Update(JsonMain.FromJsonStr<UserNote>("{\"i\":2001,\"g\":0,\"rt\":3}"));
+                var battle = new GameObject("battle");
+                var controller = battle.AddComponent<BattleController>();
+                controller.BattleView = battle.AddComponent<BattleView>();
+                controller.BattleView.Context.RightNote = new AdvisersReportHelper.Notes { LocationNote = new LocationNote { OccupantUserId = 2001 } };
+                controller.HeroesController = battle.AddComponent<BattleHeroesController>();
+                controller.HeroesController.RequiredPrefabs = new List<string>();
+                controller.HeroesController.RaidsHeroes = new List<BattleHeroesController.RaidsHeroParameters>();
+                controller.HeroesController.UserHeroes = new List<BattleHeroesController.UserHeroParameters>
+                    { new BattleHeroesController.UserHeroParameters { UserRace = Race.Elf, UserGender = Gender.Female, PrefabName = "elf" } };
+                typeof(BattleController).GetMethod("InitHeroes", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(controller, null);
+                Assert.Equal(new[] { "elf" }, controller.HeroesController.RequiredPrefabs);
+                UnityEngine.Object.DestroyImmediate(battle);
+            });
         }
     }
 }

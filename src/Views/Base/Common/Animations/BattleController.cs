@@ -453,8 +453,9 @@ namespace Assets.Views.Base.Common.Animations
             }
             else if (note.LocationNote != null)
             {
-                targetHero = StaticData.Current.CharacterData.Characters
-                    .FirstOrDefault(c => c.Id == note.LocationNote.OccupantUserId);
+                var occupantNote = note.LocationNote.OccupantUserId == null ? null : AppModel.UserNotes[note.LocationNote.OccupantUserId.Value];
+                targetHero = occupantNote == null ? null : StaticData.Current.CharacterData.Characters
+                    .FirstOrDefault(c => c.Id == occupantNote.CharacterTypeId);
             }
             else if (note.RaidLocation != null)
             {
