@@ -15,10 +15,17 @@ using Assets.Model.Base.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Model.Base.Gameplay.Static;
 using Assets.Model.Base.Gameplay;
 using Assets.Model.Base;
+using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Misc;
 using Assets.ViewModel.Base.Controls.Wizard;
 using Assets.ViewModel.Base.Forms.DailyLoyalty;
 using Assets.ViewModel.Base.Forms.TreasureBox;
+using Assets.ViewModel.Nords.Controls.MainScene;
+using Assets.Views.NGUI.Controls.MainScene.Sector;
+using Assets.Views.NGUI.Extensions.Cameras;
+using Assets.Views.Nords.Controls.MainScene.Sector;
+using Assets.Views.Nords.Controls.MainScene.Sector.Buildings;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests.Quests
@@ -282,6 +289,40 @@ namespace Game.Tests.Quests
                     Assert.Same(user, UserReadContext.Current);
                 }
                 Assert.Equal(WizardStep.QuestInfo, wizard.Step);
+            });
+        }
+
+        /// <summary>J68: the wizard's move to a slot whose building has not loaded yet ends with no target.</summary>
+        [Fact]
+        public void SectorMoveToASlotWithNoLoadedBuildingEndsWithNoTarget()
+        {
+            Main.Run(() =>
+            {
+                Main.SignIn();
+                AppViewModel.MainScene.SetMainSceneContext(new NordsMainSceneContext());
+                var sector = new GameObject("sector");
+                sector.SetActive(false);
+                var view = sector.AddComponent<NordsSectorView>();
+                view.CameraZoom = sector.AddComponent<CameraZoom>();
+                view.CameraConstrainControl = sector.AddComponent<SectorCameraDynamicConstrain>();
+                var camera = new GameObject("camera");
+                camera.transform.parent = sector.transform;
+                view.DragCamera = camera.AddComponent<DragCamera>();
+                view.DragCamera.Camera = camera.AddComponent<Camera>();
+                view.DragCamera.CameraTweener = camera.AddComponent<TweenPosition>();
+                view.DragCamera.draggableCamera = camera.AddComponent<UIDraggableCamera>();
+                var slot = new GameObject("slot");
+                slot.transform.parent = sector.transform;
+                slot.AddComponent<NordsSectorBuildingView>().SlotId = 1;
+                sector.SetActive(true);
+                Host.Step(0.02f);
+                var target = sector;
+                view.OnMovingFinished += building => target = building;
+                view.InitMovingToTarget(1);
+                for (var i = 0; i < 50 && target == sector; i++) Host.Step(0.1f);
+                Assert.Null(target);
+                UnityEngine.Object.DestroyImmediate(sector);
+                AppViewModel.MainScene.Reset();
             });
         }
     }

@@ -169,10 +169,10 @@ namespace Assets.Views.Nords.Controls.MainScene.Sector
 												  () =>
 												  {
 													  ((NordsSectorContext)Context).OnSectorMoveFinished();
-													  // Listeners get the building object; the slot must
-													  // have a loaded building by then.
+													  // Listeners get the building object, or null while the
+													  // slot has no loaded building.
 													  if (OnMovingFinished != null)
-														  OnMovingFinished(target.Building.gameObject);
+														  OnMovingFinished(target.Building ? target.Building.gameObject : null);
 												  });
 			}
 		}
