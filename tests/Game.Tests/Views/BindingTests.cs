@@ -20,6 +20,7 @@ using Assets.Views.NGUI.Extensions.Bindings.UI;
 using Assets.Views.NGUI.Extensions.Bindings.UI.Text;
 using Assets.Views.NGUI.Extensions.Layouts.Virtual;
 using Assets.Views.NGUI.Extensions.UI;
+using Assets.Views.Nords.Controls;
 using UnityEngine;
 using Xunit;
 
@@ -181,6 +182,28 @@ namespace Game.Tests.Views
                 chat.SetActive(true);
                 // The page shown gets its message list switched on.
                 Assert.True(pages.Pages[0].ContextListBinding.gameObject.activeSelf);
+            }));
+        }
+
+        /// <summary>An action panel (J14, J24) with one tab and no tab buttons, not yet started.</summary>
+        private static NordsActionPanel ActionPanel()
+        {
+            var panel = new GameObject("panel").AddComponent<NordsActionPanel>();
+            panel.Buttons = new List<GameObject>();
+            panel.Tabs = new List<GameObject> { new GameObject("tab") };
+            return panel;
+        }
+
+        /// <summary>An action panel without tweens shows its tab as soon as it is opened.</summary>
+        [Fact]
+        public void ActionPanelWithoutTweensShowsItsTabWhenOpened()
+        {
+            Main.Run(() => Screens.InMainScene(() =>
+            {
+                var panel = ActionPanel();
+                Host.Step(0.02f);
+                panel.IsOpened = true;
+                Assert.True(panel.Tabs[0].activeSelf);
             }));
         }
     }

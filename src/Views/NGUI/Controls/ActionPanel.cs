@@ -325,7 +325,7 @@ namespace Assets.Views.NGUI.Controls
 
             _isOpened = open;
 
-            if (_contentTweens != null)
+            if (_contentTweens != null && _contentTweens.Length > 0)
             {
                 var isFired = false;
                 foreach (var tween in _contentTweens)
