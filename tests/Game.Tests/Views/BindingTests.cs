@@ -206,5 +206,24 @@ namespace Game.Tests.Views
                 Assert.True(panel.Tabs[0].activeSelf);
             }));
         }
+
+        /// <summary>An action panel opened and closed tells each state once, when its tween ends.</summary>
+        [Fact]
+        public void ActionPanelTellsEachOpenAndCloseOnce()
+        {
+            Main.Run(() => Screens.InMainScene(() =>
+            {
+                var panel = ActionPanel();
+                panel.gameObject.AddComponent<TweenAlpha>().enabled = false;
+                Host.Step(0.02f);
+                var told = new List<bool>();
+                panel.OnStateChanged += told.Add;
+                panel.IsOpened = true;
+                Host.Step(2f);
+                panel.IsOpened = false;
+                Host.Step(2f);
+                Assert.Equal(new[] { true, false }, told);
+            }));
+        }
     }
 }

@@ -29,6 +29,7 @@ namespace Assets.Views.NGUI.Controls
         private int _lastSelectedIntex;
         private int _selectedIndex = -1;
         private UITweener[] _contentTweens;
+        private EventDelegate _stateChanged;
         private GameObject _selectedTab;
         private Extensions.Buttons.TabButton _selectedButton;
 
@@ -332,12 +333,12 @@ namespace Assets.Views.NGUI.Controls
                 {
                     if (!tween) continue; // Unity entity is null
                     // OnStateChanged is attached only to the first live tween, so it fires once.
-                    // The callback is added on every call and is never removed here.
+                    // The previous call's callback is removed first, so only the latest state is told.
+                    tween.onFinished.Remove(_stateChanged);
                     if (OnStateChanged != null && !isFired)
                     {
-                        Action action = null;
-                        action = () => OnStateChanged(open);
-                        tween.AddOnFinished(new EventDelegate.Callback(action));
+                        _stateChanged = new EventDelegate(() => OnStateChanged(open));
+                        tween.AddOnFinished(_stateChanged);
                         isFired = true;
                     }
 
