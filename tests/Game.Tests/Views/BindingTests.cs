@@ -225,5 +225,18 @@ namespace Game.Tests.Views
                 Assert.Equal(new[] { true, false }, told);
             }));
         }
+
+        /// <summary>An action panel set open before it starts shows its tab once started.</summary>
+        [Fact]
+        public void ActionPanelSetOpenBeforeItStartsShowsItsTab()
+        {
+            Main.Run(() => Screens.InMainScene(() =>
+            {
+                var panel = ActionPanel();
+                panel.IsOpened = true;
+                Host.Step(0.02f);
+                Assert.True(panel.Tabs[0].activeSelf);
+            }));
+        }
     }
 }

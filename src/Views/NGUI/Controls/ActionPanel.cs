@@ -38,8 +38,8 @@ namespace Assets.Views.NGUI.Controls
         #region properties
 
         /// <summary>
-        /// Before Init, the setter only records the value; it is applied the first time UpdateState
-        /// runs. After Init, setting the same value again does nothing.
+        /// Before Init, the setter only records the value; Start applies it, unless a disable closes
+        /// the panel first. After Init, setting the same value again does nothing.
         /// </summary>
         public bool IsOpened
         {
@@ -70,6 +70,7 @@ namespace Assets.Views.NGUI.Controls
             if (!_isInited)
             {
                 Init();
+                if (_isOpened) UpdateState(true, false);
             }
         }
 
