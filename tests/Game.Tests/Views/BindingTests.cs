@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Assets.Dependencies.NGUI.Scripts.UI;
 using Assets.Model.Base.Common.Settings;
 using Assets.ViewModel.Base;
 using Assets.ViewModel.Base.Common.Contextes;
@@ -237,6 +238,34 @@ namespace Game.Tests.Views
                 Host.Step(0.02f);
                 Assert.True(panel.Tabs[0].activeSelf);
             }));
+        }
+
+        [Fact]
+        public void NameClampedOnceTakesItsOwnWidthAgainWhenItsTextGetsShort()
+        {
+            Main.Run(() =>
+            {
+                var go = new GameObject("name and level");
+                go.SetActive(false);
+                go.AddComponent<UIWidget>().width = 200;
+                var control = go.AddComponent<Assets.Views.Base.Common.UI.NameLevelControl>();
+                control.Gap = 10;
+                control.Name = new GameObject("name").AddComponent<UITextAdapter>();
+                var label = control.Name.gameObject.AddComponent<UILabel>();
+                control.Level = new GameObject("level").AddComponent<UITextAdapter>();
+                control.Level.width = 40;
+                control.Name.width = 300;
+                go.SetActive(true);
+                Host.Step(0.02f);
+                Assert.Equal(150, control.Name.width);
+
+                control.Name.text = "Bob";
+                Host.Step(0.02f);
+                // The label may size to its text again; sized so, the level follows the name.
+                Assert.Equal(UILabel.Overflow.ResizeFreely, label.overflowMethod);
+                control.Name.width = 30;
+                Assert.Equal(-60f, control.Level.transform.localPosition.x);
+            });
         }
     }
 }

@@ -20,6 +20,7 @@ namespace Assets.Views.Base.Common.UI
         private int _oldNameWidth;
         private int _oldLevelWidth;
         private int _oldGap;
+        private string _oldNameText;
         private UIText _nameUiText;
         private UILabel _nameUiLabel;
 
@@ -61,7 +62,8 @@ namespace Assets.Views.Base.Common.UI
         }
 
         /// <summary>
-        /// Polling catches Gap and width changes that raise no size event.
+        /// Polling catches Gap, width and Name text changes that raise no size event; a clamped
+        /// Name keeps its width when its text changes.
         /// </summary>
         public void Update()
         {
@@ -73,7 +75,7 @@ namespace Assets.Views.Base.Common.UI
 
         private bool DetectChanges()
         {
-            return _oldWidgetWidth != _widget.width || _oldNameWidth != Name.width || _oldLevelWidth != Level.width || _oldGap != Gap;
+            return _oldWidgetWidth != _widget.width || _oldNameWidth != Name.width || _oldLevelWidth != Level.width || _oldGap != Gap || _oldNameText != Name.text;
         }
 
         private void Process()
@@ -82,8 +84,8 @@ namespace Assets.Views.Base.Common.UI
             var isEllipsis = false;
 
             // Example: widget 200, level 40, gap 10 gives a name width of 150. Reaching the width
-            // exactly also counts as not fitting.
-            if (Name.width + Level.width + Gap >= _widget.width)
+            // exactly still fits, so a clamped Name goes back to its own width on the next pass.
+            if (Name.width + Level.width + Gap > _widget.width)
             {
                 Name.width = _widget.width - Level.width - Gap;
                 overflowMethod = UILabel.Overflow.ClampContent;
@@ -107,6 +109,7 @@ namespace Assets.Views.Base.Common.UI
             _oldNameWidth = Name.width;
             _oldLevelWidth = Level.width;
             _oldGap = Gap;
+            _oldNameText = Name.text;
         }
 
         private void Reposition()
