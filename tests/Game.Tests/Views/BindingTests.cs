@@ -267,5 +267,24 @@ namespace Game.Tests.Views
                 Assert.Equal(-60f, control.Level.transform.localPosition.x);
             });
         }
+
+        [Fact]
+        public void ScrollViewDeactivatedWhileAResetWaitsResetsAgainOnceActive()
+        {
+            Main.Run(() =>
+            {
+                var go = new GameObject("scroll");
+                go.AddComponent<UIPanel>();
+                var scroll = go.AddComponent<ScrollView>();
+                Host.Step(0.02f);
+                scroll.MoveRelative(new Vector3(0f, 30f));
+                scroll.ResetOnNextFrame();
+                go.SetActive(false);
+                go.SetActive(true);
+                scroll.ResetOnNextFrame();
+                for (var i = 0; i < scroll.FrameDelay; i++) Host.Step(0.02f);
+                Assert.Equal(Vector3.zero, go.transform.localPosition);
+            });
+        }
     }
 }

@@ -230,6 +230,15 @@ namespace Assets.Views.Base.Common.UI
             ResetPosition();
         }
 
+        private void OnEnable()
+        {
+            // Deactivation stops a waiting reset without clearing it; it goes on where it stopped.
+            if (_dirtyPositionEnumerator != null)
+            {
+                StartCoroutine(_dirtyPositionEnumerator);
+            }
+        }
+
         public void InstantiateInit()
         {
             _isNeedLateReset = true;

@@ -249,6 +249,15 @@ namespace Assets.Views.NGUI.Extensions.UI
 			ResetPosition();
 		}
 
+		private void OnEnable()
+		{
+			// Deactivation stops a waiting reset without clearing it; it goes on where it stopped.
+			if (_dirtyPositionEnumerator != null)
+			{
+				StartCoroutine(_dirtyPositionEnumerator);
+			}
+		}
+
 		public void InstantiateInit()
 		{
 			_isNeedLateReset = true;
