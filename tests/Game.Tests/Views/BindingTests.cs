@@ -15,6 +15,7 @@ using Assets.Views.Base.Common.BindingListeners;
 using Assets.Views.Base.Common.Bindings;
 using Assets.Views.Base.Common.Bindings.Core;
 using Assets.Views.Base.Common.Bindings.UI;
+using Assets.Views.Base.Common.Layouts;
 using Assets.Views.Base.Common.Managing;
 using Assets.Views.Base.Controls;
 using Assets.Views.NGUI.Extensions.Bindings.UI;
@@ -284,6 +285,36 @@ namespace Game.Tests.Views
                 scroll.ResetOnNextFrame();
                 for (var i = 0; i < scroll.FrameDelay; i++) Host.Step(0.02f);
                 Assert.Equal(Vector3.zero, go.transform.localPosition);
+            });
+        }
+
+        [Fact]
+        public void LimitedLayoutInReverseSiblingOrderShowsItsHiddenWidgetsBackInOrder()
+        {
+            Main.Run(() =>
+            {
+                var layout = new GameObject("layout");
+                layout.SetActive(false);
+                layout.transform.parent = new GameObject("panel").AddComponent<UIPanel>().transform;
+                layout.AddComponent<UIWidget>();
+                layout.AddComponent<LayoutSortBySiblingIndex>().Reverse = true;
+                var limited = layout.AddComponent<LimitationLineLayout>();
+                limited.LimitationWidget = new GameObject("limit").AddComponent<UIWidget>();
+                foreach (var name in new[] { "a", "b", "c", "d" })
+                {
+                    var child = new GameObject(name);
+                    child.transform.parent = layout.transform;
+                    child.AddComponent<UIWidget>().height = 40;
+                }
+                layout.SetActive(true);
+                // Room for two rows (d, c), then for one (d), then for three (d, c, b).
+                foreach (var height in new[] { 100, 60, 140 })
+                {
+                    limited.LimitationWidget.height = height;
+                    limited.Execute();
+                }
+                var shown = layout.GetComponentsInChildren<UIWidget>().Where(w => w.gameObject != layout).Select(w => w.name);
+                Assert.Equal(new[] { "b", "c", "d" }, shown);
             });
         }
     }

@@ -137,6 +137,7 @@ namespace Assets.Views.Base.Common.Layouts
 
             bool first = true;
             UIWidget previous = null;
+            int position = 0;
 
             var widgets = new List<UIWidget>(GetChildren());
 
@@ -177,12 +178,13 @@ namespace Assets.Views.Base.Common.Layouts
 				if (LimitationWidget && Math.Abs(startPivotPosition) + widgetSideLengthfilled + EndOffset.x > LimitationWidget.width)
 				{
 					HideElement(widget);
+					_hiddenIndices[widget] = position++;
 				}
 				else if (LimitationWidget && _hiddenObjects.Contains(widget))
 				{
 					ShowElement(widget);
 					if (previous != null && previous.transform.parent == widget.transform.parent)
-						widget.transform.SetSiblingIndex(previous.transform.GetSiblingIndex() + 1);
+						widget.transform.SetSiblingIndex(previous.transform.GetSiblingIndex() + (sort != null && sort.Reverse ? 0 : 1));
 				}
 				previous = widget;
 			}
@@ -202,6 +204,7 @@ namespace Assets.Views.Base.Common.Layouts
 
             bool first = true;
             UIWidget previous = null;
+            int position = 0;
 
             var widgets = new List<UIWidget>(GetChildren());
 
@@ -240,12 +243,13 @@ namespace Assets.Views.Base.Common.Layouts
 				if (LimitationWidget && Math.Abs(startPivotPosition) - widgetSideLengthfilled + EndOffset.y > LimitationWidget.height)
 				{
 					HideElement(widget);
+					_hiddenIndices[widget] = position++;
 				}
 				else if (LimitationWidget && _hiddenObjects.Contains(widget))
 				{
 					ShowElement(widget);
 					if (previous != null && previous.transform.parent == widget.transform.parent)
-						widget.transform.SetSiblingIndex(previous.transform.GetSiblingIndex() + 1);
+						widget.transform.SetSiblingIndex(previous.transform.GetSiblingIndex() + (sort != null && sort.Reverse ? 0 : 1));
 				}
 				previous = widget;
 			}
@@ -264,7 +268,6 @@ namespace Assets.Views.Base.Common.Layouts
             if (_hiddenObjects.Contains(widget) || _hidingObject == null)
                 return;
             _hiddenObjects.Add(widget);
-            _hiddenIndices[widget] = widget.transform.GetSiblingIndex();
             // Passing false keeps local position and scale instead of world ones.
             widget.transform.SetParent(_hidingObject.transform, false);
         }
@@ -281,7 +284,8 @@ namespace Assets.Views.Base.Common.Layouts
 
         /// <summary>
         /// Only a sibling-index sort needs this: a hidden widget's own sibling index counts under
-        /// the holder. Names, which the other sort reads, do not change when a widget is hidden.
+        /// the holder, so it keeps its place in the last pass, after the shown ones. Names, which
+        /// the other sort reads, do not change when a widget is hidden.
         /// </summary>
         private int HiddenOrder(UIWidget widget, LayoutSort sort)
         {

@@ -247,6 +247,7 @@ namespace Assets.Views.NGUI.Extensions.Layouts
             var isNotFirst = false;
 
             UIWidget previous = null;
+            int position = 0;
 
             var children = new List<UIWidget>(GetChildren());
 
@@ -331,6 +332,7 @@ namespace Assets.Views.NGUI.Extensions.Layouts
                 {
 
                     HideElement(widget);
+                    _hiddenIndices[widget] = position++;
 
                 }
 
@@ -347,7 +349,7 @@ namespace Assets.Views.NGUI.Extensions.Layouts
 
                         if (previous != null && previous.transform.parent == widget.transform.parent)
 
-                            widget.transform.SetSiblingIndex(previous.transform.GetSiblingIndex() + 1);
+                            widget.transform.SetSiblingIndex(previous.transform.GetSiblingIndex() + (sort != null && sort.Reverse ? 0 : 1));
 
                     }
 
@@ -379,6 +381,7 @@ namespace Assets.Views.NGUI.Extensions.Layouts
             var isNotFirst = false;
 
             UIWidget previous = null;
+            int position = 0;
 
             var children = new List<UIWidget>(GetChildren());
 
@@ -461,6 +464,7 @@ namespace Assets.Views.NGUI.Extensions.Layouts
                 {
 
                     HideElement(widget);
+                    _hiddenIndices[widget] = position++;
 
                 }
 
@@ -476,7 +480,7 @@ namespace Assets.Views.NGUI.Extensions.Layouts
 
                         if (previous != null && previous.transform.parent == widget.transform.parent)
 
-                            widget.transform.SetSiblingIndex(previous.transform.GetSiblingIndex() + 1);
+                            widget.transform.SetSiblingIndex(previous.transform.GetSiblingIndex() + (sort != null && sort.Reverse ? 0 : 1));
 
                     }
 
@@ -539,8 +543,6 @@ namespace Assets.Views.NGUI.Extensions.Layouts
 
             _hiddenObjects.Add(widget);
 
-            _hiddenIndices[widget] = widget.transform.GetSiblingIndex();
-
             widget.transform.SetParent(_hidingObject.transform, false);
 
         }
@@ -571,7 +573,8 @@ namespace Assets.Views.NGUI.Extensions.Layouts
 
         /// <summary>
         /// Only a sibling-index sort needs this: a hidden widget's own sibling index counts under
-        /// the holder. Names, which the other sort reads, do not change when a widget is hidden.
+        /// the holder, so it keeps its place in the last pass, after the shown ones. Names, which
+        /// the other sort reads, do not change when a widget is hidden.
         /// </summary>
         private int HiddenOrder(UIWidget widget, LayoutSort sort)
 
